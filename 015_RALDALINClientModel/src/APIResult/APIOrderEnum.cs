@@ -1,0 +1,80 @@
+using System.ComponentModel;
+
+namespace RALDALIN.Client.Model.APIResult
+{
+
+    /// <summary>
+    /// #### 支付方式
+    /// </summary>
+    public enum OrderPayTypeEnum
+    {
+        /// <summary>
+        /// Values start at 1, so 0 means no payment type was given.
+        /// </summary>
+        onLine = 1,
+        Less = 2,
+        unPay = 3
+    }
+
+
+    /// <summary>
+    /// #### 构建电商自定义类
+    /// </summary>
+    public enum APIOrderCustomFieldType
+    {
+        /// <summary>
+        /// 表头和表体
+        /// </summary>
+        [Description("表头和表体")]
+        HeaderAndBody = 0,
+
+        /// <summary>
+        /// 表头
+        /// </summary>
+        [Description("表头")]
+        Header = 1,
+
+        /// <summary>
+        /// 表体
+        /// </summary>
+        [Description("表体")]
+        Body = 2
+    }
+
+    /// <summary>
+    /// #### 交易状态
+    /// </summary>
+    public enum OrderTradeStatusEnum
+    {
+        /// <summary>
+        /// Trade state from the shop; the number is the sent value, so the order of members must
+        /// stay as is.
+        /// </summary>
+        [Description("待付款")]
+        WAIT_BUYER_PAY = 0,
+
+        [Description("待发货")]
+        WAIT_SELLER_SEND_GOODS = 1,
+
+        [Description("卖家部分发货")]
+        SELLER_PART_SEND_GOODS = 2,
+
+        [Description("待收货（已发货）")]
+        WAIT_BUYER_CONFIRM_GOODS = 3,
+
+        [Description("交易完成")]
+        TRADE_FINISHED = 4,
+
+        [Description("已作废")]
+        TRADE_CLOSED = 5,
+
+        /// <summary>
+        /// Used for any state that cannot be mapped.
+        /// </summary>
+        [Description("未知")]
+        UNKONW = 6,
+
+        [Description("已删除")]
+        DELETED = 7
+    }
+}

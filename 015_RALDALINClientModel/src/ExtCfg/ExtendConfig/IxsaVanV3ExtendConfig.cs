@@ -1,0 +1,10 @@
+namespace RALDALIN.Client.Model.ExtCfg.ExtendConfig
+{
+    /// <summary>
+    /// Takes every A8ExtendConfig option unchanged and adds none of its own.
+    /// </summary>
+    public class IxsaVanV3ExtendConfig : A8ExtendConfig
+    {
+
+    }
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel;
+
+namespace RALDALIN.Client.Model.LANMENEX
+{
+    /// <summary>
+    /// 往来账款-业务关系统计-日期类型
+    /// </summary>
+    public enum ReportGetBtypeRelationshipByEmpDateType
+    {
+        /// <summary>
+        /// 每天
+        /// </summary>
+        [Description("每日")]
+        day = 0,
+        /// <summary>
+        /// 每月
+        /// </summary>
+        [Description("每月")]
+        month = 1,
+    }
+}

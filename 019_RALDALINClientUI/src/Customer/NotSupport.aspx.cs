@@ -1,0 +1,17 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+ using RALDALIN.Client.Infrastructure;
+
+namespace RALDALIN.Client.UI.Customer
+{
+    public partial class NotSupport : System.Web.UI.Page
+    {
+        protected string returnUrl = "";
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            returnUrl = WebHelper.GetRequestParam("returnUrl");
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace RALDALIN.Client.UI.Models.MiniApi
+{
+    public class CheckLoginAttribute:Attribute
+    {
+    }
+}

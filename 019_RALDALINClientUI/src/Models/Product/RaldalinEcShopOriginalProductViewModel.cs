@@ -1,0 +1,15 @@
+using RALDALIN.Client.Model;
+
+namespace RALDALIN.Client.UI.Models.Product
+{
+    /// <summary>
+    /// 电商商品的视图模型
+    /// </summary>
+    public class RaldalinEcShopOriginalProductViewModel : RaldalinEcShopOriginalProduct
+    {
+        /// <summary>
+        /// 消息提示
+        /// </summary>
+        public string Message { set; get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALDALIN.Client.UI.UI.Member
+{
+    
+    
+    public partial class Uploading
+    {
+    }
+}

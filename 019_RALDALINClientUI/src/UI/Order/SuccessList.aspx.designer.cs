@@ -1,0 +1,8 @@
+namespace RALDALIN.Client.UI.UI.Order
+{
+    
+    
+    public partial class SuccessList
+    {
+    }
+}

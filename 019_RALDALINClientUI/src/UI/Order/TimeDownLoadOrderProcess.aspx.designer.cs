@@ -1,0 +1,6 @@
+namespace RALDALIN.Client.UI.UI.Order {
+    
+    
+    public partial class TimeDownLoadOrderProcess {
+    }
+}

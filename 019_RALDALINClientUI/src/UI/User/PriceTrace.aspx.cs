@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace RALDALIN.Client.UI.UI.User
+{
+    public partial class PriceTrace : RALDALIN.Client.UI.Utils.BasePage
+    {
+
+        /// <summary>
+        /// The page has no server-side setup; all of its content comes from the markup.
+        /// </summary>
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+
+        }
+
+    }
+}

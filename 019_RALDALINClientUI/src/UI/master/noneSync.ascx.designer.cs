@@ -1,0 +1,8 @@
+namespace RALDALIN.Client.UI.UI.master
+{
+    
+    
+    public partial class noneSync
+    {
+    }
+}

@@ -1,0 +1,160 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.ERP.Version;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.UI.Utils;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace RALDALIN.Client.UI.UI.shop
+{
+    public partial class BasicSettingSP : BasicSetting
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            bindInfo();
+        }
+
+        private void bindInfo()
+        {
+            IsDtype = LoginUser.IsV1() || LoginUser.IsV3() || LoginUser.IsA8() || LoginUser.IsYY() || LoginUser.IsQF() || LoginUser.IsFZ();
+            IsStype = LoginUser.IsA8();
+            IsPrice = getIsPrice();
+            IsMktPrice = getIsMktPrice();
+            IsCostPrice = getIsCostPrice();
+            IsDtypeHidden.Value = IsDtype ? "1" : "0";
+            IsStypeHidden.Value = IsStype ? "1" : "0";
+            IsPriceHidden.Value = IsPrice ? "1" : "0";
+            IsMktPriceHidden.Value = IsMktPrice ? "1" : "0";
+            IsCostPriceHidden.Value = IsCostPrice ? "1" : "0";
+
+            var LoginShop = LoginUser.GetLoginShop;
+            authority = LoginShop.EcshopAuthorityText.ParseFormJson<Authority>();
+            IDataBase db = MyDBHelper.DataBaseHelper.GetDB(LoginUser.getLoginShopId.ToString());
+
+            RaldalinDal raldalinDal = new RaldalinDal();
+            var config = SyncFactory.GetConfig(LoginUser.getLoginShopId.ToString());
+            if (LoginShop.EcshopAuthorityText != raldalinConfig.Authority)
+            {
+                raldalinConfig.Authority = LoginShop.EcshopAuthorityText;
+                raldalinConfig.isSyncProduct = (int)SyncResourceMode.OFF;
+                raldalinConfig.isSyncUpdateProduct = false;
+                raldalinConfig.isSyncDeleteProduct = false;
+                raldalinConfig.isSyncStorage = false;
+                raldalinConfig.isSyncUpdateStorage = false;
+                raldalinConfig.isSyncDeleteStorage = false;
+                raldalinConfig.isSyncOrder = false;
+                raldalinConfig.isSyncOrderCallBack = false;
+                raldalinConfig.isSyncStock = false;
+                raldalinConfig.isSyncCustomer = (int)SyncResourceMode.OFF;
+                raldalinConfig.isSyncUpdateCustomer = false;
+                raldalinConfig.isSyncDeleteCustomer = false;
+                raldalinConfig.isSyncSupplier = false;
+                raldalinConfig.isSyncDeleteSupplier = false;
+                raldalinConfig.isSyncUpdateSupplier = false;
+                raldalinConfig.isSyncEmployee = false;
+                raldalinConfig.isSyncUpdateEmployee = false;
+                raldalinConfig.isSyncDeleteEmployee = false;
+                raldalinConfig.isSyncWaveOrder = false;
+
+                if (raldalinConfig.extCfg == null)
+                    raldalinConfig.extCfg = new Model.RaldalinConfigExtcfg();
+                else
+                {
+                    raldalinConfig.extCfg.isSyncPriceTrace = 0;
+                    raldalinConfig.extCfg.isSyncCancel = (int)SyncResourceMode.OFF;
+                    raldalinConfig.extCfg.isSyncReturnedOrder = false;
+                    raldalinConfig.extCfg.isSyncReturnedOrderCallBack = false;
+                }
+
+                raldalinDal.UpdateConfig(db, raldalinConfig);
+            }
+
+
+            hidetypeid.Value = raldalinConfig.Erec;
+            hidbtypeid.Value = raldalinConfig.Brec;
+            hidktypeid.Value = raldalinConfig.Krec;
+            hiddtypeid.Value = raldalinConfig.Drec;
+            hidstypeid.Value = raldalinConfig.Srec;
+
+            lable_OrderTaxType.InnerText = EnumHelper.GetMemberDescription<OrderTaxType>(raldalinConfig.OrderTaxType);
+
+            #region 专属营业
+            var RaldalinExtConfigEtypeList = RaldalinExtConfigList?.FirstOrDefault(x => x.KeyWord == Business.Sync.Utils.ConstantSet.ETypeId);
+
+            if (RaldalinExtConfigEtypeList != null)
+            {
+                var etypeInfo1 = config.GetEmployeeInfoByErec(db, RaldalinExtConfigEtypeList.KeyValue);
+                ETypeName.Value = etypeInfo1 != null ? etypeInfo1.EFullName : "";
+                hiddenETypeId.Value = RaldalinExtConfigEtypeList.KeyValue;
+            }
+            #endregion
+
+            if (!string.IsNullOrEmpty(raldalinConfig.Erec))
+            {
+                var etypeInfo = config.GetEmployeeInfoByErec(db, raldalinConfig.Erec);
+                etypeid.Value = etypeInfo != null ? etypeInfo.EFullName.ToString() : "";
+                hidetypeid.Value = etypeInfo != null ? raldalinConfig.Erec.ToString() : "";
+            }
+
+            if (!string.IsNullOrEmpty(raldalinConfig.Brec))
+            {
+                var btypeInfo = config.GetBtypeInfoByBrec(db, raldalinConfig.Brec);
+                btypeid.Value = btypeInfo != null ? btypeInfo.BFullName.ToString() : "";
+                hidbtypeid.Value = btypeInfo != null ? raldalinConfig.Brec.ToString() : "";
+            }
+
+            if (!string.IsNullOrEmpty(raldalinConfig.Krec))
+            {
+                var ktypeInfo = config.GetKtypeInfoByKrec(db, raldalinConfig.Krec);
+                ktypeid.Value = ktypeInfo != null ? ktypeInfo.KFullName.ToString() : "";
+                hidktypeid.Value = ktypeInfo != null ? raldalinConfig.Krec.ToString() : "";
+            }
+
+            if (!string.IsNullOrEmpty(raldalinConfig.Drec))
+            {
+                var dtypeInfo = config.GetDtypeInfoByDrec(db, raldalinConfig.Drec);
+                dtypeid.Value = dtypeInfo != null ? dtypeInfo.DFullName.ToString() : "";
+                hiddtypeid.Value = dtypeInfo != null ? raldalinConfig.Drec.ToString() : "";
+            }
+
+            if (!string.IsNullOrEmpty(raldalinConfig.Srec) && (LoginUser.IsA8() || LoginUser.IsV1() || LoginUser.IsV3()))
+            {
+                var stypeInfo = config.GetStypeInfoBySrec(db, raldalinConfig.Srec);
+                stypeid.Value = stypeInfo != null ? stypeInfo.SFullName.ToString() : "";
+                hidstype.Value = stypeInfo != null ? stypeInfo.StypeID.ToString() : "";
+                hidstypeid.Value = stypeInfo != null ? raldalinConfig.Srec : "";
+            }
+            #region 价格
+            IProduct product = SyncFactory.GetProduct(LoginUser.getLoginShopId.ToString());
+            if (PriceType.Items.Count <= 0)
+            {
+                PriceType.Items.AddRange(GetPriceTest(product));
+            }
+
+            if (MktPriceType.Items.Count <= 0)
+            {
+                MktPriceType.Items.AddRange(GetPriceTest(product));
+            }
+
+            if (CostPriceType.Items.Count <= 0)
+            {
+                CostPriceType.Items.AddRange(GetPriceTest(product));
+            }
+
+            PriceType.Value = raldalinConfig.PriceType.ToString();
+            MktPriceType.Value = raldalinConfig.MktPriceType.ToString();
+            CostPriceType.Value = raldalinConfig.CostPriceType.ToString();
+            #endregion
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V984
+{
+    /// <summary>
+    /// Uses the V98 behaviour unchanged for this release.
+    /// </summary>
+    public class SType : V98.SType
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.ERP.Version.A8.V98;
+using RALDALIN.Client.Model.QueryParam;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
+{
+    /// <summary>
+    /// Uses the V98 behaviour unchanged for this release.
+    /// </summary>
+    public class Price2 : V98.Price2
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.A8.V99;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V991
+{
+    /// <summary>
+    /// Inherits V99.Price3 unchanged for this version.
+    /// </summary>
+    public class Price3 : V99.Price3
+    {
+    }
+}

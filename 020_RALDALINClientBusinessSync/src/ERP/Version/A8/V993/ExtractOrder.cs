@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
+{
+    /// <summary>
+    /// Order extractor for this version, which uses the base behaviour unchanged.
+    /// </summary>
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.Base.ExtractOrder
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Infrastructure.Utils;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.Utils;
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9200
+{
+    /// <summary>
+    /// Takes price handling from the 20.0 class; nothing is overridden for this release.
+    /// </summary>
+    public class Price : CMSQIIV200.Price
+    {
+
+    }
+}

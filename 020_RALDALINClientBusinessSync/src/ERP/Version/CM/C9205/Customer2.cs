@@ -1,0 +1,11 @@
+using CMSQIIV205 = RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9205
+{
+    /// <summary>
+    /// No overrides; behaviour is that of the base version.
+    /// </summary>
+    public class Customer2 : CMSQIIV205.Customer2
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.BaseSDKModel;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model.ResultModel;
+using System;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.Utils;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9205
+{
+    /// <summary>
+    /// The 9205 variant keeps the base 2.05 second order import unchanged.
+    /// </summary>
+    public class OrderM2 : CMSQIIV205.OrderM2
+    {
+
+    }
+}

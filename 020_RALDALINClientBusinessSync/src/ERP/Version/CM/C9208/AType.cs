@@ -1,0 +1,15 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Util.Sql;
+using RALDALIN.Client.Model;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9208
+{
+    /// <summary>
+    /// Adds nothing; account handling comes unchanged from the base class.
+    /// </summary>
+    public class AType : ERP.Version.CM.CMSQIIV208.AType
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Util;
+using RALDALIN.Client.Infrastructure.Util.Sql;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.DatabaseModel;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9208
+{
+    /// <summary>
+    /// Adds nothing; Customer2 behaviour comes unchanged from the base class.
+    /// </summary>
+    public class Customer2 : CM.CMSQIIV208.Customer2
+    {
+    }
+}

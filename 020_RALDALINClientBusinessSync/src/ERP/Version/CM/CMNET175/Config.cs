@@ -1,0 +1,21 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
+using RALDALIN.Client.Infrastructure.Cache;
+using RALDALIN.Client.Model;
+using System;
+using System.Security.Cryptography;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Business.Sync.Utils;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMNET175
+{
+    /// <summary>
+    /// 配置（企业的ERP表数据转换）
+    /// </summary>
+    public class Config
+        : CMSQIIV175.Config
+    {
+    
+
+    }
+}

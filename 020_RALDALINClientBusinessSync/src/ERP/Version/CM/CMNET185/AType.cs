@@ -1,0 +1,17 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
+using RALDALIN.Client.Infrastructure.DataBase;
+using System;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Model;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMNET185
+{
+    /// <summary>
+    /// Reuses the 18.5 AType handling with no changes for this NET release.
+    /// </summary>
+    public class AType : CMSQIIV185.AType
+    {
+       
+
+    }
+}

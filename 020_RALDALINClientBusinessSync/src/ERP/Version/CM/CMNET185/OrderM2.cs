@@ -1,0 +1,18 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
+using RALDALIN.Client.Infrastructure.DataBase;
+using System;
+using RALDALIN.Client.Infrastructure.Utils;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Model.APIResult;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMNET185
+{
+    /// <summary>
+    /// Takes OrderM2 from the 18.5 class without any overrides.
+    /// </summary>
+    public class OrderM2 : CMSQIIV185.OrderM2
+    {
+     
+    }
+}

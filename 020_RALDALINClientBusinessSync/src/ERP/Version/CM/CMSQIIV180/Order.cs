@@ -1,0 +1,12 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV175;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV180
+{
+    /// <summary>
+    /// Inherits all order handling from the 17.5 release unchanged.
+    /// </summary>
+    public class Order : CMSQIIV175.Order
+    {
+
+    }
+}

@@ -1,0 +1,23 @@
+using RALDALIN.Client.Business.Sync.APIProxy;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.RALDALINClientParam;
+using RALDALIN.Client.Model.RALDALINClientResult;
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.Base;
+using RALDALIN.Client.SDK;
+using RALDALIN.Client.Business.Sync.Comm;
+using RALDALIN.Client.SDK.Response;
+using System;
+using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV180;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV190
+{
+    /// <summary>
+    /// Purchase bill upload for 19.0 inherits the 18.5 implementation without override, so changes
+    /// there apply here too.
+    /// </summary>
+    public class UploadBuyBill : CMSQIIV185.UploadBuyBill
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.ErpModel.CM;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
+{
+    /// <summary>
+    /// 付款类型
+    /// </summary>
+    public class AType : CMSQIIV200.AType
+    {
+
+    }
+}

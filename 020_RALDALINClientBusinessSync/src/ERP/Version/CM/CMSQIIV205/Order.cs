@@ -1,0 +1,21 @@
+using System;
+using RALDALIN.SDK.RENMETRA.guild.sdk;
+using Newtonsoft.Json;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpModel.CM;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Model.Enum;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
+{
+    /// <summary>
+    /// 销售订单接口
+    /// </summary>
+    public class Order : CMSQIIV200.Order
+    {
+
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using RALDALIN.SDK.RENMETRA.guild.sdk;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpModel.CM;
+using RALDALIN.Client.Model.Other;
+using Newtonsoft.Json;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
+using RALDALIN.SDK.RENMETRA.Utils;
+using RALDALIN.Client.Infrastructure;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
+{
+    /// <summary>
+    /// 商品价格表接口
+    /// </summary>
+    public class Price3 : CMSQIIV200.Price3
+    {
+    }
+}

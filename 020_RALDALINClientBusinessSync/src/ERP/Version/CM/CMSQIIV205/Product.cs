@@ -1,0 +1,24 @@
+using System;
+using RALDALIN.SDK.RENMETRA.guild.sdk;
+using Newtonsoft.Json;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.ErpModel.CM;
+using RALDALIN.Client.Model.LANMENEX;
+using RALDALIN.SDK.RENMETRA.Utils;
+using RALDALIN.Client.Services.Common.Product;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
+using static RALDALIN.SDK.RENMETRA.guild.sdk.sProduct;
+using RALDALIN.Client.Model.Enum;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
+{
+    /// <summary>
+    /// 商品接口
+    /// </summary>
+    public class Product : CMSQIIV200.Product
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpModel.CM;
+using RALDALIN.Client.Model.LANMENEX;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.RENMETRA.guild.sdk;
+using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
+using RALDALIN.SDK.RENMETRA.Utils;
+using System;
+using RALDALIN.Client.Infrastructure;
+using static RALDALIN.SDK.RENMETRA.guild.sdk.sProduct;
+using RALDALIN.Client.Model.Enum;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
+{
+    /// <summary>
+    /// 售价表商品接口
+    /// </summary>
+    public class Product2 : CMSQIIV200.Product2
+    {
+    }
+}

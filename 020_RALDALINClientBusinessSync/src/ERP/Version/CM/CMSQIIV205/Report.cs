@@ -1,0 +1,28 @@
+using System;
+using RALDALIN.SDK.RENMETRA.Convert;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpModel.CM.Report;
+using Newtonsoft.Json;
+using RALDALIN.Client.Infrastructure.XwERP.Extend;
+using RALDALIN.Client.Services.Common.Report;
+using RALDALIN.Client.Model.Enum.Report;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
+{
+    /// <summary>
+    /// 自定义报表
+    /// </summary>
+    public class Report : Base.Report
+    {
+#region 构造函数
+        /// <summary>
+        /// Parameterless constructor; all report behaviour comes from the base report class.
+        /// </summary>
+        public Report() { }
+#endregion
+
+    }
+
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Web.UI;
+
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.SDK.Modules;
+using RALDALIN.Client.Model;
+using RALDALIN.SDK;
+using RALDALIN.SDK.ERPCommon;
+using RALDALIN.Client.Model.Enum;
+
+using System.Transactions;
+using System.Collections.Concurrent;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
+{
+    /// <summary>
+    /// Purchase bill upload for CMSQIIV210 reuses CMSQIIV208 logic unchanged; changes there apply
+    /// here too.
+    /// </summary>
+    public class UploadBuyBill : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.UploadBuyBill
+    {
+        public UploadBuyBill()
+        {
+
+        }
+    }
+}

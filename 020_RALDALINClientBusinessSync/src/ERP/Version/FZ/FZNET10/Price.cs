@@ -1,0 +1,20 @@
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Business.Sync.JalveVan;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Interface;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
+{
+    /// <summary>
+    /// Price handling for this edition; all behaviour comes from the base class.
+    /// </summary>
+    public class Price : ERP.Version.FZ.FZNET97.Price
+    {
+
+        public Price()
+        { }
+    }
+}

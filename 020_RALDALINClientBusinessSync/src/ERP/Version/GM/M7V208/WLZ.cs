@@ -1,0 +1,20 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Helper;
+using RALDALIN.Client.Model;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.M7V208
+{
+    /// <summary>
+    /// M7V208 WLZ inherits from T9V208 WLZ with no changes.
+    /// </summary>
+    public class WLZ : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208.WLZ
+    {
+
+
+    }
+}

@@ -1,0 +1,23 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Helper;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.MethodResult;
+using RALDALIN.SDK.JKTPlus;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.M7V210
+{
+    /// <summary>
+    /// M7V210 price handling is taken from T9V210 as it stands.
+    /// </summary>
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Price
+    {
+        
+    }
+}

@@ -1,0 +1,216 @@
+using System;
+using System.Data.SqlClient;
+using RALDALIN.Client.Business.Sync.ERP.Version.GM.Base;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Utility.Log;
+using RALDALIN.Client.Infrastructure.Utility.Network;
+using RALDALIN.Client.Infrastructure.Utility.Data;
+using RALDALIN.Client.Infrastructure.Utility.Common;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 报表类
+    /// </summary>
+    public class Report : T8V205.Report
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 销售单类
+    /// </summary>
+    public class ABill : T9V208.ABill
+    {
+
+       
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 会计科目类
+    /// </summary>
+    public class AType : T9V208.AType
+    {
+
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 采购相关操作类
+    /// </summary>
+    public class Buy : T9V208.Buy
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 系统配置相关操作类
+    /// </summary>
+    public class Config : T9V208.Config
+    {
+
+    }
+    
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 客户类
+    /// </summary>
+    public class Customer : T9V208.Customer
+    {
+
+
+       
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 客户商品对照类
+    /// </summary>
+    public class Customer2 : T9V208.Customer2
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 导入订单类
+    /// </summary>
+    public class Order : T9V208.Order
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 获取导入订单中其中一笔删除类
+    /// </summary>
+    public class OrderM2 : T9V208.OrderM2
+    {
+
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 价格类
+    /// </summary>
+    public class Price : T9V208.Price
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 核价单类
+    /// </summary>
+    public class Price3 : T9V208.Price3
+    {
+
+    }
+
+   
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 商品类
+    /// </summary>
+    public class Product : T9V208.Product
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 商品对照类
+    /// </summary>
+    public class Product2 : T9V208.Product2
+    {
+
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 库存相关操作类
+    /// </summary>
+    public class Stock : T9V208.Stock
+    {
+       
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 采购上传类
+    /// </summary>
+    public class UploadBuyBill : T9V208.UploadBuyBill
+    {
+
+       
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 销售单类
+    /// </summary>
+    public class UploadSaleBill : T9V208.UploadSaleBill
+    {
+
+        
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// 往来账类
+    /// </summary>
+    public class WLZ : T9V208.WLZ
+    {
+        
+    }
+}
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T8V208
+{
+    /// <summary>
+    /// WMS接口调用类
+    /// </summary>
+    public class WMS : T8V205.WMS
+    {
+
+    }
+}

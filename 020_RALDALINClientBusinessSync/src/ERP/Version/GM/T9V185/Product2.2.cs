@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
+{
+    /// <summary>
+    /// Base Product2 behaviour applies unchanged.
+    /// </summary>
+    public class Product2 : Base.Product2
+    {
+    }
+}

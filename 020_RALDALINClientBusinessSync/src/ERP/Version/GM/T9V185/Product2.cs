@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
+{
+    /// <summary>
+    /// Uses Base.Product2 unchanged.
+    /// </summary>
+    public class Product2 : Base.Product2
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using System;
+using System.Collections.Generic;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V200
+{
+    public class Config : T9V190.Config
+    {
+        /// <summary>
+        /// Passes "20.0" to the base lookup.
+        /// </summary>
+        public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
+        {
+            return GetAccounting(dbServer, dbUser, dbPsw, "20.0");
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V200
+{
+    /// <summary>
+    /// Derives directly from Base.
+    /// </summary>
+    public class UploadBuyBill : Base.UploadBuyBill
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V200
+{
+    /// <summary>
+    /// Same as the 19.0 class.
+    /// </summary>
+    public class WLZ : T9V190.WLZ
+    {
+    }
+}

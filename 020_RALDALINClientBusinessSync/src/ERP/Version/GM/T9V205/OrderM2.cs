@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V205
+{
+    /// <summary>
+    /// Same as the 20.0 class.
+    /// </summary>
+    public class OrderM2 : T9V200.OrderM2
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using RALDALIN.Client.Business.Sync;
+using RALDALIN.Client.Business.Sync.RepairData;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Repository.API;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
+{
+    /// <summary>
+    /// T9系列版本（本地部署）
+    /// </summary>
+    public class UploadSaleBill : T9V208.UploadSaleBill
+{
+}
+}

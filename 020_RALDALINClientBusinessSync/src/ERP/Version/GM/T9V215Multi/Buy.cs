@@ -1,0 +1,16 @@
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using System;
+
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
+{
+    /// <summary>
+    /// Purchases are inherited from T9V210 unchanged.
+    /// </summary>
+    public class Buy : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Buy
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Utility;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Business.Sync.CustomEx.Providers;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Config;
+using System.Transactions;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
+{
+    /// <summary>
+    /// 仓库管理  GM ERP v9.2.15 多账套
+    /// </summary>
+    public class WLZ : GM.T9V210.WLZ
+    {
+    }
+}

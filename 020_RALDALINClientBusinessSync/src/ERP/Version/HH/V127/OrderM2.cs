@@ -1,0 +1,28 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extends;
+using RALDALIN.Client.Infrastructure.Helper;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.LocalModel;
+using System;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.ERP.Common;
+using RALDALIN.Client.Infrastructure.Helper.Enums;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V127
+{
+    /// <summary>
+    /// Declared in namespace V127 whatever its folder; adds nothing to Base.OrderM2 and anchors the
+    /// version chain.
+    /// </summary>
+    public class OrderM2 : Base.OrderM2
+    {
+        public OrderM2()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extends;
+using RALDALIN.Client.Infrastructure.Helper;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.LocalModel;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V127
+{
+    /// <summary>
+    /// Declared in namespace V127 whatever its folder; adds nothing to Base.Price2 and anchors the
+    /// chain.
+    /// </summary>
+    public class Price2 : Base.Price2
+    {
+        public Price2()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V128;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extends;
+using RALDALIN.Client.Infrastructure.Helper.Enums;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.LocalModel;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V129
+{
+    /// <summary>
+    /// Adds nothing to V128.OrderM2; it lets version 129 be selected while the V128 order behaviour
+    /// is kept.
+    /// </summary>
+    public class OrderM2 : V128.OrderM2
+    {
+        public OrderM2()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V128;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extends;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.LocalModel;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V129
+{
+    /// <summary>
+    /// Adds nothing to V128.Product; it lets version 129 be selected while the V128 behaviour is
+    /// kept.
+    /// </summary>
+    public class Product : V128.Product
+    {
+        public Product()
+            : base()
+        {
+        }
+    }
+}

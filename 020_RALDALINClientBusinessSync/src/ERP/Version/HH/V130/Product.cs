@@ -1,0 +1,23 @@
+using RALDALIN.Client.Business.Interface.ISync;
+using System;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ERP;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Logging;
+using RALDALIN.Client.Business.Sync.ERP.Version.UFT.V126;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
+{
+    /// <summary>
+    /// Adds nothing of its own; all product behaviour comes from the V129 class.
+    /// </summary>
+    public class Product : V129.Product
+    {
+        public Product()
+            : base()
+        {
+
+        }
+    }
+}

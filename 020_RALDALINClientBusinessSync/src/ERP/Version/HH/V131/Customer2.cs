@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
+{
+    /// <summary>
+    /// Inherits V130 unchanged.
+    /// </summary>
+    public class Customer2 : V130.Customer2
+    {
+    }
+}

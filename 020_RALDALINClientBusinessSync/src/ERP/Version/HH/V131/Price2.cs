@@ -1,0 +1,12 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
+{
+    /// <summary>
+    /// Adds nothing to the V130 class, so this version keeps its behaviour.
+    /// </summary>
+    public class Price2 : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Price2
+    {
+    }
+}

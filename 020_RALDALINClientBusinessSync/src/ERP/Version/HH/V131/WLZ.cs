@@ -1,0 +1,25 @@
+using System;
+using System.Web;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.SyncSetting;
+using RALDALIN.Client.Model.Enums;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model.QueryResult;
+using RALDALIN.Client.Model.Common;
+using RALDALIN.Client.Infrastructure.Extension;
+
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V102.Base;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.Face;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
+{
+    /// <summary>
+    /// Adds nothing to the V130 class, so this version keeps its behaviour.
+    /// </summary>
+    public class WLZ : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.WLZ
+    {
+        
+    }
+}

@@ -1,0 +1,19 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Infrastructure.Extension;
+using System;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.Common;
+using RALDALIN.Client.Model.ApiFxS3;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
+{
+    /// <summary>
+    /// Inbound order upload is unchanged from V131.
+    /// </summary>
+    public class UpInOrder : V131.UpInOrder
+    {
+
+    }
+}

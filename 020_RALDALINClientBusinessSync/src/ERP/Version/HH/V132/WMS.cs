@@ -1,0 +1,19 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
+using RALDALIN.Client.Model.QueryParam;
+using System;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.LANMENEX;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
+{
+    /// <summary>
+    /// Reuses the V131 warehouse behaviour unchanged for this version.
+    /// </summary>
+    public class WMS : V131.WMS
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
+{
+    /// <summary>
+    /// No changes from the previous release.
+    /// </summary>
+    public class AType : V132.AType
+    {
+    }
+}

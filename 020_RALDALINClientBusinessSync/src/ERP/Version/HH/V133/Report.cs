@@ -1,0 +1,18 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V132;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from the V132 Report class, along with its
+    /// report queries.
+    /// </summary>
+    public class Report : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Report
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Application;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V132;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from the V132 UpOutOrder class, along with its
+    /// order handling.
+    /// </summary>
+    public class UpOutOrder : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.UpOutOrder
+    {
+    }
+}

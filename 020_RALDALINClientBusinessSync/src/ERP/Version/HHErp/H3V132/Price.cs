@@ -1,0 +1,13 @@
+using System;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V132;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V132
+{
+    /// <summary>
+    /// Reuses HH.V132.Price unchanged.
+    /// </summary>
+    public class Price : HH.V132.Price
+    {
+        public Price() { }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V133
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from HH.V133.ABill.
+    /// </summary>
+    public class ABill : HH.V133.ABill
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V133
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from HH.V133.Customer.
+    /// </summary>
+    public class Customer : HH.V133.Customer
+    {
+    }
+}

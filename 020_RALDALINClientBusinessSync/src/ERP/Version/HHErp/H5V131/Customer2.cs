@@ -1,0 +1,20 @@
+using System;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Infrastructure.Config;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Base;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V131
+{
+    /// <summary>
+    /// Customer2 for this edition, inherited from HH.V131.Customer2.
+    /// </summary>
+    public class Customer2 : HH.V131.Customer2
+    {
+      
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Infrastructure.Config;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Base;
+using RALDALIN.Client.Business.Sync.ERP.Version.Common;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V131
+{
+    /// <summary>
+    /// Member2 for this edition, inherited unchanged from HH.V131.Member2.
+    /// </summary>
+    public class Member2 : HH.V131.Member2
+    {
+       
+    }
+}

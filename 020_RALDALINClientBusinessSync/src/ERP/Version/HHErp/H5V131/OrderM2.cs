@@ -1,0 +1,21 @@
+using System;
+
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Infrastructure.Base;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V131
+{
+    /// <summary>
+    /// OrderM2 for this edition, inherited unchanged from HH.V131.OrderM2.
+    /// </summary>
+    public class OrderM2 : HH.V131.OrderM2
+    {
+        
+    }
+}

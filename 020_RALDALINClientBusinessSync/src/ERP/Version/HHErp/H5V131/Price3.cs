@@ -1,0 +1,21 @@
+using System;
+
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Infrastructure.Base;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V131
+{
+    /// <summary>
+    /// Price3 for this edition, inherited from HH.V131.Price3.
+    /// </summary>
+    public class Price3 : HH.V131.Price3
+    {
+      
+    }
+}

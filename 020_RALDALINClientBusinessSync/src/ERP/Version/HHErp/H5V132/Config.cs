@@ -1,0 +1,20 @@
+using System;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Infrastructure.Config;
+using RALDALIN.Infrastructure.Log;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V132
+{
+    /// <summary>
+    /// Config for this edition, inherited from HH.V132.Config.
+    /// </summary>
+    public class Config : HH.V132.Config
+    {
+
+    }
+}

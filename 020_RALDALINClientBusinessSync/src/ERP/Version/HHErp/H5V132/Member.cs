@@ -1,0 +1,19 @@
+using System;
+
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Infrastructure.Config;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Base;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V132
+{
+	/// <summary>
+	/// Member for this edition, inherited from HH.V132.Member.
+	/// </summary>
+	public class Member : HH.V132.Member
+    {
+    }
+}

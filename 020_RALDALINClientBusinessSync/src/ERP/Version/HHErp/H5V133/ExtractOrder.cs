@@ -1,0 +1,10 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V133
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from HH.V133.ExtractOrder.
+    /// </summary>
+    public class ExtractOrder : HH.V133.ExtractOrder
+    {
+
+    }
+}

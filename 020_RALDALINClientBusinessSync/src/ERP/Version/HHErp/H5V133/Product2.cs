@@ -1,0 +1,9 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V133
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from HH.V133.Product2.
+    /// </summary>
+    public class Product2 : HH.V133.Product2
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
+{
+    /// <summary>
+    /// Reuses HH.V133.Price3 unchanged.
+    /// </summary>
+    public class Price3 : HH.V133.Price3
+    {
+        public Price3() { }
+    }
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Data;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.MethodResult;
+using RALDALIN.Client.Model.Price;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
+{
+    /// <summary>
+    /// Same product creation as H3V150: extends HH.V150.Product and replaces its insert and barcode
+    /// and price writing. Changes here should be mirrored there.
+    /// </summary>
+    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.Product
+    {
+        /// <summary>
+        /// Inserts via p_hh_BasicInsertP, then writes units, barcodes and prices. Business errors
+        /// become a failed result with their code instead of being thrown.
+        /// </summary>
+        protected override ImportProductResult AddProductToERP(IDataBase db, RaldalinConfig cfg, Sku sku)
+        {
+            // A parent that no longer exists, or is already in use, comes back as a negative
+            // return code.
+            string parentid = getInsertProductParentId(cfg);//获取父类id
+            db.AddInParam("Parid", parentid);
+            db.AddInParam("FullName", sku.skuName);
+            db.AddInParam("UserCode", sku.skuNo);
+            db.AddInParam("Name", sku.skuName);
+            db.AddInParam("NamePy", PinyinHelper.GetPYString(sku.skuName));
+            db.AddInParam("Replace", "");
+            db.AddInParam("Type", "");
+            db.AddInParam("Standard", "");
+            db.AddInParam("Area", "");
+            db.AddInParam("CostMode", 0);
+            db.AddInParam("property", 0);
+            db.AddInParam("LifeDay", 0);
+            db.AddInParam("Comment", "线上自动下载商品shopId:" + cfg.shopID);
+            db.AddInParam("IsStop", 0);
+            db.AddInParam("SideUnit", "");
+            db.AddInParam("pgManCode", 0);
+            db.AddInParam("snManCode", 0);
+            db.AddInParam("PJobManCode", 0);
+            db.AddInParam("Pgholunit", "");
+            db.AddInParam("Pgholunitrate", 1);
+            db.AddInParam("PPTypeid", "");
+            // The trailing space is part of the parameter name as passed; keep it.
+            db.AddInParam("KWManCode ", 0);
+            db.AddInParam("IsWeight ", 0);
+            db.AddInParam("DefBtypeID", "");
+            db.AddInParam("PoolDiscount", 0);
+            db.AddInParam("DefaultTax", 0);
+            db.AddInParam("AllowModifyPrice", 0);
+            db.AddInParam("SourceWayZZ", -1);
+            db.AddInParam("SourceWayWG", -1);
+            db.AddInParam("SourceWayWW", -1);
+            db.AddInParam("syncRec", 0);
+            db.AddInParam("CreateOperID", "00000");
+            db.AddInParam("ModifyOperID", "");
+            // Output parameters must be declared before ExecProc so they can be read afterwards.
+            db.AddOutParam("RltTypeID", DbType.String, 50);
+            db.AddOutParam("errorValue", DbType.String, 50);
+            db.AddInParam("uErueMode", 0);
+            db.AddInParam("LifeMonth", 0);
+            db.AddInParam("PreWarningDay", 0);
+            db.AddReturnParam();
+            db.ExecProc("p_hh_BasicInsertP");
+            string typeId = db.GetOutParamValue<string>("RltTypeID");
+            string errorValue = db.GetOutParamValue<string>("errorValue");
+            try
+            {
+                // Negative means failure. -1134 and -103 mean the parent is gone; -102, -108 and
+                // -109 mean the parent can't take subcategories. Any other code is reported only
+                // as rt.
+                int reslut = db.GetReturnValue<int>();
+                if (reslut < 0)
+                {
+                    string message;
+                    switch (reslut)
+                    {
+                        case -1134:
+                        case -103:
+                            message = "父目录已不存在";
+                            break;
+                        case -109:
+                        case -108:
+                        case -102:
+                            message = "父目录已经被使用，不能再分类";
+                            break;
+                        default:
+                            message = "";
+                            break;
+                    }
+                    message += string.Format(";rt={0}", reslut);
+                    if (!string.IsNullOrWhiteSpace(errorValue))
+                    {
+                        message += ";errorValue=" + errorValue;
+                    }
+                    throw new BusinessException(message, -100);
+                }
+                else
+                {
+                    // The product is re-read for its Prec; a null row counts as a failure.
+                    PtypeInfo productInfo = GetErpPtypeByTypeId(db, typeId);
+                    if (productInfo == null)
+                    {
+                        throw new BusinessException("获取商品信息失败，商品typeid=" + typeId, -1);
+                    }
+                    else
+                    {
+                        if (!AddProductBarCode(db, typeId, sku, cfg))
+                        {
+                            throw new BusinessException("添加条码失败", -100);
+                        }
+                        else
+                        {
+                            // errorValue is returned even when the insert succeeds.
+                            return new ImportProductResult { IsSuccess = true, code = 0, ptypeId = typeId, prec = productInfo.Prec.ToString(), message = errorValue };
+                        }
+                    }
+                }
+            }
+            catch (BusinessException ex)
+            {
+                return new ImportProductResult { code = ex.Code, message = ex.Message };
+            }
+        }
+
+        /// <summary>
+        /// 添加条码
+        /// </summary>
+        protected override bool AddProductBarCode(IDataBase db, string pTypeId, Sku sku, RaldalinConfig cfg)
+        {
+            PriceFieldConfig priceTypeCfg = GetPriceFieldConfigByRaldalinIndex(db, cfg.PriceType);//零售价
+            PriceFieldConfig marketPriceCfg = GetPriceFieldConfigByRaldalinIndex(db, cfg.MktPriceType);//市场价
+            // The cost price type comes from GetMktPriceType, not from the index lookup used for
+            // retail and market.
+            PriceFieldConfig costPriceCfg = GetMktPriceType(db, cfg.CostPriceType);
+            //先把之前的删除
+            db.ExecSQL("delete from xw_PtypeUnit where PTypeId = '" + SqlText(pTypeId) + "'; delete from xw_PtypeBarCode where PTypeId = '" + SqlText(pTypeId) + "';delete from xw_P_PtypePrice where PTypeId = '" + SqlText(pTypeId) + "'");
+            string sql = "";
+            // j is used as both Ordid and UnitID, linking each barcode and price row to its unit.
+            for (int j = 0; j < sku.units.Count; j++)
+            {
+                Unit unit = sku.units[j];
+                string unitKeyId = "{" + System.Guid.NewGuid().ToString() + "}";
+                sql += string.Format("INSERT  INTO xw_PtypeUnit (PTypeId, Unit1,URate, IsBase,Comment, Ordid , keyid, isInputDef, isOutputDef ) VALUES ('{0}', '{1}', '{2}', '{3}', '', '{4}', '{5}', 0, 0);", SqlText(pTypeId), SqlText(unit.name), SqlText(unit.rate), SqlText(unit.baseUnit), j, unitKeyId);
+                #region 添加条码
+                if (!string.IsNullOrWhiteSpace(unit.barCode))
+                {
+                    unitKeyId = "{" + System.Guid.NewGuid().ToString() + "}";
+                    sql += string.Format("INSERT INTO xw_PtypeBarCode(PTypeId, UnitID, BarCode, Ordid, keyid, kwtypeid) VALUES ('{0}', '{1}', '{2}', '0', '{3}', ''); ", SqlText(pTypeId), j, SqlText(unit.barCode), unitKeyId);
+                }
+                #endregion
+                #region 零售价
+                if (priceTypeCfg != null)
+                {
+                    unitKeyId = "{" + System.Guid.NewGuid().ToString() + "}";
+                    decimal retailPrice;
+                    if (string.IsNullOrWhiteSpace(unit.price))
+                    {
+                        // Without a unit price, the price is sku.price times the rate, e.g. 2.50 ×
+                        // 12 = 30.00. A missing rate counts as 1.
+                        retailPrice = sku.price.ToDecimalIfNull() * unit.rate.ToDecimalIfNull(1);
+                    }
+                    else
+                    {
+                        retailPrice = unit.price.ToDecimalIfNull();
+                    }
+                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, priceTypeCfg.PriceTypeId, retailPrice, DateTime.Now, unitKeyId);
+                }
+                #endregion
+                #region 市场价
+                if (marketPriceCfg != null)
+                {
+                    unitKeyId = "{" + System.Guid.NewGuid().ToString() + "}";
+                    decimal marketPrice = sku.mktPrice.ToDecimalIfNull();
+                    // Only units marked non-base ("0") are multiplied by the rate, e.g. cost 4 on
+                    // a rate-10 unit becomes 40.
+                    if (unit.baseUnit == "0")
+                    {
+                        marketPrice = marketPrice * unit.rate.ToDecimalIfNull(1);
+                    }
+                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, marketPriceCfg.PriceTypeId, marketPrice, DateTime.Now, unitKeyId);
+                }
+                #endregion
+                #region 成本价
+                if (costPriceCfg != null)
+                {
+                    unitKeyId = "{" + System.Guid.NewGuid().ToString() + "}";
+                    decimal costPrice = sku.cost.ToDecimalIfNull();
+                    if (unit.baseUnit == "0")
+                    {
+                        costPrice = costPrice * unit.rate.ToDecimalIfNull(1);
+                    }
+                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, costPriceCfg.PriceTypeId, costPrice, DateTime.Now, unitKeyId);
+                }
+                #endregion
+
+
+            }
+            // All inserts are sent in one batch; with no units, the SQL is empty.
+            return db.ExecSQL(sql);
+        }
+
+        /// <summary>
+        /// Turns null into an empty string and doubles single quotes for SQL literals.
+        /// </summary>
+        private static string SqlText(object value)
+        {
+            return value == null ? "" : value.ToString().Replace("'", "''");
+        }
+    }
+}

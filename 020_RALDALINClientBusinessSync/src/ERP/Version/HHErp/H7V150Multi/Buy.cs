@@ -1,0 +1,10 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
+{
+    /// <summary>
+    /// Multi-ledger variant that keeps the H7V150 Buy behaviour as is.
+    /// </summary>
+    public class Buy : ERP.Version.HHErp.H7V150.Buy
+    {
+
+    }
+}

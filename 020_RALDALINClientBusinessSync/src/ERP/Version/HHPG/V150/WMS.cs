@@ -1,0 +1,14 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.ProcessingError;
+using RALDALIN.Client.Model;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
+{
+    /// <summary>
+    /// Inherits all WMS behaviour unchanged.
+    /// </summary>
+    public class WMS : HH.V133.WMS
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extends;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.U8API;
+using RALDALIN.Client.Model.U8API.Response;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
+
+{
+    /// <summary>
+    /// 提货获取即时库存类
+    /// </summary>
+    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.ExtractStock
+
+    {
+        
+    }
+}

@@ -1,0 +1,20 @@
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Business.Sync.YYT;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Url;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpConfig;
+using RALDALIN.Client.Model.Page;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
+{
+    /// <summary>
+    /// Uses V120 pricing without changes.
+    /// </summary>
+    public class Price : V120.Price
+    {
+
+    }
+}

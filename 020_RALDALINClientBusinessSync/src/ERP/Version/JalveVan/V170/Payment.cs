@@ -1,0 +1,21 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryReponse;
+using RALDALIN.Client.Model.Response;
+using RALDALIN.SDK.JalveVan;
+using RALDALIN.SDK.JalveVan.Model;
+using System;
+using static RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Reciept;
+
+
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
+{
+    /// <summary>
+    /// Payments work the same as in V160.
+    /// </summary>
+    public class Payment : V160.Payment
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using RALDALIN.Client.Business.Sync.ERP.Entity;
+using RALDALIN.Client.Infrastructure.DataBase;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
+{
+    /// <summary>
+    /// Adds nothing of its own. It keeps the V141 Price behaviour for V150.
+    /// </summary>
+    public class Price : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Price
+    {    
+
+    }
+}

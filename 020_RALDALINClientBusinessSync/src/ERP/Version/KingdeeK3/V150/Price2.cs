@@ -1,0 +1,13 @@
+using RALDALIN.Client.Business.Sync.ERP.Entity;
+using RALDALIN.Client.Infrastructure.DataBase;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
+{
+    /// <summary>
+    /// Adds nothing of its own. It keeps the V141 Price2 behaviour for V150.
+    /// </summary>
+    public class Price2 : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Price2
+    {
+    }
+}

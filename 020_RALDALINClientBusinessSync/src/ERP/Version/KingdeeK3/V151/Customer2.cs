@@ -1,0 +1,17 @@
+using System;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V151
+{
+    /// <summary>
+    /// Uses V150.Customer2 behaviour without any overrides.
+    /// </summary>
+    public class Customer2 : V150.Customer2
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V151
+{
+    /// <summary>
+    /// 商品调价单-用销售价上传
+    /// </summary>
+    public class Price2 : V150.Price2
+    {
+    }
+}

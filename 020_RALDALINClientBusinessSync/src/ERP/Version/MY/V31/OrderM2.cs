@@ -1,0 +1,12 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.MY.V31
+{
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10;
+    using System;
+
+    /// <summary>
+    /// Keeps the FZNET10 OrderM2 behaviour unchanged under the V31 namespace.
+    /// </summary>
+    public class OrderM2 : FZ.FZNET10.OrderM2
+    {
+    }
+}

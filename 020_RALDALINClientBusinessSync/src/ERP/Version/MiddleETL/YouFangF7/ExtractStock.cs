@@ -1,0 +1,39 @@
+using System;
+using System.Linq;
+using RALDALIN.Client.Business.Sync.ERP.Config;
+using RALDALIN.Client.Business.Sync.ERP.Extract;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Model.Enum;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Entity.ERP.StandardInOut;
+using ModWarehouse = RALDALIN.Client.Model.Entity.ERP.StandardInOut.WarehouseImport;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Model.Task;
+using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YouFangF7
+{
+    /// <summary>
+    /// Warehouse adapter: each kkInfo row becomes one warehouse.
+    /// </summary>
+    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    {
+        protected override string GetErpDbName(int shopId)
+        {
+            return WebConfigHelper.GetappSettings(shopId.ToString(), "dbname");
+        }
+
+        protected override string _dbFullName => "raldalin_sys_data..";
+        protected override string _queryWarehouseSql => @"      
+            	SELECT 
+                a.kkbh warehouseId,
+                a.kkbh warehouseCode,
+                a.kkMc warehouseName,
+                '' ecWarehouseId,
+                '' ecWarehouseCode,
+                '' ecWarehouseName 
+              from dbo.kkInfo a  
+           ";
+
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Raldalin.DESEncrypt;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined
+{
+    public class GetSqlHelper
+    {
+
+        static string sqlbasePath = "c:/qctetl/";
+        /// <summary>
+        /// Cached for the whole process after the first successful load, regardless of which shop
+        /// requested it.
+        /// </summary>
+        private static SqlGennerParam _sqlparam;
+
+        public static SqlGennerParam GetSqlParam(int shopid)
+        {
+            //得到解密密钥
+            string appsercet = WebConfigHelper.GetappSettings(shopid.ToString(), "appsercet");
+            //得到文件路径
+            var fileName = string.Format("{0}raldalin.sec", shopid);
+            // Once cached, the stored parameters are returned for every shop id.
+            if (_sqlparam!=null)
+            {
+                return _sqlparam;
+            }
+            string fullpath = Path.Combine(sqlbasePath, fileName);
+            // A missing file yields null and nothing is cached, so the next call tries again.
+            if (!File.Exists(fullpath))
+            {
+                return null;
+            }
+
+            var content=File.ReadAllText(fullpath);
+            // The file content is DES-decrypted with the shop's appsercet setting and then parsed
+            // as JSON.
+            _sqlparam=DESEncrypt.Decrypt(content,appsercet).ParseFormJson<SqlGennerParam>();
+            
+            return _sqlparam;
+        }
+    }
+}

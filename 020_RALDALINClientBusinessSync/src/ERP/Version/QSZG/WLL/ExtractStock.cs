@@ -1,0 +1,16 @@
+using RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Constant;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.WLL
+{
+    /// <summary>
+    /// Uses the base stock extraction unchanged.
+    /// </summary>
+    public class ExtractStock : Base.ExtractStock
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class Config
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems
+{
+    /// <summary>
+    /// Uses the base logic unchanged.
+    /// </summary>
+    public class Buy : V50.Buy
+    {
+
+    }
+}

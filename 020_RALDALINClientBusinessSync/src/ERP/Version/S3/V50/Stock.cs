@@ -1,0 +1,21 @@
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Log;
+using RALDALIN.Client.Model;
+using RALDALIN.Msg.Push;
+using RALDALIN.Msg.Push.Params;
+using RALDALIN.SDK;
+using RALDALIN.SDK.HH.ModelParam;
+using RALDALIN.SDK.RALDALINModel;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50
+{
+    /// <summary>
+    /// Stock inherits V20 unchanged; V53 overrides the stock query.
+    /// </summary>
+    public class Stock : V20.Stock
+    {
+    }
+}

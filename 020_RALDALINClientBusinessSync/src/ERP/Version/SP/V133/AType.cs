@@ -1,0 +1,18 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH;
+using RALDALIN.Client.Infrastructure.EntLib.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.HH.Member;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133
+{
+    //客户操作
+    public class AType : SP.V132.AType
+    {
+       
+
+        
+    }
+}

@@ -1,0 +1,14 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.ERP.Version.SmartPosSS.Base;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133
+{
+    /// <summary>
+    /// Keeps the V132 configuration unchanged.
+    /// </summary>
+    public class Config : SP.V132.Config
+    {
+
+    }
+}

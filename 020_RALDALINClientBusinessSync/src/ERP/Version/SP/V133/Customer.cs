@@ -1,0 +1,18 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.HH.Member;
+using RALDALIN.SDK.HH.Model;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133
+{
+    //客户操作
+    public class Customer : SP.V132.Customer
+    {
+        
+    }
+}

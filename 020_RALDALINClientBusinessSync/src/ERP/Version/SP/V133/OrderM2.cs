@@ -1,0 +1,17 @@
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Business.Sync.ERP.Version.HH;
+using RALDALIN.Client.Infrastructure.EntLib.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.SDK.HH.Member;
+using RALDALIN.SDK.HH.Model;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133
+{
+    //下单业务类
+    public class OrderM2 : SP.V132.OrderM2
+    {
+        
+    }
+}

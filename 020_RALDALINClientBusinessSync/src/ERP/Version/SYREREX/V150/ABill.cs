@@ -1,0 +1,17 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model.Form;
+using RALDALIN.Client.Model.Form.OrderImport;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from the HH V150 ABill class.
+    /// </summary>
+    public class ABill : RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.ABill
+    {
+
+    }
+}

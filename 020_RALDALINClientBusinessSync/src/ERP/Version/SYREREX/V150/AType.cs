@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model.Form.WxPlatformSettings;
+using RALDALIN.Client.Model.Form.ERPSettings;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from the HH V133 AType class.
+    /// </summary>
+    public class AType : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.AType
+    {      
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model.QueryResult;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from the HH V133 ExtractStock class.
+    /// </summary>
+    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.ExtractStock
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
+{
+    /// <summary>
+    /// Adds nothing of its own; every member comes from the HH V133 Member class.
+    /// </summary>
+    public class Member : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Member
+    {
+    }
+}

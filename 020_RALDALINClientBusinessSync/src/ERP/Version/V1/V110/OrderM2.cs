@@ -1,0 +1,17 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Exceptions;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Model.ErpCode;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V110
+{
+    /// <summary>
+    ///     The order m2.
+    /// </summary>
+    public class OrderM2 : A8.V98.OrderM2
+    {
+    }
+}

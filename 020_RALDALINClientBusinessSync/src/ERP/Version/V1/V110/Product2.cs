@@ -1,0 +1,17 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.JsonEntity;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Model.ErpCode;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V110
+{
+    /// <summary>
+    /// 商品资料接口
+    /// </summary>
+    public class Product2 : A8.V98.Product2
+    {
+    }
+}

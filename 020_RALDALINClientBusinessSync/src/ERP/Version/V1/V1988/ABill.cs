@@ -1,0 +1,21 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Util;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.ErpCode;
+using RALDALIN.Client.Model.QCTAPI.Item;
+using RALDALIN.Client.Model.Exceptions;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
+{
+    /// <summary>
+    /// 收付款单
+    /// </summary>
+    public class ABill : A8.V988.ABill
+    {
+       
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
+{
+    /// <summary>
+    /// 账户类
+    /// </summary>
+    public class AType : A8.V988.AType
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.ErpCode;
+using RALDALIN.Client.Model.Exceptions;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
+{
+    /// <summary>
+    /// Purchase bill adapter; all behaviour is inherited from the shared base.
+    /// </summary>
+    public class Buy : A8.V988.Buy
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Model.JsonEntity;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
+{
+    /// <summary>
+    /// 客户接口
+    /// </summary>
+    public class Customer2 : A8.V988.Customer2
+    {
+    }
+}

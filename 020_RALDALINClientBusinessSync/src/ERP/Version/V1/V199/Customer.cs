@@ -1,0 +1,18 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.Base;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpCode;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V199
+{
+    /// <summary>
+    /// 客户资料接口
+    /// </summary>
+    public class Customer : A8.V99.Customer
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.JsonEntity;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Util;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V199
+{
+    /// <summary>
+    /// 商品资料接口
+    /// </summary>
+    public class Product : A8.V99.Product
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Model.ErpCode;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1991
+{
+    /// <summary>
+    /// 往来账类接口
+    /// </summary>
+    public class WLZ : A8.V991.WLZ
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.QCTAPI.Item;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1992
+{
+    /// <summary>
+    /// 收付款单
+    /// </summary>
+    public class ABill : A8.V992.ABill
+    {
+       
+    }
+}

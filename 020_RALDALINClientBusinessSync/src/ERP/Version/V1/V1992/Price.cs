@@ -1,0 +1,19 @@
+using System;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Util;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpCode;
+using RALDALIN.Client.Model.JsonEntity;
+using RALDALIN.Client.Model.RALDALINBourse;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1992
+{
+    /// <summary>
+    /// 同步商品中心商品价格
+    /// </summary>
+    public class Price : A8.V992.Price
+    {
+    }
+}

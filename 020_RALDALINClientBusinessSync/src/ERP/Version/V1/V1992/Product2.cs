@@ -1,0 +1,18 @@
+using System;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.JsonEntity;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.Util;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1992
+{
+    /// <summary>
+    /// 商品资料接口
+    /// </summary>
+    public class Product2 : A8.V992.Product2
+    {
+    }
+}

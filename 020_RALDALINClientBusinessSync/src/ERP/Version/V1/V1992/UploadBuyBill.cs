@@ -1,0 +1,18 @@
+using System;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.ErpCode;
+using RALDALIN.Client.Model.Exceptions;
+using RALDALIN.Client.Model.QCTAPI;
+using RALDALIN.Client.Model.QCTAPI.Item;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1992
+{
+    /// <summary>
+    /// 上传采购单
+    /// </summary>
+    public class UploadBuyBill : A8.V992.UploadBuyBill
+    {
+    }
+}

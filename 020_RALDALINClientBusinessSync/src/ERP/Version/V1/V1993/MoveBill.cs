@@ -1,0 +1,10 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1993
+{
+    /// <summary>
+    /// Version-specific adapter with no overrides; all behaviour comes from the base class.
+    /// </summary>
+    public class MoveBill : A8.V993.MoveBill
+    {
+        
+    }
+}

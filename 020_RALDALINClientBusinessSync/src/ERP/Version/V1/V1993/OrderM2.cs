@@ -1,0 +1,16 @@
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QCModel;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1993
+{
+    /// <summary>
+    /// Version-specific adapter with no overrides; all behaviour comes from the base class.
+    /// </summary>
+    public class OrderM2 : A8.V993.OrderM2
+    {
+        
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Business.Sync.ErpHelper;
+using RALDALIN.Client.Model.ErpCode;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V989
+{
+    /// <summary>
+    /// 订单格式 A版
+    /// </summary>
+    public class Order : A8.V989.Order
+    {
+    }
+}

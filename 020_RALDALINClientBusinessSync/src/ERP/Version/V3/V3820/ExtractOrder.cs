@@ -1,0 +1,9 @@
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3820
+{
+    /// <summary>
+    /// Inherits all behaviour from A8.Base.ExtractOrder.
+    /// </summary>
+    public class ExtractOrder : A8.Base.ExtractOrder
+    {
+    }
+}

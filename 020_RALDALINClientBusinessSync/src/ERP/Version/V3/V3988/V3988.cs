@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Logging;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.Configuration;
+using RALDALIN.Msg.Push.Dto;
+using System.Collections.Immutable;
+using RALDALIN.Client.Business.Sync.ERP.Version.A8.V988;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3988
+{
+    /// <summary>
+    /// These types reuse the A8.V988 handlers unchanged. Config alone is overridden.
+    /// </summary>
+    public class ABill : A8.V988.ABill
+    {
+    }
+
+    public class AType : A8.V988.AType
+    {
+    }
+
+    public class Buy : A8.V988.Buy
+    {
+    }
+
+    public class Config : A8.V988.Config
+    {
+        public override System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
+        {
+            // The connection targets master with a timeout of 30, because sysdatabases is read
+            // before any account set is known.
+            global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
+            string text = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";
+            System.Data.DataTable dataTable = dataBase.GetDataTable(text, null);
+            System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel> list = new System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel>();
+            global::RALDALIN.Client.Model.ZTModel zTModel;
+            System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+            for (int i = 0; i < dataTable.Rows.Count; i++)
+            {
+                stringBuilder.Clear();
+                // "]" is doubled so that a database name containing it still parses as one
+                // bracketed identifier.
+                stringBuilder.AppendFormat("if exists(select * from  [{0}]..sysobjects where name ='V3ZTinfo' )", dataTable.Rows[i]["name"].ToString().Replace("]", "]]"));
+                // Quotes are doubled for the literal and brackets are doubled for the identifier.
+                // The same name is used both ways.
+                stringBuilder.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{1}]..V3ZTinfo", dataTable.Rows[i]["name"].ToString().Replace("'", "''"), dataTable.Rows[i]["name"].ToString().Replace("]", "]]"));
+                stringBuilder.AppendLine("");
+                // Without V3ZTinfo the IF EXISTS yields no result, so the null row skips that
+                // database.
+                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString(), null);
+                if (dataRow != null)
+                {
+                    zTModel = new global::RALDALIN.Client.Model.ZTModel();
+                    zTModel.ZT = dataRow["ztdb"].ToString();
+                    zTModel.ZTName = dataRow["ZTName"].ToString();
+                    // A blank ZTName is replaced by the database name, so the list never shows an
+                    // empty label.
+                    if (string.IsNullOrEmpty(zTModel.ZTName))
+                    {
+                        zTModel.ZTName = zTModel.ZT;
+                    }
+                    list.Add(zTModel);
+                }
+            }
+            return list;
+        }
+        public override System.Collections.Generic.List<global::RALDALIN.Client.Model.KtypeInfo> GetKtypeInfoListByParID(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
+        {
+            // Registered before the branch because both queries reference @parid.
+            db.AddInParam("parid", parid);
+            string text = "";
+            if (parid != "00000")
+            {
+                text = "select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,kid as Krec,StypeID from stock where deleted=0 and parid=@parid ";
+            }
+            else
+            {
+                // The 'root' exclusion applies only when the parent is "00000". Because parid
+                // equals "00000" here, it removes nothing.
+                text = "select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,kid as Krec,StypeID from stock where deleted=0 and parid=@parid  and parid!='root'";
+            }
+            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text, null);
+        }
+    }
+
+    public class Customer : A8.V988.Customer
+    {
+    }
+
+    public class Customer2 : A8.V988.Customer2
+    {
+    }
+
+    public class Order : A8.V988.Order
+    {
+    }
+
+    public class OrderM2 : A8.V988.OrderM2
+    {
+    }
+
+    public class Price3 : A8.V988.Price3
+    {
+    }
+
+    public class Price : A8.V988.Price
+    {
+    }
+
+    public class Product2 : A8.V988.Product2
+    {
+    }
+
+    public class Product : A8.V988.Product
+    {
+    }
+
+    public class Stock : A8.V988.Stock
+    {
+    }
+
+    public class Stype : A8.V988.SType
+    {
+    }
+
+    public class WLZ : A8.V988.WLZ
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.Enum;
+using RALDALIN.Client.Business.Sync.PayInterface.WeChatPay;
+using RALDALIN.Client.Business.Sync.DBUtility;
+using RALDALIN.Client.Business.Sync.Utils;
+using System.Data.SqlClient;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Business.Sync.ERP.Version.Eerp;
+using RALDALIN.Client.Model.EERP;
+using RALDALIN.Msg.Push;
+using static RALDALIN.Client.Business.Sync.ERP.Version.A8.V29.Config;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3992
+{
+    /// <summary>
+    /// Inherits all behaviour from the base class unchanged; override here only what this edition
+    /// needs to differ.
+    /// </summary>
+    public  class UploadSaleBill : A8.V992.UploadSaleBill
+    {
+
+    }
+}

@@ -1,0 +1,15 @@
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using System;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.SP;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3993
+{
+    public class Price2 : ERP.Version.A8.V993.Price2
+    {
+
+    }
+}

@@ -1,0 +1,17 @@
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.LANMENEX;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Infrastructure.DataBase;
+using System;
+using RALDALIN.Client.Model.SP;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3993
+{
+    public class Product2 : ERP.Version.A8.V993.Product2
+    {
+    }
+}

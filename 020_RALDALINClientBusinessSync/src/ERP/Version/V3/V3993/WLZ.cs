@@ -1,0 +1,11 @@
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3993
+{
+    public class WLZ : ERP.Version.A8.V993.WLZ
+    {
+
+    }
+}

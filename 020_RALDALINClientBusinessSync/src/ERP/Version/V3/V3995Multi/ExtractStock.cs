@@ -1,0 +1,21 @@
+using System;
+using RALDALIN.Client.Business.Sync.Enums;
+using RALDALIN.Client.Model.Enum;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.ORM.IBatisNet.SqlMap;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.RALDALIN;
+using RALDALIN.Client.Business.Sync.CustomEx;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi
+{
+    /// <summary>
+    /// 抽取库存相关操作
+    /// (Hopson、J6、OpenPlant、奕阳通)多账套版本
+    /// </summary>
+    [global::RALDALIN.Client.Infrastructure.Version("3.9.9.5")]
+    public class ExtractStock : A8.V993.ExtractStock
+    {
+    }
+}

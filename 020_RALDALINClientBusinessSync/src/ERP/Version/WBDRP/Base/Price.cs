@@ -1,0 +1,17 @@
+using System;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Service;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Helper;
+using RALDALIN.Client.Model.QueryParam;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
+{
+    /// <summary>
+    /// This ERP version adds nothing of its own to IPrice.
+    /// </summary>
+    public class Price : IPrice
+    {
+    }
+}

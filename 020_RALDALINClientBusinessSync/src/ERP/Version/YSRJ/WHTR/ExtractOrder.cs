@@ -1,0 +1,16 @@
+using System;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.WHTR
+{
+    /// <summary>
+    /// Orders use the shared YSRJ base extraction unchanged.
+    /// </summary>
+    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractOrder
+    {
+
+    }
+}

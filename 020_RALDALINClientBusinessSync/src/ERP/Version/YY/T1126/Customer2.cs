@@ -1,0 +1,19 @@
+using RALDALIN.Client.Business.Sync.ERP.Base;
+using RALDALIN.Client.Business.Sync.ERP.Models;
+using RALDALIN.Client.Business.Sync.ERP.Version.YY.T1;
+using RALDALIN.Client.Infrastructure.Constant;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.Msg.Push;
+using System;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1126
+{
+    /// <summary>
+    /// 往来单位
+    /// </summary>
+    public class Customer2 : T1.Customer2
+    {
+    }
+}

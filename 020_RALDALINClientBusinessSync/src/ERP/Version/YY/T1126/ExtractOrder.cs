@@ -1,0 +1,18 @@
+using RALDALIN.Client.Business.Sync.ERP.Base;
+using RALDALIN.Client.Business.Sync.ERP.Models;
+using RALDALIN.Client.Infrastructure.DataBase;
+using System;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Constant;
+using RALDALIN.Msg.Push;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1126
+{
+    /// <summary>
+    /// 抽单
+    /// </summary>
+    public class ExtractOrder : Version.YY.T1110.ExtractOrder
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Component;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.YouJia.T1195
+{
+    /// <summary>
+    /// Exists only so the factory finds ExtractOrder under T1195; the logic is all in T1126.
+    /// </summary>
+    public class ExtractOrder : YY.T1126.ExtractOrder
+    {
+        public ExtractOrder() : base() 
+        {
+            
+        }
+    }
+}

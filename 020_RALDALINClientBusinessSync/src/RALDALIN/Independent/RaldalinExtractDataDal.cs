@@ -1,0 +1,26 @@
+using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model;
+using RALDALIN.SDK;
+using RALDALIN.SDK.Request;
+using RALDALIN.SDK.Response;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
+{
+    /// <summary>
+    /// 抽佣数据入库
+    /// </summary>
+    public class RaldalinExtractDataDal : IRaldalinExtractDataDal
+    {
+        /// <summary>
+        /// Points the inherited commission data access at raldalin_sys_data. The trailing ".." is
+        /// kept so that it can serve as a database prefix in front of table names.
+        /// </summary>
+        protected override string DBName
+        {
+            get { return "raldalin_sys_data.."; }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Serializers;
+using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
+{
+	/// <summary>
+    /// 调拨单批次
+    /// </summary>
+    public class RaldalinABillJobbatchDal : InterFace.RaldalinABillJobbatchDal
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Enum;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
+{
+    /// <summary>
+    /// Multi-ledger variant that adds nothing, so product relation access is left to the base
+    /// class.
+    /// </summary>
+    public class RaldalinMultiProductRelationsDal : InterFace.RaldalinMultiProductRelationsDal
+    {
+    }
+}

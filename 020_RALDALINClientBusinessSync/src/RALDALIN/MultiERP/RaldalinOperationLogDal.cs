@@ -1,0 +1,14 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Enum;
+using RALDALIN.Client.Infrastructure.Extension;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
+{
+    /// <summary>
+    /// Multi-ledger variant that overrides nothing, so log access runs the base class code.
+    /// </summary>
+    public class RaldalinOperationLogDal : InterFace.RaldalinOperationLogDal
+    {
+    }
+}

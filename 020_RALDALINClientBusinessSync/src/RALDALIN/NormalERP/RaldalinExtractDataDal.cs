@@ -1,0 +1,19 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Serializers;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpSyncManage;
+using RALDALIN.Client.Model.Status;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model.Report;
+using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP
+{
+    /// <summary>
+    /// 从ErpDB获取数据的DAL,各版本独自实现
+    /// </summary>
+    public class RaldalinExtractDataDal : IRaldalinExtractDataDal
+    {
+    }
+}

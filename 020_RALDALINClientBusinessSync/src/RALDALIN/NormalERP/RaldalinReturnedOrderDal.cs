@@ -1,0 +1,16 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Serializers;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpApi.BackOrder;
+using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP
+{
+    /// <summary>
+    /// 顾客回传订单
+    /// </summary>
+    public class RaldalinReturnedOrderDal : InterFace.RaldalinReturnedOrderDal
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Serializers;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP
+{
+    /// <summary>
+    /// 单据生成日志
+    /// </summary>
+    public class RaldalinUploadBillDal : InterFace.RaldalinUploadBillDal
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Serializers;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.ErpApi.BillCode;
+using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP
+{
+    /// <summary>
+    /// 外部单号
+    /// </summary>
+    public class RaldalinWmsBillCodeDal : InterFace.RaldalinWmsBillCodeDal
+    {
+    }
+}

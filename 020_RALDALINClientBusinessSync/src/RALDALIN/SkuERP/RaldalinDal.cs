@@ -1,0 +1,14 @@
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure.Utility;
+
+namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP
+{
+    /// <summary>
+    /// Inherits all of its behaviour from the base class and adds no members.
+    /// </summary>
+    public class RaldalinDal : InterFace.RaldalinDal
+    {
+    }
+}

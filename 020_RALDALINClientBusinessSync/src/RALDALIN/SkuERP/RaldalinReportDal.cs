@@ -1,0 +1,12 @@
+namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP
+{
+    using System.Data.Common;
+    using global::RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
+
+    /// <summary>
+    /// Declares no members; all behaviour comes from the base class.
+    /// </summary>
+    public class RaldalinReportDal : InterFace.RaldalinReportDal
+    {
+    }
+}

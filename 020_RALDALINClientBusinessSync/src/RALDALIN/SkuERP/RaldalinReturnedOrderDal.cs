@@ -1,0 +1,18 @@
+namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP
+{
+    using System.Data.Common;
+
+    using global::RALDALIN.Client.Model;
+
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+
+    /// <summary>
+    /// Declares no members; all behaviour comes from the base class.
+    /// </summary>
+    public class RaldalinReturnedOrderDal : InterFace.RaldalinReturnedOrderDal
+    {
+       
+    }
+}
