@@ -413,6 +413,14 @@ namespace RALDALIN.Client.Infrastructure
         }
 
 
+        /// <summary>
+        /// 服务状态：getServiceState 找不到服务时返回的 0 即“未安装”
+        /// </summary>
+        public static class SvcState
+        {
+            public const ServiceControllerStatus NoInstall = 0;
+        }
+
         #endregion
     }
 }
