@@ -11,10 +11,7 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Struct;
 using RALDALIN.Client.Infrastructure.Config;
 
-using RALDALIN.Client.Infrastructure.Net;
-using RALDALIN.Client.Infrastructure.Net.Mail;
 using RALDALIN.Client.Infrastructure.Web;
-using RALDALIN.Client.Infrastructure.IO;
 
 namespace RALDALIN.Client.Infrastructure
 {

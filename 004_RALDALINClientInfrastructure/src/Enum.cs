@@ -35,7 +35,50 @@ namespace RALDALIN.Client.Infrastructure
         /// <summary>
         /// 框架自己的日志
         /// </summary>
-        Framework = 7
+        Framework = 7,
+
+        // The names below are the ones the programs pass to WriteLog. Each stands for one of the
+        // seven types above: its value is that type times 100 plus a number, and LogParams
+        // records it as that type, so its trace configuration, trace level and name apply.
+
+        /// <summary>
+        /// 异常、致命错误：记作 Error
+        /// </summary>
+        Exception = 201,
+        Exceptions = 202,
+        Execption = 203,
+        ExceptionMessage = 204,
+        Fatal = 205,
+        ERROR = 206,
+        ErrorLog = 207,
+        ApiError = 208,
+        系统异常 = 209,
+
+        /// <summary>
+        /// 警告：记作 Warning
+        /// </summary>
+        Warn = 301,
+
+        /// <summary>
+        /// 一般记录：记作 Information
+        /// </summary>
+        Info = 401,
+        Default = 402,
+        Loggers = 403,
+        Business = 404,
+        Service = 405,
+        System = 406,
+        Notice = 407,
+        OperationLog = 408,
+        Text = 409,
+        File = 410,
+        FileLog = 411,
+        DataBase = 412,
+        Both = 413,
+        Dg = 414,
+        HHLog = 415,
+        log = 416,
+        消息队列操作 = 417
     }
 
     /// <summary>
@@ -159,7 +202,39 @@ namespace RALDALIN.Client.Infrastructure
         /// <summary>
         /// 包含
         /// </summary>
-        Like = 6
+        Like = 6,
+
+        // The names below are the programs' own names for the operators above; each has the
+        // value of the operator it stands for.
+
+        /// <summary>
+        /// 等于
+        /// </summary>
+        Exact = Equal,
+        equal = Equal,
+        等于 = Equal,
+        Default = Equal,
+
+        /// <summary>
+        /// 包含（前缀、后缀匹配也按包含查询）
+        /// </summary>
+        Contains = Like,
+        Contain = Like,
+        Include = Like,
+        IsLike = Like,
+        IsLikeString = Like,
+        LIKE = Like,
+        like = Like,
+        LikeAll = Like,
+        LikeFormat = Like,
+        LikeKeyword = Like,
+        FuzzyQuery = Like,
+        Circle = Like,
+        LeftLike = Like,
+        StartLike = Like,
+        ContainsBegin = Like,
+        LikeRight = Like,
+        fuzzyQueryRight = Like
     }
 
     /// <summary>
@@ -875,7 +950,24 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         /// This member sits far outside the 0 to 10 range of the others. Do not treat the enum as a
         /// contiguous index.
         /// </summary>
-        FilePath=99999
+        FilePath=99999,
+
+        // The programs' own names for the engines above, each with that engine's value.
+        SQLServer = SqlServer,
+        MSSQL = SqlServer,
+        sqlserver = SqlServer,
+        SqlServer2012 = SqlServer,
+        MYSQL = MySql,
+        MySQL = MySql,
+        MySqlServer = MySql,
+        SQLite = Sqlite,
+        SqlLite = Sqlite,
+        PostgreSql = PostgreSQL,
+
+        /// <summary>
+        /// 未指定：不是任何数据库
+        /// </summary>
+        Undefined = -1
     }
 }
 

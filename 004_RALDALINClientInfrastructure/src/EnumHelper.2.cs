@@ -128,6 +128,20 @@ namespace RALDALIN.Client.Infrastructure
            return ((DescriptionAttribute)customAttribute).Description;
        }
 
+       /// <summary>
+       /// 返回枚举值成员的描述信息（枚举类型取自值本身）
+       /// </summary>
+       public static string GetMemberDescription(Enum member)
+       {
+           if (member == null)
+           {
+               return string.Empty;
+           }
+           MethodInfo method = typeof(EnumHelper).GetMethods()
+               .First(m => m.Name == "GetMemberDescription" && m.IsGenericMethodDefinition);
+           return (string)method.MakeGenericMethod(member.GetType()).Invoke(null, new object[] { member });
+       }
+
        public static Dictionary<string, string> GetNamesAndDes<T>()
        {
            Dictionary<string, string> dic = new Dictionary<string, string>();

@@ -18,9 +18,9 @@ namespace RALDALIN.Client.Infrastructure
             string dataPath = System.IO.Path.Combine(basePath, "app_data", "BaseInfo.xml");
             if (!System.IO.File.Exists(dataPath))
             {
-                // The trailing backslash is removed first, otherwise GetParent would return the
+                // The trailing separator is removed first, otherwise GetParent would return the
                 // same directory instead of its parent.
-                basePath = basePath.EndsWith(@"\") ? basePath.TrimEnd(new char[] { '\\' }) : basePath;
+                basePath = basePath.TrimEnd('\\', '/');
                 basePath = System.IO.Directory.GetParent(basePath).FullName;
                 dataPath = System.IO.Path.Combine(basePath, "app_data", "BaseInfo.xml");
             }

@@ -11,6 +11,7 @@ using System.Net.Security;
 using System.Linq;
 
 using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.Extension;
 
 using RALDALIN.SDK.RENMETRA.Model;
 

@@ -5,7 +5,6 @@ using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA.ModelResult;
 using RALDALIN.SDK.RENMETRA.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.SDK.RENMETRA.ParamBase;
 
 
 namespace RALDALIN.SDK.RENMETRA

@@ -1,5 +1,3 @@
-using RALDALIN.Client.Infrastructure.Utils;
-
 namespace RALDALIN.Client.Infrastructure.Config
 {
     public class EmailConfig

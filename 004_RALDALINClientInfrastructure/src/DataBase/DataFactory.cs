@@ -1,4 +1,3 @@
-using RALDALIN.Client.Infrastructure.Serialize;
 using System;
 using System.Data;
 using System.Linq;
@@ -155,6 +154,15 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                     return new SQLHelper();
                 }
             }
+        }
+
+        /// <summary>
+        /// 根据连接字符串键名（配置文件connectionStrings中的name）创建数据库操作类实例
+        /// </summary>
+        /// <param name="conStringKey">连接字符串键名</param>
+        public static IDataBase CreateDataBase(string conStringKey)
+        {
+            return CreateDataBase(WebConfigHelper.GetConnectionStringByKey(conStringKey), "");
         }
 
         /// <summary>
@@ -352,7 +360,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 dbName = "mysql";
             // A colon separates host and port here, so "db1:3307" becomes "Server=db1;port=3307".
             dbServer = dbServer.Replace(":", ";port=");//替换端口符，兼容两种格式
-            return @"Server=" + dbServer + @";User ID=" + username + @";Password=" + userpsw + @";Database=" + dbName + @";Oldsyntax=true;Character Set=utf8;Pooling=true;Max Pool Size=100000;";
+            return @"Server=" + dbServer + @";User ID=" + username + @";Password=" + userpsw + @";Database=" + dbName + @";Character Set=utf8;Pooling=true;Max Pool Size=100000;";
         }
 
         public static string GetAccessConnStr(string dbServer, string userpsw)

@@ -960,7 +960,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         /// <returns></returns>
         protected string GetConnectionString()
         {
-            if (ValidationHelper.IsNullOrEmpty(_conStr)) { return _defaultConStr; } else { return _conStr; }
+            if (ValidationHelper.IsNullOrEmpty(_conStr)) { return _defaultConStr ?? (_defaultConStr = BaseInfo.ConnectionString); } else { return _conStr; }
         }
 
         /// <summary>

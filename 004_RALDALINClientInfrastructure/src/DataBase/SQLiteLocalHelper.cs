@@ -105,7 +105,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 Sql.Append(" Order By {0} ", SqlSortColumnNames);
             }
             // Paging matches SQLiteHelper: LIMIT PageSize OFFSET from pageHelper.
-            int start = this.pageHelper.getStart(pageIndex, PageSize);
+            int start = pageHelper.getStart(pageIndex, PageSize);
             //开始行
             this.Sql.Append(" LIMIT  {0}  OFFSET  {1} ", PageSize, start);
             return Sql.ToString();

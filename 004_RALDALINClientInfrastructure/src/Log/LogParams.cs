@@ -84,7 +84,9 @@ namespace RALDALIN.Client.Infrastructure.Log
         public LogType LogType
         {
             get { return _logType; }
-            set { _logType = value; }
+            // A program's own name for a type (LogType.Info is 401) is recorded as the type it
+            // stands for (Information, 4).
+            set { _logType = (int)value > 100 ? (LogType)((int)value / 100) : value; }
         }
         /// <summary>
         /// 用户代码

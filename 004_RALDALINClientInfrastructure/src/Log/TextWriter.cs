@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Web;
 using RALDALIN.Client.Infrastructure.Config;
-using RALDALIN.Client.Infrastructure.Helpers;
 
 namespace RALDALIN.Client.Infrastructure.Log
 {
@@ -113,7 +112,7 @@ namespace RALDALIN.Client.Infrastructure.Log
             // For a log named "req" on 2024-05-03 (a sample date), the first candidate is
             // req20240503_1.txt in the Backup subfolder.
             var fileName = _logFileName + DateTime.Now.ToString("yyyyMMdd") + "_" + index + ".txt";
-            var filePath = _logFileDirectory + "\\Backup\\" + fileName;
+            var filePath = Path.Combine(_logFileDirectory, "Backup", fileName);
 
             // Recursion continues until a free index is found, one level per existing backup of
             // the same day.
