@@ -237,7 +237,7 @@ namespace RALDALIN.Client.Manager
         /// </summary>
         private void ReadSaveData()
         {
-            string filePath = string.Format("{0}\\{1}", AppDomain.CurrentDomain.BaseDirectory, fileName);
+            string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
             #region  配置文件不存在时，直接跳出方法
             if (!File.Exists(filePath))
             {
@@ -248,9 +248,8 @@ namespace RALDALIN.Client.Manager
             {
                 string line = sr.ReadToEnd();
                 sr.Close();
-                // Splits on CRLF only and drops blank lines, so a file with LF-only line endings
-                // is read as a single line.
-                string[] arry_setting = line.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                // Splits on CRLF or LF (as written under Mono) and drops blank lines.
+                string[] arry_setting = line.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in arry_setting)
                 {
                     string[] str1 = ServiceDic.ReadLine(str);
@@ -302,7 +301,7 @@ namespace RALDALIN.Client.Manager
             string path = Assembly.GetEntryAssembly().Location;
             // Passing false overwrites the whole file on every save, so the keys are rewritten
             // with their fixed values each time.
-            using (StreamWriter sw = new StreamWriter(string.Format("{0}\\{1}", Path.GetDirectoryName(path), fileName), false))
+            using (StreamWriter sw = new StreamWriter(Path.Combine(Path.GetDirectoryName(path), fileName), false))
             {
                 sw.WriteLine("#WebServer参数");
                 WriteData(sw, "AppPath", "/");

@@ -404,7 +404,14 @@ namespace RALDALIN.Client.Infrastructure
             string searchService = serviceName;
             // Names are compared case-insensitively by lowering both sides; searchService must not
             // be null.
-            var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName.ToLower() == searchService.ToLower());
+            ServiceController[] services;
+            try { services = ServiceController.GetServices(); }
+            catch (NotImplementedException)
+            {
+                // Mono has no Service Control Manager, so no service is installed there.
+                services = new ServiceController[0];
+            }
+            var service = services.FirstOrDefault(s => s.ServiceName.ToLower() == searchService.ToLower());
             // When no service matches, the default enum value 0 is returned, which is not a
             // defined status, so callers can tell "not found" apart from a real state.
             if (service == null)

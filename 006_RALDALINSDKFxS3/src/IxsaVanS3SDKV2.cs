@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure;
 using System.Web;
 using RALDALIN.SDK.FxS3.ModelResult;
 using RALDALIN.SDK.FxS3.ModelParam;
-using RALDALIN.SDK.FxS3.APIEntity.Param;
 using RALDALIN.SDK.FxS3.Encrypt;
 using RALDALIN.SDK.FxS3.Model;
 

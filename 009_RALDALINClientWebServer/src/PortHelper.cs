@@ -38,12 +38,12 @@ namespace RALDALIN.Client.WebServer
         private static void WriteLog(string str)
         {
             string fileName = "portLog.log";
-            string logDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"logs\"));
+            string logDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"));
             if (!Directory.Exists(logDir))
             {
                 Directory.CreateDirectory(logDir);
             }
-            logDir = Path.GetFullPath(logDir + fileName);
+            logDir = Path.GetFullPath(Path.Combine(logDir, fileName));
             string LogStr = string.Format("{0}   {1}{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), str, "\r\n");
             File.AppendAllText(logDir, LogStr);
         }

@@ -85,7 +85,7 @@ namespace RALDALIN.Client.WebServer
 
             // The path is relative to the current directory, and ..\logs is not created here, so
             // File.AppendAllText throws if it is missing.
-            string logDir = Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), @"..\logs\", fileName));
+            string logDir = Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), "..", "logs", fileName));
             string LogStr = string.Format("{0}   {1}{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), str, "\r\n");
             File.AppendAllText(logDir, LogStr);
         }

@@ -74,10 +74,10 @@ namespace RALDALIN.Client.WebServer
         private void initParam()
         {
 
-            this.nginxFileName = Path.GetFullPath(Path.Combine(curDir, @"..\webServerNginx\RALDALIN.WebServer.Nginx.exe"));
+            this.nginxFileName = Path.GetFullPath(Path.Combine(curDir, "..", "webServerNginx", "RALDALIN.WebServer.Nginx.exe"));
             this.nginxProcess = ProcessHelper.GetProcessFirst(Path.GetFileNameWithoutExtension(this.nginxFileName), this.nginxFileName);
 
-            this.raldalinCGIFileName = Path.GetFullPath(Path.Combine(curDir, @"..\..\web\bin\RALDALIN.WebServer.FastCgi.exe"));
+            this.raldalinCGIFileName = Path.GetFullPath(Path.Combine(curDir, "..", "..", "web", "bin", "RALDALIN.WebServer.FastCgi.exe"));
             this.raldalinCGIProcess = GetQCTCGIProcess();
             ReadSaveData();
 
@@ -102,12 +102,12 @@ namespace RALDALIN.Client.WebServer
 
 
         /// <summary>
-        /// Reads "key = value" lines split on CRLF; keys are matched in lower case, # lines are
+        /// Reads "key = value" lines split on CRLF or LF; keys are matched in lower case, # lines are
         /// skipped, a later duplicate wins. A non-numeric clearlogdays throws from decimal.Parse.
         /// </summary>
         private void ReadSaveData()
         {
-            string fileName = string.Format(@"{0}\{1}", AppDomain.CurrentDomain.BaseDirectory, raldalinCfgFileName);
+            string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, raldalinCfgFileName);
 
             if (File.Exists(fileName))
             {
@@ -115,7 +115,7 @@ namespace RALDALIN.Client.WebServer
                 {
                     string content = fileStreamReader.ReadToEnd();
                     fileStreamReader.Close();
-                    string[] lines = content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lines = content.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string item in lines)
                     {
 
@@ -179,7 +179,7 @@ namespace RALDALIN.Client.WebServer
             // Overwrites the whole file, dropping comments and other keys. AppPath is always "/",
             // so ReadSaveData falls back to the grandparent directory; ClearLogDays is always 7.
             string path = System.Reflection.Assembly.GetEntryAssembly().Location;
-            using (StreamWriter fileStreamWriter = new StreamWriter(string.Format(@"{0}\{1}", Path.GetDirectoryName(path), raldalinCfgFileName), false))
+            using (StreamWriter fileStreamWriter = new StreamWriter(Path.Combine(Path.GetDirectoryName(path), raldalinCfgFileName), false))
             {
                 fileStreamWriter.WriteLine("#WebServer参数");
                 WriteData(fileStreamWriter, "AppPath", "/");
@@ -215,7 +215,7 @@ namespace RALDALIN.Client.WebServer
                 // Only the first "listen " directive is rewritten up to its ';', e.g. "listen 8080
                 // default_server;" becomes "listen 8088;". A file containing " 8088;" anywhere is
                 // left unchanged.
-                string filePath = Path.GetFullPath(Path.Combine(curDir, @"..\webServerNginx\conf\nginx.conf"));
+                string filePath = Path.GetFullPath(Path.Combine(curDir, "..", "webServerNginx", "conf", "nginx.conf"));
                 // Read and written as ASCII, so any non-ASCII character is saved as '?'.
                 string content = File.ReadAllText(filePath, Encoding.ASCII);
                 if (content.IndexOf(" " + port + ";") == -1)
@@ -326,9 +326,9 @@ namespace RALDALIN.Client.WebServer
 
         private void writeFastCGIPort(string port)
         {
-            // applicationFile is relative to the current directory, not the base directory. Errors
-            // are not caught, so a missing directory or directive makes OnStart throw.
-            string[] files = System.IO.Directory.GetFiles(applicationFile, "*.conf");
+            // Looks in the conf folder of the nginx that startNginx runs. Errors are not caught, so a
+            // missing directory or directive makes OnStart throw.
+            string[] files = System.IO.Directory.GetFiles(Path.Combine(curDir, "..", applicationFile, "conf"), "*.conf");
             if (files.Length == 0)
                 return;
             string filePath = files[0];
@@ -346,8 +346,8 @@ namespace RALDALIN.Client.WebServer
         {
             if (nginxProcess == null)
             {
-                string nginxConfPath = Path.GetFullPath(Path.Combine(curDir, @"..\webServerNginx\conf\nginx.conf"));
-                string nginxDir = Path.GetFullPath(Path.Combine(curDir, @"..\webServerNginx"));
+                string nginxConfPath = Path.GetFullPath(Path.Combine(curDir, "..", "webServerNginx", "conf", "nginx.conf"));
+                string nginxDir = Path.GetFullPath(Path.Combine(curDir, "..", "webServerNginx"));
                 // -c passes the absolute config path; the working directory is the nginx folder so
                 // relative paths resolve there.
                 nginxProcess = Process.Start(
@@ -480,7 +480,7 @@ namespace RALDALIN.Client.WebServer
                 WriteLog(raldalinCGIFileName);
                 ProcessStartInfo psi = new ProcessStartInfo();
                 psi.FileName = this.raldalinCGIFileName;
-                psi.Arguments = @"/socket=tcp:0.0.0.0:" + this.CGIPort + @" /root=""" + Path.Combine(curDir, @"..\..\web") + @""" /multiplex=True /applications=/:. /stoppable=True /printlog=True ";
+                psi.Arguments = @"/socket=tcp:0.0.0.0:" + this.CGIPort + @" /root=""" + Path.Combine(curDir, "..", "..", "web") + @""" /multiplex=True /applications=/:. /stoppable=True /printlog=True ";
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 raldalinCGIProcess = Process.Start(psi);
                 System.Threading.Thread.Sleep(200);
@@ -540,12 +540,12 @@ namespace RALDALIN.Client.WebServer
         private void WriteLog(string str)
         {
             string fileName = string.Format("{0}WebService{1}.log", Program.ProductName, Program.VersionNum); ;
-            string logDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"logs\"));
+            string logDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"));
             if (!Directory.Exists(logDir))
             {
                 Directory.CreateDirectory(logDir);
             }
-            logDir = Path.GetFullPath(logDir + fileName);
+            logDir = Path.GetFullPath(Path.Combine(logDir, fileName));
             string LogStr = string.Format("{0}   {1}{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), str, "\r\n");
             File.AppendAllText(logDir, LogStr);
         }

@@ -29,15 +29,15 @@ namespace RALDALIN.ClientOpen
 
         private void ReadSaveData()
         {
-            string str = string.Format("{0}\\{1}", AppDomain.CurrentDomain.BaseDirectory, this.raldalinCfgFileName);
+            string str = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, this.raldalinCfgFileName);
             if (!File.Exists(str))
             {
                 return;
             }
             using (StreamReader sr = new StreamReader(str))
             {
-                // Only CRLF separates entries, and blank lines are dropped.
-                string[] s = sr.ReadToEnd().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                // CRLF or LF (as written under Mono) separates entries, and blank lines are dropped.
+                string[] s = sr.ReadToEnd().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < s.Length; i++)
                 {
                     string[] str1 = this.ReadLine(s[i]);
@@ -119,7 +119,17 @@ namespace RALDALIN.ClientOpen
         public string GetAddressIP()
         {
             string empty = string.Empty;
-            foreach (ManagementObject managementObject in (new ManagementClass("Win32_NetworkAdapterConfiguration")).GetInstances())
+            ManagementObjectCollection adapters;
+            try
+            {
+                adapters = (new ManagementClass("Win32_NetworkAdapterConfiguration")).GetInstances();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no WMI, so no adapter can be listed there.
+                return empty;
+            }
+            foreach (ManagementObject managementObject in adapters)
             {
                 string item = managementObject["ServiceName"] as string;
                 // An adapter passes only when IPEnabled is true and its service name, lowercased,

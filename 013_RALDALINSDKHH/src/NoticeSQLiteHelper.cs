@@ -10,7 +10,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.DataBase.SqlServer;
 
 namespace RALDALIN.SDK.HH
 {

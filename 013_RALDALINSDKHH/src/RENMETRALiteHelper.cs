@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.DataBase.SqlServer;
 
 namespace RALDALIN.SDK.HH
 {

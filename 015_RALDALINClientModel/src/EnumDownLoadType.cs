@@ -19,7 +19,42 @@ namespace RALDALIN.Client.Model
         [Description("其它单据")]
         SalesSlip3 = 3,
         [Description("其它单据2")]
-        SalesSlip4 = 4
+        SalesSlip4 = 4,
+        RepairSaleOutOrder = 5,
+        RepairSaleOutOrder2 = 6,
+        出库单 = 7,
+        销售订单 = SalesSlip,
+        SaleDaily = 9,
+        SaleOrder = 10,
+        标记模式 = 11,
+        关联模式 = 12,
+        自适应模式 = 13,
+        自适应模式2 = 14,
+        发货单 = 15,
+        Interface1 = 16,
+        Interface2 = 17,
+        ERPOrderM2 = 18,
+        ERPOrderM3 = 19,
+        ERPOrderPlus = 20,
+        ERPOrderM4 = 21,
+        DownLoadOrderTypeGoodsDetail = 22,
+        DownLoadOrderTypeMultiOrder = 23,
+        DownLoadOrderTypeDefaultM2 = 24,
+        M5 = 25,
+        M4 = 26,
+        M3 = 27,
+        M2 = 28,
+        Old = 29,
+        LowSpeedDownLoad = 30,
+        海鼎CRM_商品条码编码电子单据 = 31,
+        海鼎CRM_商品条码电子单据 = 32,
+        海鼎CRM_商品编码电子单据 = 33,
+        标准电子单据 = 34,
+        M1 = 35,
+        吉客印OMS系统 = 36,
+        吉客印WMS系统 = 37,
+        吉客印CRM系统 = 38,
+        吉客印ERP系统 = 39,
     }
 
 
@@ -54,6 +89,17 @@ namespace RALDALIN.Client.Model
         ERPTraceSalePrice,
         [Description("未开启自动计算")]
         unOpen,
+        销售 = 4,
+        根据优惠金额 = 5,
+        FromProdSalePrice = 6,
+        Normal = 7,
+        None = 8,
+        FromMktPrice = 9,
+        未知 = 10,
+        旧单黑五抹零 = 11,
+        CurPreferentialPrice = 12,
+        CurRetailPrice = 13,
+        Nothing = 14,
     }
 
     /// <summary>
@@ -68,7 +114,14 @@ namespace RALDALIN.Client.Model
         [Description("根据仓库自动带出分支机构")]
         StockToBranch,
         [Description("根据业务员或往来单位关联职员自动带出分支机构")]
-        CusToBranch
+        CusToBranch,
+        根据以下配置匹配 = 2,
+        Custom = 3,
+        NULL = 4,
+        关联结算方式 = 5,
+        Default = 6,
+        EType = 7,
+        TagGroup = 8,
     }
 
     /// <summary>
@@ -87,7 +140,28 @@ namespace RALDALIN.Client.Model
         [Description("编号匹配")]
         Number,
         [Description("名称匹配")]
-        Name
+        Name,
+        Mobile = 23,
+        UserName = 24,
+        UserCode = 25,
+        Fullname = 7,
+        Username = 8,
+        autoDownLoadBuyerMobile = 9,
+        AutoDownLoadCustomerFullName = 10,
+        AutoDownLoadCustomerFullNameCode = 11,
+        收货人手机号码 = 12,
+        用户全称 = 13,
+        用户账号 = 14,
+        FullName = 15,
+        BTypeNo = 16,
+        BTypeMobile = 17,
+        BTypeStoreName = 18,
+        BTypeStoreCode = 19,
+        One = 20,
+        Three = 21,
+        Two = 22,
+        CustomerName = 26,
+        Code = 27,
     }
 
     /// <summary>

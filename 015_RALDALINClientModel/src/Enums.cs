@@ -17,6 +17,8 @@ namespace RALDALIN.Client.Model
         /// 采购单据
         /// </summary>
         BuyBill = 100,
+        sale = 101,
+        buy = 102,
     }
 
     /// <summary>
@@ -53,6 +55,10 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("自动对应订单信息中的商品仓库信息")]
         ProductWarehouse = 1,
+        引用订单仓库 = 2,
+        引用商品仓库 = 3,
+        店铺仓库 = 4,
+        商家货品资料 = 5,
     }
 
     /// <summary>
@@ -80,6 +86,27 @@ namespace RALDALIN.Client.Model
         ShopUser = 6,
         [Description("下单类型")]
         Source = 7,
+        Address = 8,
+        BuyMemo = 9,
+        Freight = 10,
+        ExpressCompany = 11,
+        UserName = 12,
+        [Description("买家备注")]
+        BuyerMemo = 13,
+        [Description("运费信息")]
+        TransFee = 14,
+        [Description("快递公司")]
+        DeliverType = 15,
+        [Description("收货地址")]
+        ReceiverAddr = 16,
+        [Description("支付方式")]
+        ConsigneeType = 17,
+        [Description("网店用户")]
+        GuestUID = 18,
+        [Description("联系人")]
+        Contact = 19,
+        [Description("下单方式")]
+        IsCashDelivery = 20,
     }
 
     /// <summary>
@@ -122,6 +149,20 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("单据行备注信息")]
         RowRemark=5,
+        ShowFee = 8,
+        ShowName = 7,
+        Remark = 9,
+        SKUNO = 10,
+        [Description("货品编号")]
+        GoodsID = 11,
+        [Description("货品规格")]
+        GoodsStd = 12,
+        [Description("买家备注")]
+        BuyerMemo = 13,
+        [Description("优惠活动名称")]
+        SaleProm = 14,
+        [Description("单据行优惠|折扣信息")]
+        BillRebate = 15,
     }
 
     /// <summary>
@@ -136,6 +177,12 @@ namespace RALDALIN.Client.Model
         AllUnit = 0,
         [Description("基础单位价格")]
         BaseUnit = 1,
+        PriceFromERP = 2,
+        主份 = 3,
+        Default = 4,
+        ByLevel = 5,
+        [Description("基础和辅助单位")]
+        BaseAndAuxiliaryUnit = 6,
     }
 
     /// <summary>
@@ -156,6 +203,17 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("实际库存总和")]
         ActualQtyTotal = 2,
+        Actual = 9,
+        CalculateActualTotal = 10,
+        Virtual = 11,
+        ErpMinusRaldalinSyncVirQty = 6,
+        虚拟库存 = 12,
+        明细明仓 = 7,
+        All = 8,
+        [Description("实际库存")]
+        ActualStock = 13,
+        [Description("虚拟库存")]
+        VirtualStock = 14,
     }
 
     /// <summary>
@@ -190,6 +248,15 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("分支机构物价信息")]
         BranchPrice = 1,
+        FromBranch = 7,
+        默认基础档案 = 3,
+        门店价格 = 4,
+        erp = 5,
+        系统销售价 = 6,
+        [Description("物价信息")]
+        PriceBaseInfo = 8,
+        [Description("分支机构物价信息")]
+        PriceBranchInfo = 9,
     }
 
     /// <summary>
@@ -207,7 +274,14 @@ namespace RALDALIN.Client.Model
         NameAndModel=3,
         [Description("名称加规格加型号")]
         NameAndSpecAndModel=4,
-        
+        [Description("名称")]
+        Name = 5,
+        NameFactory = 6,
+        NamePackage = 7,
+        NameModelType = 8,
+        NamePackageModelType = 9,
+        [Description("名称+厂家")]
+        NameAndFacturer = 10,
     }
 
     /// <summary>
@@ -252,7 +326,11 @@ namespace RALDALIN.Client.Model
         extractLoginFailed = 7,
         [Description("003003")]
         extractOffline = 8,
-
+        数据库读取超时 = 9,
+        数据库不可用 = 10,
+        数据库登录失败 = 11,
+        抽数代码错误 = 12,
+        NetworkException = 13,
     }
 
     /// <summary>
@@ -300,6 +378,24 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("同步折后单价")]
         disPrice = 2,
+        N = 3,
+        T = 4,
+        P = 5,
+        不同步 = 6,
+        含税执行价 = 7,
+        折扣执行价 = 8,
+        TracedPrice = normal,
+        TaxedPrice = taxed,
+        DisPrice = disPrice,
+        服务默认值 = 12,
+        转成含税价 = 13,
+        转成折扣值 = 14,
+        ERP售价 = 15,
+        ERP售价含税 = 16,
+        ERP售价不含税 = 17,
+        AllCustomerGroup = 18,
+        ERP折扣后价格同步商城 = 19,
+        ERP使用含税价格同步商城 = 20,
     }
 
     /// <summary>
@@ -311,6 +407,14 @@ namespace RALDALIN.Client.Model
         PriceTrack = 0,
         [Description("客户协议价")]
         CustomerAgreementPrice = 1,
+        RaldalinUser = 2,
+        ERP = 3,
+        price = 4,
+        capp = 5,
+        CustomerPrice = 6,
+        Ess = 7,
+        Crm = 8,
+        SalePrice = 9,
     }
 
 
@@ -355,6 +459,8 @@ namespace RALDALIN.Client.Model
         StockToBranch = 0,
         [Description("根据业务员或往来单位关联职员自动带出分支机构")]
         CusToBranch = 1,
+        BelongStock = 2,
+        BelongEmployee = 3,
     }
 
     /// <summary>
@@ -645,6 +751,332 @@ namespace RALDALIN.Client.Model
         DownLoadReturnedOrderType = 124,
         [Description("回写状态使用ERP仓配管理")]
         IsErpWarehouseManagement = 125,
+        PassA_Bill = 126,
+        ABill_Download_Mode = 127,
+        AutoDownCtm = 128,
+        AutoDownCtmParentId = 129,
+        AutoDownCtmPrefix = 130,
+        PayStatus = 131,
+        SCT = 132,
+        QUERY_STOCK_WITH_ERP_COST_PRICE = 133,
+        GoodsBatchMRQD = 134,
+        UPLOADBUYBILLTYPE = 135,
+        UPLOADSALEBILLTYPE = 136,
+        ProductSpecBaseSku = 137,
+        IsImportBill = 138,
+        SwitchSpecialChar = 139,
+        BillOwnerBaseInfo = 140,
+        BillOwnerSetType = 141,
+        ThirdOrderMD5 = 142,
+        BusinessLib107 = 143,
+        返回仓库编号来源 = 144,
+        默认制单人编号 = 145,
+        默认值 = 146,
+        OutSetWarehouseManagementStatus = 147,
+        IsSetBillDate = 148,
+        STypeATypeRelation = 149,
+        AtypeID = 150,
+        BtypeID = 151,
+        ParID = 152,
+        IsStypeControl = 153,
+        MatchKeys = 154,
+        CustomColumns = 155,
+        PTC入库单出库单批次不一致不推送 = 156,
+        IPurchaseStypeByEType = 157,
+        IPriceSyncType = 158,
+        ProductQuery_2 = 159,
+        SKIP_AUDIT_OREDER = 160,
+        配置自动选择组织职员方式 = 161,
+        配置职员匹配账户TypeIDs = 162,
+        AutoSelectAtypeByEType = 163,
+        ProductParentID = 164,
+        default_Atype = 165,
+        商城客户对应ERP的联系人类型 = 166,
+        ButtonCancel = 167,
+        UpInOutOrderBillKids = 168,
+        DownABillType = 169,
+        StypeAtypeModel = 170,
+        EtypeID = 171,
+        PaynameF4Unused = 172,
+        Payments = 173,
+        atype = 174,
+        ex_erp_expId = 175,
+        ex_erp_waybill = 176,
+        ccPriceTrackSync = 177,
+        CMPriceNum = 178,
+        CM_DEFAULT_PARID = 179,
+        OutboundDefaultEtypeID = 180,
+        EnableMatchWarehouse = 181,
+        SetDlyCorpFiled = 182,
+        SetWaybillFiled = 183,
+        是否启用商品优惠计算 = 184,
+        商品优惠价计算方式 = 185,
+        TrackPriceName = 186,
+        SaveErpBTypeID = 187,
+        RENMETRAWldwfl = 188,
+        IsWmsInstockKtypes = 189,
+        MGT46 = 190,
+        orderDlyCropNo = 191,
+        AccountingApplyDeptNo = 192,
+        CustomerParentType = 193,
+        Atype = 194,
+        AtypeId = 195,
+        AutoDownLoadCustomer = 196,
+        YSBtypeDefault = 197,
+        CardTypeID = 198,
+        OStore连接地址 = 199,
+        商品自定义字段 = 200,
+        往来单位仓库Id = 201,
+        _AccountType = 202,
+        CreateName = 203,
+        EtypeInfo = 204,
+        FZDRP58PchUserConfilInfo = 205,
+        RALDALINExtConfTenantERPETypeIdField = 206,
+        签收ETypeId = 207,
+        AccountConfig = 208,
+        CustomerCfg = 209,
+        insertCustomerAdvancedCfg = 210,
+        tms_dlycorpName = 211,
+        tms_dlyCode = 212,
+        PriceTrackAuthoSource = 213,
+        PriceShowLimit = 214,
+        PRICETRACKCUSTOMER = 215,
+        OpenStorageRelation = 216,
+        MatchWarehouse = 217,
+        IsCalculationDiscountType = 218,
+        OrderIndex_ExpressCompany = 219,
+        OrderIndex_Waybill = 220,
+        IsERPPriceValid = 221,
+        PriceTraceSyncType = 222,
+        ERPCUSTOMERSKSSTYPEID = 223,
+        ShopCustomerHigherStoreNo = 224,
+        PARAM_BTYPE_DEID = 225,
+        AId = 226,
+        WEBSITE_YWLX = 227,
+        团队 = 228,
+        客户绑定业务员类别 = 229,
+        ERPPayGatheringClear = 230,
+        ExpressCompany = 231,
+        IsLineOrder = 232,
+        HHDlyCorpName = 233,
+        HHDlyCorpNumber = 234,
+        OrderM2ErpDlyCorpCodeField = 235,
+        OrderM2ErpWaybillCodeField = 236,
+        PriceCount = 237,
+        _raldalin_product_volume = 238,
+        _raldalin_product_weight = 239,
+        _raldalin_addEcShopSku_customField = 240,
+        _raldalin_erp_add_product = 241,
+        优惠指标配置 = 242,
+        FreightApportionment = 243,
+        IsSubStandardPriceFromFee = 244,
+        CardTypeId = 245,
+        SeldaZoBatchControlBillNo = 246,
+        V004 = 247,
+        OrderDeductionFee = 248,
+        ErpLogisticsBodyNumbersFldName = 249,
+        ErpLogisticsSingularNumbersFldName = 250,
+        ErpDlyCorpcode = 251,
+        ErpWayBillCode = 252,
+        PRESALEPRICENUM = 253,
+        VELUMK = 254,
+        WEIGHTK = 255,
+        扩展仓库体积 = 256,
+        扩展仓库重量 = 257,
+        ABill = 258,
+        AUTO_CUSTOMER_CREATE_CUSTOMERID = 259,
+        AUTO_DOWNLOAD_CUSTOMER_CLASSID = 260,
+        PartnerClassId = 261,
+        付款科目 = 262,
+        ERP_PARENT_CATID = 263,
+        OrderTaxInclude = 264,
+        OrderImportRowSummaryInformationTypeEnum = 265,
+        ImportOrderDetailSerial = 266,
+        MarkPromoPrice = 267,
+        OrderImportSummaryInformationTypeEnum = 268,
+        AutoSelectStkInRecord = 269,
+        CommonConfig_IsMatchUnit = 270,
+        CommonConfig_IsMatchWarehouse = 271,
+        PlaceOrder_CalculationDiscount = 272,
+        SuZhouSR = 273,
+        DownAutoCustomerMode = 274,
+        ReadOnlyTradeMemo = 275,
+        不计算折扣 = 276,
+        atypeId = 277,
+        PriceSource = 278,
+        OrderUpdatePriceAllStore = 279,
+        SyncProduct_CustomField = 280,
+        Btype = 281,
+        Vip = 282,
+        Default = 283,
+        SendShopSell = 284,
+        ExpressSfee = 285,
+        SymeVia = 286,
+        RaldalinExtConfigKey = 287,
+        ShopPreSalePriceCount = 288,
+        IS_USE_ACTUAL_AMOUNT = 289,
+        IsMulti2Delivery = 290,
+        ErpProductShareRule = 291,
+        SyncDataTime = 292,
+        暖贝实体店自发单生成采购单 = 293,
+        财捷lWMS接口API = 294,
+        财捷lWMS接口API用户ID = 295,
+        财捷lWMS接口API用户密钥 = 296,
+        IsAutoCreateBuyBill = 297,
+        MsgConfig = 298,
+        设置组织机构 = 299,
+        SyncBuyReturn = 300,
+        SyncPaymentBill = 301,
+        FastSync = 302,
+        SyncProductMultipleBarCodes = 303,
+        RaldalinFlag_OptionsSyncRefundBill = 304,
+        RaldalinFlag_OptionsSyncABill = 305,
+        RaldalinFlag_ExcPayBiz = 306,
+        RaldalinFlag_Follow_OnlinePayWay = 307,
+        IsInsertTime = 308,
+        EnabledSetStoreType = 309,
+        syncCustomerOrderLastTimeMoreApi = 310,
+        UpInStockNormalAllowWarehouse = 311,
+        isAddAPILog = 312,
+        isDownOrderAboutContainSplit = 313,
+        ListIsSyncOrderModify = 314,
+        isAutoCreateImportOrder = 315,
+        orderNoVerifyRegEx = 316,
+        AutoSyncOrderCollect = 317,
+        IsSyncOrderStopOutStorage = 318,
+        RALDALIN_PIC_FAST_UPLOAD = 319,
+        PriceTrackSyncType = 320,
+        FastSyncProductCatalog = 321,
+        s15_推普通件品为可用库存 = 322,
+        d22_库存同步类型 = 323,
+        ProductNameFormat = 324,
+        AuditSuccessUpdateEcOrder = 325,
+        EC返回条码列表 = 326,
+        UploadBuy = 327,
+        NoneConfig = 328,
+        CJL_WMS_ApiUrl = 329,
+        CJL_WMS_AppId = 330,
+        CJL_WMS_AppSecret = 331,
+        CJL_WMS_Consignor_Id = 332,
+        CJL_WMS_ConsignorCode = 333,
+        CJL_WMS_ConsignorName = 334,
+        CJL_WMS_Storage_Id = 335,
+        CJL_WMS_StorageName = 336,
+        UploadSale = 337,
+        isOpenSplitOrder = 338,
+        AccountID = 339,
+        EnableRefund = 340,
+        EnableSyncPayState = 341,
+        EnableOrderStopOutStorage = 342,
+        EnableSyncMoveBill = 343,
+        EnableSyncBuyReturn = 344,
+        EnableSyncPayment = 345,
+        ABillIdentification = 346,
+        KCP = 347,
+        BPJMDM = 348,
+        ChangeOilFillSubCompany = 349,
+        CommonSetting = 350,
+        SCSK = 351,
+        SYNCSTORE = 352,
+        ENABLED_SERVICE_VERSION = 353,
+        RaldalinOwner = 354,
+        RaldalinOwnerRelationsType = 355,
+        AutoSelectStype = 356,
+        AddActionLogtype = 357,
+        PriceSourseEnum = 358,
+        RaldalinExtConfigQueryWithSKU = 359,
+        RaldalinExtConfigMode = 360,
+        RaldalinExtFreightCalculateRule = 361,
+        Erec = 362,
+        CustomFieldOrder = 363,
+        CustomFieldOrderHeader = 364,
+        RaldalinExtConfigItemId = 365,
+        RaldalinExtConfigTagID = 366,
+        RaldalinExtConfigESModifiable = 367,
+        queryCustomerField = 368,
+        RaldalinExtConfigProductNameFormat = 369,
+        RaldalinExtConfigStockSyncType = 370,
+        RaldalinExtConfigintegerCustomerType = 371,
+        RaldalinExtConfigIsOpenMatchMutiGoods = 372,
+        RaldalinExtIsSyncCustomerOrderLastTimeSP = 373,
+        RaldalinExtStockSyncUnit = 374,
+        IsSyncBranchPrice = 375,
+        ReturnedOrderOrderNoField = 376,
+        OrderStockOutDateField = 377,
+        SaleMan = 378,
+        CusParent = 379,
+        FeeSaleType = 380,
+        ReturnedOrderTypeODropShip = 381,
+        OrderType = 382,
+        OrderModifySyncToERP = 383,
+        isSplitOrder = 384,
+        OutStockBillType = 385,
+        OrderDiscountCalculation = 386,
+        IgnoreCustomerRALDALINCustomerId = 387,
+        IsSyncGoodsWithOdd = 388,
+        IsOpenMatchMutiGoods = 389,
+        IsSyncCustomerOrderLastTime = 390,
+        CustomerType = 391,
+        PushMsgConfig = 392,
+        UpKtype = 393,
+        RaldalinOwnerRelation = 394,
+        OrderCall = 395,
+        OrderCallB = 396,
+        OrderCallC = 397,
+        OrderC = 398,
+        FullOrderCompared = 399,
+        SynUpdateOrderStatus = 400,
+        AutoSelectRate = 401,
+        UnitFare = 402,
+        IsDownReturnOrder = 403,
+        todaySyncFullOrderCount = 404,
+        强制同步订单当月已同步次数 = 405,
+        SyncUpdateSalePrice = 406,
+        SyncUpdateCostDetailAmount = 407,
+        IsOpenMatchMutiStore = 408,
+        GoodsBatchNo = 409,
+        k55555 = 410,
+        IsSameWithPurchase = 411,
+        ReturnedOrderMonthSyncCount = 412,
+        ShopCusParent = 413,
+        CuszTypeID = 414,
+        ParentID = 415,
+        ExcludeStockQtyKIds = 416,
+        UpStockKtypeId = 417,
+        E8DynamicType = 418,
+        AssociatedDepots = 419,
+        ShopAuthority = 420,
+        商城价格同步价格类型 = 421,
+        API_URL = 422,
+        APP_ID = 423,
+        SECRET_ID = 424,
+        CONSIGNOR_ID = 425,
+        STORAGE_ID = 426,
+        apiUrl = 427,
+        appId = 428,
+        appSecret = 429,
+        consignorId = 430,
+        consigorCode = 431,
+        consigorName = 432,
+        storageId = 433,
+        storageName = 434,
+        IS_UPLOAD_SALE_BILL = 435,
+        IS_UPLOAD_BUY_BILL = 436,
+        UPLOAD_BUY_BILL_TYPE = 437,
+        UPLOAD_SALE_BILL_TYPE = 438,
+        AutoDownLoadCustomerType = 439,
+        ErpDownLoadOrderType = 440,
+        DateBatchDefault = 441,
+        ExcelSummaryInformationType = 442,
+        ExcelRowSummaryInformationType = 443,
+        ErpPriceSyncType = 444,
+        ErpPriceSyncSourceType = 445,
+        SkuNameFormat = 446,
+        ExcludeSyncPayBillPayMannerName = 447,
+        StypeAtypeRelation = 448,
+        SyncABillTimesNumByTimeRangeMonthLimit = 449,
+        Url = 450,
+        AppConfig = 451,
     }
 
     /// <summary>
@@ -663,6 +1095,10 @@ namespace RALDALIN.Client.Model
         UpdateOrderPrice = 2,
         [Description("订单明细")]
         UpdateOrderItem = 3,
+        TranferInfo = 4,
+        OrderModifyPrice = 5,
+        OrderModifyBuyNum = 6,
+        OrderInfo = 7,
     }
 
     /// <summary>
@@ -695,6 +1131,12 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("出入库单")]
         inOrOutBill = 1,
+        生成相关入库单 = 2,
+        采购进货退单 = 3,
+        采购退货出库单 = 4,
+        ErpSale = 5,
+        销售通知单 = 6,
+        出入库单 = 7,
     }
 
     /// <summary>
@@ -725,6 +1167,11 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("采购订单+回写估价入库单")]
         evaluateOrderAndCallBack = 3,
+        PurStockIn = 4,
+        BuyOrder = 5,
+        BuyReturnOrder = 6,
+        采购单 = 7,
+        估价入库单 = 8,
     }
 
     /// <summary>
@@ -749,6 +1196,11 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("销售退货单")]
         saleOrderReturn = 2,
+        SalBill = 7,
+        SalOrder = 8,
+        SalRetOrder = 9,
+        Purchase = 6,
+        销售出库单 = 10,
     }
 
     /// <summary>
@@ -773,6 +1225,9 @@ namespace RALDALIN.Client.Model
         /// </summary>
         [Description("同步失败")]
         Failed = 2,
+        sameSyncFailed = 3,
+        Fail = Failed,
+        Succeed = Success,
     }
 }
 
@@ -813,6 +1268,8 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("以ERP原单仓库为准")]
         ERP = 2,
+        指定仓库 = 3,
+        自定义参数 = 4,
     }
 
     /// <summary>
@@ -835,8 +1292,10 @@ namespace RALDALIN.Client.Model.Enum
         /// A state of its own beside success and failure.
         /// </summary>
         SyncNotShare = 1,
-
-        
+        DataRedo = 2,
+        Nomal = 3,
+        NoNeedShare = 4,
+        MarkDeleted = 5,
     }
 
     /// <summary>
@@ -1176,6 +1635,105 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("辉煌示例专版")]
         SymeVia =62,
+        DataStage = 63,
+        SkuERP = 64,
+        ERPPlus = 65,
+        ZhangMei = 66,
+        HuDunT3 = 67,
+        BelvaLixV2 = 68,
+        Kisdee = 69,
+        HuiTong = 70,
+        YYT = 71,
+        Ido8 = 72,
+        FlyV = 73,
+        XiaoFeiQin = 74,
+        EurC8 = 75,
+        JinXiuC8 = 76,
+        HuXinC8 = 77,
+        FlyC8 = 78,
+        JianMei = 79,
+        DuMei = 80,
+        DuMeiC8 = 81,
+        MeiLite = 82,
+        JieEMallC8 = 83,
+        QinYuanChunC8 = 84,
+        WantDeMao = 85,
+        HuDunT10 = 86,
+        Firebird = 87,
+        PostgreSQL = 88,
+        IndependentMySQL = 89,
+        MYC8 = 90,
+        WuMei = 91,
+        FuRain = 92,
+        PhoenixSoft = 93,
+        FlyJinDi = 94,
+        Excel = 95,
+        JiRun = 96,
+        A8 = 97,
+        Zhiyuan = 98,
+        S3 = 99,
+        CTM = 100,
+        BTB_CM = 101,
+        Galaxy = 102,
+        BTB_HH = 103,
+        Kingdee_KIS = 104,
+        Kingdee_K3 = 105,
+        Heguang_FZDRP = 106,
+        Heguang_FZ = 107,
+        Heguang_FZSale = 108,
+        Senpon = 109,
+        YunYong = 110,
+        YunYongPlus = 111,
+        TranSync = 112,
+        None = 113,
+        DataHub = 114,
+        Ecp = 115,
+        Ywerp = 116,
+        Sttrp = 117,
+        V3 = 118,
+        V1 = 119,
+        V3Plus = 120,
+        V1Plus = 121,
+        CMPlus = 122,
+        Kingdee7 = 123,
+        HBN = 124,
+        Cangmei = 125,
+        GuanMai = 126,
+        FuZhuang = 127,
+        KebangMail = 128,
+        YYT_JSS = 129,
+        Qipai = 130,
+        QFang = 131,
+        SaiPan = 132,
+        A81 = 133,
+        A82 = 134,
+        HHERP = 135,
+        Hdb = 136,
+        ALL = 137,
+        A8GF = 138,
+        A8GFNC = 139,
+        V3Cloud = 140,
+        K3 = 141,
+        K3Cloud = 142,
+        KIS = 143,
+        KIS9 = 144,
+        KIS11 = 145,
+        KIS12 = 146,
+        KISCloud = 147,
+        KingdeeClw = 148,
+        SqlErpClw = 149,
+        SqlErp = 150,
+        ISales9 = 151,
+        ISales = 152,
+        JuShuiTanSTPLAppId = 153,
+        WDT = 154,
+        Cloudt100 = 155,
+        YonyouU8pNet = 156,
+        Feizhu = 157,
+        WangDingYT = 158,
+        XiaoYunOld = 159,
+        Default = 160,
+        QuanFang = 161,
     }
 
     /// <summary>
@@ -1217,7 +1775,29 @@ namespace RALDALIN.Client.Model.Enum
         /// 快马安得
         /// </summary>
         [Description("快马安得")]
-        KMANNTO = 21
+        KMANNTO = 21,
+        WMS = KMWMS,
+        PDA = 22,
+        抖音电商 = 23,
+        企迈 = 24,
+        有赞2_0 = 25,
+        WeiDian = 26,
+        BaiduHuabei = 27,
+        CloudAntNestOrder = 28,
+        EcShopDefault = 29,
+        GuangYueYuMeiRen = 30,
+        ICBC = 31,
+        JDGX = 32,
+        JDWLZGZT = 33,
+        JM_Sf = 34,
+        Rong360 = 35,
+        ShijiguoKuaimai = 36,
+        TopSection = 37,
+        XiaNiTuanGou = 38,
+        YeeeAutoDeliver = 39,
+        微信商城 = 40,
+        微店 = WeiDian,
+        跨境通 = 42,
     }
 
     /// <summary>
@@ -1242,6 +1822,10 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("不满足条件")]
         unWanted = 9999,
+        表示此为不存在用不处理 = 10000,
+        否 = 10001,
+        Disable = 10002,
+        Enable = 10003,
     }
 
     /// <summary>
@@ -1290,6 +1874,13 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("线上已收款")]
         onlinePayed = 100,
+        NoNeedSync = 101,
+        FailedSync = syncFail,
+        否 = 103,
+        发生失败 = 104,
+        是 = 105,
+        NoSync = unSync,
+        Sync = synced,
     }
 
     /// <summary>
@@ -1314,6 +1905,15 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("已终止")]
         Synced = 1,
+        CancelSucceeded = 2,
+        NoNeedSync = 3,
+        FailedSync = SyncFail,
+        发货作废 = 5,
+        否 = 6,
+        发生失败 = 7,
+        Normal = 8,
+        Sync = Synced,
+        NoSync = UnSync,
     }
 
     /// <summary>
@@ -1349,7 +1949,17 @@ namespace RALDALIN.Client.Model.Enum
         /// 按供应商区分货主
         /// </summary>
         [Description(" 按供应商区分货主")]
-        BySupplier = 4
+        BySupplier = 4,
+        First = 5,
+        Match = 6,
+        Unified = 7,
+        Association = 8,
+        CurrentAccount = 9,
+        CurrentWarehouse = 10,
+        OwnerLabel = 11,
+        货主ID = 12,
+        全部 = 13,
+        ERP回写货主名称 = 14,
     }
 
     /// <summary>
@@ -1370,6 +1980,19 @@ namespace RALDALIN.Client.Model.Enum
         /// Both online payment bills and business settlement bills.
         /// </summary>
         allBill = 2,
+        ByOrder = 3,
+        ByPayMode = 4,
+        ByPayModeOrOrder = 5,
+        Order = 6,
+        All = 7,
+        None = 8,
+        NoTransfer = 9,
+        Paid = 10,
+        订单模式 = 11,
+        单据确认模式 = 12,
+        手工确认模式 = 13,
+        FollowBizOnlyOnline = 14,
+        FollowBizAll = 15,
     }
 
     /// <summary>
@@ -1407,6 +2030,7 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("通过 关键词商品名称 命中")]
         CheckByKeywordForName = 4,
+        ShareAllSKU = 5,
     }
 
     /// <summary>
@@ -1449,6 +2073,21 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("付款单")]
         PaymentBill = 5,
+        移库单 = 6,
+        采退单 = 7,
+        BuyReturn = 8,
+        Move = 9,
+        Utility = 10,
+        CashUtility = 11,
+        Payment = 12,
+        move = 13,
+        buyreturn = 14,
+        buy = 15,
+        utility = 16,
+        cashutility = 17,
+        payment = 18,
+        采购 = 19,
+        采购退货 = 20,
     }
 
     /// <summary>
@@ -1473,6 +2112,17 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("部分分享")]
         PartShared = 2,
+        Refuse = 3,
+        Success = 4,
+        Yes = 5,
+        True = 6,
+        False = 7,
+        Cancel = 8,
+        Fail = 9,
+        share = Shared,
+        noshare = No,
+        NotShare = No,
+        Share = Shared,
     }
 
     /// <summary>
@@ -1489,6 +2139,8 @@ namespace RALDALIN.Client.Model.Enum
         /// 会员
         /// </summary>
         Member = 1,
+        Members = 2,
+        All = 3,
     }
 
     /// <summary>
@@ -1556,6 +2208,20 @@ namespace RALDALIN.Client.Model.Enum
         /// 单据废除
         /// </summary>
         IsCancel = 10000004,
+        NoChange = 10000005,
+        HasUpdate = 10000006,
+        HasDeleted = 10000007,
+        OrderInvalid = 10000008,
+        Filter = 10000009,
+        GetNewBill = 10000010,
+        NotUpdate = 10000011,
+        CancleBill = 10000012,
+        BillStateChange = 10000013,
+        UpdateBill = 10000014,
+        WMSOrderChanged = 10000015,
+        已经改变 = 10000016,
+        EnumErpOrderStatus1 = 10000017,
+        订单信息发生变化 = 10000018,
     }
 
     /// <summary>
@@ -1607,6 +2273,7 @@ namespace RALDALIN.Client.Model.Enum
 
         [Description("上载模块")]
         UploadStock = 5,
+        Normal = 6,
     }
 
     /// <summary>
@@ -1637,6 +2304,21 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("按收货人地址")]
         consignee = 3,
+        Unknown = 4,
+        splitType2 = 5,
+        Both = 6,
+        按SKU = 7,
+        BillSplitByErpProductId = 8,
+        BillSplitByEcshopStoreID = 9,
+        None = 19,
+        Customer = 20,
+        Product = 21,
+        AccountSpecifyAuth = 13,
+        file = 14,
+        order = 15,
+        ByProduct = 22,
+        NotSpilt = 23,
+        MasterBillSplitSon = 18,
     }
 
     /// <summary>
@@ -1685,6 +2367,32 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("已取消")]
         CancleSuccessful = 30000030,
+        None = 30000032,
+        ErpSaveSale = 30000033,
+        ErpPartSaveSale = 30000034,
+        FaHuoUp = 30000035,
+        NoSync = 30000036,
+        FaHuo = 30000037,
+        Failure = 30000038,
+        Success = 30000039,
+        Processing = 30000040,
+        Fail = fail,
+        PartSuccess = 30000042,
+        账套同步完成 = 30000043,
+        无 = 30000044,
+        账套_销售单生成 = 30000045,
+        账套 = 30000046,
+        SuccessCustomer = 30000047,
+        NotAuditSysncCurrentFail = 30000048,
+        NotSync = 30000049,
+        拆单作废 = 30000050,
+        部分拆单成功 = 30000051,
+        拆单成功未发送 = 30000052,
+        拆单成功未处理 = 30000053,
+        master_erp_payed = 30000054,
+        master_erp_part_fail = 30000055,
+        master_erp_await = 30000056,
+        Cancel = 30000057,
     }
 
     /// <summary>
@@ -1736,6 +2444,24 @@ namespace RALDALIN.Client.Model.Enum
         /// 商品价格
         /// </summary>
         ProductPrice = 8,
+        WarehouseNo = 9,
+        ErpUserCode = 10,
+        OrderTaxTotal = 11,
+        Detail = 12,
+        Qty = 13,
+        TaxTotal = 14,
+        DetailWarehouseNo = 15,
+        SaleUnitName = 16,
+        ProductType = 17,
+        BatchInfo = 18,
+        WarehouseID = 19,
+        Unit = 20,
+        GoodsKinds = 21,
+        BatchValidity = 22,
+        Number = 23,
+        数量 = 24,
+        SkuCount = 25,
+        商品数量 = 26,
     }
 
     /// <summary>
@@ -1763,6 +2489,18 @@ namespace RALDALIN.Client.Model.Enum
         /// 出入库
         /// </summary>
         InAndOut = 3,
+        sync_in_callback = 10000000,
+        sync_out = 10000001,
+        入库 = In,
+        出库 = Out,
+        None = 10000004,
+        出入库 = InAndOut,
+        入库订单 = 10000006,
+        出库订单 = 10000007,
+        ReceiptOrder = 10000008,
+        UpOutput = 10000009,
+        InBound = In,
+        OutBound = Out,
     }
 
     /// <summary>
@@ -1841,5 +2579,23 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("单据处理中")]
         Processing = 99,
+        Acceptance = 100,
+        StopBillSuccess = 101,
+        更新备注 = 102,
+        出库确认 = 103,
+        AlreadyUploaded = 104,
+        作废 = 105,
+        作废异常 = 106,
+        ERP处理完成 = 107,
+        ERP处理失败 = 108,
+        ConfirmRed = 109,
+        ConfirmReFailed = 110,
+        CallBackDocumentCreation = 111,
+        HandInSuccess = 112,
+        回调 = 113,
+        RedBill = 114,
+        RedBillFail = 115,
+        Error = 116,
+        CallBackFinish = 117,
     }
 }

@@ -78,5 +78,15 @@ namespace RALDALIN.Client.Model
         /// 同步反馈信息
         /// </summary>
         public string  message { get; set; }
+
+        /// <summary>
+        /// 日志状态（status）：成功为1，失败和异常为2、3（重新导入时删除）
+        /// </summary>
+        public enum LogState
+        {
+            ImportSuccess = 1,
+            ImportFailed = 2,
+            ImportException = 3,
+        }
     }
 }

@@ -19,6 +19,11 @@ namespace RALDALIN.Client.Model
     [Serializable]
     public class RaldalinConfig : ICloneable
     {
+        /// <summary>
+        /// 本地同步库（SQL Server）表名前缀
+        /// </summary>
+        public const string SchemePrefix = "raldalin_sys_data..";
+
         public int ID { get; set; }
         public int userID { get; set; }
         public string userName { get; set; }

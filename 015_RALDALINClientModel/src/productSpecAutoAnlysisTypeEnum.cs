@@ -16,6 +16,9 @@ namespace RALDALIN.Client.Model
         /// A similar enough name is enough to link a downloaded product.
         /// </summary>
         [Description("根据产品名称相似度")]
-        productNameSimilarity=1
+        productNameSimilarity=1,
+        AnlysisName = 2,
+        Level_3 = 3,
+        faHuoDanWei = 4,
     }
 }

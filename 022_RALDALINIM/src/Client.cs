@@ -8,7 +8,7 @@ namespace RALDALIN.IM
     {
         private ListenerInfo Info;
        
-        private Socket socket;
+        private System.Net.Sockets.Socket socket;
         
         public Client(ListenerInfo info)
         {
@@ -19,7 +19,7 @@ namespace RALDALIN.IM
         {
             if (socket == null)
             {
-                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
             }
             if (!socket.Connected)

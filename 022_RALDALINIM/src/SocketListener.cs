@@ -15,7 +15,7 @@ namespace RALDALIN.IM
         {
             get { return Info.EndPoint; }
         }
-        private Socket m_ListenSocket;
+        private System.Net.Sockets.Socket m_ListenSocket;
         private int m_ListenBackLog = 1000;
         #endregion
         #region event
@@ -31,7 +31,7 @@ namespace RALDALIN.IM
         }
 
         public event NewClientAceeptResultHandler NewClientAccepted;
-        protected virtual void OnNewClientAccepted(Socket socket, object state)
+        protected virtual void OnNewClientAccepted(System.Net.Sockets.Socket socket, object state)
         {
             ThreadPool.QueueUserWorkItem(x =>
             {
@@ -71,13 +71,13 @@ namespace RALDALIN.IM
         }
 
         #endregion
-        public Dictionary<string, Socket> clients = new Dictionary<string, Socket>();
+        public Dictionary<string, System.Net.Sockets.Socket> clients = new Dictionary<string, System.Net.Sockets.Socket>();
 
         #region method
         public bool Start()
         {
             // The address family comes from the endpoint, so an IPv6 endpoint gets an IPv6 socket.
-            m_ListenSocket = new Socket(Info.EndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            m_ListenSocket = new System.Net.Sockets.Socket(Info.EndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 m_ListenSocket.Bind(Info.EndPoint);
@@ -100,12 +100,12 @@ namespace RALDALIN.IM
 
         private void listenClientConnect(object obj)
         {
-            Socket serverSocket = (Socket)obj;
+            System.Net.Sockets.Socket serverSocket = (System.Net.Sockets.Socket)obj;
             while (true)
             {
                 // Accept blocks until a client connects, and each client then gets its own receive
                 // thread.
-                Socket client = serverSocket.Accept();
+                System.Net.Sockets.Socket client = serverSocket.Accept();
                 ParameterizedThreadStart pts = new ParameterizedThreadStart(receiveData);
                 Thread recThread = new Thread(pts);
                 recThread.Start(client);
@@ -115,7 +115,7 @@ namespace RALDALIN.IM
         }
         private void receiveData(object obj)
         {
-            Socket socket = (Socket)obj;
+            System.Net.Sockets.Socket socket = (System.Net.Sockets.Socket)obj;
             while (true)
             {
                 try
@@ -148,7 +148,7 @@ namespace RALDALIN.IM
             }
         }
 
-        private string Receive(Socket socket)
+        private string Receive(System.Net.Sockets.Socket socket)
         {
             string msg = string.Empty;
             byte[] data = null;
@@ -162,7 +162,7 @@ namespace RALDALIN.IM
             return msg;
         }
 
-        private void Send(Socket socket, string data)
+        private void Send(System.Net.Sockets.Socket socket, string data)
         {
             if (socket != null && !string.IsNullOrEmpty(data))
             {
@@ -178,6 +178,6 @@ namespace RALDALIN.IM
         #endregion
     }
     public delegate void ErrorHandler(SocketListener listener, Exception e);
-    public delegate void NewClientAcceptHandler(SocketListener listener, Socket client, object state);
+    public delegate void NewClientAcceptHandler(SocketListener listener, System.Net.Sockets.Socket client, object state);
     public delegate string NewClientAceeptResultHandler(string info);
 }

@@ -621,16 +621,13 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             {
                 return;
             }
-            else
-            {
-                paramName = paramName.ToLower();
-            }
 
             DbParameter param = CreateParameter();
             param.ParameterName = GetParameterPrefix() + paramName;
             param.DbType = type;
             param.Value = value;
             param.Direction = ParameterDirection.Input;
+            paramName = paramName.ToLower();
 
             if (_sqlParams.ContainsKey(paramName))
             {

@@ -35,5 +35,21 @@ namespace RALDALIN.Client.Infrastructure.Extension
             // A null sequence counts as empty instead of throwing.
             return source != null && source.Any();
         }
+
+        /// <summary>
+        /// Writes a whole number in another base (2 to 36), digits 0-9 then A-Z; 10000 in base 32 is "9OG".
+        /// </summary>
+        public static string ToOtherSystem(this int value, int radix)
+        {
+            const string digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            long rest = Math.Abs((long)value);
+            var text = new System.Text.StringBuilder();
+            do
+            {
+                text.Insert(0, digits[(int)(rest % radix)]);
+                rest /= radix;
+            } while (rest > 0);
+            return value < 0 ? "-" + text : text.ToString();
+        }
     }
 }

@@ -96,7 +96,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
         }
 
         #region IEnumerable
-        public static string ToJoinString<T>(this IEnumerable<T> source, char splitChar)
+        public static string ToJoinString<T>(this IEnumerable<T> source, char splitChar = ',')
         {
             if (source == null || source.Count() == 0)
             {

@@ -1505,7 +1505,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
             return jss.Deserialize<Dictionary<string, object>>(jsonString);
         }
 
-        public static string RemoveInvalid0(string str)
+        public static string RemoveInvalid0(this string str)
         {
             string result = "";
             // Strings without a decimal point are returned unchanged, so "100" keeps its zeros.

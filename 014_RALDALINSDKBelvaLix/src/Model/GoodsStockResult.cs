@@ -13,6 +13,7 @@ namespace RALDALIN.SDK.BelvaLix.Model
         /// <summary>
         /// 实时库存明细
         /// </summary>
+        [DataMember(Name = "details")]
         public List<GoodsStockDetailResult> details { get; set; }
     }
 

@@ -45,5 +45,8 @@ namespace RALDALIN.Client.Model.APIParam
         /// </summary>
         [Description("型号")]
         ModelType = 2,
+        无 = Undefined,
+        规格值 = Package,
+        型号 = ModelType,
     }
 }

@@ -38,7 +38,13 @@ namespace RALDALIN.Client.Model.APIResult
         /// 表体
         /// </summary>
         [Description("表体")]
-        Body = 2
+        Body = 2,
+        Index = 3,
+        Child = 4,
+        Parent = 5,
+        OrderHead = 6,
+        Master = Header,
+        Detail = Body,
     }
 
     /// <summary>
@@ -75,6 +81,22 @@ namespace RALDALIN.Client.Model.APIResult
         UNKONW = 6,
 
         [Description("已删除")]
-        DELETED = 7
+        DELETED = 7,
+        TRADE_NO_CREATE_PAY = 8,
+        TRADE_CANCELLED = 9,
+        TRADE_BUYER_SIGNED = 10,
+        未分配 = 11,
+        已发货 = 12,
+        已完成 = 13,
+        Unknown = UNKONW,
+        Cancel = 15,
+        Void = 16,
+        FINISHED = TRADE_FINISHED,
+        TRADE_CANCELED = 18,
+        ALL = 19,
+        UNKNOWN = UNKONW,
+        WP_S = 21,
+        RefundFail = 22,
+        Refunded = 23,
     }
 }

@@ -17,6 +17,10 @@ namespace RALDALIN.Client.Model.Enum
         [Description("疑似品牌商的商品但未分享")]
         IsBrandProductButNotShare = 1,
         [Description("疑似非品牌商的商品已分享")]
-        IsNotBrandProductButShare = 2
+        IsNotBrandProductButShare = 2,
+        Doubtful = 3,
+        Overflow = 4,
+        UnBand = 5,
+        BandWarning = 6,
     }
 }

@@ -13,5 +13,6 @@ namespace RALDALIN.Client.Model.ErpProductShare
         // 摘要:
         //     名称
         Name = 1,
+        skuId = 2,
     }
 }

@@ -16,6 +16,8 @@ namespace RALDALIN.Client.Model.ErpProductShare
         /// <summary>
         /// 按照分类指定
         /// </summary>
-        category = 2
+        category = 2,
+        Include = 3,
+        Exclude = 4,
     }
 }

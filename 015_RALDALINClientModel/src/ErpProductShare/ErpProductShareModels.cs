@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using RALDALIN.Client.Infrastructure.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;
 

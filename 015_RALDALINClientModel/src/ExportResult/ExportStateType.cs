@@ -20,6 +20,26 @@ namespace RALDALIN.Client.Model.ExportResult
       /// <summary>
       /// 导出失败
       /// </summary>
-      Failed=3
+      Failed=3,
+      UnStart = Stop,
+      NotExport = Stop,
+      ErrorExport = Failed,
+      Exporting = Running,
+      Executing = Running,
+      Failure = Failed,
+      Un_Start = Stop,
+      Doing = Running,
+      Done = Success,
+      Error = Failed,
+      Undo = Stop,
+      ExceptinonState = Failed,
+      NoneState = Stop,
+      ExportSuccessState = Success,
+      DoingState = Running,
+      Failture = Failed,
+      Exported = Success,
+      None = Stop,
+      IsExporting = Running,
+      Fail = Failed,
     }
 }

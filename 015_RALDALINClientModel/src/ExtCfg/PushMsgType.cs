@@ -14,6 +14,9 @@ namespace RALDALIN.Client.Model.ExtCfg
         /// <summary>
         /// 钉钉
         /// </summary>
-        DingTalk
+        DingTalk,
+        QiYeWeixin = QiyeWeixin,
+        WeWork = QiyeWeixin,
+        DingDing = DingTalk,
     }
 }

@@ -24,5 +24,8 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// </summary>
         [Description("未结账")]
         NotCheckout = 2,
+        全部 = All,
+        未结清 = 4,
+        combixBill = 5,
     }
 }

@@ -29,6 +29,12 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// 滞销天数降序
         /// </summary>
         [Description("滞销天数降序")]
-        unsaleDaysDesc = 3
+        unsaleDaysDesc = 3,
+        未销售天数由高到低 = 4,
+        库存数量由低到高 = 5,
+        库存数量由高到低 = 6,
+        未销售天数由低到高 = 7,
+        stockQtyAsc = 8,
+        unsaleDaysAsc = 9,
     }
 }

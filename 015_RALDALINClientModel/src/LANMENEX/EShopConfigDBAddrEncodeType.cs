@@ -17,5 +17,7 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// </summary>
         [Description("平台AES加密")]
         QCTAESEncode = 1,
+        Default = 2,
+        Json = 3,
     }
 }

@@ -33,6 +33,7 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// <summary>
         /// 单价
         /// </summary>
-        Price
+        Price,
+        saleNum = 6,
     }
 }

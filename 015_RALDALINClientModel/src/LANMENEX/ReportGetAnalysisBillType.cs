@@ -21,6 +21,12 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// 销售订单
         /// </summary>
         [Description("销售订单")]
-        OrderM2 = 2
+        OrderM2 = 2,
+        销售出库 = 3,
+        所有开单_进销存单据明细 = 4,
+        审核单 = 5,
+        Qctsale = 6,
+        sale = 7,
+        销售发货 = 8,
     }
 }

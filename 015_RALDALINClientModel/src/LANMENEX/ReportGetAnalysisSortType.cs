@@ -46,6 +46,7 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// 毛利降序
         /// </summary>
         [Description("毛利降序")]
-        GrossProfitDesc = 4
+        GrossProfitDesc = 4,
+        销售数量 = 15,
     }
 }

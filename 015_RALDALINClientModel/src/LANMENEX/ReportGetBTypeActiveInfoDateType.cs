@@ -17,5 +17,8 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// </summary>
         [Description("年")]
         year = 2,
+        按日统计 = 3,
+        按月统计 = month,
+        月 = month,
     }
 }

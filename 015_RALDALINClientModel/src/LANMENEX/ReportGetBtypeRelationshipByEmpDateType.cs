@@ -17,5 +17,11 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// </summary>
         [Description("每月")]
         month = 1,
+        按月统计 = month,
+        日 = day,
+        EmpLastMonthSale = 4,
+        order = 5,
+        按月 = month,
+        按日 = day,
     }
 }

@@ -37,5 +37,10 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// </summary>
         [Description("30天内未下过单")]
         overday30 = 6,
+        任务完成率 = 7,
+        下单未发货 = 8,
+        未付款金额 = 9,
+        saleOut = 10,
+        预警时间 = 11,
     }
 }

@@ -10,6 +10,11 @@ namespace RALDALIN.Client.Model.QueryParam
     public class QueryBaseParam : ICloneable
     {
         /// <summary>
+        /// 本地同步库（SQL Server）表名前缀
+        /// </summary>
+        public const string dbName = "raldalin_sys_data..";
+
+        /// <summary>
         /// Used only while cfg is null.
         /// </summary>
         private int _shopId = 0;

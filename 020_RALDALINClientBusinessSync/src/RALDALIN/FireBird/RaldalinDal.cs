@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.RALDALIN.Container;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -8,7 +8,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.ErpStore;
 using RALDALIN.Client.Model.ShopProduct;
-using RALDALIN.Msg.Push.Model;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent

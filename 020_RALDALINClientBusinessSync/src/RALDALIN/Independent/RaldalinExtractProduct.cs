@@ -4,8 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Request;
-using RALDALIN.SDK.Response;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
 {

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.RaldalinWcsApi;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;

@@ -6,12 +6,10 @@ using System.Data;
 
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP;
-using RALDALIN.Client.Business.Sync.version;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent

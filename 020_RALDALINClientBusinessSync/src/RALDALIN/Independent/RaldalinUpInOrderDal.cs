@@ -1,21 +1,21 @@
 namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
 {
-    using RALDALIN.Client.Business.Sync.Utils;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extends;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIParam;
-    using RALDALIN.Client.Model.Enum;
-    using RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Business.Sync.Utils;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extends;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIParam;
+    using global::RALDALIN.Client.Model.Enum;
+    using global::RALDALIN.Client.Model.QueryParam;
     using System;
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
     using System.Text;
 
-    public class RaldalinUpInOrderDal : RALDALIN.Client.Business.Sync.RALDALIN.InterFace.RaldalinUpInOrderDal
+    public class RaldalinUpInOrderDal : global::RALDALIN.Client.Business.Sync.RALDALIN.InterFace.RaldalinUpInOrderDal
     {
         public override bool AddRaldalinUpInOrder(IDataBase db, RaldalinUpInOrder order)
         {

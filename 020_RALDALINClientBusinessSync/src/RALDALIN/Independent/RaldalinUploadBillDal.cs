@@ -1,20 +1,11 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 
 using RALDALIN.Client.Infrastructure;
 using System.Transactions;
 
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.RALDALIN.Service;
-using RALDALIN.Client.Business.Sync.client;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.JieT;
-using RALDALIN.Client.Infrastructure.Encryption;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.new_gys;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.ordersJson;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.stock;
-using ERP_ListerPlus.Business;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Business.Sync.ERP.Version;

@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         /// <param name="db"></param>
         /// <param name="pageParam"></param>
         /// <returns></returns>
-        public override PageResult<List<RaldalinWmsBillCode>> GetSyncWmsBillCodes(IDataBase db, QueryParam.QueryPageParam pageParam)
+        public override PageResult<List<RaldalinWmsBillCode>> GetSyncWmsBillCodes(IDataBase db, Model.QueryParam.QueryPageParam pageParam)
         {
             PageResult<List<RaldalinWmsBillCode>> result = new PageResult<List<RaldalinWmsBillCode>>()
             {

@@ -1,9 +1,7 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using NLogTxt;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
 {

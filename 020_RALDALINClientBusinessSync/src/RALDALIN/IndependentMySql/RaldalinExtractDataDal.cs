@@ -3,17 +3,9 @@ using System.Linq;
 
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using Newtonsoft.Json;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.@interface;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.product;
-using RALDALIN.Client.Business.Sync.client;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.new_gys;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.tg;
-using RALDALIN.SDK.JalveVan.Unilink.YYT.Model.pdd;
-using RALDALIN.SDK.FxSyncV2.Model.AlibabaB2B.Entity;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Model.LANMENEX;
 

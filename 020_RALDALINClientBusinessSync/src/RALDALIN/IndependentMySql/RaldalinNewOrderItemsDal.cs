@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.RALDALIN.MyDB;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;

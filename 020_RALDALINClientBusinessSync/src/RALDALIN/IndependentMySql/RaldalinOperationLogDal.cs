@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.RALDALIN.MyDB;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;

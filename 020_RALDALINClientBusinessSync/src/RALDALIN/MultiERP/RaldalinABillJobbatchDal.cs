@@ -1,6 +1,5 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Serializers;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP

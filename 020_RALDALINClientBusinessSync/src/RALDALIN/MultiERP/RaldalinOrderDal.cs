@@ -4,10 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.NewBuy.Tranfrom;
-using RALDALIN.Client.Model.RaldalinAttribute;
-using RALDALIN.Client.Model.DBEntity;
-using RALDALIN.Composite.Tanfrom.Attribute;
 using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP

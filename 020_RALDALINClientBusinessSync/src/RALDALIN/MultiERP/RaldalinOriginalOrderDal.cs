@@ -6,7 +6,6 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.Response;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
 {

@@ -5,9 +5,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.DataBase.Param;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.NewBuy.Tranfrom;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Response;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
 {

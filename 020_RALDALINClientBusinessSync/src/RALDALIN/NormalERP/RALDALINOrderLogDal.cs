@@ -1,9 +1,7 @@
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Serializers;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpApi.OrderLog;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP

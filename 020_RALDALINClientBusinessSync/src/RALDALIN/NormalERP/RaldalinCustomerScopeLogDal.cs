@@ -1,5 +1,4 @@
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpApi.CustomerScope;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;

@@ -1,9 +1,6 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Serializers;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpSyncManage;
-using RALDALIN.Client.Model.Status;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Report;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;

@@ -2,11 +2,8 @@ using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpSyncManage;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Report;
-using RALDALIN.Client.Model.Status;
-using RALDALIN.Client.Model.Product;
 using System.Web.Configuration;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP

@@ -1,11 +1,6 @@
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logger;
-using RALDALIN.Client.Infrastructure.Cache;
-using RALDALIN.Client.Infrastructure.Serializers;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Product;
-using RALDALIN.Client.Model.ErpApi.CreateBill;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP

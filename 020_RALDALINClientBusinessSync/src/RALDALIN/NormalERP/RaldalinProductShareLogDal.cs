@@ -2,10 +2,7 @@ using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpSyncManage;
-using RALDALIN.Client.Model.Product;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Status;
 using RALDALIN.Client.Model.ErpProductShare;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Report;
-using RALDALIN.Client.Model.Status;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP
 {

@@ -1,14 +1,7 @@
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Serializers;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpApi.VipCard;
-using RALDALIN.Client.Model.ErpSyncManage;
 using RALDALIN.Client.Model.Report;
-using RALDALIN.Client.Model.Status;
-using RALDALIN.Client.Model.ErpApi.pubs.Customer;
-using RALDALIN.Client.Model.ErpApi.pubs.Product;
-using RALDALIN.Client.Model.ErpApi.pubs.Config;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.NormalERP

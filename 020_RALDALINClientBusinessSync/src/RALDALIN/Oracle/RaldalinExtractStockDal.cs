@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
-using RALDALIN.Client.Infrastructure.CLR;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -9,10 +9,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.ErpProductShare;
-using RALDALIN.Client.Model.ErpSyncManage;
-using RALDALIN.Client.Model.Product;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Status;
 
 #endregion
 

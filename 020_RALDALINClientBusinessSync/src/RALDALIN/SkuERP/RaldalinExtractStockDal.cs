@@ -1,6 +1,5 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utility;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP
 {

@@ -7,7 +7,6 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Model;
 
-    using global::RALDALIN.Client.Model.ERP;
     using global::RALDALIN.Client.Infrastructure.Extension;
 
 
