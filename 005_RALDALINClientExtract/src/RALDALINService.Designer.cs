@@ -21,6 +21,7 @@ using System.Configuration;
 using System.Threading;
 using System.Collections.Concurrent;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
+using MyDBHelper = RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Model.LANMENEX;
 
 namespace RALDALIN.Client.Extract

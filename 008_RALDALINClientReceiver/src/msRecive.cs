@@ -65,7 +65,7 @@ namespace RALDALIN.Client.Receiver
                 return;
 
             var handlerState = SyncOrderDownLoadByNoHelper.orderHander(db, raldalinConfig, msgData.ctx);
-            if (handlerState == SyncOrderDownLoadByNoState.OrderNotExists)
+            if (handlerState == SyncOrderDownLoadByNoState.orderNotExists)
             {
                 msgData.f = msgData.t;
                 msgData.t = "0";
@@ -74,13 +74,13 @@ namespace RALDALIN.Client.Receiver
                 confirm(raldalinSocket, msgData);
             }
 
-            if (handlerState == SyncOrderDownLoadByNoState.DeleteOrder)
+            if (handlerState == SyncOrderDownLoadByNoState.orderDelete)
             {
                 writeLog(string.Format("店铺{0}删除订单:{1}", raldalinConfig.shopID, msgData.ctx));
             }
         }
 
-        public void deleteSKu(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.RaldalinConfig raldalinConfig, RaldalinWebSocket raldalinSocket, RaldalinMessage msgData)
+        public void deleteSKu(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.RaldalinConfig raldalinConfig, UdpClient raldalinSocket, RaldalinMessage msgData)
         {
             //网关发送商品变更信息 ,客户端收到消息后关联关系的商品信息设置为已经删除
             //根据stui_id 和 店铺id 来处理

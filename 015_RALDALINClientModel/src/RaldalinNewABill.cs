@@ -29,7 +29,7 @@ namespace RALDALIN.Client.Model
         /// </summary>
         public int erpPayBillType { get; set; } = 1;
         public string bizTypeName { get; set; }
-        public DateTime createTime { get; set; }
+        public DateTime? createTime { get; set; }
         public string json { get; set; }
     }
     /// <summary>

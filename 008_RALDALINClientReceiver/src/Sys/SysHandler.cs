@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.RALDALIN;
 using RALDALIN.Message;
 using RALDALIN.Socket.Message;
 using System;
@@ -75,7 +74,7 @@ namespace RALDALIN.Client.Receiver.Sys
         public void AutoUpdate()
         {
             //检查更新
-            string targetDir = Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.Parent.FullName + "\\UpdateTool\\RALDALIN.AutoUpdate.exe";
+            string targetDir = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.Parent.FullName, "UpdateTool", "RALDALIN.AutoUpdate.exe");
             writeLog(targetDir);
             Process pro = new Process();
             string args = "auto";

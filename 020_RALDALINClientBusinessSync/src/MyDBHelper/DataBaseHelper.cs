@@ -1,11 +1,11 @@
 namespace RALDALIN.Client.Business.Sync.MyDBHelper
 {
-    using RALDALIN.Client.Business.Sync.Utils;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.DataBase.Param;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Business.Sync.Utils;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.DataBase.Param;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
     using System;
     using System.Data;
     using System.IO;
@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
 
         public static bool checkSupportDBServerVersion(FactoryDBType dbtype, string dbServer, string dbUser, string dbPsw)
         {
-            if ((dbtype >= FactoryDBType.SqlServer2012) && ((int)dbtype <= 8))
+            if ((dbtype >= FactoryDBType.MySql) && ((int)dbtype <= 8))
             {
                 return true;
             }
@@ -208,7 +208,6 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
                     break;
 
                 case FactoryDBType.SqlServer:
-                case FactoryDBType.SqlServer2012:
                     str2 = str2 + ".dbo.";
                     break;
             }

@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.DataBase.Param;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Json;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 

@@ -5,12 +5,10 @@ using System.Data.Common;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Business.Sync.RALDALIN.ExtInterfaces;
 using RALDALIN.Client.Model.ShopProduct;
 using RALDALIN.Client.Model.ErpStore;
 

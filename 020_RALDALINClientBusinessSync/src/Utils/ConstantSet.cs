@@ -46,6 +46,11 @@ namespace RALDALIN.Client.Business.Sync.Utils
         [Description("默认订单开始的起始时间（根据单号下载）")]
         public static int DefaultSyncReceiverOrderDay = -11;
 
+        /// <summary>
+        /// 独立系统库(SQL Server)表名前缀
+        /// </summary>
+        public static string RaldalinSysDataTablePrefix = MyDBHelper.DBConst.QCTDBFullName;
+
 
 
 

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.ExtCfg;
 using RALDALIN.Msg.Push;
-using RALDALIN.Msg.Push.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -493,14 +492,14 @@ namespace RALDALIN.Client.Business.Sync.Utils
             RaldalinUserNoticeInfo notice = null;
             // Only up to limit recent rows are fetched, so sendCount never exceeds limit, and the
             // >= test is enough.
-            List<RaldalinUserNoticeInfo> noticeList = CacheSQLiteHelper.Instance.GetNoticeInfoList(raldalinConfig.shopID, noticeType, limit);
+            List<RaldalinUserNoticeInfo> noticeList = CacheSQLiteHelper.Instance.GetNoticeInfoList<RaldalinUserNoticeInfo>(raldalinConfig.shopID, noticeType, limit);
             int sendCount = noticeList.Where(p => p.AddTime >= DateTime.Now.AddHours(hours)).ToList().Count;
 
             if (noticeList != null && sendCount >= limit)
             {
                 return null;
             }
-            notice = CacheSQLiteHelper.Instance.GetNoticeInfo(raldalinConfig.shopID, erpBillCode, thirdBillNo, noticeType);
+            notice = CacheSQLiteHelper.Instance.GetNoticeInfo<RaldalinUserNoticeInfo>(raldalinConfig.shopID, erpBillCode, thirdBillNo, noticeType);
 
             // A missing row, or one with Id 0, is treated as never sent. The caller then fills and
             // saves the empty record returned here.

@@ -2,22 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.RaldalinDAO;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Email;
 using System.Threading;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Web;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.API.HelperLogic;
-using RALDALIN.Client.Business.Sync.WinServiceWork.StockExtract;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Model.RequestModel;
-using RALDALIN.SDK.Model.ResultModel;
-using RALDALIN.Client.Business.Sync.ErrorLog;
 using RALDALIN.Msg.Push;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork
@@ -124,7 +117,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork
         protected static object locker = new object();
 
 
-        protected void WriteLog(RaldalinConfig cfg, string tit, string logStr, Exception ex)
+        protected void WriteLog(RaldalinConfig cfg, string tit, string logStr, Exception ex = null)
         {
             ILog logger = LogHelper.GetLogger();
             logger.Caption = string.Format("---shop:{0} {1}---", cfg.shopID, tit);

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Model.RequestModel;
-using RALDALIN.SDK.Model.ResultModel;
 using System.Text.RegularExpressions;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork

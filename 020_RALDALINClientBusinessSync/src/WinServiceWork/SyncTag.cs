@@ -482,11 +482,11 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork
         /// <summary>
         /// Adds or overwrites this shop's entry under obj.
         /// </summary>
-        public static void setSyncExtractStockState(bool bl, int shopId)
+        public static void setSyncExtractStockState(bool isRunning, int shopId)
         {
             lock (obj)
             {
-                isSyncExtractStock[shopId] = bl;
+                isSyncExtractStock[shopId] = isRunning;
             }
         }
 

@@ -55,5 +55,13 @@ namespace RALDALIN.Socket.Message
         /// 支付协议通知
         /// </summary>
         payRecived=5,
+        /// <summary>
+        /// 订单不存在，通知清除
+        /// </summary>
+        Clear=6,
+        /// <summary>
+        /// 支付完成确认
+        /// </summary>
+        Finish=7,
     }
 }

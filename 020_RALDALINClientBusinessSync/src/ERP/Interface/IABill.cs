@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ECShop;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;

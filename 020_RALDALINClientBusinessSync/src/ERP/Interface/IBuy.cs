@@ -1,9 +1,9 @@
-using RALDALIN.Client.Business.Sync.ECShop;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.RALDALINClientResult;
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -13,13 +13,19 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 {
     public abstract partial class IBuy
     {
-        public abstract ImportOrderResult ImportBuy(RaldalinConfig cfg, int JobbatchId, List<BuyIndexResult> buys);
+        public virtual ImportOrderResult ImportBuy(RaldalinConfig cfg, int JobbatchId, List<BuyIndexResult> buys)
+        {
+            throw new NotImplementedException();
+        }
 
         /// <summary>
         /// 导入采购单
         /// </summary>
         /// <param name="cfg">商店配置</param>
-        public abstract string ImportBuyByLog(RaldalinConfig cfg, int logId);
+        public virtual string ImportBuyByLog(RaldalinConfig cfg, int logId)
+        {
+            throw new NotImplementedException();
+        }
 
         public event writeBuyHandler importBuyEvent;
 
@@ -52,6 +58,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             string erpBillNo = row["ErpOrderId"].ToString();
             return this.DeleteBuyByErpBillNo(db, erpBillNo);
 
+        }
+        /// <summary>
+        /// 按ERP单号删除进货单；版本不支持时不删除
+        /// </summary>
+        public virtual bool DeleteBuyByErpBillNo(IDataBase db, string ErpBillNo)
+        {
+            return false;
         }
     }
 }

@@ -24,172 +24,288 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <summary>
         /// 获取ERP账套列表
         /// </summary>
-        public abstract List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw);
+        public virtual List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
+        {
+            return new List<ZTModel>();
+        }
         /// <summary>
         /// 获取往来单位信息列表(按ParID)
         /// </summary>
         /// <returns></returns>
-        public abstract List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid);
+        public virtual List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid)
+        {
+            return new List<BtypeInfo>();
+        }
         /// <summary>
         /// 获取往来单位信息(按往来单位ID)
         /// </summary>
-        public abstract BtypeInfo GetBtypeInfoByBTypeID(IDataBase db, string btypeid);
+        public virtual BtypeInfo GetBtypeInfoByBTypeID(IDataBase db, string btypeid)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取商品信息列表(按ParID)
         /// </summary>
-        public abstract List<PtypeInfo> GetPtypeInfoListByParID(IDataBase db, string parid);
+        public virtual List<PtypeInfo> GetPtypeInfoListByParID(IDataBase db, string parid)
+        {
+            return new List<PtypeInfo>();
+        }
         /// <summary>
         /// 获取商品信息(按商品ID)
         /// </summary>
-        public abstract PtypeInfo GetPtypeInfoByPTypeID(IDataBase db, string ptypeid);
+        public virtual PtypeInfo GetPtypeInfoByPTypeID(IDataBase db, string ptypeid)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取职员信息(按ParID)
         /// </summary>
-        public abstract List<EtypeInfo> GetEmployeeInfoListByParID(IDataBase db, string parid);
+        public virtual List<EtypeInfo> GetEmployeeInfoListByParID(IDataBase db, string parid)
+        {
+            return new List<EtypeInfo>();
+        }
         /// <summary>
         /// 获取职员信息(按职员ID)
         /// </summary>
-        public abstract EtypeInfo GetEmployeeInfoByETypeID(IDataBase db, string btypeid);
+        public virtual EtypeInfo GetEmployeeInfoByETypeID(IDataBase db, string btypeid)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取仓库信息列表(按ParID)
         /// </summary>
-        public abstract List<KtypeInfo> GetKtypeInfoListByParID(IDataBase db, string parid);
+        public virtual List<KtypeInfo> GetKtypeInfoListByParID(IDataBase db, string parid)
+        {
+            return new List<KtypeInfo>();
+        }
         /// <summary>
         /// 获取仓库信息(按仓库ID)
         /// </summary>
-        public abstract KtypeInfo GetKtypeInfoByKTypeID(IDataBase db, string ktypeid);
+        public virtual KtypeInfo GetKtypeInfoByKTypeID(IDataBase db, string ktypeid)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取仓库信息(按mall对应的id)
         /// </summary>
-        public abstract KtypeInfo GetErpKtypeByEcShopStorageId(IDataBase db, int shopID, string StorageId);
+        public virtual KtypeInfo GetErpKtypeByEcShopStorageId(IDataBase db, int shopID, string StorageId)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取自定义信息列表(按ParID)
         /// </summary>
-        public abstract List<DtypeInfo> GetDtypeInfoListByParID(IDataBase db, string parid);
+        public virtual List<DtypeInfo> GetDtypeInfoListByParID(IDataBase db, string parid)
+        {
+            return new List<DtypeInfo>();
+        }
         /// <summary>
         /// 获取自定义信息(按自定义ID)
         /// </summary>
-        public abstract DtypeInfo GetDtypeInfoByDTypeID(IDataBase db, string dtypeid);
+        public virtual DtypeInfo GetDtypeInfoByDTypeID(IDataBase db, string dtypeid)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取职员信息(按ID)
         /// </summary>
-        public abstract EtypeInfo GetEmployeeInfoByErec(IDataBase db, string erec);
+        public virtual EtypeInfo GetEmployeeInfoByErec(IDataBase db, string erec)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取仓库信息(按ID)
         /// </summary>
-        public abstract KtypeInfo GetKtypeInfoByKrec(IDataBase db, string krec);
+        public virtual KtypeInfo GetKtypeInfoByKrec(IDataBase db, string krec)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取往来单位信息(按ID)
         /// </summary>
-        public abstract BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec);
+        public virtual BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取自定义信息(按ID)
         /// </summary>
-        public abstract DtypeInfo GetDtypeInfoByDrec(IDataBase db, string drec);
+        public virtual DtypeInfo GetDtypeInfoByDrec(IDataBase db, string drec)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取类别信息列表(按ParID)
         /// </summary>
-        public abstract List<StypeInfo> GetStypeInfoListByParID(IDataBase db, string parid);
+        public virtual List<StypeInfo> GetStypeInfoListByParID(IDataBase db, string parid)
+        {
+            return new List<StypeInfo>();
+        }
         /// <summary>
         /// 获取类别信息(按TypeID)
         /// </summary>
-        public abstract StypeInfo GetStypeInfoBySTypeID(IDataBase db, string parid);
+        public virtual StypeInfo GetStypeInfoBySTypeID(IDataBase db, string parid)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取类别信息(按rec)
         /// </summary>
-        public abstract StypeInfo GetStypeInfoBySrec(IDataBase db, string srec);
+        public virtual StypeInfo GetStypeInfoBySrec(IDataBase db, string srec)
+        {
+            return null;
+        }
         /// <summary>
         /// 获取商品信息(按ID)
         /// </summary>
-        public abstract PtypeInfo GetPtypeInfoByPrec(IDataBase db, string prec);
+        public virtual PtypeInfo GetPtypeInfoByPrec(IDataBase db, string prec)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取ERP的帐套数据库类型等信息
         /// </summary>
-        public abstract RaldalinConfigErp GetErpType(IDataBase db, RaldalinConfig cfg);
+        public virtual RaldalinConfigErp GetErpType(IDataBase db, RaldalinConfig cfg)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 根据商城ID获取ERP往来单位
         /// </summary>
-        public abstract BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, int shopID, string userId);
+        public virtual BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, int shopID, string userId)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 根据商城ID获取ERP往来单位 没有回去默认往来单位
         /// </summary>
-        public abstract BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, RaldalinConfig config, int shopId, OrderIndexResult order);
+        public virtual BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, RaldalinConfig config, int shopId, OrderIndexResult order)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 删除关联关系表里商城的指定店铺的记录
         /// </summary>
-        public abstract void GetErpDeleteRaldalinCustomerRelations(IDataBase db, int shopId);
+        public virtual void GetErpDeleteRaldalinCustomerRelations(IDataBase db, int shopId)
+        {
+        }
         /// <summary>
         /// 已关联往来单位--ERP往来单位
         /// </summary>
-        public abstract List<RaldalinCustomerRelations> GetCustomerCan(IDataBase db, string ErpCustomerNo, string ErpCustomerName
-            , int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinCustomerRelations> GetCustomerCan(IDataBase db, string ErpCustomerNo, string ErpCustomerName
+            , int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinCustomerRelations>();
+        }
 
         /// <summary>
         /// 获取供应商关联关系列表-关联方式:关联往来单位编码，passbyone独立账证使用
         /// </summary>
-        public abstract List<RaldalinSupplierRelations> GetRaldalinSupplierRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
-        int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinSupplierRelations> GetRaldalinSupplierRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
+        int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinSupplierRelations>();
+        }
         /// <summary>
         /// 根据商城ID,ERP供应商ID得到ERP往来单位
         /// </summary>
-        public abstract BtypeInfo GetErpBtypeByEcShopSupplierId(IDataBase db, int shopID, string supplierId);
+        public virtual BtypeInfo GetErpBtypeByEcShopSupplierId(IDataBase db, int shopID, string supplierId)
+        {
+            return null;
+        }
         /// <summary>
         /// 删除指定商城的ERP往来单位
         /// </summary>
-        public abstract void DeleteErpRaldalinSupplierRelations(IDataBase db, int shopId);
+        public virtual void DeleteErpRaldalinSupplierRelations(IDataBase db, int shopId)
+        {
+        }
         /// <summary>
         /// 已关联供应商--无效ERP供应商
         /// </summary>
-        public abstract List<RaldalinSupplierRelations> GetSupplierCanNot(IDataBase db, string ErpSupplierNo, string ErpSupplierName, string ReasonType,
-            int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinSupplierRelations> GetSupplierCanNot(IDataBase db, string ErpSupplierNo, string ErpSupplierName, string ReasonType,
+            int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinSupplierRelations>();
+        }
         /// <summary>
         /// 已关联供应商--ERP供应商
         /// </summary>
-        public abstract List<RaldalinSupplierRelations> GetSupplierCan(IDataBase db, string ErpSupplierNo, string ErpSupplierName
-        , int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinSupplierRelations> GetSupplierCan(IDataBase db, string ErpSupplierNo, string ErpSupplierName
+        , int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinSupplierRelations>();
+        }
 
         /// <summary>
         /// 获取职员关联关系列表-关联方式:关联往来单位编码，passbyone独立账证使用
         /// </summary>
-        public abstract List<RaldalinEmployeeRelations> GetRaldalinEmployeeRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
-        int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinEmployeeRelations> GetRaldalinEmployeeRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
+        int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinEmployeeRelations>();
+        }
         /// <summary>
         /// 根据商城ID,ERP职员ID得到ERP职员
         /// </summary>
-        public abstract EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId);
+        public virtual EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId)
+        {
+            return null;
+        }
         /// <summary>
         /// 删除指定商城的ERP往来单位
         /// </summary>
-        public abstract void DeleteErpRaldalinEmployeeRelations(IDataBase db, int shopId);
+        public virtual void DeleteErpRaldalinEmployeeRelations(IDataBase db, int shopId)
+        {
+        }
         /// <summary>
         /// 已关联职员--无效ERP职员
         /// </summary>
-        public abstract List<RaldalinEmployeeRelations> GetEmployeeCanNot(IDataBase db, string ErpEmployeeNo, string ErpEmployeeName, string ReasonType,
-            int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinEmployeeRelations> GetEmployeeCanNot(IDataBase db, string ErpEmployeeNo, string ErpEmployeeName, string ReasonType,
+            int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinEmployeeRelations>();
+        }
         /// <summary>
         /// 已关联职员--ERP职员
         /// </summary>
-        public abstract List<RaldalinEmployeeRelations> GetEmployeeCan(IDataBase db, string ErpEmployeeNo, string ErpEmployeeName
-        , int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinEmployeeRelations> GetEmployeeCan(IDataBase db, string ErpEmployeeNo, string ErpEmployeeName
+        , int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinEmployeeRelations>();
+        }
 
 
 
         /// <summary>
         /// 获取职员关联关系列表-关联方式:关联往来单位编码，passbyone独立账证使用
         /// </summary>
-        public abstract List<RaldalinEmployeeSalesManRelations> GetRaldalinEmployeeSalesManRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
-        int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinEmployeeSalesManRelations> GetRaldalinEmployeeSalesManRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
+        int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinEmployeeSalesManRelations>();
+        }
         /// <summary>
         /// 根据商城ID,得到N8职员
         /// </summary>
-        public abstract EtypeInfo GetErpEtypeByEcShopSalesManId(IDataBase db, int shopID, string SalesManId);
+        public virtual EtypeInfo GetErpEtypeByEcShopSalesManId(IDataBase db, int shopID, string SalesManId)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取往来单位信息列表(按ParID)

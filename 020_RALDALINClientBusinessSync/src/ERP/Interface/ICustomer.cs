@@ -9,8 +9,6 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ErpStore;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK;
-using RALDALIN.SDK.CustomEx;
-using RaldalinWmsSDK.model.resParamModel;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -222,7 +220,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 };
 
 
-                if (!dal.SetStoreRelations(db, customerRelations))
+                if (!dal.SetStoreRelations(db, customerRelations, ""))
                 {
                     return null;
                 }
@@ -333,7 +331,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 cusRel.YsTotal = "0";
 
 
-                if (!dal.SetStoreRelations(db, cusRel))
+                if (!dal.SetStoreRelations(db, cusRel, ""))
                 {
                     throw new BusinessException("保存客户对应关系失败");
                 }
@@ -455,7 +453,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             };
 
 
-            if (!dal.SetStoreRelations(db, customerRelations))
+            if (!dal.SetStoreRelations(db, customerRelations, ""))
             {
                 return null;
             }
@@ -944,6 +942,98 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual string GetEtypeIdByEcshopClerkId(IDataBase db, RaldalinConfig config, StoreModel rtnStore)
         {
             return string.Empty;
+        }
+
+        /// <summary>
+        /// 在ERP中新增客户；版本不支持时抛出
+        /// </summary>
+        public virtual StoreModel AddBtype(IDataBase db, RaldalinConfig config, OrderIndexResult order, StoreModel rtnStore)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 按商城客户ID取ERP客户；没有对应时返回null
+        /// </summary>
+        public virtual BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, int shopID, string userId)
+        {
+            return null;
+        }
+        /// <summary>
+        /// 取ERP中已对应商城客户ID(逗号分隔)的对应结果集
+        /// </summary>
+        public virtual List<BtypeRelations> GetErpBtypeByEcShopUserIds(IDataBase db, int shopID, string userIds)
+        {
+            return new List<BtypeRelations>();
+        }
+        /// <summary>
+        /// 按商城客户编号取ERP客户；没有对应时返回null
+        /// </summary>
+        public virtual BtypeInfo GetErpBtypeByEcShopUserCode(IDataBase db, int shopID, string userCode)
+        {
+            return null;
+        }
+        /// <summary>
+        /// 按商城客户编号(逗号分隔)取ERP客户
+        /// </summary>
+        public virtual List<BtypeInfo> GetErpBtypeByEcShopUserCodes(IDataBase db, int shopID, string userCodes)
+        {
+            return new List<BtypeInfo>();
+        }
+        /// <summary>
+        /// 按手机号取ERP客户；没有时返回null
+        /// </summary>
+        public virtual BtypeInfo GetErpBtypeByEcshopMobile(IDataBase db, int shopID, string mobile)
+        {
+            return null;
+        }
+        /// <summary>
+        /// 按名称取ERP客户；没有时返回null
+        /// </summary>
+        public virtual BtypeInfo GetErpBtypeByName(IDataBase db, int shopID, string name)
+        {
+            return null;
+        }
+        /// <summary>
+        /// 按ERP客户编号取ERP客户；没有时返回null
+        /// </summary>
+        public virtual BtypeInfo GetErpBtypeByUserCode(IDataBase db, int shopID, string userCode)
+        {
+            return null;
+        }
+        /// <summary>
+        /// 客户价格配置分页列表
+        /// </summary>
+        public virtual QueryListResult<RaldalinCustomerRelations> GetErpBtypePriceCfgInfo(IDataBase db, RaldalinConfig cfg, int pageIndex, int pageSize, string keywrod)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 按ERP客户ID取客户经营范围记录；没有时返回null
+        /// </summary>
+        public virtual RaldalinCustomerScopeLog GetCustomerScopeInfoByErpId(IDataBase db, int shopId, string erpId)
+        {
+            return null;
+        }
+        /// <summary>
+        /// ERP经营范围分页列表
+        /// </summary>
+        public virtual QueryListResult<ErpScopeDto> GetScopeList(IDataBase db, QueryPageParam query)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 已同步的客户经营范围分页列表
+        /// </summary>
+        public virtual QueryListResult<RaldalinCustomerScopeLog> GetSyncedCustomerScopeList(IDataBase db, QueryPageParam query)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 未同步的客户经营范围分页列表
+        /// </summary>
+        public virtual QueryListResult<RaldalinCustomerScopeLog> GetUnSyncCustomerScopeList(IDataBase db, QueryPageParam query)
+        {
+            throw new NotImplementedException();
         }
     }
 }

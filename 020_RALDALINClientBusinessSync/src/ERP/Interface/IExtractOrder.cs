@@ -1,16 +1,12 @@
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.ClientDal;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.DBModel;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ErpProductShare;
-using RALDALIN.Client.Model.PageParam;
-using RALDALIN.Client.Model.RaldalinExtract;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;

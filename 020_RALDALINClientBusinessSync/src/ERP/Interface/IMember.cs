@@ -59,9 +59,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         /// <param name="cardCode">会员卡号</param>
         /// <returns>会员积分</returns>
-        public abstract Decimal GetIntegralByCardCode(
+        public virtual Decimal GetIntegralByCardCode(
           IDataBase db
-            , String cardCode);
+            , String cardCode)
+        {
+            return 0;
+        }
 
         /// <summary>
         /// 变动积分
@@ -69,24 +72,33 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="shopId">店铺ID</param>
         /// <param name="model">会员积分默认传单据金额，</param>
         /// <returns>会员积分 true or false</returns>
-        public abstract Boolean ChangeIntegral(
+        public virtual Boolean ChangeIntegral(
           IDataBase db
-            , Int32 shopId, RaldalinConfig raldalinConfig, ParamChangeIntegral model);
+            , Int32 shopId, RaldalinConfig raldalinConfig, ParamChangeIntegral model)
+        {
+            return false;
+        }
 
         /// <summary>
         /// 根据会员卡号，到本地查询该会员的信息
         /// </summary>
         /// <param name="cardNo">用于查询的会员卡号</param>
         /// <returns>查询后的会员资料</returns>
-        public abstract DataRow GetErpVipCardIdByNo(IDataBase db, String cardNo);
+        public virtual DataRow GetErpVipCardIdByNo(IDataBase db, String cardNo)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取积分明细
         /// </summary>
         /// <param name="query">查询条件</param>
         /// <returns>积分明细</returns>
-        public abstract ApiPageResult<IntegralDetailResult> GetIntegralDetailByCardNos(
-            IDataBase db, ParamMemberPageQuery query);
+        public virtual ApiPageResult<IntegralDetailResult> GetIntegralDetailByCardNos(
+            IDataBase db, ParamMemberPageQuery query)
+        {
+            throw new NotImplementedException();
+        }
         
         /// <summary>
         /// 获取会员积分列表

@@ -8,6 +8,8 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.LANMENEX;
+using MethodResult = RALDALIN.Client.Model.MethodResult;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
 {
@@ -21,11 +23,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public abstract MethodResult.ImportOrderResult ImportOrder(RaldalinConfig cfg, int JobbatchId, List<OrderIndexResult> orders);
 
-        public abstract List<RaldalinNewOrder> GetUnSyncList(IDataBase db, int shopId);
+        public virtual List<RaldalinNewOrder> GetUnSyncList(IDataBase db, int shopId)
+        {
+            return new List<RaldalinNewOrder>();
+        }
 
         public abstract bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order);
 
-        public abstract OrderCallBackParam GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder);
+        public virtual OrderCallBackParam GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder)
+        {
+            return null;
+        }
 
 
         public abstract string ImportOrderByLog(RaldalinConfig cfg, int logId);
@@ -145,7 +153,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
     {
         public abstract PageResult<List<RaldalinProductRelations>> GetUnSyncProductPrice(IDataBase db, RaldalinConfig cfg, QueryParam.QueryPageParam param);
 
-        public abstract PageResult<DataTable> GetUnSyncPreSalePrice(IDataBase db, RaldalinConfig cfg, QueryParam.QueryUnSyncPreSalePriceParam param);
+        public virtual PageResult<DataTable> GetUnSyncPreSalePrice(IDataBase db, RaldalinConfig cfg, QueryParam.QueryUnSyncPreSalePriceParam param)
+        {
+            throw new NotImplementedException();
+        }
 
     }
 
@@ -156,18 +167,40 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
     /// </summary>
     public abstract class IPrice
     {
-        public abstract string GetDBTS(IDataBase db);
+        public virtual string GetDBTS(IDataBase db)
+        {
+            return string.Empty;
+        }
 
-        public abstract List<RaldalinProductRelations> GetProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out  int pageCount);
+        public virtual List<RaldalinProductRelations> GetProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out  int pageCount)
+        {
+            rowCount = 0;
+            pageCount = 0;
+            return new List<RaldalinProductRelations>();
+        }
 
-        public abstract DataTable GetUnSyncPreSalePrice(IDataBase db, RaldalinConfig cfg, string ErpProductNo, string ErpProductName,
-      int pageCurrent, int pageSize, out int rowCount);
+        public virtual DataTable GetUnSyncPreSalePrice(IDataBase db, RaldalinConfig cfg, string ErpProductNo, string ErpProductName,
+      int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new DataTable();
+        }
 
-        public abstract List<RaldalinPriceRelations> GetRaldalinPriceRelations(IDataBase db, string keyWord, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinPriceRelations> GetRaldalinPriceRelations(IDataBase db, string keyWord, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinPriceRelations>();
+        }
 
-        public abstract bool SetRaldalinProductPrice(IDataBase db, DataRow dr);
+        public virtual bool SetRaldalinProductPrice(IDataBase db, DataRow dr)
+        {
+            return false;
+        }
 
-        public abstract DataTable GetSyncPreSalePrice(IDataBase db, int shopID, QueryParam.QuerySyncPreSalePriceParam query);
+        public virtual DataTable GetSyncPreSalePrice(IDataBase db, int shopID, QueryParam.QuerySyncPreSalePriceParam query)
+        {
+            return new DataTable();
+        }
 
         public virtual string GetPreSalePriceColName()
         {
@@ -175,7 +208,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             return "PreSalePrice";
         }
 
-        public abstract QueryListResult<RaldalinPriceTrace> GetPriceTrack(IDataBase db, string keyword, RaldalinConfig cfg, int pageCurrent, int pageSize);
+        public virtual QueryListResult<RaldalinPriceTrace> GetPriceTrack(IDataBase db, string keyword, RaldalinConfig cfg, int pageCurrent, int pageSize)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// 获取统一商品信息价格
         /// </summary>
@@ -332,12 +368,21 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
     /// </summary>
     public abstract class IPrice3
     {
-        public abstract QueryListResult<BtypeInfo> GetUnPriceTrackBtypeList(IDataBase db, int shopId, int pageIndex, int pageSize,
-            string pareId, string keyword);
+        public virtual QueryListResult<BtypeInfo> GetUnPriceTrackBtypeList(IDataBase db, int shopId, int pageIndex, int pageSize,
+            string pareId, string keyword)
+        {
+            throw new NotImplementedException();
+        }
 
-        public abstract bool AddSyncCustomerPriceTrack(IDataBase db, int shopId, string bIds);
+        public virtual bool AddSyncCustomerPriceTrack(IDataBase db, int shopId, string bIds)
+        {
+            return false;
+        }
 
-        public abstract QueryListResult<RaldalinPriceTrace> GetPriceTrack(IDataBase db,string keyword, RaldalinConfig cfg, int pageCurrent, int pageSize);
+        public virtual QueryListResult<RaldalinPriceTrace> GetPriceTrack(IDataBase db,string keyword, RaldalinConfig cfg, int pageCurrent, int pageSize)
+        {
+            throw new NotImplementedException();
+        }
 
         /// <summary>
         /// 调价底稿所有记录

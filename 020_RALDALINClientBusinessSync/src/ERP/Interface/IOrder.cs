@@ -36,7 +36,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="JobbatchId">日志ID</param>
         /// <param name="orders">订单</param>
         /// <returns></returns>
-        public abstract ImportOrderResult ImportOrder(RaldalinConfig cfg, int JobbatchId, List<OrderIndexResult> orders);
+        public virtual ImportOrderResult ImportOrder(RaldalinConfig cfg, int JobbatchId, List<OrderIndexResult> orders)
+        {
+            throw new NotImplementedException();
+        }
 
         /// <summary>
         /// 波次下单导单
@@ -44,14 +47,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="cfg"></param>
         /// <param name="order"></param>
         /// <returns></returns>
-        public abstract ImportOrderResult ImportWaveOrder(RaldalinConfig cfg, OrderIndexResult order);
+        public virtual ImportOrderResult ImportWaveOrder(RaldalinConfig cfg, OrderIndexResult order)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// 通过日志id下单
         /// </summary>
         /// <param name="cfg"></param>
         /// <param name="logId"></param>
         /// <returns></returns>
-        public abstract string ImportOrderByLog(RaldalinConfig cfg, int logId);
+        public virtual string ImportOrderByLog(RaldalinConfig cfg, int logId)
+        {
+            throw new NotImplementedException();
+        }
         #endregion
 
 
@@ -71,14 +80,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="JobbatchId">日志Id</param>
         /// <param name="returnedOrders">退货单列表</param>
         /// <returns></returns>
-        public abstract string ImportReturnedOrder(RaldalinConfig raldalinConfig, int JobbatchId, List<returnedOrderListResult> returnedOrders);
+        public virtual string ImportReturnedOrder(RaldalinConfig raldalinConfig, int JobbatchId, List<returnedOrderListResult> returnedOrders)
+        {
+            throw new NotImplementedException();
+        }
 
         /// <summary>
         /// 从oms完成已入库的退货单回到QCT
         /// </summary>
         /// <param name="cfg">配置信息</param>
         /// <returns></returns>
-        public abstract List<RaldalinReturnedOrder> SyncReturnedOrderStatus(RaldalinConfig cfg);
+        public virtual List<RaldalinReturnedOrder> SyncReturnedOrderStatus(RaldalinConfig cfg)
+        {
+            throw new NotImplementedException();
+        }
 
         #endregion
 
@@ -86,7 +101,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// Gives the orders of one shop that are not yet synced. Callers should expect the list
         /// from the adapter as is.
         /// </summary>
-        public abstract List<RaldalinNewOrder> GetUnSyncList(IDataBase db, int shopId);
+        public virtual List<RaldalinNewOrder> GetUnSyncList(IDataBase db, int shopId)
+        {
+            return new List<RaldalinNewOrder>();
+        }
 
         /// <summary>
         /// 取消单列表
@@ -94,7 +112,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="db"></param>
         /// <param name="query"></param>
         /// <returns></returns>
-        public abstract PageResult<List<RaldalinNewOrder>> GetCancelList(IDataBase db, QueryPageParam query);
+        public virtual PageResult<List<RaldalinNewOrder>> GetCancelList(IDataBase db, QueryPageParam query)
+        {
+            throw new NotImplementedException();
+        }
 
         /// <summary>
         /// 删除已下载的订单
@@ -103,11 +124,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="cfg">配置信息</param>
         /// <param name="order">订单实体</param>
         /// <returns></returns>
-        public abstract bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order);
+        public virtual bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order)
+        {
+            return false;
+        }
 
-        public abstract DataTable GetSyncOrderCancelAllList(IDataBase db, RaldalinConfig cfg);
+        public virtual DataTable GetSyncOrderCancelAllList(IDataBase db, RaldalinConfig cfg)
+        {
+            return new DataTable();
+        }
 
-        public abstract DataTable GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder);
+        public virtual DataTable GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder)
+        {
+            return new DataTable();
+        }
 
         /// <summary>
         /// 返回所有不存在本地系统的订单
@@ -116,7 +146,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="shopId"></param>
         /// <param name="orderIds"></param>
         /// <returns></returns>
-        public abstract List<RaldalinNewOrder> GetExistsOrder(IDataBase db, int shopId, List<string> orderIds);
+        public virtual List<RaldalinNewOrder> GetExistsOrder(IDataBase db, int shopId, List<string> orderIds)
+        {
+            return new List<RaldalinNewOrder>();
+        }
 
         /// <summary>
         /// Adapters raise this through callEvent after each order is imported, with isSuccess
@@ -639,6 +672,38 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             log.Caption = title;
             log.Content.AppendNewLine(msg);
             log.WriteLog();
+        }
+        /// <summary>
+        /// 订单写入ERP；版本不支持时抛出
+        /// </summary>
+        public virtual string addErpOrder(RaldalinConfig cfg, int JobbatchId, OrderIndexResult order)
+        {
+            throw new NotImplementedException();
+        }
+        public virtual string addErpOrder(RaldalinConfig cfg, int JobbatchId, OrderIndexResult order, string ErpOrderNo)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 退货单写入ERP；版本不支持时抛出
+        /// </summary>
+        public virtual string addErpReturnedOrder(RaldalinConfig raldalinConfig, int JobbatchId, returnedOrderListResult returnedOrder)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 写订单明细
+        /// </summary>
+        public virtual string addOrderDetail(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, List<OrderDetailResult> details, DateTime BillDate)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 写订单运费明细
+        /// </summary>
+        public virtual string addOrderDetailDlyFee(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, OrderIndexResult index, DateTime BillDate)
+        {
+            throw new NotImplementedException();
         }
     }
 }

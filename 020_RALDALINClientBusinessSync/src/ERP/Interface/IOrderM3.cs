@@ -41,8 +41,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public abstract bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order);
 
         public abstract DataTable GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder);
-        public abstract DataTable GetSyncOrderCancelAllList(IDataBase db, RaldalinConfig cfg);
-        public abstract string ImportOrderByLog(RaldalinConfig cfg, int logId);
+        public virtual DataTable GetSyncOrderCancelAllList(IDataBase db, RaldalinConfig cfg)
+        {
+            return new DataTable();
+        }
+        public virtual string ImportOrderByLog(RaldalinConfig cfg, int logId)
+        {
+            throw new NotImplementedException();
+        }
 
         /// <summary>
         /// Raised only through callEvent. It has no effect when no handler is attached.
@@ -96,6 +102,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         }
 
         public virtual List<ParamUpdateEcOrderIndex> GetEcOrderIndexResult(IDataBase db, RaldalinConfig cfg, List<string> erpOrderIds)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 写订单表头，返回表头ID
+        /// </summary>
+        protected virtual int AddOrderIndex(IDataBase db, RaldalinConfig cfg, OrderIndexResult index, RaldalinConfigErp erpcfg, string ErpOrderNo = "")
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 写订单明细
+        /// </summary>
+        protected virtual string AddOrderDetail(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, OrderIndexResult index)
         {
             throw new NotImplementedException();
         }

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RALDALIN.Client.Business.Sync.Factory;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -57,17 +56,40 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// Lists the shop's storage relations page by page. The total row count comes back through
         /// rowCount.
         /// </summary>
-        public abstract List<RaldalinStorageRelations> GetRaldalinStorageRelations(IDataBase db, string EcShopStorageNo, string EcShopStorageName, string RelationsType, string stypeType, int shopID, int pageCurrent, int pageSize, out  int rowCount);
+        public virtual List<RaldalinStorageRelations> GetRaldalinStorageRelations(IDataBase db, string EcShopStorageNo, string EcShopStorageName, string RelationsType, string stypeType, int shopID, int pageCurrent, int pageSize, out  int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinStorageRelations>();
+        }
 
-        public abstract List<UpdateStockParam> GetAllSkuStock(IDataBase db, int shopID, string StorageTime, int top = 0);
+        public virtual List<UpdateStockParam> GetAllSkuStock(IDataBase db, int shopID, string StorageTime, int top = 0)
+        {
+            return new List<UpdateStockParam>();
+        }
 
-        public abstract List<StockInfo> GetStockCanNot(IDataBase db, string ErpProductNo, string ErpProductName, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<StockInfo> GetStockCanNot(IDataBase db, string ErpProductNo, string ErpProductName, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<StockInfo>();
+        }
 
-        public abstract List<StockInfo> GetStockAlready(IDataBase db, string ErpProductNo, string ErpProductName, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<StockInfo> GetStockAlready(IDataBase db, string ErpProductNo, string ErpProductName, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<StockInfo>();
+        }
 
-        public abstract List<RaldalinStorageRelations> GetStorageCan(IDataBase db, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinStorageRelations> GetStorageCan(IDataBase db, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinStorageRelations>();
+        }
 
-        public abstract List<RaldalinStorageRelations> GetStorageCanNot(IDataBase db, string ErpStorageNo, string ErpStorageName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinStorageRelations> GetStorageCanNot(IDataBase db, string ErpStorageNo, string ErpStorageName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinStorageRelations>();
+        }
 
         #region 是否同步仓库库存删除标记
         /// <summary>
@@ -75,13 +97,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         /// <param name="db"></param>
         /// <param name="shopId"></param>
-        public abstract void GetErpDeleteRaldalinStorageRelations(IDataBase db, int shopId);
+        public virtual void GetErpDeleteRaldalinStorageRelations(IDataBase db, int shopId)
+        {
+        }
 
 
         /// <summary>
         /// Maps a shop-side storage id to the ERP stock type id for the given shop.
         /// </summary>
-        public abstract string GetStockTypeIDByEcShopStorageID(IDataBase db, string EcShopStorageID, int shopId);
+        public virtual string GetStockTypeIDByEcShopStorageID(IDataBase db, string EcShopStorageID, int shopId)
+        {
+            return string.Empty;
+        }
         #endregion
 
         #region 重构库存业务接口

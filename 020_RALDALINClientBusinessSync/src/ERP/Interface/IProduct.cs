@@ -46,7 +46,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         {
         }
 
-        public abstract List<RaldalinProductRelations> GetAddProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0);
+        public virtual List<RaldalinProductRelations> GetAddProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
+        {
+            return new List<RaldalinProductRelations>();
+        }
         public virtual List<int> GetAllEcShopSkuId(IDataBase db, int shopId)
         {
             string relationsTableName = "RaldalinProductRelations";
@@ -193,11 +196,24 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         #endregion
 
 
-        public abstract void GetErpDeleteRaldalinProductRelations(IDataBase db, int shopId);
+        public virtual void GetErpDeleteRaldalinProductRelations(IDataBase db, int shopId)
+        {
+        }
 
-        public abstract List<PtypeInfo> GetErpUnAnalysisSpec(IDataBase db, string keyword, int shopID, int pageCurrent, int pageSize, out int rowCount);
-        public abstract List<PtypeInfo> GetErpAnalysisSpec(IDataBase db, string keyword, int shopID, int pageCurrent, int pageSize, out int rowCount);
-        public abstract List<RaldalinProductRelations> GetErpProductSpecResultListByPrec(IDataBase db, int shopID, int prec, bool haveSetRelation = false);
+        public virtual List<PtypeInfo> GetErpUnAnalysisSpec(IDataBase db, string keyword, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<PtypeInfo>();
+        }
+        public virtual List<PtypeInfo> GetErpAnalysisSpec(IDataBase db, string keyword, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<PtypeInfo>();
+        }
+        public virtual List<RaldalinProductRelations> GetErpProductSpecResultListByPrec(IDataBase db, int shopID, int prec, bool haveSetRelation = false)
+        {
+            return new List<RaldalinProductRelations>();
+        }
 
         public virtual List<RaldalinProductRelations> GetErpProductSpecResultListByName(IDataBase db, QuerySpecParam param)
         {
@@ -230,9 +246,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             query.rowCount = rowCount;
             return list;
         }
-        public abstract List<RaldalinProductRelations> GetProductCan(IDataBase db, string ErpProductNo, string ErpProductName, int shopID, int pageCurrent, int pageSize, out int rowCount);
-        public abstract List<RaldalinProductRelations> GetProductCanNot(IDataBase db, RaldalinConfig raldalinConfig, string ErpProductNo, string ErpProductName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount);
-        public abstract string GetPtypeTypeIDBySkuID(IDataBase db, int shopID, string skuID, string ownerId);
+        public virtual List<RaldalinProductRelations> GetProductCan(IDataBase db, string ErpProductNo, string ErpProductName, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinProductRelations>();
+        }
+        public virtual List<RaldalinProductRelations> GetProductCanNot(IDataBase db, RaldalinConfig raldalinConfig, string ErpProductNo, string ErpProductName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinProductRelations>();
+        }
+        public virtual string GetPtypeTypeIDBySkuID(IDataBase db, int shopID, string skuID, string ownerId)
+        {
+            return string.Empty;
+        }
         public virtual RaldalinProductRelations GetPtypeBySkuID(IDataBase db, int shopId, string skuId, string ownerId)
         {
             return null;
@@ -279,9 +306,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             return list;
         }
 
-        public abstract List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, string EcShopSkuNo, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount);
+        public virtual List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, string EcShopSkuNo, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        {
+            rowCount = 0;
+            return new List<RaldalinProductRelations>();
+        }
 
-        public abstract List<RaldalinProductRelations> GetUpdateProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0);
+        public virtual List<RaldalinProductRelations> GetUpdateProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
+        {
+            return new List<RaldalinProductRelations>();
+        }
 
         public virtual List<RaldalinProductRelations> GetRaldalinProductRelationsByProc(IDataBase db, QueryPageParam query)
         {
@@ -1211,7 +1245,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             throw new CustomProductException("该版本不支持此功能");
         }
 
-        public abstract QueryListResult<PtypeInfo> GetErpProductSpecList(IDataBase db, QueryPageParam param);
+        public virtual QueryListResult<PtypeInfo> GetErpProductSpecList(IDataBase db, QueryPageParam param)
+        {
+            throw new NotImplementedException();
+        }
         public virtual QueryListResult<PtypeInfo> GetErpProductSpec(IDataBase db, QueryPageParam param)
         {
             // Without an "anlysisType" entry in extParam, analysis by name is used.
@@ -1239,7 +1276,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         }
 
-        public abstract List<RaldalinProductRelations> GetDeleteProduct(IDataBase db, int shopID, int top = 0);
+        public virtual List<RaldalinProductRelations> GetDeleteProduct(IDataBase db, int shopID, int top = 0)
+        {
+            return new List<RaldalinProductRelations>();
+        }
         public virtual PtypeQuery GetProductByEcshopSkuIds(IDataBase db, QueryPtypeParam queryParam)
         {
             return null;
@@ -1296,7 +1336,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             return GetProductByEcshopSkuIds(db, new QueryPtypeParam { shopID = shopID, skuIds = skuIds });
         }
 
-        public abstract string GetDBTS(IDataBase db);
+        public virtual string GetDBTS(IDataBase db)
+        {
+            return string.Empty;
+        }
 
         #region 价格类型相关接口
         /// <summary>
@@ -1602,6 +1645,62 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         {
             List<ResultBillPTypeList> list = new List<ResultBillPTypeList>();
             return list;
+        }
+        /// <summary>
+        /// 按商城商品编号取已对应的ERP商品
+        /// </summary>
+        public virtual List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, string ecShopSkuNo, int shopId)
+        {
+            return new List<RaldalinProductRelations>();
+        }
+        /// <summary>
+        /// 按商城商品编号取ERP商品
+        /// </summary>
+        public virtual List<RaldalinProductRelations> GetErpProductByEcNo(IDataBase db, int shopId, List<string> skuNoList)
+        {
+            return new List<RaldalinProductRelations>();
+        }
+        /// <summary>
+        /// 按商城SKU ID取ERP商品
+        /// </summary>
+        public virtual List<RaldalinProductRelationsDetail> GetErpProductByEcSkuId(IDataBase db, int shopId, List<string> skuIdList)
+        {
+            return new List<RaldalinProductRelationsDetail>();
+        }
+        /// <summary>
+        /// 商品的ERP自定义字段
+        /// </summary>
+        public virtual List<ERPCustomField> GetERPCustomFieldList(IDataBase db, List<string> productIdList, int shopId)
+        {
+            return new List<ERPCustomField>();
+        }
+        /// <summary>
+        /// 商品自定义字段同步记录
+        /// </summary>
+        public virtual List<RaldalinProductCustomFieldLog> GetProductCustomFieldLogList(IDataBase db, QueryPageParam query)
+        {
+            return new List<RaldalinProductCustomFieldLog>();
+        }
+        /// <summary>
+        /// 组合商品的明细
+        /// </summary>
+        public virtual List<ComboPtypeInfo> GetComboProductByTypeId(IDataBase db, string ptypeid)
+        {
+            return new List<ComboPtypeInfo>();
+        }
+        /// <summary>
+        /// 新增多规格商品
+        /// </summary>
+        public virtual bool AddMoreSpecProduct(IDataBase db, RaldalinProductRelations product, RaldalinConfig qctconfig)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 记录多规格商品同步结果
+        /// </summary>
+        public virtual bool UpdateMoreSpecProductSuccess(IDataBase db, RaldalinProductRelations product, RaldalinConfig qctconfig, string msg)
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Infrastructure.Attribute;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Request;

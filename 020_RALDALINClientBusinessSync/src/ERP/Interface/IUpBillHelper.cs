@@ -1,11 +1,9 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.ClientDal;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.Sync;
 using System;
 using System.Collections.Generic;
 

@@ -10,12 +10,10 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.GateWayWork.SyncHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Redis;
 using RALDALIN.Client.Business.Sync.CustomEx;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
@@ -663,7 +661,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <returns></returns>
         public virtual DataTable GetOverviewInfo(IDataBase db, int shopId)
         {
-            RaldalinUpInOrderDal dal = FactoryQCTDB.GetRaldalinUpInOrderDal(shopId);
+            var dal = FactoryQCTDB.GetRaldalinUpInOrderDal(shopId);
             return dal.GetOverviewInfo(db, shopId);
         }
 
@@ -1021,5 +1019,34 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         }
 
         #endregion
+        /// <summary>
+        /// 比对上载单据与ERP单据，返回有变化的单据
+        /// </summary>
+        public virtual List<ResultIsUpdate> GetIsUpdateErpBill(IDataBase db, int shopId, List<RaldalinUpInOrder> raldalinUpInOrders, List<EnumUpFilterCriteria> enumUpFilters)
+        {
+            return new List<ResultIsUpdate>();
+        }
+        /// <summary>
+        /// 取ERP单据表头
+        /// </summary>
+        public virtual List<UploadInStock> GetErpBillIndex(IDataBase db, int shopId, List<RaldalinUpInOrder> raldalinUpInOrders)
+        {
+            return new List<UploadInStock>();
+        }
+        /// <summary>
+        /// 取ERP单据明细
+        /// </summary>
+        public virtual List<RaldalinUploadStockInDetail> GetErpBillDetail(IDataBase db, int shopId, List<string> orderIds, string orderType, string draft)
+        {
+            return new List<RaldalinUploadStockInDetail>();
+        }
+        public virtual string SynsDlyNdxBuyBill(IDataBase db, QueryOrderBillParam parm)
+        {
+            throw new NotImplementedException();
+        }
+        public virtual string SynsBuyOrderBill(IDataBase db, QueryOrderBillParam parm)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -2,19 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.ExtractUpOrderPlug;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Business.Sync.ERP.公共;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.BelvaLix;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;
@@ -1454,5 +1451,34 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         #endregion
 
         #endregion
+        /// <summary>
+        /// 比对上载单据与ERP单据，返回有变化的单据
+        /// </summary>
+        public virtual List<ResultIsUpdate> GetIsUpdateErpBill(IDataBase db, int shopId, List<RaldalinUpOutOrder> raldalinUpOutOrders, List<EnumUpFilterCriteria> enumUpFilters)
+        {
+            return new List<ResultIsUpdate>();
+        }
+        /// <summary>
+        /// 取ERP单据表头
+        /// </summary>
+        public virtual List<UploadOutStock> GetErpBillIndex(IDataBase db, int shopId, List<RaldalinUpOutOrder> raldalinUpOutOrders)
+        {
+            return new List<UploadOutStock>();
+        }
+        /// <summary>
+        /// 取ERP单据明细
+        /// </summary>
+        public virtual List<RaldalinUploadStockOutDetail> GetErpBillDetail(IDataBase db, int shopId, List<string> orderIds, string orderType, string draft)
+        {
+            return new List<RaldalinUploadStockOutDetail>();
+        }
+        public virtual string SynsDlyNdxBuyBill(IDataBase db, QueryOrderBillParam parm)
+        {
+            throw new NotImplementedException();
+        }
+        public virtual string SynsBuyOrderBill(IDataBase db, QueryOrderBillParam parm)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

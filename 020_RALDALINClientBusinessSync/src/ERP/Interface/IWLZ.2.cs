@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="db">数据库连接</param>
         /// <param name="model">查询参数</param>
         /// <returns></returns>
-        public virtual RALDALIN.Client.Model.PageListModleEntity GetList(IDataBase db, WLZQueryParam model)
+        public virtual global::RALDALIN.Client.Model.PageListModleEntity GetList(IDataBase db, WLZQueryParam model)
         {
             // The base adapter returns an empty page (list null, total 0) and keeps the requested
             // paging values.
@@ -29,9 +29,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="db"></param>
         /// <param name="query"></param>
         /// <returns></returns>
-        public virtual RALDALIN.Client.Model.LANMENEX.BTypeWLZApiPageResult<RALDALIN.Client.Model.LANMENEX.BTypeWLZModel> GetWLZPageList(IDataBase db, RaldalinConfig raldalinConfig, RALDALIN.Client.Model.LANMENEX.BTypeWLZQueryParam query)
+        public virtual global::RALDALIN.Client.Model.LANMENEX.BTypeWLZApiPageResult<global::RALDALIN.Client.Model.LANMENEX.BTypeWLZModel> GetWLZPageList(IDataBase db, RaldalinConfig raldalinConfig, global::RALDALIN.Client.Model.LANMENEX.BTypeWLZQueryParam query)
         {
-            var result = new RALDALIN.Client.Model.LANMENEX.BTypeWLZApiPageResult<RALDALIN.Client.Model.LANMENEX.BTypeWLZModel> { pageIndex = query.pageIndex, pageSize = query.pageSize };
+            var result = new global::RALDALIN.Client.Model.LANMENEX.BTypeWLZApiPageResult<global::RALDALIN.Client.Model.LANMENEX.BTypeWLZModel> { pageIndex = query.pageIndex, pageSize = query.pageSize };
 
             // This starts as the empty page, keeping the caller's pageIndex and pageSize, and is
             // only replaced when a lookup runs.
@@ -82,7 +82,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="db">数据库连接</param>
         /// <param name="model">查询参数</param>
         /// <returns></returns>
-        public RALDALIN.Client.Model.LANMENEX.BTypeWLZApiPageResult<RALDALIN.Client.Model.LANMENEX.BTypeWLZModel> GetWLZList(IDataBase db, RALDALIN.Client.Model.LANMENEX.BTypeWLZQueryParam model)
+        public global::RALDALIN.Client.Model.LANMENEX.BTypeWLZApiPageResult<global::RALDALIN.Client.Model.LANMENEX.BTypeWLZModel> GetWLZList(IDataBase db, global::RALDALIN.Client.Model.LANMENEX.BTypeWLZQueryParam model)
         {
             // Any one of name, code or bTypeIds sends the call down the filtered path. bTypeIds is
             // tested with IsNullOrEmpty, so a value of only whitespace also counts as a filter.
@@ -102,9 +102,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="db">数据库连接</param>
         /// <param name="model">查询参数</param>
         /// <returns></returns>
-        public virtual RALDALIN.Client.Model.LANMENEX.BTypeWLZByUserApiPageResult<RALDALIN.Client.Model.QCTWLZSaleAccountModel> GetSaleAccountList(IDataBase db, RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
+        public virtual global::RALDALIN.Client.Model.LANMENEX.BTypeWLZByUserApiPageResult<global::RALDALIN.Client.Model.QCTWLZSaleAccountModel> GetSaleAccountList(IDataBase db, global::RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
         {
-            return new RALDALIN.Client.Model.LANMENEX.BTypeWLZByUserApiPageResult<Client.Model.QCTWLZSaleAccountModel>
+            return new global::RALDALIN.Client.Model.LANMENEX.BTypeWLZByUserApiPageResult<Client.Model.QCTWLZSaleAccountModel>
             {
                 list = null,
                 pageCount = 0,
@@ -120,12 +120,19 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="db">数据库连接</param>
         /// <param name="model">查询参数</param> 
         /// <returns></returns> 
-        public virtual decimal GetArlimitByUser(IDataBase db, RALDALIN.Client.Model.QueryParam.WLZQueryParam model) 
+        public virtual decimal GetArlimitByUser(IDataBase db, global::RALDALIN.Client.Model.QueryParam.WLZQueryParam model) 
         {
             // This fixed credit floor is returned for every partner unless a version adapter
             // overrides it.
             return -9999;
         }
 
+        /// <summary>
+        /// 往来单位自定义查询
+        /// </summary>
+        public virtual global::RALDALIN.Client.Model.LANMENEX.BTypeWLZCustomModel GetWLZCustom(IDataBase db, RaldalinConfig raldalinConfig, global::RALDALIN.Client.Model.LANMENEX.BTypeWLZCustomQueryParam query)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -5,21 +5,14 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.TableSync;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure;  
 using System.Data;  
 using System.Linq;  
-using RALDALIN.Client.Business.Sync.Forwarder;
-using RALDALIN.Client.Model.WmsResult;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Model.Warehouse;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Business.Api;
-using Enum_EnumUploadWarehouse = RALDALIN.Client.Model.Enum.EnumUploadWarehouse; 
 using RALDALIN.SDK;
-using RALDALIN.Client.Model.EcShop;
 using RALDALIN.Client.Model.CustomField;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
@@ -120,7 +113,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             raldalinUpOrder.ThirdOrderNo = param.WMSBillNo;//回传WMS单号
             raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;//回传WMS单号
             raldalinUpOrder.CallBackErpNewOrderNo = newErpOrderNo;//erp回传后的单号
-            raldalinUpOrder.IsSync = (int)EnumIsSync.Sync;//标记已有数据可以拉取
+            raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.Synced;//标记已有数据可以拉取
             st.ErpOrderNo = newErpOrderNo;
             raldalinUpOrder.OriginalInfo = st.GetJsonByObj();
             
@@ -222,7 +215,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             raldalinUpOrder.ThirdOrderNo = param.WMSBillNo;//回传WMS单号
             raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;//回传WMS单号
             raldalinUpOrder.CallBackErpNewOrderNo = newErpOrderNo;//erp回传后的单号
-            raldalinUpOrder.IsSync = (int)EnumIsSync.Sync;//标记已有数据可以拉取
+            raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.Synced;//标记已有数据可以拉取
             st.ErpOrderNo = newErpOrderNo;
             raldalinUpOrder.OriginalInfo = st.GetJsonByObj();
             UpdateUpOrder(db, raldalinUpOrder, 1);

@@ -2,20 +2,16 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Config;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.APIResult.KisLB;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
 {
@@ -427,7 +423,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// as loss reports, stock counts, form conversions and bin adjustments. 9999999 means the
         /// type is not handled. isDecideOrder only changes the result for 订单, 销售订单 and 无偿借入单.
         /// </summary>
-        public static int GetOrderType(EnumUpOrderType upOderType, bool isDecideOrder)
+        public static int GetOrderType(EnumUpOrderType upOderType, bool isDecideOrder = true)
         {
             int orderType = 9999999;
             switch (upOderType)

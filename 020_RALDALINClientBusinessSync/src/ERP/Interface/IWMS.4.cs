@@ -6,16 +6,13 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;
 
-using RALDALIN.Client.Infrastructure.JsonHelper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.SqlServerERP;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.V7;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
@@ -497,7 +494,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             {
                 // For this channel an unresolved partner is an error. Other channels fall back to
                 // resolving the partner by user ID, name and code.
-                if (cfg.ecshopType == (int)RaldalinShopChannel.抖音电商)
+                if (cfg.ecshopType == (int)EnumShopType.抖音电商)
                 {
                     throw new WMSException(-2, "在ERP中未获取到往来单位编号为[" + param.userNo + "]的信息。");
                 }
@@ -589,7 +586,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         }
         public virtual void SetOrderAnNto(IDataBase db, OrderIndexResult index, object obj, RaldalinConfig config, string orderCode)
         {
-            var shopChannel = (RaldalinShopChannel)config.ecshopType;
+            var shopChannel = (EnumShopType)config.ecshopType;
         }
 
         public virtual bool CheckTransferOrderToPass(IDataBase db, int shopId, string ERPBillNo, string vchType, int orderType)

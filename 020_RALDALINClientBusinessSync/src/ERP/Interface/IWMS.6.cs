@@ -4,22 +4,16 @@ using System.Linq;
 using System.Data;
 using System.Threading;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.Interface;
-using RALDALIN.Client.Business.Sync.Sys;
-using RALDALIN.Client.Business.Sync.Sys.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helpers;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.LocalModel;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.MThread;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
 {

@@ -18,14 +18,11 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Data.SqlClient;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.RaldalinData;
 using System.IO.Compression;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.SDK.SELDAZO;
 using RALDALIN.Msg.Push;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.RALDALIN.RaldalinExtend;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 
 
@@ -394,20 +391,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             int shopId = cfg.shopID;
             // One notice list may mix operation types; each type is handled in turn, so a list can
             // trigger add, re-push and cancel together.
-            if (list.Where(p => p.OperatorType == EHHOperatorType.增加).Any())
+            if (list.Where(p => p.OperatorType == EHHOperatorType.add).Any())
             {
                 //是增加类型的数据，则开启通知线上
-                List<int> vchcodes = list.Where(p => p.OperatorType == EHHOperatorType.增加).Select(p => p.Vchcode).ToList();
+                List<int> vchcodes = list.Where(p => p.OperatorType == EHHOperatorType.add).Select(p => p.Vchcode).ToList();
                 if (vchcodes.Count > 0)
                 {
                     // The codes are joined with commas, for example 101,102.
                     new SyncExtractUpInStock(cfg).TimeCallBack(cfg, "", string.Join(",", vchcodes), erpBillType);
                 }
             }
-            if (list.Where(p => p.OperatorType == EHHOperatorType.修改).Any())
+            if (list.Where(p => p.OperatorType == EHHOperatorType.mod).Any())
             {
                 //修改的数据，重新订阅
-                List<HH_Notice_Bill> updateList = list.Where(p => p.OperatorType == EHHOperatorType.修改).ToList();
+                List<HH_Notice_Bill> updateList = list.Where(p => p.OperatorType == EHHOperatorType.mod).ToList();
                 List<ParamUpIsUpdate> soerpList = new List<ParamUpIsUpdate>();
                 foreach (HH_Notice_Bill itemsoerp in updateList)
                 {
@@ -419,7 +416,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 // keys.
                 SyncFactory.GetUpInOrder(shopId.ToString()).PushAgain(mydb, shopId, soerpList, cfg);
             }
-            if (list.Where(p => p.OperatorType == EHHOperatorType.取消 || p.OperatorType == EHHOperatorType.关闭).Any())
+            if (list.Where(p => p.OperatorType == EHHOperatorType.del || p.OperatorType == EHHOperatorType.stop).Any())
             {
                 //取消或关闭的数据，取消线上入库
                 new SyncExtractUpInStock(cfg).CancelInStock(cfg);
@@ -434,19 +431,19 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual void ConsumeOutBill(RaldalinConfig cfg, string erpBillType, List<HH_Notice_Bill> list, EnumUpOrderType upOrderType)
         {
             int shopId = cfg.shopID;
-            if (list.Where(p => p.OperatorType == EHHOperatorType.增加).Any())
+            if (list.Where(p => p.OperatorType == EHHOperatorType.add).Any())
             {
                 //是增加类型的数据，则开启通知线上
-                List<int> addCodes = list.Where(p => p.OperatorType == EHHOperatorType.增加).Select(p => p.Vchcode).ToList();
+                List<int> addCodes = list.Where(p => p.OperatorType == EHHOperatorType.add).Select(p => p.Vchcode).ToList();
                 if (addCodes.Count > 0)
                 {
                     new SyncExtractUpOutStock(cfg).TimeCallBack(cfg, "", string.Join(",", addCodes), erpBillType);
                 }
             }
-            if (list.Where(p => p.OperatorType == EHHOperatorType.修改).Any())
+            if (list.Where(p => p.OperatorType == EHHOperatorType.mod).Any())
             {
                 //修改的数据，重新推送
-                List<HH_Notice_Bill> changedBills = list.Where(p => p.OperatorType == EHHOperatorType.修改).ToList();
+                List<HH_Notice_Bill> changedBills = list.Where(p => p.OperatorType == EHHOperatorType.mod).ToList();
                 List<ParamUpIsUpdate> pushList = new List<ParamUpIsUpdate>();
                 foreach (HH_Notice_Bill bill in changedBills)
                 {
@@ -460,7 +457,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 // type as keys.
                 SyncFactory.GetUpOutOrder(shopId.ToString()).PushAgain(outDb, shopId, pushList, cfg);
             }
-            if (list.Where(p => p.OperatorType == EHHOperatorType.取消 || p.OperatorType == EHHOperatorType.关闭).Any())
+            if (list.Where(p => p.OperatorType == EHHOperatorType.del || p.OperatorType == EHHOperatorType.stop).Any())
             {
                 //取消或关闭的数据，取消线上出库
                 new SyncExtractUpOutStock(cfg).UpCanceOutStock(cfg);

@@ -5,14 +5,14 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.APIDataObject;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.RALDALINData;
-using RALDALIN.Client.Model.VirtualModel;
+using RALDALIN.Client.Model.LANMENEX;
+using RALDALIN.Client.Model.QueryResult;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Interface
@@ -542,5 +542,359 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         }
         #endregion
 
+        #region 各版本实现的回写方法
+        // 版本未实现的单据回写与新增：按单据类型错误处理，与回写分支的默认情况一致
+        public virtual string BuyOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleOrderReturnCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string OtherInOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyWarehouseCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string ReceiveOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string TLDCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string WGRKDCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string StypeTransferInCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string EntrustOutBackBill(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BeEntrustInBill(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string CombinationProductSaleReturnCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyNoticeOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleReturnNoticeCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BorrowOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string LoanOutInOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string WWJGDCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleWarehouseCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyOrderReturnCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string OtherOutOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string GiveOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string LLDCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string StypeTransferOutCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string EntrustOutBill(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BeEntrustInBackBill(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string CombinationProductSaleOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string CombinationProductSaleCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleOrderNoticeCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyReturnNoticeCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string LoanOutOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BorrowOutOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string TransferOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param, int orderType)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string DisAndAssOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param, int orderType)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleGoodsExchangeCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param, int orderType)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string DisAndAssNoticeOrderCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param, int orderType)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string ProudctMoveWareHouseNoticeCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param, int orderType)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyGoodsExchangeCallBack(IDataBase db, int shopID, RaldalinUpOrderBase raldalinUpOrder, ParamCallBack param, int orderType)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddSalesReturnCallBack(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddSaleBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddSaleOrderBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddBuyBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddBuyBackBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddOtherInBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddOtherOutBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string LossReportCallBack(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string ReportOverflowCallBack(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string AddPaymentBill(IDataBase db, int shopId, ParamPayBill param, RaldalinUpOrderBase raldalinUpOrder)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        /// <summary>
+        /// 单据类型对应的ERP单据类型编号
+        /// </summary>
+        public abstract string GetErpBillType(EnumUpOrderType upOrderType);
+        /// <summary>
+        /// 获取回写对应的ERP单据；没有时返回null
+        /// </summary>
+        public virtual DataSet GetOrderInfo(IDataBase db, ParamCallBack param, out string vchType)
+        {
+            vchType = string.Empty;
+            return null;
+        }
+        /// <summary>
+        /// 回写单据备注
+        /// </summary>
+        public virtual string UpdateBillRemark(IDataBase db, int shopID, ParamCallBack param, DataSet dataSet, int orderType, EnumUpOrderType upOderType)
+        {
+            return string.Empty;
+        }
+        /// <summary>
+        /// 按ERP单号获取ERP单据；没有时返回null
+        /// </summary>
+        public virtual DataSet GetErpBillInfo(IDataBase db, string erpBillBumber, EnumUpOrderType upOderType, out string billType)
+        {
+            billType = GetErpBillType(upOderType);
+            return null;
+        }
+        /// <summary>
+        /// 填充新单据的表头(indexTable)与明细(detailTable)
+        /// </summary>
+        public virtual void SetAddData(IDataBase db, AddDataParam addDataParam, DataSet addDataSet)
+        {
+        }
+        /// <summary>
+        /// 回写单据的明细记录
+        /// </summary>
+        public virtual List<RaldalinUpOrderItem> GetUpOrderItem(IDataBase db, int shopId, DataSet erpDataSet, AddDataParam addDataParam)
+        {
+            return new List<RaldalinUpOrderItem>();
+        }
+        /// <summary>
+        /// 保存回写生成的ERP单据
+        /// </summary>
+        public virtual void AddErpBill(IDataBase db, AddDataParam addDataParam, DataSet addDataSet, DataSet erpData)
+        {
+            AddNewErpBill(db, addDataParam, addDataSet);
+        }
+        /// <summary>
+        /// 添加新单据
+        /// </summary>
+        public virtual void AddNewErpBill(IDataBase db, AddDataParam addDataParam, DataSet addDataSet)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        /// <summary>
+        /// 修改ERP单据状态
+        /// </summary>
+        public virtual bool SetOrderStatus(IDataBase db, string billNo, string erpOrderType, Dictionary<string, string> customerFields, string strRemark, int summaryOrComment)
+        {
+            return false;
+        }
+        /// <summary>
+        /// 出库单仓储管理状态回写
+        /// </summary>
+        public virtual bool OutSetErpWarehouseManagementStatus(IDataBase db, int shopId, RaldalinConfig cfg, BillStatusParam param, int inOrOut, string erpOrderType)
+        {
+            return false;
+        }
+        /// <summary>
+        /// 入库单仓储管理状态回写
+        /// </summary>
+        public virtual string InSetErpWarehouseManagementStatus(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyOrderCallBack(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyOrderReturnCallBack(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string BuyWarehouseCallBack(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleOrderCallBack(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleOrderReturnCallBack(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        public virtual string SaleWarehouseCallBack(IDataBase db, int shopID, ParamCallBack param)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        /// <summary>
+        /// 新增盘点单
+        /// </summary>
+        public virtual string AddInventoryBill(IDataBase db, int shopID, ParamInventoryBill param, RaldalinConfig cfg)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        /// <summary>
+        /// 按单据日期与类型生成ERP单号
+        /// </summary>
+        public virtual string GetBillNumber(IDataBase db, int shopID, string billDate, int billType)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// 进货单明细行
+        /// </summary>
+        public virtual void SetTbType_Buy(IDataBase db, int shopId, AddDataParam addDataParam, ParamCallBackDetail detail, DataRow rowDetail, DataTable returnDetialTable, RaldalinProductRelations raldalinProduct, DataTable unitTable, List<GoodsBatchQuery> goodsBatches)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        /// <summary>
+        /// 进货退货单明细行
+        /// </summary>
+        public virtual void SetTbType_BuyBack(IDataBase db, int shopId, AddDataParam addDataParam, ParamCallBackDetail detail, DataRow rowDetail, DataTable returnDetialTable, RaldalinProductRelations raldalinProduct, DataTable unitTable, List<GoodsBatchQuery> goodsBatches)
+        {
+            throw new WMSException(-3, "单据类型编号错误");
+        }
+        /// <summary>
+        /// 单据类型编号对应的ERP表头表、明细表与关联列；未列出的类型各项为空
+        /// </summary>
+        public virtual ErpTableInfo GetErpTableNameInfo(string upOrderCode)
+        {
+            return new ErpTableInfo();
+        }
+        /// <summary>
+        /// 按回传明细的单位名称与单位比率找商品的单位行：先名称加比率，再只比率，再只名称；找不到时报错
+        /// </summary>
+        public virtual DataRow GetUnit(string ptypeid, DataTable unitTable, List<ParamCallBackDetail> listBackDetail)
+        {
+            DataRow[] units = unitTable?.Select("ptypeid = '" + ptypeid + "'");
+            if (units == null || units.Length == 0)
+            {
+                throw new WMSException(-2, "未找到商品[" + listBackDetail[0].skuName + "]相关单位信息！");
+            }
+            foreach (var item in listBackDetail)
+            {
+                DataRow unitRow = units.FirstOrDefault(p => p["UnitName"].ToString() == item.assUnit && p["UnitRate"].ToDecimalIfNull(0) == item.unitRate.ToDecimalIfNull(0));
+                if (unitRow == null || unitRow["UnitName"].IsNull())
+                {
+                    unitRow = units.FirstOrDefault(p => p["UnitRate"].ToDecimalIfNull(0) == item.unitRate.ToDecimalIfNull(0));
+                }
+                if (unitRow == null || unitRow["UnitName"].IsNull())
+                {
+                    unitRow = units.FirstOrDefault(p => p["UnitName"].ToString() == item.assUnit);
+                }
+                if (unitRow == null || unitRow["UnitName"].IsNull())
+                {
+                    throw new WMSException(-2, "未找到商品[" + item.skuName + "]相关单位[" + item.assUnit + "]！");
+                }
+                return unitRow;
+            }
+            return null;
+        }
+        #endregion
     }
 }

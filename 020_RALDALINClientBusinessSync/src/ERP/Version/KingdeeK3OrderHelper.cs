@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;
-using RALDALIN.Client.Infrastructure.DataBase.SqlServer;
 using System.Xml.Serialization;
 using RALDALIN.Client.Model.MethodResult;
 

@@ -1,7 +1,5 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Business.Sync.KIS;
-using RALDALIN.Client.Business.Sync.KIS.Version.Cloud;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -9,7 +7,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.Response;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version
 {

@@ -840,7 +840,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
         /// Copies every stored parameter onto db as an input parameter. It does nothing when none
         /// were added.
         /// </summary>
-        public void InitDBParam(RALDALIN.Client.Infrastructure.DataBase.IDataBase db)
+        public void InitDBParam(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db)
         {
             if (_sqlParams == null)
                 return;

@@ -267,6 +267,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
             return result;
         }
 
+        /// <summary>
+        /// ERP bills of the orders, as the up-in order handler of their shop finds them.
+        /// </summary>
+        private List<RaldalinUpInOrder> GetErpBillNo(IDataBase db, List<RaldalinUpInOrder> list)
+        {
+            if (list.Count == 0)
+            {
+                return list;
+            }
+            return GetUpInOrder(list[0].ShopId.ToString()).GetErpBillNo(db, list);
+        }
+
         public static IPayment GetPayment(string shopID)
         {
             return GetInstance<IPayment>(ClassName.Payment, shopID);

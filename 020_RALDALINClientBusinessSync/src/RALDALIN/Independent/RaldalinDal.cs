@@ -2355,7 +2355,7 @@ VALUES (@shopID,@ErpPtypeID,@ErpPtypeNo,@ErpPtypeName,@ErpGroupPtypeID,@ErpGroup
 
         public override List<RaldalinUpOrderBillConfig> GetRaldalinUpOrderBillConfig(IDataBase db, int userId, string[] orderCode, int orderType = -1)
         {
-            string jsonTsingStr = ((int)JsonErpType.TsingTELong).ToString();
+            string jsonTsingStr = ((int)Model.Enum.EnumShopType.PDA).ToString();
             // The dynamic exec resolves the shop from the user ID and the ERP type, then the
             // order-code list is inserted into the text.
             var sql = $@"exec('SELECT * from {Common.Param.ServerDataBaseName}RaldalinUpOrderBillConfig WHERE ShopId=(select top 1 ShopId from {Common.Param.ServerDataBaseName}RaldalinConfig where userID='+@userId+' and ecshopType=" + jsonTsingStr + ") and OrderCode in ('+@OrderCode+')";

@@ -16,6 +16,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
     public class RaldalinReportDal : InterFace.RaldalinReportDal
     {
         /// <summary>
+        /// 独立系统库(raldalin_sys_data)的表名前缀
+        /// </summary>
+        private static string dbPrefix => MyDBHelper.DBConst.QCTDBFullName;
+
+        /// <summary>
         /// 订单来源对比(ERP与天猫)
         /// </summary>
         /// <param name="db"></param>

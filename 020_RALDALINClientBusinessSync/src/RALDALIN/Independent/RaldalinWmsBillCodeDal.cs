@@ -14,6 +14,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
     /// </summary>
     public class RaldalinWmsBillCodeDal : InterFace.RaldalinWmsBillCodeDal
     {
+        protected override string dbName => MyDBHelper.DBConst.QCTDBFullName;
+
         /// <summary>
         /// 保存wms订单关系
         /// </summary>
@@ -38,7 +40,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             StringBuilder sb = new StringBuilder();
             sb.Append(@"select top 1 *
                               from {0}RaldalinWmsBillCode where ShopId=@ShopId and SourceShopId=@SourceShopId and EcOrderNo=@EcOrderNo and ErpOrderNo=@ErpOrderNo and WmsBillCode=@WmsBillCode and TMSBillCode=@TMSBillCode and SyncType=@SyncType;");
-            string strSql = string.Format(sb.ToString(), dbPrefix);
+            string strSql = string.Format(sb.ToString(), dbName);
             var wmsBill = db.GetEntity<RaldalinWmsBillCode>(strSql);
             // An identical link for this shop, source shop, order, bill codes and sync type
             // already exists, so saving again is a no-op; the check and insert are not atomic, so
@@ -69,7 +71,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             db.AddInParam("WmsStatus", model.WmsStatus ?? "");
             sb.Clear();
             sb.Append("INSERT INTO  {0}[RaldalinWmsBillCode] ([ShopId],[SourceShopId],[EcOrderNo],[ErpOrderNo],[ErpBillType],[WmsBillCode],[TMSName],[TMSBillCode],[IsSync],[SyncCount],[Message],[UpdateTime],[CreateTime],[SyncType],[SignUrl],[WmsStatus]) VALUES (@ShopId,@SourceShopId,@EcOrderNo,@ErpOrderNo,@ErpBillType,@WmsBillCode,@TMSName,@TMSBillCode,@IsSync,@SyncCount,@Message,@UpdateTime,@CreateTime,@SyncType,@SignUrl,@WmsStatus);");
-            db.ExecSQL(string.Format(sb.ToString(), dbPrefix));
+            db.ExecSQL(string.Format(sb.ToString(), dbName));
         }
 
         /// <summary>
@@ -83,7 +85,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             // At most 200 unsynced rows per call, oldest id first; a row stops being picked once
             // SyncCount passes 5, so it gets six attempts in all.
             sb.Append(@"select top 200 * from {0}RaldalinWmsBillCode where ShopId=@ShopId and IsSync<1 and SyncCount<=5 order by id");
-            string strSql = string.Format(sb.ToString(), dbPrefix);
+            string strSql = string.Format(sb.ToString(), dbName);
             db.AddInParam("ShopId", shopId);
             return db.GetEntityList<RaldalinWmsBillCode>(strSql);
         }
@@ -138,7 +140,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                     db.AddFilter("SyncCount<=@SyncCount");
                 }
             }
-            db.AddSelect(dbPrefix + "RaldalinWmsBillCode p ", "p.Id");
+            db.AddSelect(dbName + "RaldalinWmsBillCode p ", "p.Id");
             db.ColumnNames = "p.*";
             db.PageSize = pageParam.pageSize;
             db.SortColumnNames = "p.UpdateTime desc";
@@ -182,7 +184,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             {
                 var lstId = listCode.Select(p => p.Id).ToList();
                 sql = @"update {0}RaldalinWmsBillCode set IsSync=@IsSync,SyncCount=SyncCount+1,Message=@Message,UpdateTime=GETDATE() where Id in(" + lstId.ToJoinSqlString() + ") and ShopId=@ShopId";
-                sql = string.Format(sql, dbPrefix);
+                sql = string.Format(sql, dbName);
             }
             else
             {
@@ -194,7 +196,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                     if (dicTms.ContainsKey(item.EcOrderNo))
                     {
                         db.AddInParam("TmsBillCode" + index, dicTms[item.EcOrderNo]);
-                        sql += string.Format(@"update {0}RaldalinWmsBillCode set TmsBillCode=@TmsBillCode{1},IsSync=@IsSync,SyncCount=SyncCount+1,Message=@Message,UpdateTime=GETDATE() where Id ={2} and ShopId=@ShopId;", dbPrefix, index, item.Id);
+                        sql += string.Format(@"update {0}RaldalinWmsBillCode set TmsBillCode=@TmsBillCode{1},IsSync=@IsSync,SyncCount=SyncCount+1,Message=@Message,UpdateTime=GETDATE() where Id ={2} and ShopId=@ShopId;", dbName, index, item.Id);
                         index++;
                     }
                 }
@@ -239,7 +241,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             {
                 sql += " and ErpOrderNo in (" + erpOrderNo.ToJoinSqlString() + ")";
             } 
-            sql = string.Format(sql, dbPrefix);
+            sql = string.Format(sql, dbName);
             DataTable dt = db.GetDataTable(sql);
             if (dt == null || dt.Rows.Count == 0)
             {

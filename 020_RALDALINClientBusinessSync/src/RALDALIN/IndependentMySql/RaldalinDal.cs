@@ -13,6 +13,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
 {
     public class RaldalinDal : InterFace.RaldalinDal
     {
+        /// <summary>
+        /// MySQL 独立系统库的表名前缀
+        /// </summary>
+        private static string sys_data => RaldalinTableName.RaldalinSysDatabase;
+
         public override DataRow GetSyncCount(IDataBase db, int shopId)
         {
             // One row with seven counts for the shop. Each column name is what callers read, so

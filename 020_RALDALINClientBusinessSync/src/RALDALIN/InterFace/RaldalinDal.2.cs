@@ -311,6 +311,19 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             string sql = "select Id,ErpBtypeName,ErpBtypeNo,ErpBtypeID,EcShopStoreID,EcShopStoreName,EcShopStoreNo from RaldalinCustomerRelations where EcShopStoreID=@EcShopStoreID and shopID=@shopID";
             return db.GetDataRow(sql);
         }
+
+        /// <summary>
+        /// 多账套索引中的店铺关系；未开启多账套时没有索引，返回null
+        /// </summary>
+        public virtual RaldalinMultiCustomerRelations CheckEcShopStore(IDataBase db, RaldalinConfig cfg, string EcShopStoreID)
+        {
+            return null;
+        }
+
+        public virtual bool SetStoreRelationsMulti(IDataBase db, RaldalinConfig cfg, RaldalinCustomerRelations raldalinCustomerRelations, string Type)
+        {
+            return SetStoreRelations(db, raldalinCustomerRelations, Type);
+        }
         /// <summary>
         /// 获取平台店仓ID对应的ERP供应商ID
         /// </summary>

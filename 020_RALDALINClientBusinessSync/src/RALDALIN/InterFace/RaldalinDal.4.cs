@@ -47,7 +47,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         {
             // The shop is found from the user's PDA config row; if the user has none, the subquery
             // gives NULL, ShopId=NULL matches nothing, and the list comes back empty.
-            string sql = $"SELECT * from RaldalinUpOrderBillConfig WHERE ShopId=(select top 1 ShopId from RaldalinConfig where userID=@userId and ecshopType={(int)EcShopEType.PDA}) and OrderCode in (" + AddOrderCodeParams(db, orderCode) + ")";
+            string sql = $"SELECT * from RaldalinUpOrderBillConfig WHERE ShopId=(select top 1 ShopId from RaldalinConfig where userID=@userId and ecshopType={(int)Model.Enum.EnumShopType.PDA}) and OrderCode in (" + AddOrderCodeParams(db, orderCode) + ")";
             if (orderType > 0)
             {
                 sql += " and OrderType=@OrderType";
@@ -568,6 +568,14 @@ VALUES (@EcShopProductID,@EcShopSkuID,@EcShopSkuNo,@EcShopSkuName,@EcShopSpecifi
         /// Looks for a mapping by SKU, owner and shop; only one row comes back even when several
         /// match.
         /// </summary>
+        /// <summary>
+        /// 多账套索引中的商品关系；未开启多账套时没有索引，返回null
+        /// </summary>
+        public virtual RaldalinMultiProductRelations CheckEcShopProduct(IDataBase db, RaldalinConfig cfg, string EcShopSkuID, string ownerID)
+        {
+            return null;
+        }
+
         public virtual DataRow CheckEcShopProduct(IDataBase db, string EcShopSkuID, string ownerID, int shopID)
         {
             db.AddInParam("EcShopSkuID", EcShopSkuID);

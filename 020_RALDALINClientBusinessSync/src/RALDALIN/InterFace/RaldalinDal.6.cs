@@ -6,12 +6,8 @@ using System.Data;
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.General;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Common;
-using RALDALIN.Client.Business.Sync.Bridging;
-using RALDALIN.Client.Business.Sync.JITUserOp;
 
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace

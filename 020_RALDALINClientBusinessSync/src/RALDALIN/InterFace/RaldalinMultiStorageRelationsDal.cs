@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Syntactic;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace

@@ -5,7 +5,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
 using System.Data.SqlClient;
-using RALDALIN.Client.Infrastructure.JlSystemLog;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 

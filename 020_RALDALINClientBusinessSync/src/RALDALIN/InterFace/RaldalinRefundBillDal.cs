@@ -7,17 +7,11 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Common;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN.NormalERP;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.B2C;
-using RALDALIN.Client.Business.ECWebSite;
-using RALDALIN.Client.Business.Service;
 using RALDALIN.SDK;
-using RALDALIN.Client.Model.RALDALIN;
-using RALDALIN.Client.Business.Sync.ERP.Business;
 
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace

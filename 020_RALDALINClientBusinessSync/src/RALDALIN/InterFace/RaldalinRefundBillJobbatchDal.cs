@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 
 using RALDALIN.Client.Infrastructure.Extension;
 
-using RALDALIN.Client.Common;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 {

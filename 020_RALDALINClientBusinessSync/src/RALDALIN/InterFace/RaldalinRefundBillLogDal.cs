@@ -11,8 +11,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN.NormalERP;
-using RALDALIN.Client.Business.Sync.ERP.Business;
-using RALDALIN.Client.Business.B2C;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 {

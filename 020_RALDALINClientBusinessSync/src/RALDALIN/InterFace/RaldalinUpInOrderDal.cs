@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync;

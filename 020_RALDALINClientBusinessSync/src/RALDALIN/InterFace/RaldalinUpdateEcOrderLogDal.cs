@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 
 using RALDALIN.Client.Infrastructure.Extension;
 
-using RALDALIN.Client.Common;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 {

@@ -26,7 +26,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             // The three connection values are read from the shop's own database config, keyed by
             // EnumIdentification.
             IDataBase db = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
-            var config = new RaldalinDal().GetRaldalinExtConfigList(db, shopId);
+            var config = new RALDALIN.RaldalinDal().GetRaldalinExtConfigList(db, shopId);
             // If the config list or the entry is missing, the result is null, and the check below
             // reports it as an empty value.
             var wmsApi = config?.Find(i => ((int)i.KeyWord.ToEnum<EnumIdentification>()) == (int)EnumIdentification.财捷lWMS接口API)?.KeyValue;
@@ -82,7 +82,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         public virtual List<StorageViewModel> GetStorageList(int shopId, string name)
         {
             IDataBase db = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
-            var config = new RaldalinDal().GetRaldalinExtConfigList(db, shopId);
+            var config = new RALDALIN.RaldalinDal().GetRaldalinExtConfigList(db, shopId);
             var wmsApi = config?.Find(i => ((int)i.KeyWord.ToEnum<EnumIdentification>()) == (int)EnumIdentification.财捷lWMS接口API)?.KeyValue;
             var wmsAppId = config?.Find(i => ((int)i.KeyWord.ToEnum<EnumIdentification>()) == (int)EnumIdentification.财捷lWMS接口API用户ID)?.KeyValue;
             var wmsAppSecret = config?.Find(i => ((int)i.KeyWord.ToEnum<EnumIdentification>()) == (int)EnumIdentification.财捷lWMS接口API用户密钥)?.KeyValue;

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.QDbHelper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.ErpStore;
 using RALDALIN.Client.Model.ShopProduct;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Helper;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 using System.Linq;
 using System.Text;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 using System.Linq;
 using System.Text;

@@ -5,8 +5,6 @@ using System.Linq;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 using System.Text;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

@@ -1,5 +1,3 @@
-using RALDALIN.Client.Model.RALDALINReport.ReqModel;
-using RALDALIN.Client.Model.RALDALINReport.RespModel;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.DataBase; 
 using System;

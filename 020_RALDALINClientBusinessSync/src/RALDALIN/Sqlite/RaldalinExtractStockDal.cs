@@ -5,7 +5,6 @@ using System.Text;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Const;
 
 namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
 {

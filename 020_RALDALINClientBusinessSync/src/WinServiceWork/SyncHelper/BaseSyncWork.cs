@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.WinServiceWork.MyLog;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -288,7 +287,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     {
                         var list = o as List<int>;
                         var param = new Dictionary<string, string>() {
-                            { "GoodsIds", list.ToJoinString() } };
+                            { "GoodsIds", list.ToJoinString(',') } };
                         var result = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetGoodsExists(param);
 
                         // A failed call returns null, so that group adds nothing to existResult

@@ -2,11 +2,10 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.HH;
-using RALDALIN.SDK.RENMETRA.Models;
-using RALDALIN.SDK.Enums;
+using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.SDK.RENMETRA;
 
-namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
+namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
 {
     /// <summary>
     /// 晨曼基础资料
@@ -36,10 +35,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             // Only base-info and bill pushes are handled; any other push type is silently ignored.
             switch (notice.PushType.Value.ToEnum<EHHPushModel>())
             {
-                case EHHPushModel.BASEINFO:
+                case EHHPushModel.@base:
                     ConsumeBaseInfo(dal, notice);
                     break;
-                case EHHPushModel.BILL:
+                case EHHPushModel.bill:
                     ConsumeBill(dal, notice);
                     break;
                 default:

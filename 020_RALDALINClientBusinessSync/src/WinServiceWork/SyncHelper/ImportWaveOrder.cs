@@ -18,9 +18,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase.Param;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.SPParam;
-using RALDALIN.MSG.Push;
-using RALDALIN.Client.Model.AccessModel;
 
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper

@@ -2,10 +2,11 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.HH;
+using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
+namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
 {
     public class IxsaVanNoticeServer : NoticeServer
     {
@@ -30,10 +31,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         {
             switch (notice.PushType.Value.ToEnum<EHHPushModel>())
             {
-                case EHHPushModel.BASEINFO:
+                case EHHPushModel.@base:
                     ConsumeBaseInfo(dal, notice);
                     break;
-                case EHHPushModel.BILL:
+                case EHHPushModel.bill:
                     ConsumeBill(dal, notice);
                     break;
                 default:
@@ -80,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     var ts = tt.ToList();
                     // Unsupported base-info types are marked consumed with a message instead of
                     // reaching the handler.
-                    if (infoType == EHHCMode.ERROR)
+                    if (infoType == EHHCMode.Unknown)
                     {
                         dal.ConsumeNoticeBaseInfoList(ts, "暂不支持此基础信息类型同步");
                         continue;

@@ -12,7 +12,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Msg.Push.Http;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.SDK;

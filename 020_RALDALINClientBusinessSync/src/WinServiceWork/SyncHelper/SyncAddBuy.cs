@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.ERP.Interface.BaseRule;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
@@ -15,7 +14,6 @@ using RALDALIN.Client.Model.MethodResult;
 
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.SDK;
-using RALDALIN.Client.Business.Sync.ERP.Interface.Product;
 
 using RALDALIN.Client.Model.APIResult;
 using ImportProductResult = RALDALIN.Client.Model.MethodResult.ImportProductResult;

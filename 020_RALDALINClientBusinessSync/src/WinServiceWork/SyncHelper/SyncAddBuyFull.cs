@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.WinServiceWork.SyncLogHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.Model.MySql;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;

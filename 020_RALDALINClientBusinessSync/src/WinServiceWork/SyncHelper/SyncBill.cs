@@ -823,7 +823,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 MsgPushHelper.instance(cfg).SendAbillAdd(index.payNo);
 
                 //打标
-                var apiResult = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).SetTag(index.payId, "pay");
+                new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).SetTag(index.payId, "pay");
             }
             catch (Exception ex)
             {

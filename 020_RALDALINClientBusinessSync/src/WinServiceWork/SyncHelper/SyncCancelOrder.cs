@@ -7,7 +7,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
-using RALDALIN.Client.Model.PushParam;
 using RALDALIN.SDK;
 using System;
 using System.Collections.Generic;

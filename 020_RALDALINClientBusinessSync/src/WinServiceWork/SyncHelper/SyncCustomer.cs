@@ -16,11 +16,11 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.SDK;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 using System.Xml.Serialization;
-using RALDALIN.Client.Business.Sync.ERP.XT_T3._1_;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {

@@ -5,6 +5,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.Utils;
+using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
 using RALDALIN.SDK;
 using System;

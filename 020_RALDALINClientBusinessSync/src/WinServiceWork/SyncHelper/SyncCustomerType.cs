@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using RALDALIN.Client.Business.Sync.ERP.XT_T3._1_;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
@@ -10,10 +9,10 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.SDK;
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Interface;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
@@ -14,7 +13,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SPParam;
 using RALDALIN.SDK;
 using System;
 using System.Collections.Concurrent;

@@ -1,15 +1,15 @@
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Business.Sync.ERP.Version;
-    using RALDALIN.Client.Business.Sync.MyDBHelper;
-    using RALDALIN.Client.Business.Sync.RALDALIN;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIResult;
-    using RALDALIN.SDK;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version;
+    using global::RALDALIN.Client.Business.Sync.MyDBHelper;
+    using global::RALDALIN.Client.Business.Sync.RALDALIN;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIResult;
+    using global::RALDALIN.SDK;
     using System;
     using System.Collections.Generic;
 

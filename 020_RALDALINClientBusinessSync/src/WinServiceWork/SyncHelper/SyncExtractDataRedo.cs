@@ -6,23 +6,17 @@ using RALDALIN.SDK;
 using System.Collections.Generic;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.tob;
-using RALDALIN.Client.Business.Sync.MyException;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Common;
-using RALDALIN.Client.Model.TriggerCheckData;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Infrastructure.Tools;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.ErpProductShare;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.SDK.Models.Response;
 using System.Linq;
-using RALDALIN.SDK.Models.Request.LANMENEX.SyncExtractData;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {

@@ -1,17 +1,18 @@
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Business.Sync.ERP.Version;
-    using RALDALIN.Client.Business.Sync.MyDBHelper;
-    using RALDALIN.Client.Business.Sync.RALDALIN;
-    using RALDALIN.Client.Business.Sync.Utils;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIResult;
-    using RALDALIN.Client.Model.QueryParam;
-    using RALDALIN.SDK;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version;
+    using global::RALDALIN.Client.Business.Sync.MyDBHelper;
+    using global::RALDALIN.Client.Business.Sync.RALDALIN;
+    using global::RALDALIN.Client.Business.Sync.Utils;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIResult;
+    using global::RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.SDK;
+    using SignHelper = global::RALDALIN.Client.Infrastructure.SignHelper;
     using System;
     using System.Collections.Generic;
 using System.Data;
@@ -215,7 +216,7 @@ using System.Linq;
             }
 
             // 允许下载的仓库号(多个仓库号以逗号(非中文逗号)分隔)
-            RaldalinExtConfig allowWarehouseCfg = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.不下单出库.ToString());
+            RaldalinExtConfig allowWarehouseCfg = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.UpAllowWarehouse.ToString());
             string upAllowWarehouse = string.Empty;
             if (allowWarehouseCfg != null && !allowWarehouseCfg.KeyValue.IsNullOrWhiteSpace())
             {
@@ -256,7 +257,7 @@ using System.Linq;
                     }
                     // When the 货主 setting has a value, it overrides BillSource, and the JSON is
                     // reserialized so the upload and the stored copy both carry it.
-                    RaldalinExtConfig extBillSourceCfg = cfg.ExtInfo.FirstOrDefault(p => p.KeyWord == EnumIdentification.货主.ToString());
+                    RaldalinExtConfig extBillSourceCfg = cfg.ExtInfo.FirstOrDefault(p => p.KeyWord == EnumIdentification.BillSource.ToString());
                     if (extBillSourceCfg != null && !extBillSourceCfg.KeyValue.IsNullOrEmpty())
                     {
                         stock.BillSource = extBillSourceCfg.KeyValue;
@@ -295,7 +296,7 @@ using System.Linq;
                     AddRaldalinUpOutOrder(db, orderDal, cfg, item);
 
                     // The variable is reused here to look up the 记录接口日志 switch.
-                    extBillSourceCfg = cfg.ExtInfo.FirstOrDefault(p => p.KeyWord == EnumIdentification.记录接口日志.ToString());
+                    extBillSourceCfg = cfg.ExtInfo.FirstOrDefault(p => p.KeyWord == EnumIdentification.isAddAPILog.ToString());
                     if (extBillSourceCfg != null && !extBillSourceCfg.KeyValue.IsNullOrEmpty() && extBillSourceCfg.KeyValue.ToBoolean(false))
                     {
                         System.Threading.ThreadPool.QueueUserWorkItem(

@@ -13,6 +13,7 @@ using RALDALIN.Client.Model.ErpProductShare;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK;
+using SignHelper = RALDALIN.Client.Infrastructure.SignHelper;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

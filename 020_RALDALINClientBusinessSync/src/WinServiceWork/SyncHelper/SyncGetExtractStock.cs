@@ -17,6 +17,7 @@ using RALDALIN.Client.Model.ErpProductShare;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK;
+using SignHelper = RALDALIN.Client.Infrastructure.SignHelper;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {

@@ -6,11 +6,9 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.SDK;
-using RALDALIN.Client.Model.Emums;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Json;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {

@@ -2,6 +2,7 @@ using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Enum;
 using RALDALIN.SDK.HH;
 using System;
 using System.Collections.Generic;
@@ -77,35 +78,35 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         /// </summary>
         public bool ConsumeBaseInfo(RaldalinConfig cfg, string cmode, string json)
         {
-            EHHCMode mod = cmode.ToEnum(EHHCMode.None);
+            EHHCMode mod = cmode.ToEnum(EHHCMode.Unknown);
             var data = json.ParseFormJson<List<HH_Notice_BaseInfo>>();
             LogHelper.WriteLog(cfg.shopID.ToString() + ":" + json);
             switch (mod)
             {
-                case EHHCMode.Product:
+                case EHHCMode.P:
                     new SyncAddProduct(cfg).TimeCallBack(cfg);
                     new SyncUpdateProduct(cfg).TimeCallBack(cfg);
                     break;
 
-                case EHHCMode.Client:
+                case EHHCMode.B:
                     new SyncCustomer(cfg).TimeCallBack(cfg);
                     new SyncCustomerUpdate(cfg).TimeCallBack(cfg);
                     new SyncSupplier(cfg).TimeCallBack(cfg);
                     break;
 
-                case EHHCMode.Employee:
+                case EHHCMode.E:
                     new SyncEmployee(cfg).TimeCallBack(cfg);
                     break;
 
-                case EHHCMode.SalesGuide:
+                case EHHCMode.K:
                     new SyncAddStorage(cfg).TimeCallBack(cfg);
                     break;
 
-                case EHHCMode.Stock:
+                case EHHCMode.S:
                     new SyncStorage(cfg).TimeCallBack(cfg);
                     break;
 
-                case EHHCMode.Price:
+                case EHHCMode.PRICE:
                     uploadPrice(cfg);
                     break;
             }
@@ -115,7 +116,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         {
             // Non-WMS shops respond to any bill notice by running order callback and stock syncs
             // on background threads, whatever the bill type or payload.
-            if (cfg.ecshopType != (int)PlatformType.WMS)
+            if (cfg.ecshopType != (int)EnumShopType.WMS)
             {
                 ThreadHelper.StartNew(() =>
                 {
@@ -134,7 +135,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
         public void UploadWms(RaldalinConfig cfg, string billType, string json)
         {
-            if (cfg.ecshopType != (int)PlatformType.WMS)
+            if (cfg.ecshopType != (int)EnumShopType.WMS)
                 return;
            if (json.IsNullOrEmpty())
                 return;

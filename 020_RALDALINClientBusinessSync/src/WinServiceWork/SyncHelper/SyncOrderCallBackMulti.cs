@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Interface;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
@@ -13,9 +12,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.SPParam;
-using RALDALIN.MSG.Push;
-using RaldalinMsgPushService;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -13,7 +13,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SPParam;
 using RALDALIN.SDK;
 using System;
 using System.Collections.Concurrent;

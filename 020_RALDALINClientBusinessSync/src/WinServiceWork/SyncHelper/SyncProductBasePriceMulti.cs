@@ -6,6 +6,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Business.Sync.RALDALIN;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -14,10 +14,8 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.ERPServices;
 using RALDALIN.Msg.Push;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.ProductData;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
 using RALDALIN.Client.Infrastructure.DataBase.Param;
@@ -65,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
             // Find returns null when no entry has IsMaster above zero, so the Copy call then
             // depends on how Copy handles a null source.
-            MultiDBInfo db_master = multiDbList.Find(i => i.IsMaster > 0).Copy<RaldalinMultiDBInfo>();
+            RaldalinMultiDBInfo db_master = multiDbList.Find(i => i.IsMaster > 0).Copy<RaldalinMultiDBInfo>();
 
             for (int i = 0; i < multiDbList.Count; i++)
             {

@@ -101,7 +101,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     if (batchCode == null || batchCode.Count() == 0) { break; }
                     page++;
                     // WeiDian shops are keyed by product ID, all others by SKU ID.
-                    if (raldalinConfig.ecshopType == (int)EnumEcShopType.WeiDian)
+                    if (raldalinConfig.ecshopType == (int)EnumShopType.WeiDian)
                     {
                         // IsStop 1 is sent with shelved=1 and IsStop 0 with shelved=0.
                         shelveStr = batchCode.Where(p => p.IsStop == 1).Select(i => i.EcShopProductID).ToJoinString(',');

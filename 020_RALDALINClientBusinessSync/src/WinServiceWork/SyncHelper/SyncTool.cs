@@ -46,7 +46,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         /// </summary>
         /// <param name="spec"></param>
         /// <returns></returns>
-        public static string GetEcShopSpecification(List<RALDALIN.Client.Model.APIParam.ParamSpecValue> spec)
+        public static string GetEcShopSpecification(List<global::RALDALIN.Client.Model.APIParam.ParamSpecValue> spec)
         {
             string attrdetailValue = "";
             foreach (var attr in spec)
@@ -63,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         /// </summary>
         /// <param name="sku"></param>
         /// <returns></returns>
-        public static string GetEcShopSpecification(RALDALIN.Client.Model.APIResult.SkuModel sku)
+        public static string GetEcShopSpecification(global::RALDALIN.Client.Model.APIResult.SkuModel sku)
         {
             string attrdetailValue = "";
             if (sku.specification != null && sku.specification.Contains(":"))

@@ -12,7 +12,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.RALDALIN.InterFace;
-using RALDALIN.Client.Model.ProductData;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 {

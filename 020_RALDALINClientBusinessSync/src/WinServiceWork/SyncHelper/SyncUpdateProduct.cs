@@ -4,7 +4,6 @@ using System.Linq;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Sync.Base;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.ERP.Interface;

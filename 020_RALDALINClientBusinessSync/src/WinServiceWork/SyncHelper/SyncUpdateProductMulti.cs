@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             // Takes a copy of the first entry with IsMaster above zero; every task uses it as the
             // connection it writes through.
             RaldalinMultiDBInfo masterDB = MasterMDB.Find(i => i.IsMaster > 0).Copy<RaldalinMultiDBInfo>();
-            bool isSplitMaster = raldalinConfig.MultiBillSplitType == RALDALIN.Client.Model.Enum.EnumMultiBillSplitType.按主账套拆单;
+            bool isSplitMaster = raldalinConfig.MultiBillSplitType == global::RALDALIN.Client.Model.Enum.EnumMultiBillSplitType.MasterBillSplitSon;
 
             //1先匹配 获取 列表 （影响效率）
             for (var i = 0; i < MasterMDB.Count; i++)

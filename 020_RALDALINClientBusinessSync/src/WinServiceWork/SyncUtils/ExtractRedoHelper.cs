@@ -7,11 +7,9 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Web;
-using RALDALIN.Client.Model.ClientPlatform;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Logs;
 using System.Text;
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
 {

@@ -39,10 +39,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
 
         public override void ConsumeNotice(NoticeSQLiteHelper dal, HHNoticeQuery notice)
         {
-            switch (notice.PushType.Value.ToEnum(EHHPushModel.None))
+            switch (notice.PushType.Value.ToEnum(EHHPushModel.Unknown))
             {
-                case EHHPushModel.BaseInfo: ConsumeBaseInfo(dal, notice); break;
-                case EHHPushModel.Bill: ConsumeBill(dal, notice); break;
+                case EHHPushModel.@base: ConsumeBaseInfo(dal, notice); break;
+                case EHHPushModel.bill: ConsumeBill(dal, notice); break;
                 default: return;
             }
         }
@@ -71,9 +71,9 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                 var cModeGroup =shops.GroupBy(i => i.CMode).ToList();
                 foreach (var cModeNotices in cModeGroup)
                 {
-                    EHHCMode cMode = cModeNotices.Key.ToEnum(EHHCMode.None);
+                    EHHCMode cMode = cModeNotices.Key.ToEnum(EHHCMode.Unknown);
                     var notice = cModeNotices.ToList();
-                    if (cMode == EHHCMode.None) { dal.ConsumeNoticeBaseInfoList(notice, "暂不支持此基础信息类型同步"); continue; }
+                    if (cMode == EHHCMode.Unknown) { dal.ConsumeNoticeBaseInfoList(notice, "暂不支持此基础信息类型同步"); continue; }
                     string errorMsg = null;
                     try
                     {

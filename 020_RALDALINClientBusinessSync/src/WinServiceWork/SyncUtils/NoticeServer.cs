@@ -109,10 +109,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
         {
             // Push types that do not map to BaseInfo or Bill, including values that convert to
             // None, are ignored and left unconsumed.
-            switch (notice.PushType.Value.ToEnum(EHHPushModel.None))
+            switch (notice.PushType.Value.ToEnum(EHHPushModel.Unknown))
             {
-                case EHHPushModel.BaseInfo: ConsumeBaseInfo(dal, notice); break;
-                case EHHPushModel.Bill: ConsumeBill(dal, notice); break;
+                case EHHPushModel.@base: ConsumeBaseInfo(dal, notice); break;
+                case EHHPushModel.bill: ConsumeBill(dal, notice); break;
                 default: return;
             }
         }
@@ -147,10 +147,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                 var cModeGroup = shops.GroupBy(i => i.CMode).ToList();
                 foreach (var cModeNotices in cModeGroup)
                 {
-                    EHHCMode cMode = cModeNotices.Key.ToEnum(EHHCMode.None);
+                    EHHCMode cMode = cModeNotices.Key.ToEnum(EHHCMode.Unknown);
                     var notice = cModeNotices.ToList();
                     // An unknown CMode is recorded as a failure so it does not stay pending.
-                    if (cMode == EHHCMode.None) { dal.ConsumeNoticeBaseInfoList(notice, "暂不支持此基础信息类型同步"); continue; }
+                    if (cMode == EHHCMode.Unknown) { dal.ConsumeNoticeBaseInfoList(notice, "暂不支持此基础信息类型同步"); continue; }
                     string errorMsg = null;
                     try
                     {
