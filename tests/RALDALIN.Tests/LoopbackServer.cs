@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-namespace RALDALIN.Tests.SDK.FxS3
+namespace RALDALIN.Tests
 {
     /// <summary>
     /// Loopback HttpListener standing in for the platform's server: records each request and

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-namespace RALDALIN.Tests.SDK.RENMETRA
+namespace RALDALIN.Tests
 {
     /// <summary>
     /// Loopback HTTP server for the client tests: records each request and answers from a queue.
