@@ -53,6 +53,7 @@ namespace RALDALIN.Client.Infrastructure
         ErrorLog = 207,
         ApiError = 208,
         系统异常 = 209,
+        error = 210,
 
         /// <summary>
         /// 警告：记作 Warning
@@ -234,7 +235,15 @@ namespace RALDALIN.Client.Infrastructure
         StartLike = Like,
         ContainsBegin = Like,
         LikeRight = Like,
-        fuzzyQueryRight = Like
+        fuzzyQueryRight = Like,
+        KeyWords = Like,
+        StartsWith = Like,
+        LikePattern = Like,
+
+        /// <summary>
+        /// 在列表中：值为逗号分隔的列表，如 1,2,3（按 AddInWhere 处理）
+        /// </summary>
+        In = 7
     }
 
     /// <summary>

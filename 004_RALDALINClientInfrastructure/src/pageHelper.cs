@@ -1,6 +1,6 @@
 namespace RALDALIN.Client.Infrastructure
 {
-    public class pageHelper
+    public static class pageHelper
     {
         /// <summary>
         /// 计算页数
@@ -8,7 +8,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <param name="total">总记录数</param>
         /// <param name="pageSize">每页显示记录数</param>
         /// <returns>总页数</returns>
-        public static int getPageCount(int total, int pageSize)
+        public static int getPageCount(this int total, int pageSize)
         {
             // Rounds up. For example, 25 records at 10 per page give 2 remainder 5, so 3 pages. A
             // total of 0 gives 0 pages, and a pageSize of 0 throws DivideByZeroException.
@@ -26,7 +26,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <param name="page">当前页数</param>
         /// <param name="pageSize">每页记录数</param>
         /// <returns></returns>
-        public static int getStart(int page, int pageSize)
+        public static int getStart(this int page, int pageSize)
         {
             // Pages below 1 count as page 1. The result is a zero-based offset: page 3 at 10 per
             // page starts at 20.

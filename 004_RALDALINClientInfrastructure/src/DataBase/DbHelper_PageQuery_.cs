@@ -97,6 +97,11 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         /// <param name="pattern">模糊查询表达式</param>
         public virtual void AddWhereByTextBox(String columnName, Object value, QueryOperator queryOperator, String pattern)
         {
+            if (queryOperator == QueryOperator.In)
+            {
+                this.AddInWhere(columnName, Convert.ToString(value));
+                return;
+            }
             this.AddWhere(columnName, value, queryOperator, pattern, string.Empty, true, ControlType.TextBox);
         }
 

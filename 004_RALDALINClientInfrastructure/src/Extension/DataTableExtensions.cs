@@ -369,6 +369,14 @@ namespace RALDALIN.Client.Infrastructure.Extension
             return lt.GetJsonByObj();
         }
 
+        /// <summary>
+        /// DataSet 为空：null、没有表，或第一张表没有行
+        /// </summary>
+        public static bool IsEmpty(this DataSet ds)
+        {
+            return ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0;
+        }
+
         public static List<Dictionary<string, object>> ToDictionaryList(this DataTable dt, bool isToLower = false)
         {
              List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();

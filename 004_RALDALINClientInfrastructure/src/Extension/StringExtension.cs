@@ -204,6 +204,17 @@ namespace RALDALIN.Client.Infrastructure.Extension
         }
 
         /// <summary>
+        /// 格式化字符串（string.Format，支持"{0:MM/dd/yyyy}"这样的格式项；与区域设置无关，用于拼 SQL 文本）
+        /// </summary>
+        /// <param name="format">格式字符串</param>
+        /// <param name="args">格式化参数</param>
+        /// <returns>格式化后的字符串</returns>
+        public static string FormatWith(this string format, params object[] args)
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args);
+        }
+
+        /// <summary>
         /// 获取UTF8编码下的字节数
         /// </summary>
         /// <param name="s">源字符串</param>
