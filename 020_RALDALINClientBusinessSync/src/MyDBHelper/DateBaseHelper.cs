@@ -215,7 +215,7 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
         public static string GetMysqlConnStr(string dbServer, string username, string userpsw, string dbName = "mysql", int timeOut = 30)
         {
             dbServer = dbServer.Replace(":", ";port=");
-            return "Server=" + dbServer + ";User ID=" + username + ";Password=" + userpsw + ";Database=" + dbName + ";Oldsyntax=true;Character Set=utf8;Pooling=true;Max Pool Size=100000;";
+            return "Server=" + dbServer + ";User ID=" + username + ";Password=" + userpsw + ";Database=" + dbName + ";Character Set=utf8;Pooling=true;Max Pool Size=100000;";
         }
 
         /// <summary>
