@@ -434,7 +434,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
         /// Loads a saved line from the database, and when the auxiliary quantity or the unit was
         /// edited, recalculates the amounts using the shop's total decimal places.
         /// </summary>
-        public static HHOrderTaxHelper GetBackTaxHelper(IDataBase db, int shopId, RALDALIN.Client.Model.APIParam.ParamCallBackDetail param, DataRow row, DataRow unitRow, int PStutas = 0)
+        public static HHOrderTaxHelper GetBackTaxHelper(IDataBase db, int shopId, global::RALDALIN.Client.Model.APIParam.ParamCallBackDetail param, DataRow row, DataRow unitRow, int PStutas = 0)
         {
             var helper = new HHOrderTaxHelper(db, shopId);
             helper.qty = row["Qty"].ToDecimalIfNull(0);

@@ -27,7 +27,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
 
             // The product object is created only to read its price column map and its
             // duplicate-code filter. CurrentShopId is set before either is read.
-            RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product Product = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product Product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             // CurrentShopId comes from the config, while the shop filters below use the shopID
             // argument. Callers should pass the same shop in both.
             Product.CurrentShopId = raldalinConfig.shopID;
@@ -114,7 +114,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
             
             // Only repeatUserCodeSql is read from this object. CurrentShopId is set first so that
             // filter is built for the configured shop.
-            RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             product.CurrentShopId = raldalinConfig.shopID;
             string sqlunion = "";
             
@@ -259,7 +259,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
             {
                 topSql = "top " + top;
             }
-            RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product Product = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product Product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             Product.CurrentShopId = raldalinConfig.shopID;
 
             //吊牌价格
@@ -341,7 +341,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
 
         public static string GetProductCanNotSql_V50(RaldalinConfig raldalinConfig, string ReasonType, string sqlWhere)
         {
-            RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             product.CurrentShopId = raldalinConfig.shopID;
             string sqlunion = "";
 
@@ -468,7 +468,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
             {
                 topSql = "top " + top;
             }
-            RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product Product = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product Product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             Product.CurrentShopId = raldalinConfig.shopID;
 
             //吊牌价格
@@ -547,7 +547,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
         public static string GetProductCanNotSql_S3PtypeItem(RaldalinConfig raldalinConfig, string ReasonType, string sqlWhere)
         {
             
-            RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             product.CurrentShopId = raldalinConfig.shopID;
             string sqlunion = "";
 

@@ -207,11 +207,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             }
             if (!string.IsNullOrEmpty(ErpCustomerNo))
             {
-                db.AddWhereByTextBox("y.ErpBtypeNo", ErpCustomerNo, RALDALIN.Client.Infrastructure.QueryOperator.Contains);
+                db.AddWhereByTextBox("y.ErpBtypeNo", ErpCustomerNo, global::RALDALIN.Client.Infrastructure.QueryOperator.Contains);
             }
             if (!string.IsNullOrEmpty(ErpCustomerName))
             {
-                db.AddWhereByTextBox("y.ErpBtypeName", ErpCustomerName, RALDALIN.Client.Infrastructure.QueryOperator.Contains);
+                db.AddWhereByTextBox("y.ErpBtypeName", ErpCustomerName, global::RALDALIN.Client.Infrastructure.QueryOperator.Contains);
             }
             // Rows are sorted by reason, so new customers come first and failures last.
             db.SortColumnNames = "y.Reason asc";

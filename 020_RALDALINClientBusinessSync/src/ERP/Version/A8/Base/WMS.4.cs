@@ -289,7 +289,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             dr["IsVipPoint"] = row["IsVipPoint"];
                             if ((row["IfSerial"]).ToBoolean())
                             {
-                                dr["Serial"] = GetSerial(db, (int)RALDALIN.Client.Model.Enum.EnumRALDALIN.erp_ClassType.SALES, detail.serialNo, batchModel, dtDetail.Rows[0]["STypeID"].ToString());//串号
+                                dr["Serial"] = GetSerial(db, (int)global::RALDALIN.Client.Model.Enum.EnumRALDALIN.erp_ClassType.SALES, detail.serialNo, batchModel, dtDetail.Rows[0]["STypeID"].ToString());//串号
                                 // Serial-tracked goods affect isCheckBatch in the same way as
                                 // batches.
                                 isCheckBatch = isCheckBatch && !batchModel.productIsUpdate;
@@ -546,7 +546,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 dr["IsPromotion"] = "0";
                 if (dicResult["IfSerial"].ToBoolean(false))
                 {
-                    dr["Serial"] = GetSerial(db, (int)RALDALIN.Client.Model.Enum.EnumRALDALIN.erp_ClassType.SALES, detail.serialNo, batchModel, rowNew["STypeId"].ToString());//串号
+                    dr["Serial"] = GetSerial(db, (int)global::RALDALIN.Client.Model.Enum.EnumRALDALIN.erp_ClassType.SALES, detail.serialNo, batchModel, rowNew["STypeId"].ToString());//串号
                 }
                 else
                 {

@@ -2,25 +2,25 @@ using RALDALIN.Client.BaseDataAccess.DBAccess.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {
-    using RALDALIN.Client.Infrastructure.log;
+    using global::RALDALIN.Client.Infrastructure.log;
     using System;
     using System.Data;
-    using RALDALIN.Client.BaseDataAccess;
+    using global::RALDALIN.Client.BaseDataAccess;
     using System.Collections.Generic;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Model.APIParam;
-    using RALDALIN.Client.Model.QueryResult;
-    using RALDALIN.Client.Business.Sync.ERP.Version.A12;
-    using RALDALIN.Client.Model.APP_Extension;
-    using RALDALIN.Client.Infrastructure.common;
-    using RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Model.APIParam;
+    using global::RALDALIN.Client.Model.QueryResult;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.A12;
+    using global::RALDALIN.Client.Model.APP_Extension;
+    using global::RALDALIN.Client.Infrastructure.common;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
     using System.Linq;
     using SqlBuilder;
-    using RALDALIN.Client.Business.Sync.Annotations;
-    using RALDALIN.Client.Model.Json;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Infrastructure.BaseDataAccess;
+    using global::RALDALIN.Client.Business.Sync.Annotations;
+    using global::RALDALIN.Client.Model.Json;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Infrastructure.BaseDataAccess;
 
     public partial class WMS : Interface.IWMS
     {

@@ -24,7 +24,7 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
 
         /// <summary>

@@ -18,7 +18,7 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.PageParam;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.RALDALIN.ClientDal;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.ClientDal;
 using RALDALIN.Client.Model.RaldalinExtract;
 using RALDALIN.Client.Model.RALDALINClientResult;
 

@@ -164,7 +164,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
             // All products are looked up in one query for the whole order, then matched per line
             // by shop SKU id.
             PtypeQuery ptypeData = SyncFactory.GetProduct(shopId.ToString()).GetProductByEcshopSkuIds(db, cfg.shopID, details);
-            var ptypeList = ptypeData.ptype.ToEntitiyList<RALDALIN.Client.Model.PtypeInfo>();
+            var ptypeList = ptypeData.ptype.ToEntitiyList<global::RALDALIN.Client.Model.PtypeInfo>();
 
             for (int i = 0; i < details.Count; i++)
             {

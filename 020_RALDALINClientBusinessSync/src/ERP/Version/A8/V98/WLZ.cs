@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
         /// Builds a customer statement from Web_QueryArApAuditAccountDetail with fixed options;
         /// every row comes back in one list, with no paging done here.
         /// </summary>
-        public override PageListModleEntity GetList(IDataBase db, RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
+        public override PageListModleEntity GetList(IDataBase db, global::RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
         {
             db.AddInParam("OperatorId", "00001");
             db.AddInParam("StartDate", model.startTime);
@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
         /// Closing balances as of today: the tree procedure is called with today as both the start
         /// date and the end date.
         /// </summary>
-        public override DataTable GetQM(IDataBase db, RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
+        public override DataTable GetQM(IDataBase db, global::RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
             db.AddInParam("STypeId", model.StypeId);
@@ -82,7 +82,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
         /// Receivable and payable list as of today, asking for page 1 of 14 rows and including zero
         /// balances.
         /// </summary>
-        public override DataTable GetYCK(IDataBase db, RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
+        public override DataTable GetYCK(IDataBase db, global::RALDALIN.Client.Model.QueryParam.WLZQueryParam model)
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
             db.AddInParam("STypeId", model.StypeId);

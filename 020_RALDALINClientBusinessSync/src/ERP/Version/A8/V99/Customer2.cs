@@ -14,7 +14,7 @@ using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
 {
-    public class Customer2 : RALDALIN.Client.Business.Sync.ERP.Version.A8.V989.Customer2
+    public class Customer2 : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V989.Customer2
     {
         public override QueryListResult<RaldalinCustomerRelations> GetCustomerCanNot(IDataBase db, RaldalinConfig cfg, string ReasonType, string ErpCustomerNo, string ErpCustomerName, int pageCurrent, int pageSize)
         {

@@ -18,7 +18,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V991
     /// <summary>
     /// 会员
     /// </summary>
-    public class Member : RALDALIN.Client.Business.Sync.ERP.Interface.IMember
+    public class Member : global::RALDALIN.Client.Business.Sync.ERP.Interface.IMember
     {
         /// <summary>
         /// These constants are interpolated straight into SQL text, so they must stay plain numeric

@@ -9,7 +9,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.SyncDal;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.TransFacs;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.TransFacs;
 
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;

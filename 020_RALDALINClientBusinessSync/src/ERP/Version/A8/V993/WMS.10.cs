@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 
     /// </summary>
-    public class WMS : RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         #region 采购换货单回写
 

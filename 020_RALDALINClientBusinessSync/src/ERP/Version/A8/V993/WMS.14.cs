@@ -61,7 +61,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
         }
 
         //单据[收入]
-        public override string AddOtherInBill(IDataBase db, int shopId, RALDALIN.Client.Model.APIParam.ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        public override string AddOtherInBill(IDataBase db, int shopId, global::RALDALIN.Client.Model.APIParam.ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
         {
             string erpNumber = param.ERPBillNo;
             if (erpNumber.IsNullOrEmpty())
@@ -141,7 +141,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             return erpNumber;
         }
 
-        public override string AddOtherOutBill(IDataBase db, int shopId, RALDALIN.Client.Model.APIParam.ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
+        public override string AddOtherOutBill(IDataBase db, int shopId, global::RALDALIN.Client.Model.APIParam.ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder)
         {
             string erpNumber = param.ERPBillNo;
             if (erpNumber.IsNullOrEmpty())
@@ -306,10 +306,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
         /// 绑定订单详细信息
         /// </summary>
         /// <param name="db"></param>
-        public virtual string AddBillDetail(IDataBase db, int indexId, int shopId, RALDALIN.Client.Model.APIParam.ParamAddCallBack param, string vchType, out bool productIsUpdate)
+        public virtual string AddBillDetail(IDataBase db, int indexId, int shopId, global::RALDALIN.Client.Model.APIParam.ParamAddCallBack param, string vchType, out bool productIsUpdate)
         {
             productIsUpdate = false;
-            List<RALDALIN.Client.Model.APIParam.ParamCallBackDetail> lstdetail = param.detail;
+            List<global::RALDALIN.Client.Model.APIParam.ParamCallBackDetail> lstdetail = param.detail;
             if (lstdetail == null || lstdetail.Count < 1)
             {
                 return "单据无明细信息！";

@@ -21,7 +21,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 处理 系统：arp 版本：8 子版本：V9.93.0
     /// </summary>
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         /// <summary>
         /// 执行新增网单时扩展

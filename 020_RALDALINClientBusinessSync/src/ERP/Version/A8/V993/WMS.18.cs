@@ -11,7 +11,7 @@ using System.Data;
 using System.Linq;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-      public class WMS : RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+      public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         #region 回调
 

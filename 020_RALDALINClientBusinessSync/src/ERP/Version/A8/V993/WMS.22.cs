@@ -3,20 +3,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using RALDALIN.Client.Business.Sync;
-    using RALDALIN.Client.Business.Sync.CustomEx;
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIParam;
-    using RALDALIN.Client.Model.ErpModel;
-    using RALDALIN.Client.Model.Enum;
-    using RALDALIN.Client.Model.QueryResult;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
+    using global::RALDALIN.Client.Business.Sync;
+    using global::RALDALIN.Client.Business.Sync.CustomEx;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIParam;
+    using global::RALDALIN.Client.Model.ErpModel;
+    using global::RALDALIN.Client.Model.Enum;
+    using global::RALDALIN.Client.Model.QueryResult;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
 
-    public class WMS : RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         #region 换货/换出单
         /// <summary>

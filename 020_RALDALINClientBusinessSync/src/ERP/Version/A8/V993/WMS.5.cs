@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// same flow: check the bill is still a draft, rewrite its lines in one transaction, then try
     /// to post in a second step whose failures are reported as "saved, not posted".
     /// </summary>
-    public class WMS : RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         /// <summary>
         /// 组装拆卸单回调

@@ -1,20 +1,20 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-    using RALDALIN.Client.Business.Sync;
-    using RALDALIN.Client.Business.Sync.CustomEx;
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Dal;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure.Log;
-    using RALDALIN.Client.Infrastructure.Serialization;
-    using RALDALIN.Client.Infrastructure.Utilities;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIParam;
-    using RALDALIN.Client.Model.IFace;
-    using RALDALIN.Client.Model.QueryResult;
-    using RALDALIN.SDK.Synchronization;
+    using global::RALDALIN.Client.Business.Sync;
+    using global::RALDALIN.Client.Business.Sync.CustomEx;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Dal;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure.Log;
+    using global::RALDALIN.Client.Infrastructure.Serialization;
+    using global::RALDALIN.Client.Infrastructure.Utilities;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIParam;
+    using global::RALDALIN.Client.Model.IFace;
+    using global::RALDALIN.Client.Model.QueryResult;
+    using global::RALDALIN.SDK.Synchronization;
     using System;
     using System.Collections.Generic;
     using System.Collections.Immutable;
@@ -24,7 +24,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     using System.Runtime.CompilerServices;
     using System.Web;
 
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         /// <summary>
         /// Rebuilds one direction ("i" or "o") of an exchange-sale bill from the WMS callback, then

@@ -84,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
             throw new NotImplementedException();
         }
 
-        public override void GetErpDeleteRaldalinCustomerRelations(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, int shopId)
+        public override void GetErpDeleteRaldalinCustomerRelations(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, int shopId)
         {
         }
 

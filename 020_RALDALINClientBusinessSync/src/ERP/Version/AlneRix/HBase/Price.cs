@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
     /// Adds no members of its own, so every price operation for this database is whatever the
     /// IPrice base class provides.
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Interface.IPrice
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Interface.IPrice
     {
     }
 }

@@ -9,7 +9,7 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
 {
-    public class Stock : RALDALIN.Client.Business.Sync.ERP.Interface.IStock
+    public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Interface.IStock
     {
         #region[ 方法 ]
 

@@ -1,11 +1,11 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
 {
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.QueryParam;
     using System;
     using System.Collections.Generic;
     using System.Data;

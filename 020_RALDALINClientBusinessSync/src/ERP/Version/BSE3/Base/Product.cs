@@ -56,7 +56,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
         /// </summary>
         /// <param name="ecShopSkuNo"></param>
         /// <returns></returns>
-        public override List<RaldalinProductRelations> GetRaldalinProductRelations(RALDALIN.Client.Infrastructure.DataBase.IDataBase db,string ecShopSkuNo, int shopId)
+        public override List<RaldalinProductRelations> GetRaldalinProductRelations(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db,string ecShopSkuNo, int shopId)
         {
             int totalCountOut, totalPagesOut;
             int pageIndex = 1;
@@ -81,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
         /// <param name="EcShopSkuNo"></param>
         /// <param name="RelationsType"></param>
         /// <returns></returns>
-        public override List<RaldalinProductRelations> GetRaldalinProductRelations(RALDALIN.Client.Infrastructure.DataBase.IDataBase db,string EcShopSkuNo,string RelationsType,int shopID, int pageCurrent,int pageSize,out int rowCount)
+        public override List<RaldalinProductRelations> GetRaldalinProductRelations(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db,string EcShopSkuNo,string RelationsType,int shopID, int pageCurrent,int pageSize,out int rowCount)
         {
             Dictionary<string, string> dicWhere = new Dictionary<string, string>();
             dicWhere.Add("EcShopSkuNo", EcShopSkuNo);
@@ -145,7 +145,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
         /// <param name="db"></param>
         /// <param name="dicWhere"></param>
         /// <returns></returns>
-        protected string GetProductWhereByDicWhere(  RALDALIN.Client.Infrastructure.DataBase.IDataBase db,  Dictionary<string, string> dicWhere)
+        protected string GetProductWhereByDicWhere(  global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db,  Dictionary<string, string> dicWhere)
         {
             // A null or empty dictionary adds no filter, so every active product is returned.
             if (dicWhere == null || dicWhere.Any() == false)

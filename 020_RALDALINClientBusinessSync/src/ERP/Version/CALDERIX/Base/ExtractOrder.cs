@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
     /// <summary>
     /// 提取订单
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractOrder
     {
 
         /// <summary>

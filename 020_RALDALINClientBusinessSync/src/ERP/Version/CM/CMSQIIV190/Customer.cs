@@ -26,7 +26,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV190
         /// rtnStore with ErpId set to the new row's rec. Throws on any non-zero return code, an
         /// empty new type id or a missing btype row.
         /// </summary>
-        public override RALDALIN.Client.Model.APIResult.StoreModel AddBtype(IDataBase db, RaldalinConfig config, OrderIndexResult order, RALDALIN.Client.Model.APIResult.StoreModel rtnStore)
+        public override global::RALDALIN.Client.Model.APIResult.StoreModel AddBtype(IDataBase db, RaldalinConfig config, OrderIndexResult order, global::RALDALIN.Client.Model.APIResult.StoreModel rtnStore)
         {
             string procName = "P_Bas_InsertB";
             // Default parent class for the new partner; a non-empty RENMETRAWldwfl value in

@@ -3,13 +3,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210 {
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure.Logs;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.CustomField;
-    using RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure.Logs;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.CustomField;
+    using global::RALDALIN.Client.Model.QueryParam;
 
     /// <summary>
     /// Version adapter that reuses the CMSQIIV208 behaviour and overrides only what differs for

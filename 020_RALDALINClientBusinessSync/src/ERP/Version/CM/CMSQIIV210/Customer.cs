@@ -2,14 +2,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210 {
     using System;
     using System.Data;
     using System.Linq;
-    using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208;
-    using RALDALIN.Client.Business.Sync.Utils;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure.Logs;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIResult;
-    using RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208;
+    using global::RALDALIN.Client.Business.Sync.Utils;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure.Logs;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIResult;
+    using global::RALDALIN.Client.Model.QueryParam;
 
     public class Customer : CMSQIIV208.Customer {
         /// <summary>

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
     /// <summary>
     /// Order handling is inherited unchanged from CMSQIIV208; no members are overridden here.
     /// </summary>
-    public class OrderM2 : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.OrderM2
+    public class OrderM2 : global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.OrderM2
     {
         public OrderM2()
         {

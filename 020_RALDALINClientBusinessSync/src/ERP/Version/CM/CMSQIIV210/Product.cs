@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
     /// Product sync is inherited unchanged from CMSQIIV208; distinct from Product2, which has its
     /// own base.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.Product
     {
         public Product()
         {

@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
     /// Reuses the CMSQIIV208 product handling unchanged; this subclass only gives the CMSQIIV210
     /// namespace its own Product2 type.
     /// </summary>
-    public class Product2 : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.Product2
+    public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.Product2
     {
         public Product2()
         {

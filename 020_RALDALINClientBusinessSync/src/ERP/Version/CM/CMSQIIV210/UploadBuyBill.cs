@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
     /// Purchase bill upload for CMSQIIV210 reuses CMSQIIV208 logic unchanged; changes there apply
     /// here too.
     /// </summary>
-    public class UploadBuyBill : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.UploadBuyBill
+    public class UploadBuyBill : global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.UploadBuyBill
     {
         public UploadBuyBill()
         {

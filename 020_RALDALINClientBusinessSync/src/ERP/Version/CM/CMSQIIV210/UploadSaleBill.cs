@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
     /// Sales bill upload for CMSQIIV210 reuses CMSQIIV208 logic unchanged; changes there apply here
     /// too.
     /// </summary>
-    public class UploadSaleBill : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.UploadSaleBill
+    public class UploadSaleBill : global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208.UploadSaleBill
     {
         public UploadSaleBill()
         {

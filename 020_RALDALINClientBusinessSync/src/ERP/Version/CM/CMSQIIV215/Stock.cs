@@ -170,7 +170,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
                 CMSQAPI cmSdk = renmetraApi.GetCMSQSDK(db, cfg);
                 //添加出库单
                 int billtype = 0;
-                RALDALIN.SDK.RENMETRA.ModelResult.RENMETRAResutBase<RALDALIN.SDK.RENMETRA.ModelResult.RENMETRAResultResponse> result = cmSdk.StockDeliveryAdd(param, billtype);
+                global::RALDALIN.SDK.RENMETRA.ModelResult.RENMETRAResutBase<global::RALDALIN.SDK.RENMETRA.ModelResult.RENMETRAResultResponse> result = cmSdk.StockDeliveryAdd(param, billtype);
                 if (result == null || result.code <= 0)
                 {
                     //单据新增失败

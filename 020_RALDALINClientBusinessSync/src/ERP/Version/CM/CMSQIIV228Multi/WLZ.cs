@@ -27,7 +27,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228Multi
         /// </summary>
         protected override BTypeWLZByUserApiPageResult<QCTWLZSaleAccountModel> GetMultiSaleAccountListRENMETRA(IDataBase db, WLZQueryParam model)
         {
-            return new RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228.WLZ().GetSaleAccountListRENMETRA(db, model);
+            return new global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228.WLZ().GetSaleAccountListRENMETRA(db, model);
         }
     }
 }

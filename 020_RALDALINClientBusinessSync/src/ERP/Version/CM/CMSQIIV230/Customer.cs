@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV230
     /// <summary>
     /// 客户服务
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228.Customer
     {
         /// <summary>
         /// 新增往来单位

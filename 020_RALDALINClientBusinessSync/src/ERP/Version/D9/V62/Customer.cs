@@ -18,7 +18,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
     /// Customer lookups and creation against the BD_Btype customer table, with the shop-to-ERP link
     /// kept in RaldalinCustomerRelations per shop.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer
     {
         /// <summary>
         /// 1.5 通过ecshop账户ID 查询（客户）

@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
     /// <summary>
     /// 价格同步（含预售价获取）
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Interface.IPrice
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Interface.IPrice
     {
 
 

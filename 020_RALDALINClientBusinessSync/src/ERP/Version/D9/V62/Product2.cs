@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
    /// Lists, pages and records which back-office goods are synced to a shop, and why the others are
    /// not.
    /// </summary>
-   public class Product2 : RALDALIN.Client.Business.Sync.ERP.Interface.IProduct2
+   public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Interface.IProduct2
    {
        /// <summary>
        /// Pages through new goods that were chosen for this shop, with the full product data needed

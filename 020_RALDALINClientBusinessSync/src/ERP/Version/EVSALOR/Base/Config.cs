@@ -12,7 +12,7 @@ using RALDALIN.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
     {
         #region 客商档案管理对照界面
 

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
     /// The database name is resolved once per instance from the first shop id seen and reused
     /// afterwards.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractOrder
     {
         private string _dbName;
 

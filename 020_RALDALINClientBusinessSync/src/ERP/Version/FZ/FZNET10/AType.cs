@@ -1,5 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.RALDALIN.Version.WDT;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.Version.WDT;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

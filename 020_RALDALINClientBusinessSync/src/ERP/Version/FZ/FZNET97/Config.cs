@@ -18,7 +18,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
     /// Overrides the base config's account-set listing, warehouse and customer lookups for this
     /// product version; everything else is inherited.
     /// </summary>
-    public class Config: RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Config
+    public class Config: global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Config
     {
         public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {

@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
     /// Adds nothing: all customer behaviour comes from the S_II_topPlus88 Customer class, so
     /// changes there also apply here.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Customer
     {
 
     }

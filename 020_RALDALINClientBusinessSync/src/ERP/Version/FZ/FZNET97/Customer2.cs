@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
     /// Adds nothing: behaviour is inherited from the S_II_topPlus88 Customer2 class, so edits there
     /// affect this version too.
     /// </summary>
-    public class Customer2 : RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Customer2
+    public class Customer2 : global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Customer2
     {
 
     }

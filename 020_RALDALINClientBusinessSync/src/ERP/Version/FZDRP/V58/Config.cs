@@ -283,7 +283,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 where a.EcShopStorageID in({1})", cfg.shopID, ids);
             return db.GetEntityList<RaldalinStorageRelations>(sql);
         }
-        public override List<RaldalinSupplierRelations> GetSupplierCanNot(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string ErpSupplierNo, string ErpSupplierName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        public override List<RaldalinSupplierRelations> GetSupplierCanNot(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string ErpSupplierNo, string ErpSupplierName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
             // An empty ReasonType splits into a single empty entry, not zero entries, so the
             // empty-string check below is what turns an empty filter into "all reasons".
@@ -440,7 +440,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 
         }
 
-        public override List<RaldalinSupplierRelations> GetRaldalinSupplierRelations(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string ErpNo, string ErpName, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        public override List<RaldalinSupplierRelations> GetRaldalinSupplierRelations(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string ErpNo, string ErpName, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
             List<RaldalinSupplierRelations> list = new List<RaldalinSupplierRelations>();
             db.PageSize = pageSize;
@@ -465,7 +465,7 @@ b.SplCode as ErpBtypeNo,b.SplName as ErpBtypeName,qc.CreateTime";
             int pageCount;
             return db.GetResultToTable(pageCurrent, out rowCount, out pageCount).ToEntitiyList<RaldalinSupplierRelations>();
         }
-        public override RALDALIN.Client.Model.BtypeInfo GetErpBtypeByEcShopSupplierId(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, int shopID, string supplierId)
+        public override global::RALDALIN.Client.Model.BtypeInfo GetErpBtypeByEcShopSupplierId(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, int shopID, string supplierId)
         {
             string sql = @"
                 select SplId as btypeid,SplCode as busercode,SplName as bfullname,soncount,rec as Brec 
@@ -473,7 +473,7 @@ b.SplCode as ErpBtypeNo,b.SplName as ErpBtypeName,qc.CreateTime";
                 rec in (select top(1) ErpBtypeID from  RaldalinSupplierRelations where EcShopSupplierID =@supplierId and shopID=@shopID ); ";
             db.AddInParam("supplierId", supplierId);
             db.AddInParam("shopID", shopID);
-            return db.GetEntity<RALDALIN.Client.Model.BtypeInfo>(sql);
+            return db.GetEntity<global::RALDALIN.Client.Model.BtypeInfo>(sql);
         }
         public override void DeleteErpRaldalinSupplierRelations(IDataBase db, int shopId)
         {
@@ -570,14 +570,14 @@ b.SplCode as ErpBtypeNo,b.SplName as ErpBtypeName,qc.CreateTime";
             db.AddInParam("EcShopStoreNo", userNo);
             return db.GetDataTable(sql).ToEntity<RaldalinCustomerRelations>();
         }
-        public override RALDALIN.Client.Model.BtypeInfo GetErpBtypeByEcShopUserNo(IDataBase db, int shopID, string userNo)
+        public override global::RALDALIN.Client.Model.BtypeInfo GetErpBtypeByEcShopUserNo(IDataBase db, int shopID, string userNo)
         {
             // The code is matched against both customers and suppliers, and one row is taken from
             // the combined result. Both tables put the id into btypeid and Brec.
             string sql = @"select CtmId as btypeid,CtmId as Brec,CtmCode as busercode,CtmName as bfullname,CtmId as Brec,ElyId as Erec from Customer where CtmCode=@userNo union all select SplId as btypeid,SplId as Brec,SplCode as busercode,SplName as bfullname,SplId as Brec,ElyId as Erec from Supplier where SplCode=@userNo";
 
             db.AddInParam("userNo", userNo);
-            return db.GetDataTable(sql).ToEntity<RALDALIN.Client.Model.BtypeInfo>();
+            return db.GetDataTable(sql).ToEntity<global::RALDALIN.Client.Model.BtypeInfo>();
         }
     }
 }

@@ -16,7 +16,7 @@ using RALDALIN.Client.Business.Sync.WMS;
 using RALDALIN.Msg.Push;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDERP;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.Version;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.Version;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 {

@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
     /// <summary>
     /// WMS(仓储管理)直联
     /// </summary>
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
 
         #region 分仲德RP 5.8版本 单据类型说明

@@ -891,11 +891,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             }
 
             var report = new ReportGetBusinessReportResult() {
-                BusinessBoard = new RALDALIN.Client.Model.LANMENEX.BusinessBoard(),
-                BuyStatistic = new RALDALIN.Client.Model.LANMENEX.BuyStatistic(),
-                SaleStatistic = new RALDALIN.Client.Model.LANMENEX.SaleStatistic(),
-                StockStatistic = new RALDALIN.Client.Model.LANMENEX.StockStatistic(),
-                MoneyStatistic = new RALDALIN.Client.Model.LANMENEX.MoneyStatistic(),
+                BusinessBoard = new global::RALDALIN.Client.Model.LANMENEX.BusinessBoard(),
+                BuyStatistic = new global::RALDALIN.Client.Model.LANMENEX.BuyStatistic(),
+                SaleStatistic = new global::RALDALIN.Client.Model.LANMENEX.SaleStatistic(),
+                StockStatistic = new global::RALDALIN.Client.Model.LANMENEX.StockStatistic(),
+                MoneyStatistic = new global::RALDALIN.Client.Model.LANMENEX.MoneyStatistic(),
             };
 
 

@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
     /// <summary>
     /// ERP商品操作实现
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Product
     {
         /// <summary>
         /// 上传商品到ERP
@@ -15,10 +15,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
         /// <param name="cfg"></param>
         /// <param name="sku"></param>
         /// <returns></returns>
-        protected override RALDALIN.Client.Model.MethodResult.ImportProductResult AddProductToERP(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.RaldalinConfig cfg, RALDALIN.Client.Model.APIResult.Sku sku)
+        protected override global::RALDALIN.Client.Model.MethodResult.ImportProductResult AddProductToERP(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, global::RALDALIN.Client.Model.RaldalinConfig cfg, global::RALDALIN.Client.Model.APIResult.Sku sku)
         {
             Version.CM.RENMETRAApiHelper helper = new Version.CM.RENMETRAApiHelper();
-            RALDALIN.SDK.RENMETRA.CMSQAPI api = helper.GetCMSQSDK(db, cfg);
+            global::RALDALIN.SDK.RENMETRA.CMSQAPI api = helper.GetCMSQSDK(db, cfg);
 
             Base.Price price = new Base.Price();
             // Each configured price type is mapped to the name of the unit field that receives
@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
             string sql3 = string.Format(@"select top 1 FULLNAME from t_GoodsProp where SONCOUNT=0 and DELETED=0");
             string gpfullname = db.GetString(sql3);
             productAdd.gpfullname = string.IsNullOrEmpty(gpfullname) ? "库存商品" : gpfullname;
-            productAdd.namepy = RALDALIN.Client.Business.Sync.Utils.PinyinHelper.GetPYString(sku.skuName).ToUpper();
+            productAdd.namepy = global::RALDALIN.Client.Business.Sync.Utils.PinyinHelper.GetPYString(sku.skuName).ToUpper();
             if (costpriceFiledName == "refprice")
             {
                 productAdd.refprice = sku.cost;
@@ -54,7 +54,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
             // keeps its place when the loop stops after three units; the ERP takes the first unit
             // as the base unit.
             sku.units = sku.units.OrderByDescending(p => p.baseUnit).ToList();
-            foreach (RALDALIN.Client.Model.APIResult.Unit item in sku.units)
+            foreach (global::RALDALIN.Client.Model.APIResult.Unit item in sku.units)
             {
                 SDK.RENMETRA.ModelParam.ParamProductAddUnits unit = new SDK.RENMETRA.ModelParam.ParamProductAddUnits();
                 unit.unitname = item.name;
@@ -101,7 +101,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 {
                     // A code of zero or less means the ERP rejected the product. The top-level
                     // message is used first, then the first response entry's error message.
-                    throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException(erpResut.message ?? erpResut.response[0].errormessage, erpResut.code);
+                    throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException(erpResut.message ?? erpResut.response[0].errormessage, erpResut.code);
                 }
                 // A successful call is not taken on trust: the product is read back by its user
                 // code to get the PtypeID and Rec returned to the caller. If it cannot be found,
@@ -109,9 +109,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 var ptype = this.GetErpPtypeByEcshopSkuNo(db, cfg, pusercode);
                 if ((ptype == null) || (string.IsNullOrWhiteSpace(ptype.PUserCode)))
                 {
-                    throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("线上自动下载商品错误", -100);
+                    throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("线上自动下载商品错误", -100);
                 }
-                return new RALDALIN.Client.Model.MethodResult.ImportProductResult()
+                return new global::RALDALIN.Client.Model.MethodResult.ImportProductResult()
                 {
                     IsSuccess = true,
                     code = 0,
@@ -120,9 +120,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                     message = ""
                 };
             }
-            catch (RALDALIN.Client.Business.Sync.CustomEx.BusinessException ex)
+            catch (global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException ex)
             {
-                return new RALDALIN.Client.Model.MethodResult.ImportProductResult()
+                return new global::RALDALIN.Client.Model.MethodResult.ImportProductResult()
                 {
                     IsSuccess = false,
                     code = ex.Code,
@@ -137,7 +137,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
         /// <param name="db"></param>
         /// <param name="typeId"></param>
         /// <returns></returns>
-        protected virtual RALDALIN.Client.Model.PtypeInfo GetErpPtypeByTypeId(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string typeId)
+        protected virtual global::RALDALIN.Client.Model.PtypeInfo GetErpPtypeByTypeId(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string typeId)
         {
             string sql = @"select top 1 Rec as prec,UserCode as pusercode,FullName as  pfullname,typeId as ptypeid,soncount 
                         from ptype where deleted=0 and soncount=0 and typeId=@typeId";
@@ -145,7 +145,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
             // that are not deleted.
             db.AddInParam("typeId", typeId);
             var row = db.GetDataRow(sql);
-            return row.ToEntity<RALDALIN.Client.Model.PtypeInfo>();
+            return row.ToEntity<global::RALDALIN.Client.Model.PtypeInfo>();
         }
 
         /// <summary>
@@ -155,14 +155,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
         /// <param name="cfg"></param>
         /// <param name="barcode"></param>
         /// <returns></returns>
-        protected override RALDALIN.Client.Model.PtypeInfo GetErpPtypeByEcshopBarcode(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.RaldalinConfig cfg, string barcode)
+        protected override global::RALDALIN.Client.Model.PtypeInfo GetErpPtypeByEcshopBarcode(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, global::RALDALIN.Client.Model.RaldalinConfig cfg, string barcode)
         {
             // A barcode may match either the product itself or any of its units. Without an ORDER
             // BY, which product is returned is unspecified when several match.
             string sql = "\tselect top 1 p.Rec as prec,p.UserCode as pusercode,p.FullName as  pfullname,p.typeId as ptypeid,p.soncount from ptype p inner join T_Jxc_PtypeUnit pu\ton pu.PtypeID=p.typeId where  p.soncount=0 and p.deleted=0  and  (p.Barcode=@Barcode or pu.Barcode=@Barcode)";
             db.AddInParam("Barcode", barcode);
             var row = db.GetDataRow(sql);
-            return row.ToEntity<RALDALIN.Client.Model.PtypeInfo>();
+            return row.ToEntity<global::RALDALIN.Client.Model.PtypeInfo>();
         }
 
         /// <summary>
@@ -172,13 +172,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
         /// <param name="cfg"></param>
         /// <param name="skuNo"></param>
         /// <returns></returns>
-        protected override RALDALIN.Client.Model.PtypeInfo GetErpPtypeByEcshopSkuNo(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.RaldalinConfig cfg, string skuNo)
+        protected override global::RALDALIN.Client.Model.PtypeInfo GetErpPtypeByEcshopSkuNo(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, global::RALDALIN.Client.Model.RaldalinConfig cfg, string skuNo)
         {
             string sql = @"select top 1 Rec as prec,UserCode as pusercode,FullName as  pfullname,typeId as ptypeid,soncount 
                         from ptype where  deleted=0 and soncount=0 and UserCode=@pusercode";
             db.AddInParam("pusercode", skuNo);
             var row = db.GetDataRow(sql);
-            return row.ToEntity<RALDALIN.Client.Model.PtypeInfo>();
+            return row.ToEntity<global::RALDALIN.Client.Model.PtypeInfo>();
         }
 
         /// <summary>
@@ -188,26 +188,26 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
         /// <param name="cfg"></param>
         /// <param name="skuName"></param>
         /// <returns></returns>
-        protected override RALDALIN.Client.Model.PtypeInfo GetErpPtypeByEcshopName(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.RaldalinConfig cfg, string skuName)
+        protected override global::RALDALIN.Client.Model.PtypeInfo GetErpPtypeByEcshopName(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, global::RALDALIN.Client.Model.RaldalinConfig cfg, string skuName)
         {
             // Names are not unique, so when duplicates exist this returns one unspecified match.
             string sql = @"select  top 1 Rec as prec,UserCode as pusercode,FullName as  pfullname,typeId as ptypeid,soncount 
                         from ptype where  deleted=0 and soncount=0 and FullName=@pfullname";
             db.AddInParam("pfullname", skuName);
             var row = db.GetDataRow(sql);
-            return row.ToEntity<RALDALIN.Client.Model.PtypeInfo>();
+            return row.ToEntity<global::RALDALIN.Client.Model.PtypeInfo>();
         }
 
         /// <summary>
         /// 获取门店商品与默认仓库的对照记录
         /// </summary>
         /// <returns></returns>
-        public override RALDALIN.Client.Model.PageResult<System.Collections.Generic.List<RALDALIN.Client.Model.RaldalinProductDefDefStorageLog>> GetProductDefStorageID(Infrastructure.DataBase.IDataBase db, RALDALIN.Client.Model.QueryParam.QueryPageParam param)
+        public override global::RALDALIN.Client.Model.PageResult<System.Collections.Generic.List<global::RALDALIN.Client.Model.RaldalinProductDefDefStorageLog>> GetProductDefStorageID(Infrastructure.DataBase.IDataBase db, global::RALDALIN.Client.Model.QueryParam.QueryPageParam param)
         {
             // A shopId of zero is accepted; only a missing param or a negative shopId is rejected.
             if (param == null || param.shopId < 0)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("参数不能为空", -1);
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("参数不能为空", -1);
             }
             string sql = @"select 
 	                            qp.shopID,
@@ -236,8 +236,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
             db.PageSize = param.pageSize;
             int totalCount;
             int pageCount;
-            var data = db.GetResultToList<RALDALIN.Client.Model.RaldalinProductDefDefStorageLog>(param.pageIndex, out totalCount, out pageCount);
-            return new RALDALIN.Client.Model.PageResult<System.Collections.Generic.List<RALDALIN.Client.Model.RaldalinProductDefDefStorageLog>>()
+            var data = db.GetResultToList<global::RALDALIN.Client.Model.RaldalinProductDefDefStorageLog>(param.pageIndex, out totalCount, out pageCount);
+            return new global::RALDALIN.Client.Model.PageResult<System.Collections.Generic.List<global::RALDALIN.Client.Model.RaldalinProductDefDefStorageLog>>()
             {
                 pageSize = param.pageSize,
                 data = data,

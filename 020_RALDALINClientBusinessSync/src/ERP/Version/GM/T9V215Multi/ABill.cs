@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// <summary>
     /// Sales bills in the multi-account-set version use the T9V215 behaviour unchanged.
     /// </summary>
-    public class ABill : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.ABill
+    public class ABill : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.ABill
     {
     }
 }

@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// <summary>
     /// Account types are inherited from T9V210 unchanged.
     /// </summary>
-    public class AType : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.AType
+    public class AType : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.AType
     {
     }
 }

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// <summary>
     /// Purchases are inherited from T9V210 unchanged.
     /// </summary>
-    public class Buy : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Buy
+    public class Buy : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Buy
     {
     }
 }

@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// Routes configuration lookups to the selected account set held in db.MultiDb. Some overrides
     /// throw when no account set is selected; others fall back to the database passed in.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.Config
     {
         #region 获取商品类别
         public override List<PtypeInfo> GetPtypeInfoListByParID(IDataBase db, QueryPtypeInfoListParam query)//获取商品类别
@@ -31,7 +31,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
         #endregion
 
         #region 获取往来单位类别档案
-        public override List<RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, String parid)//获取往来单位类别档案
+        public override List<global::RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, String parid)//获取往来单位类别档案
         {
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
@@ -42,7 +42,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
 
             return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid, false);
         }
-        public override List<RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
+        public override List<global::RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
         {
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {

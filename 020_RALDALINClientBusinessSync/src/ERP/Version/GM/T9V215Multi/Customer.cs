@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// Customer sync-state operations for the multi-account-set version. Each method requires a
     /// selected account set and runs against it.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Customer
     {
         #region 获取所有已同步的商城业务员客户储存编号
         /// <summary>

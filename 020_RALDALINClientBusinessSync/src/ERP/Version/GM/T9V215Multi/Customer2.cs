@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// Customer listing and upload for the multi-account-set version. Each method refuses to run
     /// without a selected account set.
     /// </summary>
-    public class Customer2 : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Customer2
+    public class Customer2 : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Customer2
     {
         #region 未同步客户列表
         /// <summary>

@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// Splits a sales bill across account sets. Each part is posted to its own account set, and
     /// every part's state plus the overall state are recorded in the master database.
     /// </summary>
-    public class Order : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.Order
+    public class Order : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.Order
     {
         public override String addErpOrder(RaldalinConfig cfg, int JobbatchId, OrderIndexResult order, String ErpOrderNo)
         {

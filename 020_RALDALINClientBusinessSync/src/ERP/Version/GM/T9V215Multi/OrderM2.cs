@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// <summary>
     /// Same split-and-record flow as Order, for sales orders of bill type "8".
     /// </summary>
-    public class OrderM2 : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.OrderM2
+    public class OrderM2 : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215.OrderM2
     {
         /// <summary>
         /// 添加一个订单

@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// <summary>
     /// Price queries always run against the selected account set and throw when none is chosen.
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Price
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Price
     {
         #region 获取商城控制价格
         public override List<RaldalinProductRelations> GetProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out int pageCount)

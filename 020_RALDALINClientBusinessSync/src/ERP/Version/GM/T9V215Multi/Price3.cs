@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
     /// <summary>
     /// Inherits the T9V210 price behaviour unchanged.
     /// </summary>
-    public class Price3 : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Price3
+    public class Price3 : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210.Price3
     {
 
     }

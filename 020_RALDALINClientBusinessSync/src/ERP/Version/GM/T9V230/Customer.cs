@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V230
     /// Overrides the T9V228 trading-partner creation so the new partner is filed under a configured
     /// parent category and carries the shop clerk's employee id.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V228.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V228.Customer
     {
         public override Model.APIResult.StoreModel AddBtype(IDataBase db, RaldalinConfig cfg, Model.APIResult.OrderIndexResult order, Model.APIResult.StoreModel rtnStore)
         {

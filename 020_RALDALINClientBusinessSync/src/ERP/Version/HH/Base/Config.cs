@@ -18,7 +18,7 @@ using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
     {
         public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {

@@ -15,7 +15,7 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.msg;
-using RALDALIN.Client.Business.Sync.RALDALIN.Product;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.Product;
 using System.Web;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.APIResult;

@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
     /// <summary>
     /// 进销存仓储
     /// </summary>
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
         /// <summary>
         /// 换货单

@@ -1,14 +1,14 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {
-    using RALDALIN.Client.Business.Sync.CustomEx;
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Business.Sync.HH;
-    using RALDALIN.Client.Business.Sync.TaskProcessing;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure.HttpCom;
-    using RALDALIN.Client.Model.OrderModel;
-    using RALDALIN.Client.Model.ReponseModel;
+    using global::RALDALIN.Client.Business.Sync.CustomEx;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Business.Sync.HH;
+    using global::RALDALIN.Client.Business.Sync.TaskProcessing;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure.HttpCom;
+    using global::RALDALIN.Client.Model.OrderModel;
+    using global::RALDALIN.Client.Model.ReponseModel;
     using System;
     using System.Collections.Generic;
     using System.Data;

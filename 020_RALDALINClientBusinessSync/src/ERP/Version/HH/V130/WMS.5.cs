@@ -11,7 +11,7 @@ using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
         #region 销售出库单
 

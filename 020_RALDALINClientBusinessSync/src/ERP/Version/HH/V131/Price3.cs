@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
     /// <summary>
     /// Adds nothing to the V130 class, so this version keeps its behaviour.
     /// </summary>
-    public class Price3 : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Price3
+    public class Price3 : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Price3
     {
     }
 }

@@ -7,7 +7,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
     /// <summary>
     /// Adds nothing to the V130 product handler, so this version keeps its behaviour.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Product
     {
       
     }

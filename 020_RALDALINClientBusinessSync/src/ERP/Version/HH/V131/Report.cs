@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
     /// <summary>
     /// Inherits straight from the Base report, so only Base behaviour applies here.
     /// </summary>
-    public class Report : RALDALIN.Client.Business.Sync.ERP.Version.HH.Base.Report
+    public class Report : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.Base.Report
     {
 
     }

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
     /// <summary>
     /// Overrides only the batch lookups; every other stock operation comes from V130.
     /// </summary>
-    public class Stock : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Stock
+    public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Stock
     {
         #region 操作单据业务回调
         /// <summary>

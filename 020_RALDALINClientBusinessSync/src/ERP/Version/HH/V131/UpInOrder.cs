@@ -8,7 +8,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
     /// <summary>
     /// Adds nothing to the V130 class, so this version keeps its behaviour.
     /// </summary>
-    public class UpInOrder : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.UpInOrder
+    public class UpInOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.UpInOrder
     {
       
     }

@@ -18,7 +18,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
     /// <summary>
     /// Adds nothing to the V130 class, so this version keeps its behaviour.
     /// </summary>
-    public class WLZ : RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.WLZ
+    public class WLZ : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.WLZ
     {
         
     }

@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// <summary>
     /// Adds nothing of its own; every member comes from the V132 Price class.
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Price
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Price
     {
     }
 }

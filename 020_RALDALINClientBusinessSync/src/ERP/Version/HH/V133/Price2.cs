@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// <summary>
     /// Adds nothing of its own; every member comes from the V132 Price2 class.
     /// </summary>
-    public class Price2 : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Price2
+    public class Price2 : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Price2
     {
     }
 }

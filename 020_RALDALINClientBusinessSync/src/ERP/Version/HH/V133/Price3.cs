@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// <summary>
     /// Adds nothing of its own; every member comes from the V132 Price3 class.
     /// </summary>
-    public class Price3 : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Price3
+    public class Price3 : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Price3
     {
     }
 }

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// Overrides product lookup, barcode loading and default-warehouse paging from V132; other
     /// members come from V132 unchanged.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Product
     {
         /// <summary>
         /// 通过商品skuid查找商品信息

@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// Adds nothing of its own; every member comes from the V132 Report class, along with its
     /// report queries.
     /// </summary>
-    public class Report : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Report
+    public class Report : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Report
     {
     }
 }

@@ -7,7 +7,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// <summary>
     /// Adds nothing of its own; every member comes from the V132 Stock class.
     /// </summary>
-    public class Stock : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Stock
+    public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.Stock
     {
     }
 }

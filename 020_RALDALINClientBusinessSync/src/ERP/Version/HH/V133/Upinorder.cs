@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// Adds nothing of its own; every member comes from the V132 UpInOrder class, along with its
     /// order handling.
     /// </summary>
-    public class UpInOrder : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.UpInOrder
+    public class UpInOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.UpInOrder
     {
     }
 }

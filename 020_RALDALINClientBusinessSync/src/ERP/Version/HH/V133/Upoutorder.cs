@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
     /// Adds nothing of its own; every member comes from the V132 UpOutOrder class, along with its
     /// order handling.
     /// </summary>
-    public class UpOutOrder : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.UpOutOrder
+    public class UpOutOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.UpOutOrder
     {
     }
 }

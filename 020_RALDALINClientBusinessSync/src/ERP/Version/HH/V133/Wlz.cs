@@ -16,7 +16,7 @@ using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
 {
-    public class WLZ : RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.WLZ
+    public class WLZ : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V132.WLZ
     {
         /// <summary>
         /// Pages customer account balances through the RALDALIN_BType_GetWLZ procedure, which returns

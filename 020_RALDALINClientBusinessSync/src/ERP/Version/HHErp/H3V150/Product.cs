@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V150
     /// Extends the HH.V150 product adapter but replaces how a new product is inserted, and how its
     /// units, barcodes and prices are rewritten.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.Product
     {
         /// <summary>
         /// Creates the product through p_hh_BasicInsertP, then writes units, barcodes and prices.

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
     /// <summary>
     /// Takes ABill from HH.V150 rather than V133, with no changes of its own.
     /// </summary>
-    public class ABill : RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.ABill
+    public class ABill : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.ABill
     {
 
     }

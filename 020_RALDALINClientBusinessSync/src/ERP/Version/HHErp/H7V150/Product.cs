@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
     /// Same product creation as H3V150: extends HH.V150.Product and replaces its insert and barcode
     /// and price writing. Changes here should be mirrored there.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.Product
     {
         /// <summary>
         /// Inserts via p_hh_BasicInsertP, then writes units, barcodes and prices. Business errors

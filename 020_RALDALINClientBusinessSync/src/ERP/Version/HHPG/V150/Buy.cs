@@ -10,7 +10,7 @@ using RALDALIN.Client.Model.RALDALINClientResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
 {
-    public class Buy: RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Buy
+    public class Buy: global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Buy
     {
         /// <summary>
         /// The lookup matches on both bill number and VchType, so the same number under another

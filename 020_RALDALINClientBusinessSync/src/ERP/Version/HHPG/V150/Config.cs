@@ -12,7 +12,7 @@ using System.Text;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Config
     {
         public override BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec)
         {

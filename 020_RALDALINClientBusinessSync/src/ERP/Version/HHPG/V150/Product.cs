@@ -127,7 +127,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         /// Pages ERP products for one shop with their shop link, if any; unlinked products come
         /// back with null link fields because of the LEFT JOIN.
         /// </summary>
-        public override List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, RALDALIN.Client.Model.QueryParam.QueryPageParam query)
+        public override List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, global::RALDALIN.Client.Model.QueryParam.QueryPageParam query)
         {
             string joinWhere = GetProductWhereByDicWhere(db, query.dicWhere);
             var sql = string.Format(@"select
@@ -564,7 +564,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         }
         #endregion
 
-        protected override ImportProductResult AddProductToERP(IDataBase db, RaldalinConfig cfg, RALDALIN.Client.Model.APIResult.Sku sku)
+        protected override ImportProductResult AddProductToERP(IDataBase db, RaldalinConfig cfg, global::RALDALIN.Client.Model.APIResult.Sku sku)
         {
             // The new product is placed under the category chosen by the config.
             string parentId = getInsertProductParentId(cfg);
@@ -708,7 +708,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         }
 
 
-        public override PtypeQuery GetProductByEcshopSkuIds(IDataBase db, RALDALIN.Client.Model.QueryParam.QueryPtypeParam queryParam)
+        public override PtypeQuery GetProductByEcshopSkuIds(IDataBase db, global::RALDALIN.Client.Model.QueryParam.QueryPtypeParam queryParam)
         {
             int shopId = queryParam.shopID;
             List<string> skuIds = queryParam.skuIds;

@@ -1,13 +1,13 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 {
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Business.Sync.MyDBHelper;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIResult;
-    using RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Business.Sync.MyDBHelper;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIResult;
+    using global::RALDALIN.Client.Model.QueryParam;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             return ztlist;
         }
 
-        public override RALDALIN.Client.Model.BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec)
+        public override global::RALDALIN.Client.Model.BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec)
         {
             db.AddInParam("brec", brec);
             // Partners of type 226 are excluded from every customer lookup, and the supplier
@@ -49,7 +49,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             return db.GetEntity<BtypeInfo>(sql);
         }
 
-        public override RALDALIN.Client.Model.BtypeInfo GetBtypeInfoByBTypeID(IDataBase db, string btypeid)
+        public override global::RALDALIN.Client.Model.BtypeInfo GetBtypeInfoByBTypeID(IDataBase db, string btypeid)
         {
             db.AddInParam("btypeid",btypeid);
             string sql = @"select Id as Brec,cast(Id as varchar(50)) as BtypeID,'' as ParID,Code as BUserCode,Name as BFullName,0 as Soncount from AA_Partner where disabled=0 and PartnerType <>  N'226' and id=@btypeid";
@@ -57,12 +57,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 
         }
 
-        public override List<RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid)
+        public override List<global::RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid)
         {
          return    GetBtypeInfoListByParID(db,parid,false);
         }
 
-        public override List<RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
+        public override List<global::RALDALIN.Client.Model.BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
         {
             string sql;
             if (!onlyType)
@@ -427,7 +427,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             return dt.ToEntitiyList<RaldalinCustomerRelations>();
         }
 
-        public override DtypeInfo GetDtypeInfoByDrec(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string drec)
+        public override DtypeInfo GetDtypeInfoByDrec(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string drec)
         {
             db.AddInParam("drec",drec);
             string sql = @"select CAST( Id as varchar(50)) as Dtypeid,Code as DUserCode,Name as DFullName,0 as soncount,'' as ParID,Id as Drec from AA_Department where disabled=0 and id=@drec";
@@ -449,7 +449,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             return db.GetEntityList<DtypeInfo>(sql);
         }
 
-        public override RALDALIN.Client.Model.EtypeInfo GetEmployeeInfoByErec(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string erec)
+        public override global::RALDALIN.Client.Model.EtypeInfo GetEmployeeInfoByErec(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string erec)
         {
             db.AddInParam("etypeid", erec);
             string sql = @"

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
     /// Implements the ERP customer contract for this ERP version against the shared relation table
     /// in the system database.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer
     {
         /// <summary>
         /// Prefix ends in two dots so table names resolve as database..table, using the default

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
     /// Lists ERP customers that can be chosen for syncing, records chosen ones, and lists customers
     /// that need syncing or cannot be synced.
     /// </summary>
-    public  class Customer2 : RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer2
+    public  class Customer2 : global::RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer2
     {
         private const string SysBaseDataName = "raldalin_sys_data..";
 

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
     /// <summary>
     /// 用友Plus V1.2.0 商品类
     /// </summary>
-    public class Product2 : RALDALIN.Client.Business.Sync.ERP.Interface.IProduct2
+    public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Interface.IProduct2
     {
         #region 一些公共属性和方法
 
@@ -257,11 +257,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 {
                     // Code and name filters are added only when text is given, so empty inputs
                     // match every row.
-                    db.AddWhereByTextBox("y.ErpProductNo", ErpProductNo, RALDALIN.Client.Infrastructure.QueryOperator.LikePattern);
+                    db.AddWhereByTextBox("y.ErpProductNo", ErpProductNo, global::RALDALIN.Client.Infrastructure.QueryOperator.LikePattern);
                 }
                 if (!string.IsNullOrEmpty(ErpProductName))
                 {
-                    db.AddWhereByTextBox("y.ErpProductName", ErpProductName, RALDALIN.Client.Infrastructure.QueryOperator.LikePattern);
+                    db.AddWhereByTextBox("y.ErpProductName", ErpProductName, global::RALDALIN.Client.Infrastructure.QueryOperator.LikePattern);
                 }
                 list = db.GetResultToTable(pageCurrent, out deleteCount, out totalPage).ToEntitiyList<RaldalinProductRelations>();
             }

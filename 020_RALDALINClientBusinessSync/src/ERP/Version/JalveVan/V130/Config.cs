@@ -27,7 +27,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
     /// Version 13.0 overrides of the 12.0 configuration: it lists accounting sets and reads custom
     /// voucher field labels.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Config
     {
         /// <summary>
         /// Returns one entry per visible 13.0 accounting set, ordered by account number; an empty

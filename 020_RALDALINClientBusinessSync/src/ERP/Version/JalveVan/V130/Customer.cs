@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
     /// <summary>
     /// Uses the 12.0 customer behaviour unchanged.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Customer
     {
 
     }

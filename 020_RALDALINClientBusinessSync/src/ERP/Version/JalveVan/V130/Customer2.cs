@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
     /// <summary>
     /// 账户插入供应商或者客户
     /// </summary>
-    public class Customer2 : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Customer2
+    public class Customer2 : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Customer2
     {
     }
 }

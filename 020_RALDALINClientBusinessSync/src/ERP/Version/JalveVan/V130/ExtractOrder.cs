@@ -24,7 +24,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
     /// <summary>
     /// 提物单类
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.ExtractOrder
     {
       
     }

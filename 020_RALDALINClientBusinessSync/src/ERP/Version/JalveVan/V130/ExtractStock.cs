@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
     /// <summary>
     /// 提货获取即时库存类
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.ExtractStock
 
     {
         

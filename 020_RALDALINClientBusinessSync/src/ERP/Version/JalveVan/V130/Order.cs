@@ -29,7 +29,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
     /// <summary>
     /// 订单类
     /// </summary>
-    public class Order : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Order
+    public class Order : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Order
     {
         /// <summary>
         /// Type name written into the draft JSON; the assembly version must match the 13.0 system.

@@ -46,7 +46,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                 return dealresult;
             }
 
-            RALDALIN.SDK.JalveVan.JalveVanSDK2 sdk = RaldalinConfigHelper.GetSDK(db, cfg.shopID);
+            global::RALDALIN.SDK.JalveVan.JalveVanSDK2 sdk = RaldalinConfigHelper.GetSDK(db, cfg.shopID);
             // A mapped warehouse is required; it is also the fallback for each line's warehouse.
             if (erpcfg.KtypeInfo == null || StringExtension.IsNullOrWhiteSpace(erpcfg.KtypeInfo.KUserCode))
             {

@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
     /// Overrides of the V130 customer lookups, creation and paging for V160, reading ERP customers
     /// from AA_Partner and the shop links from raldalin_sys_data..RaldalinCustomerRelations.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130.Customer
     {
         #region 读取爱商业客户ID
         /// <summary>

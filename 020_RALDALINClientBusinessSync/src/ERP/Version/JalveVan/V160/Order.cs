@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
     /// <summary>
     /// 1.6.0 订单相关
     /// </summary>
-    public class Order : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Order
+    public class Order : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Order
     {
         /// <summary>
         /// 不添加付款账号为0的原先付款编号

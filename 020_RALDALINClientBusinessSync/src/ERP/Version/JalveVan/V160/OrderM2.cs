@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
     /// <summary>
     /// V1.6.0，增加付款账号为0，也在erp上生成付款记录表，为给企友财现金管理提供单据
     /// </summary>
-    public class OrderM2 : RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130.OrderM2
+    public class OrderM2 : global::RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130.OrderM2
     {
         /// <summary>
         /// V1.6.0去掉

@@ -81,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V190
             string endTime = null;
 
             // The ERP database name is read per shop from app settings, keyed by shopId.
-            string dbName = RALDALIN.Client.Infrastructure.WebConfigHelper.GetappSettings(pageParam.shopId.ToString(), "dbname");
+            string dbName = global::RALDALIN.Client.Infrastructure.WebConfigHelper.GetappSettings(pageParam.shopId.ToString(), "dbname");
 
             pageParam.dicWhere.TryGetValue("orderNo", out orderNo);
             pageParam.dicWhere.TryGetValue("BeginTime", out beginTime);

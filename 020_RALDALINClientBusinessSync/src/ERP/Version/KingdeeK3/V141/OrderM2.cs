@@ -344,7 +344,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
         /// <param name="erpcfg"></param>
         /// <param name="index"></param>
         /// <returns></returns>
-        public virtual int addOrderIndex(IDataBase db, RALDALIN.Client.Model.RaldalinConfig cfg, RaldalinConfigErp erpcfg, OrderIndexResult index, string period, string ErpOrderNo = "")
+        public virtual int addOrderIndex(IDataBase db, global::RALDALIN.Client.Model.RaldalinConfig cfg, RaldalinConfigErp erpcfg, OrderIndexResult index, string period, string ErpOrderNo = "")
         {
             // A caller-supplied bill number overrides the one derived from orderID and shopID.
             string erpNumber = ErpOrderNo;

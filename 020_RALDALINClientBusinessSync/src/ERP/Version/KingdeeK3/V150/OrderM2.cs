@@ -11,7 +11,7 @@ using System.Text;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
 {
-    public class OrderM2 : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.OrderM2
+    public class OrderM2 : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.OrderM2
     {
         /// <summary>
         /// Lists shop orders whose ERP sales order has at least one outbound stock bill with

@@ -7,7 +7,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
     /// <summary>
     /// Adds nothing of its own. It keeps the V141 Price2 behaviour for V150.
     /// </summary>
-    public class Price2 : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Price2
+    public class Price2 : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Price2
     {
     }
 }

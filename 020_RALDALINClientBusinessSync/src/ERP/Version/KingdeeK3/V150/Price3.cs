@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
     /// <summary>
     /// Adds nothing of its own. It keeps the V141 Price3 behaviour for V150.
     /// </summary>
-    public class Price3 : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Price3
+    public class Price3 : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Price3
     {    
     }
 }

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
     /// <summary>
     /// Adds nothing of its own. All stock behaviour for V150 comes from the V141 Stock class.
     /// </summary>
-    public class Stock : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Stock
+    public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141.Stock
     {
      
     }

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
     /// <summary>
     /// ERP参数配置数据
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Config
     {
         /// <summary>
         /// 获取账套列表

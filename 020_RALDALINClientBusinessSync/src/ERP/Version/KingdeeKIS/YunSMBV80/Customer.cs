@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
     /// <summary>
     /// Uses the YunV70 customer sync unchanged for this version.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Customer
     {
     }
 }

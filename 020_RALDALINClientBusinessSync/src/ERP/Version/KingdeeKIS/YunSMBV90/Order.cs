@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
     /// <summary>
     /// 订单业务类
     /// </summary>
-    public class Order : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Order
+    public class Order : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Order
     {
         public const string FClassTypeID = "1030002";
         public const int FBillTypeID = 3001;

@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
     /// Reuses the YunV70 product sync and overrides only the price-column mapping and the two
     /// product listing queries.
     /// </summary>
-    public class Product2 : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Product2
+    public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Product2
     {
         /// <summary>
         /// Maps the configured price-type numbers to T_ItemPrice column names. A number with no

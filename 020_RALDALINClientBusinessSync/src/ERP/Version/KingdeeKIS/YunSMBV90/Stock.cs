@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
     /// <summary>
     /// 库存
     /// </summary>
-    public class Stock : RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Stock
+    public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70.Stock
     {
         /// <summary>
         /// 实际数据库库存

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MY.V31
     /// Stock records come from ptype, joined to RaldalinProductRelations per shop. Every query here
     /// keeps only rows with typeflag=0, and most also need deleted=0 and sonnum=0.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10.Product
     {
         #region 商品对照与关联方法重写
         //商品对照

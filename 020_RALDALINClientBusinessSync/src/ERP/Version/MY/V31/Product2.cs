@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MY.V31
     /// <summary>
     /// This adds nothing to the FZNET10 Product2 class it extends.
     /// </summary>
-    public class Product2 : RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10.Product2
+    public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10.Product2
     {
     }
 

@@ -8,7 +8,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.Macola.Base
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
     {
         /// <summary>
         /// 获取会员管理 客户关系数据信息（BaseMember=1）

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000
     /// Order adapter for this ERP. Its document type names map directly onto the standard order
     /// types.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
 
         /// <summary>

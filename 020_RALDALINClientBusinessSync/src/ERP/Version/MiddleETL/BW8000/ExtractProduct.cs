@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000
     /// <summary>
     /// Product adapter: item_no is the product id, and item_subno is the user-facing code.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName => "raldalin_sys_data..";
 

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000
     /// <summary>
     /// Warehouse adapter: each branch in bi_t_branch_info is one warehouse.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         /// <summary>
         /// The database name comes from the per-shop "dbname" app setting.

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Easily
     {
         protected override string GetErpDbName(int shopId)
         {
-            return RALDALIN.Client.Infrastructure.WebConfigHelper.GetappSettings(shopId.ToString(), "dbname");
+            return global::RALDALIN.Client.Infrastructure.WebConfigHelper.GetappSettings(shopId.ToString(), "dbname");
         }
 
         protected override string _dbFullName

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.FKSWGLXT
     /// <summary>
     /// Order adapter; this ERP identifies documents by two-letter codes.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
 
         /// <summary>

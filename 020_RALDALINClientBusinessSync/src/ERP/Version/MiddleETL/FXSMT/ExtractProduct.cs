@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.FXSMT
     /// Product adapter for this ERP: each ProdCode yields one product row, and its SKUs come from
     /// the base unit and the purchase unit.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName => "raldalin_sys_data..";
 

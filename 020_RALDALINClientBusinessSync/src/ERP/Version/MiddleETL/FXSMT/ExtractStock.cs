@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.FXSMT
     /// <summary>
     /// Warehouse adapter for this ERP; each store in tStore becomes one warehouse.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         /// <summary>
         /// The ERP database name is read per shop from the app settings under the shop id and the

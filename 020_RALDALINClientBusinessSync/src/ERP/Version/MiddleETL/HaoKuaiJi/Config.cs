@@ -8,7 +8,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.HaoKuaiJi
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         /// <summary>
         /// 查询会计账套

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.HaoKuaiJi
 {
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
         protected override Dictionary<string, EnumUpOrderType> _dicBillTypeMapper
         {

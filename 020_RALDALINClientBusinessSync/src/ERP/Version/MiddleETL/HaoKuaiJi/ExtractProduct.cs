@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.HaoKuaiJi
 {
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName
         {

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ
     /// Ledger listing and customer mapping for this ERP; its ledgers are picked out by their table
     /// names.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         /// <summary>
         /// A database counts as a ledger only if it has an object whose name starts with "jrjp_".

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ
     /// <summary>
     /// Order adapter; this ERP identifies sales documents by numeric codes.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ
     /// <summary>
     /// Product adapter: cInvCode serves as id, code and user code.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName => "raldalin_sys_data..";
 

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ
     /// <summary>
     /// Warehouse adapter; warehouses are taken from the stock table, not from a master list.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         protected override string GetErpDbName(int shopId)
         {

@@ -8,7 +8,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JYPFB
     /// <summary>
     /// Account-set lookup and trading-partner query for JYPFB.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {

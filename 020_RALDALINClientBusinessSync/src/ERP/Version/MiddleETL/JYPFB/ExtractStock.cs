@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JYPFB
         /// </summary>
         protected override string GetErpDbName(int shopId)
         {
-            return RALDALIN.Client.Infrastructure.WebConfigHelper.GetappSettings(shopId.ToString(), "dbname");
+            return global::RALDALIN.Client.Infrastructure.WebConfigHelper.GetappSettings(shopId.ToString(), "dbname");
         }
 
         protected override string _dbFullName

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KangRen
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         /// <summary>
         /// 查询会计账套

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KangRen
 {
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
         /// <summary>
         /// Keys are the bill type names as stored in the ERP; only sales bills are mapped here.

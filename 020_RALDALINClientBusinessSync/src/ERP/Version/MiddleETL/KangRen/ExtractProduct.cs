@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KangRen
 {
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName
         {

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KangRen
 {
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         /// <summary>
         /// 从指定的节点获取Erp数据库,在一个下载器里面，订单与Hash文件保存在同一个数据库里面

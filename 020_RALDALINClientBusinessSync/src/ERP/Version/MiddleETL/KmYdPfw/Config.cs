@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KmYdPfw
     /// <summary>
     /// Account-set lookup and trading-partner query for KmYdPfw.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KmYdPfw
     /// <summary>
     /// Product queries for KmYdPfw.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName
         {

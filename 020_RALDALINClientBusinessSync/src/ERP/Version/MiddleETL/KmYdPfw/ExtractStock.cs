@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.KmYdPfw
     /// <summary>
     /// Stock extraction settings for KmYdPfw.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
 
         protected override string GetErpDbName(int shopId)

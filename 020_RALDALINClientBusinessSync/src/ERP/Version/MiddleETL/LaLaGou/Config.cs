@@ -7,7 +7,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.LaLaGou
     /// <summary>
     /// Trading-partner query for LaLaGou.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         protected override string _BtypeSql
         {

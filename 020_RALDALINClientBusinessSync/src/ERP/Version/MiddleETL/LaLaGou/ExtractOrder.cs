@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.LaLaGou
     /// <summary>
     /// LaLaGou identifies bill types by numeric codes held as strings, e.g. "11" maps to sale.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
         protected override Dictionary<string, EnumUpOrderType> _dicBillTypeMapper { get { return new Dictionary<string, EnumUpOrderType> { { "34", EnumUpOrderType.purchase }, { "6", EnumUpOrderType.purchasereturn }, { "11", EnumUpOrderType.sale }, { "45", EnumUpOrderType.salereturn } }; } }
         /// <summary>

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.LaLaGou
     /// <summary>
     /// Stock extraction settings for LaLaGou.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         protected override string _queryWarehouseSql
         {

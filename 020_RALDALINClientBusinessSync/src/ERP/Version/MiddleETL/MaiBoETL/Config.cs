@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.MaiBoETL
     /// <summary>
     /// Account-set lookup for the MaiBoETL middle ETL.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.MaiBoETL
     /// <summary>
     /// Order extraction settings for MaiBoETL.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
         /// <summary>
         /// Several bill names map to the same order type (sales, returns, stock count gain and

@@ -8,7 +8,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.SAPBO
     /// <summary>
     /// Account-set lookup and trading-partner query for the SAPBO middle ETL.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         /// <summary>
         /// Lists company databases from the SLDModel.SLDData catalog over a master connection with

@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.SAPBO
     /// <summary>
     /// Stock extraction settings for SAPBO.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
 
         protected override string GetErpDbName(int shopId)

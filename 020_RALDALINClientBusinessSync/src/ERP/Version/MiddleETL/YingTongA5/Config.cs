@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5
     /// <summary>
     /// Ledger listing and customer mapping for this ERP.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         
         /// <summary>

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5
     /// <summary>
     /// Order adapter; wholesale sales and returns map to sales out and sales return.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
 
         /// <summary>

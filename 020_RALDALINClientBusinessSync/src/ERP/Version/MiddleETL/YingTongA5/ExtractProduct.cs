@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5
     /// <summary>
     /// Product adapter that can limit both products and SKUs to item classes configured per shop.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName => "raldalin_sys_data..";
 

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5
     /// <summary>
     /// Warehouse adapter: branches other than '0' become warehouses.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         protected override string GetErpDbName(int shopId)
         {

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YouFangF7
     /// <summary>
     /// Ledger listing and trading-partner mapping for this ERP.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         /// <summary>
         /// Lists all user databases as ledgers, excluding system databases, raldalin_sys_data and

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YouFangF7
     /// <summary>
     /// Warehouse adapter: each kkInfo row becomes one warehouse.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         protected override string GetErpDbName(int shopId)
         {

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.ZBW900
     /// <summary>
     /// Order adapter; the four document type names map directly onto the standard order types.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractOrder
     {
 
         /// <summary>

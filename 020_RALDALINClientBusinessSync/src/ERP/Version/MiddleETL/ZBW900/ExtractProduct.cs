@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.ZBW900
     /// <summary>
     /// Product adapter: item_no is the id, and item_subno is the user code.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractProduct
     {
         protected override string _dbFullName => "raldalin_sys_data..";
 

@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.ZBW900
     /// <summary>
     /// Warehouse adapter: each branch in bi_t_branch_info is one warehouse.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.ExtractStock
     {
         protected override string GetErpDbName(int shopId)
         {

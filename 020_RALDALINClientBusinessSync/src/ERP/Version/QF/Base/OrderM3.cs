@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.Exception;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.Exception;
 using RALDALIN.Client.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -11,7 +11,7 @@ using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
 {
-    public class Order : RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Order
+    public class Order : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Order
     {
         /// <summary>
         /// Writes the return bill header through Gp_InsertBillIndex and returns the procedure's

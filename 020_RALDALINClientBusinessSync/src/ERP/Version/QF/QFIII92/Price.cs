@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
     /// <summary>
     /// Uses the base Price pricing behaviour unchanged for this version.
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Price
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Price
     {
 
     }

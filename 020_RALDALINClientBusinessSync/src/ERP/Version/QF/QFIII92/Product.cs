@@ -11,7 +11,7 @@ using RALDALIN.Client.Model.CustomField;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
 {
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Product
     {
         #region 自定义字段操作
 

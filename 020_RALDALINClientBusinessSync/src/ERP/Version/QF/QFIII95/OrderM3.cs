@@ -1,15 +1,15 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
 {
-    using RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure.RALDALINFactory;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.APIResult;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure.RALDALINFactory;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.APIResult;
     using System;
     using System.Data;
 
-    public class OrderM3 : RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.OrderM3
+    public class OrderM3 : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.OrderM3
     {
         /// <summary>
         /// Writes one sales bill header through Gp_InsertBillIndex and returns the procedure's

@@ -1,12 +1,12 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
 {
-    using RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
     using System;
 
     /// <summary>
     /// Reuses the QFIII92 Price behaviour unchanged for this version.
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Price
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Price
     {
     }
 }

@@ -1,12 +1,12 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
 {
-    using RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
     using System;
 
     /// <summary>
     /// Reuses the QFIII92 Product behaviour unchanged for this version.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Product
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Product
     {
     }
 }

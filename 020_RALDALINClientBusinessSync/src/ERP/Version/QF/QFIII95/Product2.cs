@@ -1,12 +1,12 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
 {
-    using RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
     using System;
 
     /// <summary>
     /// Reuses the QFIII92 Product2 behaviour unchanged for this version.
     /// </summary>
-    public class Product2 : RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Product2
+    public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Product2
     {
     }
 }

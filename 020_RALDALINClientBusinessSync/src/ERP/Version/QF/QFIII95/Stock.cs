@@ -1,15 +1,15 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
 {
-    using RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.QueryParam;
     using System;
     using System.Collections.Generic;
     using System.Data;
 
-    public class Stock : RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Stock
+    public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Stock
     {
         /// <summary>
         /// Pages through stock not yet synchronised; the first table holds the rows and the second

@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
     /// <summary>
     /// AType相关数据操作
     /// </summary>
-    public class AType : RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.AType
+    public class AType : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.AType
     {
     }
 }

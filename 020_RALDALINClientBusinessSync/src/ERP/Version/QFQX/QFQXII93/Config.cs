@@ -25,7 +25,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
         {
             // Connects to master with a 30 second timeout; the book list is read from QFMASTER on
             // the same server.
-            IDataBase db = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
+            IDataBase db = global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
             string sql = "SELECT [ztid],[dbname],[ztname] FROM [QFMASTER].[dbo].[ZtDb]";
             var dt = db.GetDataTable(sql);
             List<ZTModel> ztlist = new List<ZTModel>();

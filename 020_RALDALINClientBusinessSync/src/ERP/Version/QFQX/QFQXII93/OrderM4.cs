@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
     /// <summary>
     /// Adds nothing over the base class.
     /// </summary>
-    public class OrderM4 : RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.OrderM4
+    public class OrderM4 : global::RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.OrderM4
     {
     }
 }

@@ -4,13 +4,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Model;
-    using RALDALIN.SDK;
-    using RALDALIN.SDK.JalveVan;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.SDK;
+    using global::RALDALIN.SDK.JalveVan;
 
     /// <summary>
     /// 客户

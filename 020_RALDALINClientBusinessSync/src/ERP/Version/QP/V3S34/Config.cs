@@ -248,7 +248,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.V3S34
             string sql = @" SELECT etypeid FROM (
                     (SELECT keyvalue FROM raldalinExtConfig q WHERE keyword =@keyWord AND shopId = @ShopId) QEC
                     LEFT JOIN(SELECT eid as erec, typeid as etypeid from employee) e on CONVERT(VARCHAR,QEC.keyvalue) = CONVERT(VARCHAR,e.erec) )";
-            db.AddInParam("keyWord", RALDALIN.Client.Business.Sync.Utils.ConstantSet.ETypeId);
+            db.AddInParam("keyWord", global::RALDALIN.Client.Business.Sync.Utils.ConstantSet.ETypeId);
             db.AddInParam("ShopId", shopID);
             DataRow row = db.GetDataRow(sql);
             if (row == null)

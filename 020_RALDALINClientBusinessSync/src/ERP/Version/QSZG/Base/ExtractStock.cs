@@ -25,7 +25,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
         /// <param name="db"></param>
         /// <param name="param"></param>
         /// <returns></returns>
-        public override RALDALIN.Client.Model.PageResult<List<RaldalinExtractStock>> GetExtractStockCan(IDataBase db, ExtractQueryPageParam param)
+        public override global::RALDALIN.Client.Model.PageResult<List<RaldalinExtractStock>> GetExtractStockCan(IDataBase db, ExtractQueryPageParam param)
         {
             db.AddInParam("shopId", param.shopId);
             // 1-based FIRST/SKIP paging: pageSize 100, pageIndex 2 gives SKIP 100.
@@ -74,7 +74,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             db.AddInParam("shopId", param.shopId);
             string countStr = db.GetString(countSql);
 
-            var page = new RALDALIN.Client.Model.PageResult<List<RaldalinExtractStock>>()
+            var page = new global::RALDALIN.Client.Model.PageResult<List<RaldalinExtractStock>>()
             {
                 pageSize = param.pageSize,
                 pageCount = 0,

@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.WLL
     /// Adds nothing to the base configuration; it exists so the WLL version resolves to its own
     /// Config type.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base.Config
     {
 
     }

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.WLL
     /// <summary>
     /// Uses the base product extraction unchanged.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base.ExtractProduct
     {
   
     }

@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRALEVIA
     /// Stock extraction that reads the ERP's exported files rather than its database and stages one
     /// summed row per warehouse and product.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
     {
         /// <summary>
         /// 下载ERP数据

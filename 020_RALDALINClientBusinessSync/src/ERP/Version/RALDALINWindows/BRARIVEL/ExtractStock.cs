@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL
     /// Stock extractor for this ERP; reads a per-shop view whose name suffix is taken from the
     /// connection string.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
     {
         private string viewNamePrefix = string.Empty;
 

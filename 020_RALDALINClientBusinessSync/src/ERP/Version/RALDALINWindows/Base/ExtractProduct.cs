@@ -30,7 +30,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
         {
             string sqlWhere = " ";
             // A missing or empty IsIncludeReverse entry becomes -1.
-            int IsIncludeReverse = RALDALIN.Client.Infrastructure.Extension.ObjectExtensions.ToInt32IfNull(query.dicWhere["IsIncludeReverse"], -1);
+            int IsIncludeReverse = global::RALDALIN.Client.Infrastructure.Extension.ObjectExtensions.ToInt32IfNull(query.dicWhere["IsIncludeReverse"], -1);
             // This filter is built but never appended to sqlWhere, so it has no effect on the
             // query.
             var where = string.Format(" and b.IsIncludeReverse ={0}", IsIncludeReverse);

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
     /// Only the customer relation lookup is overridden here; all other settings come from the base
     /// Config.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
     {
         /// <summary>
         /// 获取客商数据映射

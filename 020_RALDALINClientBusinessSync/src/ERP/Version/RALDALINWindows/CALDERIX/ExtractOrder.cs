@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
 {
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
     {
         public override void DoWhileOrder(IDataBase db, ExtractQueryPageParam pageParam)
         {

@@ -45,7 +45,7 @@ using System.Web;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CalroDor
 {
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder 
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder 
     {
         /// <summary>
         /// Caps the number of pages the paging loops may request, at 100.

@@ -41,7 +41,7 @@ using RALDALIN.Client.SupportComponent.Helper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CalroDor
 {
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractProduct 
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractProduct 
     {
         #region 原始化数据
         /// <summary>

@@ -29,7 +29,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ChaoWangSYGL
                 // Only the first "StockWhere" entry is used. With no entry the base query runs
                 // unfiltered. The value is appended verbatim after the join, so it must begin with
                 // its own keyword such as "where".
-                List<RALDALIN.Client.Model.RaldalinExtConfig> confInitialWhere = param.cfg.ExtInfo.Where(x => x.KeyWord == "StockWhere").ToList();
+                List<global::RALDALIN.Client.Model.RaldalinExtConfig> confInitialWhere = param.cfg.ExtInfo.Where(x => x.KeyWord == "StockWhere").ToList();
                 if (confInitialWhere.Count() > 0)
                 {
                     InitialWhere = confInitialWhere[0].KeyValue;

@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DALBERIO
     /// <summary>
     /// Customer relations are not pulled for this ERP; the override always returns an empty list.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
     {
         /// <summary>
         /// Returns a new empty list rather than null, so callers can iterate without a null check.

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DALBERIO
     /// Extracts distribution sales and sales-return bills into the original staging tables and
     /// pages new or changed ones out for upload.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
     {
         /// <summary>
         /// No page cap here: paging stops only when a page comes back empty.

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DALBERIO
     /// <summary>
     /// Products are not pulled for this ERP; both lists come back empty.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractProduct
     {
         /// <summary>
         /// Returns zero counts with the caller's page size, so paging ends at once.

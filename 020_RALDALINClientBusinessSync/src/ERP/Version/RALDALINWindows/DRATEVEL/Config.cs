@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
     /// Customer setup variant. Only the customer relations step differs from the base
     /// configuration.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.Config
     {
         /// <summary>
         /// 客户属性及关系（RaldalinCustomerRelations

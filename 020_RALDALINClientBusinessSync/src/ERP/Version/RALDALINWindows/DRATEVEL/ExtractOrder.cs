@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
     /// Sales order extraction for this setup. It stages order headers and their lines from one
     /// sales table.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractOrder
     {
 
         /// <summary>

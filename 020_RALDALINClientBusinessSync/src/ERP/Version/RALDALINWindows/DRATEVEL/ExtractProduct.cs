@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
     /// Product extract that reads goods straight from the invoicing.goods_s1054 table; every row is
     /// returned as a leaf item with no children.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractProduct
     {
         #region 商品档案导出
         /// <summary>

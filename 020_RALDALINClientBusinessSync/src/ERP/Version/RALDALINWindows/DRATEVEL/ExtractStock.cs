@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
     /// Stock extract that empties the local raw stock table and refills it page by page from
     /// invoicing.stock_s1054_2025.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractStock
     {
         public override int GetMaxPageIndex()
         {

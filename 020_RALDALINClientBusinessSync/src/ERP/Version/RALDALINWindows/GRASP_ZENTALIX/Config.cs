@@ -10,7 +10,7 @@ using System.Data;
 using System.Linq;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.GRASP_ZENTALIX
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
     {
         #region 客户数据导出
         /// <summary>

@@ -13,7 +13,7 @@ using RALDALIN.Client.Model.LANMENEX;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
 {
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractProduct
     {
         /// <summary>
         /// 获取相关分类

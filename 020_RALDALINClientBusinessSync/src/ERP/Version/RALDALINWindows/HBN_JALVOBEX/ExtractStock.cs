@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
     /// <summary>
     /// 物流属性对接库存
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractStock
     {
         /// <summary>
         /// Replaces the staging table with a fresh copy of stock and records start, finished or

@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
     /// Copies ERP sales and sales-return vouchers with their lines into the local staging tables,
     /// one page at a time.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
     {
         /// <summary>
         /// Does nothing unless the bill extract state for the shop allows it. Any exception ends

@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
     /// <summary>
     /// Lists ERP inventory for matching with shop items, with paging done by the shared DB helper.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractProduct
     {
         /// <summary>
         /// 获取分类产品接口

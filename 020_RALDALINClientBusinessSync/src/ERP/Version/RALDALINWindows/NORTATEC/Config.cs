@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
     /// <summary>
     /// Inherits all configuration except customer relations.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.Config
     {
         /// <summary>
         /// Always returns an empty list, so this variant supplies no customer mappings whatever the

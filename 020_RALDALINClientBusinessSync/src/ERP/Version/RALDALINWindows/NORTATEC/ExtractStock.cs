@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
     /// Stock extraction for this setup. It reads the local inventory view directly and overrides
     /// only the page loop and row mapping of the base class.
     /// </summary>
-    public class ExtractStock: RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractStock
+    public class ExtractStock: global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.ExtractStock
     {
         /// <summary>
         /// Runs only when the sync-times helper reports stock extraction as due for this shop. Any

@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
     /// Stock extractor for this ERP: copies stock rows page by page into the
     /// RaldalinExtractStockOriginal staging table.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
     {
         /// <summary>
         /// Runs one stock pass for a shop, and only when the sync state for that shop's stock type

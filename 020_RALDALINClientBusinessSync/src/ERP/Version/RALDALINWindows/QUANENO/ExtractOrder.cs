@@ -11,7 +11,7 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
 {
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
     {
         public override void DoWhileOrder(IDataBase db, ExtractQueryPageParam pageParam)
         {

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
 {
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
     {
         /// <summary>
         /// Lists the customer records (单位性质 = '客户') as relation rows. The shop-side fields are left

@@ -8,7 +8,7 @@ using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaSMT
 {
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractStock
     {
         /// <summary>
         /// Runs one stock extraction for the shop, only when the sync-state helper allows it, and
@@ -99,7 +99,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaS
         /// Copies one page of stock into the staging table and returns the page count so the caller
         /// knows when to stop.
         /// </summary>
-        private RALDALIN.Client.Model.PageResult<object> GetOriginalStock(IDataBase db, ExtractQueryPageParam pageParam, DataTable dtK)
+        private global::RALDALIN.Client.Model.PageResult<object> GetOriginalStock(IDataBase db, ExtractQueryPageParam pageParam, DataTable dtK)
         {
             db.MultiDb.DB.AddInParam("pageIndex", pageParam.pageIndex);
             db.MultiDb.DB.AddInParam("pageSize", pageParam.pageSize);

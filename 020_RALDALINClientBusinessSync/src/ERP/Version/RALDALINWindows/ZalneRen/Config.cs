@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ZalneRen
     /// <summary>
     /// Config for this ERP variant; it keeps the base behaviour except for customer relations.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.Config
     {
         #region GetRaldalinCustomerRelations 获取客商对照表数据
         /// <summary>

@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ZalneRen
     /// Pulls sales and sales-return bills from the ERP database into the local order staging
     /// tables.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base.ExtractOrder
     {
         /// <summary>
         /// Upper bound on pages this extractor reports to its callers.

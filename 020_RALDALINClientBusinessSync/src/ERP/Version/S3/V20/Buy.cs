@@ -495,7 +495,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             {
                 return "日志不存在";
             }
-            RALDALIN.SDK.RaldalinServiceAPI api = new RALDALIN.SDK.RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID);
+            global::RALDALIN.SDK.RaldalinServiceAPI api = new global::RALDALIN.SDK.RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID);
             Dictionary<string, string> apirequest = new Dictionary<string, string> { { "buyId", log.OrderId } };
             CoreAPIResult<BuyResult> apiresult = api.BuyGetList(apirequest);
             // A failed call, a non-zero code or an empty list all mean the store order is gone.

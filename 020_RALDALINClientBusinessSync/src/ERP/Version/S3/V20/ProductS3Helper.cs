@@ -99,7 +99,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             // from it. A ReasonType of "1346" joins reasons 1, 3, 4 and 6 with union ALL. Digit 5
             // is never checked, and if no known digit appears, the result is the invalid text
             // "()y".
-            RALDALIN.SDK.K3.Product productApi = new SDK.K3.Product() { CurrentShopId = raldalinConfig.shopID };
+            global::RALDALIN.SDK.K3.Product productApi = new SDK.K3.Product() { CurrentShopId = raldalinConfig.shopID };
             String sqlGetProductCanNot = "";
 
             //商品新增 

@@ -20,7 +20,7 @@ using RALDALIN.SDK.FxS3.CustomModel;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 {
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
         /// <summary>
         /// Returns the number of days allowed before payment is due for the trading partner bId,

@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
     /// <summary>
     /// 仓储API接口 V6.5
     /// </summary>
-    public partial class WMS : RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
         /// <summary>
         /// 回写自定义表body 明细表和销售订单及其他出入库订单参数

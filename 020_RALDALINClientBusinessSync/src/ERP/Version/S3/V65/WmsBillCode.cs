@@ -21,7 +21,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
     /// <summary>
     /// Adds nothing to the IWmsBillCode contract for this ledger version.
     /// </summary>
-    public class WmsBillCode : RALDALIN.Client.Business.Sync.ERP.Interface.IWmsBillCode
+    public class WmsBillCode : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWmsBillCode
     {
     }
 }

@@ -23,7 +23,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// Reuses the V53 ABill behaviour unchanged for the multi-ledger variant. Only members
     /// overridden here would route to a ledger database.
     /// </summary>
-    public class ABill : RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.ABill
+    public class ABill : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.ABill
     {
        
     }

@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// Reuses the V50 AType behaviour unchanged. Queries therefore run against whatever database is
     /// passed in, not the selected ledger.
     /// </summary>
-    public class AType : RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.AType
+    public class AType : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.AType
     {
        
     }

@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// <summary>
     /// Reuses the V50 Buy behaviour unchanged. Calls are not redirected to db.MultiDb.
     /// </summary>
-    public class Buy : RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Buy
+    public class Buy : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Buy
     {
        
     }

@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// db.MultiDb.DB, the selected ledger. Some overrides throw when no ledger is selected, while
     /// others fall back to the passed database.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Config
     {
         /// <summary>
         /// 获取EC可对应的ERP商品编号基础列表
@@ -34,7 +34,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // instead of querying the master database.
             if(db.MultiDb == null || db.MultiDb.DB == null )
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetPtypeInfoListByParID(db.MultiDb.DB, query.ParId, query.OnlyType);
         }
@@ -173,7 +173,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // Customer relations are stored per ledger, so a ledger must be selected.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetRaldalinCustomerRelations(db.MultiDb.DB, query);
         }
@@ -189,7 +189,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // shop are untouched.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             base.GetErpDeleteRaldalinCustomerRelations(db.MultiDb.DB, shopId);
         }
@@ -206,7 +206,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // Requires a selected ledger, as for the other customer relation queries.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetCustomerCanNot(db.MultiDb.DB, ErpCustomerNo, ErpCustomerName, ReasonType, shopID, pageCurrent, pageSize, out rowCount);
             
@@ -262,7 +262,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // which falls back.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetDtypeInfoListByParID(db.MultiDb.DB, parid);
         }

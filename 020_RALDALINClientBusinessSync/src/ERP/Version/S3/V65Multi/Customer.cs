@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// Multi-ledger customer variant. Every override here throws when db.MultiDb.DB is missing,
     /// instead of touching the master database.
     /// </summary>
-    public class Customer : RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Customer
+    public class Customer : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Customer
     {
        
         /// <summary>
@@ -28,7 +28,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // Store IDs are read from the selected ledger only.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetAllEcShopStoreId(db.MultiDb.DB,shopId);
             
@@ -44,7 +44,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // The reset is limited to the selected ledger's relations for this shop.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.ResetAllIsEcDeleteRaldalinCustomerRelation(db.MultiDb.DB, shopId);
         }
@@ -60,7 +60,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // unchanged.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.LogicDeleteRaldalinCustomerRelationByEcShopStoreId(db.MultiDb.DB,shopId, storeIdList);
         }

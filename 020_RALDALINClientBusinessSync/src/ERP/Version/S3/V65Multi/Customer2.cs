@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// Multi-ledger variant of Customer2. Every override requires a selected ledger and runs the
     /// base logic against it.
     /// </summary>
-    public class Customer2 : RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Customer2
+    public class Customer2 : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Customer2
     {
         /// <summary>
         /// 原末级供应商，往前端界面传能关联的客户，返回的数据也是客户对象
@@ -30,7 +30,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // Lists unmapped customers from the selected ledger only.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetCustomerCanNot(db.MultiDb.DB, cfg, ReasonType, ErpCustomerNo, ErpCustomerName, pageCurrent, pageSize);
             
@@ -47,7 +47,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
         {
             if (masterDb.MultiDb == null || masterDb.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             // Partner records are read from the ledger database, not from masterDb itself.
             IDataBase db = masterDb.MultiDb.DB;
@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // New sync customers are written into the selected ledger only.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.AddRaldalinSyncCustomer(db.MultiDb.DB, shopId, bIds);
         }

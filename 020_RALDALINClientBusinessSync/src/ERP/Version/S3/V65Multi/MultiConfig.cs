@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// <summary>
     /// Lists the ledgers available on the master database's server.
     /// </summary>
-    public class MultiConfig : RALDALIN.Client.Business.Sync.ERP.Interface.IMultiConfig
+    public class MultiConfig : global::RALDALIN.Client.Business.Sync.ERP.Interface.IMultiConfig
     {
         /// <summary>
         /// 获取多账套信息

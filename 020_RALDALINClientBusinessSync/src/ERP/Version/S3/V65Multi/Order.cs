@@ -2,7 +2,7 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.RALDALIN.SDKOrder;
+using global::RALDALIN.Client.Business.Sync.RALDALIN.SDKOrder;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -21,7 +21,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// Sales-bill variant for several ledgers: an order is split per ledger, and the status of each
     /// part is recorded.
     /// </summary>
-    public class Order : RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.Order
+    public class Order : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.Order
     {
         #region 直接下载方法(变更多账套支持)
         /// <summary>

@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// <summary>
     /// Sales-order variant (bill type "8") of the same per-ledger split used for sales bills.
     /// </summary>
-    public class OrderM2 : RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.OrderM2
+    public class OrderM2 : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.OrderM2
     {
         public override string AddErpOrder(RaldalinConfig cfg, int JobbatchId, OrderIndexResult order)
         {

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
     /// Price queries are redirected to the selected ledger. Without one, they throw instead of
     /// querying the master database.
     /// </summary>
-    public class Price : RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Price
+    public class Price : global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Price
     {
         /// <summary>
         /// 同步价格
@@ -31,7 +31,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // Prices differ per ledger, so a ledger must be selected.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetProductPrice(db.MultiDb.DB, cfg, dicWhere, pageIndex, pageSize, out rowCount, out pageCount);
         }
@@ -49,7 +49,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
             // Unsynced prices are read from the selected ledger only.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                throw new RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
+                throw new global::RALDALIN.Client.Business.Sync.CustomEx.BusinessException("账套信息不能为空");
             }
             return base.GetUnSyncProductPrice(db.MultiDb.DB, cfg, dicWhere, pageIndex, pageSize, out rowCount, out pageCount);
         }

@@ -126,7 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO.Base
         /// Inserts new stock rows or updates matched ones, all in one transaction. Returns false
         /// for an empty list or any failed batch, after rolling back.
         /// </summary>
-        public override bool AddRaldalinEcShopStock(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, List<RaldalinExtractStock> list, int isSync, string message)
+        public override bool AddRaldalinEcShopStock(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, List<RaldalinExtractStock> list, int isSync, string message)
         {
             if (list == null || list.Count == 0)
             {

@@ -386,7 +386,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
         /// <param name="RelationsType"></param>
         /// <param name="shopID"></param>
         /// <returns></returns>
-        public override List<RaldalinCustomerRelations> GetRaldalinCustomerRelations(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string ErpNo, string ErpName, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
+        public override List<RaldalinCustomerRelations> GetRaldalinCustomerRelations(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string ErpNo, string ErpName, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
             Dictionary<string, string> dicWhere = new Dictionary<string, string>();
             dicWhere.Add("ErpNo", ErpNo);

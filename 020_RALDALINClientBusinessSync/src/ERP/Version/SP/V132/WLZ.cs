@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
 {
-    public class WLZ : RALDALIN.Client.Business.Sync.ERP.Interface.IWLZ
+    public class WLZ : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWLZ
     {
         public override PageListModleEntity GetList(IDataBase db, WLZQueryParam model)
         {

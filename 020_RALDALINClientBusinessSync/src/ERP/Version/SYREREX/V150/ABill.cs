@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
     /// <summary>
     /// Adds nothing of its own; every member comes from the HH V150 ABill class.
     /// </summary>
-    public class ABill : RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.ABill
+    public class ABill : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V150.ABill
     {
 
     }

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
     /// <summary>
     /// Adds nothing of its own; every member comes from the HH V133 AType class.
     /// </summary>
-    public class AType : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.AType
+    public class AType : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.AType
     {      
     }
 }

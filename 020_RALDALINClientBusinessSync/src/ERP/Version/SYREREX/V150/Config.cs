@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
     /// <summary>
     /// Adds nothing of its own; every member comes from the HH V133 Config class.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Config
     {
     }
 }

@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150 {
 /// <summary>
 /// Adds nothing of its own; every member comes from the HH V133 ExtractProduct class.
 /// </summary>
-public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.ExtractProduct
+public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.ExtractProduct
     {
     }
 }

@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
     /// <summary>
     /// Adds nothing of its own; every member comes from the HH V133 ExtractStock class.
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.ExtractStock
     {
     }
 }

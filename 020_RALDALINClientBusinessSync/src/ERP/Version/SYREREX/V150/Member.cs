@@ -8,7 +8,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
     /// <summary>
     /// Adds nothing of its own; every member comes from the HH V133 Member class.
     /// </summary>
-    public class Member : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Member
+    public class Member : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Member
     {
     }
 }

@@ -8,7 +8,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
     /// <summary>
     /// Adds nothing of its own; every member comes from the HH V133 Member2 class.
     /// </summary>
-    public class Member2 : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Member2
+    public class Member2 : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Member2
     {
     }
 }

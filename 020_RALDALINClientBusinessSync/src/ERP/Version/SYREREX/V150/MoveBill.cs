@@ -12,7 +12,7 @@ using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
 {
-    public class MoveBill : RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.MoveBill
+    public class MoveBill : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.MoveBill
     {
         /// <summary>
         /// Writes one transfer line per detail and returns an empty string on success, or the error

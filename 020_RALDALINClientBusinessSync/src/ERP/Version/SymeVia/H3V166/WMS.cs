@@ -17,7 +17,7 @@ using RALDALIN.SDK.SymeVia.Result;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
 {
-    public class WMS : RALDALIN.Client.Business.Sync.ERP.Version.HH.V163.WMS
+    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.HH.V163.WMS
     {
 
         #region 单据保存

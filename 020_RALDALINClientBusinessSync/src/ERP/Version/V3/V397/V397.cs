@@ -29,7 +29,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V397
         {
             // The connection targets master with a timeout of 30 to list the databases on the
             // server.
-            global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
+            global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
             string text = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";
             System.Data.DataTable dataTable = dataBase.GetDataTable(text, null);
             System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel> list = new System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel>();

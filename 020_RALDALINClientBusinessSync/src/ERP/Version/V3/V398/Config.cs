@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V398
    {
        public override System.Collections.Generic.List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {
-            RALDALIN.Client.Infrastructure.DataBase.IDataBase m_DB = DataBaseHelper.GetDataBase(DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
+            global::RALDALIN.Client.Infrastructure.DataBase.IDataBase m_DB = DataBaseHelper.GetDataBase(DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
             string sql = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";
             var dtzt = m_DB.GetDataTable(sql);
             System.Collections.Generic.List<ZTModel> ztList = new System.Collections.Generic.List<ZTModel>();
@@ -53,7 +53,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V398
             }
             return ztList;
         }
-        public override System.Collections.Generic.List<KtypeInfo> GetKtypeInfoListByParID(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
+        public override System.Collections.Generic.List<KtypeInfo> GetKtypeInfoListByParID(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
         {
             // The parameter is added before the SQL is chosen because both branches use @parid.
             db.AddInParam("parid", parid);

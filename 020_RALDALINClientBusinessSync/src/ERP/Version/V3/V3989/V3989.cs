@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3989
         {
             // The connection opens against master with a timeout of 30, so listing works before
             // any account set is chosen.
-            global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
+            global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
             // System databases and the sample databases are left out, so only user databases are
             // probed.
             string text = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";

@@ -1,14 +1,14 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
 {
-    using RALDALIN.Client.Infrastructure;
-    using RALDALIN.Client.Model;
-    using RALDALIN.Client.Model.QueryParam;
-    using RALDALIN.Client.Infrastructure.DataBase;
-    using RALDALIN.Client.Infrastructure.Extension;
+    using global::RALDALIN.Client.Infrastructure;
+    using global::RALDALIN.Client.Model;
+    using global::RALDALIN.Client.Model.QueryParam;
+    using global::RALDALIN.Client.Infrastructure.DataBase;
+    using global::RALDALIN.Client.Infrastructure.Extension;
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using RALDALIN.Client.Business.Sync.ERP.Interface;
+    using global::RALDALIN.Client.Business.Sync.ERP.Interface;
 
     public class Product : IProduct
     {

@@ -635,18 +635,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
             return db.GetEntityList<PtypeInfo>(sql);
         }
 
-        public override StypeInfo GetStypeInfoBySrec(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string srec)
+        public override StypeInfo GetStypeInfoBySrec(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string srec)
         {
             // Returns null rather than throwing, so callers that look up this type get no value.
             return null;
         }
 
-        public override StypeInfo GetStypeInfoBySTypeID(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
+        public override StypeInfo GetStypeInfoBySTypeID(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
         {
             throw new NotImplementedException();
         }
 
-        public override List<StypeInfo> GetStypeInfoListByParID(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
+        public override List<StypeInfo> GetStypeInfoListByParID(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, string parid)
         {
             // Returns an empty list, so callers that enumerate the result need no null check.
             return new List<StypeInfo>();

@@ -6,7 +6,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.GARVENEX
     /// <summary>
     /// Uses the shared YSRJ configuration unchanged.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.Config
     {
     }
 }

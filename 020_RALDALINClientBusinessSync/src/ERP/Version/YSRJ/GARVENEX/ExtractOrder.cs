@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.GARVENEX
     /// <summary>
     /// 获取订单
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractOrder
     {
         /// <summary>
         /// 单据号前缀与单据类型的映射

@@ -13,6 +13,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.GARVENEX
     /// <summary>
     /// 获取商品
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractProduct
     {}
 }

@@ -18,6 +18,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.GARVENEX
     /// <summary>
     /// 获取库存
     /// </summary>
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractStock
     {}
 }

@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.WHTR
     /// <summary>
     /// Uses the shared YSRJ configuration unchanged.
     /// </summary>
-    public class Config : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.Config
+    public class Config : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.Config
     {
        
     }

@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.WHTR
     /// <summary>
     /// Orders use the shared YSRJ base extraction unchanged.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractOrder
     {
 
     }

@@ -7,7 +7,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.YSRJDiffByStock
     /// <summary>
     /// Products use the shared YSRJ base extraction unchanged.
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base.ExtractProduct
     {
     }
 }

@@ -126,7 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
         /// this shop, if any. The shop filter sits in the join condition so unrelated units still
         /// come back with null qc fields.
         /// </summary>
-        public override List<RaldalinCustomerRelations> GetRaldalinCustomerRelations(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, QueryPageParam query)
+        public override List<RaldalinCustomerRelations> GetRaldalinCustomerRelations(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, QueryPageParam query)
         {
             // Adds parameters to db as a side effect. It must run before the paged query so that
             // @ErpNo, @ErpName and @ParID are bound.

@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
     /// <summary>
     /// 商品操作类
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractProduct
     {
         #region—————————————————————查询相关sql——————————————  
         #region 获取erp商品列表

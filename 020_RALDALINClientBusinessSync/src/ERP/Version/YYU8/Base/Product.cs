@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
     /// Catalogue sync for the YYU8 ERP. Products come from the Inventory and computationUnit
     /// tables. Link and failure tables are reached through the QueryBaseParam.dbName prefix.
     /// </summary>
-    public class Product : RALDALIN.Client.Business.Sync.ERP.Interface.IProduct
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Interface.IProduct
     {
         /// <summary>
         /// Filled lazily by PriceTypeTest and kept for the life of this instance.

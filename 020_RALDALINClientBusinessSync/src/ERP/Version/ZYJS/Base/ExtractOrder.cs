@@ -27,7 +27,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
     /// Extracts orders from the ERP database page by page, attaches their line items and maps each
     /// ERP order type name to the standard order type code.
     /// </summary>
-    public class ExtractOrder : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractOrder
+    public class ExtractOrder : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractOrder
     {
         public override PageResult<List<RaldalinExtractOrder>> GetSalesWarehousingReceiptList(IDataBase db, ExtractQueryPageParam pageParam)
         {

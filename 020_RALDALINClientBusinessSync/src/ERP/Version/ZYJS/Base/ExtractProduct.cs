@@ -20,7 +20,7 @@ using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 {
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractProduct
     {
         public override PageResult<List<PtypeInfo>> GetPtypeList(IDataBase db, QueryPageParam query)
         {

@@ -20,7 +20,7 @@ using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 {
-    public class ExtractStock : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractStock
+    public class ExtractStock : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractStock
     {
 
         /// <summary>

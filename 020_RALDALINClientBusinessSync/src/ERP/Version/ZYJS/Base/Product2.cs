@@ -10,7 +10,7 @@ using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 {
-    public class Product2 : RALDALIN.Client.Business.Sync.ERP.Interface.IProduct2
+    public class Product2 : global::RALDALIN.Client.Business.Sync.ERP.Interface.IProduct2
     {
         private Dictionary<int, string> _PriceType;
         public override bool AddRaldalinSyncProduct(IDataBase db, int shopId, string pIds)
@@ -31,14 +31,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
             {
                 if (_PriceType == null)
                 {
-                    _PriceType = new RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base.Product().PriceTypeTest;
+                    _PriceType = new global::RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base.Product().PriceTypeTest;
                 }
                 return _PriceType;
             }
         }
 
 
-        public override QueryListResult<RaldalinProductRelations> GetAddProduct(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RaldalinConfig raldalinConfig, int pageIndex, int pageSize)
+        public override QueryListResult<RaldalinProductRelations> GetAddProduct(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RaldalinConfig raldalinConfig, int pageIndex, int pageSize)
         {
             string whereChild = string.Format(@"and exists(
                                  select ID from qctproductSelect where ( erpProductId=p.class_id or erpProductId=LEFT(p.class_id,len(erpProductId)) ) and shopId={0}
@@ -84,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
         /// <summary>
         /// 获取Erp中已经匹配过的商品和匹配不成功的商品
         /// </summary>
-        public override QueryListResult<RaldalinProductRelations> GetProductCanNot(RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RaldalinConfig raldalinConfig, string ErpProductNo, string ErpProductName, string ReasonType, int pageCurrent, int pageSize)
+        public override QueryListResult<RaldalinProductRelations> GetProductCanNot(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, RaldalinConfig raldalinConfig, string ErpProductNo, string ErpProductName, string ReasonType, int pageCurrent, int pageSize)
         {
             string whereAll = " and not EXISTS (select serial_number as num from Products p1 where p1.deleted=0  and p1.serial_number=p.serial_number  and p1.product_id!=p.product_id) ";
             string whereChild = string.Format(@"and exists(

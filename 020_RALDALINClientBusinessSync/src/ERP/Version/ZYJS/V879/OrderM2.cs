@@ -41,7 +41,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 DataTable dtPUnit = dts.ptypeUnits.FilterDataTable("prec='" + prec + "'");
 
 
-                PtypeUnitAdpterResult ptypeUnit = new RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base.Order().GetPtypeUnit(db, cfg, dtPUnit, dtPtype, details[i]);
+                PtypeUnitAdpterResult ptypeUnit = new global::RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base.Order().GetPtypeUnit(db, cfg, dtPUnit, dtPtype, details[i]);
                 decimal ext1 = Convert.ToDecimal(ptypeUnit.ext1);
                 string ext2 = ptypeUnit.unitId;
 

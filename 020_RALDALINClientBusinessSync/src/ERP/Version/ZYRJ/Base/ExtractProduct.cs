@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
     /// <summary>
     /// 商品资料获取
     /// </summary>
-    public class ExtractProduct : RALDALIN.Client.Business.Sync.ERP.Interface.IExtractProduct
+    public class ExtractProduct : global::RALDALIN.Client.Business.Sync.ERP.Interface.IExtractProduct
     {
         /// <summary>
         /// 商品信息提取
