@@ -6,7 +6,6 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.ERP.Factory;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8
 {

@@ -1,6 +1,4 @@
-using RALDALIN.Client.Business.Sync.ERP.Factory;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 using System;
 

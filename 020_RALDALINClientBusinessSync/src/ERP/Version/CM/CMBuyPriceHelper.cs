@@ -5,10 +5,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business;
 using RALDALIN.Client.Business.Sync;
-using RALDALIN.Client.Infrastructure.Exceptions;
-using RALDALIN.Client.Model.Interface;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.TaskModel;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM

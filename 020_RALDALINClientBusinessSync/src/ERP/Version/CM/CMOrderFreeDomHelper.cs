@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.RequestHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.RequestHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
 {

@@ -2,6 +2,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using System;
 using System.Collections.Generic;
+using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
 {

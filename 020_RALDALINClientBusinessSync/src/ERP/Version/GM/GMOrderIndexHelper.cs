@@ -8,8 +8,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.HelpModel;
-using RALDALIN.Client.Sync.Business;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.Client.Infrastructure;
 

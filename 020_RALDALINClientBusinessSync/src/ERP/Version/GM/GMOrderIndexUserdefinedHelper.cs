@@ -1,13 +1,9 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.ERP321;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.ReqResult;
-using RALDALIN.Client.Model.Table;
-using RALDALIN.Client.Model.ViewResult;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.SDK.JalveVan;

@@ -1,15 +1,12 @@
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.Table;
 using System;
-using RALDALIN.Client.Business.Sync.ERP.Version.ERP321;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.JalveVan;
-using RALDALIN.Client.Model.ViewResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
 {

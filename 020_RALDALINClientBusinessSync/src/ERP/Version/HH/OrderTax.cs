@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Helper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
 {

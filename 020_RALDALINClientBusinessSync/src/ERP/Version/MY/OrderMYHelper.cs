@@ -1,13 +1,10 @@
 using System;
-using RALDALIN.Client.Model.RaldalinModel;
-using RALDALIN.Framework.Utility;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZ;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.YX;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MY
 {

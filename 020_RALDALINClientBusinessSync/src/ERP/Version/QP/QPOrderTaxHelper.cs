@@ -3,7 +3,6 @@ using System;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Embeded;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QP
 {

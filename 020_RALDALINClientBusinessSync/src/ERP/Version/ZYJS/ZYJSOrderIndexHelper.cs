@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.ZYJS;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.Redis;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using System;

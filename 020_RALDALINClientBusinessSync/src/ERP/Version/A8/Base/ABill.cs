@@ -10,12 +10,9 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Utils;
-using RALDALIN.Client.Log;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Data;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.BLL;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {

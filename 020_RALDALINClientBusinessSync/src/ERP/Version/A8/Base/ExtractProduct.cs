@@ -4,7 +4,6 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.Logger;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using System.Data.SqlClient;
 using RALDALIN.Client.Business.Sync.Utils;
@@ -12,7 +11,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.ERPUnitInfo;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {

@@ -1,27 +1,11 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Communication;
-using RALDALIN.Client.Infrastructure.CustomException;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.AppConfigParam;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.ResultEntity;
 using RALDALIN.Client.Model.ResultEntity.Data;
-using RALDALIN.Client.Model.ResultEntity.Data.Refund;
-using RALDALIN.Client.Model.Shop;
-using RALDALIN.Client.Model.Shop.A8;
-using RALDALIN.Client.Model.Shop.HW;
-using RALDALIN.Client.Model.Shop.RestQimen;
-using RALDALIN.Client.Model.Shop.YiHaodian;
-using RALDALIN.Client.Model.Shop.YSB;
-using RALDALIN.Client.Model.Sync.Refund;
-using RALDALIN.Client.Model.Sync.Warehouse;
-using RALDALIN.Client.Model.UploadParam;
-using RALDALIN.Client.Model.UploadParam.OBNENIA;
-using RALDALIN.Client.Model.UploadParam.Sync;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.JalveVan;
 using System;
@@ -29,7 +13,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.RestQimenParam;
 using RALDALIN.SDK;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base

@@ -8,7 +8,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.ERPUnitInfo;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {

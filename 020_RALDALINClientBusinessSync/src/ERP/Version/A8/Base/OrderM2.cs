@@ -15,7 +15,6 @@ using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.SDK;
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.M2V1;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Extends;
 

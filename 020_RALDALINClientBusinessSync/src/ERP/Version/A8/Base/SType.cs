@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Request;
 using RALDALIN.Client.Model.Result;
-using RALDALIN.Client.Model.SQL;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;

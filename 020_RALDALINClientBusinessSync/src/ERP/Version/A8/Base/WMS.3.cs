@@ -1,7 +1,5 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.DM;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.InventoryManageBusiness;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -11,8 +9,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Sync;
-using RALDALIN.Client.Sync.ThreadMethod;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,13 +6,9 @@ using System.Data;
 using System.Collections.Generic;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Business.Sync.ERP.BillCommitBack.Interface;
 using RALDALIN.Client.BusinessCommon.Order;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Sync;
-using RALDALIN.Client.Model.RALDALINCodeRule.ShopErp;
-using RALDALIN.Client.Model.Sync.BillCommitBack;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace  RALDALIN.Client.Business.Sync.ERP.Version.A8.Base

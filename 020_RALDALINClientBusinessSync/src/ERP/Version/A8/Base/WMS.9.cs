@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERPWMS;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;
@@ -16,10 +15,7 @@ using System.Data;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.PageParam;
 using RALDALIN.Client.Model.QueryParam;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.ClientDal;
-using RALDALIN.Client.Model.RaldalinExtract;
 using RALDALIN.Client.Model.RALDALINClientResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base

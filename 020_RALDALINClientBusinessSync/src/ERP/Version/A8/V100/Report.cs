@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using RALDALIN.Client.Business.Sync.CustomEx;
 
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.ERPInterface;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 

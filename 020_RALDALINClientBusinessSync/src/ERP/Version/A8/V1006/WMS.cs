@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.V93;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using System.Data.SqlClient;
@@ -9,9 +8,7 @@ using System.Data;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Model.ERPInterface.Shop;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.ERPInterface;
 using RALDALIN.Client.Business.Sync.Utils;
 using System.Data.SqlTypes;
 

@@ -2,7 +2,6 @@ using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ConfigExtension;
 using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V36

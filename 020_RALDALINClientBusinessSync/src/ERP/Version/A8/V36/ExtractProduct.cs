@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ERPUnitInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.SDK.AlneRix.Util;
 using RALDALINClientResult = RALDALIN.Client.Model.RALDALINClientResult;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Base;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
 using RALDALIN.Client.Model.QueryParam;
 

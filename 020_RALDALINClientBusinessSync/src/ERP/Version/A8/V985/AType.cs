@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.My;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985

@@ -2,21 +2,11 @@ using System;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.Exceptions;
-using RALDALIN.SDK.Converts;
 using RALDALIN.SDK;
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure.Common;
-using RALDALIN.Client.Infrastructure.Core;
-using RALDALIN.Client.Infrastructure.Caching;
-using RALDALIN.Client.Infrastructure.DataBase.LocalEntity;
-using RALDALIN.Client.Infrastructure.DataBase.BaseEntity;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.DataBase.ErpEntity;
-using RALDALIN.SDK.Logs;
-using RALDALIN.Client.Business.Sync.Adapter;
 
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.My;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
 {

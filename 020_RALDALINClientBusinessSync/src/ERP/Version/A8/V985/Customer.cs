@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
 using System;
 
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.My;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
 {

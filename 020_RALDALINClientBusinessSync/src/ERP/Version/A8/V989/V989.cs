@@ -11,10 +11,8 @@ using RALDALIN.Client.Infrastructure.Extension;
 using NLog;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Stock;
-using RALDALIN.SDK.Api;
 using RALDALIN.SDK;
 using RALDALIN.SDK.Api.Param.Stock;
-using RALDALIN.SDK.Client;
 using RALDALIN.SDK.Model.Stock;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V989

@@ -3,8 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Logging;
-using RALDALIN.Client.Business.Sys;
 using RALDALIN.Client.Model.Request;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;

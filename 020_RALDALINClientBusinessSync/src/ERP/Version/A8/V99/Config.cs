@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using RALDALIN.Client.Infrastructure.Caching;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
 {

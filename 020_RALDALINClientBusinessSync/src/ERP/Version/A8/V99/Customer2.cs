@@ -1,11 +1,7 @@
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
-using RALDALIN.Client.Model.Cache;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP8;
-using RALDALIN.Client.Model.ServiceMode;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Common;
-using RALDALIN.Client.Business.Sync.erpImport;
-using RALDALIN.Client.Business.Sync.erpImport.Extension;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;

@@ -4,7 +4,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.A8.V989;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Ftp;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using System.Data;

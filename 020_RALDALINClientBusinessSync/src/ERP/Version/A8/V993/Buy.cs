@@ -1,11 +1,9 @@
 using System;
 
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.V990;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.SyncDal;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 
 using RALDALIN.Client.Infrastructure.Extension;

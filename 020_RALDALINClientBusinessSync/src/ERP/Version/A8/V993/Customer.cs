@@ -1,6 +1,5 @@
 using System;
 
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.V990;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;

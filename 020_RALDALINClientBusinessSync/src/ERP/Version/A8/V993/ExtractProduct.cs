@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.MethodResult;
 using System;

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993

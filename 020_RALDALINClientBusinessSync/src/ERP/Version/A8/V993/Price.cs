@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP._JuShuiTang;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 

@@ -5,15 +5,14 @@ using System.Data.SqlClient;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
-using RALDALIN.Client.Business.Sync.ERP.Version.Utils;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Debug;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {

@@ -1,7 +1,6 @@
 using System;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Email;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;

@@ -9,15 +9,11 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
-using RALDALIN.Client.Business.Sync.Util;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data.SqlTypes;
 using System.Collections.Concurrent;
-using RALDALIN.SDK.BelvaLix.DTO.Request;
 using RALDALIN.SDK.BelvaLix;
-using RALDALIN.SDK.BelvaLix.DTO.Base;
-using RALDALIN.Client.Model.DBModel;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993

@@ -7,14 +7,11 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.SDK;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.InteractiveClass;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Context;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.ERP.Interface.Set;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {

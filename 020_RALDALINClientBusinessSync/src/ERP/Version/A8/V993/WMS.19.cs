@@ -8,14 +8,11 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Msg;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Msg.Push.JPush;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.NLogger;
-using RALDALIN.Client.Infrastructure.Loger;
 using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993

@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Cache;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;

@@ -10,7 +10,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.APIParam;
-    using global::RALDALIN.Client.Model.ErpModel;
     using global::RALDALIN.Client.Model.Enum;
     using global::RALDALIN.Client.Model.QueryResult;
     using global::RALDALIN.Client.Infrastructure;

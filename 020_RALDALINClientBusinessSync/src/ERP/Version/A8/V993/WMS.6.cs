@@ -3,18 +3,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     using global::RALDALIN.Client.Business.Sync;
     using global::RALDALIN.Client.Business.Sync.CustomEx;
     using global::RALDALIN.Client.Business.Sync.ERP.Interface;
-    using global::RALDALIN.Client.Dal;
     using global::RALDALIN.Client.Infrastructure;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Infrastructure.Log;
-    using global::RALDALIN.Client.Infrastructure.Serialization;
-    using global::RALDALIN.Client.Infrastructure.Utilities;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.APIParam;
-    using global::RALDALIN.Client.Model.IFace;
     using global::RALDALIN.Client.Model.QueryResult;
-    using global::RALDALIN.SDK.Synchronization;
     using System;
     using System.Collections.Generic;
     using System.Collections.Immutable;

@@ -7,18 +7,11 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.BasicInfo;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.Sync;
-using RALDALIN.Client.Business.Management;
-using RALDALIN.Client.Business.Sync.ERP.Asynchro;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Wesai.SDK.Model;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993

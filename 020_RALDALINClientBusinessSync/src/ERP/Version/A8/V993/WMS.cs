@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Infrastructure.Logging;
 using System.Data.Common;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using System.Collections.Immutable;

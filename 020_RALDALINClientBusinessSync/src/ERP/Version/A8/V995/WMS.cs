@@ -5,8 +5,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Business;
-using RALDALIN.SDK.Model;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995

@@ -11,7 +11,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.SDK.AlneRix.Model;
 using RALDALIN.SDK.AlneRix.Param;
 using RALDALIN.SDK.AlneRix;
-using RALDALIN.SDK.Response;
 using RALDALIN.SDK;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Model.ListParam;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -6,6 +6,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
+using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
 {

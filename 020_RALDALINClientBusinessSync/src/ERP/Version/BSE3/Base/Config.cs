@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Request;

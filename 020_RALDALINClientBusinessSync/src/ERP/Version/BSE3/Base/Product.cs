@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.EcErpPeizhi;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
 {

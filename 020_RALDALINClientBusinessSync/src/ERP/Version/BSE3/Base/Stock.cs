@@ -5,7 +5,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.QCTERP;
 using RALDALIN.SDK;
 using RALDALIN.SDK.RENMETRA;
 using System.Collections.Immutable;

@@ -2,8 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Msg;
-using RALDALIN.Client.Infrastructure.Msg.Log.HH;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.ErpStore;
 using RALDALIN.Client.Model.QueryParam;

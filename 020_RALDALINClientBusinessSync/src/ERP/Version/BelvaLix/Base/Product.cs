@@ -5,13 +5,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using RALDALIN.Client.Business.Sync.Extentions;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Infrastructure.GuidSession;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
 {

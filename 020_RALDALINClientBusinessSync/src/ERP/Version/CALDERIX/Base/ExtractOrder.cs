@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.DataBase.ExpressionParser;
-using RALDALIN.Client.Infrastructure.DataBase.ExpressionParser.Elements;
-using RALDALIN.Client.Infrastructure.Enums;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.UtilsTool.CommonHelper;
-using RALDALIN.Client.Infrastructure.UtilsTool.Http;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using RALDALIN.Client.Model.DA;
+using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 {

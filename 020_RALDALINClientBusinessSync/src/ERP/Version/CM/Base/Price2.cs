@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Helper;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
@@ -10,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 {

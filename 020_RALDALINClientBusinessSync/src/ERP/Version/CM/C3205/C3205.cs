@@ -5,12 +5,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.LogHelper;
-using RALDALIN.Client.Model.ViewModel;
-using RALDALIN.Client.Model.ERP;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Sync.Utils.HH;
-using RALDALIN.Client.Business.Sync.Utils.ZT;
-using RALDALIN.Client.Business.Sync.Utils.JK;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.C9205;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C3205

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Model;
 using System;
 using System.Security.Cryptography;

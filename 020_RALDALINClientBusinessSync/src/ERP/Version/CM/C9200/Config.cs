@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
 using System.Collections.Generic;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Model;
 using System;
 using System.Security.Cryptography;

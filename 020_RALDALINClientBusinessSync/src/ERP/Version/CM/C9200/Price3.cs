@@ -2,12 +2,10 @@ using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Custom;
 using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9200

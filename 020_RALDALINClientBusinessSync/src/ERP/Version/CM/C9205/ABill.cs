@@ -1,4 +1,5 @@
 using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Model.Enum;
 using CMSQIIV205 = RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9205

@@ -1,6 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
-using RALDALIN.Client.Business.Sync.ERP.Version.K3.K3C;
-using RALDALIN.Client.Business.Sync.SyncAction;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
-using RALDALIN.Client.Business.Sync.SyncAction;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;

@@ -3,14 +3,11 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BaseSDKModel;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ResultModel;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using System;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.C561;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9205
 {

@@ -3,8 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ResultModel;
-using RALDALIN.SDK.CMSQIJSON;
 using RALDALIN.SDK.CMSQIJSON.Request.Kingdee.BOS.App.Data;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
-using RALDALIN.Client.Business.Sync.SyncAction;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
@@ -7,7 +6,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using System;
-using RALDALIN.Client.Business.Sync.ERP.Version.RENMETRA;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9205

@@ -5,6 +5,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.DatabaseModel;
 using System;
 using System.Xml;
+using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9208
 {

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util.Sql;
 using RALDALIN.Client.Model;
 using System;
 

@@ -1,9 +1,7 @@
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util.Sql;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.DatabaseModel;
 using System;
 using System.Collections.Generic;
 

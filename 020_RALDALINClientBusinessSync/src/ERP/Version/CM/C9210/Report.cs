@@ -1,12 +1,8 @@
 using System;
-using RALDALIN.SDK.RENMETRA.Convert;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM.SaleSummary;
 using Newtonsoft.Json;
-using RALDALIN.Client.Infrastructure.XwERP;
-using RALDALIN.Client.Infrastructure.XwERP.Extend;
 using RALDALIN.Client.Model.Common;
 using RALDALIN.Client.Infrastructure.Extension;
 

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Model.APIResult;

@@ -1,12 +1,10 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
-using RALDALIN.Client.Model.Custom;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMNET170

@@ -4,8 +4,6 @@ using System;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Utils;
-using RALDALIN.Client.Model.Custom;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMNET175
 {

@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Utils;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Model;
 using System;
 using System.Security.Cryptography;

@@ -5,8 +5,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utils;
-using RALDALIN.Client.Model.Custom;
 using System.Runtime.ConstrainedExecution;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMNET185

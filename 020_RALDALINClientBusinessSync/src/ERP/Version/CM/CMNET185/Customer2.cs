@@ -3,8 +3,6 @@ using RALDALIN.Client.Model;
 using System;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utils;
-using RALDALIN.Client.Model.Custom;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP;
 

@@ -3,9 +3,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Custom;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Model.APIParam;
 

@@ -4,7 +4,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Utils;
 

@@ -1,5 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV160;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Model;
 using System;
 using System.Security.Cryptography;

@@ -1,9 +1,6 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV160;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Mapping;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV165

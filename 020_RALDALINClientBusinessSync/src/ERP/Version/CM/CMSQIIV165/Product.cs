@@ -1,10 +1,8 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV160;
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Utils;
 

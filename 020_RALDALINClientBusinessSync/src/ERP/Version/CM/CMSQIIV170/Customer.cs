@@ -6,9 +6,7 @@ using System.Data;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Utils;
 using System.Linq;
-using RALDALIN.Client.Model.Custom;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV170
 {

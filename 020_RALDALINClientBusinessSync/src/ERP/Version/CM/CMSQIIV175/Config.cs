@@ -1,4 +1,3 @@
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV180;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.BaseDataResult;
 using System;
 using System.Collections.Generic;
 

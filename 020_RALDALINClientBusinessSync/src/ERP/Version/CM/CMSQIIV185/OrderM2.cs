@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Interface.Platform;
 using RALDALIN.Client.Business.Sync.ERP.Product;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
@@ -9,7 +8,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.OrderMode;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Interface.Platform;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;

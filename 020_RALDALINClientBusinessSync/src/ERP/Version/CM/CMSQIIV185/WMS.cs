@@ -1,13 +1,10 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.Base;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Custom;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utils;
-using RALDALIN.Client.Model.Mapping;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185
 {

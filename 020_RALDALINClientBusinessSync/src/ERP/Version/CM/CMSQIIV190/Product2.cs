@@ -1,9 +1,7 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.BaseDataResult;
 using RALDALIN.Client.Model.RALDALINClientResult;
-using RALDALIN.Client.SDK;
 using RALDALIN.Client.Business.Sync.Utils;
 using System;
 using RALDALIN.Client.Model.APIResult;

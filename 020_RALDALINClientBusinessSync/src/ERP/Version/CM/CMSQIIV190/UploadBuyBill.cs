@@ -1,13 +1,8 @@
-using RALDALIN.Client.Business.Sync.APIProxy;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.RALDALINClientParam;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.Base;
-using RALDALIN.Client.SDK;
-using RALDALIN.Client.Business.Sync.Comm;
-using RALDALIN.Client.SDK.Response;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV180;
 

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.RALDALINClientParam;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV180;

@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel.CM;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
 {

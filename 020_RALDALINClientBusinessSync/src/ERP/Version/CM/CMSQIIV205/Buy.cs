@@ -1,8 +1,6 @@
 using System;
-using RALDALIN.SDK.RENMETRA.Convert;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205

@@ -1,11 +1,7 @@
-using RALDALIN.SDK.RENMETRA.Convert;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.XwERP;
-using RALDALIN.Client.Model.ErpModel.CM;
-using RALDALIN.Client.Model.CoupangModel;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;

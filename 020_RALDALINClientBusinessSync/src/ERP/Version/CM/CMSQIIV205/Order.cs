@@ -1,11 +1,8 @@
 using System;
-using RALDALIN.SDK.RENMETRA.guild.sdk;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 

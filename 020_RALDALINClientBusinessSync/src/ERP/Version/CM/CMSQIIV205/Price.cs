@@ -1,11 +1,7 @@
 using System;
-using RALDALIN.SDK.RENMETRA.guild.sdk;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using Newtonsoft.Json;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
-using RALDALIN.SDK.RENMETRA.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Services.Common.Price;

@@ -1,13 +1,8 @@
 using System;
-using RALDALIN.SDK.RENMETRA.guild.sdk;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
-using RALDALIN.Client.Model.Other;
 using Newtonsoft.Json;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
-using RALDALIN.SDK.RENMETRA.Utils;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205

@@ -1,15 +1,11 @@
 using System;
-using RALDALIN.SDK.RENMETRA.guild.sdk;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.SDK.RENMETRA.Utils;
 using RALDALIN.Client.Services.Common.Product;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
 using static RALDALIN.SDK.RENMETRA.guild.sdk.sProduct;
 using RALDALIN.Client.Model.Enum;
 

@@ -1,11 +1,7 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.guild.sdk;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
-using RALDALIN.SDK.RENMETRA.Utils;
 using System;
 using RALDALIN.Client.Infrastructure;
 using static RALDALIN.SDK.RENMETRA.guild.sdk.sProduct;

@@ -1,11 +1,9 @@
 using System;
-using RALDALIN.SDK.RENMETRA.Convert;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.ErpModel.CM.Report;
 using Newtonsoft.Json;
-using RALDALIN.Client.Infrastructure.XwERP.Extend;
 using RALDALIN.Client.Services.Common.Report;
 using RALDALIN.Client.Model.Enum.Report;
 

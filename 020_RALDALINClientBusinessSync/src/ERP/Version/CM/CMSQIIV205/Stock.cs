@@ -1,14 +1,9 @@
-using RALDALIN.SDK.RENMETRA.guild.sdk;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK.RENMETRA.Core.Model.Stock;
-using RALDALIN.SDK.RENMETRA.Enums;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
-using RALDALIN.SDK.RENMETRA.Utils;
 using System;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;

@@ -1,11 +1,8 @@
-using RALDALIN.SDK.RENMETRA.guild.sdk;
 using Newtonsoft.Json;
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.guild.sdk.Params;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
 {

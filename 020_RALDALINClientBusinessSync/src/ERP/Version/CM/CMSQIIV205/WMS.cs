@@ -1,17 +1,13 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel.CM;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.SDK.WMS.Models.Requests;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Result;
 using RALDALIN.Client.Services.Common.WMS;
-using RALDALIN.SDK.WMS.Models;
-using RALDALIN.SDK.RENMETRA.Utils;
 using RALDALIN.SDK.WMS;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205

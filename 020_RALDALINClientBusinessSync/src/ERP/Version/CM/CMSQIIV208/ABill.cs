@@ -1,10 +1,7 @@
-using RALDALIN.Client.Configuration;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Enumeration;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.OwnPlatform;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208

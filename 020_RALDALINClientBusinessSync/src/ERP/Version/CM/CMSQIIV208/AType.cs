@@ -1,12 +1,8 @@
-using RALDALIN.Client.Configuration;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Web.APIClientGet.ERPSyncAPIClient;
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.RaldalinMarket;
 using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208

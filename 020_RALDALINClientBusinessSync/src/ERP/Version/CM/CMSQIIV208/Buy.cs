@@ -1,4 +1,3 @@
-using RALDALIN.Client.Configuration;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -1,21 +1,10 @@
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Kernel;
-using RALDALIN.Kernel.Client;
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Configuration;
 using RALDALIN.Client.Business.Sync.ERP.Config;
-using RALDALIN.Client.Model.RaldalinMarket;
-using RALDALIN.Kernel.Client.RENMETRA.Version.V208;
-using RALDALIN.Kernel.Client.RENMETRA;
-using RALDALIN.Kernel.Client.RENMETRA.Version.V205;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.LANMENEX.BaseDto.Response;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.SDK.RENMETRA.BS;
-using RALDALIN.SDK.RENMETRA.BS.Store.Response;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208

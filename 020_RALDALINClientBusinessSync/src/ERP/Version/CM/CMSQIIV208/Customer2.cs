@@ -2,15 +2,10 @@ using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.GJP;
-using RALDALIN.Client.Model.GJP.ExpressPrint;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.RaldalinMarket;
 using RALDALIN.Client.Model.QueryParam.Report;
 using System;
-using System.FxHelper;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208

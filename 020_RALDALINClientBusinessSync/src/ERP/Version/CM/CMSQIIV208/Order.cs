@@ -1,23 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.Base;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.LANMENEX.EntityFramework;
-using RALDALIN.Client.Model.Other;
 using RALDALIN.Client.Services.Common.UploadOrder.Order;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.Convert;
 using System.Text;
-using RALDALIN.SDK.RENMETRA.Convert.RENMETRAConvert;
-using RALDALIN.SDK.RENMETRA.Core.Model.SaleOrder;
-using RALDALIN.SDK.RENMETRA.guild.sdk;
-using RALDALIN.SDK.RENMETRA.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 {

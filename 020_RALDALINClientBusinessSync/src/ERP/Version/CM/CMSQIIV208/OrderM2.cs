@@ -6,16 +6,9 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.LANMENEX.EntityFramework;
-using RALDALIN.Client.Model.Other;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Services.Common.UploadOrder.Order;
-using RALDALIN.SDK.RENMETRA.Convert.RENMETRAConvert;
-using RALDALIN.SDK.RENMETRA.Core.Model.SaleOrder;
-using RALDALIN.SDK.RENMETRA.Utils;
-using RALDALIN.SDK.RENMETRA.Convert;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 {

@@ -1,7 +1,6 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ErpModel.CM;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208

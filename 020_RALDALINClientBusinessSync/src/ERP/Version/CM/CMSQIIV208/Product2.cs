@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel.CM;
 using Newtonsoft.Json;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;

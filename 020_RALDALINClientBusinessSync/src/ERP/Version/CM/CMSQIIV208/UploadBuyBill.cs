@@ -1,5 +1,4 @@
 using System;
-using RALDALIN.SDK.RENMETRA.Core.Model;
 using RALDALIN.Client.Model.Result;
 using Newtonsoft.Json;
 

@@ -1,14 +1,11 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel.CM;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.SDK.WMS.Models.Requests;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Result;
 using RALDALIN.Client.Services.Common.WMS;
-using RALDALIN.SDK.WMS.Models;
 using RALDALIN.SDK.WMS;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208

@@ -6,7 +6,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210 {
     using global::RALDALIN.Client.Business.Sync.Utils;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Infrastructure.Extension;
-    using global::RALDALIN.Client.Infrastructure.Logs;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.APIResult;
     using global::RALDALIN.Client.Model.QueryParam;

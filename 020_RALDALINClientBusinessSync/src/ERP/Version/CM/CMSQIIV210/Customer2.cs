@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logs;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using System;

@@ -2,9 +2,7 @@ using System;
 using System.Transactions;
 
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.BPM;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.Entity;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
 {

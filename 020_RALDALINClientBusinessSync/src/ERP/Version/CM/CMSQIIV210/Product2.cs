@@ -2,13 +2,8 @@ using System;
 using System.Transactions;
 
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.BPM;
-using RALDALIN.Client.Infrastructure.Contants;
 using RALDALIN.Client.Model.Config;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Modules;
-using RALDALIN.SDK.Entity;
-using RALDALIN.SDK.ERPCommon;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210

@@ -2,7 +2,6 @@ using System;
 
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.Entity;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
 {

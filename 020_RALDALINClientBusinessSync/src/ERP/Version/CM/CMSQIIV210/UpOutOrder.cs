@@ -4,14 +4,11 @@ using System.Linq;
 using System.Data;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Attribute;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Log.V2;
-using RALDALIN.Client.Model.EntityBase;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.CustomEx;
 

@@ -2,10 +2,8 @@ using System;
 using System.Web.UI;
 
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.SDK.Modules;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK;
-using RALDALIN.SDK.ERPCommon;
 using RALDALIN.Client.Model.Enum;
 
 using System.Transactions;

@@ -16,7 +16,6 @@ using RALDALIN.SDK.RENMETRA;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.RENMETRA.ModelResult;
-using RALDALIN.Client.Business.Sync.Helper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
 {

@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using RALDALIN.Client.Model.Enum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
 {

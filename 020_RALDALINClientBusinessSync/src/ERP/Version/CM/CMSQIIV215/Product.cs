@@ -9,7 +9,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
@@ -17,6 +16,7 @@ using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.SDK.RENMETRA;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA.ModelResult;
+using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
 {

@@ -1,11 +1,8 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BaseSDKModel;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ResultModel;
 using RALDALIN.SDK.RENMETRA.ModelResult;
 using System;
 

@@ -1,11 +1,8 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210.DAL;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.APIParams;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215.DAL;
 using RALDALIN.Client.Business.Sync.CustomEx;
 
 

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215.ExtractData;
-using RALDALIN.SDK.CM.SQIIV210.Base;
-using RALDALIN.SDK.CM.SQIIV210.Request;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.SDK.CM.SQIIV210.BLL;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215Multi
 {

@@ -1,15 +1,11 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215.ExtractData;
-using RALDALIN.SDK.CM.SQIIV210.Base;
-using RALDALIN.SDK.CM.SQIIV210.Request;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.SDK.CM.SQIIV210.BLL;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215Multi

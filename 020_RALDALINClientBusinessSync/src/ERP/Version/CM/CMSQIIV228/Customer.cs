@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Ecshop;
 using RALDALIN.SDK.RENMETRA;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA.ModelResult;

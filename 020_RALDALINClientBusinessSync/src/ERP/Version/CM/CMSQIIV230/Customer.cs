@@ -2,18 +2,14 @@ using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BaseSDKModel;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ResultModel;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA.ModelResult;
-using RALDALIN.SDK.CMSQIJSON;
 using RALDALIN.SDK.CMSQIJSON.Request.Kingdee.BOS.App.Data;
 using System;
 using System.Runtime.Remoting.Lifetime;
 using System.Text;
 using System.Linq;
-using RALDALIN.SDK.Message;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.CustomEx;
 

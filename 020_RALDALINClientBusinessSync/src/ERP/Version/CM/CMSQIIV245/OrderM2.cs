@@ -7,15 +7,9 @@ using RALDALIN.Client.Infrastructure.Extension;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.Web;
-using RALDALIN.Client.Business.Sync.Web.MyHttpUtil;
 using RALDALIN.SDK.SymeVia;
-using RALDALIN.Client.Model.Express;
-using RALDALIN.Client.Business.Sync.External.NewOrderInform;
-using RALDALIN.Client.Infrastructure.Mapper;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA.ModelResult;
-using RALDALIN.Client.Model.Socket;
 
 
 

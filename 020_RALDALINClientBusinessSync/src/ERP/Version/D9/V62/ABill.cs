@@ -4,14 +4,12 @@ using System.Linq;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.ERP.Utils;
 using System.Data;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;  
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.ERP.Util;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
 {

@@ -6,7 +6,6 @@ using System.Data;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.SDK.APIResult;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model.MethodResult;

@@ -11,7 +11,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.Scrm;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
 {

@@ -8,7 +8,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
 {

@@ -1,10 +1,8 @@
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Sync.JalveVan;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
 {

@@ -1,8 +1,6 @@
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Sync.JalveVan;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Interface;
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;

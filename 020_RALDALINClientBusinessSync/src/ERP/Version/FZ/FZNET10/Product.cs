@@ -2,8 +2,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.HelpProvider;
-using RALDALIN.Client.Infrastructure.WebApi;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.CustomField;
 using RALDALIN.Client.Model.QueryParam;

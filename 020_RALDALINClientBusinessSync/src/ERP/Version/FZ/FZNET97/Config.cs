@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88;
-using RALDALIN.Client.Infrastructure.IO;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Client.Sdk;
-using RALDALIN.Client.Infrastructure.Extensions;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.ERP.BLL;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
 {

@@ -1,15 +1,11 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88;
-using RALDALIN.Client.Infrastructure.IO;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Client.Sdk;
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.SDK.Client;
-using RALDALIN.SDK.Params.Platform;
 using RALDALIN.Client.Model.Config;
 using RALDALIN.Client.Infrastructure;
 

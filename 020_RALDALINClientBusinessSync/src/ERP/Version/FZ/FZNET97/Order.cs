@@ -10,13 +10,11 @@ using RALDALIN.SDK;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.WebConfig;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.ToolReq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
 {

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88

@@ -10,6 +10,7 @@ using RALDALIN.SDK;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
 {

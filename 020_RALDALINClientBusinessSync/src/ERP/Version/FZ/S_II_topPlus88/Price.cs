@@ -8,9 +8,7 @@ using System.Data;
 
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.QW;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Global;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 

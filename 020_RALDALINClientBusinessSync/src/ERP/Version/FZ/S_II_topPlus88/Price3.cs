@@ -6,9 +6,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Exceptions;
-using RALDALIN.Client.Business.Sync.ERP.Commands;
-using RALDALIN.Client.Business.Sync.ERP.Interface.RALDALIN;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88

@@ -11,7 +11,6 @@ using System.Collections.Concurrent;
 using System.Data;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.Dal;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.Model;

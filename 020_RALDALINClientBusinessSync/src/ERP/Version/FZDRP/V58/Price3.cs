@@ -1,9 +1,5 @@
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.WebErpService;
-using RALDALIN.Client.Infrastructure.Factory;
-using RALDALIN.Client.Business.Sync.WebErpServiceV7;
-using RALDALIN.Client.Model.SyncModel;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58

@@ -1,11 +1,8 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Apis;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.HttpHelper;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.WebApi;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;

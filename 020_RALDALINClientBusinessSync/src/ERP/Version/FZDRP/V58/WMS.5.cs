@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.ERPSync;
 using System.Data;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.JKPlugin;
-using RALDALIN.Msg.Push.Log;
-using RALDALIN.Support;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 {

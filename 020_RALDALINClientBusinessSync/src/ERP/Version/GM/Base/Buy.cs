@@ -9,7 +9,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.SearchFilter;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.MethodResult;

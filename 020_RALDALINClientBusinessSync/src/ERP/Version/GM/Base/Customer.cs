@@ -3,12 +3,9 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using System;
 using System.Data.SqlClient;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.EcQuery;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.Alert.Email;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 

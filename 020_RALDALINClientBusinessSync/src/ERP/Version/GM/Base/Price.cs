@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
+using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
 {

@@ -12,6 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
     using System.Data;
     using System.Linq;
     using System.Web;
+    using global::RALDALIN.Client.Model.APIResult;
 
     /// <summary>
     ///  price business class.

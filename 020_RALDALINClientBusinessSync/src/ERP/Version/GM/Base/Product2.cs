@@ -10,6 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
     using System.Data;
     using System.Linq;
     using System.Web;
+    using global::RALDALIN.Client.Model.APIResult;
 
     /// <summary>
     /// Base product business.

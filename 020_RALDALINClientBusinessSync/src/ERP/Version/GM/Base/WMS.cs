@@ -5,9 +5,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Tools;
 using System.Xml;
-using RALDALIN.Client.Model.TempQuery;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
 {

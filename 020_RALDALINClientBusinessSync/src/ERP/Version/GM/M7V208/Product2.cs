@@ -3,23 +3,15 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.SDK.Entities.MyIShopPlus;
-using RALDALIN.SDK.JKTPlus;
-using RALDALIN.SDK.Alert.Email;
-using RALDALIN.SDK.Log;
 using System;
 using System.Data.SqlClient;
-using RALDALIN.Client.Business.Utils;
 using RALDALIN.SDK.FxS3;
-using RALDALIN.SDK.JKT;
 
 
 

@@ -4,10 +4,7 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.BillItem;
-using RALDALIN.Client.Model.EcQuery;
 using System;
 using System.Web.UI.WebControls;
 

@@ -2,13 +2,10 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.EcQuery;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.Alert.Email;
 using System;
 using System.Data.SqlClient;
 

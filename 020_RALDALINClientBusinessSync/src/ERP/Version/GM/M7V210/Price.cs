@@ -4,11 +4,9 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.SDK.JKTPlus;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.M7V210

@@ -7,7 +7,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.QueryParam.InParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V180
 {

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.QueryParam.InParam;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V180

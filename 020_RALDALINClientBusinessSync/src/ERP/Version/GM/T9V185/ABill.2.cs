@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.ERPSub;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {

@@ -8,7 +8,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.APIResult.ErpCustomerReceipt;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {

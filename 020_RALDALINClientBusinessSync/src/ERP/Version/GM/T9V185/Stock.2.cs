@@ -1,9 +1,7 @@
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utility.Log;
 using RALDALIN.Client.Infrastructure.Utility.Common;
 using System.Data.SqlClient;
-using RALDALIN.Client.Infrastructure.Utility.Network;
 using RALDALIN.Client.Infrastructure.Utility.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185

@@ -8,7 +8,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Model.APIResult.ErpCustomerReceipt;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V190
 {

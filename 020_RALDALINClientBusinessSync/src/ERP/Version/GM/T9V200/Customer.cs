@@ -1,7 +1,6 @@
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.ECVisitor;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data.OleDb;

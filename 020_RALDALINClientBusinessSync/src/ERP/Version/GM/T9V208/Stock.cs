@@ -1,8 +1,4 @@
 using System;
-using RALDALIN.SDK.XW.ModelResult;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.Client.Model.Sync.GM;
-using RALDALIN.SDK.XW;
 using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
@@ -10,12 +6,8 @@ using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Sync.XW;
-using RALDALIN.Client.Model.RaldalinAction.Push;
-using RALDALIN.Client.Model.RaldalinAction;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
-using RALDALIN.Client.Model.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208
 {

@@ -1,11 +1,6 @@
 using System;
-using RALDALIN.SDK.XW.ModelResult;
-using RALDALIN.SDK.XW.ModelParam;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.RaldalinAction;
-using RALDALIN.Client.Model.Sync;
-using RALDALIN.SDK.XW;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Common;

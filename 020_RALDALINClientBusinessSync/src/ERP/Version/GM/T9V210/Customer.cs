@@ -8,7 +8,6 @@ using RALDALIN.Client.Model.QueryParam;
 using System.Data;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.RENMETRA;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210;
 using RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.RENMETRA;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210;
 using RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208;

@@ -1,8 +1,6 @@
 using System;
 using RALDALIN.Client.Business.Sync;
-using RALDALIN.Client.Business.Sync.RepairData;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Repository.API;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
 {

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.CustomEx.Providers;
 using RALDALIN.Client.Model.QueryParam;
 using System.Transactions;
 using RALDALIN.Client.Infrastructure.Extension;

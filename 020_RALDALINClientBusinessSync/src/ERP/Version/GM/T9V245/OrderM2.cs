@@ -1,9 +1,5 @@
-using RALDALIN.Client.Business.Sync.Business;
-using RALDALIN.Client.Business.Sync.CustomLog;
 using RALDALIN.Client.Business.Sync.Util.OrderCallBackUtil;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Util;
-using RALDALIN.Client.Infrastructure.Util.RabbitMq;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;

@@ -6,10 +6,8 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Infrastructure;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure.Common;
-using RALDALIN.Client.Infrastructure.Enums;
 
 
 

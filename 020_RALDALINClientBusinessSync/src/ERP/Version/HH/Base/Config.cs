@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.Tmp;
 using RALDALIN.Client.Model.CustomField;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

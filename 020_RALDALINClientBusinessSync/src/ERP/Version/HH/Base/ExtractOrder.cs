@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.API;
-using RALDALIN.Client.Infrastructure.ActiveX;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
@@ -15,8 +13,6 @@ using RALDALIN.Client.Model.Constant;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ErpProductShare;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Returns;
-using RALDALIN.Client.Model.SqlAttribute;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
 {

@@ -3,17 +3,12 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.UploadHelper;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.API;
-using RALDALIN.Client.Infrastructure.ActiveX;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Constant;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.Returns;
-using RALDALIN.Client.Model.SqlAttribute;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 

@@ -8,13 +8,11 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.Model;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.SDK.HH;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Price;
-using RALDALIN.Client.Infrastructure.StaticConfig;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
 {

@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.HH;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.HH;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -2,7 +2,6 @@ using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.HH;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data;

@@ -6,7 +6,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.ERP.Enum;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;

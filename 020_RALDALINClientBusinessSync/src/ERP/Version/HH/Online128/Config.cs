@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using System.Data;
 using RALDALIN.Client.Infrastructure;

@@ -1,17 +1,12 @@
 using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.Common;
-using RALDALIN.Client.Infrastructure.SqlBuild;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.EC;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Model.QynErpModel;
-using RALDALIN.Client.Model.Order.Request;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V128;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Online128

@@ -2,11 +2,8 @@ using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.EC;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Model.QynErpModel;
-using RALDALIN.Client.Model.Order.Request;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V127;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Online128

@@ -2,15 +2,12 @@ using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.LocalModel;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Common;
-using RALDALIN.Client.Infrastructure.Helper.Enums;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V127
 {

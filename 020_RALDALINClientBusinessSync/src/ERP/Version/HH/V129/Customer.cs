@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.LocalModel;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V129

@@ -10,7 +10,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.APIResult;
-    using global::RALDALIN.SDK.HH.Bill.Catetory;
     using System;
     using System.Data;
     using System.Linq;

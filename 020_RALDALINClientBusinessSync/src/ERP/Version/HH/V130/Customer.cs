@@ -8,12 +8,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.SDK.HH.Bill;
-using RALDALIN.SDK.HH.Bill.Catetory;
-using RALDALIN.SDK.HH.Hand;
-using RALDALIN.SDK.HH.Infrastructure;
-using RALDALIN.SDK.HH.Infrastructure.Http;
-using RALDALIN.SDK.HH.Member.Leve;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130

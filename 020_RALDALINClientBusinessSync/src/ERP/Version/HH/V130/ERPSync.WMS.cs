@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.SDK.HH;
 using System.Web.Script.Serialization;
-using RALDALIN.SDK.HH.Entity;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERPModel;
-using RALDALIN.Client.Model.ERPModel.YiQu;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
@@ -14,10 +10,8 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using System.Data;
 using System.Collections.Immutable;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.DBHelper;
 using RALDALIN.SDK.HH;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Infrastructure.Cache;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {
     public partial class WMS : IWMS

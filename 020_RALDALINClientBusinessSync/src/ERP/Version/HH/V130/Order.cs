@@ -15,7 +15,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Business.Sync.ERP.Utils;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

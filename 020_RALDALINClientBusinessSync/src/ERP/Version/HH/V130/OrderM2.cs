@@ -10,7 +10,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.Impl;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

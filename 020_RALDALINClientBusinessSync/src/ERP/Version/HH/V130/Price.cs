@@ -1,13 +1,9 @@
-using RALDALIN.Client.Business.Interface.ISync;
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.UFT.V126;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

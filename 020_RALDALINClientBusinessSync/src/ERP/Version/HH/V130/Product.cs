@@ -1,11 +1,7 @@
-using RALDALIN.Client.Business.Interface.ISync;
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logging;
-using RALDALIN.Client.Business.Sync.ERP.Version.UFT.V126;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

@@ -1,10 +1,7 @@
-using RALDALIN.Client.Business.Interface.ISync;
 using RALDALIN.Client.Model;
 using System;
-using RALDALIN.Client.Model.ERP;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logging;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

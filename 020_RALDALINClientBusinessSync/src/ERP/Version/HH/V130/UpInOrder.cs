@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Http;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
 using System.Collections.Generic;
@@ -12,9 +11,7 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model;
 using System.Web.Script.Serialization;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Api;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.PushMsg.SuccOrdersMsg;
 using RALDALIN.Client.Model.Enum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130

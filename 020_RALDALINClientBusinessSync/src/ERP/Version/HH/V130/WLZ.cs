@@ -1,17 +1,12 @@
-using RALDALIN.Client.Business.Interface.ISync;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
 using System;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Logging;
 using System.Collections.Generic;
 using RALDALIN.Client.Model.LANMENEX;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Configuration;
-using RALDALIN.Client.Business.Sync.ERP.Version.UFT.V126;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130

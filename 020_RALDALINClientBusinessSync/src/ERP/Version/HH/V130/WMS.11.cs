@@ -5,16 +5,11 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using System.Data;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.APIBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
-using RALDALIN.Client.Business.Util;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Communication;
-using RALDALIN.Client.Business.Sync.ERP.HH;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

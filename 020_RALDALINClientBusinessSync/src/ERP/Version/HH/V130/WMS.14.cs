@@ -4,25 +4,15 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using RALDALIN.SDK.SELDAZO;
-using RALDALIN.SDK.SELDAZO.PublicMod;
-using RALDALIN.SDK.RENMETRA.Marker;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Framework.Utility;
 using RALDALIN.Client.Infrastructure.DataBase;
 
-using RALDALIN.Client.Infrastructure.Configuration;
 using RALDALIN.SDK.HH;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
-using RALDALIN.Client.Model.ERP.Params;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.ERP.Client.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.V120;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.V122;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.V130.Factory;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure;
 

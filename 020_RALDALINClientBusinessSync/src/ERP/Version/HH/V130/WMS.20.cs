@@ -12,15 +12,12 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Extension;
 
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Gy;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using System.Transactions;
-using RALDALIN.Client.Business.ViewMode;
 using RALDALIN.SDK.HH;
-using RALDALIN.SDK.HH.Modle;
 using System.Data.Entity;
 using Newtonsoft.Json;
 using RALDALIN.Msg.Push;

@@ -6,7 +6,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Utility;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data.SqlTypes;
 

@@ -6,19 +6,14 @@ using RALDALIN.Client.Model.APIParam;
 using System.Data;
 using RALDALIN.Client.Model;
 using Dapper;
-using RALDALIN.Client.Infrastructure.Http;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using Newtonsoft.Json.Linq;
-using RALDALIN.Client.Infrastructure.Http.Clients;
 using Newtonsoft.Json;
 using RALDALIN.SDK.HH;
 using RALDALIN;
 using System.Transactions;
-using RALDALIN.Client.Infrastructure.spread;
 using RALDALIN.Msg.Push;
-using RALDALIN.Client.Business.Sync.SyncProduct;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.SyncProduct.PropertyDetail;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

@@ -6,19 +6,10 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logs;
-using RALDALIN.Client.Infrastructure.Util;
-using RALDALIN.Client.Infrastructure.UtilHelper;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.ViewModel;
-using RALDALIN.Client.Model.Weweb;
-using RALDALIN.SDK.HH.Model.Qd;
-using RALDALIN.SDK.HH.Model.WmsProduct;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

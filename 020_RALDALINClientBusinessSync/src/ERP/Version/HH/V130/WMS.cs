@@ -9,9 +9,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.SqlBuilder;
-using RALDALIN.Post.Single;
-using RALDALIN.SDK.DorvaTixHH.Extension;
 using System.Transactions;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {

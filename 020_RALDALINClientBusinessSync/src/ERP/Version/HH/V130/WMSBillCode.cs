@@ -2,13 +2,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {
     using global::RALDALIN.Client.Business.Sync.CustomEx;
     using global::RALDALIN.Client.Business.Sync.ERP.Interface;
-    using global::RALDALIN.Client.Business.Sync.HH;
-    using global::RALDALIN.Client.Business.Sync.TaskProcessing;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Infrastructure.Extension;
-    using global::RALDALIN.Client.Infrastructure.HttpCom;
-    using global::RALDALIN.Client.Model.OrderModel;
-    using global::RALDALIN.Client.Model.ReponseModel;
     using System;
 
     /// <summary>

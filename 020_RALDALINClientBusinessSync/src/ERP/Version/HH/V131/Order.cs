@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.CMS;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.Product;
 using RALDALIN.Client.Business.Sync.RALDALIN;

@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131

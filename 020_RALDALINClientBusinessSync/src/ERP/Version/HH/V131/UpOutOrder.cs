@@ -1,7 +1,6 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Enums;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
 {

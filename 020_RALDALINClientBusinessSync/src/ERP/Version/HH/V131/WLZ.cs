@@ -2,15 +2,11 @@ using System;
 using System.Web;
 
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.SyncSetting;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Model.Common;
 using RALDALIN.Client.Infrastructure.Extension;
 
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.V102.Base;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.Face;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131

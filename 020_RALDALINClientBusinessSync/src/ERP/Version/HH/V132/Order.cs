@@ -8,7 +8,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Common;
 using RALDALIN.Client.Business.Sync.ERP.Common;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Common;
-using RALDALIN.Client.Model.ApiFxS3;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
 {

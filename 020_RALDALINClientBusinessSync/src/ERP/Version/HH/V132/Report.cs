@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.QueryPoco;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Common.Report;
 

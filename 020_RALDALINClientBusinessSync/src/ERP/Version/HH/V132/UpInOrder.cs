@@ -5,7 +5,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Common;
-using RALDALIN.Client.Model.ApiFxS3;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
 {

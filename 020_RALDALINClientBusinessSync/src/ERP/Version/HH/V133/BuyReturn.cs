@@ -1,14 +1,9 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Util;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Encrypt;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Serialize;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.RALDALINClientParam;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using System;
 using System.Collections.Generic;

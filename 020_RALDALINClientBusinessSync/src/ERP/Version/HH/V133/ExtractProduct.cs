@@ -1,12 +1,9 @@
 using System;
-using RALDALIN.Client.Business.Sync.Infrastructure.Exception;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.ERP.SQLEntity;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Convert;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 

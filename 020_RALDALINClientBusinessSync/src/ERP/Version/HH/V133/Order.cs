@@ -13,7 +13,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.ReturnParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
 {

@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Application;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V132;

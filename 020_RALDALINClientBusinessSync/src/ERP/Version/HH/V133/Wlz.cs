@@ -1,13 +1,10 @@
 using System;
 using System.Web;
-using RALDALIN.Client.Application;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BaseBusiness;
-using RALDALIN.Client.Model.BaseBusiness.BillImportModel;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model.QueryParam;

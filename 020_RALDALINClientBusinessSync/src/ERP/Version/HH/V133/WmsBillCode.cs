@@ -2,18 +2,15 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.Infrastructure.Exception;
 using RALDALIN.Client.Infrastructure.DataBase;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
 {
     using global::RALDALIN.Client.Infrastructure.Extension;
-    using global::RALDALIN.Client.Infrastructure.Convert;
     using System;
     using global::RALDALIN.Client.Model.APIResult;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.RALDALINClientResult;
-    using global::RALDALIN.Client.Model.WmsAPIResult;
 
     /// <summary>
     /// Adds nothing of its own. Bill-code handling for this version is inherited unchanged from

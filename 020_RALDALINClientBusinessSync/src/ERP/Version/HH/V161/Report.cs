@@ -4,7 +4,6 @@ using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.Barb;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Business.Sync.CustomEx;

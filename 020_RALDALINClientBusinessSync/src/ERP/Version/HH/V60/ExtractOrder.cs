@@ -1,23 +1,16 @@
-using RALDALIN.Client.Business.Sync.Ext.qdniao;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Order.Request;
-using RALDALIN.SDK.BelvaLix.Request;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web;
-using RALDALIN.Client.Model.EC;
-using RALDALIN.Client.Model.Order.Response;
 using static RALDALIN.Client.Infrastructure.Extension.DataSetExtensions;
-using RALDALIN.SDK.WX;
 using RALDALIN.Client.Model.Common;
-using RALDALIN.SDK.FenXiang;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V60

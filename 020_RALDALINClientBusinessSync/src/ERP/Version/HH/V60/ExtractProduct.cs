@@ -1,15 +1,12 @@
-using RALDALIN.Client.Business.Sync.ERP.Ext.BtypeSyncERP;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.SqlBuild;
 
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Reports;
 using System;
 using System.Collections.Generic;
 using System.Data;

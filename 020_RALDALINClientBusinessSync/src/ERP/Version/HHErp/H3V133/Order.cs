@@ -3,7 +3,6 @@ using System.Data;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 

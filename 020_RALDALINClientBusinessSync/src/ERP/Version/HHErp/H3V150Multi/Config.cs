@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using RALDALIN.Client.Business.Sync.Configuration;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Function;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V150Multi

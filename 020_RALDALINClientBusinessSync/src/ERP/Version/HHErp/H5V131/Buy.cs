@@ -5,11 +5,8 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Config;
-using RALDALIN.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.BLL.MappingExcute;
-using RALDALIN.Client.Business.Sync.BLL.RaldalinMapping;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V131

@@ -5,7 +5,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Base;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 

@@ -5,12 +5,8 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Base;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.BLL.RaldalinMapping;
-using RALDALIN.Client.Business.Sync.BLL.MappingExcute;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.MethodParam;
 using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V132

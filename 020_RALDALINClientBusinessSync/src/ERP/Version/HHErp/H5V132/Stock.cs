@@ -5,9 +5,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Base;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Infrastructure.Log;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.QueryParam;
 

@@ -7,12 +7,8 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V132;
-using RALDALIN.Client.Business.Sync.BLL.RaldalinMapping;
-using RALDALIN.Client.Business.Sync.BLL.MappingExcute;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Model.MethodParam;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Infrastructure.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V132
 {

@@ -1,12 +1,9 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Product.Function.ProductQuery;
-using RALDALIN.Client.Utility;
 using RALDALIN.Client.Model.Price;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Function;
 using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Model;
 

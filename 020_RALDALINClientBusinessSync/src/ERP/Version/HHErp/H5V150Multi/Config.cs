@@ -6,10 +6,8 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Config;
-using RALDALIN.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Security.Cryptography;
-using RALDALIN.Client.Infrastructure.Base;
 using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150Multi

@@ -1,7 +1,6 @@
 using System;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Function;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;

@@ -1,10 +1,7 @@
 using System;
-using RALDALIN.Client.Business.Sync.Goods.ATypeImport;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Function;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Configuration;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150

@@ -3,12 +3,8 @@ using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Goods.CusImport;
-using RALDALIN.Client.Infrastructure.Common.Function;
-using RALDALIN.Client.Infrastructure.Function;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Utility;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
 {

@@ -2,21 +2,14 @@ using System;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V150;
 using RALDALIN.Client.Business.Sync.Member;
-using RALDALIN.Client.Business.Sync.Order.Function.OrderExportK3;
-using RALDALIN.Client.Business.Sync.Order.Function.OrderTask;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.MethodParam;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.Order;
-using RALDALIN.Client.Utility;
-using RALDALIN.Client.Model.ErpAccount;
-using RALDALIN.Client.Business.Sync.Order.Function.OrderPartDelete;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
 using RALDALIN.Client.Model.Price;
-using RALDALIN.Client.Business.Sync.Product.Function.ProductQuery;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
 {

@@ -1,10 +1,8 @@
 using System;
-using RALDALIN.Client.Business.Sync.Configuration;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Business.Sync.Price;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Function;
 using RALDALIN.Client.Business.Sync.CustomEx;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150

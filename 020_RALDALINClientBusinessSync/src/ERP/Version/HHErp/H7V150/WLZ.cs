@@ -2,8 +2,6 @@ using System;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Function;
-using RALDALIN.Client.Model.SupplierStock;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
 {

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
-using RALDALIN.Client.Business.Sync.Exchange.Version.HH6;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
@@ -10,10 +9,7 @@ using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BillCovent;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.ErpCommen;
-using RALDALIN.Client.Model.ErpResult;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;

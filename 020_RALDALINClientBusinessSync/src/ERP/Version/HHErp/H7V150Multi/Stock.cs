@@ -8,9 +8,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.MethodParam;
-using RALDALIN.Client.Business.Sync.BLL.MappingExcute;
-using RALDALIN.Client.Business.Sync.BLL.RaldalinMapping;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
 {

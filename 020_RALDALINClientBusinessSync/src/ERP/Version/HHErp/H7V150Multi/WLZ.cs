@@ -7,10 +7,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V150;
-using RALDALIN.Client.Business.Sync.BLL.MappingExcute;
-using RALDALIN.Client.Business.Sync.BLL.RaldalinMapping;
-using RALDALIN.Client.Model.MethodParam;
-using RALDALIN.Client.Infrastructure.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
 {

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.ERP.IService;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -7,9 +6,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Constants;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Service;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,16 +1,12 @@
 using System.Data;
 
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.IService;
-using RALDALIN.Client.Business.Sync.ERP.IService;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Service;
 using System.Linq;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Model.Constants;
 using System;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;

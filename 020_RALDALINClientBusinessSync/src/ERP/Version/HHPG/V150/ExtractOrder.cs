@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.ERP.IService;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -7,7 +6,6 @@ using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Service;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150

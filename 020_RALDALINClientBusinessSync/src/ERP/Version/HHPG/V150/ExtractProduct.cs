@@ -1,9 +1,7 @@
-using RALDALIN.Client.Business.Sync.ERP.IService;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Service;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150

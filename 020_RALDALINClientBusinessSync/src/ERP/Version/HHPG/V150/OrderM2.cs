@@ -15,7 +15,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.User;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150

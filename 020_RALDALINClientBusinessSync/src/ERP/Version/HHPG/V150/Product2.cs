@@ -4,8 +4,6 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.ProcessingError;
-using RALDALIN.Client.Infrastructure.XmlConfig;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 

@@ -3,6 +3,7 @@ using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
 {

@@ -4,6 +4,7 @@ using RALDALIN.Client.Model.Price;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;
+using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
 {

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.HH.Dependency;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
 {

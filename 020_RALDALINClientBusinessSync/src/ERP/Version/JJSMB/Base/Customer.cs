@@ -5,8 +5,6 @@ using System.Text;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.KingDee;
-using RALDALIN.Client.Infrastructure.Utility;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 

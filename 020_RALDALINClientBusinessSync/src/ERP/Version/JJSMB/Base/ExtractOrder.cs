@@ -9,7 +9,6 @@ using System.Linq;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Client.Extend;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JJSMB.Base
 {

@@ -3,8 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
 using System.Data.SqlClient;
-using RALDALIN.Client.Infrastructure.Cache;
-using RALDALIN.Client.Infrastructure.Component;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Throw;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RALDALIN.Client.Business.Sync.ERP.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 {

@@ -4,23 +4,12 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.U8API;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.Extends;
 using System.Data;
-using RALDALIN.Client.Model.U8API.ERPOrder.BusinessOrder;
-using RALDALIN.Client.Infrastructure.Utility;
-using RALDALIN.Client.Model.U8API.ERPOrder.OrderForm;
-using RALDALIN.Client.Model.Project.Common.API;
-using RALDALIN.Client.Model.FileToServer.APIRequestResult;
 using RALDALIN.Client.Report;
-using RALDALIN.Client.Business.Sync.DataOperation;
-using RALDALIN.Client.Model.Enum.OrderTypeEnum;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.RaldalinSync;
-using RALDALIN.Client.Model.RaldalinClientToServer;
 using SDK_WMSBill = RALDALIN.SDK.Model.WMSBill;
-using RALDALIN.Service.SDK.Entity.POP.Orders;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130

@@ -1,11 +1,8 @@
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.YYT;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpConfig;
 using RALDALIN.Client.Model.Init.Product;
-using RALDALIN.Client.Model.Page;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130

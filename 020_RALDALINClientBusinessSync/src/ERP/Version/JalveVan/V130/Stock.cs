@@ -1,15 +1,10 @@
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.YYT;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpConfig;
 using RALDALIN.Client.Model.Init.Product;
-using RALDALIN.Client.Model.Init.StockProduct;
-using RALDALIN.Client.Model.Page;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SyncBase;
 using System;
 using System.Collections.Generic;
 using System.Data;

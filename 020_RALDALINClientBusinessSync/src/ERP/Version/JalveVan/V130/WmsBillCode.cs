@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using System;
-using RALDALIN.Client.Model.RaldalinSync;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

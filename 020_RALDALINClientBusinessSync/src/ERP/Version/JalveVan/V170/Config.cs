@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.QueryReponse;
-using RALDALIN.Business.Sync.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK.JalveVan.Model;
-using RALDALIN.Client.Model.Response;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
 {

@@ -12,7 +12,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.SDK.JalveVan.Param;
 using RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Push;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
 {

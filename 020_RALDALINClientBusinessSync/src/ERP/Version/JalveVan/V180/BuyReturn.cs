@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Infrastructure.Net;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK.JalveVan.Param;
@@ -14,7 +13,6 @@ using RALDALIN.Client.Model.RALDALINClientResult;
 using System.Collections.Concurrent;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Core;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V180
 {

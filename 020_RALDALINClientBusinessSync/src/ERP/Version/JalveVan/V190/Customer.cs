@@ -2,8 +2,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.QueryReponse;
-using RALDALIN.Client.Model.Response;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK.JalveVan.Model;
 using System;

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.QueryReponse;
-using RALDALIN.Business.Sync.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK.JalveVan.Model;
-using RALDALIN.Client.Model.Response;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V190

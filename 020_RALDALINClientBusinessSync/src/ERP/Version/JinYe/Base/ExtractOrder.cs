@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.EShop;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Business.Sync.EShop;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Extend;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Dapper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
 {

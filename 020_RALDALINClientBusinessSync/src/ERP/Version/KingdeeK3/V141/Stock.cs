@@ -8,8 +8,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Convert;
-using RALDALIN.Client.Model.Convert.Ashx;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Entity;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.Entity;
 using RALDALIN.Client.Infrastructure.DataBase;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150

@@ -3,7 +3,6 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.SqlMapper;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Build;
 using RALDALIN.Client.Infrastructure;
 using System;
 

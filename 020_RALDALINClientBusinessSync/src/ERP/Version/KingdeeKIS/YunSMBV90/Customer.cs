@@ -1,11 +1,8 @@
-using RALDALIN.Client.Build;
-using RALDALIN.Client.Business.Sync.ERP.Version.Kingdee;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Download.Order;
-using RALDALIN.Client.Model.ERP.YunV70.ERP_model;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Build;
 using RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;

@@ -1,11 +1,9 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Build;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Download.Order;
-using RALDALIN.Client.Model.ERP.YunV70.ERP_model;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90

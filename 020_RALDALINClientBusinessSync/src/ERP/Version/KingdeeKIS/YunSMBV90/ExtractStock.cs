@@ -1,9 +1,7 @@
-using RALDALIN.Client.Build;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP.YunV70.ERP_model;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90

@@ -8,6 +8,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
+using RALDALIN.Client.Model.APIResult;
 
 #endregion
 

@@ -1,6 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.D2;
-using RALDALIN.Client.Business.Sync.ERP.Version.D8;
-using RALDALIN.Client.Business.Sync.ERP.Version.D7;
 using RALDALIN.Client.Business.Sync.ERP.Version.D9;
 using System;
 using RALDALIN.Client.Infrastructure;

@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Sync.ECSiteOfRelation;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MY.V31
 {

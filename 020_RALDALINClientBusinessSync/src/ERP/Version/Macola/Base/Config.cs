@@ -1,4 +1,3 @@
-using RALDALIN.Client.Model.Erp;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using System;

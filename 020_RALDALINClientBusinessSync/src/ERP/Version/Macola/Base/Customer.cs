@@ -1,13 +1,11 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Erp;
 using RALDALIN.Client.Business.Sync.ERP;
 using System.Collections.Generic;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
 using System.Linq;
-using RALDALIN.Client.Infrastructure.Utility.Security;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 

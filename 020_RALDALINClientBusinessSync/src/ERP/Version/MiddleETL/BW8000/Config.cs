@@ -5,7 +5,6 @@ using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Entity.ERP.StandardInOut;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000

@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Entity.ERP.StandardInOut;
 using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.ERP.Extract;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Model.Task;
 using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000
 {

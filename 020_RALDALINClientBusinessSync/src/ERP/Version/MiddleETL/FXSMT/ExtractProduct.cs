@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Config;
-using RALDALIN.Client.Business.Sync.ERP.Extract;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Task;
 using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
 using EntityProduct = RALDALIN.Client.Model.Entity.ERP.StandardInOut.ProductImport;
 using ModProductSKU = RALDALIN.Client.Model.Entity.ERP.StandardInOut.ProductSKUImport;

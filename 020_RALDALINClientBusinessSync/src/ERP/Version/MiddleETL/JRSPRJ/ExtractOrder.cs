@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.ERP.Extract;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ
 {

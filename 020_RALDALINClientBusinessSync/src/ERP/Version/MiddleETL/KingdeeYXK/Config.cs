@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.DaoGongFang;
 using RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Model;

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

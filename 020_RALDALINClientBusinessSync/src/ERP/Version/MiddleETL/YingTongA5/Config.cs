@@ -4,9 +4,7 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Entity.ERP.ClientPlat;
 using RALDALIN.Client.Business.Sync.ERP.Config;
-using RALDALIN.Client.Model.Task;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5

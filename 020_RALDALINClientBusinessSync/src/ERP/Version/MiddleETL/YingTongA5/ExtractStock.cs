@@ -1,13 +1,10 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Config;
-using RALDALIN.Client.Business.Sync.ERP.Extract;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Entity.ERP.StandardInOut;
 using ModWarehouse = RALDALIN.Client.Model.Entity.ERP.StandardInOut.WarehouseImport;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Model.Task;
 using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5

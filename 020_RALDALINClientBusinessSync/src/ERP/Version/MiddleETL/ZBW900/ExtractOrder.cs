@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Entity.ERP.ClientPlat;
-using RALDALIN.Client.Model.Entity.ERP.StandardInOut;
 using RALDALIN.Client.Model.Enum;
 using ClientPlatEntity = RALDALIN.Client.Model.Entity.ERP.ClientPlat;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.ERP.Extract;
-using RALDALIN.Client.Model.Task;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.ZBW900
 {

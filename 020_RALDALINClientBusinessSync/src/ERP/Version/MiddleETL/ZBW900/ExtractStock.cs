@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.Entity.ERP.StandardInOut;
 using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.ERP.Extract;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Model.Task;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.ZBW900
 {

@@ -3,13 +3,10 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.IO;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.CoreEmp;
-using RALDALIN.Client.Infrastructure.Component;
 using RALDALIN.Client.Infrastructure.Extends;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base

@@ -12,6 +12,7 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Infrastructure.Log;
+using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
 {

@@ -12,9 +12,7 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Sync;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model.QueryParam;
 

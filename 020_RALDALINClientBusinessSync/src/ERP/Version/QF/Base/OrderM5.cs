@@ -9,13 +9,9 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Sync.ERP.Version.QF.Base.Logistics;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Model.Entities.Raw;
-using RALDALIN.Client.Business.Sync.ERP.Version.QF.Purchase;
 using RALDALIN.Client.Business.Sync.ERP.Version.QF.Common;
 using RALDALIN.SDK;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base

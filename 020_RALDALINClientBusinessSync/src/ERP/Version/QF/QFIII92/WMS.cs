@@ -12,7 +12,6 @@ using RALDALIN.Client.Model.QueryResult;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using RALDALIN.Client.Model.BLL;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
 {

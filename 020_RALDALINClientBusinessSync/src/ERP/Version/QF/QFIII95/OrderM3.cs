@@ -3,7 +3,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
     using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Infrastructure.Extension;
-    using global::RALDALIN.Client.Infrastructure.RALDALINFactory;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.APIResult;
     using System;

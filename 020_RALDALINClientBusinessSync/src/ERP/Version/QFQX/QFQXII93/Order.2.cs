@@ -8,21 +8,13 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.RENMETRA;
-using RALDALIN.Client.Model.EshopRequest;
-using RALDALIN.Client.Model.EshopRequest.Union;
-using RALDALIN.Client.Model.LINGUO;
 using RALDALIN.SDK;
 using RALDALIN.SDK.RENMETRA;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.SymeVia;
 using RALDALIN.SDK.BelvaLix;
-using RALDALIN.SDK.LINGUO;
 using RALDALIN.SDK.JalveVan;
 using System.Linq;
-using RALDALIN.Client.Model.EshopRequest.YYT;
-using RALDALIN.SDK.Model;
-using RALDALIN.Client.Model.EshopRequest.HH;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
 {

@@ -1,13 +1,11 @@
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.EshopRequest.YMX;
 using System;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Business.Sync.ERP.Version.QF;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.FxS3;
-using RALDALIN.SDK.FxS3.API.BTypeCompute;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
 {

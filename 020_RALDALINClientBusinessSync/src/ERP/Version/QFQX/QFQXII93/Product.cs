@@ -10,12 +10,8 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.CustomField;
-using RALDALIN.Client.Model.EshopRequest;
 using RALDALIN.Client.Business.Sync.ERP.Version.QF;
-using RALDALIN.Client.Model.EshopRequest.YYT;
-using RALDALIN.Client.Business.Sync.Business;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Model.EshopRequest.HH;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
 {

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Model.SearchParam.Product;
 using System;
 using System.Collections.Generic;
@@ -8,17 +7,10 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.Request.QY;
 using RALDALIN.Client.Business.Sync.ERP.Factory.Config;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Model.Response.TYT;
-using RALDALIN.Client.Infrastructure.Util.System;
-using RALDALIN.Client.Model.APIParam.Inventory;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Request.NewBLK;
-using RALDALIN.Client.Model.Response;
-using RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBN3R50;
 using RALDALIN.Client.Business.Sync.ERP.Version.QF;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93

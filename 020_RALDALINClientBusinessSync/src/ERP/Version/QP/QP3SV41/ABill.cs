@@ -13,7 +13,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.A8;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.SqlProcess;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
 {

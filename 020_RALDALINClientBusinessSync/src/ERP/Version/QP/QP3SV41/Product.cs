@@ -9,7 +9,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.CustomField;
 
-using RALDALIN.Client.Model.ExtModel;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;

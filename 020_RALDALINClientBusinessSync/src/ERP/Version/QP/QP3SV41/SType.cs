@@ -3,7 +3,6 @@ using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Model.Request;
-using RALDALIN.Client.Model.Entity;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.Result;

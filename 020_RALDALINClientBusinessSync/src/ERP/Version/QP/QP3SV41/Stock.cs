@@ -8,6 +8,7 @@ using RALDALIN.Client.Model;
 
 using System.Data;
 using RALDALIN.Client.Infrastructure.Extension;
+using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
 {

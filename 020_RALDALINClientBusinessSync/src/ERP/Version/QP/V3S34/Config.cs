@@ -7,14 +7,11 @@ using System.Text;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.ApiAuxiliary.Helper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.Enum;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.V3S34

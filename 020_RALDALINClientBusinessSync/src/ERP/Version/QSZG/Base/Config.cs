@@ -1,6 +1,5 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
 {
-    using MyDBHelper;
     using global::RALDALIN.Client.Business.Sync.ERP.Interface;
     using global::RALDALIN.Client.Infrastructure;
     using global::RALDALIN.Client.Infrastructure.DataBase;

@@ -3,16 +3,11 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
-using RALDALIN.Client.Model.LANMENEXWebApi;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.SyncModel;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.TaskMgr;
-using RALDALIN.Client.Model.QueryObject;
-using RALDALIN.Client.Infrastructure.JSON;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
 {

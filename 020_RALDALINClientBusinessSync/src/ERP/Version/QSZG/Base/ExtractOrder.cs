@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.QueryObject;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base

@@ -6,32 +6,16 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;
-using RALDALIN.Client.Model.JKTPlus;
-using RALDALIN.Client.Repository;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Extension.SystemExtension;
-using RALDALIN.Client.Infrastructure.Static;
-using RALDALIN.Client.Model.JKT;
 using RALDALIN.Client.Model.WMS;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Utilities.HashHelper;
-using RALDALIN.Client.Model.ReqCommon;
-using RALDALIN.Client.Model.YYT;
-using RALDALIN.Client.Model.SymeVia;
-using RALDALIN.Client.Infrastructure.Utilities.RequestHelper;
-using RALDALIN.Client.Model.Offline;
 using RALDALIN.Client.Infrastructure.SerializeHelper;
 using System.IO.Compression;
 using RALDALIN.Client.Infrastructure.Config;
-using RALDALIN.Client.Infrastructure.Utilities.OSSClientHelper;
 using RALDALIN.Client.Infrastructure.Utilities.FileHelper;
-using RALDALIN.Client.Infrastructure.Crypt;
 using System.Data.Common;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Model.GJP.HH;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Infrastructure.Tag;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base

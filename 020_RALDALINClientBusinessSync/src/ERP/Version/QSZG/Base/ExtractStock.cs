@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.LANMENEXWebApi;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.QueryObject;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base

@@ -6,8 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ETLSync;
-using RALDALIN.Client.Model.SyncJSON;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRALEVIA
 {

@@ -8,13 +8,8 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.OpenAPI.RALDALINClient;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.SDK.HH;
-using RALDALIN.Client.Business.Sync.OpenAPI.ShippingStateClient;
-using RALDALIN.Client.Business.Sync.ERP.Exception;
-using RALDALIN.Client.Business.Sync.RaldalinServer;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
 {

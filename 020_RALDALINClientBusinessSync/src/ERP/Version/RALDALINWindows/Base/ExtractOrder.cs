@@ -6,14 +6,10 @@ using System.Web;
 using System.Web.Security;
 using System.Threading;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.APIModel;
-using RALDALIN.Client.Model.Cache;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Infrastructure.Const;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Manager;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base

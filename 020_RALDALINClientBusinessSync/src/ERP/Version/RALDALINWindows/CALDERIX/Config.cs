@@ -1,10 +1,7 @@
-using RALDALIN.Client.Business.Sync.ERP.Business;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Enums;
-using RALDALIN.Client.Infrastructure.Global;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using System;

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.AlneRix.Request;
 using System;
 using System.Collections.Generic;
 using System.Data;

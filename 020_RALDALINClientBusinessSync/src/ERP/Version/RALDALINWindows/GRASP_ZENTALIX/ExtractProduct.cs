@@ -6,13 +6,9 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT.Model;
-using RALDALIN.Client.Infrastructure.Type;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YeRen.Model;
 using NPOI.SS.Formula;
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Kingdee.K3;
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Kingdee.K3.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.LANMENEX;
 

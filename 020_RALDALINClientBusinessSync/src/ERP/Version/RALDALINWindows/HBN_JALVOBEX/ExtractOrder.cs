@@ -7,7 +7,6 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Log4Net;
 using RALDALIN.Client.Infrastructure.Log;
 
 

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.DataHelper;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT.Model;
-using RALDALIN.Client.Model.DataModel;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT
 {

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Models;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Plugins;
 using RALDALIN.SDK;
-using RALDALIN.SDK.R;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan

@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.ExtractOriginalEntity.Query;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using PageResult = RALDALIN.Client.Model.PageResult<object>;

@@ -1,15 +1,7 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.MidaZo.Proto;
-using RALDALIN.Client.Business.Sync.OpenAPI.RALDALINClient;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.Entity;
-using RALDALIN.SDK.Helper;
-using RALDALIN.SDK.BelvaLix.Request;
-using RALDALIN.SDK.WL51Entity;
-using RALDALIN.SDK.WL51WebServices;
 using System;
 using System.Data;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;

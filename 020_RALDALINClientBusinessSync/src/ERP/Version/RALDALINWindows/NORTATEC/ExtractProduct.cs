@@ -7,7 +7,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.AlneRixERP;
 using RALDALIN.Client.Model.LANMENEX;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC

@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Sync;
 using System;
 using System.Collections.Generic;
 

@@ -10,7 +10,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 
 using System.Data.SqlClient;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Task;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
 {

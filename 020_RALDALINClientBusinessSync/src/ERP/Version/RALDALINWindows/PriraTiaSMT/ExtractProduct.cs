@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Task;
 using System.Data;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.UploadParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Repository;
 using RALDALIN.Client.Infrastructure.DataBase;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT

@@ -1,5 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.DataHelper;
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ERPHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;

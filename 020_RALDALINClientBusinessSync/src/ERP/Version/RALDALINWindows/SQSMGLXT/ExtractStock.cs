@@ -6,7 +6,6 @@ using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Linq;
 using System.Threading;
-using RALDALIN.Client.Infrastructure.DataBase.Fox; 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SQSMGLXT
 {

@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Model.Extend;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.TORVITOR
 {
     /// <summary>

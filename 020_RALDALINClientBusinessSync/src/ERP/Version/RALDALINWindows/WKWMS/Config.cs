@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Server.ETLDll.ETLSyncTimesManager;
 using System;
 using System.Collections.Generic;
 

@@ -1,16 +1,12 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ERPHelper;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.BelvaLix.request;
-using RALDALIN.SDK.BelvaLix.response;
 using System;
 using System.Linq;
 using System.Web;
 using System.Threading;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;
-using RALDALIN.Client.Model.ERP.WKWMS;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.WKWMS

@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.LANMENEX.Account.Bill;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
-using RALDALIN.Client.Infrastructure.CommonEnum;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Reponse;
-using RALDALIN.Client.Model.ResponseModel;
 using System;
 using System.Data;
 using System.Linq;

@@ -1,8 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LANMENEX.Service;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.LogExt;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;

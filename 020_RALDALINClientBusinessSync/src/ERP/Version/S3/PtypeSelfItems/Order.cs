@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.Ptype_SelfItems;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.S3.V20;
-using RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.Ptype_SelfItems;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;

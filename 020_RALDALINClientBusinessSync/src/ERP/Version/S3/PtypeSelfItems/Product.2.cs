@@ -5,8 +5,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
-using RALDALIN.Client.Model.Shoper;
 using QueryOperator= RALDALIN.Client.Infrastructure.QueryOperator;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems

@@ -4,19 +4,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using RALDALIN.Client.Business.Sync.ERP.AISLE.HDKS.ChangeOnline;
-using RALDALIN.Client.Business.Sync.ERP.RuleApi;
-using RALDALIN.Client.Business.Sync.ERP.Version.S3.HH;
 using RALDALIN.Client.Business.Sync.ERP.Version.S3.V50;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Entity;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Sync.Version.AlneRix;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems
 {

@@ -4,9 +4,7 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.ERP.S3_Model;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.OrderTrack;
 using RALDALIN.Client.Business.Sync.Config;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems

@@ -8,14 +8,10 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Constant;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Table;
-using RALDALIN.Client.Model.Dto;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Cryptography;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Infrastructure.Exceptions;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.CustomField;
 

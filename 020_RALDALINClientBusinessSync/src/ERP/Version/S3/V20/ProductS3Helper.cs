@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.K3;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.SDK.AlneRix;
 

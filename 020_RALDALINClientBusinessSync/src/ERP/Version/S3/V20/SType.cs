@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using RALDALIN.Client.Model.Request;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Response;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.Result;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Enum;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20

@@ -2,16 +2,12 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
-using RALDALIN.Client.Model.ERP.ErpReturnInfo;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK;
 using RALDALIN.SDK.FxS3;
-using RALDALIN.SDK.FxS3.ModelEnum;
 using RALDALIN.SDK.FxS3.ModelParam;
 using RALDALIN.SDK.FxS3.ModelResult;
 using RALDALIN.SDK.AlneRix;
-using RALDALIN.SDK.RALDALINModel;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50
 {

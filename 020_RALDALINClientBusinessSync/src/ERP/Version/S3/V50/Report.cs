@@ -3,18 +3,12 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP.ErpBillInfo;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Msg.Push;
-using RALDALIN.Msg.Push.Params;
 using RALDALIN.SDK;
-using RALDALIN.SDK.HH.ModelParam;
-using RALDALIN.SDK.RALDALINModel;
 using System;
-using RALDALIN.Client.WebTest.Model;
 using RALDALIN.Client.Model.QueryParam;
 using System.DirectoryServices.AccountManagement;
-using RALDALIN.Client.Model.ERP.ErpBalanceInfo;
 using RALDALIN.SDK.HH;
 using System.Collections.Concurrent;
 

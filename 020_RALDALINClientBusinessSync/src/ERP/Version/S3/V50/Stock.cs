@@ -4,10 +4,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Msg.Push;
-using RALDALIN.Msg.Push.Params;
 using RALDALIN.SDK;
-using RALDALIN.SDK.HH.ModelParam;
-using RALDALIN.SDK.RALDALINModel;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50

@@ -5,15 +5,11 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.ERP.ErpSaleOrderInfo;
 using RALDALIN.Msg.Push;
-using RALDALIN.Msg.Push.Params;
 using RALDALIN.SDK;
 using RALDALIN.SDK.FxS3;
-using RALDALIN.SDK.FxS3.ModelEnum;
 using RALDALIN.SDK.FxS3.ModelParam;
 using RALDALIN.SDK.FxS3.ModelResult;
-using RALDALIN.SDK.RALDALINModel;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V53

@@ -1,14 +1,9 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.S3.V65.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.IxsaVanInterface;
-using RALDALIN.Client.Infrastructure.Logger.Interface;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.BasicModel;
-using RALDALIN.SDK.FxS3.Constants;
 using RALDALIN.SDK.FxS3.FxEnumType.Constant;
 using RALDALIN.SDK.FxS3.ModelParam;
 using RALDALIN.SDK.FxS3.ModelResult;

@@ -1,9 +1,7 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.ExceptionEx;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.SDK.RENMETRA;

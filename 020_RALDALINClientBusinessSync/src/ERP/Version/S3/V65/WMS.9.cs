@@ -10,13 +10,11 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Global;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.FxS3.ModelParam;
-using RALDALIN.SDK.FxS3.ModelRequest;
 using RALDALIN.SDK.FxS3.ModelResult;
 
 #endregion

@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
@@ -14,7 +13,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.FxS3.ModelParam;
-using RALDALIN.SDK.FxS3.CustomModel;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 {

@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.Enum;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;
@@ -14,7 +13,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.FxS3.ModelParam;
-using RALDALIN.SDK.FxS3.CustomModel;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi

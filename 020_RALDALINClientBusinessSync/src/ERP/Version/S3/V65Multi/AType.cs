@@ -1,14 +1,11 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.Request;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Action;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.Enum;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;

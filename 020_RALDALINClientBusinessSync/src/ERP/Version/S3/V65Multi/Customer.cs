@@ -4,7 +4,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.Enum;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.CustomEx;

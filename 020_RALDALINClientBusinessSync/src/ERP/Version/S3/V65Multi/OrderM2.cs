@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.CustomModel;
 using RALDALIN.Client.Model.Enum;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using RALDALIN.Client.Business.WMS;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Message;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;

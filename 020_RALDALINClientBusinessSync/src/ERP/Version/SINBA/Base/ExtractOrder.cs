@@ -10,11 +10,8 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.Operate;
 using RALDALIN.Client.Model.Common;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.Logger;
-using RALDALIN.Client.Business.Sync.ERP.Version.SINBA.PosBill;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SINBA.Base
 {

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
-using RALDALIN.Client.Business.Sync.ERP.Version.SmartPosSS.ExtractOrderConvert;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
@@ -9,7 +8,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ErpProductShare;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.HH.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;

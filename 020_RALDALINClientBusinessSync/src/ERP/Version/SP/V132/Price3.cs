@@ -2,9 +2,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Encrypt;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.NLog;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132

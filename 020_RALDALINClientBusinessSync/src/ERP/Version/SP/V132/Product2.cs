@@ -5,6 +5,7 @@ using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
 {

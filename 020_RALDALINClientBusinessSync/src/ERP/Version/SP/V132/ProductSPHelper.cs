@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
 {

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.SmartPosSS.Base;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133

@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK.HH.Member;
-using RALDALIN.SDK.HH.Model;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133

@@ -1,10 +1,8 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
-using RALDALIN.Client.Infrastructure.EntLib.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK.HH.Member;
-using RALDALIN.SDK.HH.Model;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133

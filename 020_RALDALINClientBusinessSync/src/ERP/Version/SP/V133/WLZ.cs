@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.EntLib.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using System;

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.SDK.OMS.Logic;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -2,8 +2,6 @@ using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Form.WxPlatformSettings;
-using RALDALIN.Client.Model.Form.ERPSettings;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
 {

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Form;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
 {

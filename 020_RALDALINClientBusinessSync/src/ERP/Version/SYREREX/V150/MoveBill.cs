@@ -4,8 +4,6 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Form;
-using RALDALIN.Client.Model.Form.OrderImport;
 using RALDALIN.Client.Model.APIResult;
 using System.Data;
 using RALDALIN.Client.Model.QueryResult;

@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Transactions;
 using System.Collections.Generic;
-using RALDALIN.Client.Model.ApiQueryParam;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;

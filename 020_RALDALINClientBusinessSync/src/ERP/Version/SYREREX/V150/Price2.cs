@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using HHPrice2 = RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Price2;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
 using System;
-using RALDALIN.Client.Model.BusinessEntity;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 

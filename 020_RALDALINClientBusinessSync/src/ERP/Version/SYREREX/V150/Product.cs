@@ -1,11 +1,9 @@
-using RALDALIN.Client.Model.Response;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V150;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ApiQueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Model.Response.Product;

@@ -3,7 +3,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Model.ApiQueryParam;
 using HHReport=RALDALIN.Client.Business.Sync.ERP.Version.HH.V133.Report;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V150;
-using RALDALIN.Client.Model.ApiQueryParam;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryResult;
@@ -9,7 +8,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BusinessEntity;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extends;
 using System.Data.SqlClient;

@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ApiQueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data.SqlClient;
 

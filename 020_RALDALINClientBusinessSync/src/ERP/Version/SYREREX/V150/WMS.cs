@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Model.ApiQueryParam;
 using System;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Model.QueryParam;

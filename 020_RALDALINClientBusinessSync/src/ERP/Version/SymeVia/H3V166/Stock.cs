@@ -12,8 +12,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.SDK.HH;
-using RALDALIN.SDK.HH.Req;
-using RALDALIN.Client.Business.Sync.ERP.Factory;
 using RALDALIN.SDK.SymeVia.Result;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
 

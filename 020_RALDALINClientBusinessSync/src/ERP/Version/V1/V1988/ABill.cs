@@ -1,13 +1,8 @@
 using System;
-using RALDALIN.Client.Business.Sync.ErpHelper;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.ErpCode;
-using RALDALIN.Client.Model.QCTAPI.Item;
-using RALDALIN.Client.Model.Exceptions;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
 {

@@ -1,9 +1,6 @@
 using System;
-using RALDALIN.Client.Business.Sync.ErpHelper;
-using RALDALIN.Client.Infrastructure.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpCode;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
 

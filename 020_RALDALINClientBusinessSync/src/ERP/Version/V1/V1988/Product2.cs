@@ -1,11 +1,8 @@
 using System;
-using RALDALIN.Client.Business.Sync.ErpHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.JsonEntity;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
 {

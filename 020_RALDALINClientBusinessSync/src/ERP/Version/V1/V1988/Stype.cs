@@ -1,10 +1,8 @@
 using System;
 using System.Security.AccessControl;
-using RALDALIN.Client.Business.Sync.ErpHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Model.ErpCode;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1988
 {

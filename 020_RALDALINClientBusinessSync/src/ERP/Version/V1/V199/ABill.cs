@@ -2,7 +2,6 @@ using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.QCTAPI.Item;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V199
 {

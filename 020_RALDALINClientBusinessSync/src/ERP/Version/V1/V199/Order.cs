@@ -2,8 +2,6 @@ using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.ErpHelper;
-using RALDALIN.Client.Model.ErpCode;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V199
 {

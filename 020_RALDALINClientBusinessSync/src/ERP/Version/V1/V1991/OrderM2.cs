@@ -1,10 +1,7 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.ErpHelper;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Exceptions;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Model.ErpCode;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1991
 {

@@ -1,10 +1,7 @@
 using System;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.JsonEntity;
-using RALDALIN.Client.Model.RALDALINBourse;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1992
 {

@@ -2,10 +2,6 @@ using System;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.ErpCode;
-using RALDALIN.Client.Model.Exceptions;
-using RALDALIN.Client.Model.QCTAPI;
-using RALDALIN.Client.Model.QCTAPI.Item;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1992
 {

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1993

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ErpModel;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1993

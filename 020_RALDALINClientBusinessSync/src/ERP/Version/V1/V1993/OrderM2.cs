@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.QCModel;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1993

@@ -5,10 +5,8 @@ using System.Text;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model;
 using System.Collections.Generic;
-using RALDALIN.Client.Model.RALDALINBourse;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V989
 {

@@ -9,7 +9,6 @@ using System.Linq;
 
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
-using RALDALIN.Client.Model.SP;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V395
 {

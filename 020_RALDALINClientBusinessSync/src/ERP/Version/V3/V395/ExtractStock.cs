@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.SpecialFlow;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
-using RALDALIN.Client.Model.SP;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V395
 {

@@ -4,10 +4,7 @@ using System.Linq;
 using System.Text;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Infrastructure.Configuration;
-using RALDALIN.Msg.Push.Dto;
 using System.Collections.Immutable;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V989;
 

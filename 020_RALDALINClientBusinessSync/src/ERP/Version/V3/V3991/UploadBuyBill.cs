@@ -2,13 +2,9 @@ using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.PayInterface.WeChatPay;
-using RALDALIN.Client.Business.Sync.DBUtility;
 using RALDALIN.Client.Business.Sync.Utils;
 using System.Data.SqlClient;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.ERP.Version.Eerp;
-using RALDALIN.Client.Model.EERP;
 using RALDALIN.Msg.Push;
 using static RALDALIN.Client.Business.Sync.ERP.Version.A8.V29.Config;
 

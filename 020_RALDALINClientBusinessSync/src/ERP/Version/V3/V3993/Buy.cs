@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.SP;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
-using RALDALIN.Client.Business.Sync.ERP.Version.V3.V895;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

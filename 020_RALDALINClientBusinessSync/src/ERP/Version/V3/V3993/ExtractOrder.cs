@@ -1,5 +1,4 @@
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.SP;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SP;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
 

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.SP;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.LANMENEX;
 using System;

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Model.SP;
 using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.SP;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;

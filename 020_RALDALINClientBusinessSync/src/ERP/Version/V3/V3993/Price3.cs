@@ -3,7 +3,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SP;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3993
 {

@@ -2,8 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.NewStatement;
-using RALDALIN.Client.Model.NewStatement.SALERETURN;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3993

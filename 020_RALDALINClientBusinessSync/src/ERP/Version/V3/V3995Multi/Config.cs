@@ -4,7 +4,6 @@ using System.Text;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.ORM.IBatisNet.Common.Utilities.Objects.Members;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.Enums;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

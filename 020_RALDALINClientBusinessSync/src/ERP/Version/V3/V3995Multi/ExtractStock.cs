@@ -1,9 +1,7 @@
 using System;
-using RALDALIN.Client.Business.Sync.Enums;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.ORM.IBatisNet.SqlMap;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.CustomEx;

@@ -6,8 +6,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.ORM.IBatisNet.SqlMap;
-using RALDALIN.Client.Business.Sync.Enums;
 using System.Dynamic;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.CustomEx;

@@ -2,11 +2,9 @@ using System;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.ORM.IBatisNet.SqlMap;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Infrastructure.Cache;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi

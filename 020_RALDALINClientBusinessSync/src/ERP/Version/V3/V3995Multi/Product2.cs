@@ -5,7 +5,6 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
-using RALDALIN.Client.Model.SP;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V993;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi

@@ -10,7 +10,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.WarehouseService;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
 {

@@ -1,13 +1,11 @@
 using System;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Service;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.WarehouseService;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;

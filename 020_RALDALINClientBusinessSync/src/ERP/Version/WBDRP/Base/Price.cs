@@ -1,9 +1,7 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Service;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base

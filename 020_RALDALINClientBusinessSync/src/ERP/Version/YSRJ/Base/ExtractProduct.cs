@@ -8,8 +8,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.Utils;
-using RALDALIN.Client.Model.Entity;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.LANMENEX;
 

@@ -5,8 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SQLServerDataBase;
-using RALDALIN.Client.Model.Utils;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -8,9 +8,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.SQLServerDataBase;
-using RALDALIN.Client.Model.Utils;
-using RALDALIN.Client.Model.Entity;
 using RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.GARVENEX

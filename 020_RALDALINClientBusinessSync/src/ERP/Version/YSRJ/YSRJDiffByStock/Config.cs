@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Base;
 using RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -6,15 +6,11 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.SDK;
 using RALDALIN.SDK.Common;
-using RALDALIN.SDK.Entity;
 using RALDALIN.Msg.Push;
-using RALDALIN.Client.Infrastructure.WebAPIProxy;
-using RALDALIN.Client.Model.CMD;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using System.Data;
-using RALDALIN.Client.Infrastructure.ThirdParty.Message;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
 {

@@ -1,5 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Base;
-using RALDALIN.Client.Business.Sync.ERP.Models;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Model;

@@ -1,12 +1,9 @@
-using RALDALIN.Client.Business.Sync.ERP.Base;
-using RALDALIN.Client.Business.Sync.ERP.Models;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Constant;
 using RALDALIN.Msg.Push;
-using RALDALIN.Client.Infrastructure.SqlExpress;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1110

@@ -1,5 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Base;
-using RALDALIN.Client.Business.Sync.ERP.Models;
 using RALDALIN.Client.Business.Sync.ERP.Version.YY.T1;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Constant;

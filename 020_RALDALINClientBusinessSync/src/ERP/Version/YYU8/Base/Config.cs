@@ -1,16 +1,10 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.MyCommon;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SPEntry;
-using RALDALIN.Client.Model.YYYSHOP;
-using RALDALIN.SDK.HH.Model;
-using RALDALIN.SDK.HH.Req.Entry;
-using RALDALIN.SDK.HH.Req.Mast;
 using System;
 using System.Collections.Generic;
 using System.Data;

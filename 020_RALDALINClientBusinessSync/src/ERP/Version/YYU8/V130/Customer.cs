@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.P8.V130;
 using RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

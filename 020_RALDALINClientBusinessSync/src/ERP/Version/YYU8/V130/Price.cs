@@ -3,7 +3,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Business.Sync.ERP.Version.P8.V130;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 

@@ -5,7 +5,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Component;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YouJia.T1195

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Infrastructure.Component;
 using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YouJia.T1195

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Component;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 

@@ -4,11 +4,7 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.Exceptions;
-using RALDALIN.SDK.HH.Domain;
-using RALDALIN.Client.Infrastructure.Component;
 using RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YouJia.T1195

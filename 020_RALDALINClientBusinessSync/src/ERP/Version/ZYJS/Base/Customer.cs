@@ -7,7 +7,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Order;
 using RALDALIN.Client.Model.Product;
-using RALDALIN.Client.Model.XSD.DBSET;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,12 +1,8 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.APIRequest;
-using RALDALIN.Client.Model.XSD.DBSET;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -5,7 +5,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK;
 

@@ -1,17 +1,13 @@
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.ZyjsDB;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.GJP;
 using System.Data.SqlClient;
-using RALDALIN.Client.Utility.WebApi;
-using RALDALIN.Client.Utility.Crypt;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
 {

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Utility;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Infrastructure.KEY;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.ERP;
-using RALDALIN.Client.Model.ZyjsDB;
 using System.Dynamic;
-using RALDALIN.Client.Utility.WebApi;
-using RALDALIN.Client.Utility.Crypt;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Service.SyncBill;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
 {

@@ -4,8 +4,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ZyjsDB;
-using RALDALIN.Client.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -12,11 +12,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.SDK.BelvaLix.Model;
-using RALDALIN.Client.Model.Query;
-using RALDALIN.Client.Model.APIReslut;
-using RALDALIN.Client.Configuration;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
 {

@@ -10,6 +10,7 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Extends;
+using RALDALIN.Client.Model.MethodResult;
  
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879

@@ -10,7 +10,6 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Infrastructure.Web;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;

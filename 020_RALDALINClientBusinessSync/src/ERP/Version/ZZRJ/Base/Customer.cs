@@ -4,11 +4,9 @@ using System.Linq;
 using System.Text;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Filing;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ZZRJ;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
 {
     /// <summary>

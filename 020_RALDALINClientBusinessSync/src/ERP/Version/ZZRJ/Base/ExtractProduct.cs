@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.QCTERP;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK;
 using RALDALIN.SDK.RENMETRA;

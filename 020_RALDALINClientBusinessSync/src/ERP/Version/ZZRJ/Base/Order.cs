@@ -1,15 +1,12 @@
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Filing;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.JingDong;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.HttpParam;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.SDK.Helper;
 using System;
 using System.Collections.Generic;
 

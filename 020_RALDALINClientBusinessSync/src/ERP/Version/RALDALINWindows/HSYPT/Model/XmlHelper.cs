@@ -1,4 +1,3 @@
-using RALDALIN.SDK.Helper;
 using System;
 using System.Collections.Generic;
 using System.IO;
