@@ -15,6 +15,7 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Data.Common;
 using RALDALIN.Client.Business.Sync.Utils;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {

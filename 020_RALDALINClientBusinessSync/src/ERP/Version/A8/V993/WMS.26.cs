@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.ERPInterface.Shop;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.SDK.SymeVia;
 

@@ -7,6 +7,8 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
+using APIResult = RALDALIN.Client.Model.APIResult;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
 {

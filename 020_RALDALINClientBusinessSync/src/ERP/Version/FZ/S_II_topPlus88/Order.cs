@@ -11,6 +11,9 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
+using APIResult = RALDALIN.Client.Model.APIResult;
+using MethodResult = RALDALIN.Client.Model.MethodResult;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
 {

@@ -4,11 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-using RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET20;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Provider;
-using RALDALIN.Client.Infrastructure.Security;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.Model;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -13,6 +13,7 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Business.Sync.Utils;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
 {

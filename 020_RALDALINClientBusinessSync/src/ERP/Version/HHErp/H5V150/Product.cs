@@ -8,11 +8,11 @@ using RALDALIN.Client.Business.Sync.Utils;
 using System.Data;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Base;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 using RALDALIN.Client.Model.Price;
 using RALDALIN.Client.Business.Sync.RALDALIN;
+using MethodResult = RALDALIN.Client.Model.MethodResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150
 {

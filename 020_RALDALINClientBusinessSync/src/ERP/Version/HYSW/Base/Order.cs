@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using RALDALIN.Client.Infrastructure.Extension;
+using APIResult = RALDALIN.Client.Model.APIResult;
+using MethodResult = RALDALIN.Client.Model.MethodResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
 {

@@ -3,23 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.U8API;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model.APIResult;
 using SDKModel = RALDALIN.SDK.Model;
-using SDK.Base;
-using RALDALIN.Client.Business.Sync.CheckProduct;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RestSharp;
-using RALDALIN.Client.Model.Api;
 using Newtonsoft.Json;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.RaldalinClientToServer;
 using RALDALIN.Client.Report;
 using RALDALIN.Client.Infrastructure.Extends;
-using RALDALIN.Client.Model.Enum.OrderTypeEnum;
 using RALDALIN.Client.Model.CustomField;
+using RALDALIN;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
 {

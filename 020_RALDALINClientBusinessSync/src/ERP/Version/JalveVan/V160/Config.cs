@@ -5,12 +5,12 @@ using System.Linq;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.Common.Helper;
 using System.Text;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.SDK.JalveVan.Param;
 using RALDALIN.Client.Model.CustomField;
 using RALDALIN.SDK.JalveVan.Model;
+using APIResult = RALDALIN.Client.Model.APIResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
 {

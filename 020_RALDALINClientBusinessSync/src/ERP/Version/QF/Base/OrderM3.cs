@@ -8,18 +8,15 @@ using System.Security.Cryptography;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.Exception;
 using RALDALIN.Client.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Logger;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.SDK;
 using static System.Collections.Specialized.BitVector32;
 using QueryGoodsBatchParam = RALDALIN.Client.Model.QueryParam.QueryGoodsBatchParam;
-using RALDALIN.SDK.Models;
 using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base

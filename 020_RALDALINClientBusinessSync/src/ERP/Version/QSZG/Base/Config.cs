@@ -13,6 +13,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
     using System.Linq;
     using System.Runtime.CompilerServices;
     using System.Text;
+    using global::RALDALIN.Client.Business.Sync.MyDBHelper;
 
     public class Config : IConfig
     {

@@ -12,6 +12,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.CustomField;
+using APIResult = RALDALIN.Client.Model.APIResult;
 using RaldalinServiceAPI = RALDALIN.SDK.RaldalinServiceAPI;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20

@@ -14,6 +14,7 @@ using System.Linq.Expressions;
 using static RALDALIN.Client.Business.Sync.Base.SyncFrom;
 using System.Security.Policy;
 using FxS3.Helper;
+using RALDALIN.SDK;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO.Base
 {

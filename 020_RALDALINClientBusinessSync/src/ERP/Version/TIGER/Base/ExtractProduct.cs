@@ -12,6 +12,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 
 using RALDALIN.Client.Model.LANMENEX;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 
 

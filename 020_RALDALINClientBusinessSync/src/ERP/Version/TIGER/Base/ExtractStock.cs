@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using RALDALIN.Client.Model.LANMENEX;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.TIGER.Base
 {

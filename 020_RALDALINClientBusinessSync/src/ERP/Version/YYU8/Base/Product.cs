@@ -9,6 +9,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
 using System.Data.SqlClient;
 using RALDALIN.Client.Model.QueryResult;
+using QueryParam = RALDALIN.Client.Model.QueryParam;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
 {
     /// <summary>

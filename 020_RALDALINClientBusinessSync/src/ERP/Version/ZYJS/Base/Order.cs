@@ -14,6 +14,7 @@ using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.QueryResult;
+using MethodResult = RALDALIN.Client.Model.MethodResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 {
