@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Reflection;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Infrastructure;
@@ -22,11 +24,22 @@ namespace RALDALIN.Tests.Sync.Factory
                 + "    <add key=\"Version\" value=\"" + version + "\" />\n  </appSettings>\n</configuration>\n");
         }
 
-        [Fact]
-        public void ShopVersionPicksThatVersionsClass()
+        /// <summary>
+        /// One row a version folder: the shop's Version, the SyncFactory getter a job calls, and the
+        /// folder's class that the getter must hand back as the interface it returns.
+        /// </summary>
+        private static int nextShopId = 9100;
+
+        [Theory]
+        [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
-            WriteShopVersion(9801, "FZDRP.V58");
-            Assert.IsType<V58.WmsBillCode>(SyncFactory.GetRaldalinWmsBillCode("9801"));
+            int shopId = System.Threading.Interlocked.Increment(ref nextShopId);
+            WriteShopVersion(shopId, version);
+            MethodInfo method = typeof(SyncFactory).GetMethod(getter, new[] { typeof(string) });
+            object handler = method.Invoke(null, new object[] { shopId.ToString() });
+            Assert.IsType(expected, handler);
+            Assert.IsAssignableFrom(method.ReturnType, handler);
         }
 
         [Fact]
