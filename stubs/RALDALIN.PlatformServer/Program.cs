@@ -186,7 +186,8 @@ namespace RALDALIN.PlatformServer
 
         // The items in the shape of the "result" member of the type the SDK parses: a list as the
         // list, a page (a type with a total and a list) with the items in its lists, one record
-        // or a text as the last item; null leaves the result out.
+        // or a text as the last item; only items that read as the list's element or the record
+        // go in; null leaves the result out.
         static JToken Shape(Type answerType, List<JToken> items)
         {
             var member = answerType?.GetProperties().Where(p => p.Name == "result").OrderBy(p => p.DeclaringType == answerType ? 0 : 1).FirstOrDefault();
@@ -195,18 +196,34 @@ namespace RALDALIN.PlatformServer
             if (type == typeof(string))
                 return items.Count == 0 ? null : items.Last().Type == JTokenType.String ? items.Last() : items.Last().ToString(Formatting.None);
             if (type == typeof(object) || IsList(type))
-                return new JArray(items);
+                return new JArray(items.Where(i => Fits(i, Element(type))));
             if (type.IsValueType)
                 return null;
             var lists = type.GetProperties().Where(p => IsList(p.PropertyType)).ToList();
-            if (lists.Count > 0 && type.GetProperty("total", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase) != null)
-                return new JObject(lists.Select(p => new JProperty(p.Name, new JArray(items))));
-            return items.Count == 0 ? null : items.Last();
+            if (lists.Count > 0 && type.GetProperties().Any(p => p.Name.Equals("total", StringComparison.OrdinalIgnoreCase)))
+                return new JObject(lists.Select(p => new JProperty(p.Name, new JArray(items.Where(i => Fits(i, Element(p.PropertyType)))))));
+            return items.LastOrDefault(i => Fits(i, type));
         }
 
         static bool IsList(Type type)
         {
             return type != typeof(string) && typeof(System.Collections.IEnumerable).IsAssignableFrom(type);
+        }
+
+        static Type Element(Type list)
+        {
+            return list.IsArray ? list.GetElementType() : list.IsGenericType ? list.GetGenericArguments()[0] : typeof(object);
+        }
+
+        // An item reads as the type: a record sharing at least one member name with it, or a value.
+        static bool Fits(JToken item, Type type)
+        {
+            if (type == typeof(object)) return true;
+            var record = item as JObject;
+            if (record != null && !record.Properties().Any(p => type.GetProperties().Any(q => q.Name.Equals(p.Name, StringComparison.OrdinalIgnoreCase))))
+                return false;
+            try { item.ToObject(type); return true; }
+            catch (Exception) { return false; }
         }
 
         // The type each method name is submitted for (SumbitToServer<T>), read from the SDK's own
