@@ -9,10 +9,11 @@
 //   Token.GetAccessToken answer only from the accounts file (default: accounts.json beside this
 //   program), written by whoever runs it in the SDK's own shapes: {"users":[RaldalinUserResult with
 //   its shops in "RaldalinUserEcshop"]}. What it says is passed on as written, the password left out.
-// - Every other call is appended as one JSON line to requests.jsonl beside the accounts file and
-//   answered as accepted (code 0). A Get call (the name after the dot starts with "Get") answers
-//   with what the other calls of the same family (the name before the dot) posted, in the result
-//   type the SDK parses for that method; with nothing posted, an empty list.
+// - Every other call that is no Get is appended as one JSON line to requests.jsonl beside the
+//   accounts file (without sign, accessToken or password) and answered as accepted (code 0). A Get
+//   call (the name after the dot starts with "Get") answers with what those calls of the same
+//   family (the name before the dot) posted, in the result type the SDK parses for that method;
+//   with nothing posted, an empty list. Signs are not checked.
 using System;
 using System.Collections.Generic;
 using System.IO;
