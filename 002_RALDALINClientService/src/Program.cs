@@ -9,6 +9,7 @@ namespace RALDALIN.Client.Service
 		/// </summary>
 		static void Main()
 		{
+			Business.Sync.Utils.ServiceBaseDirectory.EnsureTrailingSeparator();
 			// ServiceBase.Run blocks until the service stops; needs the Service Control Manager to
 			// start it.
 			ServiceBase.Run(new ServiceBase[] { new RALDALINService() });

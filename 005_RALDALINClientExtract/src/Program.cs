@@ -28,6 +28,7 @@ namespace RALDALIN.Client.Extract
         /// </summary>
         static void Main()
         {
+            Business.Sync.Utils.ServiceBaseDirectory.EnsureTrailingSeparator();
             // Blocks until the service control manager stops the service.
             ServiceBase.Run(new RALDALINService());
         }

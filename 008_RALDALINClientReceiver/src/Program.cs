@@ -9,6 +9,7 @@ namespace RALDALIN.Client.Receiver
         /// </summary>
         static void Main()
         {
+            Business.Sync.Utils.ServiceBaseDirectory.EnsureTrailingSeparator();
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[] 
 			{ 

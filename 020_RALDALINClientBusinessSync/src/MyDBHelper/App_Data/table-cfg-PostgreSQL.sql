@@ -12,7 +12,45 @@ CREATE TABLE IF NOT EXISTS RaldalinConfig(
     shopName text null,
     shopUrl text null,
     userID integer null,
-    userName text null
+    userName text null,
+    Erec text null,
+    Brec text null,
+    Krec text null,
+    Drec text null,
+    Srec text null,
+    orderState text null,
+    PriceTraceTime text null,
+    StorageTime text null,
+    isSyncOrder boolean null,
+    isSyncOrderCallBack boolean null,
+    isSyncStock boolean null,
+    InitProduct boolean null,
+    InitStock boolean null,
+    isSyncStorage boolean null,
+    IsUpgrade boolean null,
+    isSyncUpdateProduct boolean null,
+    isSyncDeleteProduct boolean null,
+    isSyncProductStatus boolean null,
+    isSyncUpdateStorage boolean null,
+    isSyncDeleteStorage boolean null,
+    isSyncUpdateCustomer boolean null,
+    isSyncDeleteCustomer boolean null,
+    isSyncWaveOrder boolean null,
+    isSyncBuy boolean null,
+    isSyncSupplier boolean null,
+    isSyncUpdateSupplier boolean null,
+    isSyncDeleteSupplier boolean null,
+    isSyncEmployee boolean null,
+    isSyncUpdateEmployee boolean null,
+    isSyncDeleteEmployee boolean null,
+    isSyncProductPrice boolean null,
+    isSyncProductBasePrice boolean null,
+    isSyncProduct integer null,
+    isSyncCustomer integer null,
+    PriceType integer null,
+    MktPriceType integer null,
+    CostPriceType integer null,
+    PriceTraceIndexPage integer null
 );
 GO
 
@@ -22,5 +60,19 @@ CREATE TABLE IF NOT EXISTS RaldalinExtConfig(
     KeyValue text null,
     KeyWord text null,
     ShopId integer null
+);
+GO
+
+CREATE TABLE IF NOT EXISTS RaldalinUpOrderBillConfig(
+    ID serial primary key,
+    BeginTime text null,
+    "condition" text null,
+    CreateTime timestamp null,
+    OrderCode text null,
+    OrderName text null,
+    OrderStatus text null,
+    OrderType integer null,
+    OrderUsing integer null,
+    shopID integer null
 );
 GO

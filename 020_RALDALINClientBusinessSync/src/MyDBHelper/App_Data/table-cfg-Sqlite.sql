@@ -12,7 +12,45 @@ CREATE TABLE IF NOT EXISTS RaldalinConfig(
     shopName varchar(4000) null,
     shopUrl varchar(4000) null,
     userID integer null,
-    userName varchar(4000) null
+    userName varchar(4000) null,
+    Erec varchar(4000) null,
+    Brec varchar(4000) null,
+    Krec varchar(4000) null,
+    Drec varchar(4000) null,
+    Srec varchar(4000) null,
+    orderState varchar(4000) null,
+    PriceTraceTime varchar(4000) null,
+    StorageTime varchar(4000) null,
+    isSyncOrder integer null,
+    isSyncOrderCallBack integer null,
+    isSyncStock integer null,
+    InitProduct integer null,
+    InitStock integer null,
+    isSyncStorage integer null,
+    IsUpgrade integer null,
+    isSyncUpdateProduct integer null,
+    isSyncDeleteProduct integer null,
+    isSyncProductStatus integer null,
+    isSyncUpdateStorage integer null,
+    isSyncDeleteStorage integer null,
+    isSyncUpdateCustomer integer null,
+    isSyncDeleteCustomer integer null,
+    isSyncWaveOrder integer null,
+    isSyncBuy integer null,
+    isSyncSupplier integer null,
+    isSyncUpdateSupplier integer null,
+    isSyncDeleteSupplier integer null,
+    isSyncEmployee integer null,
+    isSyncUpdateEmployee integer null,
+    isSyncDeleteEmployee integer null,
+    isSyncProductPrice integer null,
+    isSyncProductBasePrice integer null,
+    isSyncProduct integer null,
+    isSyncCustomer integer null,
+    PriceType integer null,
+    MktPriceType integer null,
+    CostPriceType integer null,
+    PriceTraceIndexPage integer null
 );
 GO
 
@@ -22,5 +60,19 @@ CREATE TABLE IF NOT EXISTS RaldalinExtConfig(
     KEYVALUE varchar(4000) null,
     KEYWORD varchar(4000) null,
     SHOPID integer null
+);
+GO
+
+CREATE TABLE IF NOT EXISTS RaldalinUpOrderBillConfig(
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    BeginTime varchar(4000) null,
+    "condition" varchar(4000) null,
+    CreateTime datetime null,
+    OrderCode varchar(4000) null,
+    OrderName varchar(4000) null,
+    OrderStatus varchar(4000) null,
+    OrderType integer null,
+    OrderUsing integer null,
+    shopID integer null
 );
 GO

@@ -114,7 +114,7 @@ CREATE TABLE IF NOT EXISTS RaldalinUpOrderBillConfig(
     OrderName text null,
     OrderStatus text null,
     OrderType integer null,
-    OrderUsing boolean null,
+    OrderUsing integer null,
     shopID integer null
 );
 GO
