@@ -32,7 +32,7 @@ namespace RALDALIN.Client.Receiver
 
                 if (string.IsNullOrEmpty(msg.ctx) || string.IsNullOrEmpty(msg.t)) return;
 
-                var db = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(WebConfigHelper.GetConnectionString(msg.t));
+                var db = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDB(msg.t);
                 if (!db.CheckConnection()) return;
 
                 var raldalinConfig = new RaldalinDal().GetRaldalinConfig(db, msg.t);

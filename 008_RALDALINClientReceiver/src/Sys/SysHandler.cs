@@ -43,7 +43,7 @@ namespace RALDALIN.Client.Receiver.Sys
         public void stopSync(RALDALIN.Socket.Message.Message msg)
         {
             var shopId = ObjectExtensions.ToInt32IfNull(msg.t, 0);
-            var db = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(WebConfigHelper.GetConnectionString(shopId.ToString()));
+            var db = RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
             if (!db.CheckConnection()) return;
             new RaldalinDal().StopSync(db, shopId);
             return;
@@ -56,7 +56,7 @@ namespace RALDALIN.Client.Receiver.Sys
         public void RemoveShop(RALDALIN.Socket.Message.Message msg)
         {
             string shopcode = msg.t;
-            string userDirect = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App_Data", "user");
+            string userDirect = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App_Data", "User");
             string appDataDirect = userDirect + "/" + shopcode;
             string fullBase = Path.GetFullPath(userDirect).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string fullDir = Path.GetFullPath(appDataDirect).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Receiver.Sys
             {
                 return;
             }
-            if (File.Exists(appDataDirect + "/" + "web.config"))
+            if (File.Exists(appDataDirect + "/" + "Web.config"))
             {
                 DirectoryInfo di = new DirectoryInfo(appDataDirect);
                 di.Delete(true);
