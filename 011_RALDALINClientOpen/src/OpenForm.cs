@@ -157,7 +157,16 @@ namespace RALDALIN.ClientOpen
         public void openHttp(string url)
         {
             // The shell opens the URL in the default browser, and the form then closes.
-            Process.Start(url);
+            try
+            {
+                Process.Start(url);
+            }
+            catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Mono (6.8) doesn't pass an address on to the desktop's opener, so xdg-open
+                // (Debian's xdg-utils) is started with it.
+                Process.Start("xdg-open", url);
+            }
             Close();
         }
 
