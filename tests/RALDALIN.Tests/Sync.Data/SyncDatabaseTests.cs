@@ -31,7 +31,23 @@ namespace RALDALIN.Tests.Sync.Data
         /// <summary>
         /// Copies the shipped schema scripts into the App_Data folder the program reads them from.
         /// </summary>
-        private static void ShipScripts()
+        internal static void ShipScripts()
+        {
+            // Test classes run in parallel, and a script being copied can't be read.
+            lock (ScriptsLock)
+            {
+                if (!scriptsShipped)
+                {
+                    CopyScripts();
+                    scriptsShipped = true;
+                }
+            }
+        }
+
+        private static readonly object ScriptsLock = new object();
+        private static bool scriptsShipped;
+
+        private static void CopyScripts()
         {
             var dir = new DirectoryInfo(BaseDir);
             string scripts = null;
@@ -49,13 +65,13 @@ namespace RALDALIN.Tests.Sync.Data
             }
         }
 
-        private static void WriteShopSettings(int shopId, string erpType, string dbType, string dbName, string connStr)
+        internal static void WriteShopSettings(int shopId, string erpType, string dbType, string dbName, string connStr)
         {
             var dir = Path.Combine(AppData, "User", shopId.ToString());
             Directory.CreateDirectory(dir);
-            // The program reads the same settings under several spellings (erpType/erptype,
+            // The program reads the same settings under several spellings (erpType/erptype/ErpType,
             // erpDBType/erpdbType/erpdbtype).
-            var keys = new[] { "erpType", "erptype" }.Select(k => Tuple.Create(k, erpType))
+            var keys = new[] { "erpType", "erptype", "ErpType" }.Select(k => Tuple.Create(k, erpType))
                 .Concat(new[] { "erpDBType", "erpdbType", "erpdbtype" }.Select(k => Tuple.Create(k, dbType)))
                 .Concat(new[] { Tuple.Create("dbname", dbName), Tuple.Create("Version", erpType + ".Base") });
             var xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <appSettings>\n"
@@ -66,7 +82,7 @@ namespace RALDALIN.Tests.Sync.Data
             File.WriteAllText(Path.Combine(dir, "Web.config"), xml);
         }
 
-        private static void InitDatabase(int shopId, string server, string user, string password, string dbName)
+        internal static void InitDatabase(int shopId, string server, string user, string password, string dbName)
         {
             string lastMessage = null;
             bool lastOk = false;

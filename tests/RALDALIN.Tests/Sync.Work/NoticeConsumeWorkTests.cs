@@ -43,12 +43,12 @@ namespace RALDALIN.Tests.Sync.Work
             return db;
         }
 
-        private static HH_Notice_BaseInfo Item(string cmode, string typeId)
+        internal static HH_Notice_BaseInfo Item(string cmode, string typeId)
         {
             return new HH_Notice_BaseInfo { OperatorType = EHHOperatorType.add, OperatorTime = "2026-01-01 10:00:00", CMode = cmode, TypeId = typeId };
         }
 
-        private static int Push(HHSQLiteHelper store, string database, params HH_Notice_BaseInfo[] items)
+        internal static int Push(HHSQLiteHelper store, string database, params HH_Notice_BaseInfo[] items)
         {
             return store.SaveNotice(new HH_Notice { PushType = EHHPushModel.@base, DatabaseName = database, DataJson = "{}", RawUrl = "/push", RawBody = "body", BaseInfoList = items.ToList() });
         }
