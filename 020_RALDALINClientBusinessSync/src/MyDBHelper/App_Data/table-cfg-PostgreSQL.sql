@@ -76,3 +76,49 @@ CREATE TABLE IF NOT EXISTS RaldalinUpOrderBillConfig(
     shopID integer null
 );
 GO
+
+-- Sync databases made before these columns get them here.
+ALTER TABLE RaldalinConfig
+    ADD COLUMN IF NOT EXISTS Erec text,
+    ADD COLUMN IF NOT EXISTS Brec text,
+    ADD COLUMN IF NOT EXISTS Krec text,
+    ADD COLUMN IF NOT EXISTS Drec text,
+    ADD COLUMN IF NOT EXISTS Srec text,
+    ADD COLUMN IF NOT EXISTS orderState text,
+    ADD COLUMN IF NOT EXISTS PriceTraceTime text,
+    ADD COLUMN IF NOT EXISTS StorageTime text,
+    ADD COLUMN IF NOT EXISTS isSyncOrder boolean,
+    ADD COLUMN IF NOT EXISTS isSyncOrderCallBack boolean,
+    ADD COLUMN IF NOT EXISTS isSyncStock boolean,
+    ADD COLUMN IF NOT EXISTS InitProduct boolean,
+    ADD COLUMN IF NOT EXISTS InitStock boolean,
+    ADD COLUMN IF NOT EXISTS isSyncStorage boolean,
+    ADD COLUMN IF NOT EXISTS IsUpgrade boolean,
+    ADD COLUMN IF NOT EXISTS isSyncUpdateProduct boolean,
+    ADD COLUMN IF NOT EXISTS isSyncDeleteProduct boolean,
+    ADD COLUMN IF NOT EXISTS isSyncProductStatus boolean,
+    ADD COLUMN IF NOT EXISTS isSyncUpdateStorage boolean,
+    ADD COLUMN IF NOT EXISTS isSyncDeleteStorage boolean,
+    ADD COLUMN IF NOT EXISTS isSyncUpdateCustomer boolean,
+    ADD COLUMN IF NOT EXISTS isSyncDeleteCustomer boolean,
+    ADD COLUMN IF NOT EXISTS isSyncWaveOrder boolean,
+    ADD COLUMN IF NOT EXISTS isSyncBuy boolean,
+    ADD COLUMN IF NOT EXISTS isSyncSupplier boolean,
+    ADD COLUMN IF NOT EXISTS isSyncUpdateSupplier boolean,
+    ADD COLUMN IF NOT EXISTS isSyncDeleteSupplier boolean,
+    ADD COLUMN IF NOT EXISTS isSyncEmployee boolean,
+    ADD COLUMN IF NOT EXISTS isSyncUpdateEmployee boolean,
+    ADD COLUMN IF NOT EXISTS isSyncDeleteEmployee boolean,
+    ADD COLUMN IF NOT EXISTS isSyncProductPrice boolean,
+    ADD COLUMN IF NOT EXISTS isSyncProductBasePrice boolean,
+    ADD COLUMN IF NOT EXISTS isSyncProduct integer,
+    ADD COLUMN IF NOT EXISTS isSyncCustomer integer,
+    ADD COLUMN IF NOT EXISTS PriceType integer,
+    ADD COLUMN IF NOT EXISTS MktPriceType integer,
+    ADD COLUMN IF NOT EXISTS CostPriceType integer,
+    ADD COLUMN IF NOT EXISTS PriceTraceIndexPage integer;
+GO
+
+-- OrderUsing holds the 1/0 the DALs write.
+ALTER TABLE RaldalinUpOrderBillConfig ALTER COLUMN OrderUsing TYPE integer USING OrderUsing::integer;
+GO

@@ -87,6 +87,51 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
         }
 
         /// <summary>
+        /// Writes only the sync switches and extCfg, as the base class does.
+        /// </summary>
+        public override bool updateSyncConfig(IDataBase db, RaldalinConfig raldalinConfig)
+        {
+            // The base class's statement without its bracketed names, which PostgreSQL refuses.
+            string sql = @"UPDATE RaldalinConfig  set
+                              isSyncOrder=@isSyncOrder,
+                              isSyncOrderCallBack=@isSyncOrderCallBack,isSyncStock=@isSyncStock,extCfg=@extCfg,
+                              isSyncProduct=@isSyncProduct,isSyncStorage=@isSyncStorage,
+                              isSyncCustomer=@isSyncCustomer,isSyncUpdateProduct=@isSyncUpdateProduct,
+                              isSyncDeleteProduct=@isSyncDeleteProduct,isSyncProductStatus=@isSyncProductStatus,isSyncUpdateStorage=@isSyncUpdateStorage,isSyncDeleteStorage=@isSyncDeleteStorage,
+                              isSyncUpdateCustomer=@isSyncUpdateCustomer,isSyncDeleteCustomer=@isSyncDeleteCustomer,isSyncWaveOrder=@isSyncWaveOrder,isSyncBuy=@isSyncBuy,
+                              isSyncSupplier=@isSyncSupplier,isSyncUpdateSupplier=@isSyncUpdateSupplier,isSyncDeleteSupplier=@isSyncDeleteSupplier,
+                              isSyncEmployee=@isSyncEmployee,isSyncDeleteEmployee=@isSyncDeleteEmployee,isSyncUpdateEmployee=@isSyncUpdateEmployee,
+                              isSyncProductPrice=@isSyncProductPrice,isSyncProductBasePrice=@isSyncProductBasePrice
+                           WHERE(shopID = @shopID);";
+            db.AddInParam("isSyncOrder", raldalinConfig.isSyncOrder);
+            db.AddInParam("isSyncOrderCallBack", raldalinConfig.isSyncOrderCallBack);
+            db.AddInParam("isSyncStock", raldalinConfig.isSyncStock);
+            db.AddInParam("shopID", raldalinConfig.shopID);
+            db.AddInParam("extCfg", raldalinConfig.extCfg.GetJsonByObj());
+            db.AddInParam("isSyncProduct", raldalinConfig.isSyncProduct);
+            db.AddInParam("isSyncStorage", raldalinConfig.isSyncStorage);
+            db.AddInParam("isSyncCustomer", raldalinConfig.isSyncCustomer);
+            db.AddInParam("isSyncUpdateProduct", raldalinConfig.isSyncUpdateProduct);
+            db.AddInParam("isSyncDeleteProduct", raldalinConfig.isSyncDeleteProduct);
+            db.AddInParam("isSyncProductStatus", raldalinConfig.isSyncProductStatus);
+            db.AddInParam("isSyncUpdateStorage", raldalinConfig.isSyncUpdateStorage);
+            db.AddInParam("isSyncDeleteStorage", raldalinConfig.isSyncDeleteStorage);
+            db.AddInParam("isSyncUpdateCustomer", raldalinConfig.isSyncUpdateCustomer);
+            db.AddInParam("isSyncDeleteCustomer", raldalinConfig.isSyncDeleteCustomer);
+            db.AddInParam("isSyncWaveOrder", raldalinConfig.isSyncWaveOrder);
+            db.AddInParam("isSyncBuy", raldalinConfig.isSyncBuy);
+            db.AddInParam("isSyncSupplier", raldalinConfig.isSyncSupplier);
+            db.AddInParam("isSyncDeleteSupplier", raldalinConfig.isSyncDeleteSupplier);
+            db.AddInParam("isSyncUpdateSupplier", raldalinConfig.isSyncUpdateSupplier);
+            db.AddInParam("isSyncDeleteEmployee", raldalinConfig.isSyncDeleteEmployee);
+            db.AddInParam("isSyncUpdateEmployee", raldalinConfig.isSyncUpdateEmployee);
+            db.AddInParam("isSyncEmployee", raldalinConfig.isSyncEmployee);
+            db.AddInParam("isSyncProductPrice", raldalinConfig.isSyncProductPrice);
+            db.AddInParam("isSyncProductBasePrice", raldalinConfig.isSyncProductBasePrice);
+            return db.ExecSQL(sql);
+        }
+
+        /// <summary>
         /// 更新商店设置信息
         /// </summary>
         /// <param name="dt"></param>
