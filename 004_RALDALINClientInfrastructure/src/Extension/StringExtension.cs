@@ -569,6 +569,14 @@ namespace RALDALIN.Client.Infrastructure.Extension
         }
 
         /// <summary>
+        /// 将字符串按单个分割符转换成整数集合
+        /// </summary>
+        public static List<int> ToInt32List(this string value, char separator)
+        {
+            return value.ToInt32List(new[] { separator });
+        }
+
+        /// <summary>
         /// 将当前字符串转换为整型(Int64.MaxValue,Int64.MinValue分别为最大值和最小值,默认值为0)
         /// </summary>
         /// <param name="s">string实例</param>

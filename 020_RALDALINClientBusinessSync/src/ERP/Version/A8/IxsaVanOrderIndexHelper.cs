@@ -19,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8
         {
             // The discount is the promotion amount plus the coupon face value. It stays in fee
             // unless the rule below folds it into the total.
-            var Discount = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal();
+            var Discount = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0);
             this.fee = Discount;
             this.totalmoney = index.itemsFee.ToDecimalIfNull();
             this.itemsQty = index.itemsQty.ToDecimalIfNull();

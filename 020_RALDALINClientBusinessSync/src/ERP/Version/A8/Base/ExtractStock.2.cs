@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.ResultEntity.Data;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.JalveVan;
 using System;
@@ -20,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
     /// <summary>
     /// 库存同步
     /// </summary>
-    public class ExtractStock : Interface.IExtractStock
+    public partial class ExtractStock : Interface.IExtractStock
     {
         public override PageResult<List<RaldalinExtractStock>> GetExtractStockCan(IDataBase db, ExtractQueryPageParam param)
         {

@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
     /// <summary>
     /// 抽取基础信息
     /// </summary>
-    public class ExtractStock : IExtractStock
+    public partial class ExtractStock : IExtractStock
     {  
     }
 }

@@ -1543,7 +1543,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 }
                 else
                 {
-                    string str2 = OrderImportUtil.SubOrderCommentLength(this.strRedBackRemark + param.remark + dataTable.Rows[0]["Comment"].ToString(), 0xff);
+                    string str2 = OrderImportUtil.SubOrderCommentLength(strRedBackRemark + param.remark + dataTable.Rows[0]["Comment"].ToString(), 0xff);
                     db.AddInParam("Comment", str2);
                     db.ExecSQL($"Update BillIndex set Comment=@Comment Where billNumberId={num}  and billtype={erpVchType}");
                 }
@@ -1572,7 +1572,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             }
             db.ClearParam();
             db.AddInParam("nBillID", billNumberId);
-            db.AddInParam("redreason", this.strRedBackRemark + param.remark);
+            db.AddInParam("redreason", strRedBackRemark + param.remark);
             db.AddInParam("EtypeID", etypeid);
             db.AddInParam("billType", billType);
             db.AddInParam("IsRepairBill", 0);

@@ -11,6 +11,7 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using System.Data;
 using RALDALIN.Client.Model.LANMENEX.Report;
+using ReportGetEmpSalesPerformanceResult = RALDALIN.Client.Model.LANMENEX.Report.ReportGetEmpSalesPerformanceResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {

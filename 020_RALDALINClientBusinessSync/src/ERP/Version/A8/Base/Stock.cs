@@ -10,9 +10,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.RequestParam;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
@@ -573,7 +571,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
 
             // This shop platform takes its own query path, and the other filters below are not
             // built for it.
-            if (query.RaldalinConfig.ecshopType == (int)EcShopType.EKemuc)
+            if (query.RaldalinConfig.ecshopType == (int)global::RALDALIN.Client.Model.Enum.EnumShopType.KMWMS)
             {
                 //科牧存特殊处理
                return GetStockPageListToKMC(db,query);

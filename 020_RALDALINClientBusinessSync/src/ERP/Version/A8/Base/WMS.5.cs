@@ -6,7 +6,6 @@ using System.Data;
 using System.Collections.Generic;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.BusinessCommon.Order;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
@@ -15,7 +14,6 @@ namespace  RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {
     public partial class WMS : IWMS
     {            
-        public  const string OtherOutOrderVchtype = "202";//非单据明细结构，参数2 不能使用 订单类型 BillConfig.BILLTYPE_OtherOutOrder        
 
         #region 封装代码
         /// <summary>

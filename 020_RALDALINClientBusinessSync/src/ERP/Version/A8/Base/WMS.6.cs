@@ -1,30 +1,19 @@
-using RALDALIN.Client.BaseDataAccess.DBAccess.Base;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 {
-    using global::RALDALIN.Client.Infrastructure.log;
     using System;
     using System.Data;
-    using global::RALDALIN.Client.BaseDataAccess;
     using System.Collections.Generic;
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Infrastructure;
     using global::RALDALIN.Client.Model.APIParam;
     using global::RALDALIN.Client.Model.QueryResult;
-    using global::RALDALIN.Client.Business.Sync.ERP.Version.A12;
-    using global::RALDALIN.Client.Model.APP_Extension;
-    using global::RALDALIN.Client.Infrastructure.common;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using System.Linq;
-    using SqlBuilder;
-    using global::RALDALIN.Client.Business.Sync.Annotations;
-    using global::RALDALIN.Client.Model.Json;
     using global::RALDALIN.Client.Model;
-    using global::RALDALIN.Client.Infrastructure.BaseDataAccess;
 
     public partial class WMS : Interface.IWMS
     {
-        public const string OtherOutOrderVchtype = "202";
 
         public  virtual void AddNewOtherDetail(IDataBase db,
            int shopId, ParamCallBackDetail detail, DataRow rowNew)

@@ -199,7 +199,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             rowNew["TaxPrice"] = orderTax.TaxedPrice; //含税单价
                             rowNew["TaxTotal"] = orderTax.TaxedMoney; //含税金额
                             // Comments are cut to 255 characters to fit the column.
-                            rowNew["Comment"] = comment.SubOrderCommentLength(255);
+                            rowNew["Comment"] = OrderImportUtil.SubOrderCommentLength(comment, 255);
                             rowNew["intIsUnit2"] = "0";//是否用批发辅助单位数量计算
                             if (row["IfSerial"].ToBoolean(false))
                             {
@@ -390,7 +390,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 row["TaxTotal"] = 0;
                 // The reply's own quantity and unit are kept in the comment, because all money
                 // fields on this line are zero.
-                row["Comment"] = (" 回写新增：" + detail.assQty + detail.assUnit + " " + comment).SubOrderCommentLength(255);
+                row["Comment"] = OrderImportUtil.SubOrderCommentLength(" 回写新增：" + detail.assQty + detail.assUnit + " " + comment, 255);
                 row["intIsUnit2"] = "0";//是否用批发辅助单位数量计算
                 row["Serial"] = pdRow["IfSerial"].ToBoolean(false)
                     ? GetSerial(db, 1, detail.serialNo, dr1, rowNew["STypeId"].ToString())

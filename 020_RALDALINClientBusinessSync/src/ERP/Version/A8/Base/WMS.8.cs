@@ -7,23 +7,13 @@ using System.Data.SqlClient;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.Extension;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Transaction;
-using RALDALIN.Client.Infrastructure.Helpers;
-using RALDALIN.Client.Model.ErpParam.Task;
-using RALDALIN.Client.Model.ErpParam.RequestOrder;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.ErpParam.Response;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.ErpParam.UpLoad;
-using RALDALIN.Client.Model.ErpParam.DownLoad;
-using RALDALIN.Client.Business.Sync.QuerySql;
 using System.Data.Sql;
-using RALDALIN.Client.Business.Sync.ERP.ModelMapper;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
@@ -93,7 +83,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             || paramDetail.validityDate != erpDetailRow["ValidDate"].ToString())
                         {
                             BillGoodsBatchTypeEnum billGoodsBatchType = 0;
-                            UpOrderSetup upOrderConfig = GetUpOrderConfig(db, shopID, billType.ToString(), (int)UpConfigEnum.其他入库);
+                            UpOrderSetup upOrderConfig = GetUpOrderConfig(db, shopID, billType.ToString(), (int)global::RALDALIN.Client.Model.Enum.EnumUpInOrOut.入库);
                             if (upOrderConfig != null && !upOrderConfig.BillGoodsBatchType.IsNullOrEmpty())
                             {
                                 billGoodsBatchType = upOrderConfig.BillGoodsBatchType.ToEnum<BillGoodsBatchTypeEnum>(0);
@@ -145,7 +135,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 foreach (var goodsBatch in goodsBatchInfoList)
                 {
                     remark = paramDetail.remark;
-                    if (erpDetailRow["IfUseGoodsNum"].ToBoolean(false) && InOrOut == (int)BillAPIType.Out)
+                    if (erpDetailRow["IfUseGoodsNum"].ToBoolean(false) && InOrOut == (int)global::RALDALIN.Client.Model.Enum.EnumUpInOrOut.Out)
                     {
                         // For outbound batch-managed goods, batch allocation can split or cap the
                         // quantity. When a batch's quantity differs from the confirmed quantity,
@@ -355,7 +345,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             || paramDetail.validityDate != erpDetailRow["ValidDate"].ToString())
                         {
                             BillGoodsBatchTypeEnum billGoodsBatchType = 0;
-                            UpOrderSetup upOrderConfig = GetUpOrderConfig(db, shopID, billType.ToString(), (int)UpConfigEnum.其他入库);
+                            UpOrderSetup upOrderConfig = GetUpOrderConfig(db, shopID, billType.ToString(), (int)global::RALDALIN.Client.Model.Enum.EnumUpInOrOut.入库);
                             if (upOrderConfig != null && !upOrderConfig.BillGoodsBatchType.IsNullOrEmpty())
                             {
                                 billGoodsBatchType = upOrderConfig.BillGoodsBatchType.ToEnum<BillGoodsBatchTypeEnum>(0);
@@ -397,7 +387,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 foreach (var goodsBatch in goodsBatchInfoList)
                 {
                     remark = paramDetail.remark;
-                    if (erpDetailRow["IfUseGoodsNum"].ToBoolean(false) && InOrOut == (int)BillAPIType.Out)
+                    if (erpDetailRow["IfUseGoodsNum"].ToBoolean(false) && InOrOut == (int)global::RALDALIN.Client.Model.Enum.EnumUpInOrOut.Out)
                     {
                         if (!goodsBatch.qty.Equals(paramDetail.qty.ToDecimalIfNull(0)))
                         {

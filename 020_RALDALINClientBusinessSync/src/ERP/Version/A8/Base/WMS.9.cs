@@ -23,7 +23,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
     /// <summary>
     /// 通用拉取类，此类方法可直接供子类调用
     /// </summary>
-    public class WMS : IWMS
+    public partial class WMS : IWMS
     {
         /// <summary>
         /// Resolves the unit row for a product. For each detail it tries name plus rate, then rate

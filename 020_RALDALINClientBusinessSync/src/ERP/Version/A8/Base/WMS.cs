@@ -11,7 +11,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Model;
     using global::RALDALIN.Client.Model.APIParam;
-    using global::RALDALIN.Client.Model.DataModel;
 
     public partial class WMS : IWMS
     {
@@ -119,14 +118,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 BillCallBack(db, shopID, WMS.BuyBilltype, param);
                 // The upload record is marked as uploaded with the ERP number only after the
                 // callback has finished without throwing.
-                UpdateUpOrder(db, param.ERPBillNo, param.WMSBillNo, shopID, WMS.BuyBilltype.ToInt32IfNullOrEmpty(0), 1, (int)OrderUpState.HasUp, param.ERPBillNo, "");
+                UpdateUpOrder(db, param.ERPBillNo, param.WMSBillNo, shopID, WMS.BuyBilltype.ToInt32IfNullOrEmpty(0), 1, (int)global::RALDALIN.Client.Model.Enum.EnumUpOrderStatus.Synced, param.ERPBillNo, "");
                 return param.ERPBillNo;
             }
             catch (Exception e)
             {
                 // On any failure, the upload record stores the error message, and the exception is
                 // then rethrown to the caller.
-                UpdateUpOrder(db, param.ERPBillNo, param.WMSBillNo, shopID, WMS.BuyBilltype.ToInt32IfNullOrEmpty(0), 1, (int)OrderUpState.UploadFail, e.Message, "");
+                UpdateUpOrder(db, param.ERPBillNo, param.WMSBillNo, shopID, WMS.BuyBilltype.ToInt32IfNullOrEmpty(0), 1, (int)global::RALDALIN.Client.Model.Enum.EnumUpOrderStatus.FailSync, e.Message, "");
                 throw;
             }
         }

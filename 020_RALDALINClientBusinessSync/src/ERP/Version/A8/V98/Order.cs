@@ -4,8 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.DbTable;
-using RALDALIN.Client.Model.OrderQueue;
 using System;
 using System.Collections.Generic;
 using System.Data;

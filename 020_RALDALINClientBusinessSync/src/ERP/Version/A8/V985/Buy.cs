@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.Common;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK;
 using System.Data.SqlClient;
-using RALDALIN.Client.Infrastructure.Common;
 using RALDALIN.Client.Infrastructure.Log;
 
 

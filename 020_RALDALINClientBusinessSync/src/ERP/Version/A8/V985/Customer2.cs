@@ -2,7 +2,6 @@ using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.SDK;
-using RALDALIN.Client.Infrastructure.Common;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985

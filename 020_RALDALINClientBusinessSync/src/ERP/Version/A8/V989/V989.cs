@@ -10,10 +10,7 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.Extension;
 using NLog;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.Stock;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Api.Param.Stock;
-using RALDALIN.SDK.Model.Stock;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V989
 {

@@ -8,7 +8,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.SDK.Common;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.Client.Business.Sync.RALDALIN;
@@ -24,7 +23,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
         protected virtual IDataBase getCurrentDB(RaldalinConfig cfg)
         {
             if (cfg.currentDB != null)
-                return cfg.currentDB;
+                return (IDataBase)cfg.currentDB;
             else
                 return DataBaseHelper.GetDB(cfg.shopID.ToString());
         }

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Common;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
@@ -250,7 +249,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             db.AddInParam("vipcardid", null);
             db.AddInParam("tradeno", "");
             db.AddInParam("paytype", 0);
-            db.AddInParam("billtype", this.Billtype.ToInt32IfNullOrEmpty(300));
+            db.AddInParam("billtype", Billtype.ToInt32IfNullOrEmpty(300));
             db.AddInParam("yhtype", 0);
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
@@ -327,7 +326,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                 db.AddInParam("Content", content);
                 db.AddInParam("TypeID", "");
                 db.AddInParam("BillCode", erpNum);
-                db.AddInParam("BillType", this.Billtype);
+                db.AddInParam("BillType", Billtype);
                 db.AddInParam("SenderID", emp?.EtypeID);
                 db.AddInParam("SenderName", emp?.EFullName);
                 db.AddInParam("ReceiverID", emp?.EtypeID);

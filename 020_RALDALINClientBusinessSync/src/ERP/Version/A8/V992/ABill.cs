@@ -424,7 +424,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
         /// <param name="summary"></param>
         /// <param name="comment"></param>
         /// <returns></returns>
-        public Dictionary<string, string> GetSummaryOrComment(int summaryOrComment, string remark, string summary, string comment)
+        public Dictionary<string, string> GetSummaryOrComment(int summaryOrComment, string remark, string summary, string comment = "")
         {
             var dic = new Dictionary<string, string>();
             if (summaryOrComment == 2)

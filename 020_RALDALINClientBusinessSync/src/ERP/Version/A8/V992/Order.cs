@@ -479,7 +479,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
         /// </summary>
         public virtual bool AddOrderDetailCustom(IDataBase db, RaldalinConfig cfg, int indexId, OrderDetailResult detail, int detailId)
         {
-            A8OrderDetailsUserdefinedHelper orderDetailsUserdefinedHelper = new A8OrderDetailsUserdefinedHelper(db, detail, cfg, this.billtype);
+            A8OrderDetailsUserdefinedHelper orderDetailsUserdefinedHelper = new A8OrderDetailsUserdefinedHelper(db, detail, cfg, billtype);
             bool isSuccess = orderDetailsUserdefinedHelper.AddOrderDetailCustom(indexId, detailId);
             return isSuccess;
         }
@@ -487,7 +487,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
 
         protected override bool AddOrderIndexCustom(IDataBase db, RaldalinConfig cfg, int IndexId, OrderIndexResult order)
         {
-            A8OrderIndexUserdefinedHelper orderIndexUserdefinedHelper = new A8OrderIndexUserdefinedHelper(db, order, cfg, this.billtype);
+            A8OrderIndexUserdefinedHelper orderIndexUserdefinedHelper = new A8OrderIndexUserdefinedHelper(db, order, cfg, billtype);
             bool isSuccess = orderIndexUserdefinedHelper.AddOrderIndexCustom(IndexId);
             return isSuccess;
         }

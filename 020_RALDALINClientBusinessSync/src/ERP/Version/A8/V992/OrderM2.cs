@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.Base;
-using RALDALIN.Client.Infrastructure.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryResult;
 using System;
-using SdkQuery = RALDALIN.Client.Model.SdkQuery;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
 {

@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryResult;
 using System;
-using SdkQuery = RALDALIN.Client.Model.SdkQuery;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
 {

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.ERP.Version.A8.V990;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.SyncDal;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.TransFacs;
 
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
@@ -78,13 +75,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     _log.addLog(cfg.shopID, JobbatchId, pay, "未配置收款科目信息", 2, "0");
                     return "0";
                 }
-                V990.A8ABillHelper.InitAtypeId(db, cfg, erpcfg, pay.payMannerID, pay.payName);
+                A8ABillHelper.InitAtypeId(db, cfg, erpcfg, pay.payMannerID, pay.payName);
 
                 //本单位 客户
                 BtypeInfo btype = SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg.shopID, pay.userID);
                 // The config is re-derived after the customer lookup, and this happens before the
                 // null check on btype, so GetOrderErpCfg can receive a null customer.
-                erpcfg = V993.ABillImportUtil.GetOrderErpCfg(db, erpcfg, btype, cfg, pay);
+                erpcfg = ABillImportUtil.GetOrderErpCfg(db, erpcfg, btype, cfg, pay);
 
                 if (btype == null || string.IsNullOrEmpty(btype.BtypeID))
                 {

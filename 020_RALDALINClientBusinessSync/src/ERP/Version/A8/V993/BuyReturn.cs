@@ -131,7 +131,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 this.QtyCalc(db, indexId, "6", "+");
                 // The success relation is written inside the transaction. If it fails, the header
                 // and lines are rolled back as well, and no failure relation is recorded.
-                if (!relDal.AddBuyReturnRelation(db, cfg.shopID, bill, 1))
+                if (!relDal.AddBuyReturnRelation(db, cfg.shopID, bill, 1, ""))
                 {
                     db.RollbackTransaction();
                     result.message = "添加关联关系失败";

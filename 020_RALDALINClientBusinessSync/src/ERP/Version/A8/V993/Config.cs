@@ -8,7 +8,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.CustomField;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.QueryParams;
 
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;

@@ -16,7 +16,7 @@ using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             var orderIdStr = "";
             var orderType = "";
             #region where 条件
-            if (pageParam.dicWhere.NotNull() && pageParam.dicWhere.Any())
+            if (pageParam.dicWhere.IsNotNull() && pageParam.dicWhere.Any())
             {
                 pageParam.dicWhere.TryGetValue("erpBillCode", out orderIdStr);
                 pageParam.dicWhere.TryGetValue("erpBillType", out orderType);
@@ -87,7 +87,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 db.AddInParam("orderType", orderType);
                 db.AddInParam("erpOrderIds", tempOrders.ToJoinSqlString());
                 var dt = db.GetDataTableByProc("RALDALIN_Upload_OutOrderDetail");
-                if (dt.NotNull() && dt.Rows.Count > 0)
+                if (dt.IsNotNull() && dt.Rows.Count > 0)
                 {
                     listDB.AddRange(dt.ToEntitiyList<RaldalinUploadStockOutDetail>());
                 }
@@ -181,7 +181,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     var newOrder = orderIndexList.Find(p => p.ErpOrderNo == item.RaldalinErpOrderNo);
                     var orderBillConfig = listConfig.Find(p => p.OrderType == 2 && p.OrderCode == item.ErpOrderType);
                     DataRow dr = null;
-                    if (dtOrderCustomFeilds.NotNull() && dtOrderCustomFeilds.Rows.Count > 0)
+                    if (dtOrderCustomFeilds.IsNotNull() && dtOrderCustomFeilds.Rows.Count > 0)
                     {
                         // BillType is compared unquoted, so ErpOrderType must be numeric here; an
                         // empty value was already replaced with "0" above.

@@ -1,20 +1,14 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.SDK.ERPApi.Yht.Plus.Method;
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using System.Data;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Business.Sync.Products;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Linq;
-using RALDALIN.Msg.Model;
-using RALDALIN.SDK.HH.Method;
-using RALDALIN.SDK.Model;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
@@ -22,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 
     /// </summary>
-    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         #region 采购换货单回写
 

@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// Version-specific WMS callback handler; overrides only the members below and inherits
     /// everything else from the V992 handler it extends.
     /// </summary>
-    public class WMS : A8.V992.WMS
+    public partial class WMS : A8.V992.WMS
     {
         #region 修改单据摘要或备注
 

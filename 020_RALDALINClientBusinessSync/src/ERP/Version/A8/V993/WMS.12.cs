@@ -188,7 +188,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 }
 
                 var units = product.GetProductUnitByPtypeId(db, "'" + pinfo.ERPType + "'");
-                var detailParam = c.Copy();
+                var detailParam = c.Copy<ParamCallBackDetail>();
 
                 var rowunit = GetUnit(pinfo.ERPType, units, new List<ParamCallBackDetail> {detailParam});
                 // When a line names a different storage than the header, the ERP config is

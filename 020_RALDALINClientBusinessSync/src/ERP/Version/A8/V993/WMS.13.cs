@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// A8 v993 WMS
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         /// <summary>
         /// 采购单

@@ -4,17 +4,15 @@ using System.Data;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Factory;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using System.Transactions;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Infrastructure.Utility;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-    public class WMS:V992.WMS
+    public partial class WMS:V992.WMS
     {
         /// <summary>
         /// Runs Web_BalanceQuery for a single day, the bill date, filtered by this bill code and
@@ -316,7 +314,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             }
             ParamConfig paramConfig = new ParamConfig();
             paramConfig.shopId = shopId;
-            List<Norm> normList = SyncFactory.GetProduct(shopId.ToString());
+            var normList = SyncFactory.GetProduct(shopId.ToString());
             decimal decTotalQty = 0; decimal decTotalMoney = 0;
 
             string orderIndex = "BillIndex";

@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// Overrides the V992 WMS behaviour. Both methods append detail rows to the caller's DataTable
     /// and total them. Each source detail can yield one or more rows.
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         #region 添加销售出库单
 

@@ -10,7 +10,6 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993

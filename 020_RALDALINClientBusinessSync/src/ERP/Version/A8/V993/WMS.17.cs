@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 库存相关的ERP操作。
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         #region 其他出入库单添加
         /// <summary>
@@ -286,7 +286,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 up.BillUpdateTime = param.billDate.ToDateTimeIfNull();
                 up.ErpOrderState = "F";
                 up.ShopId = shopID;
-                up.ErpOrderType = ((int)ErpOrderIndexType.InventoryBill).ToString();
+                up.ErpOrderType = InventoryType;
                 up.ErpOrderTypeName = IxsaVanOrderIndexHelper.UpOrderName(InventoryType.ToString());
                 up.OriginalInfo = param.GetJsonByObj();
                 // Only the header and detail inserts are in the transaction; the sync log row is

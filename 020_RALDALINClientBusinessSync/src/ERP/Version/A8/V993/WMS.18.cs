@@ -11,7 +11,7 @@ using System.Data;
 using System.Linq;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-      public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+      public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         #region 回调
 
@@ -476,11 +476,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             {
                 return "修改单据明细出错：" + ex.Message;
             }
-        }
-
-        private static string EscapeFilterValue(string value)
-        {
-            return (value ?? "").Replace("'", "''");
         }
         #endregion
 

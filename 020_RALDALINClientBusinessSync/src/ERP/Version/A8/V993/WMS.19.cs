@@ -17,7 +17,7 @@ using RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         public virtual void AddNewCommissionbillDetail(IDataBase db, int shopId, ParamCallBackDetail detail, DataRow rowNew)
         {

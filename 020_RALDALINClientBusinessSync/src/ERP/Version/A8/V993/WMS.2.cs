@@ -5,6 +5,7 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIParam;
 using System.Data;
 
@@ -197,12 +198,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             // and the Condition access throws.
             if (configs != null && configs.Count > 1)
             {
-                var config = configs.Where(p => p.OrderType == (int)OrderType.入库).FirstOrDefault().Condition?.ParseFormJson<UpOrderSetup>();
+                var config = configs.Where(p => p.OrderType == (int)EnumUpInOrOut.入库).FirstOrDefault().Condition?.ParseFormJson<UpOrderSetup>();
                 if (config != null && !config.InQtyCustomField.IsNullOrEmpty())
                 {
                     cfdPairs.Add("InQty", config.InQtyCustomField);
                 }
-                var config2 = configs.Where(p => p.OrderType == (int)OrderType.出库).FirstOrDefault().Condition?.ParseFormJson<UpOrderSetup>();
+                var config2 = configs.Where(p => p.OrderType == (int)EnumUpInOrOut.出库).FirstOrDefault().Condition?.ParseFormJson<UpOrderSetup>();
                 if (config2 != null && !config2.OutQtyCustomField.IsNullOrEmpty())
                 {
                     cfdPairs.Add("OutQty", config2.OutQtyCustomField);

@@ -5,7 +5,6 @@ using System.Linq;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
@@ -20,7 +19,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// Adds the detail-table fill for this ERP version. Each bill type gets its own table-valued
     /// parameter shape and row-filling handlers, chosen in GetReturnTable.
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         /// <summary>
         /// 获取要插入ERP订单的详情表
@@ -110,7 +109,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 
                 // Gift and non-gift lines of the same product are separate ERP rows. Every lookup
                 // below filters on IsGift as 1 or 0.
-                isGift = detail.goodsStatus.GoodsIsGift();
+                isGift = IWMS.GoodsIsGift(detail.goodsStatus);
                 //增加备注
                 string remark = detail.remark;
 
@@ -468,7 +467,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 erptNewRow["InvoiceMoney"] = 0;
                 erptNewRow["NInvoiceMoney"] = 0;
                 erptNewRow["PriceSource"] = rowDetail["PriceSource"];
-                erptNewRow["IsGift"] = detail.goodsStatus.GoodsIsGift();
+                erptNewRow["IsGift"] = IWMS.GoodsIsGift(detail.goodsStatus);
                 erptNewRow["BeforePromoID"] = "0";
                 erptNewRow["ReferPrice"] = "0";
                 erptNewRow["PriceStyle"] = "0";
@@ -586,7 +585,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 erptNewRow["InvoiceQty"] = rowDetail["InvoiceQty"];
                 erptNewRow["InvoiceMoney"] = rowDetail["InvoiceMoney"];
                 erptNewRow["NInvoiceMoney"] = rowDetail["NInvoiceMoney"];
-                erptNewRow["IsGift"] = detail.goodsStatus.GoodsIsGift();
+                erptNewRow["IsGift"] = IWMS.GoodsIsGift(detail.goodsStatus);
                 erptNewRow["ReferPrice"] = rowDetail["ReferPrice"];
                 erptNewRow["PriceStyle"] = rowDetail["PriceStyle"];
                 erptNewRow["PromoType"] = rowDetail["PromoType"];

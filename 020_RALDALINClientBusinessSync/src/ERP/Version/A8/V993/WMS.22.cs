@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     using global::RALDALIN.Client.Infrastructure;
     using global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992;
 
-    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         #region 换货/换出单
         /// <summary>
@@ -36,7 +36,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 
                 remark = detail.remark;
                 //一商品多批次 入库
-                if (raldalinProduct.IsJobNumber == 1 && addDataParam.OrderInOrOut == EnumUpInOrOut.入)
+                if (raldalinProduct.IsJobNumber == 1 && addDataParam.OrderInOrOut == EnumUpInOrOut.入库)
                 {
                     // When the batch quantity differs, the shared detail is rewritten to that
                     // batch quantity in the base unit (rate 1). Later batches and the caller see
@@ -83,7 +83,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 {
                     // Direction code 1 means inbound and 0 means outbound. Both serial lookup and
                     // product update follow the order direction.
-                    newRow["Serial"] = GetSerial(db, addDataParam.OrderInOrOut == EnumUpInOrOut.入 ? 1 : 0, detail.serialNo, detailRom, rowDetail["STypeID"].ToString());
+                    newRow["Serial"] = GetSerial(db, addDataParam.OrderInOrOut == EnumUpInOrOut.入库 ? 1 : 0, detail.serialNo, detailRom, rowDetail["STypeID"].ToString());
                     // This overwrites the flag instead of combining it, so a serial-tracked line
                     // can clear a flag that an earlier line or batch set. The other bill types use
                     // OR here.
@@ -102,7 +102,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 newRow["GoodsBTypeID"] = rowDetail["GoodsBTypeID"];
                 // An inbound batch carries its own cost. Outbound rows keep the cost already on
                 // the source row.
-                newRow["GoodsCostPrice"] = addDataParam.OrderInOrOut == EnumUpInOrOut.入 ? detailRom.price : rowDetail["GoodsCostPrice"];
+                newRow["GoodsCostPrice"] = addDataParam.OrderInOrOut == EnumUpInOrOut.入库 ? detailRom.price : rowDetail["GoodsCostPrice"];
                 newRow["HandZeroCost"] = rowDetail["HandZeroCost"];
                 newRow["Tax"] = taxHelper.tax;
                 newRow["SaleTotal"] = taxHelper.SaleTotal;
@@ -496,7 +496,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             // Inbound batch-managed products look up their batches, which needs a BTypeID column
             // during the lookup. Any other line becomes a single batch with no job number, using
             // the order quantity.
-            if (addDataParam.OrderInOrOut == EnumUpInOrOut.入 && raldalinProduct.IsJobNumber == 1)
+            if (addDataParam.OrderInOrOut == EnumUpInOrOut.入库 && raldalinProduct.IsJobNumber == 1)
             {
                 // The column is added only when absent, so a table that already has it is left as
                 // is.

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// v9.93
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
   
 

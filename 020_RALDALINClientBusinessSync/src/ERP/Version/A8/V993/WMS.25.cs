@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 用友A8单据同步处理过程类
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     { 
         /// <summary>
         /// 生成单据索引表

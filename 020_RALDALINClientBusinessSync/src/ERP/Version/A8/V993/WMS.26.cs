@@ -12,6 +12,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.SDK.SymeVia;
+using QueryResult = RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
@@ -19,9 +20,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// Sale bill filing for this version. AddNewErpBill writes the bill header first, then
     /// logistics, then the upload-order link, all keyed on the new header id.
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
-        static object _lockSaleOrder = new object();
           public override void AddNewErpBill(IDataBase db, AddDataParam addDataParam, DataSet addDataSet)
         {
             {

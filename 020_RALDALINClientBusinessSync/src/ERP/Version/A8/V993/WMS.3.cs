@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         #region 入库单回写两期版无差异功能
 

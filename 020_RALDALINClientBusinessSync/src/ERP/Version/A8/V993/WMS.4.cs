@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 订单回调
     /// </summary>
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         /// <summary>
         /// 获赠单回调

@@ -1,8 +1,8 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.ERP.Version.Kis;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
 using System;
@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// same flow: check the bill is still a draft, rewrite its lines in one transaction, then try
     /// to post in a second step whose failures are reported as "saved, not posted".
     /// </summary>
-    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         /// <summary>
         /// 组装拆卸单回调
@@ -70,7 +70,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     ptypeids.Add(dr["ptypeid"].ToString());
                 }
             }
-            var unitTable = this.SyncFactory.GetProduct(shopID.ToString()).GetProductUnitByPtypeId(db, ptypeids.ToJoinSqlString());
+            var unitTable = SyncFactory.GetProduct(shopID.ToString()).GetProductUnitByPtypeId(db, ptypeids.ToJoinSqlString());
             // Every line needs unit data to compute tax and multi-unit quantities, so an empty
             // result aborts before the transaction starts.
             if (unitTable == null || unitTable.Rows.Count == 0)
@@ -99,19 +99,19 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     if (!result.IsNullOrEmpty())
                     {
                         raldalinUpOrder.Message = result;
-                        raldalinUpOrder.IsSync = (int)OrderSyncState.BackFail;//标识单据回调失败
+                        raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;//标识单据回调失败
                         throw new WMSException(-1, result);
                     }
                     // Recomputes the draft quantities only after the new lines are in place,
                     // because the detail update cleared them with DelDraftQTY.
                     DraftQTY(db, billNumberId, DisAndAssVchtype.ToInt32IfNull());
-                    if (orderType == (int)OrderType.SaleReturn)
+                    if (orderType == (int)EnumUpOderType.XSTHD)
                     {
                         // For sale returns the back-remark prefix is added only once. If Comment
                         // or explain already contains it, a single space is used instead.
                         var tmepComment = (billTable.Rows[0]["Comment"].ToString().Contains(strBackRemark) ||
                             billTable.Rows[0]["explain"].ToString().Contains(strBackRemark))
-                            ? " " : this.strBackRemark;
+                            ? " " : strBackRemark;
                         // Appends the WMS remark to the existing Comment unless Comment already
                         // contains it, so repeated callbacks do not duplicate the text.
                         param.remark = billTable.Rows[0]["Comment"].ToString().Contains(param.remark) ?
@@ -123,7 +123,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     else
                     {
                         UpdateBillSummaryOrComment(db, billNumberId, param.RaldalinConfig.SummaryOrComment,
-                            this.strBackRemark + param.remark,
+                            strBackRemark + param.remark,
                             billTable.Rows[0]["Comment"].ToString(),
                             billTable.Rows[0]["explain"].ToString());
                     }
@@ -155,10 +155,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             {
                 // Posting is attempted only if the WMS reports the bill as approved and the
                 // configuration allows it for this bill type and direction.
-                bool isCheckToPass = this.IsBackToPass(db, param.isDraft, shopID, this.DisAndAssVchtype, orderType);
+                bool isCheckToPass = this.IsBackToPass(db, param.isDraft, shopID, DisAndAssVchtype, orderType);
                 if (isCheckToPass)
                 {
-                    isCheckToPass = this.CheckDisAndAssOrderToPass(db, shopID, param.ERPBillNo, this.DisAndAssVchtype.ToInt32IfNull(), orderType);
+                    isCheckToPass = this.CheckDisAndAssOrderToPass(db, shopID, param.ERPBillNo, DisAndAssVchtype.ToInt32IfNull(), orderType);
                 }
 
                 // Unlike the sales-exchange version, this throws whenever a batch or serial
@@ -251,7 +251,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             // the batch and dates exactly as sent.
                             if (inorout == "O")
                             {
-                                goodsBatchs = this.GetGoodsBatchInfoList(db, shopID, row, "", this.DisAndAssVchtype.ToInt32IfNull(), d);
+                                goodsBatchs = this.GetGoodsBatchInfoList(db, shopID, row, "", DisAndAssVchtype.ToInt32IfNull(), d);
                             }
                             else
                             {
@@ -420,7 +420,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     ptypeids.Add(dr["ptypeid"].ToString());
                 }
             }
-            var unitTable = this.SyncFactory.GetProduct(shopID.ToString()).GetProductUnitByPtypeId(db, ptypeids.ToJoinSqlString());
+            var unitTable = SyncFactory.GetProduct(shopID.ToString()).GetProductUnitByPtypeId(db, ptypeids.ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
                 throw new WMSException(-2, "未找到商品的单位信息");
@@ -443,7 +443,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     if (!result.IsNullOrEmpty())
                     {
                         raldalinUpOrder.Message = result;
-                        raldalinUpOrder.IsSync = (int)OrderSyncState.BackFail;//标识单据回调失败
+                        raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;//标识单据回调失败
                         throw new WMSException(-1, result);
                     }
 
@@ -453,11 +453,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 }
                 // Runs after either update path. In the assembly callback it runs only after the
                 // detail rewrite.
-                if (orderType == (int)OrderType.SaleReturn)
+                if (orderType == (int)EnumUpOderType.XSTHD)
                 {
                     var tmepComment = (billTable.Rows[0]["Comment"].ToString().Contains(strBackRemark) ||
                         billTable.Rows[0]["explain"].ToString().Contains(strBackRemark))
-                        ? " " : this.strBackRemark;
+                        ? " " : strBackRemark;
                     param.remark = billTable.Rows[0]["Comment"].ToString().Contains(param.remark) ?
                         billTable.Rows[0]["Comment"].ToString() : billTable.Rows[0]["Comment"].ToString() + " " + param.remark;
                     UpdateBillSummaryOrComment(db, billTable.Rows[0]["BillNumberID"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment, tmepComment + param.remark,
@@ -467,7 +467,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 else
                 {
                     UpdateBillSummaryOrComment(db, billTable.Rows[0]["BillNumberID"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment,
-                        this.strBackRemark + param.remark,
+                        strBackRemark + param.remark,
                         billTable.Rows[0]["Comment"].ToString(),
                         billTable.Rows[0]["explain"].ToString());
                 }
@@ -488,10 +488,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             }
             try
             {
-                bool isCheckToPass = this.IsBackToPass(db, param.isDraft, shopID, this.SaleGoodsExchangeType, orderType);
+                bool isCheckToPass = this.IsBackToPass(db, param.isDraft, shopID, SaleGoodsExchangeType, orderType);
                 if (isCheckToPass)
                 {
-                    isCheckToPass = this.CheckSaleGoodsExchangeToPass(db, shopID, param.ERPBillNo, this.SaleGoodsExchangeType.ToInt32IfNull(), orderType);
+                    isCheckToPass = this.CheckSaleGoodsExchangeToPass(db, shopID, param.ERPBillNo, SaleGoodsExchangeType.ToInt32IfNull(), orderType);
                 }
                 // Blocks posting for changed products only when posting was requested. Otherwise
                 // the method returns normally.
@@ -514,16 +514,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 throw new WMSException(StopCallBack, "单据保存成功，" + ex.Message, param.ERPBillNo);
             }
             return param.ERPBillNo;
-        }
-
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            // Doubles single quotes for values concatenated into SQL literals. Null passes through
-            // unchanged.
-            return value == null ? null : value.Replace("'", "''");
         }
     }
 }

@@ -314,7 +314,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 this.DraftCombinQTY(db, id.ToInt32IfNull(0), "12".ToInt32IfNull(0));
                 bool flag2 = this.IsBillDate(param.RaldalinConfig.ExtInfo);
                 db.ExecSQL(string.Format("update BillIndex set LastUpdateTime='{0}',totalqty = {1},totalmoney = {2},NTotalMoney= {3}{4} where billtype = {5} and Billcode = '{6}';", new object[]{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), num2, num3.ToKeepDecimalPlaces(2, false), num3.ToKeepDecimalPlaces(2, false),flag2 ? "":(",BillDate='" + param.billDate.ToDateStr(DateTime.Now) + "'"),"12", (param.ERPBillNo ?? "").Replace("'", "''")}));
-                this.UpdateBillSummaryOrComment(db, id.ToInt32IfNull(0), param.RaldalinConfig.SummaryOrComment, this.strBackRemark + param.remark, draftBillIndexId["Comment"].ToString(), draftBillIndexId["explain"].ToString(), "BillIndex");
+                this.UpdateBillSummaryOrComment(db, id.ToInt32IfNull(0), param.RaldalinConfig.SummaryOrComment, strBackRemark + param.remark, draftBillIndexId["Comment"].ToString(), draftBillIndexId["explain"].ToString(), "BillIndex");
                 this.AddMultAtype(db, mulAccount);
                 raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
                 raldalinUpOrder.CallBackErpNewOrderNo = param.ERPBillNo;

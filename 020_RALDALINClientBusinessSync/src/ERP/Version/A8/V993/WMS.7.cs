@@ -13,7 +13,7 @@ using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 {
-    public class WMS : V992.WMS
+    public partial class WMS : V992.WMS
     {
         /// <summary>
         /// 组合品单销售出库

@@ -18,7 +18,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
     /// <summary>
     /// 8.0.9.9.3
     /// </summary>
-    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Version.A8.V992.WMS
     {
         /// <summary>
         /// 转义SQL字符串中的单引号

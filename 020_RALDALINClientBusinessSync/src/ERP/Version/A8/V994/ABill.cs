@@ -6,7 +6,6 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Extend.AppStart;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
@@ -630,11 +629,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V994
         {
             ClearBizBillDownABillResult result = new ClearBizBillDownABillResult() { Exclude = new List<PayListItemResult>(), Download = new List<PayListItemResult>() };
             //附加类型 全部下载
-            result.Download.AddRange(pays.FindAll(x => x.bizType != ((int)EnumEcBizBillType.Order).ToString()));
+            result.Download.AddRange(pays.FindAll(x => x.bizType != ((int)PaybizType.Order).ToString()));
             //订单支付类型 非线上的 全部下载
-            result.Download.AddRange(pays.FindAll(x => x.bizType == ((int)EnumEcBizBillType.Order).ToString() && x.payMent != ((int)EnumEcPayMent.avdance).ToString()));
+            result.Download.AddRange(pays.FindAll(x => x.bizType == ((int)PaybizType.Order).ToString() && x.payMent != ((int)EnumEcPayMent.avdance).ToString()));
             //订单支付类型 线上的 加入待处理列表
-            var onlinePay = pays.FindAll(x => x.bizType == ((int)EnumEcBizBillType.Order).ToString() && x.payMent == ((int)EnumEcPayMent.avdance).ToString());
+            var onlinePay = pays.FindAll(x => x.bizType == ((int)PaybizType.Order).ToString() && x.payMent == ((int)EnumEcPayMent.avdance).ToString());
             // clearOrderExistPayInfo removes entries from onlinePay itself. After this call
             // onlinePay holds only the pays that were not returned, and that reduced list becomes
             // Exclude.
@@ -655,8 +654,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V994
             };
             // In All mode every order-type pay is excluded without checking the ERP. Only
             // non-order pays are downloaded. The initial Download = pays is overwritten here.
-            result.Download = pays.FindAll(x => x.bizType != ((int)EnumEcBizBillType.Order).ToString());
-            result.Exclude = pays.FindAll(x => x.bizType == ((int)EnumEcBizBillType.Order).ToString());
+            result.Download = pays.FindAll(x => x.bizType != ((int)PaybizType.Order).ToString());
+            result.Exclude = pays.FindAll(x => x.bizType == ((int)PaybizType.Order).ToString());
             return result;
         }
 

@@ -118,7 +118,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 RaldalinConfigErp erpCfg = SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
                 if (erpCfg == null)
                 {
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -147,7 +147,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                     // without writing a bill, and count as a success.
                     orderDal.addRelation(db, cfg, order);
                     orderDal.UpdateSyncTag(db, order.orderID, cfg.shopID);
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "订单处于例外仓库中，已排除", LogType.logic, "", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "订单处于例外仓库中，已排除", (int)LogLevel.Success, "", db);
                     return "1";
                 }
 
@@ -155,7 +155,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 string strError = checkOrderDetail(db, cfg, erpCfg, order.orderItems);
                 if (!string.IsNullOrEmpty(strError))
                 {
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, strError, LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, strError, (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -178,7 +178,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 else if (indexid < 1)
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 if (!string.IsNullOrEmpty(str_exe))
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -200,7 +200,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 if (!string.IsNullOrEmpty(str_exe))
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -213,7 +213,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 if (!string.IsNullOrEmpty(str_exe))
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -222,7 +222,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 if (!string.IsNullOrEmpty(str_exe))
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -230,7 +230,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 if (!new RaldalinOrderDal().addRelation(db, cfg, order, ErpOrderNo))
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
@@ -238,12 +238,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 if (!string.IsNullOrEmpty(str_exe))
                 {
                     db.RollbackTransaction();
-                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, LogType.error, "0", db);
+                    JobLogLib.addLog(cfg.shopID, JobbatchId, order, str_exe, (int)LogLevel.Failure, "0", db);
                     return "0";
                 }
 
                 // The success log is written before the commit, on the same connection.
-                JobLogLib.addLog(cfg.shopID, JobbatchId, order, "导入订单成功", LogType.success, ErpOrderNo, db);
+                JobLogLib.addLog(cfg.shopID, JobbatchId, order, "导入订单成功", (int)LogLevel.Success, ErpOrderNo, db);
                 db.CommitTransaction();
 
                 // Runs after the commit, outside the transaction; QtyCalc only logs its own
@@ -257,7 +257,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
             catch (Exception ex)
             {
                 db.RollbackTransaction();
-                JobLogLib.addLog(cfg.shopID, JobbatchId, order, "导入订单引发异常:" + ex.Message, LogType.error, "0", db);
+                JobLogLib.addLog(cfg.shopID, JobbatchId, order, "导入订单引发异常:" + ex.Message, (int)LogLevel.Failure, "0", db);
                 writelog($"shopid={cfg.shopID}-下载组合品销售出库单出错", ex.Message, ex);
             }
             return "0";

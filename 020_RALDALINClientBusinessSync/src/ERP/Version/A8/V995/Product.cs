@@ -52,10 +52,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 var productNo = sku.skuNo;
                 var parId = this.getInsertProductParentId(cfg);
                 // These four parameters are added with no value.
-                db.AddInParam("customitemid");
-                db.AddInParam("customitemfrom");
-                db.AddInParam("customitemname");
-                db.AddInParam("customitemrefid");
+                db.AddInParam("customitemid", null);
+                db.AddInParam("customitemfrom", null);
+                db.AddInParam("customitemname", null);
+                db.AddInParam("customitemrefid", null);
                 db.AddInParam("dbname", "Ptype");
                 db.AddInParam("ParId", parId);
                 db.AddInParam("UserCode", productNo);
@@ -130,9 +130,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 db.AddInParam("isservice", 0);
                 db.AddInParam("sortid", 0);
                 db.AddInParam("Omuse", 0);
-                db.AddInParam("omprice");
-                db.AddInParam("BuyDefaultRate");
-                db.AddInParam("SaleDefaultRate");
+                db.AddInParam("omprice", null);
+                db.AddInParam("BuyDefaultRate", null);
+                db.AddInParam("SaleDefaultRate", null);
                 db.AddInParam("PtypeCategoryID", "");
                 db.AddInParam("InventoryTypeID", "");
                 db.AddInParam("iscombinationproduct", 0);

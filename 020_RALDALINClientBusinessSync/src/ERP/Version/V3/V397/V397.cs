@@ -28,7 +28,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V397
             // server.
             global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
             string text = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";
-            System.Data.DataTable dataTable = dataBase.GetDataTable(text, null);
+            System.Data.DataTable dataTable = dataBase.GetDataTable(text);
             System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel> list = new System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel>();
             global::RALDALIN.Client.Model.ZTModel zTModel;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -42,7 +42,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V397
                 stringBuilder.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{1}]..V3ZTinfo", dataTable.Rows[i]["name"].ToString().Replace("'", "''"), dataTable.Rows[i]["name"].ToString().Replace("]", "]]"));
                 stringBuilder.AppendLine("");
                 // No V3ZTinfo means no row, so that database is skipped.
-                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString(), null);
+                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString());
                 if (dataRow != null)
                 {
                     zTModel = new global::RALDALIN.Client.Model.ZTModel();
@@ -69,7 +69,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V397
                 // to "00000" it excludes nothing.
                 text = "select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,kid as Krec,StypeID from stock where deleted=0 and parid=@parid  and parid!='root'";
             }
-            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text, null);
+            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text);
         }
     }
 

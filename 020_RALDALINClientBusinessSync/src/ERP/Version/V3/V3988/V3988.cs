@@ -33,7 +33,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3988
             // before any account set is known.
             global::RALDALIN.Client.Infrastructure.DataBase.IDataBase dataBase = global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDataBase(global::RALDALIN.Client.Business.Sync.MyDBHelper.DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master", 30));
             string text = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";
-            System.Data.DataTable dataTable = dataBase.GetDataTable(text, null);
+            System.Data.DataTable dataTable = dataBase.GetDataTable(text);
             System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel> list = new System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel>();
             global::RALDALIN.Client.Model.ZTModel zTModel;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -49,7 +49,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3988
                 stringBuilder.AppendLine("");
                 // Without V3ZTinfo the IF EXISTS yields no result, so the null row skips that
                 // database.
-                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString(), null);
+                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString());
                 if (dataRow != null)
                 {
                     zTModel = new global::RALDALIN.Client.Model.ZTModel();
@@ -81,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3988
                 // equals "00000" here, it removes nothing.
                 text = "select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,kid as Krec,StypeID from stock where deleted=0 and parid=@parid  and parid!='root'";
             }
-            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text, null);
+            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text);
         }
     }
 

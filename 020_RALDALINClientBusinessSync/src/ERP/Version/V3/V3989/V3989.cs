@@ -60,7 +60,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3989
             // System databases and the sample databases are left out, so only user databases are
             // probed.
             string text = "select name from master..sysdatabases where name not in('master','model','msdb','tempdb','northwind','pubs')";
-            System.Data.DataTable dataTable = dataBase.GetDataTable(text, null);
+            System.Data.DataTable dataTable = dataBase.GetDataTable(text);
             System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel> list = new System.Collections.Generic.List<global::RALDALIN.Client.Model.ZTModel>();
             global::RALDALIN.Client.Model.ZTModel zTModel;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -75,7 +75,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3989
                 stringBuilder.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{1}]..V3ZTinfo", dataTable.Rows[i]["name"].ToString().Replace("'", "''"), dataTable.Rows[i]["name"].ToString().Replace("]", "]]"));
                 stringBuilder.AppendLine("");
                 // Databases without a V3ZTinfo table produce no row, so they never reach the list.
-                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString(), null);
+                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString());
                 if (dataRow != null)
                 {
                     zTModel = new global::RALDALIN.Client.Model.ZTModel();
@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3989
                 // never excludes a row.
                 text = "select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,kid as Krec,StypeID from stock where deleted=0 and parid=@parid  and parid!='root'";
             }
-            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text, null);
+            return db.GetEntityList<global::RALDALIN.Client.Model.KtypeInfo>(text);
         }
     }
 

@@ -6,7 +6,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using System.Data.SqlClient;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Msg.Push;
-using static RALDALIN.Client.Business.Sync.ERP.Version.A8.V29.Config;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3992
 {
