@@ -51,7 +51,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 if (erpcfg == null)
                 {
                     db.RollbackTransaction();
-                    logBll.addLog(cfg.shopID, JobbatchId, order, "基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", (int)LogMassageStatus.failed);
+                    logBll.addLog(cfg.shopID, JobbatchId, order, "基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", (int)LogMassageStatus.failed, null);
                     return "0";
                 }
 
@@ -87,7 +87,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 if (indexId < 1)
                 {
                     db.RollbackTransaction();
-                    logBll.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", (int)LogMassageStatus.failed);
+                    logBll.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", (int)LogMassageStatus.failed, null);
                     return "0";
                 }
 
@@ -96,7 +96,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 if (!AddOrderIndexCustom(db, cfg, indexId, order))
                 {
                     db.RollbackTransaction();
-                    logBll.addLog(cfg.shopID, JobbatchId, order, "导入自定义表头失败", (int)LogMassageStatus.failed);
+                    logBll.addLog(cfg.shopID, JobbatchId, order, "导入自定义表头失败", (int)LogMassageStatus.failed, null);
                     return "0";
                 }
 
@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 if (!string.IsNullOrEmpty(msg))
                 {
                     db.RollbackTransaction();
-                    logBll.addLog(cfg.shopID, JobbatchId, order, msg, (int)LogMassageStatus.failed);
+                    logBll.addLog(cfg.shopID, JobbatchId, order, msg, (int)LogMassageStatus.failed, null);
                     return "0";
                 }
 
@@ -117,7 +117,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 if (!string.IsNullOrEmpty(msg))
                 {
                     db.RollbackTransaction();
-                    logBll.addLog(cfg.shopID, JobbatchId, order, msg, (int)LogMassageStatus.failed);
+                    logBll.addLog(cfg.shopID, JobbatchId, order, msg, (int)LogMassageStatus.failed, null);
                     return "0";
                 }
 
@@ -125,7 +125,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 if (!raldalinOrderBll.addRelation(db, cfg, order))
                 {
                     db.RollbackTransaction();
-                    logBll.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", (int)LogMassageStatus.failed);
+                    logBll.addLog(cfg.shopID, JobbatchId, order, "订单导入失败", (int)LogMassageStatus.failed, null);
                     return "0";
                 }
 
@@ -143,7 +143,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 // Any exception rolls back everything written so far. The method then falls
                 // through to return "0".
                 db.RollbackTransaction();
-                logBll.addLog(cfg.shopID, JobbatchId, order, "导入订单引发异常:" + ex.Message, (int)LogMassageStatus.exceptioned);
+                logBll.addLog(cfg.shopID, JobbatchId, order, "导入订单引发异常:" + ex.Message, (int)LogMassageStatus.exceptioned, null);
             }
             finally
             {
