@@ -6,6 +6,9 @@ using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Infrastructure;
 using Xunit;
 using V58 = RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58;
+using A8 = RALDALIN.Client.Business.Sync.ERP.Version.A8;
+using V1 = RALDALIN.Client.Business.Sync.ERP.Version.V1;
+using V3 = RALDALIN.Client.Business.Sync.ERP.Version.V3;
 
 namespace RALDALIN.Tests.Sync.Factory
 {
@@ -32,6 +35,46 @@ namespace RALDALIN.Tests.Sync.Factory
 
         [Theory]
         [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        [InlineData("A8.V100", nameof(SyncFactory.GetReport), typeof(A8.V100.Report))]
+        [InlineData("A8.V1006", nameof(SyncFactory.GetWMS), typeof(A8.V1006.WMS))]
+        [InlineData("A8.V36", nameof(SyncFactory.GetExtractStock), typeof(A8.V36.ExtractStock))]
+        [InlineData("A8.V97", nameof(SyncFactory.GetOrder), typeof(A8.V97.Order))]
+        [InlineData("A8.V98", nameof(SyncFactory.GetOrder), typeof(A8.V98.Order))]
+        [InlineData("A8.V984", nameof(SyncFactory.GetWMS), typeof(A8.V984.WMS))]
+        [InlineData("A8.V985", nameof(SyncFactory.GetABill), typeof(A8.V985.ABill))]
+        [InlineData("A8.V986", nameof(SyncFactory.GetConfig), typeof(A8.V986.Config))]
+        [InlineData("A8.V988", nameof(SyncFactory.GetConfig), typeof(A8.V988.Config))]
+        [InlineData("A8.V989", nameof(SyncFactory.GetConfig), typeof(A8.V989.Config))]
+        [InlineData("A8.V99", nameof(SyncFactory.GetWMS), typeof(A8.V99.WMS))]
+        [InlineData("A8.V991", nameof(SyncFactory.GetMember), typeof(A8.V991.Member))]
+        [InlineData("A8.V992", nameof(SyncFactory.GetReport), typeof(A8.V992.Report))]
+        [InlineData("A8.V993", nameof(SyncFactory.GetUpOutOrder), typeof(A8.V993.UpOutOrder))]
+        [InlineData("A8.V994", nameof(SyncFactory.GetABill), typeof(A8.V994.ABill))]
+        [InlineData("A8.V995", nameof(SyncFactory.GetCustomer), typeof(A8.V995.Customer))]
+        [InlineData("V1.V110", nameof(SyncFactory.GetOrder), typeof(V1.V110.Order))]
+        [InlineData("V1.V1988", nameof(SyncFactory.GetABill), typeof(V1.V1988.ABill))]
+        [InlineData("V1.V199", nameof(SyncFactory.GetWLZ), typeof(V1.V199.WLZ))]
+        [InlineData("V1.V1991", nameof(SyncFactory.GetCustomer), typeof(V1.V1991.Customer))]
+        [InlineData("V1.V1992", nameof(SyncFactory.GetUploadBuyBill), typeof(V1.V1992.UploadBuyBill))]
+        [InlineData("V1.V1993", nameof(SyncFactory.GetBuyReturn), typeof(V1.V1993.BuyReturn))]
+        [InlineData("V1.V1994", nameof(SyncFactory.GetABill), typeof(V1.V1994.ABill))]
+        [InlineData("V1.V1995", nameof(SyncFactory.GetCustomer), typeof(V1.V1995.Customer))]
+        [InlineData("V1.V989", nameof(SyncFactory.GetConfig), typeof(V1.V989.Config))]
+        [InlineData("V3.V3820", nameof(SyncFactory.GetExtractStock), typeof(V3.V3820.ExtractStock))]
+        [InlineData("V3.V395", nameof(SyncFactory.GetOrder), typeof(V3.V395.Order))]
+        [InlineData("V3.V397", nameof(SyncFactory.GetConfig), typeof(V3.V397.Config))]
+        [InlineData("V3.V398", nameof(SyncFactory.GetAtype), typeof(V3.V398.AType))]
+        [InlineData("V3.V3984", nameof(SyncFactory.GetStock), typeof(V3.V3984.Stock))]
+        [InlineData("V3.V3985", nameof(SyncFactory.GetABill), typeof(V3.V3985.ABill))]
+        [InlineData("V3.V3986", nameof(SyncFactory.GetConfig), typeof(V3.V3986.Config))]
+        [InlineData("V3.V3988", nameof(SyncFactory.GetWLZ), typeof(V3.V3988.WLZ))]
+        [InlineData("V3.V3989", nameof(SyncFactory.GetConfig), typeof(V3.V3989.Config))]
+        [InlineData("V3.V399", nameof(SyncFactory.GetUploadSaleBill), typeof(V3.V399.UploadSaleBill))]
+        [InlineData("V3.V3991", nameof(SyncFactory.GetPrice), typeof(V3.V3991.Price))]
+        [InlineData("V3.V3992", nameof(SyncFactory.GetOrder), typeof(V3.V3992.Order))]
+        [InlineData("V3.V3993", nameof(SyncFactory.GetMoveBill), typeof(V3.V3993.MoveBill))]
+        [InlineData("V3.V3995", nameof(SyncFactory.GetCustomer), typeof(V3.V3995.Customer))]
+        [InlineData("V3.V3995Multi", nameof(SyncFactory.GetReport), typeof(V3.V3995Multi.Report))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);
