@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+using RALDALIN.Client.Infrastructure.Extension;
+
 namespace RALDALIN.Client.Model
 {
     /// <summary>
@@ -7,6 +9,15 @@ namespace RALDALIN.Client.Model
     /// </summary>
     public class RaldalinUploadExtractOrder : RaldalinExtractOrderBase
     {
+        /// <summary>
+        /// The row as the RaldalinExtractOrder that the ERP's extract keeps, copied member by member
+        /// through JSON.
+        /// </summary>
+        public RaldalinExtractOrder Copy()
+        {
+            return this.Copy<RaldalinExtractOrder>();
+        }
+
         public string RedWord { get; set; }
         public decimal OrderTradeTotal { get; set; }
         public decimal OrderTotal { get; set; }

@@ -1,3 +1,5 @@
+using RALDALIN.Client.Infrastructure.Extension;
+
 namespace RALDALIN.Client.Model
 {
     /// <summary>
@@ -5,6 +7,15 @@ namespace RALDALIN.Client.Model
     /// </summary>
     public class RaldalinUploadExtractStock : RaldalinExtractStockBase
     {
+        /// <summary>
+        /// The row as the RaldalinExtractStock that the ERP's extract keeps, copied member by member
+        /// through JSON.
+        /// </summary>
+        public RaldalinExtractStock Copy()
+        {
+            return this.Copy<RaldalinExtractStock>();
+        }
+
         public string UnitBarCode { get; set; } = "";
 
         public string EcProductId { get; set; } = "";

@@ -10,7 +10,7 @@ using RALDALIN.Client.Model.QueryParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
 {
-    public class Product :RALDALIN.Client.Business.Sync.ERP.Interface.IProduct
+    public class Product :ERP.Interface.IProduct
     {
         private const string SysDbPrefix = "raldalin_sys_data..";
 

@@ -9,7 +9,6 @@ using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.SDK.JalveVan;
-using RALDALIN.SDK.JalveVan.YYTRequest.Customer;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62

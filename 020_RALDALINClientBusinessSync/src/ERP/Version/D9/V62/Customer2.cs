@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK.JalveVan;
-using RALDALIN.SDK.JalveVan.YYTRequest.Customer;
 using System;
 using System.Collections.Generic;
 using System.Linq;

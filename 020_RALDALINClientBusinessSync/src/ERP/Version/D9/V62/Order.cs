@@ -6,6 +6,7 @@ using System.Text;
 using System.Collections.Generic;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.SDK;
+using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
@@ -24,6 +25,30 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
     /// </summary>
     public class Order : IOrder
     {
+        /// <summary>
+        ///     返回账套期初年份值（收款单等单据的 period）
+        /// </summary>
+        public virtual string GetPeriod(IDataBase db)
+        {
+            try
+            {
+                DataTable dt = db.GetDataTable("select top 1 SubValue from sysdata where SubName='period'");
+                if (dt == null || dt.Rows.Count == 0)
+                {
+                    return "0";
+                }
+                return dt.Rows[0]["SubValue"].ToString();
+            }
+            catch (Exception ex)
+            {
+                ILog log = LogHelper.GetLogger();
+                log.Caption = "返回Period值";
+                log.Content.AppendNewLine(ex.Message);
+                log.WriteLog(LogType.Error);
+                return "0";
+            }
+        }
+
         #region 常量
 
         /// <summary>

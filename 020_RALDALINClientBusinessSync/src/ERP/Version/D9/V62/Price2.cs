@@ -141,7 +141,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
             // A second RaldalinDal is created here although dal is already in scope.
             long minPriceUpdateTime = new RaldalinDal().GetMaxPreSalePriceUpdateTime(db, cfg.shopID);//上次同步零售价的最大时间
             //获取未同步的商品ID
-            long maxTime = minPriceUpdateTime.LongToMSSqlTimeSpan();
+            string maxTime = minPriceUpdateTime.LongToMSSqlTimeSpan();
             where = "";
             if (!String.IsNullOrEmpty(param.ErpProductNo))
             {

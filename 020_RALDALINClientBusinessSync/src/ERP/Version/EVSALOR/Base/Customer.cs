@@ -9,7 +9,7 @@ using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
 {
-    public class Customer:RALDALIN.Client.Business.Sync.ERP.Interface.ICustomer
+    public class Customer:ERP.Interface.ICustomer
     {
         public override List<int> GetAllEcShopStoreId(IDataBase db, int shopId)
         {

@@ -1,3 +1,4 @@
+using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using System;
@@ -192,7 +193,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
             var result = "0";
             try
             {
-                var erpConfig = Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
+                var erpConfig = SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
                 if (erpConfig == null)
                 {
                     // The returned "0" counts as a failure, and this path logs before any
@@ -203,7 +204,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
                 }
 
                 // Called for its effect on the order or database. Any return value is discarded.
-                Sync.SyncFactory.GetCustomer(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg, order);
+                SyncFactory.GetCustomer(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg, order);
 
                 // Only the date is kept. A missing or unparsable time becomes DateTime's default,
                 // written as 0001-01-01 00:00:00.000. Every later date read comes from this
@@ -328,7 +329,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
                             insert into SalprofmTEMP(XSD_ID,SP_ID,JLDW,SL,DJ,ZKL,JE,ML,CBJ,Blz1,Blz2,hsl,zbh,xysl,GL_ID)
                                  values(@XSD_ID,@SP_ID,@JLDW,@SL,@DJ,@ZKL,@JE,@ML,@CBJ,@Blz1,@Blz2,@hsl,@zbh,@xysl,@GL_ID);";
 
-            var ptypeInfos = Sync.SyncFactory.GetProduct(cfg.shopID.ToString()).GetProductByEcshopSkuIds(db, cfg.shopID, details);
+            var ptypeInfos = SyncFactory.GetProduct(cfg.shopID.ToString()).GetProductByEcshopSkuIds(db, cfg.shopID, details);
             for (int i = 0, len = details.Count; i < len; i++)
             {
                 // Doubling single quotes keeps a quote inside a SKU ID from breaking the DataTable

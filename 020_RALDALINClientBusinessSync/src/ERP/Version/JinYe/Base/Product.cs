@@ -2,9 +2,7 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;
@@ -16,6 +14,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
 {
     public class Product : IProduct
     {
+        private static readonly string qctdb = ConstData.DatabaseName_raldalin_sys_data;
+
         #region 商品同步
 
         private Dictionary<int, string> _priceTypeTest;

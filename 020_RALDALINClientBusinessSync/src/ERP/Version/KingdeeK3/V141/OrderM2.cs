@@ -252,7 +252,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 if (erpcfg == null)
                 {
                     //先用单号检测单据是否已存在 20170211防止对接后才更换商城单号，会导致下面GetOrderByCode获取店铺起始单号，会检测不到已存在的单据
-                    string code = ERP.Version.KingdeeK3.V141.OrderImportUtil.getErpNumber(order.orderID, cfg.shopID);
+                    string code = OrderImportUtil.getErpNumber(order.orderID, cfg.shopID);
                     DataTable dt = ExistsBill(db, code, FTranType);
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -265,7 +265,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                     orderlogdal.addLog(cfg.shopID, JobbatchId, order, "基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", 2, "0", null);
                     return "0";
                 }
-                BtypeInfo customer = Business.Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg.shopID, order.userID);
+                BtypeInfo customer = SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg.shopID, order.userID);
                 // The config's default customer is used when no customer is mapped or the mapped
                 // BtypeID is empty. Otherwise the customer's Brec is used, not its BtypeID.
                 string btypeId = customer == null || string.IsNullOrEmpty(customer.BtypeID) ? erpcfg.BTypeId : customer.Brec.ToString();
@@ -349,7 +349,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             string erpNumber = ErpOrderNo;
             if (string.IsNullOrEmpty(ErpOrderNo))
             {
-                erpNumber = ERP.Version.KingdeeK3.V141.OrderImportUtil.getErpNumber(index.orderID, cfg.shopID);
+                erpNumber = OrderImportUtil.getErpNumber(index.orderID, cfg.shopID);
             }
 
             //--检测单据编码是否重复--开始---

@@ -37,7 +37,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
         }
         public override List<RaldalinProductRelations> GetProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out int pageCount)
         {
-            long queryTimespan = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
+            string queryTimespan = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
             string sqlWhere = GetProductWhereByDcWhere(db, dicWhere);
             // Returns the stored base prices, not ERP prices; the where clause on qp and p makes
             // both left joins act as inner joins, so only non-deleted items related to this shop
@@ -72,7 +72,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
         /// </summary>
         public override List<RaldalinProductRelations> GetUnSyncProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out int pageCount)
         {
-            long queryTimespan = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
+            string queryTimespan = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
             string sqlWhere = GetProductWhereByDcWhere(db, dicWhere);
             //成本价为系统值
             string where = $@"

@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             // filled even before the query sets it.
             PageResult<List<RaldalinProductRelations>> result = new PageResult<List<RaldalinProductRelations>>() { rowCount = 0, pageCount = 0, pageSize = param.pageSize };
 
-            long queryTimespan = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
+            string queryTimespan = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
             string sqlWhere = GetProductWhereByDcWhere(db, param.dicWhere);
             //成本价为系统值
             string where = $@"

@@ -15,6 +15,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
 {
     public class Product : IProduct
     {
+        private static readonly string raldalinDataPrefix = ConstData.DatabaseName_raldalin_sys_data;
+        private static readonly string raldalinRelationsTableName = raldalinDataPrefix + "RaldalinProductRelations";
+
         //商品物料信息分类<General.ItemClassID>
         /// <summary>
         /// 1 存货类别(整型)

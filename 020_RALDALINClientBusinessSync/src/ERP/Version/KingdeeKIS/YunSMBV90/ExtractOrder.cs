@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Download.Order;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90

@@ -1,19 +1,17 @@
+using RALDALIN.Client.Infrastructure.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Security;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Extends;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Logging;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
 {

@@ -1,3 +1,4 @@
+using RALDALIN.Client.Infrastructure.Helper;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +13,6 @@ using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Linq.Expressions;
-using RALDALIN.Client.Infrastructure.Helper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
 {

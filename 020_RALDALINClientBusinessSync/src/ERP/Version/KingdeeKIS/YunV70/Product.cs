@@ -15,6 +15,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
 {
     public class Product : IProduct
     {
+        private static readonly string SysDataDBName = ConstData.DatabaseName_raldalin_sys_data;
+
         //商品类别typeid：4
         public const byte PtypeItemClassID = 4;
 

@@ -84,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             // Returns one fixed record whatever parid and onlyType are.
             return new List<BtypeInfo>
             {
-                new BtypeInfo { Erec = new int?(0), Brec = "0", BFullName = "轻松掌柜", BUserCode = "00000001", BtypeID = "00000001", BtypeID2 = "00000001", BtypeID3 = "00000001" }
+                new BtypeInfo { Erec = 0, Brec = "0", BFullName = "轻松掌柜", BUserCode = "00000001", BtypeID = "00000001", BtypeID2 = "00000001", BtypeID3 = "00000001" }
             };
         }
 
@@ -409,7 +409,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             {
                 KtypeID = "377260",
                 KUserCode = "377260",
-                Soncount = new int?(0),
+                Soncount = 0,
                 ParID = "",
                 Krec = "377260",
                 KFullName = "成品仓"
@@ -422,7 +422,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             {
                 KtypeID = "377260",
                 KUserCode = "377260",
-                Soncount = new int?(0),
+                Soncount = 0,
                 ParID = "",
                 Krec = "377260",
                 KFullName = "成品仓"
@@ -435,7 +435,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             {
                 KtypeID = "377260",
                 KUserCode = "377260",
-                Soncount = new int?(0),
+                Soncount = 0,
                 ParID = "",
                 Krec = "377260",
                 KFullName = "成品仓"
@@ -446,7 +446,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
         {
             return new List<KtypeInfo>
             {
-                new KtypeInfo { KtypeID = "377260", KUserCode = "377260", Soncount = new int?(0), ParID = "", Krec = "377260", KFullName = "成品仓" }
+                new KtypeInfo { KtypeID = "377260", KUserCode = "377260", Soncount = 0, ParID = "", Krec = "377260", KFullName = "成品仓" }
             };
         }
 

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.Resources;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -7,7 +7,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.Constant;
 using System.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.WLL

@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Constant;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.WLL
 {

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.OMS;
 using System.Runtime.ConstrainedExecution;
 using RALDALIN.Client.Model.QueryParam;
 using System.Data;
@@ -13,7 +12,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using static RALDALIN.Client.Business.Sync.Base.SyncFrom;
 using System.Security.Policy;
-using FxS3.Helper;
 using RALDALIN.SDK;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO.Base

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.HH.Member;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133

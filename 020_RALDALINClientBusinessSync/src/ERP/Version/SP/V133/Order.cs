@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.SDK.HH.Member;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133

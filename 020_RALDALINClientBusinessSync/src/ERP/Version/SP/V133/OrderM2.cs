@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.HH.Member;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V133

@@ -90,9 +90,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
 
                 decimal TaxPrice = 0;
                 decimal TaxRate = 0;
-                decimal price = details[i].price.ToDecimal();
+                decimal price = details[i].price.ToDecimal(0);
 
-                decimal pay = details[i].total.ToDecimal();
+                decimal pay = details[i].total.ToDecimal(0);
 
                 // The tax rate is always 0, so the tax-inclusive price equals the paid total and
                 // tax is sent as 0.

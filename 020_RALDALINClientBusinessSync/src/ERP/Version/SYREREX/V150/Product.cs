@@ -6,7 +6,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.Response.Product;
 using RALDALIN.Client.Infrastructure.Extends;
 using System.Data.SqlClient;
 

@@ -1,3 +1,4 @@
+using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,7 @@ using RALDALIN.SDK;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
 {
-    public class ExtractStock :IExtractStock
+    public partial class ExtractStock :IExtractStock
     {
         /// <summary>
         /// Returns one page of stock rows for the shop, optionally filtered by product number.

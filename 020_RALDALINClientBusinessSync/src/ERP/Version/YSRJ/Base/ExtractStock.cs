@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
     /// <summary>
     /// 获取库存
     /// </summary>
-    public class ExtractStock : IExtractStock
+    public partial class ExtractStock : IExtractStock
     {
     }
 }

@@ -17,6 +17,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
     /// </summary>
     public class Product : IProduct
     {
+        private static readonly string RALDALIN_SYS_DATA_TABLE_NAME = ConstData.DatabaseName_raldalin_sys_data;
+
         #region Get
 
         public override string GetDBTS(IDataBase db)

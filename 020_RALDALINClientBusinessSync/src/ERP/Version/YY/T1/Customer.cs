@@ -5,7 +5,6 @@ using System.Text;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Common;
 using RALDALIN.Msg.Push;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -247,7 +247,7 @@ qp. ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime,qp.shopId"
 
             var extConfig =
                 new RALDALIN.RaldalinDal().GetRaldalinExtConfig(db, dr["shopID"].ToInt32IfNull(0),
-                    EnumIdentification.RaldalinExtConfigKey.PriceCount.ToString());
+                    EnumIdentification.PriceCount.ToString());
             if (extConfig != null)
             {
                 priceCount = extConfig.KeyValue.ToInt32IfNullOrEmpty(10);

@@ -19,6 +19,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
     /// </summary>
     public class Stock : IStock
     {
+        private static readonly string DataBaseName = ConstData.DatabaseName_raldalin_sys_data;
+
         /// <summary>
         /// 获得配置编号下所有商品对应的库存
         /// </summary>

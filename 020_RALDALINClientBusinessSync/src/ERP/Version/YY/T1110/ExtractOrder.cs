@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using System;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Constant;
 using RALDALIN.Msg.Push;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1110

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.YY.T1;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.Constant;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.YY.T1;
-using RALDALIN.Client.Infrastructure.Constant;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

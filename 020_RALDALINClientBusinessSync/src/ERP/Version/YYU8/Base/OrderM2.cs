@@ -7,8 +7,6 @@ using System.Data;
 using System.Transactions;
 using RALDALIN.SDK;
 
-using RALDALIN.SDK.Model.RENMETRA;
-using RALDALIN.SDK.Model.RENMETRA.Classes;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
@@ -19,7 +17,7 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using static RALDALIN.Client.Business.Sync.SyncFactory;
+using static RALDALIN.Client.Business.Sync.ERP.Version.SyncFactory;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.MethodResult;
 

@@ -112,7 +112,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
         public override List<RaldalinProductRelations> GetProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out int pageCount)
         {
             // maxTime is worked out here but not used in the query below.
-            long maxTime = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
+            string maxTime = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxSyncProductPriceTime(db, cfg.shopID));
             string strWhere = GetProductWhereByDcWhere(db, dicWhere);
             string cSql = string.Format(@"
                 select  p.I_id as ErpProductID,p.cInvCode as ErpProductNo,p.cInvName as ErpProductName,

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Infrastructure.BaseApi;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;

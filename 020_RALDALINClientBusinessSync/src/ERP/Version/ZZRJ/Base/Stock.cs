@@ -10,7 +10,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
    /// stock fetching, relation setup or exception lists fails at run time. Guard the version choice
    /// before routing work here.
    /// </summary>
-   public class Stock:RALDALIN.Client.Business.Sync.ERP.Interface.IStock
+   public class Stock:ERP.Interface.IStock
     {
         #region 抓取ERP
         public override List<UpdateStockParam> GetAllSkuStock(IDataBase db, int shopID, string StorageTime, int top = 0)
