@@ -84,5 +84,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         {
             FactoryQCTDB.GetQCTABillLogDal(shopId).addLog(shopId, JobbatchId, index, desc, status, erpPayNO,db);
         }
+
+        /// <summary>
+        /// Without an ERP bill number: the backend derives it from the payment number.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, PayListItemResult index, String desc, int status)
+        {
+            addLog(shopId, JobbatchId, index, desc, status, "");
+        }
     }
 }

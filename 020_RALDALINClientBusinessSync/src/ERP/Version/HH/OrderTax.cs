@@ -188,7 +188,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
                 }
             }
             // Trimmed to 255 characters after all parts are added, so later parts are cut first.
-            this.comment = comment.SubOrderCommentLength(255);
+            this.comment = OrderImportUtil.SubOrderCommentLength(comment, 255);
 
             // MatchedUnit is set only by the unit-matching overload. When it is true, the
             // auxiliary price drives the base price; for example a max price of 120 at rate 12

@@ -83,7 +83,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             {
 
                 db.BeginTransaction();
-                RaldalinConfigErp erpcfg = global::RALDALIN.Client.Business.Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);//获取配置
+                RaldalinConfigErp erpcfg = global::RALDALIN.Client.Business.Sync.ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);//获取配置
                 // Even when the configuration is missing, the existence check runs first. A
                 // payment that was already imported then counts as existing rather than as a
                 // failure.
@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 }
                 // The customer mapping is looked up before GetOrderErpCfg, which receives it even
                 // when it is null. The null check follows only afterwards.
-                global::RALDALIN.Client.Model.BtypeInfo btypeinfo = global::RALDALIN.Client.Business.Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg.shopID, pay.userID);
+                global::RALDALIN.Client.Model.BtypeInfo btypeinfo = global::RALDALIN.Client.Business.Sync.ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg.shopID, pay.userID);
                 erpcfg = ABillImportUtil.GetOrderErpCfg(db, erpcfg, btypeinfo, cfg, pay);//ERP的单据配置参数
                 if (btypeinfo == null || string.IsNullOrEmpty(btypeinfo.BtypeID))
                 {
@@ -173,7 +173,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 // The success log is written through db inside the open transaction, so it is
                 // committed or lost together with the voucher. Failure logs are written after
                 // rollback and without db, so they persist on their own.
-                qcorder.addLog(cfg.shopID, JobbatchId, pay, "导入收款单成功", 1, errorMsg: "", db: db);
+                qcorder.addLog(cfg.shopID, JobbatchId, pay, "导入收款单成功", 1, erpPayNO: "", db: db);
                 db.CommitTransaction();
                 return "1";
             }
@@ -181,7 +181,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             {
                 db.RollbackTransaction();
                 // The exception path always returns "0", so the caller counts it as a failure.
-                qcorder.addLog(cfg.shopID, JobbatchId, pay, "导入收款单引发异常:" + ex.Message, 3, errorMsg: "0");
+                qcorder.addLog(cfg.shopID, JobbatchId, pay, "导入收款单引发异常:" + ex.Message, 3, erpPayNO: "0");
             }
             finally
             {

@@ -9,7 +9,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Constant;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ErpProductShare;
 using RALDALIN.Client.Model.QueryParam;

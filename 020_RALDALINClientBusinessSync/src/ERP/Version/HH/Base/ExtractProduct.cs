@@ -1,18 +1,13 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ERP;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using RALDALIN.Client.Infrastructure;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Logging;
 using RALDALIN.Client.Infrastructure.Extension;
-using Session;
 using System.Collections.Generic;
-using RALDALIN.Client.Infrastructure.Cache;
-using RALDALIN.Client.Infrastructure.Configuration;
 using RALDALIN.Client.Model.LANMENEX;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base

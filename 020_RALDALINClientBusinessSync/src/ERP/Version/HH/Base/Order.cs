@@ -14,8 +14,6 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.msg;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.Product;
 using System.Web;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.APIResult;
@@ -2806,6 +2804,15 @@ order BY itemID asc,goodsType asc;";
             }
             return result;
 
+        }
+
+        /// <summary>
+        /// The ERP's default tax rate (sysdata SysDefTax, a percentage such as 13), 0 when unset.
+        /// </summary>
+        public virtual decimal GetOrderTax(IDataBase db)
+        {
+            string sql = "select ISNULL((select top 1 SubValue from sysdata where SubName='SysDefTax' and SubValue!=''),0)";
+            return db.GetDecimal(sql);
         }
     }
 }

@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using QueryResult = RALDALIN.Client.Model.QueryResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
 {
@@ -501,7 +502,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             // @@IDENTITY returns the new DlyNdxOrder vchcode. The detail rows use it as their
             // vchcode, so the header must be inserted before any line.
             indetail_sql += "select @@IDENTITY;";
-            db.AddInParam("Date", index.createTime.ToDateTimeIfNull(def: default).ToString("yyyy-MM-dd"));
+            db.AddInParam("Date", index.createTime.ToDateTimeIfNull(default).ToString("yyyy-MM-dd"));
             db.AddInParam("Number", erpNumber);
             db.AddInParam("VchType", DlyNdxOrder);
             string summary = "gallelia:";
@@ -698,8 +699,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 db.AddInParam("DeptID", DeptID);
                 decimal taxprice = 0, taxtotal = 0;
                 string taxAmount = "0";
-                taxprice = details[i].price.ToDecimal();
-                taxtotal = details[i].total.ToDecimal();
+                taxprice = details[i].price.ToDecimal(0);
+                taxtotal = details[i].total.ToDecimal(0);
                 db.AddInParam("tax", (decimal.Parse(taxAmount) / 100).ToString("0.00"));
                 db.AddInParam("TaxPrice", taxprice);
                 db.AddInParam("TaxTotal", taxtotal);
@@ -765,7 +766,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
         {
             // The discount fee is computed, but both branches return null, so no fee row is ever
             // written. Callers treat null like "" as meaning no error.
-            decimal fee = order.pmtFee.ToDecimal() + order.couponFaceValue.ToDecimal();
+            decimal fee = order.pmtFee.ToDecimal(0) + order.couponFaceValue.ToDecimal(0);
             if (fee <= 0)
             {
                 return null;

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web;
+using ReportGetEmpSalesPerformanceResult = RALDALIN.Client.Model.LANMENEX.Report.ReportGetEmpSalesPerformanceResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
 {
@@ -1255,6 +1256,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             public decimal Total { get; set; }
             public string AtypeId { get; set; }
             public int HasDetail { get; set; }
+        }
+
+        /// <summary>
+        /// The shop's customer ids (comma separated) as the ERP customer ids the report procedures
+        /// take, comma joined; read from the customer relations the sync database keeps (byCache).
+        /// Empty input gives "" (no filter), ids without a relation the no-match id.
+        /// </summary>
+        protected string GetErpBtypeIdList(IDataBase db, RaldalinConfig cfg, string ecBTypeIds, bool byCache)
+        {
+            return GetErpBtypeIdList(db, cfg, null, null, ecBTypeIds, "", false);
         }
     }
 }

@@ -212,7 +212,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
                 // SKU ids are parsed to integers and joined again so only numeric ids reach the
                 // procedure; if nothing parses, an empty string is passed, which the procedure
                 // receives as "no id filter".
-                var listEcshopSkuIdInt = param.EcshopSkuIds.ToInt32List(',');
+                var listEcshopSkuIdInt = param.EcshopSkuIds.ToInt32List(new[] { ',' });
                 if (listEcshopSkuIdInt != null && listEcshopSkuIdInt.Any())
                 {
                     strEcshopSkuIds = listEcshopSkuIdInt.ToJoinString(',');
@@ -271,7 +271,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             string strEcshopSkuIds = "";
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                var listEcshopSkuIdInt = param.EcshopSkuIds.ToInt32List(',');
+                var listEcshopSkuIdInt = param.EcshopSkuIds.ToInt32List(new[] { ',' });
                 if (listEcshopSkuIdInt != null && listEcshopSkuIdInt.Any())
                 {
                     strEcshopSkuIds = listEcshopSkuIdInt.ToJoinString(',');
@@ -317,7 +317,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             string strEcshopSkuIds = "";
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                var listEcshopSkuIdInt = param.EcshopSkuIds.ToInt32List(',');
+                var listEcshopSkuIdInt = param.EcshopSkuIds.ToInt32List(new[] { ',' });
                 if (listEcshopSkuIdInt != null && listEcshopSkuIdInt.Any())
                 {
                     strEcshopSkuIds = listEcshopSkuIdInt.ToJoinString(',');

@@ -7,7 +7,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using System;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V127
 {

@@ -5,7 +5,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
     using global::RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
     using global::RALDALIN.Client.Business.Sync.MyDBHelper;
     using global::RALDALIN.Client.Business.Sync.RALDALIN;
-    using global::RALDALIN.Client.Common;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Model;
@@ -199,7 +198,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 return "业务单只能是一单";
             }
-            OrderIndexResult order = OrderImportUtil.getOrderByNo(cfg, pay.bizNo[0]);
+            OrderIndexResult order = OrderImportUtil.getOrderByNo(cfg, pay.bizNo[0], "");
             if (order == null)
             {
                 return "业务单号不存在"; 

@@ -3,7 +3,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V129;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             // A database already attached to the config is reused, so the import runs on the
             // caller's connection. Otherwise one is looked up by shop ID.
             if (cfg.currentDB != null)
-                return cfg.currentDB;
+                return (IDataBase)cfg.currentDB;
             return DataBaseHelper.GetDB(cfg.shopID.ToString());
         }
 

@@ -40,7 +40,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             IDataBase db = getCurrentDB(cfg);
             try
             {
-                RaldalinConfigErp erpctg = ERP.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
+                RaldalinConfigErp erpctg = ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
                 // Without a stock configuration an order already present as a type 8 bill counts
                 // as done, so a rerun does not log a new error.
                 if (erpctg == null)
@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     raldalinLogDal.addLog(cfg.shopID, JobbatchId, order, "基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", 2, "0", db);
                     return "0";
                 }
-                var btypeInfo = ERP.SyncFactory.GetCustomer(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg, order);
+                var btypeInfo = ERP.Version.SyncFactory.GetCustomer(cfg.shopID.ToString()).GetErpBtypeByEcShopUserId(db, cfg, order);
                 //客户信息(主表)
                 string btypeID = (btypeInfo == null || string.IsNullOrEmpty(btypeInfo.BtypeID)) ? erpctg.BTypeId : btypeInfo.BtypeID;
                 erpctg.BTypeId = btypeID;
@@ -249,7 +249,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             //更新副表样式状态给助手提供  2316才有的
             db.ExecSQL(" UPDATE dlyndxorder SET RedWord = 'T' WHERE vchcode =" + indexId);
             //存储过程2309新增参数
-            var productN = ERP.SyncFactory.GetProduct(cfg.shopID.ToString()).GetProductByEcshopSkuIds(db, cfg.shopID, new List<OrderDetailResult>() { order.orderItems.LastOrDefault() });
+            var productN = ERP.Version.SyncFactory.GetProduct(cfg.shopID.ToString()).GetProductByEcshopSkuIds(db, cfg.shopID, new List<OrderDetailResult>() { order.orderItems.LastOrDefault() });
             // The procedure needs one product id, taken from the order's last line; it is empty
             // when that line maps to no product.
             string ptypeid = productN.ptype == null || productN.ptype.Rows.Count == 0 ? "" : productN.ptype.Rows[0]["ptypeid"].ToString();

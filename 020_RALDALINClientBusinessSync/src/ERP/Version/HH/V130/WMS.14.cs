@@ -18,12 +18,8 @@ using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {
-    public class WMS : IWMS
+    public partial class WMS : IWMS
     {
-        /// <summary>
-        /// 装配领用类型单据类
-        /// </summary>
-        public const int DisAndAssVchtype = 16;
 
         /// <summary>
         /// 更新装配领用单

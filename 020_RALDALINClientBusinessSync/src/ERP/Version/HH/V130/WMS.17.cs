@@ -1,11 +1,8 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.Common;
-using RALDALIN.Client.Business.SyncData.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.RaldalinConfig;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.SDK.HH;
 using System;

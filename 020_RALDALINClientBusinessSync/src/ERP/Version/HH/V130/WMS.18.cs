@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.Entity;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryResult;
 using System;

@@ -24,12 +24,8 @@ using RALDALIN.Msg.Push;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 {
-    public class WMS : IWMS
+    public partial class WMS : IWMS
     {
-        /// <summary>
-        /// 采购入库的类型
-        /// </summary>
-        public const int BuyVchtype = 34;
 
         //添加新单据
         public override void AddNewErpBill(IDataBase db, AddDataParam addDataParam, DataSet addDataSet)

@@ -9,7 +9,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
     using System.Data;
     using System.Linq;
 
-    public class WMS : IWMS
+    public partial class WMS : IWMS
     {
         private static object _lockBuyOrder = new object();
         private static object _lockSaleOrder = new object();

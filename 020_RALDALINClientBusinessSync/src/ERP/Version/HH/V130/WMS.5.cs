@@ -110,7 +110,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (param.isDraft == "2")
-                    new Model.Sale.Order().BackToPass(db, billNumber, SalenVchtype, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, billNumber, SalenVchtype, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -197,7 +197,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (IsBackToPass(db, param.isDraft, shopID, 6, 2))
-                    new Model.Sale.Order().BackToPass(db, param.ERPBillNo, 6, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, param.ERPBillNo, 6, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -263,7 +263,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (IsBackToPass(db, param.isDraft, shopID, 6, 2))
-                    new Model.Sale.Order().BackToPass(db, param.ERPBillNo, 6, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, param.ERPBillNo, 6, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -359,7 +359,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (param.isDraft == "2")
-                    new Model.Sale.Order().BackToPass(db, billNumber, 6, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, billNumber, 6, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -427,7 +427,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (IsBackToPass(db, param.isDraft, shopID, OtherOutOrderVchtype, 2))
-                    new Model.Sale.Order().BackToPass(db, param.ERPBillNo, OtherOutOrderVchtype, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, param.ERPBillNo, OtherOutOrderVchtype, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -532,7 +532,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (param.isDraft == "2")
-                    new Model.Sale.Order().BackToPass(db, billNumber, 9, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, billNumber, 9, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -590,7 +590,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (IsBackToPass(db, param.isDraft, shopID, LLDBillType, 2))
-                    new Model.Sale.Order().BackToPass(db, param.ERPBillNo, LLDBillType, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, param.ERPBillNo, LLDBillType, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -687,7 +687,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             {
                 //过账
                 if (param.isDraft == "2")
-                    new Model.Sale.Order().BackToPass(db, billNumber, OtherOutOrderVchtype, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, billNumber, OtherOutOrderVchtype, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {
@@ -765,7 +765,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 }
                 //过账
                 if (isAutoPass)
-                    new Model.Sale.Order().BackToPass(db, param.ERPBillNo, orderId, param.RaldalinConfig.NotVerifyCode);
+                    new Order().BackToPass(db, param.ERPBillNo, orderId, param.RaldalinConfig.NotVerifyCode);
             }
             catch (WMSException wmsEx)
             {

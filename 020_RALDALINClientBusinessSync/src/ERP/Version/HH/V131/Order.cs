@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.Product;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extends;

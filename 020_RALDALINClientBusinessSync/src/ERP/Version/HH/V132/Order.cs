@@ -6,8 +6,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Common;
-using RALDALIN.Client.Business.Sync.ERP.Common;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
 {

@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.QueryParam;
 using System;
-using RALDALIN.Client.Business.Sync.ERP.Common.Report;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
 {

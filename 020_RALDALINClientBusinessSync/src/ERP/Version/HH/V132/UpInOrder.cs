@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
 using System;
-using RALDALIN.Client.Business.Sync.ERP.Version.HH.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V132
 {

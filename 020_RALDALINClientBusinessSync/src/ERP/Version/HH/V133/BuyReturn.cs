@@ -92,7 +92,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 // must roll it back before writing the failure relation.
                 db.BeginTransaction();
 
-                RaldalinConfigErp erpcfg = Business.Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
+                RaldalinConfigErp erpcfg = Business.Sync.ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
 
                 if (erpcfg == null)
                 {
@@ -104,7 +104,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                     return result;
                 }
 
-                BtypeInfo supplierInfo = Business.Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopSupplierId(db, cfg.shopID, buy.ownerID);
+                BtypeInfo supplierInfo = Business.Sync.ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpBtypeByEcShopSupplierId(db, cfg.shopID, buy.ownerID);
 
                 // When no supplier mapping is found this falls back to the configured default. The
                 // check just below still rejects that case, so only a mapped supplier ever reaches
@@ -119,7 +119,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                     return result;
                 }
 
-                KtypeInfo storageErp = Business.Sync.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpKtypeByEcShopStorageId(db, cfg.shopID, buy.storageID);
+                KtypeInfo storageErp = Business.Sync.ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpKtypeByEcShopStorageId(db, cfg.shopID, buy.storageID);
                 string ktype = "";
                 // If no warehouse mapping exists, the default warehouse from configuration is
                 // used. The value is not copied into erpcfg, and the header and line inserts read
@@ -507,7 +507,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             for (int i = 0, l = details.Count; i < l; i++)
             {
                 string sql = detailSql;
-                string ptypeid = Business.Sync.SyncFactory.GetProduct(cfg.shopID.ToString()).GetPtypeTypeIDBySkuID(db, cfg.shopID, details[i].skuId, details[i].skuOwnerID);
+                string ptypeid = Business.Sync.ERP.Version.SyncFactory.GetProduct(cfg.shopID.ToString()).GetPtypeTypeIDBySkuID(db, cfg.shopID, details[i].skuId, details[i].skuOwnerID);
 
                 // An empty result, "-1" or "-2" from the product lookup all count as no mapping,
                 // and the whole bill is rejected.

@@ -4,12 +4,11 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Business.Sync.Infrastructure.Exception;
+using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
 {
     using global::RALDALIN.Client.Infrastructure.Extension;
-    using global::RALDALIN.Client.Infrastructure.Convert;
     using System;
     using System.Collections.Generic;
     using global::RALDALIN.Client.Model.APIResult;
@@ -67,7 +66,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 {
                     db.RollbackTransaction();
                     result.message = "erp中已存在相同的订单号的订单";
-                    result.code = (int)global::RALDALIN.Client.Business.Sync.Infrastructure.Exception.RaldalinResult_Erro.Business;//2
+                    result.code = (int)RaldalinResult_Erro.Business;//2
                     return result;
                 }
                 else if (indexResultOrderId < 1)
@@ -104,7 +103,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                     // The commit happens only after the header, every line and the link have all
                     // succeeded.
                     db.CommitTransaction();
-                    result.code = (int)global::RALDALIN.Client.Business.Sync.Infrastructure.Exception.RaldalinResult_Erro.Sucess;//1
+                    result.code = (int)RaldalinResult_Erro.Sucess;//1
                     result.message = "导入订单成功";
                     result.erpBillId = indexResult.erpBillId;
                     result.erpBillNo = indexResult.erpBillNo;

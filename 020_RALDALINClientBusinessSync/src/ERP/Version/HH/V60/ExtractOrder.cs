@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web;
-using static RALDALIN.Client.Infrastructure.Extension.DataSetExtensions;
 using RALDALIN.Client.Model.Common;
 using RALDALIN.Client.Model.QueryParam;
 

@@ -6,7 +6,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V131
 {

@@ -6,7 +6,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V132

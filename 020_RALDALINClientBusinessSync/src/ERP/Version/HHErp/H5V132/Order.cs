@@ -7,7 +7,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V132
 {

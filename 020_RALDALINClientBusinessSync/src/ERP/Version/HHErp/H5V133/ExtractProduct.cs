@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.Price;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Model;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V133

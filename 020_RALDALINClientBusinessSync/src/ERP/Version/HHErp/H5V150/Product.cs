@@ -9,7 +9,6 @@ using System.Data;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 using RALDALIN.Client.Model.Price;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using MethodResult = RALDALIN.Client.Model.MethodResult;

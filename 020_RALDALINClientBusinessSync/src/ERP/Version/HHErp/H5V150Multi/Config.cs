@@ -8,7 +8,6 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Security.Cryptography;
-using RALDALIN.Client.Business.Sync.ERP.Version.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150Multi
 {

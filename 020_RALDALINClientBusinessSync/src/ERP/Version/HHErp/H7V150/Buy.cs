@@ -1,8 +1,6 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Order;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
 {

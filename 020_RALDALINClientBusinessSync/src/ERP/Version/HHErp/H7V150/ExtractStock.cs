@@ -1,7 +1,6 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Stock;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;
 

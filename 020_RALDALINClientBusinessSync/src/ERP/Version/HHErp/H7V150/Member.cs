@@ -2,7 +2,6 @@ using System;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.Sync.Member;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 

@@ -1,13 +1,11 @@
 using System;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V150;
-using RALDALIN.Client.Business.Sync.Member;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.Order;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.Base;
 using RALDALIN.Client.Model.Price;
 

@@ -1,6 +1,5 @@
 using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH.V133;
-using RALDALIN.Client.Business.Sync.Price;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;

@@ -108,13 +108,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
                 // The failure is recorded on the parent even when some splits were already
                 // imported before the exception.
                 oderRelationsDal.addRelation(db, splitRuleName, cfg, EnumMultiBillSysncState.Failure, order,
-                    VchType, "销售单", errmsg: ex.Message);
+                    VchType, "销售单", msg: ex.Message);
                 return "0";
             }
             catch (Exception ex)
             {
                 oderRelationsDal.addRelation(db, splitRuleName, cfg, EnumMultiBillSysncState.Failure, order,
-                    VchType, "销售单", errmsg: ex.Message);
+                    VchType, "销售单", msg: ex.Message);
                 return "0";
             }
 
@@ -249,8 +249,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
                 decimal taxprice = default(decimal);
                 decimal taxtotal = default(decimal);
                 string taxrate = "0";
-                taxprice = details[j].price.ToDecimal();
-                taxtotal = details[j].total.ToDecimal();
+                taxprice = details[j].price.ToDecimal(0);
+                taxtotal = details[j].total.ToDecimal(0);
                 db.AddInParam("TaxPrice", taxprice);
                 // TaxTotal is written as 0 while Tax_total carries the line total.
                 db.AddInParam("TaxTotal", 0);

@@ -96,7 +96,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
             catch (BusinessException ex)
             {
                 oderRelationsDal.addRelation(db, splitRuleName, cfg, EnumMultiBillSysncState.Failure, order,
-                    "8", "销售订单", errmsg: ex.Message);
+                    "8", "销售订单", msg: ex.Message);
                 return "0";
             }
             catch (Exception ex)
@@ -199,8 +199,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
                 decimal taxprice = default(decimal);
                 decimal taxtotal = default(decimal);
                 string taxrate = "0";
-                taxprice = details[j].price.ToDecimal();
-                taxtotal = details[j].total.ToDecimal();
+                taxprice = details[j].price.ToDecimal(0);
+                taxtotal = details[j].total.ToDecimal(0);
                 db.AddInParam("tax", ((Decimal.Parse(taxrate) / 100)).ToString("0.00"));
                 db.AddInParam("TaxPrice", taxprice);
                 // Unlike the sales document, TaxTotal here carries the line total.

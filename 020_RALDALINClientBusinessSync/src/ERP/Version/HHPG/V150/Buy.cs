@@ -278,7 +278,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 // value.
                 var sql = this.detailSql;
                 // 验证ERP里面的对收关系PtypeId
-                string PtypeId = Sync.SyncFactory.GetProduct(cfg.shopID.ToString()).GetPtypeTypeIDBySkuID(db, cfg.shopID, details[j].skuId, details[j].skuOwnerID);
+                string PtypeId = Sync.ERP.Version.SyncFactory.GetProduct(cfg.shopID.ToString()).GetPtypeTypeIDBySkuID(db, cfg.shopID, details[j].skuId, details[j].skuOwnerID);
                 // An empty result, "-1" or "-2" means the SKU has no product mapping. The loop
                 // stops at the first such line and returns its message. Lines inserted before it
                 // are not rolled back here.
@@ -423,7 +423,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                             from  dlyndx b 
                             where b.Vchtype=@b_Vchtype and b.Number=@a_orderID";
             db.AddInParam("a_orderID", ErpBillNo);
-            db.AddInParam("b_Vchtype", this.buyBillType.ToInt32IfNullOrEmpty());
+            db.AddInParam("b_Vchtype", buyBillType.ToInt32IfNullOrEmpty());
             var info = db.GetDataRow(sql);
             // A bill that is not found counts as already deleted, so the caller sees success.
             if (info == null)
