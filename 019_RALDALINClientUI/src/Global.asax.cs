@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;
-using RALDALIN.Client.Business.Sync.MyDB;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.ERP;
@@ -13,7 +12,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.InfoAPI;
 using RALDALIN.SDK.HH;
 
 namespace RALDALIN.Client.UI

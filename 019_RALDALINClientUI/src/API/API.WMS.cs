@@ -1,27 +1,16 @@
-using RALDALIN.Client.Business.Sync.AOP;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Business.Sync.Message;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.Treasure;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.AOP;
-using RALDALIN.Client.Infrastructure.Cache;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Excel;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Hook;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.UI.LoginPage;
-using RALDALIN.Client.UI.RALDALIN;
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.Client.UI.WebHandle;
-using RALDALIN.SDK.API;
 using System;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.RaldalinMall;
 
 namespace RALDALIN.Client.UI.API
 {

@@ -6,40 +6,20 @@ using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
-using RALDALIN.Client.Business.Sync.Writable;
 
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.OrgServiceHelp;
 
-using RALDALIN.Client.UI.Base;
 
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Action;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BSPSModel;
 
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.OMSApiResult;
-using RALDALIN.Client.Model.OrgServiceApiResult;
-using RALDALIN.Client.Model.PageData;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.WebOrder.BSRT;
 
 using RALDALIN.SDK;
-using RALDALIN.SDK.Enum;
-using RALDALIN.SDK.Helpers;
-using RALDALIN.SDK.Models.Erp01.QimenInputParams;
-using RALDALIN.SDK.Models.Request;
-using RALDALIN.SDK.Models.Request.Erp;
-using RALDALIN.SDK.Models.Response;
-using RALDALIN.SDK.Models.Response.Ec;
-using RALDALIN.SDK.Models.Response.Erp;
-using RALDALIN.SDK.Models.Response.Erp.Qimen;
-using RALDALIN.SDK.Models.Response.Erp.Qimen.ErpReceipt;
-using RALDALIN.SDK.Models.Rules;
 
 using System.Collections.Generic;
 using System.Data;

@@ -10,7 +10,6 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Sync.ERP.Model;
 using RALDALIN.Client.Model.LANMENEX.Report;
 using RALDALIN.Client.UI.Utils;
 

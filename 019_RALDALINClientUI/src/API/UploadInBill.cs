@@ -12,7 +12,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.SupplierOrder;
 using System;
 using System.Collections.Generic;
 using System.Data;

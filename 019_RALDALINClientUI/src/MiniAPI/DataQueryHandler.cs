@@ -11,12 +11,9 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.CRM;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.QueryParam.CRM;
 using System.Data;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.UI.API.Model;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.UI.MiniAPI

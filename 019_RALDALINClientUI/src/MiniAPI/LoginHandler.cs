@@ -9,7 +9,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.UI.API.Model;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 

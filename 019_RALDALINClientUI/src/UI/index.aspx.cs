@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Business.Sync.Utils;

@@ -1,6 +1,5 @@
 using System.Web;
 using System.Reflection;
-using RALDALIN.Client.Business.Sync.MyDB;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;

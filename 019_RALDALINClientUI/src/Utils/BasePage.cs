@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.SessionState;
 using RALDALIN.Client.Business;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.MyDB;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
@@ -18,8 +17,6 @@ using RALDALIN.Client.Infrastructure.DataBase.Param;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.Enum.U8P;
-using RALDALIN.Client.Model.Enum.U8P.UFIDA.U8System;
 using RALDALIN.Client.UI.API;
 
 namespace RALDALIN.Client.UI.Utils

@@ -1,11 +1,8 @@
-using RALDALIN.Client.Business.Sync.Message;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Excel;
-using RALDALIN.Client.Infrastructure.File;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.API;
 using System.Collections.Generic;
 
 namespace RALDALIN.Client.UI.Utils

@@ -1,5 +1,4 @@
 using System.Web;
-using RALDALIN.Client.Business.Sync.MyDB;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;

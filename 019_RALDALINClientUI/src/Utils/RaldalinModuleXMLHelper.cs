@@ -8,7 +8,6 @@ using System.IO;
 using RALDALIN.Client.Infrastructure.Extension;
 
 using RALDALIN.Client.UI.Models.Guide;
-using RALDALIN.Client.Business.Sync.DBManager;
 
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
@@ -16,7 +15,6 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.CustomField;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Model.UserConfig;
 
 
 

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Infrastructure.EntityMapper;
 using System.ComponentModel;
 
 namespace RALDALIN.Client.UI.Models.Guide

@@ -15,7 +15,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Business.DAL;
 namespace RALDALIN.Client.UI.UI.Handler
 {
     /// <summary>

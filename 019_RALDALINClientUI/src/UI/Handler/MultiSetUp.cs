@@ -16,8 +16,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.UI.Models.SetUp;
 using RALDALIN.Client.UI.Models.Guide;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.UI.BLL;
-using RALDALIN.Client.Business.Sync.MyDBHelper._51QueryXML;
 using System.Web.Script.Serialization;
 using RALDALIN.SDK;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -12,7 +12,6 @@ using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.SQLSERVER;
 
 namespace RALDALIN.Client.UI.UI.Handler
 {

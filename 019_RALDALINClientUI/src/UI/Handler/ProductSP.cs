@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.SQLSERVER;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;

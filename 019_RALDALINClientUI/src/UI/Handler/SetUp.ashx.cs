@@ -12,7 +12,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.CustomField;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ExtCfg;
-using RALDALIN.Client.Model.RaldalinBuyer;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Model.UpOrderSetup;

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Infrastructure;
 using System;
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.Client.UI.App_Code;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure.DataBase;

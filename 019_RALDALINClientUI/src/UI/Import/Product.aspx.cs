@@ -1,5 +1,4 @@
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.UI.App_Code;
 using System;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Business.Sync.ERP.Version;

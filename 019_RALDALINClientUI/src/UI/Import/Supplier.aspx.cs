@@ -1,9 +1,7 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Business.Sync.Excel;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.UI.App_Code;
 using RALDALIN.Client.UI.Utils;
 using System;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -4,7 +4,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.API;
 using RALDALIN.Client.Model.Member;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.UI.Utils;

@@ -4,24 +4,19 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.WinServiceWork;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
-using RALDALIN.Client.Business.Sync.wms;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.WMSHelper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.Client.UI.WMS.Common;
-using RALDALIN.DevHelper;
 using RALDALIN.SDK.HH;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using static RALDALIN.Client.Model.BSCTO;
 
 namespace RALDALIN.Client.UI.UI.Order
 {

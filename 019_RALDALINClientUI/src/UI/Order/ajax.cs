@@ -12,13 +12,11 @@ using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.Client.UI.MyHtmlHelp;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Business.Sync.DataConvert;
 using RALDALIN.Client.UI.API;
 
 namespace RALDALIN.Client.UI.UI.Order

@@ -9,12 +9,10 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.DTO;
 using System.Web;
 using RALDALIN.Client.Business.Sync.WinServiceWork;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Business.Sync.WebAPI;
 using RALDALIN.SDK;
 
 namespace RALDALIN.Client.UI.UI.Payment

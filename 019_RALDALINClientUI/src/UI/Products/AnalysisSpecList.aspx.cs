@@ -13,7 +13,6 @@ using System.Runtime.Remoting.Contexts;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.ERPInterFace;
 
 namespace RALDALIN.Client.UI.UI.Products
 {

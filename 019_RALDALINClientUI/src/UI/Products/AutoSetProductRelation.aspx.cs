@@ -13,8 +13,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.SDK;
-using RALDALIN.Client.Model.HH.HHEnum;
-using RALDALIN.Client.Model.HH;
 using RALDALIN.Client.Model.APIResult;
 using System.Data;
 using RALDALIN.Client.UI.UI.master;

@@ -17,7 +17,6 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Excel;
 using RALDALIN.Client.Model.ExportResult;
 using System.Web.Script.Serialization;
-using static RALDALIN.Client.Model.MultiDbConfig;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.WinServiceWork;

@@ -2,7 +2,6 @@ using System;
 using System.Web.UI.HtmlControls;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Business.Sync.ERPInterFace;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -27,7 +27,6 @@ using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Model.ShopProduct;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.UI.Models.Product;
-using RALDALIN.Client.UI.UI.Operation.AutoTimedTask;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.SDK;
 using RALDALIN.SDK.HH;

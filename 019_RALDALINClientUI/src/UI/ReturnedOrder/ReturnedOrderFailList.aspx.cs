@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.Log;
 
 namespace RALDALIN.Client.UI.UI.ReturnedOrder
 {

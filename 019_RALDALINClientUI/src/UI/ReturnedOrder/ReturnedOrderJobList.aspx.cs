@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using RALDALIN.Client.Infrastructure.Utility;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Model;

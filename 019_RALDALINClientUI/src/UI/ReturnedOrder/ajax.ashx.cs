@@ -9,12 +9,9 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utility;
-using RALDALIN.Client.Model.RALDALINLogger;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.Log;
 
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using System.Data;

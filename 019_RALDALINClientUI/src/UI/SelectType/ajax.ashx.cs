@@ -11,7 +11,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.Owin;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.UI.Utils;

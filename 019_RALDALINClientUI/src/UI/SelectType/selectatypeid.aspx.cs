@@ -9,11 +9,9 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.Owin;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.SDK;
-using RALDALIN.SDK.APIModel;
 
 namespace RALDALIN.Client.UI.UI.SelectType
 {

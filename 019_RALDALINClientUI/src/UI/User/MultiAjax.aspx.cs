@@ -9,7 +9,6 @@ using System.Net.Mail;
 using System.Web;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Email;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.ERP.Interface;

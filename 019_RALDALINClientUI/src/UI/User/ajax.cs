@@ -14,7 +14,6 @@ using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
-using RALDALIN.Client.Model.FunctionConfig;
 using RALDALIN.Client.Model.ExportResult;
 using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.UI.API;

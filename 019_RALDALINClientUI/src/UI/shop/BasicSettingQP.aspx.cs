@@ -17,7 +17,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.UI.Models;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.UI.Utils.Tree;
 using System.Linq.Expressions;
 using RALDALIN.Client.Business.Sync;
 

@@ -11,7 +11,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Business.Sync.ERP.IProvider;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Log;

@@ -14,8 +14,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
-using RALDALIN.Client.Business.Sync.ERP.Common;
-using RALDALIN.Client.Business.Sync.BuyRALDALIN;
 
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

@@ -6,7 +6,6 @@ using RALDALIN.Client.Business.Sync.WinServiceWork;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Request;
 
 namespace RALDALIN.Client.UI.UI.sys
 {

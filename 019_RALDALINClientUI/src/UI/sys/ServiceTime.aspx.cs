@@ -2,9 +2,7 @@ using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.Sync.WinServiceWork.ManagerQuartzJobs.Tasks;
 using RALDALIN.Client.Business.Sync.WinServiceWork;
-using RALDALIN.Client.Business.Sync.WinServiceWork.RALDALIN.SyncJobs;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
@@ -12,7 +10,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Common;
 using System;
 using RALDALIN.SDK;
-using RALDALIN.SDK.Request;
 
 namespace RALDALIN.Client.UI.UI.sys
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Infrastructure;
 using System.Diagnostics;
-using RALDALIN.Client.Business.Sync.AccessDBHelper.ConnectionService;
 using System.ServiceProcess;
 using System.Web;
 using System.Net;

@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.UI.UI;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.SDK;
-using RALDALIN.SDK.API.WMSApi;
 using System;
 using System.Web;
 using System.Web.UI;

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Method;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.UI.Utils;
 namespace RALDALIN.Client.UI.UI.shop.AlneRix

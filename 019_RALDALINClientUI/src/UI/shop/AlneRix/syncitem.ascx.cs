@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using RALDALIN.Client.Business.Sync.ERP.Interface.ICommon;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 

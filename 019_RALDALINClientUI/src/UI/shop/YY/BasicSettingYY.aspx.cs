@@ -1,7 +1,6 @@
 using System;
 
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.Client.Model.RaldalinData;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
@@ -13,11 +12,9 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Web.Script.Serialization;
-using RALDALIN.Client.Business.Sync.BuyRALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Common;
 
 namespace RALDALIN.Client.UI.UI.shop.YY
 {

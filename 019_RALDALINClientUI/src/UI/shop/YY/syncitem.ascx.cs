@@ -5,7 +5,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.SDK.Client;
 using System;
 using System.Web;
 using System.Web.UI;
