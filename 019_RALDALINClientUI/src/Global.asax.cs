@@ -102,7 +102,7 @@ namespace RALDALIN.Client.UI
             if (user != null)
             {
                 LoginUser.setLoginInfo(user);
-                var shopList = core.GetShopListByUserId(LoginUser.getInfo.ID).Where(x=>!DefaultData.DisableLoginEcshopType.Contains(x.EcshopType)).Where(q=>q.EcshopType != (int)EnumEcshopType.No).Select(q=>new {id=q.ID,name=q.EcshopName});
+                var shopList = core.GetShopListByUserId(LoginUser.getInfo.ID).Where(x=>!DefaultData.DisableLoginEcshopType.Contains(x.EcshopType)).Where(q=>q.EcshopType != (int)EnumShopType.No).Select(q=>new {id=q.ID,name=q.EcshopName});
                 WebHelper.ResponseWrite(new { code = 0,shopList=shopList }.GetJsonByObj(), true);
             }
             else
@@ -150,7 +150,7 @@ namespace RALDALIN.Client.UI
             {
                 new BasePage().toSettingPage(true);//检测是否运行 web.config文件
             }
-            catch (UI.API.ApiException ex)
+            catch (API.ApiException ex)
             {
                 WebHelper.ResponseWrite(new { code = ex.ErrorCode, message = ex.Message }.GetJsonByObj(), true);
             }

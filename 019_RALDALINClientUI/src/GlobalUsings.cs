@@ -1,2 +1,4 @@
-// The pages and handlers name 020's database helpers as MyDBHelper.DataBaseHelper, MyDBHelper.DBScriptInitHelper.
+// The pages and handlers name 020's namespaces by their last part: MyDBHelper.DataBaseHelper,
+// SyncHelper.SyncStorage and the like.
 global using MyDBHelper = RALDALIN.Client.Business.Sync.MyDBHelper;
+global using SyncHelper = RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;

@@ -85,9 +85,9 @@ namespace RALDALIN.Client.UI.API
                 cfg = raldalinConfig,
             };
             // The query asks for only the first page of 10 because only the total row count,
-            // filled in through ref, is used here; the rows themselves are discarded.
+            // filled in through out, is used here; the rows themselves are discarded.
             int rowCount = 0;
-            var list = upInOrder.GetBillIndex(db, query, ref rowCount);
+            var list = upInOrder.GetBillIndex(db, query, out rowCount);
             if (list != null && rowCount != 0)
             {
                 upTodayCount = rowCount;
@@ -175,7 +175,7 @@ namespace RALDALIN.Client.UI.API
             if (parm.Status.Where(p => p == 1).Any())
             {
 
-                var wList = SyncFactory.GetUpInOrder(shopId.ToString()).GetBillIndex(db, query, ref rowcount);
+                var wList = SyncFactory.GetUpInOrder(shopId.ToString()).GetBillIndex(db, query, out rowcount);
                 if (wList != null && rowcount != 0)
                 {
                     // For example, 25 rows with a page size of 10 give a page count from

@@ -15,6 +15,7 @@ using RALDALIN.Client.Model.APIResult;
 using System.Data;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.UI.API;
 
 namespace RALDALIN.Client.UI.MiniAPI
 {

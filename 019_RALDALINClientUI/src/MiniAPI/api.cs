@@ -10,7 +10,6 @@ using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.UI.Models.MiniApi;
 using RALDALIN.Client.Model.LANMENEX;
- using RALDALIN.Client.Model.RaldalinApi;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.Client.UI.API;

@@ -21,7 +21,7 @@ namespace RALDALIN.Client.UI.Utils
 
         protected HttpContext  currentctx;
 
-        public abstract void handler(HttpContext context);
+        public virtual void handler(HttpContext context) { }
         public void ProcessRequest(HttpContext context)
         {
             currentctx = context;

@@ -241,18 +241,18 @@ namespace RALDALIN.Client.UI.Utils
                 // Integer values of the shop types that may not log in; the list is rebuilt on
                 // each read, so callers can change their copy freely.
                 return new List<int>() { 
-			        (int)EnumEcShopType.EcShopDefault,
-                    (int)EnumEcShopType.XiaNiTuanGou,
-                    (int)EnumEcShopType.BaiduHuabei,
-                    (int)EnumEcShopType.ShijiguoKuaimai,
-                    (int)EnumEcShopType.GuangYueYuMeiRen,
-                    (int)EnumEcShopType.ICBC,
-                    (int)EnumEcShopType.YeeeAutoDeliver,
-                    (int)EnumEcShopType.Rong360,
-                    (int)EnumEcShopType.JDWLZGZT,
-                    (int)EnumEcShopType.JDGX,
-                    (int)EnumEcShopType.TopSection,
-                    (int)EnumEcShopType.JM_Sf
+			        (int)EnumShopType.EcShopDefault,
+                    (int)EnumShopType.XiaNiTuanGou,
+                    (int)EnumShopType.BaiduHuabei,
+                    (int)EnumShopType.ShijiguoKuaimai,
+                    (int)EnumShopType.GuangYueYuMeiRen,
+                    (int)EnumShopType.ICBC,
+                    (int)EnumShopType.YeeeAutoDeliver,
+                    (int)EnumShopType.Rong360,
+                    (int)EnumShopType.JDWLZGZT,
+                    (int)EnumShopType.JDGX,
+                    (int)EnumShopType.TopSection,
+                    (int)EnumShopType.JM_Sf
                 };
             }
         }

@@ -70,7 +70,7 @@ namespace RALDALIN.Client.UI.Utils
                  //错误的请求
                  return false;
             }
-            string dbsign = SignHelper.Sign(WebHelper.GetAllParamData("sign"), "SIGN_KEY_PLACEHOLDER");
+            string dbsign = Infrastructure.SignHelper.Sign(WebHelper.GetAllParamData("sign"), "SIGN_KEY_PLACEHOLDER");
             if (dbsign != sign)
             {
                 //签名验证失败

@@ -383,7 +383,7 @@ namespace RALDALIN.Client.UI.Utils
         /// </summary>
         /// <returns></returns>
         public static string GetHomeUrl(string shopId) {
-            if (!shopId.ToInt32IfNull(0).IsOpenMultiByShopId())
+            if (!Business.Sync.Utils.MultiHelper.IsOpenMultiByShopId(shopId.ToInt32IfNull(0)))
                 return "/";
             else
                 return "/#/main/setup/multidb";

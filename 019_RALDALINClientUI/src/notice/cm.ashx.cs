@@ -94,7 +94,7 @@ namespace RALDALIN.Client.UI.notice
                 return new HH_Notice
                 {
                     ShopId = shopId,
-                    PushType = EHHPushModel.NotSupport,
+                    PushType = EHHPushModel.Unknown,
                     DatabaseName = dbname,
                     CustomerName = "",
                     DataJson = "",
@@ -109,7 +109,7 @@ namespace RALDALIN.Client.UI.notice
                 notice = new HH_Notice
                 {
                     ShopId = shopId,
-                    PushType = EHHPushModel.Base,
+                    PushType = EHHPushModel.@base,
                     DatabaseName = dbname,
                     CustomerName = "",
                     DataJson = reqBody,
@@ -119,7 +119,7 @@ namespace RALDALIN.Client.UI.notice
                     {
                         new HH_Notice_BaseInfo
                         {
-                            OperatorType = EHHOperatorType.Add,
+                            OperatorType = EHHOperatorType.add,
                             OperatorTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                             CMode = "P",
                             TypeId = param.typeid,
@@ -136,7 +136,7 @@ namespace RALDALIN.Client.UI.notice
                     notice = new HH_Notice
                     {
                         ShopId = shopId,
-                        PushType = EHHPushModel.Base,
+                        PushType = EHHPushModel.@base,
                         DatabaseName = dbname,
                         CustomerName = "",
                         DataJson = reqBody,
@@ -144,7 +144,7 @@ namespace RALDALIN.Client.UI.notice
                         RawBody = reqBody,
                         BaseInfoList = stockParam.response.Select(r => new HH_Notice_BaseInfo
                         {
-                            OperatorType = EHHOperatorType.Add,
+                            OperatorType = EHHOperatorType.add,
                             OperatorTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                             CMode = "S",
                             TypeId = r.ptypeid,
@@ -159,7 +159,7 @@ namespace RALDALIN.Client.UI.notice
                 return new HH_Notice
                 {
                     ShopId = shopId,
-                    PushType = EHHPushModel.NotSupport,
+                    PushType = EHHPushModel.Unknown,
                     DatabaseName = "",
                     CustomerName = "",
                     DataJson = "",

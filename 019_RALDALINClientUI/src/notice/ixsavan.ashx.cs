@@ -122,7 +122,7 @@ namespace RALDALIN.Client.UI.notice
             {
                 return new HH_Notice
                 {
-                    PushType = EHHPushModel.NotSupport,
+                    PushType = EHHPushModel.Unknown,
                     DatabaseName = "",
                     CustomerName = "",
                     DataJson = "",
@@ -134,7 +134,7 @@ namespace RALDALIN.Client.UI.notice
             var notice = new HH_Notice
 
             {
-                PushType = param.mode.ToEnum(EHHPushModel.NotSupport),
+                PushType = param.mode.ToEnum(EHHPushModel.Unknown),
                 DatabaseName = param.database,
                 CustomerName = param.customername,
                 DataJson = dict["data"].GetJsonByObj(),
@@ -143,10 +143,10 @@ namespace RALDALIN.Client.UI.notice
             };
             switch (notice.PushType)
             {
-                case EHHPushModel.Base:
+                case EHHPushModel.@base:
                     notice.BaseInfoList = getBaseInfoList(notice.DataJson);
                     break;
-                case EHHPushModel.Bill:
+                case EHHPushModel.bill:
                     notice.BillList = getBillList(notice.DataJson);
                     break;
             }
@@ -177,7 +177,7 @@ namespace RALDALIN.Client.UI.notice
 
             return data.Select(i => new HH_Notice_BaseInfo
             {
-                OperatorType = i.operatortype.ToEnum(EHHOperatorType.Add),
+                OperatorType = i.operatortype.ToEnum(EHHOperatorType.add),
                 OperatorTime = i.addtime,
                 CMode = i.cmode,
                 TypeId = i.typeid,
@@ -207,7 +207,7 @@ namespace RALDALIN.Client.UI.notice
 
             return data.Select(i => new HH_Notice_Bill
             {
-                OperatorType = i.operatortype.ToEnum(EHHOperatorType.Add),
+                OperatorType = i.operatortype.ToEnum(EHHOperatorType.add),
                 OperatorTime = i.addtime,
                 Vchtype = i.vchtype,
                 Vchcode = i.vchcode,
