@@ -292,7 +292,7 @@ namespace RALDALIN.Client.UI.UI.ABill
             int shopId = LoginUser.getLoginShopId;
             var db = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
             var dal = new RaldalinDal();
-            RaldalinExtConfig typeConfig = dal.GetRaldalinExtConfig(db, shopId, EnumRaldalinParamter.ExcludeSyncPayBillPayMannerName.ToString());
+            RaldalinExtConfig typeConfig = dal.GetRaldalinExtConfig(db, shopId, EnumIdentification.ExcludeSyncPayBillPayMannerName.ToString());
             List<string> types = new List<string>();
             if (typeConfig != null && !string.IsNullOrEmpty(typeConfig.KeyValue))
             {
@@ -316,7 +316,7 @@ namespace RALDALIN.Client.UI.UI.ABill
                 entity.ShopId = shopId;
                 // Stored as one comma-joined string under the ExcludeSyncPayBillPayMannerName key.
                 entity.KeyValue = types.ToJoinString(',');
-                entity.KeyWord = EnumRaldalinParamter.ExcludeSyncPayBillPayMannerName.ToString();
+                entity.KeyWord = EnumIdentification.ExcludeSyncPayBillPayMannerName.ToString();
                 entity.KeyDesc = "同步收款单例外的收款方式";
                 dal.SaveExtConfig(db, entity);
             }
@@ -338,7 +338,7 @@ namespace RALDALIN.Client.UI.UI.ABill
             int shopId = LoginUser.getLoginShopId;
             var db = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
             var dal = new RaldalinDal();
-            RaldalinExtConfig typeConfig = dal.GetRaldalinExtConfig(db, shopId, EnumRaldalinParamter.ExcludeSyncPayBillPayMannerName.ToString());
+            RaldalinExtConfig typeConfig = dal.GetRaldalinExtConfig(db, shopId, EnumIdentification.ExcludeSyncPayBillPayMannerName.ToString());
             List<string> types = new List<string>();
             if (typeConfig != null && !string.IsNullOrEmpty(typeConfig.KeyValue))
             {
@@ -357,7 +357,7 @@ namespace RALDALIN.Client.UI.UI.ABill
             RaldalinExtConfig entity = new RaldalinExtConfig();
             entity.ShopId = shopId;
             entity.KeyValue = types.ToJoinString(',');
-            entity.KeyWord = EnumRaldalinParamter.ExcludeSyncPayBillPayMannerName.ToString();
+            entity.KeyWord = EnumIdentification.ExcludeSyncPayBillPayMannerName.ToString();
             entity.KeyDesc = "同步收款单例外的收款方式";
 
             dal.SaveExtConfig(db, entity);
@@ -376,7 +376,7 @@ namespace RALDALIN.Client.UI.UI.ABill
             // Looks up the stored comma-separated names and returns only those that match a
             // payment method the remote service still reports. Names it no longer reports are
             // dropped from the reply but remain stored.
-            string type = GetRaldalinConfig().ExtInfo.Find(x => x.KeyWord == EnumRaldalinParamter.ExcludeSyncPayBillPayMannerName.ToString())?.KeyValue;
+            string type = GetRaldalinConfig().ExtInfo.Find(x => x.KeyWord == EnumIdentification.ExcludeSyncPayBillPayMannerName.ToString())?.KeyValue;
             var result = new RaldalinServiceAPI(LoginUser.getInfo.appsercet, LoginUser.AccessToken, LoginUser.getLoginShopId).GetPayManner();
             List<OrderGetPayMannerResult> selTypes = new List<OrderGetPayMannerResult>();
             if (result != null && result.Count > 0 && !string.IsNullOrEmpty(type))
@@ -495,7 +495,7 @@ namespace RALDALIN.Client.UI.UI.ABill
 
             int count = 0;
             var db = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
-            var propertyName = EnumRaldalinParamter.SyncABillTimesNumByTimeRangeMonthLimit.ToString();
+            var propertyName = EnumIdentification.SyncABillTimesNumByTimeRangeMonthLimit.ToString();
             var dal = new RaldalinDal();
             var entity = dal.GetRaldalinExtConfig(db, shopId, propertyName);
 
@@ -580,11 +580,11 @@ namespace RALDALIN.Client.UI.UI.ABill
             model.aTypeId = WebHelper.GetRequestParam("aTypeId");
             model.aUsercode = WebHelper.GetRequestParam("aUsercode");
             var RaldalinDal = new RaldalinDal();
-            var config = RaldalinDal.GetRaldalinExtConfig(db, shopId, EnumRaldalinParamter.StypeAtypeRelation.ToString());
+            var config = RaldalinDal.GetRaldalinExtConfig(db, shopId, EnumIdentification.StypeAtypeRelation.ToString());
             if (config == null)
             {
                config= new RaldalinExtConfig {
-                    KeyWord =EnumRaldalinParamter.StypeAtypeRelation.ToString(),
+                    KeyWord =EnumIdentification.StypeAtypeRelation.ToString(),
                     KeyDesc= "分支机构默认收款账户列表",
                     ShopId= shopId,
                   };
@@ -619,7 +619,7 @@ namespace RALDALIN.Client.UI.UI.ABill
             string sTypeId = WebHelper.GetRequestParam("sTypeId");
             
             var RaldalinDal = new RaldalinDal();
-            var config = RaldalinDal.GetRaldalinExtConfig(db, shopId, EnumRaldalinParamter.StypeAtypeRelation.ToString());
+            var config = RaldalinDal.GetRaldalinExtConfig(db, shopId, EnumIdentification.StypeAtypeRelation.ToString());
             // When nothing is stored, the method returns without writing any response.
             if (config == null || config.KeyValue.IsNullOrWhiteSpace())
             {

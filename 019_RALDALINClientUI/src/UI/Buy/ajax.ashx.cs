@@ -13,7 +13,6 @@ namespace RALDALIN.Client.UI.UI.Buy
     using RALDALIN.SDK;
     using RALDALIN.Client.Model.APIResult;
     using RALDALIN.Client.Model;
-    using RALDALIN.Client.Infrastructure.WebSetting;
 
     /// <summary>
     /// ajax 的摘要说明
@@ -52,7 +51,7 @@ namespace RALDALIN.Client.UI.UI.Buy
             RALDALIN.Client.Business.Sync.RALDALIN.RaldalinBuyJobbatchDal sDal = new RALDALIN.Client.Business.Sync.RALDALIN.RaldalinBuyJobbatchDal();
             int shopId = LoginUser.getLoginShopId;
             var db = DataBaseHelper.GetDB(shopId.ToString());
-            var list = sDal.GetList(db, shopId, pageSize, currentPage, ref totalRecord, ref pageCount);
+            var list = sDal.GetList(db, shopId, pageSize, currentPage, out totalRecord, out pageCount);
             // The JSON names are swapped on purpose for the page script: totalRecord carries the
             // page count and currentNum carries the row count. OrderNo holds the batch time range,
             // not an order number.
@@ -77,7 +76,7 @@ namespace RALDALIN.Client.UI.UI.Buy
             // The keyword goes in as the orderno filter even when it is empty; the DAL decides how
             // an empty filter is treated.
             filter["orderno"] = keyword;
-            var list = sDal.GetFailList(db, shopId, filter, pageSize, currentPage, ref totalRecord, ref pageCount);
+            var list = sDal.GetFailList(db, shopId, filter, pageSize, currentPage, out totalRecord, out pageCount);
             WebHelper
                  .ResponseWrite(new { totalRecord = pageCount, currentNum = totalRecord, pagesize = pageSize, list = list.Select(q => new { q.ID, q.OrderId, q.content, q.desc, time = q.createTime.ToString("yyyy-MM-dd HH:mm:ss"), q.syncCount, updateTime = q.updateTime.ToString("yyyy-MM-dd HH:mm:ss") }) }.GetJsonByObj());
         }

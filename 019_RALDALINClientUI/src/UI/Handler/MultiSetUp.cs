@@ -22,6 +22,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Infrastructure.DataBase.Param;
 using RALDALIN.Client.Model.CustomField;
+using RALDALIN.Client.Model.ExtCfg;
 namespace RALDALIN.Client.UI.UI.Handler
 {
     public  class MultiSetUp : MultiBaseHandler
@@ -284,7 +285,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             var masterDb = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
             var erpConfig = SyncFactory.GetMultiConfig(shopId.ToString());
             var setMultiDbShowField = RaldalinModuleXMLHelper.Instance(shopId).GetKayAndValueList("MultiDbConfig")?.FirstOrDefault(i => i.Key == "SetMultiDbShowField")?.Value;
-            var multiDbShowFieldList = setMultiDbShowField.ToStringList();
+            var multiDbShowFieldList = setMultiDbShowField.ToStringList(',');
             //主账套
             var masterDbInfo = RaldalinMultiXMLHelper.Instance.GetMultiDbList(shopId)?.Find(i => i.IsMaster > 0);
             if (masterDbInfo == null)

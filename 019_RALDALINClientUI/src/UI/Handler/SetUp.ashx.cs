@@ -14,7 +14,6 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.ExtCfg;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.UpOrderSetup;
 using RALDALIN.Client.UI.API;
 using RALDALIN.Client.UI.Models.SetUp;
 using RALDALIN.Client.UI.Utils;
@@ -373,7 +372,7 @@ namespace RALDALIN.Client.UI.UI.Handler
                 erpType,
                 versionName,
                 url = yyLoginUrl,
-                orderTaxType = raldalinConfig.OrderTaxType.GetMemberDescription(),
+                orderTaxType = ((OrderTaxType)raldalinConfig.OrderTaxType).GetMemberDescription(),
                 employee = new { Erec = employee, EFullName = employeeName },
                 sales = new { Brec = sales, BFullName = salesName },
                 warehouse = new { Krec = warehouse, KFullName = warehouseName },

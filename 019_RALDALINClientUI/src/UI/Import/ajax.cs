@@ -365,7 +365,7 @@ namespace RALDALIN.Client.UI.UI.Import
                 // Orders are marked as originals before they are split, so this order of calls
                 // must be kept.
                 getOrder.MarkRaldalinOriginalOrder(orderResult, cfg);
-                getOrder.splitDo(cfg, orderResult);
+                getOrder.splitDo(cfg, orderResult, 0);
             }
 
 

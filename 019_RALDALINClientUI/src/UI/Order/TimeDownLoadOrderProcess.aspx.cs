@@ -135,7 +135,7 @@ namespace RALDALIN.Client.UI.UI.Order
         {
             int count = 0;
             IDataBase DB = DataBaseHelper.GetDB(shopId.ToString());
-            string word = EnumIdentification.SyncConfig.强制同步订单当月已同步次数.ToString();
+            string word = EnumIdentification.强制同步订单当月已同步次数.ToString();
 
             RaldalinDal qctdal = new RaldalinDal();
 

@@ -483,7 +483,7 @@ namespace RALDALIN.Client.UI.UI.Order
             // Marking, inserting and stock upload run in this order on the same one-element list,
             // so the insert sees the marked state and the stock update follows the stored order.
             getOrderBll.MarkRaldalinOriginalOrder(orders, cfg);
-            getOrderBll.insertIntoDb(orders, cfg);
+            getOrderBll.insertIntoDb(orders, cfg, 0);
             getOrderBll.UploadStockByOrder(cfg, orders);
             this.write(true, true);
         }

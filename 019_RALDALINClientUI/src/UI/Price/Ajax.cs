@@ -16,6 +16,7 @@ namespace RALDALIN.Client.UI.UI.Price
 
     using RALDALIN.Client.Business.Sync;
     using RALDALIN.Client.Infrastructure.Excel;
+    using RALDALIN.Client.Infrastructure.Extension;
 
 
 

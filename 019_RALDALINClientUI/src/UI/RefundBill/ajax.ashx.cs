@@ -2,16 +2,13 @@ namespace RALDALIN.Client.UI.UI.RefundBill
 {
     using RALDALIN.Client.Business.Sync.MyDBHelper;
     using RALDALIN.Client.Business.Sync.RALDALIN;
-    using RALDALIN.Client.Business.Sync.WinServiceWork.Version.V_105;
     using RALDALIN.Client.Infrastructure;
     using RALDALIN.Client.Infrastructure.Extension;
-    using RALDALIN.Client.Infrastructure.HH;
     using RALDALIN.Client.Model;
     using RALDALIN.Client.Model.APIResult;
     using RALDALIN.Client.UI.API;
     using RALDALIN.Client.UI.Utils;
     using RALDALIN.SDK;
-    using RALDALIN.SDK.HH.Model;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -44,7 +41,7 @@ namespace RALDALIN.Client.UI.UI.RefundBill
             RaldalinRefundBillJobbatchDal sDal = new RaldalinRefundBillJobbatchDal();
             int shopId = LoginUser.getLoginShopId;
             var db = DataBaseHelper.GetDB(shopId.ToString());
-            var list = sDal.GetList(db, shopId, pageSize, currentPage, ref totalRecord, ref pageCount);
+            var list = sDal.GetList(db, shopId, pageSize, currentPage, out totalRecord, out pageCount);
             var cfg = this.GetRaldalinConfig();
             if (cfg != null)
             {
@@ -109,7 +106,7 @@ namespace RALDALIN.Client.UI.UI.RefundBill
             int shopId = LoginUser.getLoginShopId;
             var db = DataBaseHelper.GetDB(shopId.ToString());
             // list may come back null; the JSON list is then null.
-            var list = sDal.GetSuccessList(db, shopId, filter, pageSize, currentPage, ref totalRecord, ref pageCount);
+            var list = sDal.GetSuccessList(db, shopId, filter, pageSize, currentPage, out totalRecord, out pageCount);
             WebHelper
                  .ResponseWrite(new
                  {
@@ -146,7 +143,7 @@ namespace RALDALIN.Client.UI.UI.RefundBill
             string keyword = WebHelper.GetRequestParam("keyword");
             Dictionary<string, string> filter = new Dictionary<string, string>();
             filter["refundNo"] = keyword;
-            var list = sDal.GetFailList(db, shopId, filter, pageSize, currentPage, ref totalRecord, ref pageCount);
+            var list = sDal.GetFailList(db, shopId, filter, pageSize, currentPage, out totalRecord, out pageCount);
             WebHelper
                  .ResponseWrite(new { totalRecord = pageCount, currentNum = totalRecord, pagesize = pageSize, list = list.Select(q => new { q.ID, q.RefundNo, q.Content, q.Desc, time = q.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), q.SyncCount, updateTime = q.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss") }) }.GetJsonByObj());
         }
