@@ -221,9 +221,9 @@ namespace RALDALIN.Client.UI.UI.Order
                 {
                     // Each flag is true only when an ExtInfo entry with that key exists and its
                     // value parses as true. An unparsable value counts as false.
-                    cancelOrder = (appConfig.ExtInfo.Find(f => f.KeyWord == EnumIdentification.SynUpdateOrderStatus.ToString() && f.KeyValue.ToBoolean(defaultValue: false)) != null);
-                    isShowExpressList = (appConfig.ExtInfo.Find(f => f.KeyWord == EnumIdentification.AutoSelectRate.ToString() && f.KeyValue.ToBoolean(defaultValue: false)) != null);
-                    isShowEspressFreight = (appConfig.ExtInfo.Find(f => f.KeyWord == EnumIdentification.UnitFare.ToString() && f.KeyValue.ToBoolean(defaultValue: false)) != null);
+                    cancelOrder = (appConfig.ExtInfo.Find(f => f.KeyWord == EnumIdentification.SynUpdateOrderStatus.ToString() && f.KeyValue.ToBoolean(false)) != null);
+                    isShowExpressList = (appConfig.ExtInfo.Find(f => f.KeyWord == EnumIdentification.AutoSelectRate.ToString() && f.KeyValue.ToBoolean(false)) != null);
+                    isShowEspressFreight = (appConfig.ExtInfo.Find(f => f.KeyWord == EnumIdentification.UnitFare.ToString() && f.KeyValue.ToBoolean(false)) != null);
                 }
             }
             WebHelper.ResponseWrite(new

@@ -147,7 +147,7 @@ namespace RALDALIN.Client.UI.UI.Payment
                      var obj = q.content.ParseFormJson<PaymentsListItemResult>();
                      // The sync status is shown together with its enum description so the page
                      // needs no lookup of its own.
-                     var desc = EnumHelper.GetMemberDescription(q.syncStatus);
+                     var desc = EnumHelper.GetMemberDescription<RALDALIN.Client.Model.Enum.EnumErpOrderSyncStatus>(q.syncStatus);
                      return
                      new
                      {

@@ -101,7 +101,7 @@ namespace RALDALIN.Client.UI.UI.SelectType
             // pId carries the customer id as posted by the page; the ERP-specific price DAL
             // decides how it is stored.
             var result = SyncFactory.GetPrice3(LoginUser.getLoginShopId.ToString()).AddSyncCustomerPriceTrack(db, cfg.shopID, strbtypeid);
-            WebHelper.ResponseWrite(new OperationResult<bool>(result).GetJsonByObj());
+            WebHelper.ResponseWrite(new { result }.GetJsonByObj());
         }
 
 
@@ -114,7 +114,7 @@ namespace RALDALIN.Client.UI.UI.SelectType
             var db = DataBaseHelper.GetDB(cfg.shopID.ToString());
             string strbtypeid = WebHelper.GetRequestParam("pId");
             var result = new RaldalinPriceTraceDal().DeleteRaldalinSyncCustomerPriceTrack(db, cfg.shopID, strbtypeid);
-            WebHelper.ResponseWrite(new OperationResult<bool>(result).GetJsonByObj());
+            WebHelper.ResponseWrite(new { result }.GetJsonByObj());
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace RALDALIN.Client.UI.UI.SelectType
             var apiClient = new RaldalinServiceAPI(LoginUser.getInfo.appsercet, LoginUser.getInfo.AccessToken, LoginUser.getLoginShopId);
             var result = apiClient.GetEcProductCatalog();
             // A missing result at any level yields an empty category list instead of an error.
-            WebHelper.ResponseWrite(new DataResult<List<ProductCategoryDetail>>(result?.result?.Content ?? new List<ProductCategoryDetail>()).GetJsonByObj());
+            WebHelper.ResponseWrite(new { data = result?.result?.Content ?? new List<ProductCategoryDetail>() }.GetJsonByObj());
         }
     }
 }

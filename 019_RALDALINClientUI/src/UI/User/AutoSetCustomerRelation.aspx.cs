@@ -77,7 +77,7 @@ namespace RALDALIN.Client.UI.UI.User
             }
 
             //返回关联结果
-            WebHelper.ResponseWrite(new bk<int>(result ? 1 : 0).GetJsonByObj());
+            WebHelper.ResponseWrite(new { code = result ? 1 : 0 }.GetJsonByObj());
 
         }
         #region 第三方接口相关方法

@@ -47,7 +47,7 @@ namespace RALDALIN.Client.UI.UI.sys
                 p.StartInfo.CreateNoWindow = false;//这里设true就不会弹出cmd窗口了
                 p.Start();
                 p.WaitForExit();
-                WebHelper.ResponseWrite(new ar<int>(0).GetJsonByObj());
+                WebHelper.ResponseWrite(new { code = 0 }.GetJsonByObj());
             }
             catch (Exception ex)
             {
@@ -60,12 +60,12 @@ namespace RALDALIN.Client.UI.UI.sys
         {
             try
             {
-                WebHelper.ResponseWrite(new ae<int, string>(0, "停止成功").GetJsonByObj(), false);
+                WebHelper.ResponseWrite(new { code = 0, msg = "停止成功" }.GetJsonByObj(), false);
             }
             catch (Exception ex)
             {
                 new LogHelper().WriteTraceLog(ex);
-                WebHelper.ResponseWrite(new ae<int, string>(0, "启动失败！(错误信息:"+ex.Message+")").GetJsonByObj());
+                WebHelper.ResponseWrite(new { code = 0, msg = "启动失败！(错误信息:"+ex.Message+")" }.GetJsonByObj());
             }
         }
 
@@ -74,12 +74,12 @@ namespace RALDALIN.Client.UI.UI.sys
         {
             try
             {
-                WebHelper.ResponseWrite(new ae<int, string>(0, "此功能已下线").GetJsonByObj(), false);
+                WebHelper.ResponseWrite(new { code = 0, msg = "此功能已下线" }.GetJsonByObj(), false);
             }
             catch (Exception ex)
             {
                 new LogHelper().WriteTraceLog(ex);
-                WebHelper.ResponseWrite(new ae<int, string>(0, "启动失败！(错误信息:" + ex.Message + ")").GetJsonByObj());
+                WebHelper.ResponseWrite(new { code = 0, msg = "启动失败！(错误信息:" + ex.Message + ")" }.GetJsonByObj());
             }
         }
 
@@ -88,7 +88,7 @@ namespace RALDALIN.Client.UI.UI.sys
         /// </summary>
         public void installservice()
         {
-            WebHelper.ResponseWrite(new ae<int, string>(0, "此功能已下线！").GetJsonByObj());
+            WebHelper.ResponseWrite(new { code = 0, msg = "此功能已下线！" }.GetJsonByObj());
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace RALDALIN.Client.UI.UI.sys
         /// </summary>
         public void uninstallservice()
         {
-            WebHelper.ResponseWrite(new ae<int, string>(0, "此功能已下线").GetJsonByObj());
+            WebHelper.ResponseWrite(new { code = 0, msg = "此功能已下线" }.GetJsonByObj());
         }
 
         /// <summary>
@@ -111,11 +111,11 @@ namespace RALDALIN.Client.UI.UI.sys
         {
             try
             {
-                return new ae<int, string>(0, "此功能已下线").GetJsonByObj();
+                return new { code = 0, msg = "此功能已下线" }.GetJsonByObj();
             }
             catch
             {
-                return new ae<int, string>(0, "").GetJsonByObj();
+                return new { code = 0, msg = "" }.GetJsonByObj();
             }
         }
 
@@ -154,7 +154,7 @@ namespace RALDALIN.Client.UI.UI.sys
 
             }
             WebConfigHelper.SetConnectionString(path, dbConetentString, "SyncToolDB_r");
-            WebHelper.ResponseWrite(new ao<int, string>(0, "设置成功").GetJsonByObj());
+            WebHelper.ResponseWrite(new { code = 0, message = "设置成功" }.GetJsonByObj());
         }
         public void getDBRead()
         {
@@ -165,7 +165,7 @@ namespace RALDALIN.Client.UI.UI.sys
             string sqlUser = WebConfigHelper.GetAppSetting(path, "dbuser_r");
             string sqlPwd = WebConfigHelper.GetAppSetting(path, "dbpsw_r");
             string sqldbname = WebConfigHelper.GetAppSetting(path, "dbname_r");
-            gg<string, string, string, string> _result = new gg<string, string, string, string>(sqlHost, sqlUser, sqlPwd, sqldbname);
+            var _result = new { dbserver = sqlHost, dbuser = sqlUser, dbpsw = sqlPwd, dbname = sqldbname };
             write(_result, true);
         }
 
@@ -254,7 +254,7 @@ namespace RALDALIN.Client.UI.UI.sys
 
             int isUpOutStock = WebHelper.GetRequestParam("isUpOutStock").ToInt32IfNull(5);
             WebConfigHelper.SetAppSetting(path, "t_extractupoutstock", isUpOutStock.ToString());
-            WebHelper.ResponseWrite(new ae<int, string>(0, "已设置").GetJsonByObj());
+            WebHelper.ResponseWrite(new { code = 0, msg = "已设置" }.GetJsonByObj());
 
         }
 
@@ -276,7 +276,7 @@ namespace RALDALIN.Client.UI.UI.sys
                 syncServiceName = LoginUser.getServiceName();
             }
 
-            var _result = new gh<string, string, bool, object, object>(ip, osInfo, isStandAlone, GetServiceStateInfo(receiverName), GetServiceStateInfo(syncServiceName));
+            var _result = new { ip, osInfo, isStandAlone, receiver = GetServiceStateInfo(receiverName), syncService = GetServiceStateInfo(syncServiceName) };
             write(_result, true);
         }
 
@@ -317,7 +317,7 @@ namespace RALDALIN.Client.UI.UI.sys
                     break;
             }
 
-            return new gi<string, int>(serviceStateInfo, serviceState);
+            return new { serviceStateInfo, serviceState };
         }
 
         /// <summary>
