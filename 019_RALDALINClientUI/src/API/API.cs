@@ -82,7 +82,7 @@ namespace RALDALIN.Client.UI.API
                 return;
             // Each shop needs its own web.config under app_data/user/{shopId}. If that file is
             // missing, the ERP interface counts as not opened.
-            var configFile = "~/app_data/user/" + shopinfo.ID + "/web.config";
+            var configFile = "~/App_Data/User/" + shopinfo.ID + "/Web.config";
             configFile = HttpContext.Current.Server.MapPath(configFile);
 
             if (!File.Exists(configFile))

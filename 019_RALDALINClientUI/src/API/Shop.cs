@@ -19,7 +19,7 @@ using System.Web;
 namespace RALDALIN.Client.UI.API
 {
     /// <summary>
-    /// API handler for the per-shop ERP settings kept under ~/app_data/user/{shopId}.
+    /// API handler for the per-shop ERP settings kept under ~/App_Data/User/{shopId}.
     /// </summary>
     public class Shop : APIBase
     {
@@ -101,8 +101,8 @@ namespace RALDALIN.Client.UI.API
             {
                 throw new ApiException("数据库连接错误！请联系账套提供方");
             }
-            string shopWebConfigPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + this.shop.ID + "/web.config");
-            var basePath = HttpContext.Current.Server.MapPath("~/app_data/user/");
+            string shopWebConfigPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + this.shop.ID + "/Web.config");
+            var basePath = HttpContext.Current.Server.MapPath("~/App_Data/User/");
             int dirCount = FileHelper.GetDirectoryCount(basePath);
             string defaultWebConfig = HttpContext.Current.Server.MapPath("~/web.config");
             // A new shop's config starts as a copy of the site web.config; an existing one is
@@ -153,7 +153,7 @@ namespace RALDALIN.Client.UI.API
             {
                 throw new ApiException("输入参数格式错误");
             }
-            string dir = HttpContext.Current.Server.MapPath(string.Format("~/app_data/user/{0}", this.shop.ID));
+            string dir = HttpContext.Current.Server.MapPath(string.Format("~/App_Data/User/{0}", this.shop.ID));
 
             if (Directory.Exists(dir))
             {
@@ -166,7 +166,7 @@ namespace RALDALIN.Client.UI.API
 
         public object GetErpConnectInfo()
         {
-            string shopWebConfigPath = System.Web.HttpContext.Current.Server.MapPath("~/app_data/user/" + this.shop.ID + "/web.config");
+            string shopWebConfigPath = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/User/" + this.shop.ID + "/Web.config");
             if (!System.IO.File.Exists(shopWebConfigPath))
             {
                 throw new ApiException(string.Format("{0}不存在", shop.ID));
@@ -221,7 +221,7 @@ namespace RALDALIN.Client.UI.API
         {
             ClientShopConfig config = new ClientShopConfig();
             config.SupportErpList = SuppportErpHelper.SuppportErp;
-            string shopWebConfigPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + this.shop.ID + "/web.config");
+            string shopWebConfigPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + this.shop.ID + "/Web.config");
 
             // A shop that has not been configured yet gets only the supported ERP list.
             if (!File.Exists(shopWebConfigPath))

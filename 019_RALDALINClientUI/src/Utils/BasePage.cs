@@ -118,7 +118,7 @@ namespace RALDALIN.Client.UI.Utils
         public void toSettingPage( bool showJson =false)
         {
             int shopId = LoginUser.getLoginShopId;
-            string path = "~/app_data/user/" + shopId + "/web.config";
+            string path = "~/App_Data/User/" + shopId + "/Web.config";
             path = HttpContext.Current.Server.MapPath(path);
             if (!File.Exists(path))
             {

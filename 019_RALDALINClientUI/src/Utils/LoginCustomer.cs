@@ -112,7 +112,7 @@ namespace RALDALIN.Client.UI.Utils
         }
         private static bool toSettingPage(string shopId)
         {
-            string webconfig_str = "~/app_data/user/" + shopId + "/web.config";
+            string webconfig_str = "~/App_Data/User/" + shopId + "/Web.config";
             webconfig_str =System.Web.HttpContext.Current.Server.MapPath(webconfig_str);
             if (!System.IO.File.Exists(webconfig_str))
             {

@@ -44,7 +44,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             var shopid = LoginUser.getLoginShopId;
             var DB = MyDBHelper.DataBaseHelper.GetDB(shopid.ToString());
             var info = new RaldalinMultiDBInfoDal().GetRaldalinMultiDBInfo(DB, shopid, childDbId);
-            var curAppSettingsPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + shopid + @"/web.config");
+            var curAppSettingsPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopid + @"/Web.config");
             var databaseName = info.dbName;
             var databaseSource = info.dbServer;
             var databaseID = info.dbUser;

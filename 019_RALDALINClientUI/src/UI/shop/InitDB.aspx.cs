@@ -38,7 +38,7 @@ namespace RALDALIN.Client.UI.UI.shop
                 writInfo("商城不存在！", true);
                 return;
             }
-            string webConfigPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + loginShopID.ToString() + "/web.config");
+            string webConfigPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + loginShopID.ToString() + "/Web.config");
             string db = WebHelper.GetRequestParam("db");
             string Version = WebConfigHelper.GetAppSetting(webConfigPath, "Version");
             string erpType = WebConfigHelper.GetAppSetting(webConfigPath, "erptype");

@@ -44,7 +44,7 @@ namespace RALDALIN.Client.UI.UI.shop
         protected string sltVersion = "";
         private void getSavecfg(int sid)
         {
-            string webConfigPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + sid.ToString() + "/web.config");
+            string webConfigPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + sid.ToString() + "/Web.config");
             if (!File.Exists(webConfigPath))
                 return;
             sltdb = WebConfigHelper.GetAppSetting(webConfigPath, "dbname");

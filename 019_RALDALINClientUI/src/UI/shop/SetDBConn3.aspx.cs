@@ -40,7 +40,7 @@ namespace RALDALIN.Client.UI.UI.shop
             }
             // Without a per-shop web.config under app_data/user/{sid}, there is no database setup
             // yet, so the user is sent to Selectdb.aspx.
-            if (!System.IO.File.Exists(System.Web.HttpContext.Current.Server.MapPath("~/app_data/user/" + sid.ToString() + "/web.config"))) {
+            if (!System.IO.File.Exists(System.Web.HttpContext.Current.Server.MapPath("~/App_Data/User/" + sid.ToString() + "/Web.config"))) {
                 Response.Redirect("Selectdb.aspx"); return;
             }
         }

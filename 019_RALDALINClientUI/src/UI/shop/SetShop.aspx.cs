@@ -36,7 +36,7 @@ namespace RALDALIN.Client.UI.UI.shop
             }
             suppport = getSupportErp(shopModel.haveYYErp, LoginUser.haveExtrace);
             haveExtrace = LoginUser.haveExtrace;
-            string webConfigPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + sid.ToString() + "/web.config");
+            string webConfigPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + sid.ToString() + "/Web.config");
             if (!File.Exists(webConfigPath))
                 return;
             dbServer = DataBaseHelper.GetDecodeStrByShopId(sid, "dbServer");

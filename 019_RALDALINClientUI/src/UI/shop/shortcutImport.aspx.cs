@@ -167,7 +167,7 @@ namespace RALDALIN.Client.UI.UI.shop
             PriceType.Value = raldalinConfig.PriceType.ToString();
             MktPriceType.Value = raldalinConfig.MktPriceType.ToString();
             CostPriceType.Value = raldalinConfig.CostPriceType.ToString();
-            string configPath = System.Web.HttpContext.Current.Server.MapPath("~/app_data/user/" + LoginUser.getLoginShopId.ToString() + "/web.config");
+            string configPath = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/User/" + LoginUser.getLoginShopId.ToString() + "/Web.config");
             // Only the exact text "1" turns import on. A missing setting or any other value leaves
             // isImport false.
             isImport = (WebConfigHelper.GetAppSetting(configPath, "isimport") == "1");

@@ -47,7 +47,7 @@ namespace RALDALIN.Client.UI.UI.shop
         protected void bindData()
         {
             var shopid = LoginUser.getLoginShopId;
-            var configPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + shopid.ToString() + "/web.config");
+            var configPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopid.ToString() + "/Web.config");
             // erptype is read from the shop's own config file under app_data/user/<shop id>, one
             // file per shop.
             erptype = WebConfigHelper.GetAppSetting(configPath, "erptype");

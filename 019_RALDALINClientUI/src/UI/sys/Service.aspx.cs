@@ -34,7 +34,7 @@ namespace RALDALIN.Client.UI.UI.sys
             isOpenStandAlone = WebConfigHelper.GetSiteAppSetting("openStandAlone")=="1";
             string shopId = LoginUser.getLoginShopId.ToString();
             //检查独立部署
-            string standAlone = WebConfigHelper.GetAppSetting(HttpContext.Current.Server.MapPath("~/app_data/user/" + shopId + "/web.config"), "standAlone");
+            string standAlone = WebConfigHelper.GetAppSetting(HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopId + "/Web.config"), "standAlone");
             string serviceName = ServiceHelper.GetDefaultServiceName();
             // Only the exact string "1" selects the standalone service name. A missing key or any
             // other value keeps the default service.

@@ -87,10 +87,10 @@ namespace RALDALIN.Client.UI.UI.sys
         //初始化-读取配置
         private void LoadInfo()
         {
-            var path = System.Web.HttpContext.Current.Server.MapPath("~/app_data/user/");
+            var path = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/User/");
             // For example, shop 12 gives ".../app_data/user/12/web.config". The path from MapPath
             // ends with a separator, so none is added here.
-            var xmlPath = string.Format("{0}{1}/web.config", path, LoginUser.getLoginShopId);
+            var xmlPath = string.Format("{0}{1}/Web.config", path, LoginUser.getLoginShopId);
             var isSyncProduct = WebConfigHelper.GetAppSetting(xmlPath, "isSyncProduct");
             var isSyncUpdateProduct = WebConfigHelper.GetAppSetting(xmlPath, "isSyncUpdateProduct");
             var isSyncDeleteProduct = WebConfigHelper.GetAppSetting(xmlPath, "isSyncDeleteProduct");

@@ -124,8 +124,8 @@ namespace RALDALIN.Client.UI.UI.sys
         /// </summary>
         public void setDBRead()
         {
-            string folder = HttpContext.Current.Server.MapPath("~/app_data/user/");
-            string path = string.Format("{0}{1}/web.config", folder, LoginUser.getLoginShopId);
+            string folder = HttpContext.Current.Server.MapPath("~/App_Data/User/");
+            string path = string.Format("{0}{1}/Web.config", folder, LoginUser.getLoginShopId);
 
             string sqlHost = WebHelper.GetRequestParam("dbserver").Trim();
             WebConfigHelper.SetAppSetting(path, "dbserver_r", sqlHost.ToString());
@@ -158,8 +158,8 @@ namespace RALDALIN.Client.UI.UI.sys
         }
         public void getDBRead()
         {
-            string folder = HttpContext.Current.Server.MapPath("~/app_data/user/");
-            string path = string.Format("{0}{1}/web.config", folder, LoginUser.getLoginShopId);
+            string folder = HttpContext.Current.Server.MapPath("~/App_Data/User/");
+            string path = string.Format("{0}{1}/Web.config", folder, LoginUser.getLoginShopId);
 
             string sqlHost = WebConfigHelper.GetAppSetting(path, "dbserver_r");
             string sqlUser = WebConfigHelper.GetAppSetting(path, "dbuser_r");
@@ -175,8 +175,8 @@ namespace RALDALIN.Client.UI.UI.sys
         public void setServiceTime()
         {
             //商品信息
-            string folder = HttpContext.Current.Server.MapPath("~/app_data/user/");
-            string path = string.Format("{0}{1}/web.config", folder, LoginUser.getLoginShopId);
+            string folder = HttpContext.Current.Server.MapPath("~/App_Data/User/");
+            string path = string.Format("{0}{1}/Web.config", folder, LoginUser.getLoginShopId);
             int isSyncProduct = WebHelper.GetRequestParam("isSyncProduct").ToInt32IfNull(1);
             WebConfigHelper.SetAppSetting(path, "isSyncProduct", isSyncProduct.ToString());
 
@@ -267,7 +267,7 @@ namespace RALDALIN.Client.UI.UI.sys
             string osInfo = OSInfomation.GetOsVersion();
             var isStandAlone = WebConfigHelper.GetSiteAppSetting("openStandAlone") == "1";
             string loginshopid = LoginUser.getLoginShopId.ToString();
-            var userIsStandAlone = WebConfigHelper.GetAppSetting(HttpContext.Current.Server.MapPath("~/app_data/user/" + loginshopid + "/web.config"), "standAlone");
+            var userIsStandAlone = WebConfigHelper.GetAppSetting(HttpContext.Current.Server.MapPath("~/App_Data/User/" + loginshopid + "/Web.config"), "standAlone");
 
             var receiverName = "RaldalinReveiver";
             var syncServiceName = RALDALIN.Client.Business.Sync.WinServiceWork.ServiceHelper.GetDefaultServiceName();
@@ -326,8 +326,8 @@ namespace RALDALIN.Client.UI.UI.sys
         public void GetServiceTime()
         {
             //商品信息
-            string folder = HttpContext.Current.Server.MapPath("~/app_data/user/");
-            string path = string.Format("{0}{1}/web.config", folder, LoginUser.getLoginShopId);
+            string folder = HttpContext.Current.Server.MapPath("~/App_Data/User/");
+            string path = string.Format("{0}{1}/Web.config", folder, LoginUser.getLoginShopId);
             string isSyncProduct = WebConfigHelper.GetAppSetting(path, "isSyncProduct");
             string isSyncUpdateProduct = WebConfigHelper.GetAppSetting(path, "isSyncUpdateProduct");
             string isSyncDeleteProduct = WebConfigHelper.GetAppSetting(path, "isSyncDeleteProduct");

@@ -138,7 +138,7 @@ namespace RALDALIN.Client.UI.UI.shop.JalveVan
 
             // Reads a per-shop web.config under app_data/user/<shopId>; import counts as enabled
             // only when isimport is exactly "1".
-            var path = HttpContext.Current.Server.MapPath("~/app_data/user/" + Utils.LoginUser.getLoginShopId.ToString() + "/web.config");
+            var path = HttpContext.Current.Server.MapPath("~/App_Data/User/" + Utils.LoginUser.getLoginShopId.ToString() + "/Web.config");
             this.isImport = WebConfigHelper.GetAppSetting(path, "isimport") == "1";
         }
     }

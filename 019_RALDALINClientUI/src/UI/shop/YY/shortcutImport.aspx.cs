@@ -160,7 +160,7 @@ namespace RALDALIN.Client.UI.UI.shop.YY
             PriceType.Value = raldalinConfig.PriceType.ToString();
             MktPriceType.Value = raldalinConfig.MktPriceType.ToString();
             CostPriceType.Value = raldalinConfig.CostPriceType.ToString();
-            string configPath = System.Web.HttpContext.Current.Server.MapPath("~/app_data/user/" + LoginUser.getLoginShopId.ToString() + "/web.config");
+            string configPath = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/User/" + LoginUser.getLoginShopId.ToString() + "/Web.config");
             // Import is on only when the shop's setting is exactly "1". A missing setting or any
             // other value leaves isImport false.
             isImport = (WebConfigHelper.GetAppSetting(configPath, "isimport") == "1");
