@@ -31,8 +31,23 @@ namespace RALDALIN.Tests.UI
         /// <summary>Request for a page of the site, mapped onto Root like the web server maps it.</summary>
         private class Request : SimpleWorkerRequest
         {
-            public Request(string page, string query, TextWriter output) : base("/", Root, page, query, output) { }
+            private readonly byte[] body;
+            private readonly string[][] headers;
+            public Request(string page, string query, TextWriter output, string json, string[][] headers) : base("/", Root, page, query, output)
+            {
+                body = json == null ? null : System.Text.Encoding.UTF8.GetBytes(json);
+                this.headers = headers ?? new string[0][];
+            }
             public override string MapPath(string virtualPath) => Path.Combine(Root, virtualPath.TrimStart('/'));
+            public override string GetHttpVerbName() => body == null ? "GET" : "POST";
+            public override string GetKnownRequestHeader(int index) =>
+                body == null ? null
+                : index == HeaderContentType ? "application/json"
+                : index == HeaderContentLength ? body.Length.ToString() : null;
+            public override string[][] GetUnknownRequestHeaders() => headers;
+            public override string GetUnknownRequestHeader(string name) => headers.FirstOrDefault(h => string.Equals(h[0], name, StringComparison.OrdinalIgnoreCase))?[1];
+            public override byte[] GetPreloadedEntityBody() => body;
+            public override bool IsEntireEntityBodyIsPreloaded() => true;
         }
 
         /// <summary>A shop whose ERP and sync database are one SQLite file (made once a test run).</summary>
@@ -83,15 +98,16 @@ namespace RALDALIN.Tests.UI
         }
 
         /// <summary>
-        /// Runs one request for <paramref name="page"/> through <paramref name="handler"/>; with a
-        /// shop the session holds a logged-in user who chose that shop. Returns what the handler wrote.
+        /// Runs one request for <paramref name="page"/> through <paramref name="handler"/> (a POST of
+        /// <paramref name="json"/> when given); with a shop the session holds a logged-in user who chose
+        /// that shop. Returns what the handler wrote.
         /// </summary>
-        internal static string Run(IHttpHandler handler, string page, string query, int? shopId)
+        internal static string Run(IHttpHandler handler, string page, string query, int? shopId, string json = null, params string[][] headers)
         {
             AppDomain.CurrentDomain.SetData(".appPath", Root);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             var output = new StringWriter();
-            var context = new HttpContext(new Request(page.TrimStart('/'), query, output));
+            var context = new HttpContext(new Request(page.TrimStart('/'), query, output, json, headers));
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("ui-test",
                 new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true,
                 HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
