@@ -100,14 +100,15 @@ namespace RALDALIN.Tests.UI
         /// <summary>
         /// Runs one request for <paramref name="page"/> through <paramref name="handler"/> (a POST of
         /// <paramref name="json"/> when given); with a shop the session holds a logged-in user who chose
-        /// that shop. Returns what the handler wrote.
+        /// that shop; <paramref name="prepare"/> runs inside the request before the handler. Returns what
+        /// the handler wrote.
         /// </summary>
-        internal static string Run(IHttpHandler handler, string page, string query, int? shopId, string json = null, params string[][] headers)
+        internal static string Run(IHttpHandler handler, string page, string query, int? shopId, string json = null, string[] header = null, Action prepare = null)
         {
             AppDomain.CurrentDomain.SetData(".appPath", Root);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             var output = new StringWriter();
-            var context = new HttpContext(new Request(page.TrimStart('/'), query, output, json, headers));
+            var context = new HttpContext(new Request(page.TrimStart('/'), query, output, json, header == null ? null : new[] { header }));
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("ui-test",
                 new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true,
                 HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
@@ -119,6 +120,7 @@ namespace RALDALIN.Tests.UI
                     LoginUser.setLoginInfo(new RaldalinUserResult { ID = 7, UserName = "tester", appId = "app-7", appsercet = "secret-7" });
                     LoginUser.setLoginShop(new RaldalinUserEcshopResult { ID = shopId.Value, UserID = 7, EcshopName = "shop " + shopId, EcshopAuthorityText = "{}" });
                 }
+                prepare?.Invoke();
                 handler.ProcessRequest(context);
                 context.Response.Flush();
                 return output.ToString();
