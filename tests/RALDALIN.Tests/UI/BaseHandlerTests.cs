@@ -37,5 +37,13 @@ namespace RALDALIN.Tests.UI
             Assert.Equal("card", saved.KeyValue);
             Assert.StartsWith("{\"code\":1,", UiSite.Run(new ABillAjax(), Page, "mth=AddExcludePayBill", shopId));
         }
+
+        [Fact]
+        public void Customer_handler_answers_only_a_customer_signed_in_by_link()
+        {
+            // The customer portal's link carries cid, shopId, timeSpan and a sign over them.
+            var json = UiSite.Run(new global::RALDALIN.Client.UI.Customer.ajax(), "/Customer/ajax.ashx", "mth=GetWLZList&cid=c1&shopId=93101&timeSpan=1&sign=0badc0de", null);
+            Assert.Equal("{\"code\":-1,\"message\":\"未登录\"}", json);
+        }
     }
 }

@@ -27,6 +27,7 @@ namespace RALDALIN.Tests.UI
         internal static readonly string Root = Directory.GetParent(AppData).FullName + "/";
         private static readonly object Lock = new object();
         private static readonly HashSet<int> Ready = new HashSet<int>();
+        private static bool started;
 
         /// <summary>Request for a page of the site, mapped onto Root like the web server maps it.</summary>
         private class Request : SimpleWorkerRequest
@@ -105,6 +106,12 @@ namespace RALDALIN.Tests.UI
         /// </summary>
         internal static string Run(IHttpHandler handler, string page, string query, int? shopId, string json = null, string[] header = null, Action prepare = null)
         {
+            lock (Lock)
+            {
+                // What Global.asax's Application_Start does: the site's own SQLite tables (login
+                // cache, export state) in App_Data/raldalin.db.
+                if (!started) { Directory.CreateDirectory(AppData); new RaldalinSysInitHelper().init(); started = true; }
+            }
             AppDomain.CurrentDomain.SetData(".appPath", Root);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             var output = new StringWriter();
