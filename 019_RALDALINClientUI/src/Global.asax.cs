@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;
-using RALDALIN.Client.Business.Sync.MyDB;
 using RALDALIN.Client.UI.Utils;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.ERP;
@@ -13,7 +12,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Model.InfoAPI;
 using RALDALIN.SDK.HH;
 
 namespace RALDALIN.Client.UI
@@ -104,7 +102,7 @@ namespace RALDALIN.Client.UI
             if (user != null)
             {
                 LoginUser.setLoginInfo(user);
-                var shopList = core.GetShopListByUserId(LoginUser.getInfo.ID).Where(x=>!DefaultData.DisableLoginEcshopType.Contains(x.EcshopType)).Where(q=>q.EcshopType != (int)EnumEcshopType.No).Select(q=>new {id=q.ID,name=q.EcshopName});
+                var shopList = core.GetShopListByUserId(LoginUser.getInfo.ID).Where(x=>!DefaultData.DisableLoginEcshopType.Contains(x.EcshopType)).Where(q=>q.EcshopType != (int)EnumShopType.No).Select(q=>new {id=q.ID,name=q.EcshopName});
                 WebHelper.ResponseWrite(new { code = 0,shopList=shopList }.GetJsonByObj(), true);
             }
             else
@@ -152,7 +150,7 @@ namespace RALDALIN.Client.UI
             {
                 new BasePage().toSettingPage(true);//检测是否运行 web.config文件
             }
-            catch (UI.API.ApiException ex)
+            catch (API.ApiException ex)
             {
                 WebHelper.ResponseWrite(new { code = ex.ErrorCode, message = ex.Message }.GetJsonByObj(), true);
             }

@@ -1,7 +1,6 @@
 using System;
 
 using RALDALIN.Client.UI.Utils;
-using RALDALIN.Client.Model.RaldalinData;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model;
@@ -13,11 +12,9 @@ using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Web.Script.Serialization;
-using RALDALIN.Client.Business.Sync.BuyRALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Common;
 
 namespace RALDALIN.Client.UI.UI.shop.YY
 {
@@ -163,7 +160,7 @@ namespace RALDALIN.Client.UI.UI.shop.YY
             PriceType.Value = raldalinConfig.PriceType.ToString();
             MktPriceType.Value = raldalinConfig.MktPriceType.ToString();
             CostPriceType.Value = raldalinConfig.CostPriceType.ToString();
-            string configPath = System.Web.HttpContext.Current.Server.MapPath("~/app_data/user/" + LoginUser.getLoginShopId.ToString() + "/web.config");
+            string configPath = System.Web.HttpContext.Current.Server.MapPath("~/App_Data/User/" + LoginUser.getLoginShopId.ToString() + "/Web.config");
             // Import is on only when the shop's setting is exactly "1". A missing setting or any
             // other value leaves isImport false.
             isImport = (WebConfigHelper.GetAppSetting(configPath, "isimport") == "1");
