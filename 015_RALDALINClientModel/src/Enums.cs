@@ -1748,6 +1748,11 @@ namespace RALDALIN.Client.Model.Enum
         UnKnown = -1,
 
         /// <summary>
+        /// 不参与登录的商城（登录与切换商城的列表都不列出）
+        /// </summary>
+        No = 5,
+
+        /// <summary>
         /// 快马批发
         /// </summary>
         [Description("快马批发")]
