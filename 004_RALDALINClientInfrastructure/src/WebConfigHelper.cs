@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Configuration;
 using RALDALIN.Client.Infrastructure.Extension;
@@ -60,11 +61,27 @@ namespace RALDALIN.Client.Infrastructure
         {
             AppSettingsSection section = GetAppSettingsSection(GetWebConfigByPath(cfgpath));
             // A missing key gives an empty string, not null.
-            if (section.Settings[attrName] == null)
+            KeyValueConfigurationElement setting = FindSetting(section, attrName);
+            if (setting == null)
             {
                 return "";
             }
-            return section.Settings[attrName].Value;
+            return setting.Value;
+        }
+
+        /// <summary>
+        /// The setting by its name, ignoring case as .NET's settings collection does (Mono's
+        /// matches the case exactly, and the programs read some names in several spellings).
+        /// </summary>
+        private static KeyValueConfigurationElement FindSetting(AppSettingsSection section, string attrName)
+        {
+            KeyValueConfigurationElement setting = section.Settings[attrName];
+            if (setting == null && attrName != null)
+            {
+                string key = section.Settings.AllKeys.FirstOrDefault(k => string.Equals(k, attrName, StringComparison.OrdinalIgnoreCase));
+                setting = key == null ? null : section.Settings[key];
+            }
+            return setting;
         }
 
         public static string GetVersion()
@@ -268,11 +285,12 @@ namespace RALDALIN.Client.Infrastructure
         public static string GetShopAppSettings(string shopID, string attrName)
         {
             AppSettingsSection section = GetAppSettingsSection(GetWebConfig(shopID));
-            if (section.Settings[attrName] == null)
+            KeyValueConfigurationElement setting = FindSetting(section, attrName);
+            if (setting == null)
             {
                 return "";
             }
-            return section.Settings[attrName].Value;
+            return setting.Value;
         }
 
         public static void SetShopAppSetting(int shopID, string key, string value)

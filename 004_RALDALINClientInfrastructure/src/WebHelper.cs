@@ -1550,7 +1550,16 @@ namespace RALDALIN.Client.Infrastructure
         {
             string AddressIP = String.Empty;
             ManagementClass cimobject2 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection moc2 = cimobject2.GetInstances();
+            ManagementObjectCollection moc2;
+            try
+            {
+                moc2 = cimobject2.GetInstances();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no WMI, so no adapter can be listed there.
+                return AddressIP;
+            }
             foreach (ManagementObject mo in moc2)
             {
                 string _ServiceName = mo["ServiceName"] as string;

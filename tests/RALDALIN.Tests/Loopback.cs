@@ -6,6 +6,10 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+// The tests share one process's state (the App_Data settings folder, the shops' settings caches,
+// the database factories), so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RALDALIN.Tests
 {
     /// <summary>
