@@ -1077,6 +1077,7 @@ namespace RALDALIN.Client.Model
         SyncABillTimesNumByTimeRangeMonthLimit = 449,
         Url = 450,
         AppConfig = 451,
+        门店ID_PJ_ID = 452,
     }
 
     /// <summary>

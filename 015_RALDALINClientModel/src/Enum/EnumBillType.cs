@@ -10,5 +10,9 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         APlan = 4,
         销售出库 = 11,
+        /// <summary>
+        /// 收款单
+        /// </summary>
+        SaleGathering = 4,
     }
 }

@@ -690,5 +690,6 @@ namespace RALDALIN.Client.Model.Enum
         SalesThrowInWord = 30050615,
         SALES_Out = 30050616,
         WaitAll = 30050617,
+        Anxinniao = 30050618,
     }
 }

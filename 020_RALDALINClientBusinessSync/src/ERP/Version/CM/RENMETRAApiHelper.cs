@@ -123,7 +123,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
                         SELECT (CASE WHEN SubValue in ('680','2180','4180','4280','7680','8680','9680') THEN 'BS' ELSE 'CS' END) as structure
                         FROM t_gbl_sysdatacw where subname = 'version2'";
             // An empty or unparseable result falls back to the CS structure.
-            return db.GetString(sql).ToEnum<RENMETRAStructureType>(RENMETRAStructureType.CSStructure);
+            return db.GetString(sql).ToEnum<RENMETRAStructureType>(RENMETRAStructureType.CS);
         }
     }
 }

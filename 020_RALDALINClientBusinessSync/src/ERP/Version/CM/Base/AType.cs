@@ -1,14 +1,9 @@
-using RALDALIN.Client.Business.Sync.ERP.Factory;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Util;
-using RALDALIN.Client.Infrastructure.XML;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using QCTSDK;
-using QCTSDK.MODEL;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,7 +12,7 @@ using System.Data.SqlClient;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 {
-    public class Customer2 : ICustomer2
+    public partial class Customer2 : ICustomer2
     {
         public override QueryListResult<BtypeInfo> GetBtypeList(IDataBase db, int shopId, int pageIndex, int pageSize, string pareId,
                 string keyword)

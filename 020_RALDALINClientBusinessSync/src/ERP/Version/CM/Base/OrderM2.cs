@@ -11,7 +11,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.AppConfig;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.SDK;
 

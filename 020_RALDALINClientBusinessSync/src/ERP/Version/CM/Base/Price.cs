@@ -9,8 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using RALDALIN.Client.Model.DA;
 using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.DA;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 {

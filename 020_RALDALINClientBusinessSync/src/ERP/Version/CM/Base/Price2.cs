@@ -138,7 +138,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
                 return null;
             }
             // Read but never used in the query below.
-            DateTime maxPreSalePriceUpdateTime = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxPreSalePriceUpdateTime(db, cfg.shopID));
+            string maxPreSalePriceUpdateTime = ConvertHelper.LongToMSSqlTimeSpan(new RaldalinDal().GetMaxPreSalePriceUpdateTime(db, cfg.shopID));
 
             string where = "";
             if (!string.IsNullOrEmpty(param.ErpProductNo))

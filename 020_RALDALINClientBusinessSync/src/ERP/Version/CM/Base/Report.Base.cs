@@ -79,8 +79,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 
             // Table-valued parameters are added to db before the scalar ones. The type names must
             // match the table types defined in the database.
-            SqlParameter ecCusIdsParameter = RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecCusIds, ecCusIdsFieldMappings, "RaldalinTableParam_EcCusId");
-            SqlParameter ecSkuIdsParameter = RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecSkuIds, ecSkuIdsFieldMappings, "RaldalinTableParam_EcSkuId");
+            RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecCusIds, ecCusIdsFieldMappings, "RaldalinTableParam_EcCusId");
+            RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecSkuIds, ecSkuIdsFieldMappings, "RaldalinTableParam_EcSkuId");
 
             // An unknown or empty bill type falls back to the "all documents" value.
             db.AddInParam("billType", param.billType.ToEnum(ReportGetAnalysisBillType.所有开单_进销存单据明细).ToString());
@@ -349,8 +349,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             erpEmpInfoFieldMappings["EtypeID"] = "erpTypeId";
             ecFieldMappings["ecId"] = "ecId";
 
-            SqlParameter _parameter = RaldalinTableParamHelper.addRaldalinParamTable<Model.EtypeInfo>(db, erpEmpInfo, erpEmpInfoFieldMappings, "RaldalinTableParam_EcEmpInfo");
-            SqlParameter _parameter2 = RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecIds, ecFieldMappings, "RaldalinTableParam_EcCusId");
+            RaldalinTableParamHelper.addRaldalinParamTable<Model.EtypeInfo>(db, erpEmpInfo, erpEmpInfoFieldMappings, "RaldalinTableParam_EcEmpInfo");
+            RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecIds, ecFieldMappings, "RaldalinTableParam_EcCusId");
 
             //------查询
             db.AddInParam("billType", param.billType.ToEnum(ReportGetAnalysisBillType.所有开单_进销存单据明细).ToString());
@@ -458,7 +458,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             var ecCusIdsFieldMappings = new Dictionary<string, string>();
             ecCusIdsFieldMappings["ecId"] = "ecId";
 
-            SqlParameter ecCusIdsParameter = RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecIds, ecCusIdsFieldMappings, "RaldalinTableParam_EcCusId");
+            RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecIds, ecCusIdsFieldMappings, "RaldalinTableParam_EcCusId");
 
             //------查询
             db.AddInParam("billType", param.billType.ToEnum(ReportGetAnalysisBillType.所有开单_进销存单据明细).ToString());
@@ -567,7 +567,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 
             var ecCusIdsFieldMappings = new Dictionary<string, string>();
             ecCusIdsFieldMappings["ecId"] = "ecId";
-            SqlParameter ecCusIdsParameter = RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecIds, ecCusIdsFieldMappings, "RaldalinTableParam_EcCusId");
+            RaldalinTableParamHelper.addRaldalinParamTable<EcIdParam>(db, ecIds, ecCusIdsFieldMappings, "RaldalinTableParam_EcCusId");
             //------查询
             db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("pageIndex", param.pageIndex);

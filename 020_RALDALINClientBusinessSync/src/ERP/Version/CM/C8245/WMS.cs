@@ -8,8 +8,6 @@ using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Infrastructure.Helper;
-using RALDALIN.Client.Business.Utility;
 using RALDALIN.Client.Model.APIParam;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C8245

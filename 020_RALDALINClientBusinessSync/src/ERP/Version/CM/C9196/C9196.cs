@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
-using RALDALIN.Client.Infrastructure.LogHelper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Infrastructure.DataBase;

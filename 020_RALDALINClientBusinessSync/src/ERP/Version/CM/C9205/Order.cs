@@ -1,13 +1,9 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;
-using RALDALIN.Client.Business.Sync.ERP.Version.K3.K3C;
-using RALDALIN.Client.Business.Sync.SyncAction;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.BaseSDKModel;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.ResultModel;
 using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.Extension;

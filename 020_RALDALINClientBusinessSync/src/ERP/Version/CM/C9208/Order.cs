@@ -1,11 +1,8 @@
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.DataBase.MsSql;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.APIRequest;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.SyncModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

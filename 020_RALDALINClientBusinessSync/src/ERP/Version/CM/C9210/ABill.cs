@@ -25,7 +25,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C9210
             var OrderId = ErpOrderNo;
             if (string.IsNullOrEmpty(ErpOrderNo))
             {
-                OrderId = index.payNo.getErpABillNumber(cfg.shopID);
+                OrderId = OrderImportUtil.getErpABillNumber(index.payNo, cfg.shopID);
             }
             XmlDocument ndxdoc = new XmlDocument();
 

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210;
-using RALDALIN.Client.Business.Util;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

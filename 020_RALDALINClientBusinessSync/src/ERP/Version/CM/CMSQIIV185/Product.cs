@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Business.Sync.Product;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.Base;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ExcelDataResult;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using RALDALIN.Client.Business.Sync.Utils;
 using System;

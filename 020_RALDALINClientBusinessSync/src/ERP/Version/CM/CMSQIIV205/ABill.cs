@@ -3,8 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Services.Common.UploadOrder.ABill;
-using RALDALIN.SDK.RENMETRA.Core.Model.ABill;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
 {

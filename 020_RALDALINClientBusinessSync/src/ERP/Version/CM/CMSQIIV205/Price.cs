@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using Newtonsoft.Json;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Services.Common.Price;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
 {

@@ -4,7 +4,6 @@ using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using RALDALIN.Client.Infrastructure;
-using static RALDALIN.SDK.RENMETRA.guild.sdk.sProduct;
 using RALDALIN.Client.Model.Enum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205

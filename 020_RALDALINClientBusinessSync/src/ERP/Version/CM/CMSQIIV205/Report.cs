@@ -2,10 +2,7 @@ using System;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.ErpModel.CM.Report;
 using Newtonsoft.Json;
-using RALDALIN.Client.Services.Common.Report;
-using RALDALIN.Client.Model.Enum.Report;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
 {

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.RENMETRA.Core.Model.Stock;
 using System;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;

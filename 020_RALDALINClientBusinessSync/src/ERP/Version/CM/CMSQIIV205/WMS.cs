@@ -7,8 +7,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.Result;
-using RALDALIN.Client.Services.Common.WMS;
-using RALDALIN.SDK.WMS;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205
 {

@@ -2,7 +2,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV205;

@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.QueryParam.Report;
 using System;
 
 

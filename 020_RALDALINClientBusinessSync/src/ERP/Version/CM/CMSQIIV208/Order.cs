@@ -6,7 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Services.Common.UploadOrder.Order;
 using RALDALIN.Client.Model.QueryParam;
 using System.Text;
 

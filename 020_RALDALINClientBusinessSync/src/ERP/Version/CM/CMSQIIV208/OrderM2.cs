@@ -8,7 +8,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Services.Common.UploadOrder.Order;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 {

@@ -7,16 +7,13 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.QueryParam.Report;
 using RALDALIN.SDK;
-using RALDALIN.SDK.RENMETRA.Stock;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.SymeVia;
 using RALDALIN.SDK.JalveVan;
 using System;
 using System.IO.Compression;
-using YYTData = RALDALIN.Client.Model.LANMENEX.YYTData;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 {

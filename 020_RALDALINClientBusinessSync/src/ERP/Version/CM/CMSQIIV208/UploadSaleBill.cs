@@ -1,7 +1,6 @@
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.Result;
-using RALDALIN.Client.Services.Common.UploadOrder.Order;
 using RALDALIN.Msg.Push;
 using System;
 

@@ -5,8 +5,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Result;
-using RALDALIN.Client.Services.Common.WMS;
-using RALDALIN.SDK.WMS;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 {

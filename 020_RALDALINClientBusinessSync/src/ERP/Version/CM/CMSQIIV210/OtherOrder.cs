@@ -3,7 +3,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.CustomCom;
 using RALDALIN.Client.Model.QueryResult;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using System;

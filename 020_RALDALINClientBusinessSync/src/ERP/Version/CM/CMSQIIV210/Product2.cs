@@ -2,7 +2,6 @@ using System;
 using System.Transactions;
 
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Model.Config;
 using RALDALIN.SDK;
 using RALDALIN.Client.Model;
 

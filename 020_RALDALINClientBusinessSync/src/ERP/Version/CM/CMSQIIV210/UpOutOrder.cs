@@ -347,7 +347,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
         /// </summary>
         public virtual void ProcessSerialNo(IDataBase db, UploadOutStock uploadOut, RaldalinUpOrderBillConfig billConfig)
         {
-            var serialNosDic = new Sync.WMS().GetSerialNoDic(db, uploadOut.ErpOrderId, uploadOut.ErpOrderType, billConfig);
+            var serialNosDic = new WMS().GetSerialNoDic(db, uploadOut.ErpOrderId, uploadOut.ErpOrderType, billConfig);
             //处理序列号
             List<string> detailSerialNos = new List<string>();
             foreach (var detail in uploadOut.Detail)

@@ -1,8 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.M2;
-using RALDALIN.Client.Business.Sync.ERP.Version.M2.Instances;
-using RALDALIN.Client.Business.Sync.ERP.Version.M2.ModelHelper;
-using RALDALIN.Client.Business.Sync.ERP.Version.M2.ModelHelper.Order;
-using RALDALIN.Client.Business.Sync.ERP.Version.M2.ModelHelper.Order.UserdefinedHelper;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
@@ -29,7 +24,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
         {
             if (cfg.currentDB != null)
             {
-                return cfg.currentDB;
+                return (IDataBase)cfg.currentDB;
             }
             return DataBaseHelper.GetDB(cfg.shopID.ToString());
         }
@@ -294,14 +289,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
             // Applies only to CloudAntNestOrder shops with a non-empty condition on the first
             // matching upload setup. The condition JSON maps each order value to a bill field
             // name, and an empty name leaves that field untouched.
-            if (config.ecshopType != (int)EnumEcShopType.CloudAntNestOrder)
+            if (config.ecshopType != (int)EnumShopType.CloudAntNestOrder)
             {
                 return;
             }
             var bllDal = new RaldalinDal();
             // Setups for this bill type and for type "11" are both fetched, and only the first one
             // returned is used.
-            var upCfgList = bllDal.GetRaldalinUpOrderBillConfig(db, config, new string[] { this.billtype, "11" }, (int)EnumUpOrderType.Anxinniao);
+            var upCfgList = bllDal.GetRaldalinUpOrderBillConfig(db, config, new string[] { billtype, "11" }, (int)EnumUpOrderType.Anxinniao);
             if (upCfgList == null || upCfgList.Count == 0)
             {
                 return;

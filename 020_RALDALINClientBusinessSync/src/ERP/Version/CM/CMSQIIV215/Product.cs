@@ -31,7 +31,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
         {
             RENMETRAApiHelper renmetraApi = new RENMETRAApiHelper();
             CMSQAPI cmSdk = renmetraApi.GetCMSQSDK(db, cfg);
-            Price priceHanlder = new Price();
+            CMSQIIV210.Price priceHanlder = new CMSQIIV210.Price();
             // PriceTypeFiledName maps each configured price type to a unit field name; a price
             // type missing from the map throws here, before anything is sent.
             string priceFiledName = priceHanlder.PriceTypeFiledName[cfg.PriceType];

@@ -2,8 +2,6 @@ using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Logging;
-using RALDALIN.Client.Infrastructure.StringExtend;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Common;
 using RALDALIN.Client.Model.LANMENEX;

@@ -3,7 +3,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.SDK.CM.SQIIV210.Common;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215Multi

@@ -1,17 +1,9 @@
 using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210.ExtractData;
-using RALDALIN.SDK.CM.SQIIV210.Base;
-using RALDALIN.SDK.CM.SQIIV210.Request;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.SDK.CM.SQIIV210.Common;
-using RALDALIN.SDK.CM.SQIIV210.BLL;
-using RALDALIN.SDK.CM.SQIIV210.Error;
-using RALDALIN.SDK.CM.SQIIV210.Response;
-using RALDALIN.SDK.CM.SQIIV210.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;

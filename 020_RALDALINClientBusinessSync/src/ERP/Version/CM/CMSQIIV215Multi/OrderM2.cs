@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.SDK.CM.SQIIV210.Common;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;

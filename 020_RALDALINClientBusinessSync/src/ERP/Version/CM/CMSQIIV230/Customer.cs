@@ -5,7 +5,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA.ModelResult;
-using RALDALIN.SDK.CMSQIJSON.Request.Kingdee.BOS.App.Data;
 using System;
 using System.Runtime.Remoting.Lifetime;
 using System.Text;

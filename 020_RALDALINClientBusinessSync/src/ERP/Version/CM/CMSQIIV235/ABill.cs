@@ -10,18 +10,8 @@ using System;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Business.Sync.Web;
-using RALDALIN.Client.Business.Sync.Web.MyHttpUtil;
-using RALDALIN.Client.Model.Express;
-using RALDALIN.Client.Business.Sync.External.NewOrderInform;
-using RALDALIN.Client.Infrastructure.Mapper;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using System.Web.Configuration;
-using RALDALIN.Client.Business.Sync.Web.JkErp;
-using RALDALIN.Client.Model.APIJk.SaleSg;
-using RALDALIN.Client.Model.JK;
-using RALDALIN.Client.Infrastructure.Utilities;
-using RALDALIN.Client.Model.ErpBase;
 using RALDALIN.SDK.RENMETRA.ModelResult;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV235
@@ -53,7 +43,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV235
                 // The receipt number comes from payNo and the shop. A bill that already exists is
                 // skipped without writing a log, so rerunning the job does not post the payment
                 // twice.
-                DataTable exists = this.ExistsBill(db, erpNumber, ((int)BillType.SaleGathering).ToString());
+                DataTable exists = this.ExistsBill(db, erpNumber, ((int)EnumBillType.SaleGathering).ToString());
                 if (exists != null && exists.Rows.Count > 0)
                 {
                     return "";

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Client.Model.QueryResult;
+
+namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
+{
+    /// <summary>
+    /// 商品: the price fields of the price types and the related products of shop SKUs.
+    /// </summary>
+    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Interface.IProduct
+    {
+        private Dictionary<int, string> _priceTypeTest;
+
+        /// <summary>
+        /// Price type index to price field: 0 retail, 2 reference purchase price, 3 to 9 trade prices 1 to 7.
+        /// </summary>
+        public Dictionary<int, string> PriceTypeTest
+        {
+            get
+            {
+                if (_priceTypeTest == null)
+                {
+                    _priceTypeTest = new Dictionary<int, string>
+                    {
+                        {0,"RetailPrice"},{2,"refprice"},{3,"TradePrice1"},{4,"TradePrice2"},{5,"TradePrice3"},
+                        {6,"TradePrice4"},{7,"TradePrice5"},{8,"TradePrice6"},{9,"TradePrice7"}
+                    };
+                }
+                return _priceTypeTest;
+            }
+        }
+
+        public override Dictionary<int, string> GetPriceTypeTest()
+        {
+            return PriceTypeTest;
+        }
+
+        /// <summary>
+        /// The ERP products related to the given shop SKUs, with their units and tax; null when no SKU is given.
+        /// </summary>
+        public override PtypeQuery GetProductByEcshopSkuIds(IDataBase db, QueryPtypeParam queryParam)
+        {
+            var skuIds = queryParam.skuIds;
+            if (skuIds == null || skuIds.Count == 0)
+            {
+                return null;
+            }
+            db.AddInParam("shopID", queryParam.shopID);
+            var names = new List<string>();
+            for (int i = 0; i < skuIds.Count; i++)
+            {
+                db.AddInParam("sku" + i, skuIds[i]);
+                names.Add("@sku" + i);
+            }
+            string sql = @"select p.typeId as ERPType,p.rec as ErpProductID,p.usercode as ErpProductNo,p.fullname as ErpProductName,
+                    p.unit1 as unit,p.unit2 as bigUnit1,p.UnitRate1 as UnitRate1,p.unit3 as bigUnit2,p.Unitrate2 as UnitRate2,p.tax,
+                    r.shopID,r.EcShopSkuID
+                from ptype p inner join RaldalinProductRelations r on r.ErpProductID=p.rec
+                where r.shopID=@shopID and r.EcShopSkuID in (" + string.Join(",", names) + ")";
+            return new PtypeQuery { ptype = db.GetDataTable(sql) };
+        }
+    }
+}
