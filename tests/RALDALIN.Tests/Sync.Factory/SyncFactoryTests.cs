@@ -6,6 +6,7 @@ using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Infrastructure;
 using Xunit;
 using V58 = RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58;
+using CM = RALDALIN.Client.Business.Sync.ERP.Version.CM;
 
 namespace RALDALIN.Tests.Sync.Factory
 {
@@ -32,6 +33,18 @@ namespace RALDALIN.Tests.Sync.Factory
 
         [Theory]
         [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        [InlineData("CM.C3196", nameof(SyncFactory.GetOrder), typeof(CM.C3196.Order))]
+        [InlineData("CM.C9196", nameof(SyncFactory.GetOrder), typeof(CM.C9196.Order))]
+        [InlineData("CM.CMNET170", nameof(SyncFactory.GetOrder), typeof(CM.CMNET170.Order))]
+        [InlineData("CM.CMNET175", nameof(SyncFactory.GetOrder), typeof(CM.CMNET175.Order))]
+        [InlineData("CM.CMNET180", nameof(SyncFactory.GetOrder), typeof(CM.CMNET180.Order))]
+        [InlineData("CM.CMNET185", nameof(SyncFactory.GetOrder), typeof(CM.CMNET185.Order))]
+        [InlineData("CM.CMSQIIV165", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV165.Order))]
+        [InlineData("CM.CMSQIIV170", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV170.Order))]
+        [InlineData("CM.CMSQIIV175", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV175.Order))]
+        [InlineData("CM.CMSQIIV180", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV180.Order))]
+        [InlineData("CM.CMSQIIV185", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV185.Order))]
+        [InlineData("CM.CMSQIIV190", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV190.Order))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);
