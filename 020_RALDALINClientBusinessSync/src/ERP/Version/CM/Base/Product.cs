@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         private Dictionary<int, string> _priceTypeTest;
 
         /// <summary>
-        /// Price type index to price field: 0 retail, 2 reference purchase price, 3 to 9 trade prices 1 to 7.
+        /// Price type to price field, the same fields the CM price sync reads (Price.PriceTypeFiledName).
         /// </summary>
         public Dictionary<int, string> PriceTypeTest
         {
@@ -23,11 +23,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             {
                 if (_priceTypeTest == null)
                 {
-                    _priceTypeTest = new Dictionary<int, string>
-                    {
-                        {0,"RetailPrice"},{2,"refprice"},{3,"TradePrice1"},{4,"TradePrice2"},{5,"TradePrice3"},
-                        {6,"TradePrice4"},{7,"TradePrice5"},{8,"TradePrice6"},{9,"TradePrice7"}
-                    };
+                    _priceTypeTest = new Price().PriceTypeFiledName;
                 }
                 return _priceTypeTest;
             }
