@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.QueryResult;
@@ -32,6 +33,34 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         public override Dictionary<int, string> GetPriceTypeTest()
         {
             return PriceTypeTest;
+        }
+
+        /// <summary>
+        /// Products still to be added to the shop (uploadType 0 of the unsynced-product procedure), first page of size top.
+        /// </summary>
+        public override List<RaldalinProductRelations> GetAddProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
+        {
+            return GetUnSyncProduct(db, raldalinConfig, shopID, 0, top);
+        }
+
+        /// <summary>
+        /// Linked products whose shop data needs updating (uploadType 1).
+        /// </summary>
+        public override List<RaldalinProductRelations> GetUpdateProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
+        {
+            return GetUnSyncProduct(db, raldalinConfig, shopID, 1, top);
+        }
+
+        private List<RaldalinProductRelations> GetUnSyncProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int uploadType, int top)
+        {
+            db.AddInParam("shopId", shopID.ToString());
+            db.AddInParam("PriceField", PriceTypeTest[raldalinConfig.PriceType]);
+            db.AddInParam("MktPriceField", PriceTypeTest[raldalinConfig.MktPriceType]);
+            db.AddInParam("costPriceField", PriceTypeTest[raldalinConfig.CostPriceType]);
+            db.AddInParam("uploadType", uploadType);
+            db.AddInParam("pageIndex", 1);
+            db.AddInParam("size", top);
+            return db.GetDataTableByProc("Raldalin_GetUnSyncProduct").ToEntitiyList<RaldalinProductRelations>();
         }
 
         /// <summary>
