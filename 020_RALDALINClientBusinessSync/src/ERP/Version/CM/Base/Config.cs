@@ -198,5 +198,79 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             if (onlyType) { sql += " and Soncount>0"; }
             return db.GetEntityList<PtypeInfo>(sql);
         }
+
+        /// <summary>
+        /// The warehouse linked to a shop storage (one of them when several links exist).
+        /// </summary>
+        public override KtypeInfo GetErpKtypeByEcShopStorageId(IDataBase db, int shopID, string StorageId)
+        {
+            db.AddInParam("StorageId", StorageId);
+            db.AddInParam("shopID", shopID);
+            return db.GetEntity<KtypeInfo>(@"select typeid as ktypeid,usercode as kusercode,fullname as kfullname,soncount,parid,rec as Krec from stock
+                where rec in (select top(1) ErpStorageID from RaldalinStorageRelations where EcShopStorageID=@StorageId and shopID=@shopID)");
+        }
+
+        /// <summary>
+        /// The leaf warehouses with the given codes.
+        /// </summary>
+        public override List<KtypeInfo> GetKtypeInfoByUserCode(IDataBase db, List<string> userCode)
+        {
+            var names = new List<string>();
+            for (int i = 0; i < userCode.Count; i++)
+            {
+                db.AddInParam("code" + i, userCode[i]);
+                names.Add("@code" + i);
+            }
+            if (names.Count == 0)
+            {
+                return new List<KtypeInfo>();
+            }
+            return db.GetEntityList<KtypeInfo>("select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,rec as Krec from stock where UserCode in (" + string.Join(",", names) + ") and sonnum=0");
+        }
+
+        /// <summary>
+        /// The supplier linked to a shop supplier.
+        /// </summary>
+        public override BtypeInfo GetErpBtypeByEcShopSupplierId(IDataBase db, int shopID, string supplierId)
+        {
+            db.AddInParam("supplierId", supplierId);
+            db.AddInParam("shopID", shopID);
+            return db.GetEntity<BtypeInfo>(@"select typeid as btypeid,usercode as busercode,fullname as bfullname,soncount,parid,rec as Brec from btype
+                where rec in (select top(1) ErpBtypeID from RaldalinSupplierRelations where EcShopSupplierID=@supplierId and shopID=@shopID)");
+        }
+
+        /// <summary>
+        /// The employee linked to a shop employee.
+        /// </summary>
+        public override EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId)
+        {
+            db.AddInParam("EmployeeId", EmployeeId);
+            db.AddInParam("shopID", shopID);
+            return db.GetEntity<EtypeInfo>(@"select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,rec as Erec,Department as DtypeID from Employee
+                where rec in (select top(1) ErpEtypeID from RaldalinEmployeeRelations where EcShopEmployeeID=@EmployeeId and shopID=@shopID)");
+        }
+
+        /// <summary>
+        /// The employee linked to a shop salesman (salesman links have their own table).
+        /// </summary>
+        public override EtypeInfo GetErpEtypeByEcShopSalesManId(IDataBase db, int shopID, string SalesManId)
+        {
+            db.AddInParam("SalesManId", SalesManId);
+            db.AddInParam("shopID", shopID);
+            return db.GetEntity<EtypeInfo>(@"select typeid as etypeid,usercode as eusercode,fullname as efullname,sonnum as Soncount,parid,rec as Erec,Department as DtypeID from Employee
+                where rec in (select top(1) ErpEtypeID from RaldalinEmployeeSalesManRelations where EcShopSalesManID=@SalesManId and shopID=@shopID)");
+        }
+
+        /// <summary>
+        /// A live leaf employee by code, with its department.
+        /// </summary>
+        public override EtypeInfo GetEmployeeInfoByEUserCode(IDataBase db, string eusercode)
+        {
+            db.AddInParam("usercode", eusercode);
+            return db.GetEntity<EtypeInfo>(@"select e.typeid as etypeid,e.usercode as eusercode,e.fullname as efullname,e.sonnum as soncount,e.parid,e.rec as erec,
+                d.typeid as DtypeId,d.usercode as DUserCode,d.FullName as DFullName
+                from employee e left join Department d on e.Department=d.typeid
+                where e.sonnum=0 and e.deleted=0 and e.UserCode=@usercode");
+        }
     }
 }
