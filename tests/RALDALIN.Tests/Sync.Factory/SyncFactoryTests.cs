@@ -9,6 +9,7 @@ using V58 = RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58;
 using A8 = RALDALIN.Client.Business.Sync.ERP.Version.A8;
 using V1 = RALDALIN.Client.Business.Sync.ERP.Version.V1;
 using V3 = RALDALIN.Client.Business.Sync.ERP.Version.V3;
+using CM = RALDALIN.Client.Business.Sync.ERP.Version.CM;
 
 namespace RALDALIN.Tests.Sync.Factory
 {
@@ -105,6 +106,44 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("HHErp.H7V150Multi", nameof(SyncFactory.GetOrder), typeof(global::RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi.Order))]
         [InlineData("HHErp.V130", nameof(SyncFactory.GetOrder), typeof(global::RALDALIN.Client.Business.Sync.ERP.Version.HHErp.V130.Order))]
         [InlineData("HHPG.V150", nameof(SyncFactory.GetBuy), typeof(global::RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150.Buy))]
+        [InlineData("CM.C3196", nameof(SyncFactory.GetOrder), typeof(CM.C3196.Order))]
+        [InlineData("CM.C9196", nameof(SyncFactory.GetOrder), typeof(CM.C9196.Order))]
+        [InlineData("CM.CMNET170", nameof(SyncFactory.GetOrder), typeof(CM.CMNET170.Order))]
+        [InlineData("CM.CMNET175", nameof(SyncFactory.GetOrder), typeof(CM.CMNET175.Order))]
+        [InlineData("CM.CMNET180", nameof(SyncFactory.GetOrder), typeof(CM.CMNET180.Order))]
+        [InlineData("CM.CMNET185", nameof(SyncFactory.GetOrder), typeof(CM.CMNET185.Order))]
+        [InlineData("CM.CMSQIIV165", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV165.Order))]
+        [InlineData("CM.CMSQIIV170", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV170.Order))]
+        [InlineData("CM.CMSQIIV175", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV175.Order))]
+        [InlineData("CM.CMSQIIV180", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV180.Order))]
+        [InlineData("CM.CMSQIIV185", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV185.Order))]
+        [InlineData("CM.CMSQIIV190", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV190.Order))]
+        [InlineData("CM.C3200", nameof(SyncFactory.GetOrder), typeof(CM.C3200.Order))]
+        [InlineData("CM.C3205", nameof(SyncFactory.GetOrder), typeof(CM.C3205.Order))]
+        [InlineData("CM.C3208", nameof(SyncFactory.GetOrder), typeof(CM.C3208.Order))]
+        [InlineData("CM.C3210", nameof(SyncFactory.GetOrder), typeof(CM.C3210.Order))]
+        [InlineData("CM.C8196", nameof(SyncFactory.GetOrder), typeof(CM.C8196.Order))]
+        [InlineData("CM.C8200", nameof(SyncFactory.GetOrder), typeof(CM.C8200.Order))]
+        [InlineData("CM.C8205", nameof(SyncFactory.GetOrder), typeof(CM.C8205.Order))]
+        [InlineData("CM.C8208", nameof(SyncFactory.GetOrder), typeof(CM.C8208.Order))]
+        [InlineData("CM.C8210", nameof(SyncFactory.GetOrder), typeof(CM.C8210.Order))]
+        [InlineData("CM.C9200", nameof(SyncFactory.GetOrder), typeof(CM.C9200.Order))]
+        [InlineData("CM.C9205", nameof(SyncFactory.GetOrder), typeof(CM.C9205.Order))]
+        [InlineData("CM.C9208", nameof(SyncFactory.GetOrder), typeof(CM.C9208.Order))]
+        [InlineData("CM.C9210", nameof(SyncFactory.GetOrder), typeof(CM.C9210.Order))]
+        [InlineData("CM.CMSQIIV200", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV200.Order))]
+        [InlineData("CM.CMSQIIV205", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV205.Order))]
+        [InlineData("CM.CMSQIIV208", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV208.Order))]
+        [InlineData("CM.CMSQIIV210", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV210.Order))]
+        [InlineData("CM.CMSQIIV215", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV215.Order))]
+        [InlineData("CM.CMSQIIV215Multi", nameof(SyncFactory.GetOrder), typeof(CM.CMSQIIV215Multi.Order))]
+        [InlineData("CM.C8245", nameof(SyncFactory.GetWMS), typeof(CM.C8245.WMS))]
+        [InlineData("CM.CMSQIIV228", nameof(SyncFactory.GetCustomer), typeof(CM.CMSQIIV228.Customer))]
+        [InlineData("CM.CMSQIIV228Multi", nameof(SyncFactory.GetWLZ), typeof(CM.CMSQIIV228Multi.WLZ))]
+        [InlineData("CM.CMSQIIV230", nameof(SyncFactory.GetCustomer), typeof(CM.CMSQIIV230.Customer))]
+        [InlineData("CM.CMSQIIV235", nameof(SyncFactory.GetABill), typeof(CM.CMSQIIV235.ABill))]
+        [InlineData("CM.CMSQIIV240", nameof(SyncFactory.GetReport), typeof(CM.CMSQIIV240.Report))]
+        [InlineData("CM.CMSQIIV245", nameof(SyncFactory.GetOrderM2), typeof(CM.CMSQIIV245.OrderM2))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);
