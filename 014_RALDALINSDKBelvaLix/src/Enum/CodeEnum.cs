@@ -49,6 +49,12 @@ namespace RALDALIN.SDK.BelvaLix.Enum
         /// 自定义错误描述.
         /// </summary>
         [Description("自定义错误描述")]
-        CustomDescript = 9999
+        CustomDescript = 9999,
+
+        /// <summary>
+        /// 记录重复.
+        /// </summary>
+        [Description("记录重复")]
+        记录重复 = 10000
     }
 }

@@ -21,6 +21,12 @@ namespace RALDALIN.SDK.BelvaLix.Enum
         已发货但数量有取消或者差异 = 3,
 
         /// <summary> 正在发货中. </summary>
-        正在发货中 = 4
+        正在发货中 = 4,
+
+        /// <summary> 已审核. </summary>
+        已审核 = 5,
+
+        /// <summary> 已出库. </summary>
+        已出库 = 6
     }
 }

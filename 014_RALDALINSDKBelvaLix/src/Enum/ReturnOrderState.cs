@@ -18,6 +18,12 @@ namespace RALDALIN.SDK.BelvaLix.Enum
         已退货 = 2,
 
         /// <summary> 已退货但数量有差异. </summary>
-        已退货但数量有差异 = 3
+        已退货但数量有差异 = 3,
+
+        /// <summary> 已审核. </summary>
+        已审核 = 4,
+
+        /// <summary> 已取消. </summary>
+        已取消 = 5
     }
 }

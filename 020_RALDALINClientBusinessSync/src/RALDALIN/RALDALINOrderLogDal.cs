@@ -83,5 +83,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         {
            FactoryQCTDB.GetRALDALINOrderLogDal(shopId).addLog(shopId, JobbatchId, index, desc, status, erpOrderId, db);
         }
+
+        /// <summary>
+        /// Without an ERP order id: the backend derives it from the order id and shop.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc, int status)
+        {
+            addLog(shopId, JobbatchId, index, desc, status, null);
+        }
     }
 }

@@ -32,6 +32,9 @@ namespace RALDALIN.Tests.Sync.Factory
 
         [Theory]
         [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        [InlineData("AlneRix.Base", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.Base.Order))]
+        [InlineData("AlneRix.HBase", nameof(SyncFactory.GetOrderM2), typeof(RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase.OrderM2))]
+        [InlineData("BelvaLix.Base", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base.Order))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

@@ -93,6 +93,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         }
 
         /// <summary>
+        /// 获取摘要或备注内容, for a new bill: no original summary or comment.
+        /// </summary>
+        public Dictionary<string, string> GetSummaryOrComment(int summaryOrComment, string remark)
+        {
+            return GetSummaryOrComment(summaryOrComment, remark, "", "");
+        }
+
+        /// <summary>
         /// 日志统一记录处理
         /// </summary>
         /// <param name="title"></param>

@@ -171,9 +171,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.Base
                 #region 创建订单
                 // Config keys are matched without regard to case. A missing key, or a null
                 // ExtInfo, gives a null value that is passed to the SDK as it is.
-                var api = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumAlneRixConfig.api.ToString().ToLower())?.KeyValue;
-                var username = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumAlneRixConfig.username.ToString().ToLower())?.KeyValue;
-                var token = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumAlneRixConfig.token.ToString().ToLower())?.KeyValue;
+                var api = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPIUrl.ToString().ToLower())?.KeyValue;
+                var username = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPPId.ToString().ToLower())?.KeyValue;
+                var token = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPPToken.ToString().ToLower())?.KeyValue;
                 AlneRixSDK sdk = new AlneRixSDK(api, username, token);
                 ParamAddOrder param = new ParamAddOrder();
                 param.token = token;

@@ -194,9 +194,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
                 // "2023-05-07", because businessdate takes a date without a time.
                 order.createTime = order.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd");
                 //传的是系统给的token
-                string hbnuser = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.hbnuser.ToString().ToLower())?.KeyValue;
-                string hbnpwd = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.hbnpwd.ToString().ToLower())?.KeyValue;
-                string hbntoken = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.hbntoken.ToString().ToLower())?.KeyValue;
+                string hbnuser = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPIUrl.ToString().ToLower())?.KeyValue;
+                string hbnpwd = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPPId.ToString().ToLower())?.KeyValue;
+                string hbntoken = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPPToken.ToString().ToLower())?.KeyValue;
                 var sdk = new AlneRixSDK(hbnuser, hbnpwd, hbntoken);
                 var paramOrder = new ParamAddOrder
                 {

@@ -151,9 +151,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
                 erp = OrderImportUtil.GetOrderErpCfg(db, erp, btypeinfo, cfg, order);
                 order.createTime = order.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd");
                 //传的是系统给的token
-                string hbnuser = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.hbnuser.ToString().ToLower())?.KeyValue;
-                string hbnpwd = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.hbnpwd.ToString().ToLower())?.KeyValue;
-                string hbntoken = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.hbntoken.ToString().ToLower())?.KeyValue;
+                string hbnuser = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPIUrl.ToString().ToLower())?.KeyValue;
+                string hbnpwd = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPPId.ToString().ToLower())?.KeyValue;
+                string hbntoken = cfg.ExtInfo?.Find(x => x.KeyWord.ToLower() == EnumAlneRixConfig.AlneRixAPPToken.ToString().ToLower())?.KeyValue;
                 var sdk = new AlneRixSDK(hbnuser, hbnpwd, hbntoken);
 
                 var paramOrder = new ParamAddOrder

@@ -93,11 +93,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
             OrderStatesRequest sturt = new OrderStatesRequest();
             sturt.CorporateInstitutions = stypeId;
             sturt.OnlineSalesOrderNumber = erpOrder;
-            OrderStatusResult statusResult = new BaseApi(new ParameterInformation(cfg?.ExtInfo, (stypeId))).BasePush<OrderStatesRequest, OrderStatusResult>(sturt, InterfaceType.订单状态.ToString(), cfg.shopID.ToString());
+            OrderStatusResult statusResult = new BaseApi(new ParameterInformation(cfg?.ExtInfo, (stypeId))).BasePush<OrderStatesRequest, OrderStatusResult>(sturt, InterfaceType.网上销售订单状态.ToString(), cfg.shopID.ToString());
             // Items are returned only when the ERP reports the order as audited or shipped. Any
             // other state, a failed call, or a non-success code yields null, the same result as an
             // unknown ERP order number.
-            bool issuccess = statusResult.Success && statusResult.Code == CodeEnum.成功 && (statusResult.State == OrderState.已审核.ToString() || statusResult.State == OrderState.已出库.ToString());
+            bool issuccess = statusResult.Success && statusResult.Code == CodeEnum.Success && (statusResult.State == OrderState.已审核.ToString() || statusResult.State == OrderState.已出库.ToString());
             if (!issuccess)
             {
                 return null;
@@ -284,13 +284,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                         var result = _iBaseApi.PushReturnOrder(param, raldalinConfig.shopID.ToString());
 
                         var logger = LogHelper.GetLogger();
-                        logger.Caption = InterfaceType.退货单接口.ToString();
+                        logger.Caption = InterfaceType.网上销售退货.ToString();
                         logger.Content.AppendNewLine("推送基本参数:" + parameterInformation.GetJsonByObj() + "推送业务参数:" + param.GetJsonByObj() + "接收json数据：" + result.GetJsonByObj());
                         logger.WriteLog();
 
                         switch (result.Code)
                         {
-                            case CodeEnum.成功:
+                            case CodeEnum.Success:
                                 //增加退货单日志表和数据
                                 if (!raldalinReturnedOrderDal.AddReturned(db, raldalinConfig.shopID, order,""))
                                 {
@@ -356,13 +356,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                 // UpdateReturnedOrderStypeId.
                 parameterInformation = new ParameterInformation(cfg?.ExtInfo, order.stypeId);
                 _iBaseApi = new BaseApi(parameterInformation);
-                var result = _iBaseApi.BasePush<ReturnOrderStateRequest, OrderStatusResult>(new ReturnOrderStateRequest { CorporateInstitutions = parameterInformation.CorporateInstitutions, OnlineSalesOrderNumber = order.orderID }, InterfaceType.退货单状态.ToString(), cfg.shopID.ToString());
-                if (result.Success && result.Code == CodeEnum.成功)
+                var result = _iBaseApi.BasePush<ReturnOrderStateRequest, OrderStatusResult>(new ReturnOrderStateRequest { CorporateInstitutions = parameterInformation.CorporateInstitutions, OnlineSalesOrderNumber = order.orderID }, InterfaceType.网上销售订单退货状态.ToString(), cfg.shopID.ToString());
+                if (result.Success && result.Code == CodeEnum.Success)
                 {
                     // Only returns the ERP reports as audited are handed back to the caller.
                     if (result.State == ReturnOrderState.已审核.ToString()) returnedOrderResult.Add(order);
                 }
-                if (result.Success && result.Code == CodeEnum.成功)
+                if (result.Success && result.Code == CodeEnum.Success)
                 {
                     // A cancelled return gets the cancelled-state text appended to its
                     // description, so running this repeatedly keeps appending it.
@@ -498,13 +498,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                 var result = _iBaseApi.PushOrder(param, cfg.shopID.ToString());
 
                 var logger = LogHelper.GetLogger();
-                logger.Caption = InterfaceType.订单.ToString();
+                logger.Caption = InterfaceType.网上销售订单.ToString();
                 logger.Content.AppendNewLine("推送基本参数:" + parameterInformation.GetJsonByObj() + "推送业务参数:" + param.GetJsonByObj() + "接收json数据：" + result.GetJsonByObj());
                 logger.WriteLog();
 
                 switch (result.Code)
                 {
-                    case CodeEnum.成功:
+                    case CodeEnum.Success:
                         // Every unit after the first is recorded as an extra part of the same shop
                         // order.
                         bool isMore = index > 1;
@@ -686,12 +686,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                     ParameterInformation parameterInformation = new ParameterInformation(cfg?.ExtInfo, group.Key);
                     _iBaseApi = new BaseApi(parameterInformation);
                     var result = _iBaseApi.CancelOrder(request, cfg.shopID.ToString());
-                    string type = InterfaceType.订单删除.ToString();
+                    string type = InterfaceType.网上销售订单取消.ToString();
                     string message = type + "  ---- 推送基本参数: " + request.GetJsonByObj() + " ; 接收json数据：" + result.GetJsonByObj();
                     writeLog(message);
                     switch (result.Code)
                     {
-                        case CodeEnum.成功:
+                        case CodeEnum.Success:
                             orderModel.orderID = order.orderID;
                             orderModel.shopID = cfg.shopID;
                             orderModel.message = result.Message;

@@ -1142,7 +1142,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                 // The copy keeps the quantity and unit as they came in, for the batch lookup and
                 // the first unit lookup. The batch loop below may overwrite these values on item
                 // itself.
-                var a = item.Copy();
+                var a = item.Copy<ParamCallBackDetail>();
                 //获取商品计价单位
                 DataRow unit = GetUnit(productInfo.ERPType, productUnitInfo, new List<ParamCallBackDetail>() { a });
 
@@ -1752,7 +1752,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                 // Units are looked up one product at a time because the product list is passed in
                 // already resolved.
                 var unitInfo = productBll.GetProductUnitByPtypeId(db, "'" + productInfo.ERPType + "'");
-                var a = item.Copy();
+                var a = item.Copy<ParamCallBackDetail>();
                 DataRow unitRow = GetUnit(productInfo.ERPType, unitInfo, new List<ParamCallBackDetail>() { a });
 
                 if (param.storageNo != item.storageNo)
@@ -2296,7 +2296,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                     throw new WMSException(-2, "ERP中找不到商品编号:" + item.skuNo);
                 }
                 var unitInfo = productBll.GetProductUnitByPtypeId(db, $"'{product.ERPType}'");
-                var a = item.Copy();
+                var a = item.Copy<ParamCallBackDetail>();
                 //获取商品计价单位
                 DataRow unitRow = GetUnit(product.ERPType, unitInfo, new List<ParamCallBackDetail>() { a });
 
