@@ -35,6 +35,15 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("AlneRix.Base", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.Base.Order))]
         [InlineData("AlneRix.HBase", nameof(SyncFactory.GetOrderM2), typeof(RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase.OrderM2))]
         [InlineData("BelvaLix.Base", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base.Order))]
+        [InlineData("S3.V20", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Order))]
+        [InlineData("S3.V50", nameof(SyncFactory.GetProduct), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V50.Product))]
+        [InlineData("S3.V53", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V53.Order))]
+        [InlineData("S3.V65", nameof(SyncFactory.GetWMS), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V65.WMS))]
+        [InlineData("S3.V65Multi", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi.Order))]
+        [InlineData("S3.V68", nameof(SyncFactory.GetUpInOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V68.UpInOrder))]
+        [InlineData("S3.V70", nameof(SyncFactory.GetWMS), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V70.WMS))]
+        [InlineData("S3.V71Multi", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V71Multi.Order))]
+        [InlineData("S3.PtypeSelfItems", nameof(SyncFactory.GetProduct), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems.Product))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

@@ -605,6 +605,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
             return _EnumUpOderType.ContainsKey(orderCode) ? ((int)_EnumUpOderType[orderCode]).ToString() : orderCode;
         }
 
+        /// <summary>
+        /// Passed to DataTable.ToList as isFromDescription for the upload bill rows. Their model
+        /// (UploadOutStock) carries no Description attributes, so the columns map by property name.
+        /// </summary>
+        public static bool IsMgRedWord()
+        {
+            return false;
+        }
+
     }
 
 }

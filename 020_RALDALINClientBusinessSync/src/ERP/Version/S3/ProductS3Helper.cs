@@ -251,7 +251,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
         /// <summary>
         /// S3通用的添加产品SQL
         /// </summary>
-        public static string GetAddProductSql_V50(RaldalinConfig raldalinConfig, string whereSql, int shopID, int top)
+        public static string GetAddProductSql_V50(RaldalinConfig raldalinConfig, string whereSql, int shopID, int top = 0)
         {
             string topSql = "";
 
@@ -339,7 +339,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
         /// </summary>
         /// <param name="ReasonType">1新增 2修改 3删除 4编号重复 6上传失败 7下载失败 8用户修改的</param>
 
-        public static string GetProductCanNotSql_V50(RaldalinConfig raldalinConfig, string ReasonType, string sqlWhere)
+        public static string GetProductCanNotSql_V50(RaldalinConfig raldalinConfig, string ReasonType, string sqlWhere = "")
         {
             global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product product = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product();
             product.CurrentShopId = raldalinConfig.shopID;

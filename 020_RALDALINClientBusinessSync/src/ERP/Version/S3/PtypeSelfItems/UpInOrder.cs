@@ -1,5 +1,4 @@
 using System;
-using Top.Api.Request;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;

@@ -5,7 +5,6 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Business.Sync.Config;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems
 {

@@ -518,7 +518,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             fxorder.TotalQty        = index.itemsQty;
             // Preference money is the promotion fee plus the coupon face value. For example,
             // pmtFee 5 plus a coupon of 10 gives 15.
-            fxorder.PreferenceMoney = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal();
+            fxorder.PreferenceMoney = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0);
             fxorder.NPreferenceMoney = fxorder.PreferenceMoney;
             fxorder.TotalMoney       = index.itemsFee;
 

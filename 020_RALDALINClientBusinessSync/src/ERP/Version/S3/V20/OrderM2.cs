@@ -63,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
         {
             if (cfg.currentDB != null)
             {
-                return cfg.currentDB;
+                return (IDataBase)cfg.currentDB;
             }
             return DataBaseHelper.GetDB(cfg.shopID.ToString());
         }

@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             if (top > 0) {
                 topString = "top " + top.ToString();
             }
-            SDK.K3.Product productApi = new SDK.K3.Product() { CurrentShopId = raldalinConfig.shopID };
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product productApi = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product() { CurrentShopId = raldalinConfig.shopID };
             // The three configured price types are looked up in PriceTypeTest and spliced in as
             // column names of Bas_PType_Price, so an unknown key throws before any SQL is built.
             String MktPrice = productApi.PriceTypeTest[raldalinConfig.MktPriceType];
@@ -98,7 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             // from it. A ReasonType of "1346" joins reasons 1, 3, 4 and 6 with union ALL. Digit 5
             // is never checked, and if no known digit appears, the result is the invalid text
             // "()y".
-            global::RALDALIN.SDK.K3.Product productApi = new SDK.K3.Product() { CurrentShopId = raldalinConfig.shopID };
+            global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product productApi = new global::RALDALIN.Client.Business.Sync.ERP.Version.S3.V20.Product() { CurrentShopId = raldalinConfig.shopID };
             String sqlGetProductCanNot = "";
 
             //商品新增 

@@ -6,6 +6,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.LANMENEX.Report;
+using ReportGetEmpSalesPerformanceResult = RALDALIN.Client.Model.LANMENEX.Report.ReportGetEmpSalesPerformanceResult;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,6 @@ using RALDALIN.Msg.Push;
 using RALDALIN.SDK;
 using System;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Model.BaseInfo;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50
 {

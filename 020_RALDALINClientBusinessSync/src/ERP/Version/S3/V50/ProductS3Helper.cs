@@ -5,9 +5,9 @@ using RALDALIN.SDK.RENMETRA;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50
 {
     /// <summary>
-    /// Adds nothing, so the V50 version builds exactly the same product SQL as the V20 helper.
+    /// Adds nothing: the V50 version builds its product SQL with the S3 helper's _V50 queries.
     /// </summary>
-    public class ProductS3Helper : S3.V20.ProductS3Helper
+    public class ProductS3Helper : S3.ProductS3Helper
     {
 
     }

@@ -5,17 +5,15 @@ using System.Data;
 using System.Linq;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Version.S3.Interface;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.Log;
-using RALDALIN.Client.Infrastructure.Utility.Data;
-using RALDALIN.Client.Infrastructure.Utility.Helper;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.FxS3.ModelParam;
 using RALDALIN.SDK.FxS3.ModelResult;
+using RALDALIN.Client.Model.Enum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 {
@@ -306,7 +304,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 param.raldalinConfigErp = new WMS().GetErpConfig(db, paramCnf, param.RaldalinConfig);
 
                 var fxs3Index = AddSaleBackBill(db, shopID, dtIndex, dtDetail, param);
-                var ispass = IsBackToPass(db, param.isDraft, shopID, SaleOrderReturnBilltype.ToInt());
+                var ispass = IsBackToPass(db, param.isDraft, shopID, SaleOrderReturnBilltype.ToInt(), 1);
 
                 // Only when the bill would be posted: if the product data was changed while
                 // building the bill (productIsUpdate), header and every detail line are forced
@@ -334,7 +332,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 if (backresult.Errors != null && backresult.Errors.Count > 0)
                 {
                     raldalinUpOrder.Message = backresult.Errors[0].ErrorMessage;
-                    raldalinUpOrder.IsSync = (int)DataStatus.SynException;
+                    raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     throw new WMSException(backresult.Code, "单据回调失败。" + backresult.Errors[0].ErrorMessage);
                 }
 
@@ -343,7 +341,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 if (backresult.Result.BillNumberid == 0)
                 {
                     raldalinUpOrder.Message = backresult.Result.Message;
-                    raldalinUpOrder.IsSync = (int)DataStatus.SynException;
+                    raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     throw new WMSException(backresult.Code, "单据回调失败。" + backresult.Result.Message);
                 }
                 raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
@@ -354,7 +352,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;
-                raldalinUpOrder.IsSync = (int)DataStatus.SynException;
+                raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                 throw new WMSException(-1, "单据回调失败。" + ex.Message);
             }
         }

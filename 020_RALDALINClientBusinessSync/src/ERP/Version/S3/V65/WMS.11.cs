@@ -4,7 +4,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.SDK.FxS3.FxEnumType.Constant;
 using RALDALIN.SDK.FxS3.ModelParam;
 using RALDALIN.SDK.FxS3.ModelResult;
 using System;

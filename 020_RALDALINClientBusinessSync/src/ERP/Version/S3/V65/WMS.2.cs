@@ -12,10 +12,8 @@ using RALDALIN.SDK.FxS3.ModelResult;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK;
-using RALDALIN.Client.Party.Base.Entity.FxEntity;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.Order.Bill;
-using RALDALIN.Client.Infrastructure.Helper;
+using RALDALIN.Client.Model.Enum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 {
@@ -453,7 +451,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 if (odr.Errors != null && odr.Errors.Count > 0)
                 {
                     raldalinUpOrder.Message = odr.Errors[0].ErrorMessage;
-                    raldalinUpOrder.IsSync = (int)UpOrderSyncStatus.Fault;
+                    raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     throw new WMSException(odr.Code, "单据回调失败。" + odr.Errors[0].ErrorMessage);
                 }
                 // A result with BillNumberid 0 counts as a failure even when no errors are
@@ -461,7 +459,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 if (odr.Result.BillNumberid == 0)
                 {
                     raldalinUpOrder.Message = odr.Result.Message;
-                    raldalinUpOrder.IsSync = (int)UpOrderSyncStatus.Fault;
+                    raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     throw new WMSException(odr.Code, "单据回调失败。" + odr.Result.Message);
                 }
                 raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
@@ -473,7 +471,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;
-                raldalinUpOrder.IsSync = (int)UpOrderSyncStatus.Fault;
+                raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                 throw new WMSException(-1, "单据回调失败。" + ex.Message);
             }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Infrastructure.Helper;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.SDK.FxS3.ModelResult;
 using RALDALIN.SDK.FxS3.ModelParam;
@@ -14,11 +13,11 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using System.Data.SqlClient;
-using RALDALIN.SDK.HH.Model.APIResult;
 using RALDALIN.SDK.RENMETRA.ModelResult;
 using RALDALIN.SDK.RENMETRA.ModelParam;
 using RALDALIN.SDK.RENMETRA;
 using RALDALIN.SDK.JalveVan;
+using RALDALIN.Client.Model.Enum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 {
@@ -517,13 +516,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 if (outResult.Errors != null && outResult.Errors.Count > 0)
                 {
                     raldalinUpOrder.Message = outResult.Errors[0].ErrorMessage;
-                    raldalinUpOrder.IsSync = (int)ExceptionTypeEnum.ThirdPartyDataError;
+                    raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     throw new WMSException(outResult.Code, "单据回调失败。" + outResult.Errors[0].ErrorMessage);
                 }
                 if (outResult.Result.BillNumberid == 0)
                 {
                     raldalinUpOrder.Message = outResult.Result.Message;
-                    raldalinUpOrder.IsSync = (int)ExceptionTypeEnum.ThirdPartyDataError;
+                    raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     throw new WMSException(outResult.Code, "单据回调失败。" + outResult.Result.Message);
                 }
                 //销售订单增加自定义字段ERP单据ID
@@ -536,7 +535,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;
-                raldalinUpOrder.IsSync = (int)ExceptionTypeEnum.ThirdPartyDataError;
+                raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                 throw new WMSException((int)ExceptionTypeEnum.OtherException, "单据回调失败。" + ex.Message);
             }
         }

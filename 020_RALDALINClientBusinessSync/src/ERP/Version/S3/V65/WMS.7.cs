@@ -7,33 +7,19 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Infrastructure.Serial;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using System.Data;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.FxS3;
 using RALDALIN.SDK.FxS3.ModelParam;
 using RALDALIN.SDK.FxS3.ModelResult;
-using RALDALIN.Client.Infrastructure.Util;
-using RALDALIN.Client.Model.Response;
-using RALDALIN.Client.Business.Sync.Config;
 using RALDALIN.SDK.BelvaLix;
-using RALDALIN.Client.Business.Counter;
-using RALDALIN.Client.Business.Sync.Helper;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK.SELDAZO;
-using RALDALIN.SDK.FxS3.ModelResult.FxS3APIModel;
-using RALDALIN.SDK.FxS3.ModelParam.FxS3APIModel;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.SDK.HH;
-using RALDALIN.Client.Business.Sync.Helper.Expand;
-using RALDALIN.Client.Business.Sync.Version;
-using RALDALIN.Client.Business.Sync.CommonReadySend.Model;
-using RALDALIN.Client.Business.Sync.CommonReadySend;
 using RALDALIN.SDK.FxS3.Model;
-using RALDALIN.SDK.FxS3.Models;
 using System.Linq.Expressions;
-using RALDALIN.Client.Business.Sync.ExpressInfo;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
@@ -94,14 +80,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // is recorded as reviewed.
                 if (result.Code != 0 && result.Errors.Count > 0)
                 {
-                    raldalinUpInOrder.IsSync = (int)BillState.单据严重错误;
+                    raldalinUpInOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                     raldalinUpInOrder.Message = result.Errors[0].ErrorMessage;
                 }
                 else
                 {
                     raldalinUpInOrder.CallBackOrderNo = param.WMSBillNo;
                     raldalinUpInOrder.CallBackErpNewOrderNo = raldalinUpInOrder.ErpOrderNo;
-                    raldalinUpInOrder.IsSync = (int)BillState.单据审核;
+                    raldalinUpInOrder.IsSync = (int)EnumUpOrderStatus.Synced;
                 }
                 // The sync record is written on both the success and the failure branch. The
                 // caller still gets the ERP number when the SDK reported errors, because no
@@ -113,7 +99,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // This can run after the record was already filled or written in the try block. A
                 // WMSException from AddRaldalinUpInOrder itself leads to a second insert attempt
                 // here.
-                raldalinUpInOrder.IsSync = (int)BillState.单据严重错误;
+                raldalinUpInOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
                 raldalinUpInOrder.Message = ex.Message;
                 raldalinUpInOrderDal.AddRaldalinUpInOrder(db, raldalinUpInOrder);
                 // The exception is rethrown with only its code and message. The related bill

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.ERP.Version.S3.V53;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.WMS;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -1,6 +1,5 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.WMS;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.S3.V68;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Business.WMS;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
