@@ -2,8 +2,6 @@ using System;
 using System.Data.SqlClient;
 using RALDALIN.Client.Business.Sync.ERP.Version.GM.Base;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utility.Data;
-using RALDALIN.Client.Infrastructure.Utility.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T3V175
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using RALDALIN.Client.Business.Sync.ERP.Version.GM.Base;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utility.Data;
-using RALDALIN.Client.Infrastructure.Utility.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T3V180
 {

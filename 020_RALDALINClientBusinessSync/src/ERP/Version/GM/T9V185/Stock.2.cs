@@ -1,8 +1,6 @@
 using System;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Infrastructure.Utility.Common;
 using System.Data.SqlClient;
-using RALDALIN.Client.Infrastructure.Utility.Data;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {

@@ -1,5 +1,4 @@
 using System;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;

@@ -1,13 +1,8 @@
-using Dos.ORM;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.XW;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.SDK.XW.ModelResult;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208

@@ -1,8 +1,4 @@
-using Dos.ORM;
 using RALDALIN.Client.Model;
-using RALDALIN.SDK.XW;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.SDK.XW.ModelResult;
 using System;
 using System.Collections.Generic;
 

@@ -2,25 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RALDALIN.SDK.XW.ModelResult;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.Client.Model.Sync.GM;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using System.Data;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.SDK.XW;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using Dos.ORM;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Enums;
-using RALDALIN.Client.Model.RaldalinAction.Push;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Model.RaldalinAction;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208

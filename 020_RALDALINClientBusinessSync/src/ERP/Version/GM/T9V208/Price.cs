@@ -1,22 +1,12 @@
 using System;
-using RALDALIN.SDK.XW.ModelResult;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.Client.Model.Sync.GM;
-using RALDALIN.SDK.XW;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using Dos.ORM;
-using RALDALIN.Client.Business.Sync.J88X500.XSD;
-using RALDALIN.Client.Model.RaldalinAction;
-using RALDALIN.Client.Model.Sync.XW;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
-using RALDALIN.Client.Model.RaldalinAction.Push;
 using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208

@@ -1,18 +1,10 @@
-using Dos.ORM;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.Jence;
-using RALDALIN.Client.Model.RaldalinAction;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Sync.GM;
-using RALDALIN.Client.Model.Sync.XW;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.SDK.XW.ModelResult;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208

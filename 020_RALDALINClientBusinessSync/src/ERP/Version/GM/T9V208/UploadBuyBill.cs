@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.Common;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208
 {

@@ -1,6 +1,4 @@
-using Dos.ORM;
 using Newtonsoft.Json;
-using RALDALIN.Client.Business.Sync.Common;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
@@ -8,14 +6,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
-using RALDALIN.Client.Model.RaldalinAction;
-using RALDALIN.Client.Model.RaldalinAction.Push;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Sync.XW;
-using RALDALIN.SDK.Base;
-using RALDALIN.SDK.XW;
-using RALDALIN.SDK.XW.ModelParam;
-using RALDALIN.SDK.XW.ModelResult;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208

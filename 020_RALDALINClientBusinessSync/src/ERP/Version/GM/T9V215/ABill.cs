@@ -6,7 +6,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.ACCESS;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System;
 using System.Collections.Generic;
@@ -15,12 +14,9 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.RENMETRA;
 using RALDALIN.SDK.RENMETRA.ModelParam;
-using RALDALIN.SDK.Domain.SDKMDL;
-using RALDALIN.SDK.EnumMDL;
 using System.Collections.Immutable;
 using System.Data.Odbc;
 using System.Data.OleDb;
-using RALDALIN.SDK.Domain.SDKMDL.Wpf;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
 {

@@ -10,7 +10,6 @@ using RALDALIN.Client.Model.RALDALINClientResult;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.Utility;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215

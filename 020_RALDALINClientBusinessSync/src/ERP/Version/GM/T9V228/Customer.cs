@@ -1,21 +1,14 @@
-using Dos.ORM;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Model.Sync.Base;
-using RALDALIN.Client.Model.Sync.GM;
 using RALDALIN.SDK.RENMETRA.ModelParam;
-using RALDALIN.SDK.XW;
 using System;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
-using RALDALIN.Client.Business.Sync.Common;
-using RALDALIN.SDK.XW.ModelResult;
 using RALDALIN.Client.Business.Sync.CustomEx;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V228

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Util;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryParam;
@@ -11,19 +10,10 @@ using RALDALIN.SDK.SymeVia;
 using RALDALIN.SDK.AlneRix;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data;
-using RALDALIN.Client.Business.Sync.IBusiness.Finish;
 using System.Collections.Concurrent;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Sync.CustomLog;
-using RALDALIN.Client.Business.Sync.ERP.Version.CO.CompanyOrder;
-using RALDALIN.SDK.FxS3.Model.Response;
-using RALDALIN.SDK.JalveVan.Common;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210;
-using RALDALIN.Msg.Push.Enum;
-using RALDALIN.Msg.Push.Entity;
 using RALDALIN.Client.Business.Sync.CustomEx;
-using RALDALIN.Client.Infrastructure.Util.RabbitMq;
-using RALDALIN.Client.Business.Sync.Util.RaldalinUtil;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V240
 {

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.Util.OrderCallBackUtil;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
