@@ -1596,6 +1596,14 @@ namespace RALDALIN.Client.Infrastructure.Extension
         /// <param name="result"></param>
         /// <returns></returns>
         public delegate bool TryParseHandler<T>(string value, out T result);
+
+        /// <summary>
+        /// 转换为字符串的列表 (comma separated, empty items dropped)
+        /// </summary>
+        public static List<string> ToStringList(this string source)
+        {
+            return source.ToStringList(',');
+        }
     }
 
 }

@@ -134,5 +134,14 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
 
             dal.Add(db, model);
         }
+
+        /// <summary>
+        /// Log without an ERP order id (the buy number is then derived from the buy id), on a
+        /// database opened from the shop id.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, BuyIndexResult index, string desc, int status)
+        {
+            addLog(shopId, JobbatchId, index, desc, status, null);
+        }
     }
 }

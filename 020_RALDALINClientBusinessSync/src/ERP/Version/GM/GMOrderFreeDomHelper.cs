@@ -9,7 +9,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.QueryResult;
-using ShopManageInfo = RALDALIN.Client.Model.ShopManageInfo;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
 {

@@ -480,7 +480,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
             // disMoney 45, TaxedMoney 50.85 and TaxTotal 5.85.
             if (result.qty != param.qty.ToDecimal() || result.unit != unitRow["UnitName"].ToString())
             {
-                result.qty = param.qty.ToDecimal();
+                result.qty = param.qty.ToDecimal(0);
                 result.unitId = unitRow["nUnit"].ToInt32IfNull();
                 result.unit = unitRow["UnitName"].ToString();
                 result.Money = result.qty * result.Price;

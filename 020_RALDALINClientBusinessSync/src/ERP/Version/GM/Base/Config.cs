@@ -297,7 +297,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 EcShopStoreNo = btInfo.BUserCode,
                 shopID = shopId
             };
-            bool ok = qdl.SetStoreRelations(db, relation);
+            bool ok = qdl.SetStoreRelations(db, relation, "1");
             if (!ok)
             {
                 return null;

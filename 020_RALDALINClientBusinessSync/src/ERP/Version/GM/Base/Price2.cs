@@ -202,7 +202,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
 
             // maxticks and maxtimespan are computed but not used in the query.
             long maxticks = bll.GetMaxPreSalePriceUpdateTime(db, cfg.shopID);
-            TimeSpan maxtimespan = ConvertHelper.LongToMSSqlTimeSpan(maxticks);
+            string maxtimespan = ConvertHelper.LongToMSSqlTimeSpan(maxticks);
 
             string where = string.Empty;
 

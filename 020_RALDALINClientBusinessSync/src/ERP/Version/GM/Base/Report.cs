@@ -7,6 +7,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.LANMENEX.Report;
+using ReportGetEmpSalesPerformanceResult = RALDALIN.Client.Model.LANMENEX.Report.ReportGetEmpSalesPerformanceResult;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -186,8 +187,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
                     }
                     // Only the first mapping is requested, one row of page 1, so an employee with
                     // several sales-man links shows the first one returned.
-                    var employeeSalesManList = erpConfig.GetRaldalinEmployeeSalesManRelations(db, entity.empNo, empName: "", operType: "1",
-                        cfg.shopID, pageIndex: 1, 1, out totalRecord);
+                    var employeeSalesManList = erpConfig.GetRaldalinEmployeeSalesManRelations(db, entity.empNo, ErpName: "", RelationsType: "1",
+                        cfg.shopID, pageCurrent: 1, 1, out totalRecord);
                     var employeeSalesMan = employeeSalesManList?.FirstOrDefault();
                     if (employeeSalesMan != null) {
                         entity.ecEmpId = employeeSalesMan.EcShopSalesManID.ToString();
@@ -250,8 +251,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
                     // Number and name come from the single resolved employee, not from each row.
                     entity.empNo = etypeInfo.EUserCode;
                     entity.empName = etypeInfo.EFullName;
-                    var employeeSalesManList = erpConfig.GetRaldalinEmployeeSalesManRelations(db, entity.empNo, empName: "", operType: "1",
-                        cfg.shopID, pageIndex: 1, 1, out totalRecord);
+                    var employeeSalesManList = erpConfig.GetRaldalinEmployeeSalesManRelations(db, entity.empNo, ErpName: "", RelationsType: "1",
+                        cfg.shopID, pageCurrent: 1, 1, out totalRecord);
                     var employeeSalesMan = employeeSalesManList?.FirstOrDefault();
                     if (employeeSalesMan != null) {
                         entity.ecEmpId = employeeSalesMan.EcShopSalesManID.ToString();

@@ -457,7 +457,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             //构造输入参数
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                List<int> skuList = param.EcshopSkuIds.ToInt32List(',');
+                List<int> skuList = param.EcshopSkuIds.ToInt32List(new[] { ',' });
                 if (skuList != null && skuList.Any())
                 {
                     szCheckIDs = skuList.ToJoinString(',');
@@ -491,7 +491,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             //构造输入参数
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                List<int> skuList = param.EcshopSkuIds.ToInt32List(',');
+                List<int> skuList = param.EcshopSkuIds.ToInt32List(new[] { ',' });
                 if (skuList != null && skuList.Any())
                 {
                     szCheckIDs = skuList.ToJoinString(',');
@@ -533,7 +533,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             //构造输入参数
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                List<int> skuList = param.EcshopSkuIds.ToInt32List(',');
+                List<int> skuList = param.EcshopSkuIds.ToInt32List(new[] { ',' });
                 if (skuList != null && skuList.Any())
                 {
                     szCheckIDs = skuList.ToJoinString(',');
@@ -618,7 +618,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             db.AddInParam("PageSize", 50);
             db.AddInParam("PageIndex", 0);
             db.AddInParam("PageFilter", "");
-            db.AddOutParam("PageTotal", DbType.Int32);
+            db.AddOutParam("PageTotal", DbType.Int32, 4);
             var ds = db.GetDataSetByProc("RALDALIN_PKucunPandian");
             var rowCount = db.GetOutParamValue<int>("PageTotal");
             // The parameters are cleared right after the call so they do not leak into the next

@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Uses the base ABill behaviour unchanged for this version.
     /// </summary>
-    public class ABill : Base.ABill
+    public partial class ABill : Base.ABill
     {
     }
 }

@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Uses Base.ABill unchanged.
     /// </summary>
-    public class ABill : Base.ABill
+    public partial class ABill : Base.ABill
     {
     }
 }

@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Base AType behaviour applies unchanged.
     /// </summary>
-    public class AType : Base.AType
+    public partial class AType : Base.AType
     {
     }
 }

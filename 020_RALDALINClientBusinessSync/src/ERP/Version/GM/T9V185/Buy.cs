@@ -9,9 +9,9 @@ using RALDALIN.Client.Business.Sync.Utils;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses Base.Buy unchanged for this version.
+    /// Uses T9V180.Buy unchanged for this version (base class in WLZ.2.cs).
     /// </summary>
-    public class Buy : Base.Buy
+    public partial class Buy
     {
     }
 }

@@ -6,14 +6,10 @@ using System.Collections.Generic;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
-    public class Config : Base.Config
+    /// <summary>
+    /// T9V180.Config with this version's "18.5" account lookup (both in WLZ.2.cs).
+    /// </summary>
+    public partial class Config
     {
-        /// <summary>
-        /// Passes "19.0" to the base lookup.
-        /// </summary>
-        public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
-        {
-            return GetAccounting(dbServer, dbUser, dbPsw, "19.0");
-        }
     }
 }

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// ERP customer lookups and creation for this database version; queries join btype rows to shop
     /// customers through RaldalinCustomerRelations.
     /// </summary>
-    public class Customer:Base.Customer
+    public partial class Customer:Base.Customer
     {
         /// <summary>
         /// Resolves the ERP customer linked to a shop store id. The sonnum=0 filter returns only
@@ -157,86 +157,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
             db.AddInParam("usercode", userCode);
             var bill = db.GetEntity<Model.BtypeInfo>(sql);
             return bill;
-        }
-
-        /// <summary>
-        /// Creates the customer through P_Bas_InsertB, then reads back its rec. Returns null if
-        /// either the new typeid or the rec is empty.
-        /// </summary>
-        public override Model.APIResult.StoreModel AddBtype(IDataBase db, Model.RaldalinConfig config, Model.APIResult.OrderIndexResult order, Model.APIResult.StoreModel rtnStore)
-        {
-            var setSql = "P_Bas_InsertB";
-            // Default parent class. An ERPCUSTOMERSKSSTYPEID entry with a non-empty value in the
-            // config ExtInfo overrides it.
-            var parid = "00000";
-            if (config != null && config.ExtInfo != null && config.ExtInfo.Count > 0)
-            {
-                var orderType = config.ExtInfo.Find(x => x.KeyWord == Model.EnumIdentification.ERPCUSTOMERSKSSTYPEID.ToString());
-                if (orderType != null && !string.IsNullOrEmpty(orderType.KeyValue))
-                    parid = orderType.KeyValue;
-            }
-            db.AddInParam("Parid", parid);
-         
-            db.AddInParam("dbname", "Btype");
-            db.AddInParam("FullName", rtnStore.storeName);
-            db.AddInParam("Name", rtnStore.storeName);
-            db.AddInParam("UserCode", rtnStore.storeNo);
-            db.AddInParam("Area", "");
-            db.AddInParam("TelAndAddress", order.addAddr);
-            db.AddInParam("PostCode", "");
-            db.AddInParam("Person", "");
-            db.AddInParam("TaxNumber", "");
-            db.AddInParam("Account", "");
-            db.AddInParam("Artotal00", 0);
-            db.AddInParam("Aptotal00", 0);
-            db.AddInParam("Comment", "");
-            // The pinyin short name is derived from the store name for search in the ERP.
-            db.AddInParam("namepy", Utils.PinyinHelper.GetPYString(rtnStore.storeName));
-            db.AddInParam("isclient", 1);
-            db.AddInParam("SettleId", "");
-            db.AddInParam("AreatypeId", "");
-            db.AddInParam("fax", "");
-            db.AddInParam("preprice", 1);
-            db.AddInParam("upperlimit", 0);
-            db.AddInParam("aplimit", 0);
-            db.AddInParam("Rdate", 0);
-            db.AddInParam("deleted", 0);
-            db.AddInParam("BankAcount", "");
-            db.AddInParam("Email", "");
-            
-            db.AddInParam("ETypeID", "");
-            db.AddInParam("isWeiWai", 0);
-            db.AddInParam("AttnID", "");
-            db.AddInParam("TaxRegNum", "");
-            db.AddInParam("Mobile", rtnStore.Tel);
-            db.AddInParam("SettleMode", 1);
-            
-            db.AddInParam("Comment1", "");
-            db.AddInParam("Comment2", "");
-            db.AddInParam("Comment3", "");
-            db.AddInParam("Comment4", "");
-            db.AddInParam("Comment5", "");
-            db.AddInParam("Comment6", "");
-            db.AddInParam("Comment7", "");
-            db.AddInParam("Comment8", "");
-            db.AddInParam("bQuality", 0);
-            db.AddInParam("InputNo", "会计主管");
-            // The procedure reports the new typeid through this output parameter, which is sized
-            // for up to 500 characters.
-            db.AddOutParam("NewTypeID", System.Data.DbType.String, 500);
-            db.ExecScalarByProc(setSql);
-            var ErpId = db.GetOutParamValue<string>("NewTypeID");
-            // Parameters are cleared before the follow-up query so the procedure parameters are
-            // not sent with it.
-            db.ClearParam();
-            if (string.IsNullOrEmpty(ErpId))
-                return null;
-            db.AddInParam("typeid", ErpId);
-            // Relations store btype.rec, not typeid, so rec is fetched and kept as ErpId.
-            rtnStore.ErpId = db.GetString("select rec from btype where typeid=@typeid");
-            if (string.IsNullOrEmpty(rtnStore.ErpId))
-                return null;
-            return rtnStore;
         }
 
         /// <summary>

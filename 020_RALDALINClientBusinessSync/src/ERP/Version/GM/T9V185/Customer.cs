@@ -11,7 +11,7 @@ using RALDALIN.Client.Business.Sync.Utils;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
-    public class Customer : Base.Customer
+    public partial class Customer : Base.Customer
     {
         /// <summary>
         /// Pages through this shop's linked customers together with the store price each one's

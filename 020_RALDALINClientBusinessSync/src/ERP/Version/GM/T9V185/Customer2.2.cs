@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Base Customer2 behaviour applies unchanged.
     /// </summary>
-    public class Customer2 : Base.Customer2
+    public partial class Customer2 : Base.Customer2
     {
     }
 }

@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Uses Base.Customer2 unchanged.
     /// </summary>
-    public class Customer2 : Base.Customer2
+    public partial class Customer2 : Base.Customer2
     {
     }
 }

@@ -3,9 +3,9 @@ using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses Base.Order unchanged.
+    /// Uses T9V180.Order unchanged (base class in WLZ.2.cs).
     /// </summary>
-    public class Order : Base.Order
+    public partial class Order
     {
     }
 }

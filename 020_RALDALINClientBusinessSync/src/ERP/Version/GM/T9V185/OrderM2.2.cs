@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Inherits T9V180's OrderM2 rather than the base class.
     /// </summary>
-    public class OrderM2 : T9V180.OrderM2
+    public partial class OrderM2 : T9V180.OrderM2
     {
     }
 }

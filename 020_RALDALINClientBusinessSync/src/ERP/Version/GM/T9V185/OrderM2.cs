@@ -3,9 +3,9 @@ using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses Base.OrderM2 unchanged.
+    /// Uses T9V180.OrderM2 unchanged (base class in OrderM2.2.cs).
     /// </summary>
-    public class OrderM2 : Base.OrderM2
+    public partial class OrderM2
     {
     }
 }

@@ -3,9 +3,9 @@ using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses Base.Price unchanged.
+    /// Uses T9V180.Price unchanged (base class in WLZ.2.cs).
     /// </summary>
-    public class Price : Base.Price
+    public partial class Price
     {
     }
 }

@@ -3,9 +3,9 @@ using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses Base.Product unchanged.
+    /// Uses T9V180.Product unchanged (base class in WLZ.2.cs).
     /// </summary>
-    public class Product : Base.Product
+    public partial class Product
     {
     }
 }

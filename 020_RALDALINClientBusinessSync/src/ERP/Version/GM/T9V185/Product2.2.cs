@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Base Product2 behaviour applies unchanged.
     /// </summary>
-    public class Product2 : Base.Product2
+    public partial class Product2 : Base.Product2
     {
     }
 }

@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Uses Base.Product2 unchanged.
     /// </summary>
-    public class Product2 : Base.Product2
+    public partial class Product2 : Base.Product2
     {
     }
 }

@@ -3,9 +3,9 @@ using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses Base.Stock unchanged.
+    /// Uses T9V180.Stock unchanged (base class in Stock.2.cs).
     /// </summary>
-    public class Stock : Base.Stock
+    public partial class Stock
     {
     }
 }

@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// 应收帐
     /// </summary>
-    public class WLZ : Base.WLZ
+    public partial class WLZ : Base.WLZ
     {
         private static Dictionary<string, string> _BillTypeName;
 
@@ -442,14 +442,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// 采购
     /// </summary>
-    public class Buy : Version.GM.T9V180.Buy
+    public partial class Buy : Version.GM.T9V180.Buy
     {
     }
 
     /// <summary>
     /// 配置
     /// </summary>
-    public class Config : Version.GM.T9V180.Config
+    public partial class Config : Version.GM.T9V180.Config
     {
         public override List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {
@@ -461,20 +461,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// 销售订单
     /// </summary>
-    public class Order : Version.GM.T9V180.Order
+    public partial class Order : Version.GM.T9V180.Order
     {
     }
     /// <summary>
     /// 价格类型
     /// </summary>
-    public class Price : Version.GM.T9V180.Price
+    public partial class Price : Version.GM.T9V180.Price
     {
     }
 
     /// <summary>
     /// 仓库管理
     /// </summary>
-    public class Product : Version.GM.T9V180.Product
+    public partial class Product : Version.GM.T9V180.Product
     {
     }
 

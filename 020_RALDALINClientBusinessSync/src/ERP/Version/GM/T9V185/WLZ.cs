@@ -5,7 +5,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
     /// <summary>
     /// Uses Base.WLZ unchanged.
     /// </summary>
-    public class WLZ : Base.WLZ
+    public partial class WLZ : Base.WLZ
     {
     }
 }

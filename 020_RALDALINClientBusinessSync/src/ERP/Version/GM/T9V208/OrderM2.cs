@@ -5,8 +5,6 @@ using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure.Extension;
-using User = RALDALIN.Client.Model.Sync.GM.TUser;
-using Employee = RALDALIN.Client.Model.Sync.GM.TEmployee;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
