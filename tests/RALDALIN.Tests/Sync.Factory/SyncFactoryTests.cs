@@ -6,6 +6,7 @@ using RALDALIN.Client.Business.Sync.ERP.Version;
 using RALDALIN.Client.Infrastructure;
 using Xunit;
 using V58 = RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58;
+using GM = RALDALIN.Client.Business.Sync.ERP.Version.GM;
 
 namespace RALDALIN.Tests.Sync.Factory
 {
@@ -32,6 +33,23 @@ namespace RALDALIN.Tests.Sync.Factory
 
         [Theory]
         [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        [InlineData("GM.T9V180", nameof(SyncFactory.GetOrder), typeof(GM.T9V180.Order))]
+        [InlineData("GM.T9V185", nameof(SyncFactory.GetOrder), typeof(GM.T9V185.Order))]
+        [InlineData("GM.T9V190", nameof(SyncFactory.GetOrderM2), typeof(GM.T9V190.OrderM2))]
+        [InlineData("GM.T9V200", nameof(SyncFactory.GetUploadBuyBill), typeof(GM.T9V200.UploadBuyBill))]
+        [InlineData("GM.T9V205", nameof(SyncFactory.GetReport), typeof(GM.T9V205.Report))]
+        [InlineData("GM.T9V208", nameof(SyncFactory.GetOrder), typeof(GM.T9V208.Order))]
+        [InlineData("GM.T9V210", nameof(SyncFactory.GetWLZ), typeof(GM.T9V210.WLZ))]
+        [InlineData("GM.T9V215", nameof(SyncFactory.GetConfig), typeof(GM.T9V215.Config))]
+        [InlineData("GM.T9V215Multi", nameof(SyncFactory.GetMultiConfig), typeof(GM.T9V215Multi.MultiConfig))]
+        [InlineData("GM.T9V235", nameof(SyncFactory.GetReport), typeof(GM.T9V235.Report))]
+        [InlineData("GM.M7V208", nameof(SyncFactory.GetOrder), typeof(GM.M7V208.Order))]
+        [InlineData("GM.M7V210", nameof(SyncFactory.GetProduct2), typeof(GM.M7V210.Product2))]
+        [InlineData("GM.M5V210", nameof(SyncFactory.GetPrice), typeof(GM.M5V210.Price))]
+        [InlineData("GM.T3V175", nameof(SyncFactory.GetStock), typeof(GM.T3V175.Stock))]
+        [InlineData("GM.T3V180", nameof(SyncFactory.GetConfig), typeof(GM.T3V180.Config))]
+        [InlineData("GM.T8V175", nameof(SyncFactory.GetProduct), typeof(GM.T8V175.Product))]
+        [InlineData("GM.T8V180", nameof(SyncFactory.GetConfig), typeof(GM.T8V180.Config))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);
