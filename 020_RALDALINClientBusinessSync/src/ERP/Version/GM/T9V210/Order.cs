@@ -40,9 +40,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
 	                            where a.Total>0 and a.AllTotal>=a.Total
                             )"
                                      , param.PageSize
-                                     , (int)EnumPayState.未支付
+                                     , (int)EnumOrderSyncPayState.unSync
                                      , param.ShopId
-                                     , (int)EnumPayState.未支付
+                                     , (int)EnumOrderSyncPayState.unSync
                                      , param.ShopId);
             if (!string.IsNullOrEmpty(param.OrderId))
             {

@@ -40,7 +40,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
             // A connection already set on the config takes priority. Otherwise one is resolved by
             // shop ID.
             if (cfg.currentDB != null)
-                return cfg.currentDB;
+                return (IDataBase)cfg.currentDB;
             return Client.Business.Sync.MyDBHelper.DataBaseHelper.GetDB(cfg.shopID.ToString());
         }
         /// <summary>
