@@ -1077,6 +1077,7 @@ namespace RALDALIN.Client.Model
         SyncABillTimesNumByTimeRangeMonthLimit = 449,
         Url = 450,
         AppConfig = 451,
+        门店ID_PJ_ID = 452,
     }
 
     /// <summary>
@@ -1746,6 +1747,11 @@ namespace RALDALIN.Client.Model.Enum
         /// </summary>
         [Description("未知")]
         UnKnown = -1,
+
+        /// <summary>
+        /// 不参与登录的商城（登录与切换商城的列表都不列出）
+        /// </summary>
+        No = 5,
 
         /// <summary>
         /// 快马批发

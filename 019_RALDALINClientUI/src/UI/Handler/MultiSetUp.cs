@@ -16,14 +16,13 @@ using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.UI.Models.SetUp;
 using RALDALIN.Client.UI.Models.Guide;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.UI.BLL;
-using RALDALIN.Client.Business.Sync.MyDBHelper._51QueryXML;
 using System.Web.Script.Serialization;
 using RALDALIN.SDK;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.ERP;
 using RALDALIN.Client.Infrastructure.DataBase.Param;
 using RALDALIN.Client.Model.CustomField;
+using RALDALIN.Client.Model.ExtCfg;
 namespace RALDALIN.Client.UI.UI.Handler
 {
     public  class MultiSetUp : MultiBaseHandler
@@ -45,7 +44,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             var shopid = LoginUser.getLoginShopId;
             var DB = MyDBHelper.DataBaseHelper.GetDB(shopid.ToString());
             var info = new RaldalinMultiDBInfoDal().GetRaldalinMultiDBInfo(DB, shopid, childDbId);
-            var curAppSettingsPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + shopid + @"/web.config");
+            var curAppSettingsPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopid + @"/Web.config");
             var databaseName = info.dbName;
             var databaseSource = info.dbServer;
             var databaseID = info.dbUser;
@@ -286,7 +285,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             var masterDb = MyDBHelper.DataBaseHelper.GetDB(shopId.ToString());
             var erpConfig = SyncFactory.GetMultiConfig(shopId.ToString());
             var setMultiDbShowField = RaldalinModuleXMLHelper.Instance(shopId).GetKayAndValueList("MultiDbConfig")?.FirstOrDefault(i => i.Key == "SetMultiDbShowField")?.Value;
-            var multiDbShowFieldList = setMultiDbShowField.ToStringList();
+            var multiDbShowFieldList = setMultiDbShowField.ToStringList(',');
             //主账套
             var masterDbInfo = RaldalinMultiXMLHelper.Instance.GetMultiDbList(shopId)?.Find(i => i.IsMaster > 0);
             if (masterDbInfo == null)

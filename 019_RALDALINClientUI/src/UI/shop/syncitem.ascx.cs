@@ -14,8 +14,6 @@ using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 
-using RALDALIN.Client.Business.Sync.ERP.Common;
-using RALDALIN.Client.Business.Sync.BuyRALDALIN;
 
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
@@ -49,7 +47,7 @@ namespace RALDALIN.Client.UI.UI.shop
         protected void bindData()
         {
             var shopid = LoginUser.getLoginShopId;
-            var configPath = HttpContext.Current.Server.MapPath("~/app_data/user/" + shopid.ToString() + "/web.config");
+            var configPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopid.ToString() + "/Web.config");
             // erptype is read from the shop's own config file under app_data/user/<shop id>, one
             // file per shop.
             erptype = WebConfigHelper.GetAppSetting(configPath, "erptype");
