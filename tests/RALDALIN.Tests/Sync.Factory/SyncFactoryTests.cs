@@ -10,6 +10,7 @@ using A8 = RALDALIN.Client.Business.Sync.ERP.Version.A8;
 using V1 = RALDALIN.Client.Business.Sync.ERP.Version.V1;
 using V3 = RALDALIN.Client.Business.Sync.ERP.Version.V3;
 using CM = RALDALIN.Client.Business.Sync.ERP.Version.CM;
+using GM = RALDALIN.Client.Business.Sync.ERP.Version.GM;
 
 namespace RALDALIN.Tests.Sync.Factory
 {
@@ -157,6 +158,23 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("S3.V71Multi", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.V71Multi.Order))]
         [InlineData("S3.PtypeSelfItems", nameof(SyncFactory.GetProduct), typeof(RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems.Product))]
         [InlineData("SymeVia.H3V166", nameof(SyncFactory.GetWMS), typeof(RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166.WMS))]
+        [InlineData("GM.T9V180", nameof(SyncFactory.GetOrder), typeof(GM.T9V180.Order))]
+        [InlineData("GM.T9V185", nameof(SyncFactory.GetOrder), typeof(GM.T9V185.Order))]
+        [InlineData("GM.T9V190", nameof(SyncFactory.GetOrderM2), typeof(GM.T9V190.OrderM2))]
+        [InlineData("GM.T9V200", nameof(SyncFactory.GetUploadBuyBill), typeof(GM.T9V200.UploadBuyBill))]
+        [InlineData("GM.T9V205", nameof(SyncFactory.GetReport), typeof(GM.T9V205.Report))]
+        [InlineData("GM.T9V208", nameof(SyncFactory.GetOrder), typeof(GM.T9V208.Order))]
+        [InlineData("GM.T9V210", nameof(SyncFactory.GetWLZ), typeof(GM.T9V210.WLZ))]
+        [InlineData("GM.T9V215", nameof(SyncFactory.GetConfig), typeof(GM.T9V215.Config))]
+        [InlineData("GM.T9V215Multi", nameof(SyncFactory.GetMultiConfig), typeof(GM.T9V215Multi.MultiConfig))]
+        [InlineData("GM.T9V235", nameof(SyncFactory.GetReport), typeof(GM.T9V235.Report))]
+        [InlineData("GM.M7V208", nameof(SyncFactory.GetOrder), typeof(GM.M7V208.Order))]
+        [InlineData("GM.M7V210", nameof(SyncFactory.GetProduct2), typeof(GM.M7V210.Product2))]
+        [InlineData("GM.M5V210", nameof(SyncFactory.GetPrice), typeof(GM.M5V210.Price))]
+        [InlineData("GM.T3V175", nameof(SyncFactory.GetStock), typeof(GM.T3V175.Stock))]
+        [InlineData("GM.T3V180", nameof(SyncFactory.GetConfig), typeof(GM.T3V180.Config))]
+        [InlineData("GM.T8V175", nameof(SyncFactory.GetProduct), typeof(GM.T8V175.Product))]
+        [InlineData("GM.T8V180", nameof(SyncFactory.GetConfig), typeof(GM.T8V180.Config))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);
