@@ -77,6 +77,14 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         }
 
         /// <summary>
+        /// A failure log (status 2) without an ERP order id: the backend derives it from the order id and shop.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc)
+        {
+            addLog(shopId, JobbatchId, index, desc, 2, null);
+        }
+
+        /// <summary>
         /// db defaults to null, and it is up to the backend how a null connection is handled.
         /// </summary>
         public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc, int status, string erpOrderId, IDataBase db = null)

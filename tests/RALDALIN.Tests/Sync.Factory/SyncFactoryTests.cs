@@ -32,6 +32,11 @@ namespace RALDALIN.Tests.Sync.Factory
 
         [Theory]
         [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        [InlineData("QFSP.V94", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QFSP.V94.Config))]
+        [InlineData("QP.QP3SV41", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41.Order))]
+        [InlineData("QP.V3S34", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP.V3S34.Config))]
+        [InlineData("QP2S.QP1SV41", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP2S.QP1SV41.Config))]
+        [InlineData("QP2S.QP2SV41", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP2S.QP2SV41.Config))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

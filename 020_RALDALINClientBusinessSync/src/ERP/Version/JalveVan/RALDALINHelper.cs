@@ -32,11 +32,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan
     public class JalveVanOrderTaxHelper
     {
         /// <summary>
-        /// An invoice type is returned only for Negative tax type; every other type gets null.
+        /// An invoice type is returned only for tax type none; every other type gets null.
         /// </summary>
         public static vchtype getInvoiceType(RaldalinConfig cfg, string defaultCode = "02")
         {
-            if (cfg.OrderTaxType != (int)OrderTaxType.Negative) return null;
+            if (cfg.OrderTaxType != (int)OrderTaxType.none) return null;
             return new vchtype { Code = defaultCode };
         }
 
@@ -83,14 +83,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan
         }
 
         /// <summary>
-        /// tax is a fraction as returned by GeEcTax. With no tax, zero tax or Negative, price and
+        /// tax is a fraction as returned by GeEcTax. With no tax, zero tax or tax type none, price and
         /// amount pass through unchanged.
         /// </summary>
         public static JalveVanOrderTaxHelper GetBackTaxHelper(RaldalinConfig cfg, decimal? tax, decimal amount, decimal price)
         {
             JalveVanOrderTaxHelper result = new JalveVanOrderTaxHelper();
             var type = (OrderTaxType)cfg.OrderTaxType;
-            if (!tax.HasValue || tax == 0 || type == OrderTaxType.Negative)
+            if (!tax.HasValue || tax == 0 || type == OrderTaxType.none)
             {
                 result.disPrice = result.TaxedPrice = price;
                 result.disAmount = result.TaxedMoney = amount;

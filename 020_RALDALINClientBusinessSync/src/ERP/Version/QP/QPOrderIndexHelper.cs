@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP
         /// freight were one more line.
         /// </summary>
         public QPOrderIndexHelper(RaldalinConfig cfg, RaldalinConfigErp erpcfg, OrderIndexResult index) {
-            var _fee = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal();
+            var _fee = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0);
             this.fee = _fee;
             this.totalmoney = index.itemsFee.ToDecimalIfNull();
             this.itemsQty = index.itemsQty.ToDecimalIfNull();

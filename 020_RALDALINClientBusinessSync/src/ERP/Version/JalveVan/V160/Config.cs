@@ -133,7 +133,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
             };
             // If the relation cannot be saved, null is returned even when a partner was created. A
             // later order will then find it by phone, name or code, since it is still unlinked.
-            if (!raldalinDal.SetStoreRelations(db, customerRelations))
+            if (!raldalinDal.SetStoreRelations(db, customerRelations, ""))
                 return null;
             // The lookup is re-run instead of returning s_btypeInfo, so the caller gets the
             // columns read from AA_Partner (department, salesman, class). The built object lacks

@@ -317,7 +317,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             };
             // If the relation fails to save, the method returns null rather than handing back a
             // customer that later lookups could not find.
-            if (!raldalinDal.SetStoreRelations(db, custRelModel))
+            if (!raldalinDal.SetStoreRelations(db, custRelModel, ""))
             {
                 return null;
             }

@@ -277,7 +277,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFSP.V94
             };
             // If the relation cannot be saved, null is returned even though a new customer may
             // already have been inserted.
-            if (!qfDal.SetStoreRelations(db, qmStoreRelations))
+            if (!qfDal.SetStoreRelations(db, qmStoreRelations, ""))
             {
                 return null;
             }

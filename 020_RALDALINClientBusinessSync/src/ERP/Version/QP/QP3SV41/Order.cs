@@ -308,7 +308,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             decimal tax = 0;
             // Tax is only computed when the shop is configured with a tax type. Otherwise the
             // header carries 0.
-            if (cfg.OrderTaxType != (int)Enums.OrderTaxType.NotValue)
+            if (cfg.OrderTaxType != (int)OrderTaxType.none)
             {
                 tax = qphelper.GetTax(db);
             }

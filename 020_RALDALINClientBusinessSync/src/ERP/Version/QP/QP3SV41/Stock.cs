@@ -472,7 +472,7 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qsk.qty as Qty,qsk.creat
                     i.ErpCostPrice = "-1";
                     return;
                 }
-                i.ErpCostPrice = drs[0]["CostPrice"].ToDecimalIfNull().ToKeepDecimalPlaces(4, reserveZero: false).ToString();
+                i.ErpCostPrice = drs[0]["CostPrice"].ToDecimalIfNull().ToKeepDecimalPlaces(4, isIgnoreEndZero: true).ToString();
             });
 
             return list;
