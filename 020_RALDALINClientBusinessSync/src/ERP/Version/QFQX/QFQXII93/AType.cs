@@ -3,17 +3,8 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Business.Sync.Utils;
-using Com.KingdeeSaleParams;
-using Com.KingdeeApi;
-using Com.KingdeeInventoryOthParams;
 using System.Xml.Serialization;
-using Com.KingdeeCheckParams;
-using Com.KingdeeReturneParams;
-using Com.KingdeeQuoteParams;
-using Com.KingdeePurchaseParams;
-using RALDALIN.Client.Model.ERPUpdateSyncStock;
 using RALDALIN.Client.Model.APIResult;
-using Com.KingdeeReturnbParams;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Msg.Push;
 

@@ -1,17 +1,11 @@
 using RALDALIN.Client.Model;
-using Com.KingdeeQuoteParams;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Xml.Serialization;
 using RALDALIN.Client.Infrastructure.Extends;
-using Com.KingdeePurchaseParams;
 using System;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Business.Sync.MyConfig;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Model.APIResult;
-using Com.KingdeeReturnbParams;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Model.LANMENEX;
 

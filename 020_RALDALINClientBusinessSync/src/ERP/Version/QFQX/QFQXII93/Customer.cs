@@ -1,5 +1,3 @@
-using Com.KingdeeBaseOptParams;
-using Com.KingdeeMasterData.bType;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryParam;
@@ -7,13 +5,10 @@ using System;
 using System.Data;
 using System.Transactions;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Extensions;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Config;
 using RALDALIN.Client.Business.Sync.Utils;
-using RALDALIN.Client.Infrastructure.Logger;
-using RALDALIN.Client.Model.RALDALINEnum;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
 {

@@ -1,4 +1,3 @@
-using RALDALIN.Client.Model.SearchParam.Product;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,7 +6,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.QueryResult;
-using RALDALIN.Client.Business.Sync.ERP.Factory.Config;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Model.APIResult;
