@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Reflection;
-using RALDALIN.Client.Business.Sync.MyDB;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
@@ -22,7 +21,7 @@ namespace RALDALIN.Client.UI.Utils
 
         protected HttpContext  currentctx;
 
-        public abstract void handler(HttpContext context);
+        public virtual void handler(HttpContext context) { }
         public void ProcessRequest(HttpContext context)
         {
             currentctx = context;
