@@ -1798,6 +1798,7 @@ namespace RALDALIN.Client.Model.Enum
         微信商城 = 40,
         微店 = WeiDian,
         跨境通 = 42,
+        Qianniu = 43,
     }
 
     /// <summary>

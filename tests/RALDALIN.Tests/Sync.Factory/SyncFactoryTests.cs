@@ -110,6 +110,12 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("QP.V3S34", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP.V3S34.Config))]
         [InlineData("QP2S.QP1SV41", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP2S.QP1SV41.Config))]
         [InlineData("QP2S.QP2SV41", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QP2S.QP2SV41.Config))]
+        [InlineData("QF.QFIII92", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92.Order))]
+        [InlineData("QF.QFIII95", nameof(SyncFactory.GetWMS), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95.WMS))]
+        [InlineData("QF.QFIII96", nameof(SyncFactory.GetConfig), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII96.Config))]
+        [InlineData("QF.QFIII97", nameof(SyncFactory.GetStock), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII97.Stock))]
+        [InlineData("QFQX.QFQXII93", nameof(SyncFactory.GetABill), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93.ABill))]
+        [InlineData("QFQX.QFQXII95", nameof(SyncFactory.GetOrderM3), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII95.OrderM3))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

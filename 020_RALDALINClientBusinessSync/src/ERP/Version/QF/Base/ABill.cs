@@ -243,11 +243,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             // The employee record from EtypeInfo wins; the configured ETypeId is the fallback.
             string eRec = erpcfg.EtypeInfo?.Erec ?? erpcfg.ETypeId;
 
-            int defPeriod = new Order().GetPeriod(db);//单据期间
+            var defPeriod = new Order().GetPeriod(db);//单据期间
             // The comment is limited to 255 characters to fit the header column.
             string comment = ABillImportUtil.GetCommentStr(index, 255);
             string atypeid = GetAtypeid(db, erpcfg.STypeId, erpcfg.AtypeId);
-            int cargoID = erpcfg.CargoID;
+            var cargoID = erpcfg.CargoID;
 
             // A missing createTime becomes DateTime.MinValue, written as "0001-01-01".
             db.AddInParam("BillDate", index.createTime.ToDateTimeIfNull(DateTime.MinValue).ToString("yyyy-MM-dd"));

@@ -8,12 +8,12 @@ using System.Security.Cryptography;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using RALDALIN.Client.Common;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
+using MethodResult = RALDALIN.Client.Model.MethodResult;
 using RALDALIN.SDK;
 using static System.Collections.Specialized.BitVector32;
 using QueryGoodsBatchParam = RALDALIN.Client.Model.QueryParam.QueryGoodsBatchParam;
@@ -593,7 +593,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
 
                 //门店名称对应的仓库 转换
                 string KTypeId = OrderImportUtil.GetKType(cfg, erpcfg, KTypes, details[i].StorageId);
-                int PRec = pbResult.Prec;
+                var PRec = pbResult.Prec;
                 var tax = pbResult.tax;
                 /// 税金计算辅助类
                 QFOrderTaxHelper goodsTaxHelper = new QFOrderTaxHelper(ptypeId, details[i], tax, cfg, pbResult);

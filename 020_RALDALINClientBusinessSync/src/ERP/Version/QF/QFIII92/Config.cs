@@ -3,6 +3,7 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
+using CustomField = RALDALIN.Client.Model.CustomField;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Platform;
+using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.Extension;
 
@@ -28,7 +28,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             PageResult<List<ErpStockInfo>> pageData = new PageResult<List<ErpStockInfo>>();
             // Qianniu shops are sent to the grouped query, which lists only mapped products and
             // storages that hold stock.
-            if (query.RaldalinConfig.ecshopType == (int)EcShopType.Qianniu)
+            if (query.RaldalinConfig.ecshopType == (int)EnumShopType.Qianniu)
             {
                 return GetStockPageListToKMC(db, query);
             }

@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
             db.AddInParam("TotalMoney", orderTotalFee);//总金额
             db.AddInParam("TotalQty", index.itemsQty);//总数量
             // Discount is the order discount plus the coupon face value, for example 10 + 5 = 15.
-            decimal orderDiscountFee = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal();
+            decimal orderDiscountFee = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0);
             db.AddInParam("TotalInMoney", 0);//成本总金额
             db.AddInParam("BenefitMoney", orderDiscountFee);//整单折扣金额(优惠)
             db.AddInParam("jsyetotal", 0);//结算金额初始值
