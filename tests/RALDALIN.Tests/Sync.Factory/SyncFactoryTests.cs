@@ -116,6 +116,9 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("QF.QFIII97", nameof(SyncFactory.GetStock), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII97.Stock))]
         [InlineData("QFQX.QFQXII93", nameof(SyncFactory.GetABill), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93.ABill))]
         [InlineData("QFQX.QFQXII95", nameof(SyncFactory.GetOrderM3), typeof(RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII95.OrderM3))]
+        [InlineData("ZYJS.T7V906", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906.Order))]
+        [InlineData("ZYJS.V82", nameof(SyncFactory.GetExtractOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V82.ExtractOrder))]
+        [InlineData("ZYJS.V879", nameof(SyncFactory.GetOrderM2), typeof(RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879.OrderM2))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

@@ -5,8 +5,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
-using RALDALIN.Client.Model.Order;
-using RALDALIN.Client.Model.Product;
 using System;
 using System.Collections.Generic;
 using System.Data;

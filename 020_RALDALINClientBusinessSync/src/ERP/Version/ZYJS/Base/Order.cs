@@ -571,17 +571,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 var unitId = unitInfo.unitId;
 
                 decimal taxRate = ptypeInfoArr.Rows[0]["TaxRate"].ToDecimalIfNull();
-                decimal price = details[i].price.ToDecimal();
-                decimal quantity = details[i].qty.ToDecimal();
-                decimal total = details[i].total.ToDecimal();
+                decimal price = details[i].price.ToDecimal(0);
+                decimal quantity = details[i].qty.ToDecimal(0);
+                decimal total = details[i].total.ToDecimal(0);
 
                 // When the matched unit is not the base unit, price and quantity switch to the
                 // order's max-unit values; the quantity parameter still uses the item's own qty,
                 // while the retail total uses the converted one.
                 if (unitInfo.Rate != 1)
                 {
-                    price = details[i].maxPrice.ToDecimal();
-                    quantity = details[i].maxQty.ToDecimal();
+                    price = details[i].maxPrice.ToDecimal(0);
+                    quantity = details[i].maxQty.ToDecimal(0);
                 }
 
 
@@ -796,7 +796,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 if (ptypePriceInfo != null)
                 {
                     decimal taxRate = ptypePriceInfo.Rows[0]["TaxRate"].ToDecimalIfNull(0) / 100;
-                    decimal total = item.total.ToDecimal();
+                    decimal total = item.total.ToDecimal(0);
                     var taxtotal = Math.Round(total * taxRate, 2);
                     ysaFee += total + taxtotal;
                 }
@@ -1112,8 +1112,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 DataTable ptypePriceInfo = GetPtypePriceInfo(db, ptypeId);
                 var unitId = GetCurrentPtypeUnitId(db, cfg, ptypeId, "", 1);
 
-                decimal price = details[i].returnedPrice.ToDecimal();
-                decimal total = details[i].returnedTotal.ToDecimal();
+                decimal price = details[i].returnedPrice.ToDecimal(0);
+                decimal total = details[i].returnedTotal.ToDecimal(0);
 
                 db.AddOutParam("nRET", DbType.Int32, 10000);
                 db.AddInParam("nTableTAG", 1);
@@ -1526,7 +1526,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 if (ptypePriceInfo != null)
                 {
                     decimal taxRate = ptypePriceInfo.Rows[0]["TaxRate"].ToDecimalIfNull(0) / 100;
-                    decimal total = item.returnedTotal.ToDecimal();
+                    decimal total = item.returnedTotal.ToDecimal(0);
                     var taxtotal = Math.Round(total * taxRate, 2);
                     ysaFee += total + taxtotal;
                 }

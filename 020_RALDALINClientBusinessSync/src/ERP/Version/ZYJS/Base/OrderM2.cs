@@ -338,10 +338,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 
             db.AddInParam("billid", 0);
             db.AddInParam("billdate", order.createTime);
-            db.AddInParam<Object>("billnumber", voucherno);
+            db.AddInParam("billnumber", voucherno);
             db.AddInParam("billtype", Billtype);
             db.AddInParam("a_id", 0);
-            db.AddInParam<string>("c_id", BtypeId);
+            db.AddInParam("c_id", BtypeId);
             db.AddInParam("e_id", raldalinConfigErp.ETypeId);
             db.AddInParam("sout_id", raldalinConfigErp.KTypeId);
             db.AddInParam("sin_id", raldalinConfigErp.KTypeId);
@@ -422,8 +422,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 
                 string UnitID = GetCurrentPtypeUnitId(db, cfg, prec, details[i].maxUnit, details[i].maxUnitRate.ToDecimalIfNull());
 
-                decimal price = details[i].price.ToDecimal();//单价
-                decimal total = details[i].total.ToDecimal();//合计
+                decimal price = details[i].price.ToDecimal(0);//单价
+                decimal total = details[i].total.ToDecimal(0);//合计
 
                 db.AddOutParam("nRET", DbType.Int32, 10000);
                 db.AddInParam("nTableTAG", nTableTag);
