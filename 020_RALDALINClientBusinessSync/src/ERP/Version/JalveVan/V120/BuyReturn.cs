@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.Type;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure;
@@ -14,7 +13,6 @@ using System.Data;
 using RALDALIN.Client.Model.RALDALINClientResult;
 using System.Linq;
 using RALDALIN.SDK.JalveVan;
-using RALDALIN.SDK.JalveVan.Rsp;
 using RALDALIN.SDK.JalveVan.Param;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120

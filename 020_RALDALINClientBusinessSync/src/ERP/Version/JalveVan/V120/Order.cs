@@ -18,7 +18,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.SDK.JalveVan.Param;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.SDK.JalveVan.Client;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 {

@@ -10,7 +10,6 @@ using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RestSharp;
 using Newtonsoft.Json;
 using RALDALIN.Client.Model.Enum;
-using RALDALIN.Client.Report;
 using RALDALIN.Client.Infrastructure.Extends;
 using RALDALIN.Client.Model.CustomField;
 using RALDALIN;

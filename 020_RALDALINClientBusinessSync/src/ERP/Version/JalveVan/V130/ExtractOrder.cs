@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.Extends;
-using RALDALIN.Client.Report;
 using RALDALIN.SDK;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130

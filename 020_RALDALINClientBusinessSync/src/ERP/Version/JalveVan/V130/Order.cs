@@ -7,7 +7,6 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.Extends;
 using System.Data;
-using RALDALIN.Client.Report;
 using RALDALIN.Client.Infrastructure.Extension;
 using SDK_WMSBill = RALDALIN.SDK.Model.WMSBill;
 

@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.ERP.ResultEntity;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure;
@@ -17,7 +16,6 @@ using System.Data;
 using System.Collections.Generic;
 using System.Linq;
 
-using RALDALIN.Client.Configs;
 using System.Data.SqlClient;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130

@@ -2,7 +2,6 @@ using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Init.Product;
 using System;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.Init.Product;
 using RALDALIN.Client.Model.QueryParam;
 using System;
 using System.Collections.Generic;
