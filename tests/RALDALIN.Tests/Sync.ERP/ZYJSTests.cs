@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Data;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using Xunit;
+using ZYJS = RALDALIN.Client.Business.Sync.ERP.Version.ZYJS;
+
+namespace RALDALIN.Tests.Sync.ERP
+{
+    /// <summary>
+    /// ZYJS's order line tax at a product rate of 13%: none leaves the amount, positive adds the tax,
+    /// counter takes the tax out of the taxed amount.
+    /// </summary>
+    public class ZYJSTests
+    {
+        [Theory]
+        [InlineData(0, "113", 113, 0, 113)]
+        [InlineData(1, "100", 100, 13, 113)]
+        [InlineData(2, "113", 100, 13, 113)]
+        public void OrderLineTaxFollowsTheShopsTaxType(int taxType, string amount, decimal net, decimal tax, decimal taxed)
+        {
+            var ptype = new DataTable();
+            ptype.Columns.Add("ptypeid");
+            ptype.Columns.Add("TaxRate");
+            ptype.Rows.Add("p1", "13");
+            var units = new DataTable();
+            foreach (var c in new[] { "unittype", "unitName", "unit_id", "retailprice", "barCode" }) units.Columns.Add(c);
+            units.Rows.Add("1", "个", "1", "0", "");
+            var cfg = new RaldalinConfig { OrderTaxType = taxType, ExtInfo = new List<RaldalinExtConfig>() };
+            var item = new OrderDetailResult { qty = "1", price = amount, total = amount, productType = "0" };
+
+            var line = new ZYJS.ZYSJOrderTaxHelper(ptype, item, cfg, units);
+
+            Assert.Equal(net, line.disMoney);
+            Assert.Equal(tax, line.TaxMoney);
+            Assert.Equal(taxed, line.TaxedMoney);
+        }
+    }
+}
