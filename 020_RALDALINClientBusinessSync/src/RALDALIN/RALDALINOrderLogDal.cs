@@ -91,5 +91,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         {
             addLog(shopId, JobbatchId, index, desc, status, null);
         }
+
+        /// <summary>
+        /// The addLog / UpdateState status values: 1 success, 2 failed, 3 repeat or exception.
+        /// </summary>
+        public static class OrderLogStatus
+        {
+            public const int Sueccess = 1;
+            public const int Failed = 2;
+            public const int Repeat = 3;
+        }
     }
 }

@@ -45,9 +45,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                     // Before logging a config error, check whether this order already has a bill
                     // under its generated number. If it does, return "" so the caller counts it as
                     // already existing, not failed.
-                    var erpNumber = FZ.FZNET97.OrderImportUtil.getErpNumber(order.orderID, cfg.shopID);
+                    var erpNumber = OrderImportUtil.getErpNumber(order.orderID, cfg.shopID);
 
-                    var existBill = this.ExistsBill(db, erpNumber, this.VchType);
+                    var existBill = this.ExistsBill(db, erpNumber, VchType);
                     if (existBill != null && existBill.Rows.Count > 0)
                     {
                         // An empty string means "already imported"; ImportWaveOrder counts it in
@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 // customer is used.
                 var BTypeId = userDal == null || string.IsNullOrEmpty(userDal.BtypeID) ? erpcfg.BTypeId : userDal.BtypeID;
                 erpcfg.BTypeId = BTypeId;
-                erpcfg = FZNET97.OrderImportUtil.GetOrderErpCfg(db, erpcfg, userDal, cfg, order);
+                erpcfg = OrderImportUtil.GetOrderErpCfg(db, erpcfg, userDal, cfg, order);
                 // Falls back to branch "0000100001" when no branch is configured.
                 erpcfg.STypeId = string.IsNullOrEmpty(erpcfg.STypeId) ? "0000100001" : erpcfg.STypeId;
                 erpcfg.VipCardID = userDal != null ? userDal.VipCardID.ToInt32IfNull(0) : 0;
@@ -292,7 +292,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             result.IsSuccess = false;
             // Duplicate check by number and voucher type. A hit returns null, and addErpOrder
             // treats that as already imported.
-            var dt = ExistsBill(db, number, this.VchType);
+            var dt = ExistsBill(db, number, VchType);
             if (dt != null && dt.Rows.Count > 0)
             {
                 return null;
@@ -481,7 +481,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                     var dr1 = billDataTable.NewRow();
                     dr1["BillType"] = 0;
                     dr1["vchcode"] = indexId;
-                    dr1["vchtype"] = this.VchType;
+                    dr1["vchtype"] = VchType;
                     dr1["Draft"] = 1;
                     dr1["dlyorder"] = 0;
                     dr1["RedOld"] = "F";
@@ -855,7 +855,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             string number = OrderImportUtil.getTH_ErpNumber(index.returnedOrderID, cfg.shopID);
             // Return numbers come from getTH_ErpNumber and are checked under returnedBilltype,
             // separate from sale numbers.
-            var dt = ExistsBill(db, number, this.returnedBilltype);
+            var dt = ExistsBill(db, number, returnedBilltype);
             if (dt != null && dt.Rows.Count > 0)
             {
                 result.IsSuccess = false;
@@ -865,7 +865,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             var sql = IndexSql;
 
             result.AddInParam("BillType", "0");
-            result.AddInParam("VchType", this.returnedBilltype);
+            result.AddInParam("VchType", returnedBilltype);
             result.AddInParam("VchCode", vchcode);
             result.AddInParam("Draft", "1");
             result.AddInParam("Redold", "F");

@@ -5,7 +5,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Data.SqlClient;
-using RALDALIN.Client.Model.Config;
 using RALDALIN.Client.Infrastructure.DataBase;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97

@@ -6,7 +6,6 @@ using RALDALIN.SDK.BelvaLix;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using System.Data.SqlClient;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Model.Config;
 using RALDALIN.Client.Infrastructure;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97

@@ -3,7 +3,6 @@ using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
-using RALDALIN.Client.Model.PlatformAPI.EC.Order;
 using System;
 using System.Collections.Generic;
 

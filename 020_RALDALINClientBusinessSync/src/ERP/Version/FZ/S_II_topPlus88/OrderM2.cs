@@ -13,7 +13,6 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.SDK;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Model.APIRequest;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
 {

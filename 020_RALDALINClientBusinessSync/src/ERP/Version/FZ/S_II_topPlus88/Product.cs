@@ -934,7 +934,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
             // SKU ids are sent by default. For the 企迈 shop type, product ids are sent instead.
             string CombineStr = list.Select(i => i.EcShopSkuID).ToJoinString(',');
 
-            if (raldalinConfig.ecshopType == (int)EcshopType.企迈 )
+            if (raldalinConfig.ecshopType == (int)global::RALDALIN.Client.Model.Enum.EnumShopType.企迈 )
             {
                 CombineStr = list.Select(i => i.EcShopProductID).ToJoinString(',');
             }

@@ -8,9 +8,9 @@ using System;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus90
 {
     /// <summary>
-    /// This adds no members, so its behavior is entirely that of the S_II_topPlus89 Price3.
+    /// This adds no members, so its behavior is entirely that of the S_II_topPlus88 Price3.
     /// </summary>
-    public class Price3 : global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus89.Price3
+    public class Price3 : global::RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88.Price3
     {
     }
 }
