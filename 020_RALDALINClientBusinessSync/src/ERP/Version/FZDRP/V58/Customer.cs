@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
     /// Customer lookups and creation for this ERP version, reading and writing the customer table
     /// and the RaldalinCustomerRelations link table.
     /// </summary>
-    public class Customer :FZNET10.Customer
+    public class Customer :FZ.FZNET10.Customer
     {
         /// <summary>
         /// Returns null when no relation row links this shop account to a leaf customer (sonnum 0);

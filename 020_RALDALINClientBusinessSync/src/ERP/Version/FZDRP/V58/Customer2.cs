@@ -14,7 +14,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
     /// Manages which ERP customers are selected for syncing with a shop, kept in
     /// RaldalinCustomerSelect.
     /// </summary>
-    public class Customer2 : FZNET10.Customer2
+    public class Customer2 : FZ.FZNET10.Customer2
     {
         public override bool AddRaldalinSyncCustomer(IDataBase db, int shopId, string bIds)
         {

@@ -2,21 +2,16 @@ using System;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.OrderBiz.OperateOrder;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Model.BaseInfo;
-using RALDALIN.Client.Model.DataBaseModel;
-using RALDALIN.Client.Model.ERP;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.Member;
-using RALDALIN.Client.Model.Member.ERP;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 {
     /// <summary>
     /// Also inherits FZNET10.Member, not a Member2 base, so it behaves the same as Member here.
     /// </summary>
-    public class Member2 : FZNET10.Member
+    public class Member2 : FZ.FZNET10.Member
     {
     }
 }

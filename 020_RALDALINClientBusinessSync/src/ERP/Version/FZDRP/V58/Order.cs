@@ -602,7 +602,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
         public virtual DataTable GetAddReturnedOrderIndex(IDataBase db, long vchcode, RaldalinConfig cfg, RaldalinConfigErp erpcfg, returnedOrderListResult index)
         {
             string BillCode = OrderImportUtil.getTH_ErpNumber(index.returnedOrderID, cfg.shopID);
-            var dtExists = this.ExistsBill(db, BillCode, this.returnedBilltype);
+            var dtExists = this.ExistsBill(db, BillCode, returnedBilltype);
             if (dtExists != null && dtExists.Rows.Count > 0)
             {
                 return null;
@@ -611,7 +611,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             DataRow dr = dt.NewRow();
             string _sql = this.IndexSql;
             dr["BillType"] = "0";
-            dr["VchType"] = this.returnedBilltype;
+            dr["VchType"] = returnedBilltype;
             dr["VchCode"] = vchcode;
             dr["Draft"] = "1";
             dr["Redold"] = "F";
@@ -739,7 +739,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 DataRow detailrow = dt.NewRow();
                 detailrow["BillType"] = 0;
                 detailrow["vchcode"] = indexId;
-                detailrow["vchtype"] = this.returnedBilltype;
+                detailrow["vchtype"] = returnedBilltype;
                 detailrow["Draft"] = 1;
                 detailrow["dlyorder"] = 0;
                 detailrow["RedOld"] = "F";
@@ -877,7 +877,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             row["ProduceDate"] = "";
             row["ValidDate"] = "";
             row["NumberOrder"] = 0;
-            row["VchType"] = this.returnedBilltype;
+            row["VchType"] = returnedBilltype;
             row["DUQTY"] = 0;
             row["JCQTY"] = 0;
             dt.Rows.Add(row);

@@ -569,9 +569,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
         /// 客户订单中商家自定义属性同步
         /// </summary>
         /// <returns></returns>
-        public override List<CustomField.CustomFieldData> GetCustomFieldData(IDataBase db)
+        public override List<global::RALDALIN.Client.Model.CustomField.CustomFieldData> GetCustomFieldData(IDataBase db)
         {
-            List<CustomField.CustomFieldData> result = new List<CustomField.CustomFieldData>();
+            List<global::RALDALIN.Client.Model.CustomField.CustomFieldData> result = new List<global::RALDALIN.Client.Model.CustomField.CustomFieldData>();
 
             return result;
         }

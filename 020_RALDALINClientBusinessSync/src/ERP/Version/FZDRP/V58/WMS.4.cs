@@ -17,22 +17,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
     /// <summary>
     /// ERP V58回写
     /// </summary>
-    public class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
+    public partial class WMS : global::RALDALIN.Client.Business.Sync.ERP.Interface.IWMS
     {
-        public const string PFXSTZD = "PF101";//批发销售通知单
-        public const string PFXSCKD = "PF102";//批发销售出库单
-        public const string PFTHTZD = "PF011";//批发退货通知单
-        public const string PFTHRKD = "PF012";//批发退货入库单
-        public const string QDDBTZD = "DB301";//渠道调拨通知单
-        public const string QDDBFHD = "DB302";//渠道调拨发货单
-        public const string SPJHTZD = "JH001";//商品进货通知单
-        public const string SPJHRKD = "JH002";//商品进货入库单
-        public const string SPTHTZD = "JH111";//商品退货通知单
-        public const string SPTHCKD = "JH112";//商品退货出库单
-        public const string KCPDD = "PD024";//库存盘点单
-        public const string KCYKD = "YK025";//库存移库单
-        public const string SPYCTZD = "YC301";//商品移仓通知单
-        public const string SPYCD = "YC302";//商品移仓单
 
 
         #region 单据创建
