@@ -143,5 +143,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         {
             addLog(shopId, JobbatchId, index, desc, status, null);
         }
+
+        /// <summary>
+        /// A failed import's log (status ImportFailed), without an ERP order id.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, BuyIndexResult index, string desc)
+        {
+            addLog(shopId, JobbatchId, index, desc, (int)RALDALINBuyLog.LogState.ImportFailed);
+        }
     }
 }
