@@ -175,6 +175,21 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("GM.T3V180", nameof(SyncFactory.GetConfig), typeof(GM.T3V180.Config))]
         [InlineData("GM.T8V175", nameof(SyncFactory.GetProduct), typeof(GM.T8V175.Product))]
         [InlineData("GM.T8V180", nameof(SyncFactory.GetConfig), typeof(GM.T8V180.Config))]
+        [InlineData("GM.T3V185", nameof(SyncFactory.GetABill), typeof(GM.T3V185.ABill))]
+        [InlineData("GM.T3V190", nameof(SyncFactory.GetCustomer), typeof(GM.T3V190.Customer))]
+        [InlineData("GM.T3V200", nameof(SyncFactory.GetUploadSaleBill), typeof(GM.T3V200.UploadSaleBill))]
+        [InlineData("GM.T3V205", nameof(SyncFactory.GetReport), typeof(GM.T3V205.Report))]
+        [InlineData("GM.T3V208", nameof(SyncFactory.GetReport), typeof(GM.T3V208.Report))]
+        [InlineData("GM.T3V210", nameof(SyncFactory.GetOrder), typeof(GM.T3V210.Order))]
+        [InlineData("GM.T8V185", nameof(SyncFactory.GetABill), typeof(GM.T8V185.ABill))]
+        [InlineData("GM.T8V190", nameof(SyncFactory.GetCustomer), typeof(GM.T8V190.Customer))]
+        [InlineData("GM.T8V200", nameof(SyncFactory.GetWMS), typeof(GM.T8V200.WMS))]
+        [InlineData("GM.T8V205", nameof(SyncFactory.GetABill), typeof(GM.T8V205.ABill))]
+        [InlineData("GM.T8V208", nameof(SyncFactory.GetABill), typeof(GM.T8V208.ABill))]
+        [InlineData("GM.T8V210", nameof(SyncFactory.GetOrder), typeof(GM.T8V210.Order))]
+        [InlineData("GM.T9V228", nameof(SyncFactory.GetCustomer), typeof(GM.T9V228.Customer))]
+        [InlineData("GM.T9V230", nameof(SyncFactory.GetCustomer), typeof(GM.T9V230.Customer))]
+        [InlineData("GM.T9V245", nameof(SyncFactory.GetOrderM2), typeof(GM.T9V245.OrderM2))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

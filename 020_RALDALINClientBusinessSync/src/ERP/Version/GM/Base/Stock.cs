@@ -457,7 +457,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             //构造输入参数
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                List<int> skuList = param.EcshopSkuIds.ToInt32List(new[] { ',' });
+                List<int> skuList = param.EcshopSkuIds.ToInt32List(',');
                 if (skuList != null && skuList.Any())
                 {
                     szCheckIDs = skuList.ToJoinString(',');
@@ -491,7 +491,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             //构造输入参数
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                List<int> skuList = param.EcshopSkuIds.ToInt32List(new[] { ',' });
+                List<int> skuList = param.EcshopSkuIds.ToInt32List(',');
                 if (skuList != null && skuList.Any())
                 {
                     szCheckIDs = skuList.ToJoinString(',');
@@ -533,7 +533,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             //构造输入参数
             if (!string.IsNullOrEmpty(param.EcshopSkuIds))
             {
-                List<int> skuList = param.EcshopSkuIds.ToInt32List(new[] { ',' });
+                List<int> skuList = param.EcshopSkuIds.ToInt32List(',');
                 if (skuList != null && skuList.Any())
                 {
                     szCheckIDs = skuList.ToJoinString(',');
