@@ -77,6 +77,14 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         }
 
         /// <summary>
+        /// A failure log (status 2) without an ERP order id: the backend derives it from the order id and shop.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc)
+        {
+            addLog(shopId, JobbatchId, index, desc, 2, null);
+        }
+
+        /// <summary>
         /// db defaults to null, and it is up to the backend how a null connection is handled.
         /// </summary>
         public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc, int status, string erpOrderId, IDataBase db = null)
@@ -90,6 +98,16 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc, int status)
         {
             addLog(shopId, JobbatchId, index, desc, status, null);
+        }
+
+        /// <summary>
+        /// The addLog / UpdateState status values: 1 success, 2 failed, 3 repeat or exception.
+        /// </summary>
+        public static class OrderLogStatus
+        {
+            public const int Sueccess = 1;
+            public const int Failed = 2;
+            public const int Repeat = 3;
         }
     }
 }
