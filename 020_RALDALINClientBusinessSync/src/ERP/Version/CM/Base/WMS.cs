@@ -955,34 +955,5 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             db.AddInParam("VchType", vchType);
             return db.GetDataTable("select * from DlyNdx where Number=@Number and VchType=@VchType");
         }
-
-        /// <summary>
-        /// 金额校正: for each product and unit whose built lines add up to the full quantity of the
-        /// source bill's lines (of the given used type, any when 0), the rounding gap of the amounts
-        /// is put on the last built line, so the new bill carries the source bill's totals.
-        /// </summary>
-        public static void RecalculateMoney<T>(System.Collections.Generic.List<T> details, DataTable bakDlyOrder, int usedtype = 0)
-            where T : global::RALDALIN.SDK.RENMETRA.ModelParam.RENMETRAParamBillDetailBase
-        {
-            if (details == null || details.Count == 0 || bakDlyOrder == null || bakDlyOrder.Rows.Count == 0)
-            {
-                return;
-            }
-            foreach (var group in details.GroupBy(d => new { d.pusercode, d.nunit }))
-            {
-                var rows = bakDlyOrder.AsEnumerable().Where(r => r["skuNo"].ToString() == group.Key.pusercode
-                    && r["Unit"].ToInt32IfNull(0) == group.Key.nunit
-                    && (usedtype <= 0 || r["UsedType"].ToInt32IfNull(0) == usedtype)).ToList();
-                if (rows.Count == 0 || rows.Sum(r => r["Qty"].ToDecimalIfNull(0)) != group.Sum(d => d.qty))
-                {
-                    continue;
-                }
-                var last = group.Last();
-                last.total += rows.Sum(r => r["Total"].ToDecimalIfNull(0)) - group.Sum(d => d.total);
-                last.discounttotal += rows.Sum(r => r["DiscountTotal"].ToDecimalIfNull(0)) - group.Sum(d => d.discounttotal);
-                last.taxtotal += rows.Sum(r => r["TaxTotal"].ToDecimalIfNull(0)) - group.Sum(d => d.taxtotal);
-                last.tax_total += rows.Sum(r => r["Tax_Total"].ToDecimalIfNull(0)) - group.Sum(d => d.tax_total);
-            }
-        }
     }
 }
