@@ -1549,10 +1549,10 @@ namespace RALDALIN.Client.Infrastructure
         public static String GetAddressIP()
         {
             string AddressIP = String.Empty;
-            ManagementClass cimobject2 = new ManagementClass("Win32_NetworkAdapterConfiguration");
             ManagementObjectCollection moc2;
             try
             {
+                ManagementClass cimobject2 = new ManagementClass("Win32_NetworkAdapterConfiguration");
                 moc2 = cimobject2.GetInstances();
             }
             catch (NotImplementedException)
