@@ -119,6 +119,12 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("ZYJS.T7V906", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906.Order))]
         [InlineData("ZYJS.V82", nameof(SyncFactory.GetExtractOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V82.ExtractOrder))]
         [InlineData("ZYJS.V879", nameof(SyncFactory.GetOrderM2), typeof(RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879.OrderM2))]
+        [InlineData("JalveVan.V120", nameof(SyncFactory.GetOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Order))]
+        [InlineData("JalveVan.V130", nameof(SyncFactory.GetWMS), typeof(RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130.WMS))]
+        [InlineData("JalveVan.V160", nameof(SyncFactory.GetCustomer), typeof(RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160.Customer))]
+        [InlineData("JalveVan.V170", nameof(SyncFactory.GetPayment), typeof(RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170.Payment))]
+        [InlineData("JalveVan.V180", nameof(SyncFactory.GetABill), typeof(RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V180.ABill))]
+        [InlineData("JalveVan.V190", nameof(SyncFactory.GetExtractOrder), typeof(RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V190.ExtractOrder))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

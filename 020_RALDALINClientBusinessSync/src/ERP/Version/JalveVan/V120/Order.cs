@@ -1395,7 +1395,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                     {
                         Code = erpcfg.BTypeId
                     },
-                    OrigAllowances = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal(),   //总优惠可为整单优惠换算
+                    OrigAllowances = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0),   //总优惠可为整单优惠换算
                     SaleDeliveryDetails = new List<SaleDeliveryDetailsParam>(),
 
                     Warehouse = new WarehouseDTO()
@@ -1531,7 +1531,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
         {
             try
             {
-                IWms wms = SyncFactory.GetWMS(cfg.shopID.ToString());
+                IWMS wms = SyncFactory.GetWMS(cfg.shopID.ToString());
                 wms.SetOrderAnNto(db, index, param, cfg, "SaleDelivery15");
             }
             catch (Exception)

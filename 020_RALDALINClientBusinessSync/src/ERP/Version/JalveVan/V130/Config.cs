@@ -5,7 +5,6 @@ using System.Data;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIResult;
-using SDKModel = RALDALIN.SDK.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RestSharp;
 using Newtonsoft.Json;

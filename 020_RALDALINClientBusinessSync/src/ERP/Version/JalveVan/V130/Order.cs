@@ -8,7 +8,6 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Infrastructure.Extends;
 using System.Data;
 using RALDALIN.Client.Infrastructure.Extension;
-using SDK_WMSBill = RALDALIN.SDK.Model.WMSBill;
 
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130

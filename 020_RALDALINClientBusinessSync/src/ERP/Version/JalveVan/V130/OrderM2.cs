@@ -211,7 +211,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                     {
                         Code = erpcfg.BTypeId
                     },
-                    OrigAllowances = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal(),
+                    OrigAllowances = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0),
                     SaleOrderDetails = new List<SaleOrderDetailsParam>(),
                     Clerk = new toDo
                     {
@@ -464,7 +464,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                 return true;
             }
             JalveVanSDK ysdk = GetYYSDK(db, cfg);
-            am<ao<string>> param = new am<ao<string>>(new ao<string>(row["orderID"].ToString()));
+            var param = new DtoParam<cancel>(new cancel(row["orderID"].ToString()));
             try
             {
                 ysdk.Call("saleOrder/Delete", param);

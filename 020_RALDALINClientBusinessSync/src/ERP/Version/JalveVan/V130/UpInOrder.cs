@@ -126,7 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             var orderClass = SyncFactory.GetOrder(cfg.shopID.ToString());
             List<RaldalinNewOrder> erpOrderList = orderClass.GetShopOriginalInOrder(db, erpIds);
             DataTable customeFields = new DataTable();
-            ErpTableInfo info = null;
+            Interface.ErpTableInfo info = null;
             // Custom fields are loaded per order type because each type maps to its own ERP index
             // table; types without a table name are skipped.
             foreach (var item in erpOrderType)
@@ -180,7 +180,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
 
                 // The copy is taken before SetUplodOrder runs, so changes it makes to item reach
                 // the upload only through OriginalInfo.
-                RaldalinUpInOrder ou = item.Copy();
+                RaldalinUpInOrder ou = item.Copy<RaldalinUpInOrder>();
 
                 var origin = erpOrderList.FirstOrDefault(p => p.ErpOrderNo == item.RaldalinErpOrderNo);
                 var billSet = listConfig.Find(p =>
@@ -232,7 +232,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             var wmsClass = SyncFactory.GetWMS(shopId.ToString());
             foreach (RaldalinUpOrderBillConfig item in listConfig)
             {
-                ErpTableInfo info = wmsClass.GetErpTableNameInfo(item.OrderCode);
+                Interface.ErpTableInfo info = wmsClass.GetErpTableNameInfo(item.OrderCode);
                 if (info == null || info.TableIndexName.IsNullOrEmpty())
                 {
                     continue;

@@ -123,7 +123,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
 
             #region 组装索引中的关键字表信息
             DataTable tdtCustomFields = new DataTable();
-            ErpTableInfo erpTableIndex = null;
+            Interface.ErpTableInfo erpTableIndex = null;
             foreach (var item in erpOrderType)
             {
                 erpTableIndex = new WMS().GetErpTableNameInfo(item);
@@ -234,7 +234,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             foreach (RaldalinUpOrderBillConfig config in configs)
             {
                 //独取单据信息
-                ErpTableInfo erpTableIndex = wms.GetErpTableNameInfo(config.OrderCode);
+                Interface.ErpTableInfo erpTableIndex = wms.GetErpTableNameInfo(config.OrderCode);
                 // Types without an index table name cannot be queried for cancellations and are
                 // skipped.
                 if (erpTableIndex == null || string.IsNullOrEmpty(erpTableIndex.TableIndexName))

@@ -1227,9 +1227,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
         /// An unknown code returns an info object with empty names. Callers treat an empty
         /// TableIndexName as "not found".
         /// </summary>
-        public override ErpTableInfo GetErpTableNameInfo(string upOrderCode)
+        public override Interface.ErpTableInfo GetErpTableNameInfo(string upOrderCode)
         {
-            var res = new ErpTableInfo();
+            var res = new Interface.ErpTableInfo();
             switch (upOrderCode)
             {
                 case SaleDelivery:
@@ -1650,7 +1650,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
         /// </summary>
         public override void SetOrderAnNto(IDataBase db, OrderIndexResult index, object obj, RaldalinConfig config, string orderCode)
         {
-            if (config.ecshopType != (int)ECShopType.有赞2_0)
+            if (config.ecshopType != (int)EnumShopType.有赞2_0)
             {
                 return;
             }

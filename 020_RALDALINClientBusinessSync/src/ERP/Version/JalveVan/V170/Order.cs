@@ -51,7 +51,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 Memo =  OrderImportUtil.GetCommentStr(index,cfg,255),
                 LinkMan = index.addName,
                 Customer = new vchtype() { Code =erpcfg.BTypeId},
-                OrigAllowances = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal(),
+                OrigAllowances = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0),
                 SaleDeliveryDetails = new List<SaleDeliveryDetailsParam>(),
                 Warehouse = new WarehouseDTO() { Code = erpcfg.KtypeInfo.KUserCode },
                 ReciveType=new ReciveTypeDTO{Code="05"},

@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 {
                     Code = erpcfg.BTypeId
                 },
-                OrigAllowances = index.pmtFee.ToDecimal() + index.couponFaceValue.ToDecimal(),
+                OrigAllowances = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0),
                 SaleOrderDetails = new List<SaleOrderDetailsParam>(),
                 Warehouse = new WarehouseDTO() { Code = erpcfg.KtypeInfo.KUserCode },
                 ReciveType = new ReciveTypeDTO { Code = "05" },

@@ -4,7 +4,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK.JalveVan.Model;
 using System;
-using static RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120.Reciept;
 
 
 
