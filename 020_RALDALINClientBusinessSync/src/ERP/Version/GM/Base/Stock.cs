@@ -618,7 +618,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             db.AddInParam("PageSize", 50);
             db.AddInParam("PageIndex", 0);
             db.AddInParam("PageFilter", "");
-            db.AddOutParam("PageTotal", DbType.Int32);
+            db.AddOutParam("PageTotal", DbType.Int32, 4);
             var ds = db.GetDataSetByProc("RALDALIN_PKucunPandian");
             var rowCount = db.GetOutParamValue<int>("PageTotal");
             // The parameters are cleared right after the call so they do not leak into the next
