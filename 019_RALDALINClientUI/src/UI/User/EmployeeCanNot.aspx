@@ -1,0 +1,5 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="RALDALIN.Client.UI.UI.User.EmployeeCanNot" %>
+<%@ Register TagPrefix="uc" TagName="noneSync" Src="~/UI/master/noneSync.ascx" %>
+<form runat="server">
+  <uc:noneSync ID="noneSync" runat="server" />
+</form>
