@@ -113,42 +113,42 @@ namespace RALDALIN.Client.UI.UI
                 switch (_enumErpType)
                 {
                     case EnumErpType.A8:
-                        return "/ui/Shop/BasicSettingA8New.aspx";
+                        return "/UI/shop/BasicSettingA8New.aspx";
                     case EnumErpType.V3:
-                        return "/ui/Shop/BasicSettingV3New.aspx";
+                        return "/UI/shop/BasicSettingV3New.aspx";
                     case EnumErpType.V1:
-                        return "/ui/Shop/BasicSettingV1New.aspx";
+                        return "/UI/shop/BasicSettingV1New.aspx";
                     case EnumErpType.S3:
-                        return "/ui/Shop/BasicSettingS3New.aspx";
+                        return "/UI/shop/BasicSettingS3New.aspx";
                     case EnumErpType.Cangmei:
-                        return "/ui/Shop/BasicSettingCMNew.aspx";
+                        return "/UI/shop/BasicSettingCMNew.aspx";
                     case EnumErpType.GuanMai:
-                        return "/ui/Shop/BasicSettingGMNew.aspx";
+                        return "/UI/shop/BasicSettingGMNew.aspx";
                     case EnumErpType.FuZhuang:
                     case EnumErpType.KebangMail:
-                        return "/ui/Shop/BasicSettingFZNew.aspx";
+                        return "/UI/shop/BasicSettingFZNew.aspx";
                     case EnumErpType.YY:
-                        return "/ui/Shop/YY/BasicSettingYY.aspx";
+                        return "/UI/shop/YY/BasicSettingYY.aspx";
                     case EnumErpType.YYT_JSS:
-                        return "/ui/Shop/JalveVan/BasicSettingJalveVan.aspx";
+                        return "/UI/shop/JalveVan/BasicSettingJalveVan.aspx";
                     case EnumErpType.Qipai:
-                        return "/ui/Shop/BasicSettingQP.aspx";
+                        return "/UI/shop/BasicSettingQP.aspx";
                     case EnumErpType.QFang:
-                        return "/ui/Shop/BasicSettingQF.aspx";
+                        return "/UI/shop/BasicSettingQF.aspx";
                     case EnumErpType.Kingdee7:
-                        return "/ui/Shop/KingDee/BasicSettingKingDee.aspx";
+                        return "/UI/shop/KingDee/BasicSettingKingDee.aspx";
                     case EnumErpType.SaiPan:
-                        return "/ui/Shop/BasicSettingSP.aspx";
+                        return "/UI/shop/BasicSettingSP.aspx";
                     case EnumErpType.D9:
-                        return "/ui/Shop/BasicSettingD9.aspx";
+                        return "/UI/shop/BasicSettingD9.aspx";
                     case EnumErpType.HBN:
-                        return "/ui/Shop/AlneRix/BasicSetting.aspx";
+                        return "/UI/shop/AlneRix/BasicSetting.aspx";
                     case EnumErpType.A81:
                     case EnumErpType.A82:
                     case EnumErpType.HHERP:
-                        return "/ui/Shop/BasicSettingHHNew.aspx";
+                        return "/UI/shop/BasicSettingHHNew.aspx";
                     default:
-                        return "/ui/Shop/BasicSetting.aspx";
+                        return "/UI/shop/BasicSetting.aspx";
                 }
             }
         }

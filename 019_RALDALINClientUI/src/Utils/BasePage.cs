@@ -156,7 +156,7 @@ namespace RALDALIN.Client.UI.Utils
                 }
                 else
                 {
-                    Response.Redirect("/UI/shop/selectdb.aspx"); 
+                    Response.Redirect("/UI/shop/Selectdb.aspx"); 
                 }
             }
 

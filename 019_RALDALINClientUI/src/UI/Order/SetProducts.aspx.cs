@@ -22,7 +22,7 @@ namespace RALDALIN.Client.UI.UI.Order
         /// <summary>
         /// Relation page used by the markup; switched to the FZ variant on a GET for FZ users.
         /// </summary>
-        protected string setProductRelationUrl = "/ui/Products/SetProductByEcShopSkuId.aspx";
+        protected string setProductRelationUrl = "/UI/Products/SetProductByEcShopSkuId.aspx";
         protected void Page_Load(object sender, EventArgs e)
         {
 
@@ -36,7 +36,7 @@ namespace RALDALIN.Client.UI.UI.Order
             {
                 if (LoginUser.IsFZ())
                 {
-                    setProductRelationUrl = "/ui/Products/SetProductByEcShopSkuIdFZ.aspx";
+                    setProductRelationUrl = "/UI/Products/SetProductByEcShopSkuIdFZ.aspx";
                 }
             }
         }
