@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using RALDALIN.PlatformServer;
+using Xunit;
+
+namespace RALDALIN.Tests.UI
+{
+    /// <summary>
+    /// The web UI (019) as a running site: its folder 019_RALDALINClientUI/src (markup, Web.config,
+    /// bin/) copied to a folder of the test's own, with what README's install steps add (app_data/BaseInfo.xml
+    /// from the build, the sync database's scripts in App_Data), served by fastcgi-mono-server4 behind
+    /// nginx on free loopback ports, with the platform stand-in on a third port in the site's Web.config.
+    /// Shop 2001 of the stand-in's sample account has a SQLite sync database (its settings in
+    /// App_Data/User/2001/Web.config).
+    /// </summary>
+    public sealed class SiteFixture : IDisposable
+    {
+        public readonly string Url, Root;
+        public static readonly string Source = FindSource();
+        readonly string dir = Path.Combine(Path.GetTempPath(), "raldalin-site-" + Guid.NewGuid().ToString("N"));
+        readonly PlatformApiServer platform;
+        readonly Process fastCgi, nginx;
+
+        static string FindSource()
+        {
+            var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (d != null && !Directory.Exists(Path.Combine(d.FullName, "019_RALDALINClientUI")))
+                d = d.Parent;
+            return Path.Combine(d.FullName, "019_RALDALINClientUI", "src");
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static void CopyTree(string from, string to, Func<string, bool> take)
+        {
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var rel = file.Substring(from.Length).TrimStart('/');
+                if (!take(rel)) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(to, rel)));
+                File.Copy(file, Path.Combine(to, rel), true);
+            }
+        }
+
+        public SiteFixture()
+        {
+            Root = Path.Combine(dir, "web");
+            var skip = new[] { "obj/", "App_Data/", "app_data/", "Log/" };
+            CopyTree(Source, Root, rel => !rel.EndsWith(".cs") && !skip.Any(rel.StartsWith));
+            CopyTree(Path.Combine(Source, "bin", "app_data"), Path.Combine(Root, "app_data"), rel => true);
+            var scripts = Path.Combine(Directory.GetParent(Source).Parent.FullName, "020_RALDALINClientBusinessSync", "src", "MyDBHelper", "App_Data");
+            CopyTree(scripts, Path.Combine(Root, "App_Data"), rel => rel.EndsWith(".sql"));
+
+            var accounts = Path.Combine(dir, "accounts.json");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.json"), accounts);
+            platform = new PlatformApiServer(FreePort(), accounts);
+            var webConfig = Path.Combine(Root, "Web.config");
+            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("http://127.0.0.1:18018/", platform.Url));
+
+            var shopDir = Path.Combine(Root, "App_Data", "User", "2001");
+            var dbFile = Path.Combine(shopDir, "sync.db");
+            Directory.CreateDirectory(shopDir);
+            File.WriteAllBytes(dbFile, new byte[0]);
+            File.WriteAllText(Path.Combine(shopDir, "Web.config"),
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <appSettings>\n"
+                + string.Concat(new[] { "erpType", "erptype", "erpDBType", "erpdbType", "erpdbtype" }.Select(k => $"    <add key=\"{k}\" value=\"{(k.StartsWith("erpType", StringComparison.OrdinalIgnoreCase) ? "JiRun" : "Sqlite")}\" />\n"))
+                + $"    <add key=\"Version\" value=\"JiRun.Base\" />\n    <add key=\"dbServer\" value=\"{dbFile}\" />\n    <add key=\"dbserver\" value=\"{dbFile}\" />\n"
+                + "  </appSettings>\n  <connectionStrings>\n"
+                + $"    <add name=\"SyncToolDB\" connectionString=\"Data Source={dbFile};Version=3;\" />\n"
+                + "  </connectionStrings>\n</configuration>\n");
+
+            int cgiPort = FreePort(), port = FreePort();
+            var fastCgiStart = new ProcessStartInfo("mono", $"/usr/lib/mono/4.5/fastcgi-mono-server4.exe /socket=tcp:127.0.0.1:{cgiPort} /root={Root} /applications=/:.")
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            // Mono restarts a site whenever a Web.config below it changes, App_Data's included.
+            fastCgiStart.EnvironmentVariables["MONO_MANAGED_WATCHER"] = "disabled";
+            fastCgi = Process.Start(fastCgiStart);
+            fastCgi.OutputDataReceived += (s, e) => { };
+            fastCgi.ErrorDataReceived += (s, e) => { };
+            fastCgi.BeginOutputReadLine();
+            fastCgi.BeginErrorReadLine();
+
+            var prefix = Path.Combine(dir, "nginx");
+            foreach (var d in new[] { "conf", "logs", "temp" }) Directory.CreateDirectory(Path.Combine(prefix, d));
+            File.WriteAllText(Path.Combine(prefix, "conf", "nginx.conf"),
+                "worker_processes 1;\nerror_log logs/error.log;\npid logs/nginx.pid;\nevents { worker_connections 64; }\n"
+                + "http {\n  access_log off;\n  client_body_temp_path temp/client_body;\n  fastcgi_temp_path temp/fastcgi;\n"
+                + "  proxy_temp_path temp/proxy;\n  scgi_temp_path temp/scgi;\n  uwsgi_temp_path temp/uwsgi;\n"
+                + $"  server {{\n    listen 127.0.0.1:{port};\n    location / {{\n      fastcgi_pass 127.0.0.1:{cgiPort};\n"
+                + "      include /etc/nginx/fastcgi_params;\n"
+                + "      fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name;\n      fastcgi_param PATH_INFO \"\";\n    }\n  }\n}\n");
+            nginx = Process.Start(new ProcessStartInfo("/usr/sbin/nginx", $"-p {prefix}/ -c conf/nginx.conf -g \"daemon off;\"") { UseShellExecute = false });
+
+            Url = "http://127.0.0.1:" + port + "/";
+            for (int i = 0; i < 120; i++)
+            {
+                Thread.Sleep(500);
+                try { if (Get("Login.aspx", null).Item1 == 200) return; } catch (WebException) { }
+            }
+            Dispose();
+            throw new TimeoutException("the site did not answer on " + Url);
+        }
+
+        /// <summary>Status, Location and body of one request (a POST of the form when given), redirects not followed.</summary>
+        public Tuple<int, string, string> Get(string path, CookieContainer cookies, string form = null)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Url + path.TrimStart('/'));
+            request.Proxy = null;
+            request.AllowAutoRedirect = false;
+            request.Timeout = 120000;
+            request.CookieContainer = cookies ?? new CookieContainer();
+            if (form != null)
+            {
+                var bytes = Encoding.UTF8.GetBytes(form);
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (var s = request.GetRequestStream()) s.Write(bytes, 0, bytes.Length);
+            }
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                return Tuple.Create((int)response.StatusCode, response.Headers["Location"], reader.ReadToEnd());
+        }
+
+        public void Dispose()
+        {
+            Process.Start("kill", "-TERM " + nginx.Id).WaitForExit();
+            nginx.WaitForExit(10000);
+            try { fastCgi.Kill(); } catch (InvalidOperationException) { }
+            fastCgi.WaitForExit(10000);
+            platform.Dispose();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
+
+    public class SiteTests : IClassFixture<SiteFixture>
+    {
+        readonly SiteFixture site;
+        public SiteTests(SiteFixture site) { this.site = site; }
+
+        /// <summary>The markup file that names each class in its directive (Inherits= or Class=), by class.</summary>
+        static readonly Dictionary<string, string> Markup = Directory.GetFiles(SiteFixture.Source, "*.as?x", SearchOption.AllDirectories)
+            .Select(f => new { f, m = Regex.Match(File.ReadAllText(f), "<%@\\s*(?:Page|WebHandler)[^>]*?\\b(?:Inherits|Class)=\"([^\"]+)\"") })
+            .Where(x => x.m.Success)
+            .ToDictionary(x => x.m.Groups[1].Value, x => x.f.Substring(SiteFixture.Source.Length));
+
+        /// <summary>Every page and handler class of 019's build (the base classes in Utils left out).</summary>
+        public static IEnumerable<object[]> PagesAndHandlers() =>
+            typeof(RALDALIN.Client.UI.Global).Assembly.GetTypes()
+                .Where(t => !t.IsAbstract && (typeof(System.Web.UI.Page).IsAssignableFrom(t) || typeof(IHttpHandler).IsAssignableFrom(t) && !typeof(HttpApplication).IsAssignableFrom(t)))
+                .Where(t => t.Namespace != "RALDALIN.Client.UI.Utils")
+                .OrderBy(t => t.FullName)
+                .Select(t => new object[] { t.FullName });
+
+        /// <summary>
+        /// Each page and handler has its markup file and answers through the running site without a
+        /// compilation or server error; without a login that is the page's own answer or the way to
+        /// the login page.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(PagesAndHandlers))]
+        public void Every_page_and_handler_answers_without_an_error(string type)
+        {
+            Assert.True(Markup.ContainsKey(type), "no .aspx/.ashx names " + type);
+            var answer = site.Get(Markup[type], null);
+            Assert.True(answer.Item1 < 400, Markup[type] + " answered " + answer.Item1 + ": " + answer.Item3.Substring(0, Math.Min(2000, answer.Item3.Length)));
+        }
+
+        /// <summary>
+        /// Login.aspx signs the user in at the platform (its stand-in) and lists their shops; choosing
+        /// one whose sync database is set up leads to the home page.
+        /// </summary>
+        [Fact]
+        public void Logging_in_and_choosing_a_shop_leads_home()
+        {
+            var cookies = new CookieContainer();
+            var psw = HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("demo123"))));
+
+            var wrong = site.Get("Login.aspx", cookies, "username=demo&psw=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("nope")))));
+            Assert.DoesNotContain("\"code\":0", wrong.Item3);
+
+            var login = site.Get("Login.aspx", cookies, "username=demo&psw=" + psw);
+            Assert.Equal("{\"code\":0,\"shopList\":[{\"id\":2001,\"name\":\"Demo shop\"}]}", login.Item3);
+
+            var shop = site.Get("Login.aspx", cookies, "mth=setshop&shop=2001");
+            Assert.Equal("{\"code\":0,\"home\":\"/\"}", shop.Item3);
+
+            // The session now holds the user and the shop: a page past the login check answers itself.
+            var page = site.Get("UI/shop/SetShop.aspx", cookies);
+            Assert.Equal(200, page.Item1);
+            Assert.DoesNotContain("/Login.aspx", page.Item3);
+        }
+    }
+}
