@@ -1,5 +1,3 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="RALDALIN.Client.UI.UI.Products.ProductCan" %>
 <%@ Register TagPrefix="uc" TagName="noneSync" Src="~/UI/master/noneSync.ascx" %>
-<form runat="server">
-  <uc:noneSync ID="noneSync" runat="server" />
-</form>
+<uc:noneSync ID="noneSync" runat="server" />
