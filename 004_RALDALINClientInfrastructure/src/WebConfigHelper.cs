@@ -363,11 +363,12 @@ namespace RALDALIN.Client.Infrastructure
                     return "";
                 }
                 AppSettingsSection section = GetAppSettingsSection(config);
-                if (section.Settings[attrName] == null)
+                KeyValueConfigurationElement setting = FindSetting(section, attrName);
+                if (setting == null)
                 {
                     return "";
                 }
-                return section.Settings[attrName].Value;
+                return setting.Value;
             }
             catch
             {

@@ -4,7 +4,9 @@
 // Here it hands on to Debian's mono-fastcgi-server4, which takes those same arguments: the process
 // becomes that server, so the service's process handle is the server itself. Only /stoppable stays
 // behind: there it waits on a hidden console that never gets a Return, while a service here has no
-// console and an ended input would stop the server at once.
+// console and an ended input would stop the server at once. Mono's file watching is turned off for
+// the server (MONO_MANAGED_WATCHER=disabled): it restarts the site whenever any Web.config below it
+// changes, and each shop's settings are a Web.config under App_Data/User, written while the site runs.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -29,6 +31,7 @@ namespace RALDALIN.WebServer.FastCgi
             }
             argv.Add(null);
 
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "disabled");
             execv(MonoPath, argv.ToArray());
             Console.Error.WriteLine("cannot start {0}: errno {1}", ServerPath, Marshal.GetLastWin32Error());
             return 127;

@@ -235,7 +235,7 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
             {
                 connStr = EncodeDBConnStr(connStr);
             }
-            WebConfigHelper.SetConnectionString(HttpContext.Current.Server.MapPath("~/app_data/user/" + shopId.ToString() + "/web.config"), connStr);
+            WebConfigHelper.SetConnectionString(HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopId.ToString() + "/Web.config"), connStr);
         }
 
         public static void SetDecodeConn2StrByShopId(int shopId, string conStr)
@@ -244,7 +244,7 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
             {
                 conStr = EncodeDBConnStr(conStr);
             }
-            WebConfigHelper.SetConnectionString(HttpContext.Current.Server.MapPath("~/app_data/user/" + shopId.ToString() + "/web.config"), conStr, "SyncToolDB2");
+            WebConfigHelper.SetConnectionString(HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopId.ToString() + "/Web.config"), conStr, "SyncToolDB2");
         }
 
         public static void SetEncodeStrByShopId(int shopId, string connStr, string key)
@@ -253,7 +253,7 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
             {
                 connStr = EncodeDBConnStr(connStr);
             }
-            WebConfigHelper.SetAppSetting(HttpContext.Current.Server.MapPath("~/app_data/user/" + shopId.ToString() + "/web.config"), key, connStr);
+            WebConfigHelper.SetAppSetting(HttpContext.Current.Server.MapPath("~/App_Data/User/" + shopId.ToString() + "/Web.config"), key, connStr);
         }
 
         public static bool ValidateConn(string dbServer, string username, string userpsw)

@@ -27,19 +27,19 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
         private static RaldalinMultiXMLHelper _Instance;
 
         /// <summary>
-        /// Inside a web request the path is mapped under ~/app_data. Elsewhere it is built under
-        /// the configured app-data path. Both paths end in user/{shopId}/multi.xml.
+        /// Inside a web request the path is mapped under ~/App_Data. Elsewhere it is built under
+        /// the configured app-data path. Both paths end in User/{shopId}/multi.xml, the shop's folder.
         /// </summary>
         private string _GetPhysicalPath(int shopId)
         {
             string result;
             if (HttpContext.Current != null)
             {
-                result = HttpContext.Current.Server.MapPath(string.Format("~/app_data/user/{0}/multi.xml", shopId));
+                result = HttpContext.Current.Server.MapPath(string.Format("~/App_Data/User/{0}/multi.xml", shopId));
             }
             else if (System.AppDomain.CurrentDomain != null)
             {
-                result = Path.Combine(SyncFactoryHelper.GetAppDataConfigPath(), "user", shopId.ToString(), "multi.xml");
+                result = Path.Combine(SyncFactoryHelper.GetAppDataConfigPath(), "User", shopId.ToString(), "multi.xml");
             }
             else
             {

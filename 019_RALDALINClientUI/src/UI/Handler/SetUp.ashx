@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="RALDALIN.Client.UI.UI.Handler.SetUp" %>
