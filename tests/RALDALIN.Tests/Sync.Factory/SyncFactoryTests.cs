@@ -11,6 +11,40 @@ using V1 = RALDALIN.Client.Business.Sync.ERP.Version.V1;
 using V3 = RALDALIN.Client.Business.Sync.ERP.Version.V3;
 using CM = RALDALIN.Client.Business.Sync.ERP.Version.CM;
 using GM = RALDALIN.Client.Business.Sync.ERP.Version.GM;
+using BSE3 = RALDALIN.Client.Business.Sync.ERP.Version.BSE3;
+using CALDERIX = RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX;
+using D9 = RALDALIN.Client.Business.Sync.ERP.Version.D9;
+using EVSALOR = RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR;
+using HYSW = RALDALIN.Client.Business.Sync.ERP.Version.HYSW;
+using JALLAREX = RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX;
+using JIEZUO = RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO;
+using JJSMB = RALDALIN.Client.Business.Sync.ERP.Version.JJSMB;
+using JRSPRJ = RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ;
+using JinYe = RALDALIN.Client.Business.Sync.ERP.Version.JinYe;
+using KingdeeK3 = RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3;
+using KingdeeKIS = RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS;
+using KmJxc = RALDALIN.Client.Business.Sync.ERP.Version.KmJxc;
+using MY = RALDALIN.Client.Business.Sync.ERP.Version.MY;
+using Macola = RALDALIN.Client.Business.Sync.ERP.Version.Macola;
+using QSZG = RALDALIN.Client.Business.Sync.ERP.Version.QSZG;
+using SINBA = RALDALIN.Client.Business.Sync.ERP.Version.SINBA;
+using SOLMEVIO = RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO;
+using SP = RALDALIN.Client.Business.Sync.ERP.Version.SP;
+using SSS4 = RALDALIN.Client.Business.Sync.ERP.Version.SSS4;
+using SUDA = RALDALIN.Client.Business.Sync.ERP.Version.SUDA;
+using SYREREX = RALDALIN.Client.Business.Sync.ERP.Version.SYREREX;
+using TIGER = RALDALIN.Client.Business.Sync.ERP.Version.TIGER;
+using WBDRP = RALDALIN.Client.Business.Sync.ERP.Version.WBDRP;
+using YSRJ = RALDALIN.Client.Business.Sync.ERP.Version.YSRJ;
+using YY = RALDALIN.Client.Business.Sync.ERP.Version.YY;
+using YYU8 = RALDALIN.Client.Business.Sync.ERP.Version.YYU8;
+using YouJia = RALDALIN.Client.Business.Sync.ERP.Version.YouJia;
+using ZYRJ = RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ;
+using ZZRJ = RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ;
+using JWPOS = RALDALIN.Client.Business.Sync.ERP.Version.JWPOS;
+using KingdeeWisdom = RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom;
+using SiXun = RALDALIN.Client.Business.Sync.ERP.Version.SiXun;
+using YiFei = RALDALIN.Client.Business.Sync.ERP.Version.YiFei;
 
 namespace RALDALIN.Tests.Sync.Factory
 {
@@ -204,6 +238,61 @@ namespace RALDALIN.Tests.Sync.Factory
         [InlineData("GM.T9V228", nameof(SyncFactory.GetCustomer), typeof(GM.T9V228.Customer))]
         [InlineData("GM.T9V230", nameof(SyncFactory.GetCustomer), typeof(GM.T9V230.Customer))]
         [InlineData("GM.T9V245", nameof(SyncFactory.GetOrderM2), typeof(GM.T9V245.OrderM2))]
+        [InlineData("BSE3.Base", nameof(SyncFactory.GetConfig), typeof(BSE3.Base.Config))]
+        [InlineData("CALDERIX.Base", nameof(SyncFactory.GetExtractOrder), typeof(CALDERIX.Base.ExtractOrder))]
+        [InlineData("D9.V62", nameof(SyncFactory.GetOrder), typeof(D9.V62.Order))]
+        [InlineData("EVSALOR.Base", nameof(SyncFactory.GetExtractStock), typeof(EVSALOR.Base.ExtractStock))]
+        [InlineData("HYSW.Base", nameof(SyncFactory.GetOrder), typeof(HYSW.Base.Order))]
+        [InlineData("JALLAREX.Base", nameof(SyncFactory.GetExtractProduct), typeof(JALLAREX.Base.ExtractProduct))]
+        [InlineData("JIEZUO.Base", nameof(SyncFactory.GetPrice), typeof(JIEZUO.Base.Price))]
+        [InlineData("JJSMB.Base", nameof(SyncFactory.GetCustomer), typeof(JJSMB.Base.Customer))]
+        [InlineData("JRSPRJ.Base", nameof(SyncFactory.GetOrder), typeof(JRSPRJ.Base.Order))]
+        [InlineData("JinYe.Base", nameof(SyncFactory.GetStock), typeof(JinYe.Base.Stock))]
+        [InlineData("KingdeeK3.V141", nameof(SyncFactory.GetOrder), typeof(KingdeeK3.V141.Order))]
+        [InlineData("KingdeeK3.V150", nameof(SyncFactory.GetOrderM2), typeof(KingdeeK3.V150.OrderM2))]
+        [InlineData("KingdeeK3.V151", nameof(SyncFactory.GetPrice3), typeof(KingdeeK3.V151.Price3))]
+        [InlineData("KingdeeKIS.YunSMBV80", nameof(SyncFactory.GetMember), typeof(KingdeeKIS.YunSMBV80.Member))]
+        [InlineData("KingdeeKIS.YunSMBV90", nameof(SyncFactory.GetOrder), typeof(KingdeeKIS.YunSMBV90.Order))]
+        [InlineData("KingdeeKIS.YunV70", nameof(SyncFactory.GetOrder), typeof(KingdeeKIS.YunV70.Order))]
+        [InlineData("KmJxc.Base", nameof(SyncFactory.GetOrder), typeof(KmJxc.Base.Order))]
+        [InlineData("MY.V31", nameof(SyncFactory.GetMember2), typeof(MY.V31.Member2))]
+        [InlineData("Macola.Base", nameof(SyncFactory.GetConfig), typeof(Macola.Base.Config))]
+        [InlineData("QSZG.Base", nameof(SyncFactory.GetOrder), typeof(QSZG.Base.Order))]
+        [InlineData("QSZG.WLL", nameof(SyncFactory.GetExtractOrder), typeof(QSZG.WLL.ExtractOrder))]
+        [InlineData("SINBA.Base", nameof(SyncFactory.GetCustomer), typeof(SINBA.Base.Customer))]
+        [InlineData("SOLMEVIO.Base", nameof(SyncFactory.GetConfig), typeof(SOLMEVIO.Base.Config))]
+        [InlineData("SP.V132", nameof(SyncFactory.GetWLZ), typeof(SP.V132.WLZ))]
+        [InlineData("SP.V133", nameof(SyncFactory.GetABill), typeof(SP.V133.ABill))]
+        [InlineData("SP.V63", nameof(SyncFactory.GetExtractOrder), typeof(SP.V63.ExtractOrder))]
+        [InlineData("SSS4.Base", nameof(SyncFactory.GetConfig), typeof(SSS4.Base.Config))]
+        [InlineData("SUDA.Base", nameof(SyncFactory.GetOrder), typeof(SUDA.Base.Order))]
+        [InlineData("SUDA.CloudPro3000", nameof(SyncFactory.GetConfig), typeof(SUDA.CloudPro3000.Config))]
+        [InlineData("SUDA.Pro3000", nameof(SyncFactory.GetExtractStock), typeof(SUDA.Pro3000.ExtractStock))]
+        [InlineData("SUDA.SSTD3000", nameof(SyncFactory.GetConfig), typeof(SUDA.SSTD3000.Config))]
+        [InlineData("SUDA.V5395", nameof(SyncFactory.GetConfig), typeof(SUDA.V5395.Config))]
+        [InlineData("SUDA.V5395RALLATOR", nameof(SyncFactory.GetConfig), typeof(SUDA.V5395RALLATOR.Config))]
+        [InlineData("SUDA.V891", nameof(SyncFactory.GetExtractOrder), typeof(SUDA.V891.ExtractOrder))]
+        [InlineData("SUDA.XP3000", nameof(SyncFactory.GetExtractOrder), typeof(SUDA.XP3000.ExtractOrder))]
+        [InlineData("SYREREX.V150", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(SYREREX.V150.WmsBillCode))]
+        [InlineData("TIGER.Base", nameof(SyncFactory.GetConfig), typeof(TIGER.Base.Config))]
+        [InlineData("WBDRP.Base", nameof(SyncFactory.GetOrder), typeof(WBDRP.Base.Order))]
+        [InlineData("YSRJ.Base", nameof(SyncFactory.GetOrder), typeof(YSRJ.Base.Order))]
+        [InlineData("YSRJ.GARVENEX", nameof(SyncFactory.GetConfig), typeof(YSRJ.GARVENEX.Config))]
+        [InlineData("YSRJ.WHTR", nameof(SyncFactory.GetConfig), typeof(YSRJ.WHTR.Config))]
+        [InlineData("YSRJ.YSRJDiffByStock", nameof(SyncFactory.GetConfig), typeof(YSRJ.YSRJDiffByStock.Config))]
+        [InlineData("YY.T1", nameof(SyncFactory.GetOrder), typeof(YY.T1.Order))]
+        [InlineData("YY.T1110", nameof(SyncFactory.GetStock), typeof(YY.T1110.Stock))]
+        [InlineData("YY.T1126", nameof(SyncFactory.GetCustomer2), typeof(YY.T1126.Customer2))]
+        [InlineData("YYU8.Base", nameof(SyncFactory.GetOrder), typeof(YYU8.Base.Order))]
+        [InlineData("YYU8.V101", nameof(SyncFactory.GetExtractOrder), typeof(YYU8.V101.ExtractOrder))]
+        [InlineData("YYU8.V130", nameof(SyncFactory.GetOrderM2), typeof(YYU8.V130.OrderM2))]
+        [InlineData("YouJia.T1195", nameof(SyncFactory.GetOrder), typeof(YouJia.T1195.Order))]
+        [InlineData("ZYRJ.Base", nameof(SyncFactory.GetExtractOrder), typeof(ZYRJ.Base.ExtractOrder))]
+        [InlineData("ZZRJ.Base", nameof(SyncFactory.GetOrder), typeof(ZZRJ.Base.Order))]
+        [InlineData("JWPOS.Base", nameof(SyncFactory.GetMember), typeof(JWPOS.Base.Member))]
+        [InlineData("KingdeeWisdom.Base", nameof(SyncFactory.GetConfig), typeof(KingdeeWisdom.Base.Config))]
+        [InlineData("SiXun.Base", nameof(SyncFactory.GetOrder), typeof(SiXun.Base.Order))]
+        [InlineData("YiFei.Base", nameof(SyncFactory.GetExtractOrder), typeof(YiFei.Base.ExtractOrder))]
         public void ShopVersionPicksThatVersionsClass(string version, string getter, Type expected)
         {
             int shopId = System.Threading.Interlocked.Increment(ref nextShopId);

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MY.V31
 {
-    public class Member2 : FZ.FZNET10.Member
+    public class Member2 : FZ.FZNET10.Member2
     {
     }
 }
