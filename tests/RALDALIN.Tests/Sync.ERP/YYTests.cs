@@ -13,8 +13,8 @@ namespace RALDALIN.Tests.Sync.ERP
     {
         [Theory]
         [InlineData("0", "F", 2, "30050303")]
-        [InlineData("0", "T", 1, "30050303")]
         [InlineData("3", "F", 1, "30050302")]
+        [InlineData("3", "T", 2, "30050302")]
         [InlineData("4", "T", 1, "30050598")]
         [InlineData("14", "F", 1, "30050599")]
         public void ErpTypeCodeGivesUploadTypeAndUsedType(string erpType, string redWord, int usedType, string typeCode)
