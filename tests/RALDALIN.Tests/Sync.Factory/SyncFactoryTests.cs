@@ -71,6 +71,7 @@ namespace RALDALIN.Tests.Sync.Factory
 
         [Theory]
         [InlineData("FZDRP.V58", nameof(SyncFactory.GetRaldalinWmsBillCode), typeof(V58.WmsBillCode))]
+        [InlineData("FZDRP.V58", nameof(SyncFactory.GetMember2), typeof(V58.Member2))]
         [InlineData("A8.V100", nameof(SyncFactory.GetReport), typeof(A8.V100.Report))]
         [InlineData("A8.V1006", nameof(SyncFactory.GetWMS), typeof(A8.V1006.WMS))]
         [InlineData("A8.V36", nameof(SyncFactory.GetExtractStock), typeof(A8.V36.ExtractStock))]

@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
     /// <summary>
     /// Also inherits FZNET10.Member, not a Member2 base, so it behaves the same as Member here.
     /// </summary>
-    public class Member2 : FZ.FZNET10.Member
+    public class Member2 : FZ.FZNET10.Member2
     {
     }
 }
