@@ -6,7 +6,6 @@ using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.Client.Service.Config;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.BelvaLix;
 using System;

@@ -11,7 +11,6 @@ using System.Data;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
 using System.Web;
-using RALDALIN.Client.Service.Config;
 using RALDALIN.SDK.HH;
 using RALDALIN.SDK.BelvaLix;
 

@@ -1,10 +1,8 @@
-using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL.Model;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
-using RALDALIN.SDK.AlneRix.Request;
 using System.Collections.Generic;
 using System.Data;
 using System;
@@ -164,7 +162,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
                 db.AddInParam($"EcProductName_{i}", dt.Rows[i]["EcProductName"]);
                 // The same value is stored in AddTime for every row of a page, read fresh for each
                 // row.
-                db.AddInParam($"AddTime_{i}", DateTime.Now.ToString(SqlDateTimeFormat));
+                db.AddInParam($"AddTime_{i}", DateTime.Now.ToString(global::RALDALIN.Client.Infrastructure.Helper.DateTimeExtension.DateTimeFormatString));
             }
             if (!sqlInsert.IsNullOrEmpty())
             {

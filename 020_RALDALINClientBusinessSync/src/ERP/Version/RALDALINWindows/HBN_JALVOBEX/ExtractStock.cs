@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.Data;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
@@ -150,7 +149,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
                 db.AddInParam(String.Format("EcProductNo_{0}", i), dt.Rows[i]["EcProductNo"]);
                 db.AddInParam(String.Format("EcProductName_{0}", i), dt.Rows[i]["EcProductName"]);
                 // Every row of the page gets the current local time as its add time.
-                db.AddInParam(String.Format("AddTime_{0}", i), DateTime.Now.ToString(EnumDateTimeFormatString.YEAR_MONTH_DAY_HOUR_MINUTE_SECOND));
+                db.AddInParam(String.Format("AddTime_{0}", i), DateTime.Now.ToString(global::RALDALIN.Client.Infrastructure.Helper.DateTimeExtension.DateTimeFormatString));
             }
             // An empty page runs no insert.
             if (!InsterSql.IsNullOrEmpty())

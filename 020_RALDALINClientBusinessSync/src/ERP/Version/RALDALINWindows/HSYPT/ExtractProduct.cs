@@ -2,27 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RALDALIN.Client.Infrastructure.DataBase;
-using RALDALIN.Client.Infrastructure.Logger;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Infrastructure.WebApi;
-using SyncServices.Common;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.SDK.JalveVan.Model;
-using RALDALIN.SDK.JalveVan.Entity;
-using RALDALIN.SDK.Helper;
 using System.Data;
-using RALDALIN.Client.Infrastructure.Encrypt;
-using RALDALIN.SDK.HH.Entity;
-using RALDALIN.SDK.HH.Business;
-using RALDALIN.Client.Model.HH;
-using RALDALIN.Client.Infrastructure.Cache;
-using RALDALIN.Client.Business.Sync.ERP.Version.CFWindows.HH;
 using RALDALIN.SDK.JalveVan;
 using RALDALIN.SDK;
-using JalveVansalesbillinfo = RALDALIN.SDK.JalveVan.Entity.salesbillinfo;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT.Model;
 
 

@@ -10,7 +10,6 @@ using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.SDK.JalveVan.Model;
 using System.Data;
 using RALDALIN.SDK.JalveVan;
-using JalveVansalesbillinfo = RALDALIN.SDK.JalveVan.Entity.salesbillinfo;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT.Model;
 
 

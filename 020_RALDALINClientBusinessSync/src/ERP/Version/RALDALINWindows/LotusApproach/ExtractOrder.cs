@@ -1,4 +1,3 @@
-using RALDALIN.Client.Infrastructure.DataBase.Fox;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +21,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
         /// </summary>
         public override void DoWhileOrder(IDataBase db, ExtractQueryPageParam pageParam)
         {
-            if (!ETLSyncTimesHelper.getSyncExtractState(pageParam.shopId, Model.Enum.EnumETLSyncTimesType.bill))
+            if (!ETLSyncTimesHelper.getSyncExtractState(pageParam.shopId, EnumETLSyncTimesType.bill))
             {
                 return;
             }
@@ -30,7 +29,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
             {
 
                 //更新 同步时间
-                ETLSyncTimesHelper.setInfo(pageParam.shopId, Model.Enum.EnumETLSyncTimesType.bill, Model.Enum.EnumETLSyncTimesStatus.start);
+                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.start);
                 // Items are deleted before headers so the staging tables are emptied together
                 // before a fresh load.
                 db.ExecSQL("delete from RaldalinExtractOrderItemsOriginal;delete from RaldalinExtractOrderOriginal;");
@@ -54,13 +53,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
 
                 clearBillChange(db);
                 //更新 同步时间
-                ETLSyncTimesHelper.setInfo(pageParam.shopId, Model.Enum.EnumETLSyncTimesType.bill, Model.Enum.EnumETLSyncTimesStatus.finshed);
+                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
             }
             catch (Exception ex)
             {
 
                 //更新 同步时间
-                ETLSyncTimesHelper.setInfo(pageParam.shopId, Model.Enum.EnumETLSyncTimesType.bill, Model.Enum.EnumETLSyncTimesStatus.error, ex.Message + ex.StackTrace);
+                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.error, ex.Message + ex.StackTrace);
             }
         }
         /// <summary>

@@ -141,7 +141,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUAMEDEX
 
             }
             // An empty page builds no SQL, so nothing is executed.
-            if (insert_sql.IsNotNullOrEmpty()) db.ExecSQL(insert_sql);
+            if (!insert_sql.IsNullOrEmpty()) db.ExecSQL(insert_sql);
 
             return result;
         }

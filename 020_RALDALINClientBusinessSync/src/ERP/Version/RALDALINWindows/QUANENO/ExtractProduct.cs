@@ -8,7 +8,6 @@ using RALDALIN.Client.Business.Sync;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base;
 using System.Data.OleDb;
 using RALDALIN.Client.Infrastructure;
-using PigSaleExtract.PigStockExtract.AppCode.Db;
 using RALDALIN.Client.Infrastructure.Extension;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO

@@ -22,14 +22,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SQSMGLXT
             // the join file paths.
             dbMainPath = SQSMGLXTConst.getMainPath(param.shopId);
 
-            if (!ETLSyncTimesHelper.getSyncExtractState(param.shopId, Model.Enum.EnumETLSyncTimesType.stock))
+            if (!ETLSyncTimesHelper.getSyncExtractState(param.shopId, EnumETLSyncTimesType.stock))
             {
                 return;
             }
             try
             {
                 //更新 同步时间
-                ETLSyncTimesHelper.setInfo(param.shopId, Model.Enum.EnumETLSyncTimesType.stock, Model.Enum.EnumETLSyncTimesStatus.start);
+                ETLSyncTimesHelper.setInfo(param.shopId, EnumETLSyncTimesType.stock, EnumETLSyncTimesStatus.start);
                 // Every row in QCTEXTRACTSTOCK has its qty raised by one on each run, before the
                 // staging table is refilled.
                 db.ExecSQL("update QCTEXTRACTSTOCK set qty=qty+1;");
@@ -39,12 +39,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SQSMGLXT
                 inserStock(db, param);
 
                 //更新 同步时间
-                ETLSyncTimesHelper.setInfo(param.shopId, Model.Enum.EnumETLSyncTimesType.stock, Model.Enum.EnumETLSyncTimesStatus.finshed);
+                ETLSyncTimesHelper.setInfo(param.shopId, EnumETLSyncTimesType.stock, EnumETLSyncTimesStatus.finshed);
             }
             catch (Exception ex)
             {
                 //更新 同步时间
-                ETLSyncTimesHelper.setInfo(param.shopId, Model.Enum.EnumETLSyncTimesType.stock, Model.Enum.EnumETLSyncTimesStatus.error, ex.Message);
+                ETLSyncTimesHelper.setInfo(param.shopId, EnumETLSyncTimesType.stock, EnumETLSyncTimesStatus.error, ex.Message);
             }
         }
 

@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
             db.MultiDb.DB.AddSelect(string.Format("({0})y", sql), "y.ErpBtypeID");
             db.MultiDb.DB.PageSize = query.pageSize;
             int recordCount, pageCount;
-            var dt = db.MultiDb.DB.GetResultToTable(pageIndex: query.pageIndex, recordCount: out recordCount, pageCount: out pageCount);
+            var dt = db.MultiDb.DB.GetResultToTable(pageIndex: query.pageIndex, rowCount: out recordCount, pageCount: out pageCount);
             query.rowCount = recordCount;
             query.pageCount = pageCount;
             return dt.ToEntitiyList<RaldalinCustomerRelations>();

@@ -114,7 +114,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaS
             // Paging is ordered by ErpProductId, so pages stay stable across calls.
             db.MultiDb.DB.AddSelect(string.Format("({0})y", sql), "y.ErpProductId");
             int recordCount, pageCount;
-            var dt = db.MultiDb.DB.GetResultToTable(pageIndex: pageParam.pageIndex, recordCount: out recordCount, pageCount: out pageCount);
+            var dt = db.MultiDb.DB.GetResultToTable(pageIndex: pageParam.pageIndex, rowCount: out recordCount, pageCount: out pageCount);
             pager.pageCount = pageCount;
 
             string strSql = "";
