@@ -99,7 +99,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined
                 
                 StringBuilder sb = new StringBuilder(" select ");
                 //添加查询字段
-                var arry=dicFromFields.Select((field) => string.IsNullOrEmpty(field.asField) ? field.queryFiled : field.queryFiled + " as " + field.asField);
+                var arry=dicFromFields.Select((@field) => string.IsNullOrEmpty(@field.asField) ? @field.queryFiled : @field.queryFiled + " as " + @field.asField);
                 sb.AppendLine(string.Join(",", arry));
                 //添加表
                 var filterRow = "";

@@ -19,7 +19,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined
         /// <summary>
         /// Finished is 0, so a default value reads as finished.
         /// </summary>
-        unFinished=1
+        unFinished=1,
+        /// <summary>
+        /// No paged query is under way (no marker file): the same state as finished.
+        /// </summary>
+        noPageQuery=finished,
+        notStart=finished
     }
     /// <summary>
     /// For the date ranges, Description holds a field name. ErpBillNo and ErpBillId carry no

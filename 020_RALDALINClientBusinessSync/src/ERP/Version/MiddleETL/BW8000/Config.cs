@@ -1,7 +1,6 @@
 using RALDALIN.Client.Infrastructure;
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
@@ -12,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000
     /// <summary>
     /// Ledger listing and customer/supplier mapping for this ERP.
     /// </summary>
-    public  class Config:RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
+    public  class Config:global::RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base.Config
     {
         /// <summary>
         /// Every user database on the server counts as a ledger, so ZT and ZTName are both the

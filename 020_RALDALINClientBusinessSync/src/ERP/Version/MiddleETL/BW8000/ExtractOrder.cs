@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model.Enum;
-using ClientPlatEntity = RALDALIN.Client.Model.Entity.ERP.ClientPlat;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000

@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.BW8000
 {
     /// <summary>

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
-using ModWarehouse = RALDALIN.Client.Model.Entity.ERP.StandardInOut.WarehouseImport;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.FXSMT
 {

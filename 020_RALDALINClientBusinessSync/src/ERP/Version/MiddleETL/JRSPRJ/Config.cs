@@ -6,7 +6,6 @@ using System.Data;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ

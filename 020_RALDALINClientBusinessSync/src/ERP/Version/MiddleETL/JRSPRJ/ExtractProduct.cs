@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

@@ -1,5 +1,4 @@
 using System;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

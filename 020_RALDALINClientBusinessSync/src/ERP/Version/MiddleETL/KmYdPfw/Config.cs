@@ -1,5 +1,4 @@
 using RALDALIN.Client.Business.Sync.MyDBHelper;
-using RALDALIN.Client.Common;
 using RALDALIN.Client.Model;
 using System;
 using System.Collections.Generic;

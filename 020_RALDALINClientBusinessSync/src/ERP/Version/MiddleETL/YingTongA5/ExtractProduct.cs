@@ -1,12 +1,8 @@
 using System;
 using System.Linq;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
-using EnumDbType = RALDALIN.Client.Model.Enum.EnumDbType;
-using EntityProduct = RALDALIN.Client.Model.Entity.ERP.StandardInOut.ProductImport;
-using ModProductSKU = RALDALIN.Client.Model.Entity.ERP.StandardInOut.ProductSKUImport;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.YingTongA5

@@ -1,7 +1,6 @@
 using RALDALIN.Client.Infrastructure;
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using RALDALIN.Client.Infrastructure;
-using RALDALIN.Client.Business.Sync.ERP.Config;
 using RALDALIN.Client.Model.Enum;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Business.Sync.MyDBHelper;

@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
 
             // The ERP download runs at most once per instance, and only while the bill query
             // status is notStart. Later pages read only from the local original tables.
-            if (isPostFirst && QueryStatusHelper.getQueryStatus(EnumQueryType.billQuery, shopId.ToString()) == QueryStatusEnum.notStart)
+            if (isPostFirst && QueryStatusHelper.getQueryStatus(EnumQueryType.billQuery, shopId.ToString()) == EnumQueryStatus.notStart)
             {
                 //中间表版本，在“原始表”存储QCT下载的订单
                 TaskGetOrignalBillInfo(pageParam);
