@@ -1,11 +1,11 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLATRO
 {
     /// <summary>
-    /// 抽取单据明细的红字标记（RedWord）：蓝字销售/收货为0，红字为1
+    /// 抽取单据明细的蓝红字（写入 UsedType）：蓝字销售/收货为1，红字为2
     /// </summary>
     public enum RecordType
     {
-        SaleOrRece = 0,
-        SaleOrReceRed = 1,
+        SaleOrRece = 1,
+        SaleOrReceRed = 2,
     }
 }
