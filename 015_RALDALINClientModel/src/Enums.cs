@@ -1077,6 +1077,7 @@ namespace RALDALIN.Client.Model
         SyncABillTimesNumByTimeRangeMonthLimit = 449,
         Url = 450,
         AppConfig = 451,
+        门店ID_PJ_ID = 452,
     }
 
     /// <summary>
@@ -1803,6 +1804,7 @@ namespace RALDALIN.Client.Model.Enum
         微信商城 = 40,
         微店 = WeiDian,
         跨境通 = 42,
+        Qianniu = 43,
     }
 
     /// <summary>

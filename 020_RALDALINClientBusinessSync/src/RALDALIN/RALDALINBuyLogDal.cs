@@ -134,5 +134,22 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
 
             dal.Add(db, model);
         }
+
+        /// <summary>
+        /// Log without an ERP order id (the buy number is then derived from the buy id), on a
+        /// database opened from the shop id.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, BuyIndexResult index, string desc, int status)
+        {
+            addLog(shopId, JobbatchId, index, desc, status, null);
+        }
+
+        /// <summary>
+        /// A failed import's log (status ImportFailed), without an ERP order id.
+        /// </summary>
+        public void addLog(int shopId, int JobbatchId, BuyIndexResult index, string desc)
+        {
+            addLog(shopId, JobbatchId, index, desc, (int)RALDALINBuyLog.LogState.ImportFailed);
+        }
     }
 }

@@ -945,5 +945,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             // place shared with other code.
             return CMOrderIndexHelper.GetErpVchType(upOrderType);
         }
+
+        /// <summary>
+        /// 单据是否已生成: the bill header rows with this number and voucher type.
+        /// </summary>
+        public virtual DataTable GetOrderInfo(IDataBase db, string billNumber, int vchType)
+        {
+            db.AddInParam("Number", billNumber);
+            db.AddInParam("VchType", vchType);
+            return db.GetDataTable("select * from DlyNdx where Number=@Number and VchType=@VchType");
+        }
     }
 }
