@@ -5,15 +5,12 @@ using System.Linq;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Model.Enums;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDERP;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
-using RALDALIN.Client.Model.MiddleData;
-using RALDALIN.Client.Infrastructure.Utils;
 using RALDALIN.Client.Infrastructure.Log;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58

@@ -429,7 +429,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
         public override List<RaldalinUpInOrder> GetCancelBill(IDataBase db, int shopId, DateTime bgeinTime, string erpBillCode = "", string erpBillType = "")
         {
             List<RaldalinUpInOrder> resultList = new List<RaldalinUpInOrder>();
-            IRaldalin iqct = Business.Sync.RALDALIN.FactoryQCTDB.GetRaldalinDal(shopId);
+            Business.Sync.RALDALIN.InterFace.RaldalinDal iqct = Business.Sync.RALDALIN.FactoryQCTDB.GetRaldalinDal(shopId);
             List<RaldalinUpOrderBillConfig> billConfigs = iqct.GetRaldalinUpOrderBillConfig(db, shopId, 1, 1);
             if (billConfigs == null || billConfigs.Count == 0)
             {

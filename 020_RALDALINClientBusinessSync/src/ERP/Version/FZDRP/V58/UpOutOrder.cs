@@ -3,14 +3,9 @@ using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDERP;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.DAL.Factory;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.IDAL;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.SqlServerDAL;
-using RALDALIN.Client.Business.Sync.Semaphore;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Infrastructure.FieldDefault;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
@@ -200,7 +195,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 // afterwards.
                 var upOrder = itemOrder.Copy<RaldalinUpOutOrder>();
                 RaldalinNewOrder shopOriginalOutOrder = shopOriginalOutOrders.FirstOrDefault(p => p.ErpOrderNo == itemOrder.RaldalinErpOrderNo);
-                var upOrderBillConfig = listConfig.Find(p => p.OrderType == (int)RaldalinOrderEnum.出库单 && p.OrderCode == itemOrder.ErpOrderType);
+                var upOrderBillConfig = listConfig.Find(p => p.OrderType == (int)EnumUploadOutType.Order && p.OrderCode == itemOrder.ErpOrderType);
 
                 //获取订单自定义字段
                 DataRow drOrder = null;
@@ -351,7 +346,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                     // The MD5 is taken over the serialized OriginalInfo, so any change in the
                     // rebuilt order's header or lines, including filled-in warehouse or tax
                     // values, shows up as a new version.
-                    string newMd5 = SignHelper.GetMD5(UpOutOrders[0].OriginalInfo);
+                    string newMd5 = global::RALDALIN.Client.Infrastructure.SignHelper.GetMD5(UpOutOrders[0].OriginalInfo);
                     if (newMd5 != currOrder.DataVersion)
                     {
                         currIsUpd.orderChanged = EnumErpOrderStatus.订单信息发生变化.ToString();
@@ -439,7 +434,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             List<RaldalinUpOutOrder> cancels = new List<RaldalinUpOutOrder>();
             // Only enabled outbound configs (flag 1) are checked for cancellations. Without any,
             // the result is empty.
-            var configs = FactoryQCTDB.GetRaldalinDal(shopId).GetRaldalinUpOrderBillConfig(db, shopId, (int)RaldalinOrderEnum.出库单, 1);
+            var configs = FactoryQCTDB.GetRaldalinDal(shopId).GetRaldalinUpOrderBillConfig(db, shopId, (int)EnumUploadOutType.Order, 1);
             if (configs == null || configs.Count == 0)
             {
                 return cancels;
@@ -455,7 +450,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 // The start time is cut to midnight of the given day, so cancellations from the
                 // whole day are included.
                 db.AddInParam("bgeinTime", bgeinTime.ToString("yyyy-MM-dd") + " 00:00:00");
-                db.AddInParam("orderType", (int)RaldalinOrderEnum.出库单);
+                db.AddInParam("orderType", (int)EnumUploadOutType.Order);
                 db.AddInParam("erpOrderType", OrderFZDRPHelper.UploadBillCode(item.OrderCode));
                 DataTable dt = db.GetDataTableByProc("RALDALIN_Upload_CanceOrder");
                 if (dt != null && dt.Rows.Count != 0)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RALDALIN.SELDAZO.API;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Infrastructure;

@@ -6,17 +6,12 @@ using System.Linq;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Business.Sync.ERP.Interface;
-using RALDALIN.Client.Business.Sync.DataSync;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.Extension;
-using RALDALIN.Client.Business.Sync.ERP.Helpers;
-using RALDALIN.Client.Model.WMS;
-using RALDALIN.Client.Business.Sync.WMS;
 using RALDALIN.Msg.Push;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDERP;
 using RALDALIN.Client.Business.Sync.RALDALIN;
-using global::RALDALIN.Client.Business.Sync.RALDALIN.Version;
 
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 {

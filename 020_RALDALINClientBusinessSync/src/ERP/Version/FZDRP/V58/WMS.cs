@@ -1,4 +1,3 @@
-using RALDALIN.Client.Business.Sync.ERP.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
