@@ -34,6 +34,8 @@ namespace RALDALIN.Tests.Sync.ERP
             }
             db.ExecSQL("insert into RALDALINExtractOrder (ErpOrderId, ErpOrderNo, OrderType, BillUpdateTime, IsSync) values ('SAME', 'B-SAME', '销售', '2026-01-05 10:00:00', 1), ('REDO', 'B-REDO', '销售', '2026-01-05 10:00:00', -1)");
             const int shopId = 9171;
+            // The slot's state file sits in the shop's settings folder, which a configured shop has.
+            Directory.CreateDirectory(Path.GetDirectoryName(RALDALIN.Client.Infrastructure.WebConfigHelper.GetWebConfigPath(shopId.ToString())));
             // This time slot's ERP pull is already done, so the job reads only what is staged.
             ETLSyncTimesHelper.setInfo(shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
 
