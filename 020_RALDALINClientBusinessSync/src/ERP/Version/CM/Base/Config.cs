@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
@@ -10,24 +9,23 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
     /// <summary>
     /// 配置（企业的ERP表数据转换）: account sets of the server, the shop's base records (customer,
     /// warehouse, employee, department, product) and the ERP settings built from them. The version
-    /// classes pass their version tag to GetAccounting.
+    /// classes pass their version tag to GetAccounting. The SQL of the account sets and of the
+    /// base-record lookups is GM's (the same database), so those members call GM's base config.
     /// </summary>
     public class Config : global::RALDALIN.Client.Business.Sync.ERP.Interface.IConfig
     {
+        /// <summary>
+        /// GM's base config, which reads the lookups below with the same SQL. CM does not derive
+        /// from it: GM's other members (relation pages and the like) would replace the ones CM has.
+        /// </summary>
+        private static readonly GM.Base.Config gm = new GM.Base.Config();
+
         /// <summary>
         /// 获取账套信息: the visible account sets of the given version, from the server's account list.
         /// </summary>
         public virtual List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw, string version)
         {
-            var mDataBase = DataBaseHelper.GetDataBase(DataBaseHelper.GetConnStr(dbServer, dbUser, dbPsw, "master"));
-            mDataBase.AddInParam("Version", version);
-            var dt = mDataBase.GetDataTable("select a.AccountName, a.DbName From IndustryTradeSystem.dbo.Account a where a.HideAccount = 0 and a.Version=@Version");
-            var list = new List<ZTModel>();
-            for (int i = 0; i < dt.Rows.Count; i++)
-            {
-                list.Add(new ZTModel { ZT = dt.Rows[i]["DbName"].ToString(), ZTName = dt.Rows[i]["AccountName"].ToString() });
-            }
-            return list;
+            return gm.GetAccounting(dbServer, dbUser, dbPsw, version);
         }
 
         /// <summary>
@@ -86,25 +84,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, int shopID, string userId)
         {
-            db.AddInParam("userId", userId);
-            db.AddInParam("shopID", shopID);
-            return db.GetEntity<BtypeInfo>(@"select typeid as btypeid,usercode as busercode,fullname as bfullname,soncount,parid,rec as Brec,etypeid,
-                (select fullname from employee where typeid=etypeid and sonnum=0) as efullname,
-                (select Department from employee where typeid=etypeid and sonnum=0) as DtypeID,
-                SettleBtypeId as btypeid2
-                from btype where Rec in (select top(1) ErpBtypeID from RaldalinCustomerRelations where EcShopStoreID=@userId and shopID=@shopID)");
+            return gm.GetErpBtypeByEcShopUserId(db, shopID, userId);
         }
 
         public override BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec)
         {
-            db.AddInParam("brec", brec);
-            return db.GetEntity<BtypeInfo>("select typeid as btypeid,usercode as busercode,fullname as bfullname,sonnum as soncount,parid,rec as Brec from btype where rec=@brec and sonnum=0");
+            return gm.GetBtypeInfoByBrec(db, brec);
         }
 
         public override BtypeInfo GetBtypeInfoByBTypeID(IDataBase db, string btypeid)
         {
-            db.AddInParam("btypeid", btypeid);
-            return db.GetEntity<BtypeInfo>("select typeid as btypeid,usercode as busercode,fullname as bfullname,soncount,parid,rec as Brec from btype where typeid=@btypeid");
+            return gm.GetBtypeInfoByBTypeID(db, btypeid);
         }
 
         public override List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid)
@@ -117,31 +107,22 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
         {
-            db.AddInParam("parid", parid);
-            string sql = "select typeid as BtypeID,usercode as BUserCode,fullname as BFullName,Soncount,ParID,rec as Brec from btype where isclient=1 and deleted=0 and parid=@parid";
-            if (parid == "00000") { sql += " and parid!='root'"; }
-            if (onlyType) { sql += " and Soncount>0"; }
-            return db.GetEntityList<BtypeInfo>(sql);
+            return gm.GetBtypeInfoListByParID(db, parid, onlyType);
         }
 
         public override KtypeInfo GetKtypeInfoByKrec(IDataBase db, string krec)
         {
-            db.AddInParam("krec", krec);
-            return db.GetEntity<KtypeInfo>("select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,rec as Krec from stock where rec=@krec and sonnum=0");
+            return gm.GetKtypeInfoByKrec(db, krec);
         }
 
         public override KtypeInfo GetKtypeInfoByKTypeID(IDataBase db, string ktypeid)
         {
-            db.AddInParam("ktypeid", ktypeid);
-            return db.GetEntity<KtypeInfo>("select typeid as ktypeid,usercode as kusercode,fullname as kfullname,soncount,parid,rec as Krec from stock where typeid=@ktypeid");
+            return gm.GetKtypeInfoByKTypeID(db, ktypeid);
         }
 
         public override List<KtypeInfo> GetKtypeInfoListByParID(IDataBase db, string parid)
         {
-            db.AddInParam("parid", parid);
-            string sql = "select typeid as ktypeid,usercode as kusercode,fullname as kfullname,sonnum as soncount,parid,rec as Krec from stock where deleted=0 and parid=@parid";
-            if (parid == "00000") { sql += " and parid!='root'"; }
-            return db.GetEntityList<KtypeInfo>(sql);
+            return gm.GetKtypeInfoListByParID(db, parid);
         }
 
         /// <summary>
@@ -149,37 +130,27 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override EtypeInfo GetEmployeeInfoByErec(IDataBase db, string erec)
         {
-            db.AddInParam("erec", erec);
-            return db.GetEntity<EtypeInfo>(@"select e.typeid as etypeid,e.usercode as eusercode,e.fullname as efullname,e.sonnum as soncount,e.parid,e.rec as erec,
-                d.typeid as DtypeId,d.usercode as DUserCode,d.FullName as DFullName
-                from employee e left join Department d on e.Department=d.typeid
-                where e.rec=@erec and e.sonnum=0");
+            return gm.GetEmployeeInfoByErec(db, erec);
         }
 
         public override EtypeInfo GetEmployeeInfoByETypeID(IDataBase db, string etypeid)
         {
-            db.AddInParam("etypeid", etypeid);
-            return db.GetEntity<EtypeInfo>("select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,rec as erec from employee where typeid=@etypeid");
+            return gm.GetEmployeeInfoByETypeID(db, etypeid);
         }
 
         public override List<EtypeInfo> GetEmployeeInfoListByParID(IDataBase db, string parid)
         {
-            db.AddInParam("parid", parid);
-            string sql = "select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,rec as erec from employee where deleted=0 and parid=@parid";
-            if (parid == "00000") { sql += " and parid!='root'"; }
-            return db.GetEntityList<EtypeInfo>(sql);
+            return gm.GetEmployeeInfoListByParID(db, parid);
         }
 
         public override DtypeInfo GetDtypeInfoByDrec(IDataBase db, string drec)
         {
-            db.AddInParam("drec", drec);
-            return db.GetEntity<DtypeInfo>("select typeId as Dtypeid,UserCode as DUserCode,FullName as DFullName,soncount,parid,rec as Drec from Department where rec=@drec");
+            return gm.GetDtypeInfoByDrec(db, drec);
         }
 
         public override PtypeInfo GetPtypeInfoByPrec(IDataBase db, string prec)
         {
-            db.AddInParam("prec", prec);
-            return db.GetEntity<PtypeInfo>("select typeid as ptypeid,usercode as pusercode,fullname as pfullname,soncount,parid,rec as prec from ptype where rec=@prec");
+            return gm.GetPtypeInfoByPrec(db, prec);
         }
 
         public override List<PtypeInfo> GetPtypeInfoListByParID(IDataBase db, string parid)
@@ -192,11 +163,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override List<PtypeInfo> GetPtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
         {
-            db.AddInParam("parid", parid);
-            string sql = "select typeid as PtypeID,usercode as PUserCode,fullname as PFullName,Soncount,ParID,rec as Prec from ptype where deleted=0 and parid=@parid";
-            if (parid == "00000") { sql += " and parid!='0'"; }
-            if (onlyType) { sql += " and Soncount>0"; }
-            return db.GetEntityList<PtypeInfo>(sql);
+            return gm.GetPtypeInfoListByParID(db, parid, onlyType);
         }
 
         /// <summary>
@@ -204,10 +171,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override KtypeInfo GetErpKtypeByEcShopStorageId(IDataBase db, int shopID, string StorageId)
         {
-            db.AddInParam("StorageId", StorageId);
-            db.AddInParam("shopID", shopID);
-            return db.GetEntity<KtypeInfo>(@"select typeid as ktypeid,usercode as kusercode,fullname as kfullname,soncount,parid,rec as Krec from stock
-                where rec in (select top(1) ErpStorageID from RaldalinStorageRelations where EcShopStorageID=@StorageId and shopID=@shopID)");
+            return gm.GetErpKtypeByEcShopStorageId(db, shopID, StorageId);
         }
 
         /// <summary>
@@ -233,10 +197,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override BtypeInfo GetErpBtypeByEcShopSupplierId(IDataBase db, int shopID, string supplierId)
         {
-            db.AddInParam("supplierId", supplierId);
-            db.AddInParam("shopID", shopID);
-            return db.GetEntity<BtypeInfo>(@"select typeid as btypeid,usercode as busercode,fullname as bfullname,soncount,parid,rec as Brec from btype
-                where rec in (select top(1) ErpBtypeID from RaldalinSupplierRelations where EcShopSupplierID=@supplierId and shopID=@shopID)");
+            return gm.GetErpBtypeByEcShopSupplierId(db, shopID, supplierId);
         }
 
         /// <summary>
@@ -244,10 +205,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId)
         {
-            db.AddInParam("EmployeeId", EmployeeId);
-            db.AddInParam("shopID", shopID);
-            return db.GetEntity<EtypeInfo>(@"select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,rec as Erec,Department as DtypeID from Employee
-                where rec in (select top(1) ErpEtypeID from RaldalinEmployeeRelations where EcShopEmployeeID=@EmployeeId and shopID=@shopID)");
+            return gm.GetErpEtypeByEcShopEmployeeId(db, shopID, EmployeeId);
         }
 
         /// <summary>
@@ -255,10 +213,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override EtypeInfo GetErpEtypeByEcShopSalesManId(IDataBase db, int shopID, string SalesManId)
         {
-            db.AddInParam("SalesManId", SalesManId);
-            db.AddInParam("shopID", shopID);
-            return db.GetEntity<EtypeInfo>(@"select typeid as etypeid,usercode as eusercode,fullname as efullname,sonnum as Soncount,parid,rec as Erec,Department as DtypeID from Employee
-                where rec in (select top(1) ErpEtypeID from RaldalinEmployeeSalesManRelations where EcShopSalesManID=@SalesManId and shopID=@shopID)");
+            return gm.GetErpEtypeByEcShopSalesManId(db, shopID, SalesManId);
         }
 
         /// <summary>
@@ -266,11 +221,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         /// </summary>
         public override EtypeInfo GetEmployeeInfoByEUserCode(IDataBase db, string eusercode)
         {
-            db.AddInParam("usercode", eusercode);
-            return db.GetEntity<EtypeInfo>(@"select e.typeid as etypeid,e.usercode as eusercode,e.fullname as efullname,e.sonnum as soncount,e.parid,e.rec as erec,
-                d.typeid as DtypeId,d.usercode as DUserCode,d.FullName as DFullName
-                from employee e left join Department d on e.Department=d.typeid
-                where e.sonnum=0 and e.deleted=0 and e.UserCode=@usercode");
+            return gm.GetEmployeeInfoByEUserCode(db, eusercode);
         }
     }
 }

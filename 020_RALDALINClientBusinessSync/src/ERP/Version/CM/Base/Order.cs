@@ -174,11 +174,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         }
 
         /// <summary>
-        /// 获取订单税率: the system-wide rate from T_GBL_SysDataCW (0 when not set).
+        /// 获取订单税率: the system-wide rate from T_GBL_SysDataCW (0 when not set), read as the
+        /// order bill (OrderM2) reads it.
         /// </summary>
         public virtual decimal GetOrderTax(IDataBase db, string typeId)
         {
-            return db.GetDecimal("select ISNULL((select top 1  subValue from T_GBL_SysDataCW where SubName='allrate'),0) as allrate");
+            return new OrderM2().GetOrderTax(db, typeId);
         }
 
         /// <summary>
@@ -215,42 +216,29 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         }
 
         /// <summary>
-        /// 获取订单单位ID: 3 when the second big unit matches name and rate, 2 for the first, else 1.
+        /// 获取订单单位ID: 3 when the second big unit matches name and rate, 2 for the first, else 1
+        /// (the order bill's rule).
         /// </summary>
         public virtual int GetUnitID(RaldalinProductRelations ptype, string MaxUnitName, decimal rate)
         {
-            if (string.IsNullOrEmpty(MaxUnitName))
-            {
-                return 1;
-            }
-            if (ptype.bigUnit2 == MaxUnitName.Trim() && ptype.UnitRate2.ToDecimalIfNull(0) == rate)
-            {
-                return 3;
-            }
-            if (ptype.bigUnit1 == MaxUnitName.Trim() && ptype.UnitRate1.ToDecimalIfNull(0) == rate)
-            {
-                return 2;
-            }
-            return 1;
+            return new OrderM2().GetUnitID(ptype, MaxUnitName, rate);
         }
 
         /// <summary>
-        /// 判断单据是否存在 (by Number or UserDefined03).
+        /// 判断单据是否存在 (by Number or UserDefined03): sale and purchase bills both stand in
+        /// DlyNdx, so this is the purchase bill's lookup.
         /// </summary>
         public virtual DataTable ExistsBill(IDataBase db, string billCode, string billType)
         {
-            db.AddInParam("Number", billCode);
-            db.AddInParam("VchType", billType);
-            return db.GetDataTable("select Number from DlyNdx where (Number=@Number or UserDefined03=@Number) and VchType=@VchType");
+            return new Buy().ExistsBill(db, billCode, billType);
         }
 
         /// <summary>
-        /// 通过ID获取ERP单据编号
+        /// 通过ID获取ERP单据编号 (DlyNdx, as for the purchase bill)
         /// </summary>
         public virtual string GetErpOrderNoById(IDataBase db, int vchcode)
         {
-            db.AddInParam("Vchcode", vchcode);
-            return db.GetString("select Number from DlyNdx where Vchcode=@Vchcode");
+            return new Buy().GetErpOrderNoById(db, vchcode);
         }
 
         /// <summary>
@@ -310,20 +298,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         }
 
         /// <summary>
-        /// 详情插入sql
+        /// 详情插入sql: the BakDly row the order bill (OrderM2) writes too.
         /// </summary>
-        public virtual string detailSql => @"insert into BakDly
-                              (vchcode,atypeid,btypeid,etypeid,ktypeid,
-                               ptypeId, Qty,discount,DiscountPrice,Discounttotal,
-                               CostTotal,CostPrice,Blockno, goodsno,Price,total,
-                               TaxPrice,TaxTotal,Comment,date,usedtype,period,
-                               Tax_total,tax,vchtype,Projectid,Costmode,Redword,unit,DetailSign
-                              )values(
-                               @vchcode,@atypeid,@btypeid,@etypeid,@ktypeid,
-                               @ptypeId,@Qty,@discount,@DiscountPrice,@Discounttotal,
-                               @CostTotal,@CostPrice,@Blockno,@goodsno,@Price,@total,
-                               @TaxPrice,@TaxTotal,@Comment,@date,@usedtype,@period,
-                               @Tax_total,@tax,@vchtype,@Projectid,@Costmode,@Redword,@unit,@DetailSign)";
+        public virtual string detailSql => new OrderM2().detailSql;
 
         /// <summary>
         /// 添加订单详细: one BakDly row per item; returns "" or the message of the first failure.

@@ -9,32 +9,11 @@ using RALDALIN.Client.Model.QueryResult;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 {
     /// <summary>
-    /// 商品: the price fields of the price types and the related products of shop SKUs.
+    /// 商品: the related products of shop SKUs and the products to add or update. CM has GM's
+    /// tables and price fields, so the price fields (PriceTypeTest) are GM's.
     /// </summary>
-    public class Product : global::RALDALIN.Client.Business.Sync.ERP.Interface.IProduct
+    public class Product : GM.Base.Product
     {
-        private Dictionary<int, string> _priceTypeTest;
-
-        /// <summary>
-        /// Price type to price field, the same fields the CM price sync reads (Price.PriceTypeFiledName).
-        /// </summary>
-        public Dictionary<int, string> PriceTypeTest
-        {
-            get
-            {
-                if (_priceTypeTest == null)
-                {
-                    _priceTypeTest = new Price().PriceTypeFiledName;
-                }
-                return _priceTypeTest;
-            }
-        }
-
-        public override Dictionary<int, string> GetPriceTypeTest()
-        {
-            return PriceTypeTest;
-        }
-
         /// <summary>
         /// Products still to be added to the shop (uploadType 0 of the unsynced-product procedure), first page of size top.
         /// </summary>

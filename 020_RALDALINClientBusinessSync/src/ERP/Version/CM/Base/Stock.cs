@@ -14,23 +14,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
     /// <summary>
     /// 库存: the stock that can be synced, read through the sync procedures installed in the ERP
     /// database (actual stock, virtual stock, actual stock totals); each returns the page in its
-    /// first table and the total count in its second.
+    /// first table and the total count in its second. CM has GM's tables and procedures, so the
+    /// totals and the virtual stock are read as GM's base reads them.
     /// </summary>
     public class Stock : global::RALDALIN.Client.Business.Sync.ERP.Interface.IStock
     {
         /// <summary>
-        /// 不能同步的实际库存总量
+        /// 不能同步的实际库存总量 (GM's Raldalin_GetUnSyncActualStockTotal call)
         /// </summary>
         public override PageResult<List<StockInfo>> GetUnSyncActualStockTotal(IDataBase db, QueryStockCanParam param)
         {
-            db.AddInParam("shopId", param.shopID);
-            db.AddInParam("EcShopSkuIDs", SkuIds(param));
-            db.AddInParam("ErpProductNo", param.ErpProductNo);
-            db.AddInParam("ErpProductName", param.ErpProductName);
-            db.AddInParam("pageIndex", param.pageCurrent);
-            db.AddInParam("pageSize", param.pageSize);
-            db.AddInParam("isSyncTask", param.isSyncTask);
-            return Page(db.GetDataSetByProc("Raldalin_GetUnSyncActualStockTotal"), param);
+            return new GM.Base.Stock().GetUnSyncActualStockTotal(db, param);
         }
 
         /// <summary>
@@ -56,21 +50,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         }
 
         /// <summary>
-        /// 可同步的虚拟库存
+        /// 可同步的虚拟库存 (GM's Raldalin_GetUnSyncVirtualStock call)
         /// </summary>
         public override PageResult<List<StockInfo>> GetVirtualStockCan(IDataBase db, QueryStockCanParam param)
         {
-            db.AddInParam("Parid", "");
-            db.AddInParam("EcShopSkuIDs", SkuIds(param));
-            db.AddInParam("kusercode", param.ErpStorageNo);
-            db.AddInParam("kfullname", param.ErpStorageName);
-            db.AddInParam("pusercode", param.ErpProductNo);
-            db.AddInParam("pfullname", param.ErpProductName);
-            db.AddInParam("page", param.pageCurrent);
-            db.AddInParam("pageSize", param.pageSize);
-            db.AddInParam("shopId", param.shopID);
-            db.AddInParam("isSyncTask", param.isSyncTask);
-            return Page(db.GetDataSetByProc("Raldalin_GetUnSyncVirtualStock"), param);
+            return new GM.Base.Stock().GetVirtualStockCan(db, param);
         }
 
         /// <summary>

@@ -89,9 +89,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
         /// </summary>
         public virtual DataTable ExistsBill(IDataBase db, string billCode, string billType)
         {
-            db.AddInParam("Number", billCode);
-            db.AddInParam("VchType", billType);
-            return db.GetDataTable("select Number from DlyNdx where (Number=@Number or UserDefined03=@Number) and VchType=@VchType");
+            // Sale and purchase bills both stand in DlyNdx: the purchase bill's lookup.
+            return new Buy().ExistsBill(db, billCode, billType);
         }
 
         /// <summary>
@@ -108,8 +107,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
         /// </summary>
         public virtual decimal GetOrderTax(IDataBase db)
         {
-            string sql = "select ISNULL((select top 1  subValue from T_GBL_SysDataCW where SubName='allrate'),0) as allrate";
-            return db.GetDecimal(sql);
+            // The order bill (OrderM2) reads the same rate.
+            return new OrderM2().GetOrderTax(db);
         }
 
         /// <summary>
@@ -131,14 +130,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
         }
 
         /// <summary>
-        /// Unit 3 is bigUnit2, unit 2 bigUnit1 (name and rate must both match), else the base unit 1.
+        /// Unit 3 is bigUnit2, unit 2 bigUnit1 (name and rate must both match), else the base unit 1:
+        /// the order bill's (OrderM2) rule.
         /// </summary>
         public virtual int GetUnitID(RaldalinProductRelations ptype, string MaxUnitName, decimal rate)
         {
-            if (string.IsNullOrEmpty(MaxUnitName)) return 1;
-            else if (ptype.bigUnit2 == MaxUnitName.Trim() && ptype.UnitRate2.ToDecimalIfNull() == rate) return 3;
-            else if (ptype.bigUnit1 == MaxUnitName.Trim() && ptype.UnitRate1.ToDecimalIfNull() == rate) return 2;
-            else return 1;
+            return new OrderM2().GetUnitID(ptype, MaxUnitName, rate);
         }
 
         /// <summary>
