@@ -1,14 +1,20 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Receiver;
 using RALDALIN.Client.Service;
+using RALDALIN.PlatformServer;
 using RALDALIN.SDK.HH;
 using RALDALIN.Tests.Sync.Data;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace RALDALIN.Tests.Sync.Work
@@ -68,6 +74,66 @@ namespace RALDALIN.Tests.Sync.Work
             }
             Assert.Equal(1, item.IsConsume);
             Assert.Equal("暂不支持此基础信息类型同步", item.ConsumeMsg);
+        }
+
+        [Fact]
+        public void ExtractServiceStartTick_UploadsTheStagedBillsOfARaldalinWindowsShopToThePlatform()
+        {
+            // RALDALINWindows.PELLATRO stages the ERP's bills in the shop's SQLite database; this
+            // slot's ERP pull is marked done, so the job reads only what is staged. The SDK finds
+            // the platform stand-in through the shop's own "apiurl" setting.
+            const int shopId = 93103;
+            var dir = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "accounts.json"), "{\"users\":[]}");
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var server = new PlatformApiServer(port, Path.Combine(dir, "accounts.json")))
+            {
+                var db = NewSqliteShop(shopId, "JiRun", "Version=RALDALINWindows.PELLATRO", "apiurl=" + server.Url);
+                db.ExecSQL($@"update RaldalinConfig set Authority='{{""isExtractOrder"":""1""}}', appSecret='s', AccessToken='t' where shopID={shopId};
+                    insert into RaldalinExtConfig(KEYWORD, KEYVALUE, KEYDESC, SHOPID) values ('ErpProductShareRule', '{{""IsCheckAll"":true}}', 'share rule', {shopId});
+                    create table RaldalinExtractOrderOriginal (ErpOrderId text, ErpOrderNo text, OrderTypeCode int, OrderType text, ErpUserCode text, ErpUserName text, BillDate text, BillCreateTime text, BillUpdateTime text, RedWord text, WarehouseId text);
+                    create table RaldalinExtractOrderItemsOriginal (ErpOrderId text, ErpOrderNo text, ErpProductId text, ErpProductNo text, ErpProductName text, Qty numeric, SaleQty numeric, TaxMoney numeric, UsedType int);
+                    create table RaldalinExtractOrderShareLog (CREATETIME text);
+                    create table RaldalinExtractOrderItemShareLog (CREATETIME text);
+                    create table QCTEXTRACTSTOCKShareLog (CREATETIME text);
+                    insert into RaldalinExtractOrderOriginal values ('1', 'B-1', 1, '销售', 'C1', 'buyer', '{DateTime.Now:yyyy-MM-dd}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', 'F', '7');
+                    insert into RaldalinExtractOrderItemsOriginal values ('1', 'B-1', 'P1', 'P1', 'goods', 3, 3, 30, 1);");
+                ETLSyncTimesHelper.setInfo(shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
+                // The platform's keyword lists as the job keeps them for a day (the stand-in has no
+                // black list to give).
+                var keywords = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App_Data", "extractKeywords", shopId + "-marskeywords.raldalin");
+                Directory.CreateDirectory(Path.GetDirectoryName(keywords));
+                File.WriteAllText(keywords, "{\"code\":0,\"result\":[\"w\"],\"blackList\":[\"b\"]}");
+
+                // The extract service's start (startTimer) queues the first tick, SyncInvoke with
+                // isSyncSql, which starts the shop's due jobs on the thread pool.
+                RALDALIN.Client.Extract.SyncTimeConfig.initTime();
+                var service = typeof(RALDALIN.Client.Extract.SyncTimeConfig).Assembly.GetType("RALDALIN.Client.Extract.RALDALINService");
+                service.GetMethod("SyncInvoke", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(Activator.CreateInstance(service), new object[] { shopId.ToString(), true });
+
+                string isSync = null;
+                for (int i = 0; i < 100 && string.IsNullOrEmpty(isSync); i++)
+                {
+                    Thread.Sleep(100);
+                    isSync = db.GetString($"select IsSync from RaldalinExtractOrder where ShopId={shopId} and ErpOrderNo='B-1'");
+                }
+                Assert.Equal("0", isSync);
+                var upload = File.ReadAllLines(server.RequestsPath).Select(JObject.Parse).Single(r => (string)r["method"] == "ExTract.AddExtractOrderLog");
+                Assert.Equal(shopId.ToString(), (string)upload["fields"]["ecshop"]);
+
+                // The start tick also starts the full extract, which counts itself in a queue file
+                // beside the tests; it is let finish and the file removed.
+                var queue = Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Parent.Parent.FullName, "fullRedoQueue.raldalin");
+                Func<string> count = () => { try { return File.ReadAllText(queue); } catch (IOException) { return null; } };
+                for (int i = 0; i < 100 && File.Exists(queue) && count() != "0"; i++) Thread.Sleep(100);
+                File.Delete(queue);
+            }
+            Directory.Delete(dir, true);
         }
 
         [Fact]

@@ -253,7 +253,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         /// </summary>
         string getKeywordsFilename(int shopId)
         {
-            string filename = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App_Data", string.Format("extractKeywords\\{0}-marskeywords.raldalin", shopId));
+            string filename = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App_Data", "extractKeywords", string.Format("{0}-marskeywords.raldalin", shopId));
             var file = new FileInfo(filename);
             if (!file.Directory.Exists)
             {

@@ -23,8 +23,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
             db.AddInParam("OrderType", order.OrderType);
             db.AddInParam("ErpOrderId", order.ErpOrderId);
             db.AddInParam("ErpOrderNo", order.ErpOrderNo);
-            // The lookup parameters are added before this query; ErpOrderNo is added again below
-            // with a null mapped to "".
+            // The lookup parameters are used up by this query; the insert's ErpOrderId, OrderType
+            // and ErpOrderNo are added again below.
             extractOrder = db.GetEntity<RaldalinExtractOrder>($@"select * from {dbName}RaldalinExtractOrder where ErpOrderId=@ErpOrderId and OrderType=@OrderType and ErpOrderNo=@ErpOrderNo and ShopId={order.ShopId} limit 1");
             string sql = string.Empty;
             if (extractOrder != null)
@@ -76,6 +76,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
             // Parameters are added after the SQL is built but before it runs, so either branch
             // finds them; nulls become "".
             db.AddInParam("OrderState", order.OrderState ?? "");
+            db.AddInParam("ErpOrderId", order.ErpOrderId ?? "");
+            db.AddInParam("OrderType", order.OrderType ?? "");
             db.AddInParam("ErpOrderNo", order.ErpOrderNo ?? "");
             db.AddInParam("ErpUserCode", order.ErpUserCode ?? "");
             db.AddInParam("ErpUserName", order.ErpUserName ?? "");
