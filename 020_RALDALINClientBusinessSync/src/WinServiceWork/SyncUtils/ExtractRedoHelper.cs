@@ -399,8 +399,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
         {
             var basedir = AppDomain.CurrentDomain.BaseDirectory;
             var dir = Directory.GetParent(basedir).Parent.FullName;
-            // One folder per shop: App_Data/user/<shopId>/extract.config.
-            return Path.Combine(dir, "App_Data", "user", string.Format("{0}", shopId), "extract.config");
+            // One folder per shop: App_Data/User/<shopId>/extract.config, beside the shop's settings.
+            return Path.Combine(dir, "App_Data", "User", string.Format("{0}", shopId), "extract.config");
         }
 
     }
