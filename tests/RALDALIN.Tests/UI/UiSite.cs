@@ -86,6 +86,16 @@ namespace RALDALIN.Tests.UI
             return dbFile;
         }
 
+        /// <summary>A shop as the set-up leaves it: its row in RaldalinConfig (the handlers' GetRaldalinConfig).</summary>
+        internal static IDataBase ConfiguredShop(int shopId)
+        {
+            Shop(shopId);
+            var db = DataBaseHelper.GetDB(shopId.ToString());
+            if (db.GetInt32($"select count(*) from RaldalinConfig where shopID={shopId}") == 0)
+                db.ExecSQL($"insert into RaldalinConfig(shopID, shopName, Authority, extCfg, ecshopType, isSyncOrder, isSyncProduct, isSyncCustomer, isSyncBuy, isSyncStorage) values ({shopId}, 'sqlite shop', '{{}}', '{{}}', 0, 0, 0, 0, 0, 0)");
+            return db;
+        }
+
         private static void ShipScripts()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
