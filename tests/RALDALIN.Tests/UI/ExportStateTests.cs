@@ -65,5 +65,17 @@ namespace RALDALIN.Tests.UI
             Assert.Equal(ExportStateType.Fail, state.State);
             Assert.Equal("disk full", state.ErrorMsg);
         }
+
+        [Theory]
+        [InlineData("import", "export_result_excel_uploaderp", "GetSetProductExportResult")]
+        [InlineData("customer", "export_UploadCustomer_result_uploaderp", "GetUploadErpCustomerExportResult")]
+        public void Upload_pages_read_back_their_export_state(string page, string key, string mth)
+        {
+            IHttpHandler handler = page == "import" ? (IHttpHandler)new RALDALIN.Client.UI.UI.Import.ajax() : new RALDALIN.Client.UI.UI.Customer.ajax();
+            UiSite.ConfiguredShop(93106);
+            var json = UiSite.Run(handler, "/UI/Import/ajax.ashx", "mth=" + mth, 93106, prepare: () =>
+                ExportHelper<string>.Instance.SetExportResult(93106, key, new ExportResult { State = ExportStateType.Fail, ErrorMsg = "disk full" }));
+            Assert.Contains("\"ErrorMsg\":\"disk full\"", json);
+        }
     }
 }

@@ -59,5 +59,17 @@ namespace RALDALIN.Tests.UI
                 "mth=SetPriceRelations&ErpPriceID=2&ErpPriceCode=p2&ErpPriceOldName=retail&ErpPriceNewName=retail&EcshopPriceID=9&EcshopPriceName=shop", 93416));
             Assert.Equal(9, db.GetInt32("select EcshopPriceID from RaldalinPriceRelations where shopID=93416 and ErpPriceID=2"));
         }
+
+        [Fact]
+        public void ProductShare_lists_the_chosen_products_of_the_asked_kind()
+        {
+            var db = UiSite.ConfiguredShop(93417);
+            db.ExecSQL("insert into RaldalinExtractProductSelect(ErpProductId, ErpProductNo, ErpProductName, IsIncludeReverse, ShopId) values('P1', 'n1', 'green tea', '1', 93417), ('P2', 'n2', 'black tea', '0', 93417), ('P3', 'n3', 'coffee', '1', 93417)");
+
+            var json = UiSite.Run(new P.ProductShare.Ajax(), "/UI/ProductShare/Ajax.ashx", "mth=GetRaldalinExtactSelectProductListChecked&IsIncludeReverse=1&KeyWrod=tea", 93417);
+
+            Assert.StartsWith("{\"rowCount\":1,", json);
+            Assert.Contains("\"PtypeID\":\"P1\"", json);
+        }
     }
 }
