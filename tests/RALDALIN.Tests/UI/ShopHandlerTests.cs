@@ -1,3 +1,4 @@
+using System.Web;
 using RALDALIN.Client.Infrastructure;
 using Xunit;
 using H = RALDALIN.Client.UI.UI.Handler;
@@ -59,6 +60,15 @@ namespace RALDALIN.Tests.UI
             Assert.Equal("{\"code\":0,\"msg\":\"清除成功\"}", UiSite.Run(new global::RALDALIN.Client.UI.UI.shop.ClearAjax(), page, "mth=ClearStorage", 93405));
 
             Assert.Equal(0, db.GetInt32("select count(*) from RaldalinStorageRelations where shopID=93405"));
+        }
+
+        [Fact]
+        public void GuideComplete_saves_the_guides_sync_choices_into_the_shops_config()
+        {
+            var db = UiSite.ConfiguredShop(93406);
+            var model = HttpUtility.UrlEncode("{\"OrderInfoSetting\":{\"OrderTypeSetting\":{\"Value\":\"1\"}},\"ProductSyncSetting\":{\"Value\":\"2\"},\"CustomerSyncSetting\":{\"Value\":\"true\"}}");
+            Assert.StartsWith("{\"code\":0,", UiSite.Run(new H.GuideComplete(), "/UI/Handler/GuideComplete.ashx", "mth=SaveConfigGuide&model=" + model, 93406));
+            Assert.Equal("2,1", db.GetString("select isSyncProduct || ',' || isSyncCustomer from RaldalinConfig where shopID=93406"));
         }
 
         [Fact]
