@@ -23,6 +23,15 @@ namespace RALDALIN.Tests.UI
             Assert.Equal("{\"code\":-1,\"message\":\"错误信息：今日校验订单次数已耗尽，请明日再试\"}", UiSite.Run(new P.Order.ajax(), page, "mth=DownFullOrder", 93421));
         }
 
+        [Fact]
+        public void TimeDownLoad_of_returned_orders_is_refused_once_the_months_ten_are_used()
+        {
+            var db = UiSite.ConfiguredShop(93423);
+            db.ExecSQL($"insert into RaldalinExtConfig(KEYWORD, KEYVALUE, KEYDESC, SHOPID) values('ReturnedOrderMonthSyncCount', '10', '{System.DateTime.Now:yyyy-MM}', 93423)");
+            Assert.Equal("{\"code\":-1,\"message\":\"根据时间范围强制下载退货单使用次数已使用完\"}", UiSite.Run(new P.ReturnedOrder.ajax(), "/UI/ReturnedOrder/ajax.ashx",
+                "mth=TimeDownLoad&startTime=2024-05-01&endTime=2024-05-02", 93423));
+        }
+
         public static TheoryData<IHttpHandler, string, string> HandDownloads => new TheoryData<IHttpHandler, string, string>
         {
             { new P.Buy.ajax(), "HandDownloadBuyOrder", "采购单号不存在" },
