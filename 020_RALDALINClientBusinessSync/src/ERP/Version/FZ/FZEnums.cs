@@ -30,16 +30,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ
     /// <summary>
     /// Order import log status (RALDALINOrderLogDal.addLog status): 1 success, 2 failed, 3 exception.
     /// </summary>
-    public enum ImportOrderState
-    {
-        Success = 1,
-        Error = 2,
-        Exception = 3,
-    }
-
-    /// <summary>
-    /// Order import log status (RALDALINOrderLogDal.addLog status): 1 success, 2 failed, 3 exception.
-    /// </summary>
     public enum OrderLogStateEnums
     {
         Sucess = 1,
