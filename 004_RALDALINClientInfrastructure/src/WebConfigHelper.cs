@@ -95,9 +95,10 @@ namespace RALDALIN.Client.Infrastructure
             AppSettingsSection section = GetAppSettingsSection(config);
             // An existing key is saved with Minimal mode; a new key is added and saved with
             // Modified mode.
-            if (section.Settings[key] != null)
+            KeyValueConfigurationElement setting = FindSetting(section, key);
+            if (setting != null)
             {
-                section.Settings[key].Value = value;
+                setting.Value = value;
                 config.Save(ConfigurationSaveMode.Minimal);
             }
             else
@@ -111,9 +112,10 @@ namespace RALDALIN.Client.Infrastructure
         {
             Configuration config = GetWebConfigByPath(cfgpath);
             AppSettingsSection section = GetAppSettingsSection(config);
-            if (section.Settings[key] != null)
+            KeyValueConfigurationElement setting = FindSetting(section, key);
+            if (setting != null)
             {
-                section.Settings[key].Value = value;
+                setting.Value = value;
                 config.Save(ConfigurationSaveMode.Minimal);
             }
             else
@@ -297,9 +299,10 @@ namespace RALDALIN.Client.Infrastructure
         {
             Configuration config = GetWebConfig(shopID.ToString());
             AppSettingsSection section = GetAppSettingsSection(config);
-            if (section.Settings[key] != null)
+            KeyValueConfigurationElement setting = FindSetting(section, key);
+            if (setting != null)
             {
-                section.Settings[key].Value = value;
+                setting.Value = value;
                 config.Save(ConfigurationSaveMode.Minimal);
             }
             else
