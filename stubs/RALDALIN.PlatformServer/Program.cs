@@ -11,9 +11,9 @@
 //   its shops in "RaldalinUserEcshop"]}. What it says is passed on as written, the password left out.
 // - Every other call that is no Get is appended as one JSON line to requests.jsonl beside the
 //   accounts file (without sign, accessToken or password) and answered as accepted (code 0). A Get
-//   call (the name after the dot starts with "Get") answers with what those calls of the same
-//   family (the name before the dot) posted, in the result type the SDK parses for that method;
-//   with nothing posted, an empty list. Signs are not checked.
+//   call (the name after the last dot starts with "Get") answers with what those calls of the same
+//   family (the name before it) posted, in the result type the SDK parses for that method; with
+//   nothing posted, empty lists. Signs are not checked.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,7 +123,14 @@ namespace RALDALIN.PlatformServer
             }
 
             if (IsGet(method))
-                return Result(0, "", Shape(resultTypes.ContainsKey(method) ? resultTypes[method] : null, Posted(Family(method))));
+            {
+                var type = resultTypes.ContainsKey(method) ? resultTypes[method] : null;
+                var answer = Result(0, "", Shape(type, Posted(Family(method))));
+                // Lists the type holds beside its result are given empty: nothing is posted to them.
+                foreach (var list in type?.GetProperties().Where(p => p.Name != "result" && IsList(p.PropertyType)) ?? new PropertyInfo[0])
+                    answer[list.Name] = new JArray();
+                return answer;
+            }
             var record = new JObject { ["time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), ["method"] = method, ["fields"] = fields };
             fields.Remove("sign");
             fields.Remove("accessToken");
@@ -156,13 +163,13 @@ namespace RALDALIN.PlatformServer
 
         static string Family(string method)
         {
-            int dot = method.IndexOf('.');
+            int dot = method.LastIndexOf('.');
             return dot < 0 ? method : method.Substring(0, dot);
         }
 
         static bool IsGet(string method)
         {
-            return method.Substring(method.IndexOf('.') + 1).StartsWith("Get", StringComparison.OrdinalIgnoreCase);
+            return method.Substring(method.LastIndexOf('.') + 1).StartsWith("Get", StringComparison.OrdinalIgnoreCase);
         }
 
         // What the calls of a family that are no Gets posted, oldest first: the one field a call
@@ -187,8 +194,8 @@ namespace RALDALIN.PlatformServer
 
         // The items in the shape of the "result" member of the type the SDK parses: a list as the
         // list, a page (a type with a total and a list) with the items in its lists, one record
-        // or a text as the last item; only items that read as the list's element or the record
-        // go in; null leaves the result out.
+        // or a text as the last item (with no such item, a type of lists alone with them empty);
+        // only items that read as the list's element or the record go in; null leaves the result out.
         static JToken Shape(Type answerType, List<JToken> items)
         {
             var member = answerType?.GetProperties().Where(p => p.Name == "result").OrderBy(p => p.DeclaringType == answerType ? 0 : 1).FirstOrDefault();
@@ -203,7 +210,8 @@ namespace RALDALIN.PlatformServer
             var lists = type.GetProperties().Where(p => IsList(p.PropertyType)).ToList();
             if (lists.Count > 0 && type.GetProperties().Any(p => p.Name.Equals("total", StringComparison.OrdinalIgnoreCase)))
                 return new JObject(lists.Select(p => new JProperty(p.Name, new JArray(items.Where(i => Fits(i, Element(p.PropertyType)))))));
-            return items.LastOrDefault(i => Fits(i, type));
+            return items.LastOrDefault(i => Fits(i, type)) ?? (lists.Count > 0 && lists.Count == type.GetProperties().Length
+                ? new JObject(lists.Select(p => new JProperty(p.Name, new JArray()))) : null);
         }
 
         static bool IsList(Type type)

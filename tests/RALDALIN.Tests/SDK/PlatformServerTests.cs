@@ -60,6 +60,20 @@ namespace RALDALIN.Tests.SDK
             Assert.Null(login.result);
         }
 
+        // 018's own Get calls with nothing posted: answered in the shape their result class reads,
+        // lists empty, so the client returns them rather than throwing.
+        [Fact]
+        public void Gets_with_nothing_posted_give_empty_lists()
+        {
+            Func<RaldalinServiceAPI> api = () => new RaldalinServiceAPI("secret", "token", 70) { APIUrl = server.Url };
+
+            Assert.Empty(api().GetPayManner());
+            var keywords = api().GetDesensitizeData();
+            Assert.Equal(0, keywords.code);
+            Assert.Empty(keywords.result);
+            Assert.Empty(keywords.blackList);
+        }
+
         public void Dispose()
         {
             server.Dispose();
