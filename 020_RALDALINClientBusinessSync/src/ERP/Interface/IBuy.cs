@@ -60,11 +60,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         }
         /// <summary>
-        /// 按ERP单号删除进货单；版本不支持时不删除
+        /// 按ERP单号删除进货单；版本不支持时抛出
         /// </summary>
         public virtual bool DeleteBuyByErpBillNo(IDataBase db, string ErpBillNo)
         {
-            return false;
+            throw new NotImplementedException();
         }
     }
 }

@@ -26,7 +26,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<ZTModel> GetAccounting(string dbServer, string dbUser, string dbPsw)
         {
-            return new List<ZTModel>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取往来单位信息列表(按ParID)
@@ -34,14 +34,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <returns></returns>
         public virtual List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid)
         {
-            return new List<BtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取往来单位信息(按往来单位ID)
         /// </summary>
         public virtual BtypeInfo GetBtypeInfoByBTypeID(IDataBase db, string btypeid)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -49,49 +49,49 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<PtypeInfo> GetPtypeInfoListByParID(IDataBase db, string parid)
         {
-            return new List<PtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取商品信息(按商品ID)
         /// </summary>
         public virtual PtypeInfo GetPtypeInfoByPTypeID(IDataBase db, string ptypeid)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取职员信息(按ParID)
         /// </summary>
         public virtual List<EtypeInfo> GetEmployeeInfoListByParID(IDataBase db, string parid)
         {
-            return new List<EtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取职员信息(按职员ID)
         /// </summary>
         public virtual EtypeInfo GetEmployeeInfoByETypeID(IDataBase db, string btypeid)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取仓库信息列表(按ParID)
         /// </summary>
         public virtual List<KtypeInfo> GetKtypeInfoListByParID(IDataBase db, string parid)
         {
-            return new List<KtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取仓库信息(按仓库ID)
         /// </summary>
         public virtual KtypeInfo GetKtypeInfoByKTypeID(IDataBase db, string ktypeid)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取仓库信息(按mall对应的id)
         /// </summary>
         public virtual KtypeInfo GetErpKtypeByEcShopStorageId(IDataBase db, int shopID, string StorageId)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -99,42 +99,42 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<DtypeInfo> GetDtypeInfoListByParID(IDataBase db, string parid)
         {
-            return new List<DtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取自定义信息(按自定义ID)
         /// </summary>
         public virtual DtypeInfo GetDtypeInfoByDTypeID(IDataBase db, string dtypeid)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取职员信息(按ID)
         /// </summary>
         public virtual EtypeInfo GetEmployeeInfoByErec(IDataBase db, string erec)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取仓库信息(按ID)
         /// </summary>
         public virtual KtypeInfo GetKtypeInfoByKrec(IDataBase db, string krec)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取往来单位信息(按ID)
         /// </summary>
         public virtual BtypeInfo GetBtypeInfoByBrec(IDataBase db, string brec)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取自定义信息(按ID)
         /// </summary>
         public virtual DtypeInfo GetDtypeInfoByDrec(IDataBase db, string drec)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -142,28 +142,28 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<StypeInfo> GetStypeInfoListByParID(IDataBase db, string parid)
         {
-            return new List<StypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取类别信息(按TypeID)
         /// </summary>
         public virtual StypeInfo GetStypeInfoBySTypeID(IDataBase db, string parid)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取类别信息(按rec)
         /// </summary>
         public virtual StypeInfo GetStypeInfoBySrec(IDataBase db, string srec)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 获取商品信息(按ID)
         /// </summary>
         public virtual PtypeInfo GetPtypeInfoByPrec(IDataBase db, string prec)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual RaldalinConfigErp GetErpType(IDataBase db, RaldalinConfig cfg)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, int shopID, string userId)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, RaldalinConfig config, int shopId, OrderIndexResult order)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -195,6 +195,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual void GetErpDeleteRaldalinCustomerRelations(IDataBase db, int shopId)
         {
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 已关联往来单位--ERP往来单位
@@ -202,8 +203,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinCustomerRelations> GetCustomerCan(IDataBase db, string ErpCustomerNo, string ErpCustomerName
             , int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinCustomerRelations>();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -212,21 +212,21 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinSupplierRelations> GetRaldalinSupplierRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
         int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinSupplierRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 根据商城ID,ERP供应商ID得到ERP往来单位
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByEcShopSupplierId(IDataBase db, int shopID, string supplierId)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 删除指定商城的ERP往来单位
         /// </summary>
         public virtual void DeleteErpRaldalinSupplierRelations(IDataBase db, int shopId)
         {
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 已关联供应商--无效ERP供应商
@@ -234,8 +234,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinSupplierRelations> GetSupplierCanNot(IDataBase db, string ErpSupplierNo, string ErpSupplierName, string ReasonType,
             int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinSupplierRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 已关联供应商--ERP供应商
@@ -243,8 +242,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinSupplierRelations> GetSupplierCan(IDataBase db, string ErpSupplierNo, string ErpSupplierName
         , int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinSupplierRelations>();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -253,21 +251,21 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinEmployeeRelations> GetRaldalinEmployeeRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
         int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinEmployeeRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 根据商城ID,ERP职员ID得到ERP职员
         /// </summary>
         public virtual EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 删除指定商城的ERP往来单位
         /// </summary>
         public virtual void DeleteErpRaldalinEmployeeRelations(IDataBase db, int shopId)
         {
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 已关联职员--无效ERP职员
@@ -275,8 +273,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinEmployeeRelations> GetEmployeeCanNot(IDataBase db, string ErpEmployeeNo, string ErpEmployeeName, string ReasonType,
             int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinEmployeeRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 已关联职员--ERP职员
@@ -284,8 +281,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinEmployeeRelations> GetEmployeeCan(IDataBase db, string ErpEmployeeNo, string ErpEmployeeName
         , int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinEmployeeRelations>();
+            throw new NotImplementedException();
         }
 
 
@@ -296,15 +292,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public virtual List<RaldalinEmployeeSalesManRelations> GetRaldalinEmployeeSalesManRelations(IDataBase db, string ErpNo, string ErpName, string RelationsType,
         int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinEmployeeSalesManRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 根据商城ID,得到N8职员
         /// </summary>
         public virtual EtypeInfo GetErpEtypeByEcShopSalesManId(IDataBase db, int shopID, string SalesManId)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>

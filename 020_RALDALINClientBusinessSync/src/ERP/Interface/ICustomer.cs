@@ -956,49 +956,49 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, int shopID, string userId)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 取ERP中已对应商城客户ID(逗号分隔)的对应结果集
         /// </summary>
         public virtual List<BtypeRelations> GetErpBtypeByEcShopUserIds(IDataBase db, int shopID, string userIds)
         {
-            return new List<BtypeRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按商城客户编号取ERP客户；没有对应时返回null
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByEcShopUserCode(IDataBase db, int shopID, string userCode)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按商城客户编号(逗号分隔)取ERP客户
         /// </summary>
         public virtual List<BtypeInfo> GetErpBtypeByEcShopUserCodes(IDataBase db, int shopID, string userCodes)
         {
-            return new List<BtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按手机号取ERP客户；没有时返回null
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByEcshopMobile(IDataBase db, int shopID, string mobile)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按名称取ERP客户；没有时返回null
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByName(IDataBase db, int shopID, string name)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按ERP客户编号取ERP客户；没有时返回null
         /// </summary>
         public virtual BtypeInfo GetErpBtypeByUserCode(IDataBase db, int shopID, string userCode)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 客户价格配置分页列表
@@ -1012,7 +1012,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual RaldalinCustomerScopeLog GetCustomerScopeInfoByErpId(IDataBase db, int shopId, string erpId)
         {
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// ERP经营范围分页列表

@@ -63,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
           IDataBase db
             , String cardCode)
         {
-            return 0;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
           IDataBase db
             , Int32 shopId, RaldalinConfig raldalinConfig, ParamChangeIntegral model)
         {
-            return false;
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <returns>查询后的会员资料</returns>
         public virtual DataRow GetErpVipCardIdByNo(IDataBase db, String cardNo)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         /// <summary>

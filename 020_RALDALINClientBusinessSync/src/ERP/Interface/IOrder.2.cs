@@ -25,14 +25,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual List<RaldalinNewOrder> GetUnSyncList(IDataBase db, int shopId)
         {
-            return new List<RaldalinNewOrder>();
+            throw new NotImplementedException();
         }
 
         public abstract bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order);
 
         public virtual OrderCallBackParam GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
 
@@ -169,37 +169,33 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
     {
         public virtual string GetDBTS(IDataBase db)
         {
-            return string.Empty;
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinProductRelations> GetProductPrice(IDataBase db, RaldalinConfig cfg, Dictionary<string, string> dicWhere, int pageIndex, int pageSize, out int rowCount, out  int pageCount)
         {
-            rowCount = 0;
-            pageCount = 0;
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual DataTable GetUnSyncPreSalePrice(IDataBase db, RaldalinConfig cfg, string ErpProductNo, string ErpProductName,
       int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new DataTable();
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinPriceRelations> GetRaldalinPriceRelations(IDataBase db, string keyWord, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinPriceRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual bool SetRaldalinProductPrice(IDataBase db, DataRow dr)
         {
-            return false;
+            throw new NotImplementedException();
         }
 
         public virtual DataTable GetSyncPreSalePrice(IDataBase db, int shopID, QueryParam.QuerySyncPreSalePriceParam query)
         {
-            return new DataTable();
+            throw new NotImplementedException();
         }
 
         public virtual string GetPreSalePriceColName()
@@ -376,7 +372,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual bool AddSyncCustomerPriceTrack(IDataBase db, int shopId, string bIds)
         {
-            return false;
+            throw new NotImplementedException();
         }
 
         public virtual QueryListResult<RaldalinPriceTrace> GetPriceTrack(IDataBase db,string keyword, RaldalinConfig cfg, int pageCurrent, int pageSize)

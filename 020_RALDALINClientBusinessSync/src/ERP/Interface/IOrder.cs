@@ -103,7 +103,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<RaldalinNewOrder> GetUnSyncList(IDataBase db, int shopId)
         {
-            return new List<RaldalinNewOrder>();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -126,17 +126,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <returns></returns>
         public virtual bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order)
         {
-            return false;
+            throw new NotImplementedException();
         }
 
         public virtual DataTable GetSyncOrderCancelAllList(IDataBase db, RaldalinConfig cfg)
         {
-            return new DataTable();
+            throw new NotImplementedException();
         }
 
         public virtual DataTable GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder)
         {
-            return new DataTable();
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <returns></returns>
         public virtual List<RaldalinNewOrder> GetExistsOrder(IDataBase db, int shopId, List<string> orderIds)
         {
-            return new List<RaldalinNewOrder>();
+            throw new NotImplementedException();
         }
 
         /// <summary>

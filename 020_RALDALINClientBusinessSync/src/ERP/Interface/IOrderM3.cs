@@ -43,7 +43,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         public abstract DataTable GetEshopOrderDetailItem(IDataBase db, RaldalinConfig cfg, string orderId, string erpOrder);
         public virtual DataTable GetSyncOrderCancelAllList(IDataBase db, RaldalinConfig cfg)
         {
-            return new DataTable();
+            throw new NotImplementedException();
         }
         public virtual string ImportOrderByLog(RaldalinConfig cfg, int logId)
         {

@@ -58,37 +58,32 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<RaldalinStorageRelations> GetRaldalinStorageRelations(IDataBase db, string EcShopStorageNo, string EcShopStorageName, string RelationsType, string stypeType, int shopID, int pageCurrent, int pageSize, out  int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinStorageRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual List<UpdateStockParam> GetAllSkuStock(IDataBase db, int shopID, string StorageTime, int top = 0)
         {
-            return new List<UpdateStockParam>();
+            throw new NotImplementedException();
         }
 
         public virtual List<StockInfo> GetStockCanNot(IDataBase db, string ErpProductNo, string ErpProductName, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<StockInfo>();
+            throw new NotImplementedException();
         }
 
         public virtual List<StockInfo> GetStockAlready(IDataBase db, string ErpProductNo, string ErpProductName, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<StockInfo>();
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinStorageRelations> GetStorageCan(IDataBase db, string ErpStorageNo, string ErpStorageName, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinStorageRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinStorageRelations> GetStorageCanNot(IDataBase db, string ErpStorageNo, string ErpStorageName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinStorageRelations>();
+            throw new NotImplementedException();
         }
 
         #region 是否同步仓库库存删除标记
@@ -99,6 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="shopId"></param>
         public virtual void GetErpDeleteRaldalinStorageRelations(IDataBase db, int shopId)
         {
+            throw new NotImplementedException();
         }
 
 
@@ -107,7 +103,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual string GetStockTypeIDByEcShopStorageID(IDataBase db, string EcShopStorageID, int shopId)
         {
-            return string.Empty;
+            throw new NotImplementedException();
         }
         #endregion
 

@@ -48,7 +48,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual List<RaldalinProductRelations> GetAddProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
         {
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
         public virtual List<int> GetAllEcShopSkuId(IDataBase db, int shopId)
         {
@@ -198,21 +198,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual void GetErpDeleteRaldalinProductRelations(IDataBase db, int shopId)
         {
+            throw new NotImplementedException();
         }
 
         public virtual List<PtypeInfo> GetErpUnAnalysisSpec(IDataBase db, string keyword, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<PtypeInfo>();
+            throw new NotImplementedException();
         }
         public virtual List<PtypeInfo> GetErpAnalysisSpec(IDataBase db, string keyword, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<PtypeInfo>();
+            throw new NotImplementedException();
         }
         public virtual List<RaldalinProductRelations> GetErpProductSpecResultListByPrec(IDataBase db, int shopID, int prec, bool haveSetRelation = false)
         {
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinProductRelations> GetErpProductSpecResultListByName(IDataBase db, QuerySpecParam param)
@@ -248,17 +247,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         }
         public virtual List<RaldalinProductRelations> GetProductCan(IDataBase db, string ErpProductNo, string ErpProductName, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
         public virtual List<RaldalinProductRelations> GetProductCanNot(IDataBase db, RaldalinConfig raldalinConfig, string ErpProductNo, string ErpProductName, string ReasonType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
         public virtual string GetPtypeTypeIDBySkuID(IDataBase db, int shopID, string skuID, string ownerId)
         {
-            return string.Empty;
+            throw new NotImplementedException();
         }
         public virtual RaldalinProductRelations GetPtypeBySkuID(IDataBase db, int shopId, string skuId, string ownerId)
         {
@@ -308,13 +305,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, string EcShopSkuNo, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            rowCount = 0;
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinProductRelations> GetUpdateProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
         {
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
 
         public virtual List<RaldalinProductRelations> GetRaldalinProductRelationsByProc(IDataBase db, QueryPageParam query)
@@ -1278,7 +1274,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual List<RaldalinProductRelations> GetDeleteProduct(IDataBase db, int shopID, int top = 0)
         {
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
         public virtual PtypeQuery GetProductByEcshopSkuIds(IDataBase db, QueryPtypeParam queryParam)
         {
@@ -1338,7 +1334,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
         public virtual string GetDBTS(IDataBase db)
         {
-            return string.Empty;
+            throw new NotImplementedException();
         }
 
         #region 价格类型相关接口
@@ -1651,42 +1647,42 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<RaldalinProductRelations> GetRaldalinProductRelations(IDataBase db, string ecShopSkuNo, int shopId)
         {
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按商城商品编号取ERP商品
         /// </summary>
         public virtual List<RaldalinProductRelations> GetErpProductByEcNo(IDataBase db, int shopId, List<string> skuNoList)
         {
-            return new List<RaldalinProductRelations>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按商城SKU ID取ERP商品
         /// </summary>
         public virtual List<RaldalinProductRelationsDetail> GetErpProductByEcSkuId(IDataBase db, int shopId, List<string> skuIdList)
         {
-            return new List<RaldalinProductRelationsDetail>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 商品的ERP自定义字段
         /// </summary>
         public virtual List<ERPCustomField> GetERPCustomFieldList(IDataBase db, List<string> productIdList, int shopId)
         {
-            return new List<ERPCustomField>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 商品自定义字段同步记录
         /// </summary>
         public virtual List<RaldalinProductCustomFieldLog> GetProductCustomFieldLogList(IDataBase db, QueryPageParam query)
         {
-            return new List<RaldalinProductCustomFieldLog>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 组合商品的明细
         /// </summary>
         public virtual List<ComboPtypeInfo> GetComboProductByTypeId(IDataBase db, string ptypeid)
         {
-            return new List<ComboPtypeInfo>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 新增多规格商品

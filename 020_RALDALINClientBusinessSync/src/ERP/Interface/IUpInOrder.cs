@@ -1024,21 +1024,21 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<ResultIsUpdate> GetIsUpdateErpBill(IDataBase db, int shopId, List<RaldalinUpInOrder> raldalinUpInOrders, List<EnumUpFilterCriteria> enumUpFilters)
         {
-            return new List<ResultIsUpdate>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 取ERP单据表头
         /// </summary>
         public virtual List<UploadInStock> GetErpBillIndex(IDataBase db, int shopId, List<RaldalinUpInOrder> raldalinUpInOrders)
         {
-            return new List<UploadInStock>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 取ERP单据明细
         /// </summary>
         public virtual List<RaldalinUploadStockInDetail> GetErpBillDetail(IDataBase db, int shopId, List<string> orderIds, string orderType, string draft)
         {
-            return new List<RaldalinUploadStockInDetail>();
+            throw new NotImplementedException();
         }
         public virtual string SynsDlyNdxBuyBill(IDataBase db, QueryOrderBillParam parm)
         {

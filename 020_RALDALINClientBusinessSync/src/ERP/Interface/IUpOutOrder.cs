@@ -1456,21 +1456,21 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual List<ResultIsUpdate> GetIsUpdateErpBill(IDataBase db, int shopId, List<RaldalinUpOutOrder> raldalinUpOutOrders, List<EnumUpFilterCriteria> enumUpFilters)
         {
-            return new List<ResultIsUpdate>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 取ERP单据表头
         /// </summary>
         public virtual List<UploadOutStock> GetErpBillIndex(IDataBase db, int shopId, List<RaldalinUpOutOrder> raldalinUpOutOrders)
         {
-            return new List<UploadOutStock>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 取ERP单据明细
         /// </summary>
         public virtual List<RaldalinUploadStockOutDetail> GetErpBillDetail(IDataBase db, int shopId, List<string> orderIds, string orderType, string draft)
         {
-            return new List<RaldalinUploadStockOutDetail>();
+            throw new NotImplementedException();
         }
         public virtual string SynsDlyNdxBuyBill(IDataBase db, QueryOrderBillParam parm)
         {

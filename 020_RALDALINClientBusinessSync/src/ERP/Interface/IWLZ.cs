@@ -4,6 +4,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryParam;
+using System;
 using System.Data.SqlClient;
 using RALDALIN.SDK.BelvaLix;
 using RALDALIN.Msg.Push;
@@ -24,7 +25,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         protected virtual BTypeWLZApiPageResult<BTypeWLZModel> GetWLZListByUser(IDataBase db, BTypeWLZQueryParam model)
         {
-            return new BTypeWLZApiPageResult<BTypeWLZModel> { pageIndex = model.pageIndex, pageSize = model.pageSize };
+            throw new NotImplementedException();
         }
         /// <summary>
         /// Lists every partner the ledger returns, with names filled in only for the requested
@@ -32,7 +33,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         protected virtual BTypeWLZApiPageResult<BTypeWLZModel> GetWLZListAll(IDataBase db, BTypeWLZQueryParam model)
         {
-            return new BTypeWLZApiPageResult<BTypeWLZModel> { pageIndex = model.pageIndex, pageSize = model.pageSize };
+            throw new NotImplementedException();
         }
     }
 }

@@ -749,36 +749,35 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual DataSet GetOrderInfo(IDataBase db, ParamCallBack param, out string vchType)
         {
-            vchType = string.Empty;
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 回写单据备注
         /// </summary>
         public virtual string UpdateBillRemark(IDataBase db, int shopID, ParamCallBack param, DataSet dataSet, int orderType, EnumUpOrderType upOderType)
         {
-            return string.Empty;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按ERP单号获取ERP单据；没有时返回null
         /// </summary>
         public virtual DataSet GetErpBillInfo(IDataBase db, string erpBillBumber, EnumUpOrderType upOderType, out string billType)
         {
-            billType = GetErpBillType(upOderType);
-            return null;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 填充新单据的表头(indexTable)与明细(detailTable)
         /// </summary>
         public virtual void SetAddData(IDataBase db, AddDataParam addDataParam, DataSet addDataSet)
         {
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 回写单据的明细记录
         /// </summary>
         public virtual List<RaldalinUpOrderItem> GetUpOrderItem(IDataBase db, int shopId, DataSet erpDataSet, AddDataParam addDataParam)
         {
-            return new List<RaldalinUpOrderItem>();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 保存回写生成的ERP单据
@@ -799,14 +798,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual bool SetOrderStatus(IDataBase db, string billNo, string erpOrderType, Dictionary<string, string> customerFields, string strRemark, int summaryOrComment)
         {
-            return false;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 出库单仓储管理状态回写
         /// </summary>
         public virtual bool OutSetErpWarehouseManagementStatus(IDataBase db, int shopId, RaldalinConfig cfg, BillStatusParam param, int inOrOut, string erpOrderType)
         {
-            return false;
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 入库单仓储管理状态回写
@@ -872,7 +871,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         public virtual ErpTableInfo GetErpTableNameInfo(string upOrderCode)
         {
-            return new ErpTableInfo();
+            throw new NotImplementedException();
         }
         /// <summary>
         /// 按回传明细的单位名称与单位比率找商品的单位行：先名称加比率，再只比率，再只名称；找不到时报错
