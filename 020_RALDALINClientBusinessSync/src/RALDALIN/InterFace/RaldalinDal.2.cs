@@ -313,11 +313,14 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         }
 
         /// <summary>
-        /// 多账套索引中的店铺关系；未开启多账套时没有索引，返回null
+        /// 多账套索引中的店铺关系；该店铺没有关联时返回null
         /// </summary>
         public virtual RaldalinMultiCustomerRelations CheckEcShopStore(IDataBase db, RaldalinConfig cfg, string EcShopStoreID)
         {
-            return null;
+            db.AddInParam("EcShopStoreID", EcShopStoreID);
+            db.AddInParam("shopID", cfg.shopID);
+            string sql = "select * from RaldalinMultiCustomerRelations where EcShopStoreID=@EcShopStoreID and shopID=@shopID";
+            return db.GetEntity<RaldalinMultiCustomerRelations>(sql);
         }
 
         public virtual bool SetStoreRelationsMulti(IDataBase db, RaldalinConfig cfg, RaldalinCustomerRelations raldalinCustomerRelations, string Type)

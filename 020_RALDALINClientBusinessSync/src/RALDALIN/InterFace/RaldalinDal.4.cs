@@ -568,12 +568,14 @@ VALUES (@EcShopProductID,@EcShopSkuID,@EcShopSkuNo,@EcShopSkuName,@EcShopSpecifi
         /// Looks for a mapping by SKU, owner and shop; only one row comes back even when several
         /// match.
         /// </summary>
-        /// <summary>
-        /// 多账套索引中的商品关系；未开启多账套时没有索引，返回null
-        /// </summary>
         public virtual RaldalinMultiProductRelations CheckEcShopProduct(IDataBase db, RaldalinConfig cfg, string EcShopSkuID, string ownerID)
         {
-            return null;
+            db.AddInParam("EcShopSkuID", EcShopSkuID);
+            // OwnerID is an integer column, and PostgreSQL compares no integer with text.
+            db.AddInParam("ownerID", ownerID.ToInt32IfNullOrEmpty());
+            db.AddInParam("shopID", cfg.shopID);
+            string sql = "select * from RaldalinMultiProductRelations where EcShopSkuID=@EcShopSkuID and ownerID=@ownerID and shopID=@shopID";
+            return db.GetEntity<RaldalinMultiProductRelations>(sql);
         }
 
         public virtual DataRow CheckEcShopProduct(IDataBase db, string EcShopSkuID, string ownerID, int shopID)

@@ -71,7 +71,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             if (extractOrder != null)
             {
                 sql = $"update {dbName}RaldalinExtractOrder set " + string.Join(",", values.Keys.Select(k => k + "=@" + k))
-                    + $",UpdateTime={getTimeFunction} where Id={extractOrder.Id} and ShopId={extractOrder.ShopId}";
+                    + $",UpdateTime={getTimeFunction} where Id=@Id and ShopId=@ShopId";
+                db.AddInParam("Id", extractOrder.Id);
+                db.AddInParam("ShopId", extractOrder.ShopId);
             }
             else
             {

@@ -9,7 +9,8 @@ using RALDALIN.Client.Model.Member;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 {
     /// <summary>
-    /// Also inherits FZNET10.Member, not a Member2 base, so it behaves the same as Member here.
+    /// Uses FZNET10's Member2 unchanged for this version; exists so version lookup finds a type in
+    /// this namespace.
     /// </summary>
     public class Member2 : FZ.FZNET10.Member2
     {
