@@ -214,6 +214,45 @@ CREATE TABLE IF NOT EXISTS RaldalinExtractStock(
 );
 GO
 
+CREATE TABLE IF NOT EXISTS RaldalinMultiCustomerRelations(
+    ID serial primary key,
+    CreateTime text null,
+    dbInfoId integer null,
+    dbName text null,
+    EcShopStoreID text null,
+    EcShopStoreName text null,
+    EcShopStoreNo text null,
+    ErpBtypeID text null,
+    ErpBtypeName text null,
+    ErpBtypeNo text null,
+    RelationId integer null,
+    shopID integer null,
+    updateTime text null
+);
+GO
+
+CREATE TABLE IF NOT EXISTS RaldalinMultiProductRelations(
+    ID serial primary key,
+    CreateTime text null,
+    dbInfoId integer null,
+    dbName text null,
+    EcShopProductID text null,
+    EcShopSkuID text null,
+    EcShopSkuName text null,
+    EcShopSkuNo text null,
+    EcShopSpecification text null,
+    ErpProductID text null,
+    ErpProductName text null,
+    ErpProductNo text null,
+    OwnerID integer null,
+    OwnerName text null,
+    OwnerNo text null,
+    RelationId integer null,
+    shopID integer null,
+    UpdateTime text null
+);
+GO
+
 CREATE TABLE IF NOT EXISTS RaldalinNewABill(
     ID serial primary key,
     bizBillNo text null,

@@ -87,6 +87,45 @@ CREATE TABLE IF NOT EXISTS RaldalinPriceRelations(
 );
 GO
 
+CREATE TABLE IF NOT EXISTS RaldalinMultiCustomerRelations(
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    CreateTime varchar(4000) null,
+    dbInfoId integer null,
+    dbName varchar(4000) null,
+    EcShopStoreID varchar(4000) null,
+    EcShopStoreName varchar(4000) null,
+    EcShopStoreNo varchar(4000) null,
+    ErpBtypeID varchar(4000) null,
+    ErpBtypeName varchar(4000) null,
+    ErpBtypeNo varchar(4000) null,
+    RelationId integer null,
+    shopID integer null,
+    updateTime varchar(4000) null
+);
+GO
+
+CREATE TABLE IF NOT EXISTS RaldalinMultiProductRelations(
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    CreateTime varchar(4000) null,
+    dbInfoId integer null,
+    dbName varchar(4000) null,
+    EcShopProductID varchar(4000) null,
+    EcShopSkuID varchar(4000) null,
+    EcShopSkuName varchar(4000) null,
+    EcShopSkuNo varchar(4000) null,
+    EcShopSpecification varchar(4000) null,
+    ErpProductID varchar(4000) null,
+    ErpProductName varchar(4000) null,
+    ErpProductNo varchar(4000) null,
+    OwnerID integer null,
+    OwnerName varchar(4000) null,
+    OwnerNo varchar(4000) null,
+    RelationId integer null,
+    shopID integer null,
+    UpdateTime varchar(4000) null
+);
+GO
+
 CREATE TABLE IF NOT EXISTS RaldalinPriceTrace(
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     CreateTime bigint null,
