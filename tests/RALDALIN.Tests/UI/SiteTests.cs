@@ -5,26 +5,33 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.PlatformServer;
+using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
 
 namespace RALDALIN.Tests.UI
 {
     /// <summary>
     /// The web UI (019) as a running site: its folder 019_RALDALINClientUI/src (markup, Web.config,
-    /// bin/) copied to a folder of the test's own, with what README's install steps add (app_data/BaseInfo.xml
+    /// app_data/, bin/) copied to a folder of the test's own, with what README's install steps add (app_data/BaseInfo.xml
     /// from the build, the sync database's scripts in App_Data), served by fastcgi-mono-server4 behind
     /// nginx on free loopback ports, with the platform stand-in on a third port in the site's Web.config.
-    /// Shop 2001 of the stand-in's sample account has a SQLite sync database (its settings in
-    /// App_Data/User/2001/Web.config).
+    /// README's example shop keeps its ERP and sync tables in the PostgreSQL schema <see cref="Schema"/>
+    /// of the test database, made empty here and dropped after.
     /// </summary>
     public sealed class SiteFixture : IDisposable
     {
         public readonly string Url, Root;
+        public const string Schema = "h26r_site";
+        public static readonly string PgServer = Settings.PgHost + ";Search Path=" + Schema;
+        public readonly IDataBase Db = DataFactory.CreateDataBase(DataFactory.GetPGSQLConnStr(PgServer, Settings.PgUser, Settings.PgPassword, Settings.PgDb), "", FactoryDBType.PostgreSQL);
         public static readonly string Source = FindSource();
         readonly string dir = Path.Combine(Path.GetTempPath(), "raldalin-site-" + Guid.NewGuid().ToString("N"));
         readonly PlatformApiServer platform;
@@ -61,7 +68,7 @@ namespace RALDALIN.Tests.UI
         public SiteFixture()
         {
             Root = Path.Combine(dir, "web");
-            var skip = new[] { "obj/", "App_Data/", "app_data/", "Log/" };
+            var skip = new[] { "obj/", "App_Data/", "Log/" };
             CopyTree(Source, Root, rel => !rel.EndsWith(".cs") && !skip.Any(rel.StartsWith));
             CopyTree(Path.Combine(Source, "bin", "app_data"), Path.Combine(Root, "app_data"), rel => true);
             var scripts = Path.Combine(Directory.GetParent(Source).Parent.FullName, "020_RALDALINClientBusinessSync", "src", "MyDBHelper", "App_Data");
@@ -73,17 +80,7 @@ namespace RALDALIN.Tests.UI
             var webConfig = Path.Combine(Root, "Web.config");
             File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("http://127.0.0.1:18018/", platform.Url));
 
-            var shopDir = Path.Combine(Root, "App_Data", "User", "2001");
-            var dbFile = Path.Combine(shopDir, "sync.db");
-            Directory.CreateDirectory(shopDir);
-            File.WriteAllBytes(dbFile, new byte[0]);
-            File.WriteAllText(Path.Combine(shopDir, "Web.config"),
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <appSettings>\n"
-                + string.Concat(new[] { "erpType", "erptype", "erpDBType", "erpdbType", "erpdbtype" }.Select(k => $"    <add key=\"{k}\" value=\"{(k.StartsWith("erpType", StringComparison.OrdinalIgnoreCase) ? "JiRun" : "Sqlite")}\" />\n"))
-                + $"    <add key=\"Version\" value=\"JiRun.Base\" />\n    <add key=\"dbServer\" value=\"{dbFile}\" />\n    <add key=\"dbserver\" value=\"{dbFile}\" />\n"
-                + "  </appSettings>\n  <connectionStrings>\n"
-                + $"    <add name=\"SyncToolDB\" connectionString=\"Data Source={dbFile};Version=3;\" />\n"
-                + "  </connectionStrings>\n</configuration>\n");
+            Db.ExecSQL($"drop schema if exists {Schema} cascade; create schema {Schema};");
 
             int cgiPort = FreePort(), port = FreePort();
             var fastCgiStart = new ProcessStartInfo("mono", $"/usr/lib/mono/4.5/fastcgi-mono-server4.exe /socket=tcp:127.0.0.1:{cgiPort} /root={Root} /applications=/:.")
@@ -147,6 +144,7 @@ namespace RALDALIN.Tests.UI
             try { fastCgi.Kill(); } catch (InvalidOperationException) { }
             fastCgi.WaitForExit(10000);
             platform.Dispose();
+            Db.ExecSQL($"drop schema if exists {Schema} cascade");
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
     }
@@ -185,28 +183,37 @@ namespace RALDALIN.Tests.UI
         }
 
         /// <summary>
-        /// Login.aspx signs the user in at the platform (its stand-in) and lists their shops; choosing
-        /// one whose sync database is set up leads to the home page.
+        /// README's example shop, set up as README does it: Login.aspx signs the user in at the platform
+        /// (its stand-in) and lists their shops; /API/API.ashx x.Shop.Config, signed with the user's token
+        /// and app secret, saves the shop's ERP (HHPG.V150 on PostgreSQL, the server encoded for the
+        /// version's Config.GetDBInfoByEncodeStr); then choosing the shop leads home, InitDB.aspx makes the
+        /// sync tables, and with the ERP's stock table the basic settings page and the warehouse list
+        /// answer from that database.
         /// </summary>
         [Fact]
-        public void Logging_in_and_choosing_a_shop_leads_home()
+        public void The_README_shop_is_set_up_and_answers_from_its_database()
         {
             var cookies = new CookieContainer();
-            var psw = HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("demo123"))));
-
-            var wrong = site.Get("Login.aspx", cookies, "username=demo&psw=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("nope")))));
-            Assert.DoesNotContain("\"code\":0", wrong.Item3);
-
-            var login = site.Get("Login.aspx", cookies, "username=demo&psw=" + psw);
+            Func<string, string> psw = p => HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(p))));
+            Assert.DoesNotContain("\"code\":0", site.Get("Login.aspx", cookies, "username=demo&psw=" + psw("nope")).Item3);
+            var login = site.Get("Login.aspx", cookies, "username=demo&psw=" + psw("demo123"));
             Assert.Equal("{\"code\":0,\"shopList\":[{\"id\":2001,\"name\":\"Demo shop\"}]}", login.Item3);
 
-            var shop = site.Get("Login.aspx", cookies, "mth=setshop&shop=2001");
-            Assert.Equal("{\"code\":0,\"home\":\"/\"}", shop.Item3);
+            var server = Encoding.UTF8.GetBytes($"{{\"InnerAddress\":\"{SiteFixture.PgServer}\",\"DbUser\":\"{Settings.PgUser}\",\"Password\":\"{Settings.PgPassword}\"}}");
+            var aes = new RijndaelManaged { Key = Encoding.UTF8.GetBytes("YOUR_AES_KEY_PLACEHOLDER_32CHARS"), IV = Encoding.UTF8.GetBytes("YOUR_AES_IV_HERE") };
+            var data = $"{{\"ErpType\":\"PostgreSQL\",\"erpVersion\":\"HHPG.V150\",\"DBAddr\":\"{Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(server, 0, server.Length))}\",\"DBName\":\"{Settings.PgDb}\"}}";
+            var sign = SignHelper.Sign(new[] { "method=x.Shop.Config", "accesstoken=demo-access-token", "data=" + data }, "demo-app-secret-key");
+            var config = site.Get("API/API.ashx", null, "method=x.Shop.Config&accessToken=demo-access-token&data=" + HttpUtility.UrlEncode(data) + "&Sign=" + sign);
+            Assert.Equal("{\"code\":0,\"data\":\"配置成功\"}", config.Item3);
 
-            // The session now holds the user and the shop: a page past the login check answers itself.
-            var page = site.Get("UI/shop/SetShop.aspx", cookies);
-            Assert.Equal(200, page.Item1);
-            Assert.DoesNotContain("/Login.aspx", page.Item3);
+            Assert.Equal("{\"code\":0,\"home\":\"/\"}", site.Get("Login.aspx", cookies, "mth=setshop&shop=2001").Item3);
+            Assert.Contains("setNumber('启动相关服务中...')", site.Get("UI/shop/InitDB.aspx?db=" + Settings.PgDb, cookies).Item3);
+
+            site.Db.ExecSQL("create table stock (ktypeid varchar(25), kusercode varchar(26), kfullname varchar(66), ksonnum int default 0, parid varchar(25), krec int, deleted int default 0);"
+                + "insert into stock (ktypeid, kusercode, kfullname, parid, krec) values ('0000100001', 'K01', 'Main store', '00000', 1);");
+            Assert.Equal("{\"code\":0,\"result\":1}", site.Get("UI/Handler/SetUp.ashx", cookies, "mth=SaveBillConfig&Krec=1").Item3);
+            Assert.Contains("id=\"ktypeid\" type=\"text\" value=\"Main store\"", site.Get("UI/shop/BasicSetting.aspx", cookies).Item3);
+            Assert.Contains("\"KFullName\":\"Main store\"", site.Get("UI/SelectType/ajax.ashx?mth=Ktype", cookies).Item3);
         }
     }
 }
