@@ -197,7 +197,7 @@ namespace RALDALIN.Tests.UI
             Func<string, string> psw = p => HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(p))));
             Assert.DoesNotContain("\"code\":0", site.Get("Login.aspx", cookies, "username=demo&psw=" + psw("nope")).Item3);
             var login = site.Get("Login.aspx", cookies, "username=demo&psw=" + psw("demo123"));
-            Assert.Equal("{\"code\":0,\"shopList\":[{\"id\":2001,\"name\":\"Demo shop\"}]}", login.Item3);
+            Assert.Equal("{\"code\":0,\"shopList\":[{\"id\":2001,\"name\":\"Demo shop\"},{\"id\":2002,\"name\":\"Extract shop\"}]}", login.Item3);
 
             var server = Encoding.UTF8.GetBytes($"{{\"InnerAddress\":\"{SiteFixture.PgServer}\",\"DbUser\":\"{Settings.PgUser}\",\"Password\":\"{Settings.PgPassword}\"}}");
             var aes = new RijndaelManaged { Key = Encoding.UTF8.GetBytes("YOUR_AES_KEY_PLACEHOLDER_32CHARS"), IV = Encoding.UTF8.GetBytes("YOUR_AES_IV_HERE") };
