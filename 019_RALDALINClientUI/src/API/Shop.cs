@@ -104,7 +104,7 @@ namespace RALDALIN.Client.UI.API
             string shopWebConfigPath = HttpContext.Current.Server.MapPath("~/App_Data/User/" + this.shop.ID + "/Web.config");
             var basePath = HttpContext.Current.Server.MapPath("~/App_Data/User/");
             int dirCount = FileHelper.GetDirectoryCount(basePath);
-            string defaultWebConfig = HttpContext.Current.Server.MapPath("~/web.config");
+            string defaultWebConfig = HttpContext.Current.Server.MapPath("~/Web.config");
             // A new shop's config starts as a copy of the site web.config; an existing one is
             // updated in place.
             if (!File.Exists(shopWebConfigPath))
