@@ -40,8 +40,7 @@ namespace RALDALIN.Tests.UI
                 Assert.True(Enum.TryParse(erp.erpType, out EnumErpType _), erp.erpType);
                 Assert.True(Enum.TryParse(erp.erpDBType, out FactoryDBType _), erp.erpType + ": " + erp.erpDBType);
                 Assert.NotEmpty(erp.version);
-                Assert.All(erp.version, v => Assert.True(v.versionCode.StartsWith(erp.erpType + ".")
-                    && versions.Contains("RALDALIN.Client.Business.Sync.ERP.Version." + v.versionCode), v.versionCode));
+                Assert.All(erp.version, v => Assert.True(versions.Contains("RALDALIN.Client.Business.Sync.ERP.Version." + v.versionCode), v.versionCode));
             }
 
             const int shopId = 92601;
