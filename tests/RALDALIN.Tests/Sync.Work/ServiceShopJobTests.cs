@@ -95,13 +95,8 @@ namespace RALDALIN.Tests.Sync.Work
                 var db = NewSqliteShop(shopId, "JiRun", "Version=RALDALINWindows.PELLATRO", "apiurl=" + server.Url);
                 db.ExecSQL($@"update RaldalinConfig set Authority='{{""isExtractOrder"":""1""}}', appSecret='s', AccessToken='t' where shopID={shopId};
                     insert into RaldalinExtConfig(KEYWORD, KEYVALUE, KEYDESC, SHOPID) values ('ErpProductShareRule', '{{""IsCheckAll"":true}}', 'share rule', {shopId});
-                    create table RaldalinExtractOrderOriginal (ErpOrderId text, ErpOrderNo text, OrderTypeCode int, OrderType text, ErpUserCode text, ErpUserName text, BillDate text, BillCreateTime text, BillUpdateTime text, RedWord text, WarehouseId text);
-                    create table RaldalinExtractOrderItemsOriginal (ErpOrderId text, ErpOrderNo text, ErpProductId text, ErpProductNo text, ErpProductName text, Qty numeric, SaleQty numeric, TaxMoney numeric, UsedType int);
-                    create table RaldalinExtractOrderShareLog (CREATETIME text);
-                    create table RaldalinExtractOrderItemShareLog (CREATETIME text);
-                    create table QCTEXTRACTSTOCKShareLog (CREATETIME text);
-                    insert into RaldalinExtractOrderOriginal values ('1', 'B-1', 1, '销售', 'C1', 'buyer', '{DateTime.Now:yyyy-MM-dd}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', 'F', '7');
-                    insert into RaldalinExtractOrderItemsOriginal values ('1', 'B-1', 'P1', 'P1', 'goods', 3, 3, 30, 1);");
+                    insert into RaldalinExtractOrderOriginal (ErpOrderId, ErpOrderNo, OrderTypeCode, OrderType, ErpUserCode, ErpUserName, BillDate, BillCreateTime, BillUpdateTime, RedWord, WarehouseId) values ('1', 'B-1', 1, '销售', 'C1', 'buyer', '{DateTime.Now:yyyy-MM-dd}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', 'F', '7');
+                    insert into RaldalinExtractOrderItemsOriginal (ErpOrderId, ErpOrderNo, ErpProductId, ErpProductNo, ErpProductName, Qty, SaleQty, TaxMoney, UsedType) values ('1', 'B-1', 'P1', 'P1', 'goods', 3, 3, 30, 1);");
                 ETLSyncTimesHelper.setInfo(shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
                 // The platform's keyword lists as the job keeps them for a day (the stand-in has no
                 // black list to give).
