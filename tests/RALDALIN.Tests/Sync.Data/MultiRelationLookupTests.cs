@@ -14,22 +14,6 @@ namespace RALDALIN.Tests.Sync.Data
     /// </summary>
     public class MultiRelationLookupTests
     {
-        // The shipped scripts don't make the multi-account relation tables; made here as the models
-        // name their columns.
-        private const string MultiTables = @"
-CREATE TABLE IF NOT EXISTS RaldalinMultiCustomerRelations(
-    ID INTEGER PRIMARY KEY AUTOINCREMENT, RelationId integer null, dbName varchar(4000) null, dbInfoId integer null,
-    EcShopStoreID varchar(4000) null, EcShopStoreNo varchar(4000) null, EcShopStoreName varchar(4000) null,
-    ErpBtypeID varchar(4000) null, ErpBtypeNo varchar(4000) null, ErpBtypeName varchar(4000) null,
-    CreateTime varchar(4000) null, updateTime varchar(4000) null, shopID integer null);
-CREATE TABLE IF NOT EXISTS RaldalinMultiProductRelations(
-    ID INTEGER PRIMARY KEY AUTOINCREMENT, RelationId integer null, dbName varchar(4000) null, dbInfoId integer null,
-    EcShopProductID varchar(4000) null, EcShopSkuID varchar(4000) null, EcShopSkuNo varchar(4000) null,
-    EcShopSkuName varchar(4000) null, EcShopSpecification varchar(4000) null, OwnerID integer null,
-    OwnerNo varchar(4000) null, OwnerName varchar(4000) null, ErpProductID varchar(4000) null,
-    ErpProductNo varchar(4000) null, ErpProductName varchar(4000) null, CreateTime varchar(4000) null,
-    UpdateTime varchar(4000) null, shopID integer null);";
-
         private static IDataBase SqliteShop(int shopId)
         {
             SyncDatabaseTests.ShipScripts();
@@ -38,9 +22,7 @@ CREATE TABLE IF NOT EXISTS RaldalinMultiProductRelations(
             File.WriteAllBytes(dbFile, new byte[0]);
             SyncDatabaseTests.WriteShopSettings(shopId, "JiRun", "Sqlite", "", DataFactory.GetConnStr(dbFile, "", "", "", FactoryDBType.Sqlite));
             SyncDatabaseTests.InitDatabase(shopId, dbFile, "", "", "");
-            IDataBase db = DataBaseHelper.GetDB(shopId.ToString());
-            Assert.True(db.ExecSQL(MultiTables));
-            return db;
+            return DataBaseHelper.GetDB(shopId.ToString());
         }
 
         [Fact]

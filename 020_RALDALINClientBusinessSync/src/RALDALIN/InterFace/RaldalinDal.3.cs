@@ -226,7 +226,7 @@ VALUES (@EcShopSupplierID,@EcShopSupplierNo,@EcShopSupplierName,@ErpBtypeID,@Erp
         /// EcShopSupplierID0 and EcShopSupplierID1, and returns their names joined by commas, or
         /// NULL when there are none, so the IN list is always valid SQL.
         /// </summary>
-        private static string AddInParams(IDataBase db, string prefix, IEnumerable<string> values)
+        internal static string AddInParams<T>(IDataBase db, string prefix, IEnumerable<T> values)
         {
             var names = new List<string>();
             foreach (var value in values)

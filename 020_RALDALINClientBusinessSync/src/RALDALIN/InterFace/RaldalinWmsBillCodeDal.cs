@@ -186,7 +186,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             if (dicTms == null || dicTms.Count == 0)
             {
                 var lstId = listCode.Select(p => p.Id).ToList();
-                sql = @"update {0}RaldalinWmsBillCode set IsSync=@IsSync,SyncCount=SyncCount+1,Message=@Message,UpdateTime=GETDATE() where Id in(" + AddInListParams(db, "p", lstId) + ") and ShopId=@ShopId";
+                sql = @"update {0}RaldalinWmsBillCode set IsSync=@IsSync,SyncCount=SyncCount+1,Message=@Message,UpdateTime=GETDATE() where Id in(" + RaldalinDal.AddInParams(db, "p", lstId) + ") and ShopId=@ShopId";
                 sql = string.Format(sql, dbName);
             }
             else
@@ -239,11 +239,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             }
             if (ecOrderNo != null && ecOrderNo.Count>0)
             {
-                sql += " and EcOrderNo in (" + AddInListParams(db, "EcOrderNo", ecOrderNo) + ")";
+                sql += " and EcOrderNo in (" + RaldalinDal.AddInParams(db, "EcOrderNo", ecOrderNo) + ")";
             }
             if (erpOrderNo != null && erpOrderNo.Count > 0)
             {
-                sql += " and ErpOrderNo in (" + AddInListParams(db, "ErpOrderNo", erpOrderNo) + ")";
+                sql += " and ErpOrderNo in (" + RaldalinDal.AddInParams(db, "ErpOrderNo", erpOrderNo) + ")";
             } 
             sql = string.Format(sql, dbName);
             DataTable dt = db.GetDataTable(sql);
@@ -253,20 +253,6 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 return null;
             }
             return dt.ToEntitiyList<RaldalinWmsBillCode>();
-        }
-
-        /// <summary>
-        /// in列表的参数：每个值一个参数(@name0,@name1,…)
-        /// </summary>
-        private static string AddInListParams<T>(IDataBase db, string name, List<T> values)
-        {
-            List<string> names = new List<string>();
-            for (int i = 0; i < values.Count; i++)
-            {
-                db.AddInParam(name + i, values[i]);
-                names.Add("@" + name + i);
-            }
-            return string.Join(",", names);
         }
     }
 }
