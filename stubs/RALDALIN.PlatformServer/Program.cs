@@ -9,6 +9,8 @@
 //   Token.GetAccessToken answer only from the accounts file (default: accounts.json beside this
 //   program), written by whoever runs it in the SDK's own shapes: {"users":[RaldalinUserResult with
 //   its shops in "RaldalinUserEcshop"]}. What it says is passed on as written, the password left out.
+//   BI.Bill.GetDesensitizeData answers the calling shop's ("ecshop") keyword and black lists from its
+//   "DesensitizeData" there ({"result":[...],"blackList":[...]}); a shop without them gets empty lists.
 // - Every other call that is no Get is appended as one JSON line to requests.jsonl beside the
 //   accounts file (without sign, accessToken or password) and answered as accepted (code 0). A Get
 //   call (the name after the last dot starts with "Get") answers with what those calls of the same
@@ -120,6 +122,12 @@ namespace RALDALIN.PlatformServer
                 case "EcShop.GetUserEcshopByID":
                     var shop = shops.FirstOrDefault(s => (string)s["ID"] == (string)fields["id"]);
                     return shop == null ? Result(1, "商城不存在") : Result(0, "", shop);
+                case "BI.Bill.GetDesensitizeData":
+                    var kept = shops.FirstOrDefault(s => (string)s["ID"] == (string)fields["ecshop"])?["DesensitizeData"] as JObject;
+                    if (kept == null) break;
+                    var lists = Result(0, "", kept["result"]);
+                    lists["blackList"] = kept["blackList"];
+                    return lists;
             }
 
             if (IsGet(method))

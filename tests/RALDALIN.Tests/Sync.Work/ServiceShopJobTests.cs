@@ -85,7 +85,7 @@ namespace RALDALIN.Tests.Sync.Work
             const int shopId = 93103;
             var dir = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "accounts.json"), "{\"users\":[]}");
+            File.WriteAllText(Path.Combine(dir, "accounts.json"), "{\"users\":[{\"ID\":1,\"RaldalinUserEcshop\":[{\"ID\":" + shopId + ",\"DesensitizeData\":{\"result\":[\"w\"],\"blackList\":[\"b\"]}}]}]}");
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -98,11 +98,9 @@ namespace RALDALIN.Tests.Sync.Work
                     insert into RaldalinExtractOrderOriginal (ErpOrderId, ErpOrderNo, OrderTypeCode, OrderType, ErpUserCode, ErpUserName, BillDate, BillCreateTime, BillUpdateTime, RedWord, WarehouseId) values ('1', 'B-1', 1, '销售', 'C1', 'buyer', '{DateTime.Now:yyyy-MM-dd}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', 'F', '7');
                     insert into RaldalinExtractOrderItemsOriginal (ErpOrderId, ErpOrderNo, ErpProductId, ErpProductNo, ErpProductName, Qty, SaleQty, TaxMoney, UsedType) values ('1', 'B-1', 'P1', 'P1', 'goods', 3, 3, 30, 1);");
                 ETLSyncTimesHelper.setInfo(shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
-                // The platform's keyword lists as the job keeps them for a day (the stand-in has no
-                // black list to give).
+                // No keyword lists kept from an earlier run: the job fetches the shop's from the platform.
                 var keywords = Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App_Data", "extractKeywords", shopId + "-marskeywords.raldalin");
-                Directory.CreateDirectory(Path.GetDirectoryName(keywords));
-                File.WriteAllText(keywords, "{\"code\":0,\"result\":[\"w\"],\"blackList\":[\"b\"]}");
+                if (File.Exists(keywords)) File.Delete(keywords);
 
                 // The extract service's start (startTimer) queues the first tick, SyncInvoke with
                 // isSyncSql, which starts the shop's due jobs on the thread pool.
@@ -120,6 +118,7 @@ namespace RALDALIN.Tests.Sync.Work
                 Assert.Equal("0", isSync);
                 var upload = File.ReadAllLines(server.RequestsPath).Select(JObject.Parse).Single(r => (string)r["method"] == "ExTract.AddExtractOrderLog");
                 Assert.Equal(shopId.ToString(), (string)upload["fields"]["ecshop"]);
+                Assert.Equal(new[] { "b" }, JObject.Parse(File.ReadAllText(keywords))["blackList"].ToObject<string[]>());
 
                 // The start tick also starts the full extract, which counts itself in a queue file
                 // beside the tests; it is let finish and the file removed.

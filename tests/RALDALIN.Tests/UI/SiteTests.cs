@@ -188,7 +188,7 @@ namespace RALDALIN.Tests.UI
         /// and app secret, saves the shop's ERP (HHPG.V150 on PostgreSQL, the server encoded for the
         /// version's Config.GetDBInfoByEncodeStr); then choosing the shop leads home, InitDB.aspx makes the
         /// sync tables, and with the ERP's stock table the basic settings page and the warehouse list
-        /// answer from that database.
+        /// answer from that database, as do the shop-setup pages, the menu after them and the other settings views.
         /// </summary>
         [Fact]
         public void The_README_shop_is_set_up_and_answers_from_its_database()
@@ -214,6 +214,14 @@ namespace RALDALIN.Tests.UI
             Assert.Equal("{\"code\":0,\"result\":1}", site.Get("UI/Handler/SetUp.ashx", cookies, "mth=SaveBillConfig&Krec=1").Item3);
             Assert.Contains("id=\"ktypeid\" type=\"text\" value=\"Main store\"", site.Get("UI/shop/BasicSetting.aspx", cookies).Item3);
             Assert.Contains("\"KFullName\":\"Main store\"", site.Get("UI/SelectType/ajax.ashx?mth=Ktype", cookies).Item3);
+
+            // The shop-setup pages keep every ERP type for the sample's shops (haveYYErp), so the menu
+            // still finds the shop's; the other settings views answer too.
+            Assert.Equal(200, site.Get("UI/shop/SetShop.aspx", cookies).Item1);
+            Assert.Equal(200, site.Get("UI/shop/Selectdb.aspx", cookies).Item1);
+            Assert.StartsWith("{\"code\":0", site.Get("UI/Handler/Home.ashx?mth=GetMenu", cookies).Item3);
+            Assert.Equal(200, site.Get("UI/shop/BasicSettingHHNew.aspx", cookies).Item1);
+            Assert.Equal(200, site.Get("UI/shop/BasicSettingSP.aspx", cookies).Item1);
         }
     }
 }

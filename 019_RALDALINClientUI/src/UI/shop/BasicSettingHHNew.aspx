@@ -1,5 +1,4 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="RALDALIN.Client.UI.UI.shop.BasicSettingHHNew" %>
-<%@ Register TagPrefix="uc" TagName="syncitem" Src="~/UI/shop/syncitem.ascx" %>
 <form id="form1" runat="server">
   <input type="hidden" id="IsDtypeHidden" runat="server" />
   <input type="hidden" id="IsStypeHidden" runat="server" />
@@ -27,5 +26,4 @@
   <select id="PriceType" runat="server"></select>
   <select id="MktPriceType" runat="server"></select>
   <select id="CostPriceType" runat="server"></select>
-  <uc:syncitem ID="csyncitem" runat="server" />
 </form>
