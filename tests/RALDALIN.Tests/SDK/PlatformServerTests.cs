@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using RALDALIN.PlatformServer;
 using RALDALIN.SDK;
 using Xunit;
@@ -21,10 +20,7 @@ namespace RALDALIN.Tests.SDK
             var accounts = Path.Combine(dir, "accounts.json");
             File.WriteAllText(accounts, @"{""users"":[{""ID"":7,""UserName"":""u7"",""Password"":""pw7"",
                 ""RaldalinUserEcshop"":[{""ID"":70,""UserID"":7,""EcshopName"":""S70"",""EcshopType"":3,""EcshopAuthorityText"":""{\""isSyncProduct\"":\""1\""}""}]}]}");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Loopback.FreePort();
             server = new PlatformApiServer(port, accounts);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows;
@@ -86,10 +85,7 @@ namespace RALDALIN.Tests.Sync.Work
             var dir = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "accounts.json"), "{\"users\":[{\"ID\":1,\"RaldalinUserEcshop\":[{\"ID\":" + shopId + ",\"DesensitizeData\":{\"result\":[\"w\"],\"blackList\":[\"b\"]}}]}]}");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Loopback.FreePort();
             using (var server = new PlatformApiServer(port, Path.Combine(dir, "accounts.json")))
             {
                 var db = NewSqliteShop(shopId, "JiRun", "Version=RALDALINWindows.PELLATRO", "apiurl=" + server.Url);

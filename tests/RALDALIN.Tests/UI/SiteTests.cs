@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -45,15 +44,6 @@ namespace RALDALIN.Tests.UI
             return Path.Combine(d.FullName, "019_RALDALINClientUI", "src");
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static void CopyTree(string from, string to, Func<string, bool> take)
         {
             foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
@@ -76,13 +66,13 @@ namespace RALDALIN.Tests.UI
 
             var accounts = Path.Combine(dir, "accounts.json");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.json"), accounts);
-            platform = new PlatformApiServer(FreePort(), accounts);
+            platform = new PlatformApiServer(Loopback.FreePort(), accounts);
             var webConfig = Path.Combine(Root, "Web.config");
             File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("http://127.0.0.1:18018/", platform.Url));
 
             Db.ExecSQL($"drop schema if exists {Schema} cascade; create schema {Schema};");
 
-            int cgiPort = FreePort(), port = FreePort();
+            int cgiPort = Loopback.FreePort(), port = Loopback.FreePort();
             var fastCgiStart = new ProcessStartInfo("mono", $"/usr/lib/mono/4.5/fastcgi-mono-server4.exe /socket=tcp:127.0.0.1:{cgiPort} /root={Root} /applications=/:.")
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             // Mono restarts a site whenever a Web.config below it changes, App_Data's included.
