@@ -28,6 +28,19 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         }
 
         /// <summary>
+        /// A string value goes untyped, so PostgreSQL reads it as it reads a literal: as the type of
+        /// the column or value it meets ("5" against an integer, "2024-05-01" against a timestamp).
+        /// </summary>
+        public override void AddInParam(string paramName, DbType type, object value)
+        {
+            base.AddInParam(paramName, type, value);
+            if (value is string && !ValidationHelper.IsNullOrEmpty(paramName))
+            {
+                ((NpgsqlParameter)_sqlParams[paramName.ToLower()]).NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
+            }
+        }
+
+        /// <summary>
         /// 创建PostgreSQL分页的Sql语句
         /// </summary>
         /// <param name="pageIndex">当前页</param>

@@ -199,7 +199,7 @@ namespace RALDALIN.Client.UI.Utils
                     Id = 0;
                 var Cmd = "";
                 if (Id > 0)
-                    Cmd = "update user set userId=@userId,token=@token,shopId=shopId,loginInfo=@loginInfo,isAdmin=@isAdmin where id=@id;";
+                    Cmd = "update user set userId=@userId,token=@token,shopId=shopId,loginInfo=@loginInfo,isAdmin=@isAdmin where id=@Id;";
                 else
                    Cmd = @"
                 delete from user where Id=@Id;
@@ -265,7 +265,7 @@ namespace RALDALIN.Client.UI.Utils
                 var Cmd = "";
                 if (Id > 0)
                 {
-                    Cmd = "update user set userId=@userId,token=@token,shopId=shopId,loginInfo=@loginInfo,isAdmin=@isAdmin,CreateTime=@CreateTime where id=@id;";
+                    Cmd = "update user set userId=@userId,token=@token,shopId=shopId,loginInfo=@loginInfo,isAdmin=@isAdmin,CreateTime=@CreateTime where id=@Id;";
                 }
                 else
                 {

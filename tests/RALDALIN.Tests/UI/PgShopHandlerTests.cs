@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
@@ -47,6 +48,42 @@ namespace RALDALIN.Tests.UI
             shop.Db.ExecSQL($"insert into RaldalinRefundBillJobbatch(BeginTime, EndTime, DataCount, ShopId) values('2024-05-01 08:00', '2024-05-01 09:00', 3, {PgShop.Id}), ('2024-05-01 08:00', '2024-05-01 09:00', 4, {PgShop.Id + 1})");
             var json = UiSite.Run(new P.RefundBill.ajax(), "/UI/RefundBill/ajax.ashx", "mth=joblist", PgShop.Id);
             Assert.Contains("\"currentNum\":1,", json);
+        }
+
+        /// <summary>
+        /// Each list of the shop's synced records shows a row put into its tables (their SQL compares
+        /// number and time columns with text parameters and plain literals), and the mini program's
+        /// statistics count the failed order log and the stock row inside their time window.
+        /// </summary>
+        [Fact]
+        public void Lists_show_the_rows_put_into_their_tables()
+        {
+            const int s = PgShop.Id;
+            const string order = "{\"orderItems\":[{\"skuNo\":\"S1\",\"maxQty\":\"2\"}]}";
+            shop.Db.ExecSQL($@"insert into RaldalinNewOrder(shopId, orderID, erpOrderNo, isSync, isCancel, SyncOrderStopOutStorage) values({s}, 'O-1', 'E-1', 1, 0, 0);
+                insert into RALDALINOrderLog(shopId, orderID, ErpOrderId, status, content, createTime, updateTime) values({s}, 'O-1', 'E-1', 1, '{order}', now(), now()),
+                    ({s}, 'O-2', '', 0, '{order}', '2024-05-02', '2024-05-02'), ({s}, 'O-3', '', 0, '{order}', '2024-06-02', '2024-06-02');
+                insert into RaldalinOriginalOrder(shopId, orderID, OriginalInfo, OrderState) values({s}, 'O-4', '{order}', 1);
+                insert into RaldalinReturnedOrderJobbatch(shopID, BeginTime, EndTime, DataCount, successCount, failCount) values({s}, '2024-05-01 08:00', '2024-05-01 09:00', 5, 4, 1);
+                insert into RaldalinBuyJobbatch(shopID, BeginTime, EndTime, DataCount, failCount, successCount, existCount) values({s}, '2024-05-01 08:00', '2024-05-01 09:00', 6, 1, 2, 3);
+                insert into RaldalinNewABill(shopId, payNo, ErpPayNO, message) values({s}, 'PAY-1', 'EP-1', 'paid');
+                insert into QCTABillLog(shopId, payNo, status, content, createTime, updateTime) values({s}, 'PAY-1', 1, '{{}}', now(), now());
+                insert into RaldalinUploadBill(shopId, OrderNo, BillType, IsSync) values({s}, 'UB-1', 1, 1);
+                insert into RaldalinUpInOrder(shopId, ErpOrderNo, IsSync, UpdateTime) values({s}, 'IN-1', -1, now());
+                insert into RaldalinExtractStock(shopId, updateTime) values({s}, '2024-05-03'), ({s}, '2024-06-03');");
+            Func<IHttpHandler, string, string, string> list = (handler, page, query) => UiSite.Run(handler, page, query, s);
+
+            Assert.Contains("\"orderno\":\"O-1\"", list(new P.Order.ajax(), "/UI/Order/ajax.ashx", "mth=successlist"));
+            Assert.Contains("\"orderno\":\"O-4\"", list(new P.Order.ajax(), "/UI/Order/ajax.ashx", "mth=GetOriginOrderList"));
+            Assert.Contains("\"successful\":4", list(new P.ReturnedOrder.ajax(), "/UI/ReturnedOrder/ajax.ashx", "mth=returnedorderjoblist"));
+            Assert.Contains("\"existCount\":3", list(new P.Buy.ajax(), "/UI/Buy/ajax.ashx", "mth=joblist"));
+            Assert.Contains("\"title\":\"paid\"", list(new P.ABill.ajax(), "/UI/ABill/ajax.ashx", "mth=successlist"));
+            Assert.Contains("\"OrderNo\":\"UB-1\"", list(new global::RALDALIN.Client.UI.Upload.SELDAZO.SELDAZO(), "/Upload/SELDAZO/SELDAZO.ashx", "mth=SuccessList&billType=SaleBill"));
+            Assert.Contains("\"ErpOrderNo\":\"IN-1\"", list(new P.UpOrder.ajax(), "/UI/UpOrder/ajax.ashx", "mth=getinorderfaillist"));
+            var statistics = UiSite.Run(new global::RALDALIN.Client.UI.MiniAPI.api(), "/MiniAPI/api.ashx", "", s,
+                "{\"startTime\":\"2024-05-01\",\"endTime\":\"2024-05-31\"}", new[] { "x-target-method", "DataQueryHandler.IndexStatistics" });
+            Assert.Contains("\"failBilLCount\":1,", statistics);
+            Assert.Contains("\"sharedStockRowCount\":1", statistics);
         }
     }
 }

@@ -213,5 +213,18 @@ namespace RALDALIN.Tests.UI
             Assert.Equal(200, site.Get("UI/shop/BasicSettingHHNew.aspx", cookies).Item1);
             Assert.Equal(200, site.Get("UI/shop/BasicSettingSP.aspx", cookies).Item1);
         }
+
+        /// <summary>Choosing a shop again keeps the new session's token in the site's local login cache (App_Data/raldalin.db).</summary>
+        [Fact]
+        public void Choosing_a_shop_again_updates_the_local_login_cache()
+        {
+            var cookies = new CookieContainer();
+            site.Get("Login.aspx", cookies, "username=demo&psw=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("demo123")))));
+            site.Get("Login.aspx", cookies, "mth=setshop&shop=2002");
+            site.Get("Login.aspx", cookies, "mth=setshop&shop=2002");
+            var token = cookies.GetCookies(new Uri(site.Url))["raldalin_session"].Value;
+            var cache = new SQLiteHelper(DataFactory.GetConnStr(Path.Combine(site.Root, "App_Data", "raldalin.db"), "", "", "", FactoryDBType.SQLite));
+            Assert.Equal(token, cache.GetDataTable("select token from user where userId=1001 and isAdmin=0").Rows[0]["token"].ToString());
+        }
     }
 }

@@ -18,7 +18,10 @@ CREATE TABLE IF NOT EXISTS RaldalinABillJobbatch(
     BeginTime timestamp null,
     DataCount integer null,
     EndTime timestamp null,
-    shopID integer null
+    ExistCount integer null,
+    FailCount integer null,
+    shopID integer null,
+    SuccessCount integer null
 );
 GO
 
@@ -41,7 +44,10 @@ CREATE TABLE IF NOT EXISTS RaldalinBuyJobbatch(
     BeginTime timestamp null,
     DataCount integer null,
     EndTime timestamp null,
-    shopID integer null
+    ExistCount integer null,
+    FailCount integer null,
+    shopID integer null,
+    SuccessCount integer null
 );
 GO
 
@@ -90,8 +96,8 @@ CREATE TABLE IF NOT EXISTS RaldalinCustomerRelations(
     ErpBtypeNo text null,
     IsEcDelete integer null,
     shopID integer null,
-    YfTotal text null,
-    YsTotal text null
+    YfTotal numeric(18,4) null,
+    YsTotal numeric(18,4) null
 );
 GO
 
@@ -111,7 +117,7 @@ CREATE TABLE IF NOT EXISTS RaldalinCustomerSalesManRelationUploadLog(
     ErpEtypeName text null,
     ErpEtypeNO text null,
     Message text null,
-    ShopId text null,
+    ShopId integer null,
     State text null,
     UpdateTime text null
 );
@@ -143,7 +149,7 @@ GO
 CREATE TABLE IF NOT EXISTS RaldalinEmployeeFail(
     ID serial primary key,
     CreateTime timestamp null,
-    ErpEtypeID text null,
+    ErpEtypeID integer null,
     message text null,
     ShopID integer null,
     state integer null
@@ -176,6 +182,66 @@ CREATE TABLE IF NOT EXISTS RaldalinEmployeeSalesManRelations(
 );
 GO
 
+CREATE TABLE IF NOT EXISTS RaldalinExtractOrder(
+    ID serial primary key,
+    BillCreateTime timestamp null,
+    BillDate text null,
+    BillUpdateTime timestamp null,
+    CreateTime timestamp null,
+    DetailQty numeric(18,4) null,
+    DetailRowCount integer null,
+    DetailSkuCount integer null,
+    DetailTotal numeric(18,4) null,
+    EcOrderNo text null,
+    EcUserCode text null,
+    EcUserName text null,
+    ErpOrderId text null,
+    ErpOrderNo text null,
+    ErpUserCode text null,
+    ErpUserName text null,
+    IsSync integer null,
+    Message text null,
+    OrderState text null,
+    OrderType text null,
+    OriginalInfo text null,
+    ReqParam text null,
+    Response text null,
+    SharedDetailQty numeric(18,4) null,
+    SharedDetailRowCount integer null,
+    SharedDetailTotal numeric(18,4) null,
+    SharedSkuCount integer null,
+    SharedUnBrandQty numeric(18,4) null,
+    SharedUnBrandRowCount integer null,
+    SharedUnBrandSkuCount integer null,
+    SharedUnBrandTotal numeric(18,4) null,
+    ShareStatus integer null,
+    ShopId integer null,
+    SyncCount integer null,
+    UnShareBrandQty numeric(18,4) null,
+    UnShareBrandRowCount integer null,
+    UnShareBrandSkuCount integer null,
+    UnShareBrandTotal numeric(18,4) null,
+    UpdateTime timestamp null
+);
+GO
+
+CREATE TABLE IF NOT EXISTS RaldalinExtractOrderItemShareLog(
+    ID serial primary key,
+    ShopId integer null,
+    IndexId integer null,
+    ErpProductId text null,
+    ErpProductNo text null,
+    ErpProductName text null,
+    UnitName text null,
+    Qty numeric(18,4) null,
+    ShareStatus integer null,
+    ShareRuleType integer null,
+    ShareRemark text null,
+    WarningRemark text null,
+    CreateTime timestamp null
+);
+GO
+
 CREATE TABLE IF NOT EXISTS RaldalinExtractOrderJobbatch(
     ID serial primary key,
     BeginTime timestamp null,
@@ -197,7 +263,7 @@ CREATE TABLE IF NOT EXISTS RaldalinExtractStock(
     JobNumber text null,
     Message text null,
     OriginalInfo text null,
-    OutFactoryDate timestamp null,
+    OutFactoryDate text null,
     Price numeric(18,4) null,
     Qty numeric(18,4) null,
     ShareStatus integer null,
@@ -206,11 +272,32 @@ CREATE TABLE IF NOT EXISTS RaldalinExtractStock(
     UnitId text null,
     UnitName text null,
     UpdateTime timestamp null,
-    UsefulEndDate timestamp null,
+    UsefulEndDate text null,
     WarehouseId text null,
     WarehouseName text null,
     WarehouseNo text null,
     WarningType integer null
+);
+GO
+
+CREATE TABLE IF NOT EXISTS RaldalinExtractStockShareLog(
+    ID serial primary key,
+    ShopId integer null,
+    WarehouseId text null,
+    WarehouseNo text null,
+    WarehouseName text null,
+    ErpProductId text null,
+    ErpProductNo text null,
+    ErpProductName text null,
+    UnitName text null,
+    Qty numeric(18,4) null,
+    ShareStatus integer null,
+    ShareRuleType integer null,
+    ShareRemark text null,
+    WarningRemark text null,
+    OriginalInfo text null,
+    DataVersion text null,
+    CreateTime timestamp null
 );
 GO
 
@@ -261,6 +348,7 @@ CREATE TABLE IF NOT EXISTS RaldalinNewABill(
     erpPayBillType integer null,
     erpPayNo text null,
     json text null,
+    message text null,
     money numeric(18,4) null,
     payCallbackNumber text null,
     payID text null,
@@ -278,8 +366,10 @@ CREATE TABLE IF NOT EXISTS RaldalinNewBuy(
     dlyFee numeric(18,4) null,
     erpOrderNo text null,
     finalFee numeric(18,4) null,
+    isCancel integer null default 0,
     issync integer null,
     itemsQty integer null,
+    message text null,
     orderID text null,
     parentID text null,
     shopID integer null,
@@ -292,6 +382,7 @@ GO
 
 CREATE TABLE IF NOT EXISTS RaldalinNewBuyItems(
     ID serial primary key,
+    erpQty integer null default 0,
     goodsID text null,
     goodsOwnerID integer null,
     goodsType integer null,
@@ -314,18 +405,24 @@ CREATE TABLE IF NOT EXISTS RaldalinNewOrder(
     createTime timestamp null,
     dataVersion text null,
     dlyFee numeric(18,4) null,
+    ErpBuyBillNo text null,
     erpOrderNo text null,
+    faileCount integer null default 0,
     finalFee numeric(18,4) null,
     IsAddBuyBill integer null,
+    isCancel integer null default 0,
     issync integer null,
     itemsQty integer null,
     message text null,
+    NextSyncTime timestamp null default now(),
     orderID text null,
     parentID text null,
     parentOrderId text null,
     shopID integer null,
     storageID text null,
+    SyncOrderStopOutStorage integer null default 0,
     SyncPayState integer null,
+    updateTime timestamp null,
     userCode text null,
     userName text null
 );
@@ -333,6 +430,7 @@ GO
 
 CREATE TABLE IF NOT EXISTS RaldalinNewOrderItems(
     ID serial primary key,
+    erpQty numeric(18,4) null default 0,
     goodsID text null,
     goodsOwnerID integer null,
     goodsType integer null,
@@ -464,6 +562,7 @@ CREATE TABLE IF NOT EXISTS RaldalinOriginalOrder(
     createTime timestamp null,
     dataVersion text null,
     dlyFee numeric(18,4) null,
+    erpOrderNo text null,
     finalFee numeric(18,4) null,
     orderID text null,
     OrderState text null,
@@ -491,7 +590,7 @@ CREATE TABLE IF NOT EXISTS RaldalinOtherBill(
     ShopId integer null,
     SyncCount integer null,
     SyncMsg text null,
-    SyncStatus text null,
+    SyncStatus integer null,
     UpdateTime timestamp null,
     UserCode text null,
     UserName text null
@@ -504,7 +603,10 @@ CREATE TABLE IF NOT EXISTS RaldalinOtherBillJobbatch(
     BillType text null,
     DataCount integer null,
     EndTime timestamp null,
-    ShopId integer null
+    ExistCount integer null,
+    FailCount integer null,
+    ShopId integer null,
+    SuccessCount integer null
 );
 GO
 
@@ -590,16 +692,16 @@ GO
 CREATE TABLE IF NOT EXISTS raldalinProductBasePrice(
     ID serial primary key,
     CostPrice numeric(18,4) null,
-    EcShopSkuID text null,
+    EcShopSkuID integer null,
     ErpProductID text null,
     MktPrice numeric(18,4) null,
     Price numeric(18,4) null,
-    PriceUpdateTime timestamp null,
+    PriceUpdateTime bigint null,
     remark text null,
     shopID integer null,
     state integer null,
     unit text null,
-    unitId text null
+    unitId integer null
 );
 GO
 
@@ -630,6 +732,7 @@ GO
 CREATE TABLE IF NOT EXISTS RaldalinProductRelations(
     ID serial primary key,
     ApprovalNumber text null,
+    ApprovalNumberExpire text null,
     barCode text null,
     bigUnit1 text null,
     bigUnit2 text null,
@@ -653,6 +756,7 @@ CREATE TABLE IF NOT EXISTS RaldalinProductRelations(
     GSPAttr text null,
     IsEcDelete integer null,
     IsSpec integer null,
+    IsStop integer null,
     MedType text null,
     message text null,
     MktPrice numeric(18,4) null,
@@ -692,7 +796,7 @@ CREATE TABLE IF NOT EXISTS RaldalinProductRelationsDetail(
     ErpSizeCode text null,
     ErpSizeId integer null,
     ErpSizeName text null,
-    OwnerID text null,
+    OwnerID integer null,
     OwnerName text null,
     OwnerNo text null,
     shopId integer null
@@ -755,7 +859,10 @@ CREATE TABLE IF NOT EXISTS RaldalinRefundBillJobbatch(
     BeginTime timestamp null,
     DataCount integer null,
     EndTime timestamp null,
-    ShopId integer null
+    existCount integer null,
+    failCount integer null,
+    ShopId integer null,
+    successCount integer null
 );
 GO
 
@@ -779,7 +886,9 @@ CREATE TABLE IF NOT EXISTS RaldalinReturnedOrderJobbatch(
     BeginTime timestamp null,
     DataCount integer null,
     EndTime timestamp null,
-    shopID integer null
+    failCount integer null,
+    shopID integer null,
+    successCount integer null
 );
 GO
 
@@ -810,7 +919,7 @@ CREATE TABLE IF NOT EXISTS RaldalinStock(
     ErpStorageID integer null,
     msg text null,
     Qty numeric(18,4) null,
-    RaldalinUpdateTime timestamp null,
+    RaldalinUpdateTime bigint null,
     ShopID integer null,
     state integer null,
     UpdateTime timestamp null
@@ -820,7 +929,7 @@ GO
 CREATE TABLE IF NOT EXISTS RaldalinStorageFail(
     ID serial primary key,
     CreateTime timestamp null,
-    ErpStorageID text null,
+    ErpStorageID integer null,
     message text null,
     ShopID integer null,
     state integer null
@@ -861,8 +970,8 @@ CREATE TABLE IF NOT EXISTS RaldalinSupplierRelations(
     ErpBtypeName text null,
     ErpBtypeNo text null,
     shopID integer null,
-    YfTotal text null,
-    YsTotal text null
+    YfTotal numeric(18,4) null,
+    YsTotal numeric(18,4) null
 );
 GO
 
@@ -870,7 +979,7 @@ CREATE TABLE IF NOT EXISTS RaldalinUploadBill(
     ID serial primary key,
     BillCreateTime timestamp null,
     BillDetail text null,
-    BillType text null,
+    BillType integer null,
     City text null,
     CreateTime timestamp null,
     DetailAddress text null,

@@ -181,8 +181,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             // Sorting by a.ID desc shows the most recently stored orders first. The shop filter
             // sits inside the join condition, so orders with no matching row still appear, with
             // null ErpOrderNo and isSync.
-            db.AddSelect($@"{"raldalin_sys_data.."}qctoriginalorder a
-                            left join {"raldalin_sys_data.."}qctneworder b on a.orderID = b.orderId and b.shopId = {shopId}", "a.ID desc");
+            db.AddSelect($@"{"raldalin_sys_data.."}RaldalinOriginalOrder a
+                            left join {"raldalin_sys_data.."}RaldalinNewOrder b on a.orderID = b.orderId and b.shopId = {shopId}", "a.ID desc");
             db.AddFilter($@"a.shopid={shopId}");
             // A blank keyword lists every order of the shop. Otherwise the order ID is matched
             // with LIKE.

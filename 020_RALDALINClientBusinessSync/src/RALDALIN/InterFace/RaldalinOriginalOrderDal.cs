@@ -173,8 +173,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             db.ColumnNames = "a.ID,a.OrderID,b.ErpOrderNo,a.OriginalInfo,a.OrderState,b.isSync";
             // The shop filter sits inside the join condition, so original orders with no matching
             // new order still appear, with null ErpOrderNo and isSync.
-            db.AddSelect(string.Format(@"qctoriginalorder a
-                            left join qctneworder b on a.orderID = b.orderId and b.shopId = {0}", shopId), "a.ID desc");
+            db.AddSelect(string.Format(@"RaldalinOriginalOrder a
+                            left join RaldalinNewOrder b on a.orderID = b.orderId and b.shopId = {0}", shopId), "a.ID desc");
             db.AddFilter(string.Format("a.shopid={0}", shopId));
             if (!string.IsNullOrWhiteSpace(param.keyword))
             {

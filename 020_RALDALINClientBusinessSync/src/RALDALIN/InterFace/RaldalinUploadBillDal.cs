@@ -361,7 +361,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             // included, so they stay at their default values on the listed items.
             db.ColumnNames = @"ID,shopId,ErpOrderId,OrderNo,ThirdOrderNo,UserCode,UserName,
                             Province,City,District,DetailAddress,SaleTotal,DiscountTotal,Tel,
-                            isSync,SyncCount,BillType,BillDetail,BillCreateTime,UpdateTime,CreateTime,[Message]";
+                            isSync,SyncCount,BillType,BillDetail,BillCreateTime,UpdateTime,CreateTime,Message";
             if (param.dicWhere != null)
             {
                 if (param.dicWhere.ContainsKey("IsSync"))
