@@ -60,7 +60,7 @@ namespace RALDALIN.Tests.UI
         {
             const int s = PgShop.Id;
             const string order = "{\"orderItems\":[{\"skuNo\":\"S1\",\"maxQty\":\"2\"}]}";
-            shop.Db.ExecSQL($@"insert into RaldalinNewOrder(shopId, orderID, erpOrderNo, isSync, isCancel, SyncOrderStopOutStorage) values({s}, 'O-1', 'E-1', 1, 0, 0);
+            shop.Db.ExecSQL($@"insert into RaldalinNewOrder(shopId, orderID, erpOrderNo, isSync) values({s}, 'O-1', 'E-1', 1);
                 insert into RALDALINOrderLog(shopId, orderID, ErpOrderId, status, content, createTime, updateTime) values({s}, 'O-1', 'E-1', 1, '{order}', now(), now()),
                     ({s}, 'O-2', '', 0, '{order}', '2024-05-02', '2024-05-02'), ({s}, 'O-3', '', 0, '{order}', '2024-06-02', '2024-06-02');
                 insert into RaldalinOriginalOrder(shopId, orderID, OriginalInfo, OrderState) values({s}, 'O-4', '{order}', 1);
