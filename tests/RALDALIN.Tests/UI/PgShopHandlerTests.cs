@@ -51,6 +51,25 @@ namespace RALDALIN.Tests.UI
         }
 
         /// <summary>
+        /// The order import logs two failed orders as 002's pass does, the first again on the next
+        /// pass: the fail list counts both, the first once, with the ERP's reason and both tries.
+        /// </summary>
+        [Fact]
+        public void Failed_orders_are_logged_once_each_and_listed_with_their_reason()
+        {
+            var first = new global::RALDALIN.Client.Model.APIResult.OrderIndexResult { orderID = "T-36a" };
+            var logDal = new global::RALDALIN.Client.Business.Sync.RALDALIN.RALDALINOrderLogDal();
+            logDal.addLog(PgShop.Id, 1, first, "no such procedure", 2);
+            logDal.addLog(PgShop.Id, 1, new global::RALDALIN.Client.Model.APIResult.OrderIndexResult { orderID = "T-36b" }, "no such procedure", 2);
+            logDal.addLog(PgShop.Id, 2, first, "no such procedure", 2);
+
+            var json = UiSite.Run(new P.Order.ajax(), "/UI/Order/ajax.ashx", "mth=faillist&keyword=T-36", PgShop.Id);
+            Assert.Contains("\"total\":2,", json);
+            Assert.Contains("\"desc\":\"no such procedure\"", json);
+            Assert.Contains("\"syncCount\":2", json);
+        }
+
+        /// <summary>
         /// Each list of the shop's synced records shows a row put into its tables (their SQL compares
         /// number and time columns with text parameters and plain literals), and the mini program's
         /// statistics count the failed order log and the stock row inside their time window.

@@ -59,7 +59,7 @@ namespace RALDALIN.Client.UI.UI.Order
 
             int shopId = LoginUser.getLoginShopId;
 
-            var list = bll.GetList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, pagesize, pageindex, out pageCount, out rowCount);
+            var list = bll.GetList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, pagesize, pageindex, out rowCount, out pageCount);
             WebHelper.ResponseWrite(new
             {
                 total = rowCount,
@@ -90,7 +90,7 @@ namespace RALDALIN.Client.UI.UI.Order
 
             Dictionary<string, string> dicWhere = new Dictionary<string, string>();
             dicWhere["orderno"] = key;
-            var list = bll.GetFailList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, dicWhere, pagesize, pageindex, out pageCount, out rowCount);
+            var list = bll.GetFailList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, dicWhere, pagesize, pageindex, out rowCount, out pageCount);
             WebHelper.ResponseWrite(new
             {
                 total = rowCount,
@@ -129,7 +129,7 @@ namespace RALDALIN.Client.UI.UI.Order
             dicWhere["orderno"] = key;
             if (syncStatus.HasValue) dicWhere["syncStatus"] = syncStatus.Value.ToString();
 
-            var list = bll.GetSuccessList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, dicWhere, pagesize, pageindex, out pageCount, out rowCount);
+            var list = bll.GetSuccessList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, dicWhere, pagesize, pageindex, out rowCount, out pageCount);
 
             RaldalinConfig cfg = new RaldalinDal().GetRaldalinConfig(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), LoginUser.getLoginShopId.ToString());
 
@@ -529,7 +529,7 @@ namespace RALDALIN.Client.UI.UI.Order
 
             int shopId = LoginUser.getLoginShopId;
 
-            var list = bll.GetList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, pagesize, pageindex, out pageCount, out rowCount);
+            var list = bll.GetList(MyDBHelper.DataBaseHelper.GetDB(shopId.ToString()), shopId, pagesize, pageindex, out rowCount, out pageCount);
             var r = new
             {
                 total = rowCount,

@@ -131,7 +131,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// </summary>
         private BtypeInfo GetBtypeInfo(IDataBase db, RaldalinConfig config, RaldalinExtConfig raldalinExtConfig, OrderIndexResult order)
         {
-            //1,验证qctExtConfig
+            //1,验证RaldalinExtConfig
             //1),若为空,直接返回null
             //2,读对应模式
             //3,认定是否已存在。

@@ -18,13 +18,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.FireBird
     public class RaldalinDal : InterFace.RaldalinDal
     {
         /// <summary>
-        /// Returns an empty string both when the key is missing and when the check on QCTEXTCONFIG
+        /// Returns an empty string both when the key is missing and when the check on RaldalinExtConfig
         /// finds nothing, so callers cannot tell the two apart.
         /// </summary>
         public override string TryGetRaldalinExtConfigValue(IDataBase db, int shopId, string key)
         {
-            string strSql = "select FIRST 1 keyvalue from QCTEXTCONFIG where shopId=@shopId and keyword=@KeyWord";
-            string strSql2 = "SELECT  FIRST 1  1  FROM RDB$RELATION_CONSTRAINTS  WHERE RDB$RELATION_NAME = 'QCTEXTCONFIG'";
+            string strSql = "select FIRST 1 keyvalue from RaldalinExtConfig where shopId=@shopId and keyword=@KeyWord";
+            string strSql2 = "SELECT  FIRST 1  1  FROM RDB$RELATION_CONSTRAINTS  WHERE RDB$RELATION_NAME = 'RALDALINEXTCONFIG'";
             // The constraint query runs before any parameter is added, so it carries no parameters
             // of its own.
             if (string.IsNullOrEmpty(db.GetString(strSql2)))

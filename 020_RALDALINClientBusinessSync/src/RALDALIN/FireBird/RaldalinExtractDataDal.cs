@@ -47,7 +47,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.FireBird
         public override List<RaldalinExtractStock> GetUploadStocks(IDataBase db, string shopId)
         {
             db.AddInParam("shopId", shopId);
-            string sqlSelect = @"SELECT  WarehouseId,WarehouseNo,ErpProductId,ErpProductNo,Qty FROM " + DBName + "QCTEXTRACTSTOCK WHERE shopId=@shopId";
+            string sqlSelect = @"SELECT  WarehouseId,WarehouseNo,ErpProductId,ErpProductNo,Qty FROM " + DBName + "RaldalinExtractStock WHERE shopId=@shopId";
             return db.GetEntityList<RaldalinExtractStock>(sqlSelect);
         }
         #endregion

@@ -68,7 +68,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             db.AddInParam("ErpOrderId", model.ErpOrderId);
             db.AddInParam("shopID", model.shopID);
             db.AddInParam("status", model.status);
-            sql.Append(" select Id from  raldalin_sys_data..qctorderlog where shopID=@shopID and orderID=@orderID and ErpOrderId=@ErpOrderId and status=@status ");
+            sql.Append(" select Id from  raldalin_sys_data..RALDALINOrderLog where shopID=@shopID and orderID=@orderID and ErpOrderId=@ErpOrderId and status=@status ");
             var obj = db.ExecSQLReturnObj(sql.ToString());
             if (obj == null)
                 return 0;

@@ -337,7 +337,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             return null;
         }
         /// <summary>
-        /// 获取QctExtConfig
+        /// 获取RaldalinExtConfig
         /// </summary>
         public override RaldalinExtConfig GetRaldalinExtConfig(IDataBase db, int shopId, string key)
         {

@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         }
 
         /// <summary>
-        /// 数据是否存在于QctNewOrder
+        /// 数据是否存在于RaldalinNewOrder
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
@@ -125,7 +125,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         }
 
         /// <summary>
-        /// 数据是否存在于QctNewOrder
+        /// 数据是否存在于RaldalinNewOrder
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>

@@ -69,7 +69,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
             StringBuilder strSql = new StringBuilder();
             db.AddInParam("orderID", model.OrderId);
             db.AddInParam("shopID", model.shopID);
-            strSql.Append(" select Id from  raldalin_sys_data.qctorderlog where shopID=@shopID and orderID=@orderID and `status` not in('3') ");
+            strSql.Append(" select Id from  raldalin_sys_data.RALDALINOrderLog where shopID=@shopID and orderID=@orderID and `status` not in('3') ");
             object obj = db.ExecSQLReturnObj(strSql.ToString());
             if (obj == null)
             {

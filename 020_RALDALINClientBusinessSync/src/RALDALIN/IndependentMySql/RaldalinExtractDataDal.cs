@@ -93,7 +93,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
         public override List<RaldalinExtractStock> GetUploadStocks(IDataBase db, string shopId)
         {
             db.AddInParam("shopId", shopId);
-            var strSql = @"SELECT  WarehouseId,WarehouseNo,ErpProductId,ErpProductNo,Qty FROM " + DBName + @"QCTEXTRACTSTOCK WHERE shopId=@shopId";
+            var strSql = @"SELECT  WarehouseId,WarehouseNo,ErpProductId,ErpProductNo,Qty FROM " + DBName + @"RaldalinExtractStock WHERE shopId=@shopId";
 
             return db.GetEntityList<RaldalinExtractStock>(strSql);
         }

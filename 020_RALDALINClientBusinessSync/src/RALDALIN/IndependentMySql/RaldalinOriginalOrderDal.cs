@@ -202,8 +202,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
             db.PageSize = param.pageSize;
             db.ColumnNames = @"a.ID,a.OrderID,b.ErpOrderNo,a.OriginalInfo,a.OrderState,b.isSync";
             db.AddSelect(
-                $@"{RaldalinTableName.RaldalinSysDatabase}qctoriginalorder a
-                            left join {RaldalinTableName.RaldalinSysDatabase}qctneworder b on a.orderID = b.orderId and b.shopId = {shopId}", "a.ID desc");
+                $@"{RaldalinTableName.RaldalinSysDatabase}RaldalinOriginalOrder a
+                            left join {RaldalinTableName.RaldalinSysDatabase}RaldalinNewOrder b on a.orderID = b.orderId and b.shopId = {shopId}", "a.ID desc");
             db.AddFilter($"a.shopid={shopId}");
             //搜索关键字
             if (!string.IsNullOrWhiteSpace(param.keyword))

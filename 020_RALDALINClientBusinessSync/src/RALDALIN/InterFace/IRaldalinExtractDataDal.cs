@@ -868,7 +868,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         public virtual List<RaldalinExtractStock> GetUploadStocks(IDataBase db, string shopId)
         {
             db.AddInParam("shopId", shopId);
-            string sql = "SELECT  WarehouseId,WarehouseNo,ErpProductId,ErpProductNo,Qty FROM " + DBName + "QCTEXTRACTSTOCK with(nolock)" + " where shopid=@shopId";
+            string sql = "SELECT  WarehouseId,WarehouseNo,ErpProductId,ErpProductNo,Qty FROM " + DBName + "RaldalinExtractStock with(nolock)" + " where shopid=@shopId";
             return db.GetEntityList<RaldalinExtractStock>(sql);
         }
 

@@ -74,7 +74,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             db.AddInParam("ErpOrderId", model.ErpOrderId);
             db.AddInParam("shopID", model.shopID);
             db.AddInParam("status", model.status);
-            strSql.Append(" select Id from  qctorderlog where shopID=@shopID and orderID=@orderID and ErpOrderId=@ErpOrderId and status=@status ");
+            strSql.Append(" select Id from  RALDALINOrderLog where shopID=@shopID and orderID=@orderID and ErpOrderId=@ErpOrderId and status=@status ");
             object obj = db.ExecSQLReturnObj(strSql.ToString());
             // 0 means no matching row; Add relies on this to decide to insert.
             if (obj == null)

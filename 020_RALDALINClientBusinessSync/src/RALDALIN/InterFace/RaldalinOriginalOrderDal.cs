@@ -213,8 +213,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 
         public virtual bool SetDataVersion(IDataBase db, RaldalinNewOrder model)
         {
-            // This writes dataVersion on qctneworder, not on RaldalinOriginalOrder.
-            string sSql = "update qctneworder set dataVersion=@dataVersion where orderID=@orderID and shopID=@shopId;";
+            // This writes dataVersion on RaldalinNewOrder, not on RaldalinOriginalOrder.
+            string sSql = "update RaldalinNewOrder set dataVersion=@dataVersion where orderID=@orderID and shopID=@shopId;";
             db.AddInParam("shopId", model.shopID);
             db.AddInParam("orderID", model.orderID);
             db.AddInParam("dataVersion", model.dataVersion);

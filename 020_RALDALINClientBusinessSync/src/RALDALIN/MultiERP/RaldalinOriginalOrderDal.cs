@@ -37,7 +37,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
                                 b.isSync";
             // A left join keeps original orders that have no multi-ledger row, and their isSync is
             // null.
-            db.AddSelect(string.Format(@"qctoriginalorder a
+            db.AddSelect(string.Format(@"RaldalinOriginalOrder a
                             left join RaldalinMultiNewOrder b on a.orderID = b.orderId and b.shopId = {0}", shopId), "a.ID desc");
 
             // shopId is an int, so formatting it into the SQL gives only digits.

@@ -14,11 +14,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
         {
             // ROWNUM=1 returns only the first match if a shop holds several rows with the same
             // keyword; which row is first is not ordered.
-            string strSql = "select keyvalue from QCTEXTCONFIG where shopId=:shopId and keyword=:KeyWord and  ROWNUM=1";
-            // This checks that QCTEXTCONFIG exists in the current user's schema, so an
+            string strSql = "select keyvalue from RaldalinExtConfig where shopId=:shopId and keyword=:KeyWord and  ROWNUM=1";
+            // This checks that RaldalinExtConfig exists in the current user's schema, so an
             // installation without the table gets an empty string instead of an Oracle error. The
             // check returns one row with 1 when the table exists and nothing otherwise.
-            string check = "SELECT 1  FROM USER_ALL_TABLES  WHERE TABLE_NAME = 'QCTEXTCONFIG' and  ROWNUM=1";
+            string check = "SELECT 1  FROM USER_ALL_TABLES  WHERE TABLE_NAME = 'RALDALINEXTCONFIG' and  ROWNUM=1";
             if (String.IsNullOrEmpty(db.GetString(check)))
             {
                 // The empty string here means the table is missing, which callers cannot tell

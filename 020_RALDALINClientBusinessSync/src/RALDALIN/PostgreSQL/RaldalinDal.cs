@@ -575,8 +575,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
             string sql = @"delete from RaldalinProductRelations where shopID=@shopID and ErpProductID=@ErpProductID;
                             DO $$
                             BEGIN
-                                IF EXISTS (SELECT 1 FROM pg_tables WHERE tablename = 'qctproductrelationsdetail') THEN
-                                    DELETE FROM qctproductrelationsdetail where shopID=@shopID and ERPProductId=@ErpProductID;
+                                IF EXISTS (SELECT 1 FROM pg_tables WHERE tablename = 'raldalinproductrelationsdetail') THEN
+                                    DELETE FROM RaldalinProductRelationsDetail where shopID=@shopID and ERPProductId=@ErpProductID;
                                 END IF;
                             END $$;
                             ";

@@ -16,9 +16,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
         public override bool ClearRaldalinPreSalePriceUploadFail(IDataBase db, int shopId)
         {
             //查询所有要清空的字段
-            string sql = @"SELECT column_name FROM information_schema.columns WHERE table_name = 'qctproductprice' 
+            string sql = @"SELECT column_name FROM information_schema.columns WHERE table_name = 'raldalinproductprice' 
                         and column_name not in('id','qctupdatetime','shopid','productrelationsid','erpproductid','erpunit','erpunitid','ecshopskuid');";
-            // Every column of qctproductprice outside the key and identity list is treated as a
+            // Every column of RaldalinProductPrice outside the key and identity list is treated as a
             // price. For example, for columns a and b the condition becomes " a<0 or  b<0".
             var dt = db.GetDataTable(sql);
 
@@ -48,13 +48,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
         /// </summary>
         public override bool DeleteRaldalinPreSalePrice(IDataBase db,int shopId)
         {
-            // The DO block checks that qctproductprice exists before deleting, so a missing table
+            // The DO block checks that RaldalinProductPrice exists before deleting, so a missing table
             // does not raise an error. If the table is absent, nothing happens and the call still
             // runs.
             string sql = string.Format(
                             @"DO $$
                             BEGIN
-                              IF EXISTS ( SELECT 1 FROM information_schema.tables WHERE table_name='qctproductprice') 
+                              IF EXISTS ( SELECT 1 FROM information_schema.tables WHERE table_name='raldalinproductprice') 
                               then
                                   delete from RaldalinProductPrice where shopId={0};
                               end if;

@@ -22,10 +22,10 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
     {
         public override string TryGetRaldalinExtConfigValue(IDataBase db, int shopId, string key)
         {
-            var sql = "select keyvalue from qctextConfig  where shopid=@shopId and keyword=@KeyWord limit 1";
+            var sql = "select keyvalue from RaldalinExtConfig  where shopid=@shopId and keyword=@KeyWord limit 1";
             // Looks in sqlite_master for the options table, ignoring case, so a database without
             // that table yields "" instead of a query error.
-            var sqlCheck = "SELECT name FROM sqlite_master WHERE type='table' AND name COLLATE NOCASE ='qctextconfig' limit 1";
+            var sqlCheck = "SELECT name FROM sqlite_master WHERE type='table' AND name COLLATE NOCASE ='RaldalinExtConfig' limit 1";
             // The check runs before any parameter is added, so shopId and KeyWord only go with the
             // value query. Callers cannot tell a missing table from a missing key: both give "".
             if (string.IsNullOrEmpty(db.GetString(sqlCheck)))

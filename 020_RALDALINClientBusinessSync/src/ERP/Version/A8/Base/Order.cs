@@ -1591,11 +1591,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Sale bills are counted per month ("yyyy-MM" from style 23 cut to 7 characters).
-            // Bills linked to qctnewOrder are left out. Both dates are inclusive by day.
+            // Bills linked to RaldalinNewOrder are left out. Both dates are inclusive by day.
             string sql = @"select CONVERT(varchar(7),BillDate, 23) as [date],count(1) as [count] 
                             from BillIndex a
                             where BillType=11 
-                            and BillDate >= '" + start.ToString("yyyy-MM-dd") + "' and BillDate <= '" + end.ToString("yyyy-MM-dd") + "'\r\n                            and not exists (select 1 from qctnewOrder where a.BillCode=erpOrderNo)\r\n                            group by CONVERT(varchar(7),BillDate, 23);";
+                            and BillDate >= '" + start.ToString("yyyy-MM-dd") + "' and BillDate <= '" + end.ToString("yyyy-MM-dd") + "'\r\n                            and not exists (select 1 from RaldalinNewOrder where a.BillCode=erpOrderNo)\r\n                            group by CONVERT(varchar(7),BillDate, 23);";
             return db.GetDataTable(sql).ToDictionary<string, int>(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));
         }
 

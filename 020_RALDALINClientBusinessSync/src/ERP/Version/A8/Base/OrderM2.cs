@@ -1157,7 +1157,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             from OrderIndex a
                             where BillType=300 
                             and BillDate >= '" + start.ToString("yyyy-MM-dd") + "' and BillDate <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists (select 1 from qctnewOrder where a.BillCode=erpOrderNo)
+                            and not exists (select 1 from RaldalinNewOrder where a.BillCode=erpOrderNo)
                             group by CONVERT(varchar(7),BillDate, 23);";
             // Each month becomes one key. A missing or null count becomes 0.
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(),

@@ -43,7 +43,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             // failed attempts; a bill with 5 attempts is still offered. Matching is by bill code,
             // not by BillNumberId. draft=0 leaves drafts out.
             db.AddFilter($@"NOt Exists (
-		                            select * from qctuploadBill where shopId=@shopId and OrderNo=a.BillCode and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId=@shopId and OrderNo=a.BillCode and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.BillType={buyBillType} and draft=0");
 
@@ -109,7 +109,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                               left join Btype b  on b.typeid=a.btypeid 
                               where a.billtype = '{buyOrderBillType}' 
                               and not Exists (
-                            select * from qctuploadBill where shopId =@shopId
+                            select * from RaldalinUploadBill where shopId =@shopId
                             and OrderNo = a.Billcode and(isSync = 1 or(isSync != 1 and SyncCount > 5))
 	                            ))y  ";
             // Unlike BuyGetPageList, no ColumnNames are set; the columns come from the inner

@@ -54,7 +54,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             // attempts. The bill type is inserted unquoted here, while the order query quotes its
             // type.
             db.AddFilter($@"NOt Exists (
-		                            select * from qctuploadBill where shopId=@shopId and OrderNo=a.BillCode and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId=@shopId and OrderNo=a.BillCode and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.BillType={SaleBillType} and draft=0");
 
@@ -117,7 +117,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             string sql = $@"(select {s1} from OrderIndex a left join Btype b  on b.typeid=a.btypeid 
                             where a.billtype = '{SaleVchtype}' 
                             and not Exists (
-                            select * from qctuploadBill where shopId =@shopId
+                            select * from RaldalinUploadBill where shopId =@shopId
                             and OrderNo = a.Billcode and(isSync = 1 or(isSync != 1 and SyncCount > 5))
 	                            ) )y ";
 

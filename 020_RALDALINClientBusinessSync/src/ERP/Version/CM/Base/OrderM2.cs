@@ -943,13 +943,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
         {
             // Style 23 formats a date as yyyy-mm-dd, and varchar(7) keeps only yyyy-mm, for
             // example "2024-06". Both bounds compare the date part only, so every bill on the end
-            // day is included. Bills whose UserDefined03 matches a qctnewOrder row are not
+            // day is included. Bills whose UserDefined03 matches a RaldalinNewOrder row are not
             // counted.
             var sql = @"select CONVERT(varchar(7),[date], 23) as [date],count(vchcode) as [count] 
                             from dlyndxorder a
                             where Vchtype = " + billtype + @"
                             and CONVERT(date, [date]) >= '" + start.ToString("yyyy-MM-dd") + @"' and CONVERT(date, [date]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.userdefined03 )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.userdefined03 )
                             group by CONVERT(varchar(7),[date], 23); ";
 
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());

@@ -53,7 +53,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             // times, so it is retried at most up to the sixth recorded attempt. The match is on
             // shop and document number, not on Vchcode.
             db.AddFilter($@"NOt Exists (
-		                            select * from qctuploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.VchType={buyBillType} and draft=2");
             int total = 0;
@@ -131,7 +131,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
                               left join Btype b  on b.typeid=a.btypeid 
                               where a.vchtype='{buyOrderBillType}' and draft=2 
                               and not Exists (
-                            select * from qctuploadBill where shopId ={param.shopId}
+                            select * from RaldalinUploadBill where shopId ={param.shopId}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5))
 	                            ))y  ";
 

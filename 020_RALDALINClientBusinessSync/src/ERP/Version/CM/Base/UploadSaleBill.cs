@@ -56,7 +56,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             // Both sales stock-out types share one page. A document is skipped once it has been
             // uploaded or has failed more than five times, matched by shop and document number.
             db.AddFilter($@"NOt Exists (
-		                            select * from qctuploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.VchType in ({SaleBillType},{LLCKBillType}) and draft=2");
             int total = 0;
@@ -128,7 +128,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             string strFrom = $@"(select {strSelect} from DlyndxOrder a left join Btype b  on b.typeid=a.btypeid 
                             where a.vchtype = '{SaleVchtype}' and draft=2 
                             and not Exists (
-                            select * from qctuploadBill where shopId ={param.shopId}
+                            select * from RaldalinUploadBill where shopId ={param.shopId}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5))
 	                            ) )y ";
             db.AddSelect(strFrom, "y.ErpOrderId");

@@ -1464,12 +1464,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Style 23 is yyyy-mm-dd, and keeping 7 characters gives a month key such as
-            // "2020-03". Both ends are inclusive by date, and bills found in qctnewOrder are not
+            // "2020-03". Both ends are inclusive by date, and bills found in RaldalinNewOrder are not
             // counted.
             string query = "select CONVERT(varchar(7),[BillDate], 23) as [date],count(1) as [count] \r\n                            " +
                            "from PD_SellBill a\r\n                            " +
                            "where CONVERT(date, [BillDate]) >= '" + start.ToString("yyyy-MM-dd") + "' and CONVERT(date, [BillDate]) <= '" + end.ToString("yyyy-MM-dd") + "'\r\n                            " +
-                           "and not exists(select 1 from qctnewOrder where erpOrderNo = a.BillCode )\r\n                            " +
+                           "and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.BillCode )\r\n                            " +
                            "group by CONVERT(varchar(7),[BillDate], 23); ";
 
             DataTable dt = db.GetDataTable(query);

@@ -608,12 +608,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
         /// <returns></returns>
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
-            // Bills whose BillCode appears as an erpOrderNo in qctnewOrder are left out of the
+            // Bills whose BillCode appears as an erpOrderNo in RaldalinNewOrder are left out of the
             // counts.
             string sql = @"select CONVERT(varchar(7),[BillDate], 23) as [date],count(1) as [count] 
                             from PD_SellOrdBill a
                             where CONVERT(date, [BillDate]) >= '" + start.ToString("yyyy-MM-dd") + @"' and CONVERT(date, [BillDate]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.BillCode )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.BillCode )
                             group by CONVERT(varchar(7),[BillDate], 23); ";
             return db.GetDataTable(sql).ToDictionary(
                 k => k["date"].ToString(),

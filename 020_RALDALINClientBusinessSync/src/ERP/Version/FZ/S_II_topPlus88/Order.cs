@@ -1309,7 +1309,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
                             from DlyNdx a
                             where vchtype = 11
                             and CONVERT(date, [date]) >= @startDate and CONVERT(date, [date]) <= @endDate
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by CONVERT(varchar(7),[date], 23); ";
             db.AddInParam("startDate", start.ToString("yyyy-MM-dd"));
             db.AddInParam("endDate", end.ToString("yyyy-MM-dd"));

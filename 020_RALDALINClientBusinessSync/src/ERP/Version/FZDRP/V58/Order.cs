@@ -1076,7 +1076,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 
         /// <summary>
         /// Counts PF102 bills per month between start and end inclusive, compared by date only, and
-        /// skips bills that appear in qctnewOrder. Keys are "yyyy-MM", the first 7 characters of
+        /// skips bills that appear in RaldalinNewOrder. Keys are "yyyy-MM", the first 7 characters of
         /// style 23.
         /// </summary>
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
@@ -1085,7 +1085,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                             from WslBill a
                             where typeno = 'PF102'
                             and CONVERT(date, [billdate]) >= '" + start.ToString("yyyy-MM-dd") + @"' and CONVERT(date, [billdate]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.billcode )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.billcode )
                             group by CONVERT(varchar(7),[billdate], 23); ";
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));
         }

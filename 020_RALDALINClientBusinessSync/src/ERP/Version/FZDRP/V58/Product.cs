@@ -525,7 +525,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                             left join SKU1 a1 on a.SKUId=a1.SKUId
                             LEFT join SKU2  b1 on b.SKUId=b1.SKUId
                             left join Goods g on a.GoodsId=g.GoodsId
-                            left join qctproductRelationsDetail qp on qp.ErpProductId=g.GoodsId and qp.ErpColorId=a.SKUId and qp.ErpSizeId=b.SKUID
+                            left join RaldalinProductRelationsDetail qp on qp.ErpProductId=g.GoodsId and qp.ErpColorId=a.SKUId and qp.ErpSizeId=b.SKUID
                             where a.GoodsId in (" + id+") and b.GoodsId in ("+id+")\r\n                            ";
             var skus = db.GetEntityList<RaldalinProductRelationsDetail>(sqlSku);
 

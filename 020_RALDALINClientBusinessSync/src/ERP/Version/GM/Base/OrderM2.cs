@@ -785,12 +785,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Counts bill-type-151 headers per yyyy-MM month within the inclusive date range,
-            // leaving out bills linked to a qctnewOrder record.
+            // leaving out bills linked to a RaldalinNewOrder record.
             string sql = @"select CONVERT(varchar(7),[date], 23) as [date],count(vchcode) as [count] 
                             from dlyndxorder a
                             where Vchtype = 151
                             and CONVERT(date, [date]) >= '"+ start.ToString("yyyy-MM-dd") + @"' and CONVERT(date, [date]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by CONVERT(varchar(7),[date], 23); ";
             return db.GetDataTable(sql).ToDictionary<string,int>(k => k["date"].ToString(),v => v["count"].ToInt32IfNull());
         }

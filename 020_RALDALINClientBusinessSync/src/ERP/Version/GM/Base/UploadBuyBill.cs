@@ -58,11 +58,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                                 b.Mobile as Mobile,
                                 {param.shopId} as ShopId";
 
-            // A bill is left out once qctuploadBill has a row for it in this shop that is either
+            // A bill is left out once RaldalinUploadBill has a row for it in this shop that is either
             // synced or has failed more than 5 times. For example, SyncCount=6 with isSync=0 is no
             // longer listed. Only bills with draft=2 are listed.
             db.AddFilter($@"NOt Exists (
-		                            select * from qctuploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.VchType={buyBillType} and draft=2");
 
@@ -140,7 +140,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             // Return lines are read through GetBuyBillDetail, from the same line table as
             // receipts.
             db.AddFilter($@"NOt Exists (
-		                            select * from qctuploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId={param.shopId} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.VchType={BuyReturnVchtype} and draft=2");
 
@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             // This wraps orders in a derived table "y", so paging keys on y.ErpOrderId rather than
             // the raw column.
             builder.Append($@"and not Exists (
-                            select * from qctuploadBill where shopId ={param.shopId}
+                            select * from RaldalinUploadBill where shopId ={param.shopId}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5))
 	                            ) ");
             builder.Append(")y ");
@@ -272,7 +272,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                             where a.vchtype='{buyBillType}' and draft=2
                             and a.[DATE]<=@EndDate and a.[DATE]>=@BeginDate
                             and not Exists (
-                            select * from qctuploadBill where shopId ={param.ShopId}
+                            select * from RaldalinUploadBill where shopId ={param.ShopId}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5)) );";
 
             // The same select runs twice. The first copy runs alone and its rows are counted
@@ -316,7 +316,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                             where a.vchtype='{buyOrderBillType}' and draft=2
                             and a.[DATE]>=@BeginDate and a.[DATE]<=@EndDate 
                             and not Exists (
-                            select * from qctuploadBill where shopId ={param.ShopId}
+                            select * from RaldalinUploadBill where shopId ={param.ShopId}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5)) );";
 
             // The select runs once on its own for the count and once again after the INSERT column

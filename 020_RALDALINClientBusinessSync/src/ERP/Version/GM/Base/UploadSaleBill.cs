@@ -66,7 +66,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                                 {0} as ShopId", Convert.ToInt64(param.shopId));
             //代上传数据查询条件
             db.AddFilter(string.Format(@"NOt Exists (
-		                            select * from qctuploadBill where shopId={0} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId={0} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.VchType in ({1},{2}) and draft=2", Convert.ToInt64(param.shopId), SaleBillType, LLCKBillType));
 
@@ -162,10 +162,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             //销售订单 1、自建专卖店 调拨出库单 2、加盟店 调拨出库单销售订单（零售）151
             sql.Append($"where a.vchtype = '{SaleOrderVchtype}' ");
             sql.Append("and draft=2 ");
-            // A bill is skipped once qctuploadBill shows it synced for this shop, or shows more
+            // A bill is skipped once RaldalinUploadBill shows it synced for this shop, or shows more
             // than five failed attempts. Below that limit it stays pending and is offered again.
             sql.Append($@"and not Exists (
-                            select * from qctuploadBill where shopId ={Convert.ToInt64(param.shopId)}
+                            select * from RaldalinUploadBill where shopId ={Convert.ToInt64(param.shopId)}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5))
 	                            ) ");
             sql.Append(")y ");
@@ -243,7 +243,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                         left join Btype b  on b.typeid=a.btypeid 
                         where a.vchtype='{LLCKBillType}' 
                         and draft=2 
-                        and not Exists (select * from qctuploadBill where shopId ={Convert.ToInt64(param.shopId)}
+                        and not Exists (select * from RaldalinUploadBill where shopId ={Convert.ToInt64(param.shopId)}
                                         and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5))) 
                         )y ";
             db.AddSelect(sql.ToString(), "y.ErpOrderId");
@@ -312,7 +312,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                             where a.vchtype='{SaleBillType}' and draft=2
                             and a.[DATE]<=@EndDate and a.[DATE]>=@BeginDate
                             and not Exists (
-                            select * from qctuploadBill where shopId ={Convert.ToInt64(param.ShopId)}
+                            select * from RaldalinUploadBill where shopId ={Convert.ToInt64(param.ShopId)}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5)) )";
             // The batch runs the select first, then INSERT ... SELECT with the same query. The
             // returned table holds the rows of the first select, which are the bills about to be
@@ -354,7 +354,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                             where a.vchtype='{SaleOrderVchtype}' and draft=2
                             and a.[DATE]<=@EndDate and a.[DATE]>=@BeginDate
                             and not Exists (
-                            select * from qctuploadBill where shopId ={Convert.ToInt64(param.ShopId)}
+                            select * from RaldalinUploadBill where shopId ={Convert.ToInt64(param.ShopId)}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5)) )";
             var sql = selectSql + raldalinUploadBillSql + selectSql;
 
@@ -391,7 +391,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                             where a.vchtype='{LLCKBillType}' and draft=2
                             and a.[DATE]<=@EndDate and a.[DATE]>=@BeginDate
                             and not Exists (
-                            select * from qctuploadBill where shopId ={Convert.ToInt64(param.ShopId)}
+                            select * from RaldalinUploadBill where shopId ={Convert.ToInt64(param.ShopId)}
                             and OrderNo = a.NUMBER and(isSync = 1 or(isSync != 1 and SyncCount > 5)) )";
             var sql = selectSql + raldalinUploadBillSql + selectSql;
 
@@ -438,7 +438,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             //销售退货单据 = 45 调拨退回
             //代上传数据查询条件
             db.AddFilter(string.Format(@"NOt Exists (
-		                            select * from qctuploadBill where shopId={0} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
+		                            select * from RaldalinUploadBill where shopId={0} and OrderNo=a.NUMBER and (isSync=1 or (isSync!=1 and SyncCount>5 ))
 	                            )
 	                            and a.VchType ={1} and draft=2", Convert.ToInt64(param.shopId), SaleReturnBillType));
 

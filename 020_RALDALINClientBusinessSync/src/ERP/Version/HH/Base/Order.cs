@@ -2728,12 +2728,12 @@ order BY itemID asc,goodsType asc;";
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Months are keyed by the first seven characters of the yyyy-mm-dd date. Bills whose
-            // number appears in qctnewOrder are excluded.
+            // number appears in RaldalinNewOrder are excluded.
             string sql = @"select CONVERT(varchar(7),[date], 23) as [date],count(vchcode) as [count] 
                             from dlyndx a
                             where vchtype = 11
                             and CONVERT(date, [date]) >= '" + start.ToString("yyyy-MM-dd") + "' and CONVERT(date, [date]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by CONVERT(varchar(7),[date], 23); ";
             return db.GetDataTable(sql).ToDictionary<string, int>(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));
         }

@@ -885,12 +885,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
         {
             // Orders of type 8 are counted per month within the inclusive date range, keyed
             // "yyyy-MM" (style 23 truncated to 7 characters). Bills whose number appears in
-            // qctnewOrder are excluded.
+            // RaldalinNewOrder are excluded.
             string sql = @"select CONVERT(varchar(7),[date], 23) as [date],count(vchcode) as [count] 
                             from DlyNdxOrder a
                             where Vchtype = 8
                             and CONVERT(date, [date]) >= '" + start.ToString("yyyy-MM-dd") + "' and CONVERT(date, [date]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by CONVERT(varchar(7),[date], 23); ";
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());
         }

@@ -723,7 +723,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         #region 查询订单报表
         /// <summary>
         /// Counts order vouchers per month between two dates, leaving out vouchers whose number
-        /// appears in qctnewOrder.
+        /// appears in RaldalinNewOrder.
         /// </summary>
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
@@ -733,7 +733,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                             from dlyndx a
                             where vchtype = {VchType}
                             and ""date"" >= '{start.ToString("yyyy-MM-dd")}' and ""date"" <= '{end.ToString("yyyy-MM-dd")}'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by to_date(""date"", 'YYYY-MM'); ";
             // Keys are the month's date converted to a string by ToString, so their format depends
             // on the provider and culture.

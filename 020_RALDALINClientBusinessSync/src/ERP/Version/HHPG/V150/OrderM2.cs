@@ -659,7 +659,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                             from DlyNdxOrder a
                             where Vchtype = {0}
                             and ""date"" >= '{1}' and ""date"" <= '{2}'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by to_date(""date"", 'YYYY-MM'); ", DlyNdxOrder,start.ToString("yyyy-MM-dd"), end.ToString("yyyy-MM-dd"));
 
             DataTable dt =  db.GetDataTable(sql);

@@ -1639,13 +1639,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
-            // Counts are grouped by month as yyyy-MM text, and vouchers linked to qctnewOrder rows
+            // Counts are grouped by month as yyyy-MM text, and vouchers linked to RaldalinNewOrder rows
             // are excluded.
             string sql = string.Format(@"select CONVERT(varchar(7),voucherdate, 23) as [date],count(1) as [count] 
                             from SA_SaleDelivery a
                             where 1=1 
                             and voucherdate >= '{0:yyyy-MM-dd}' and voucherdate <= '{1:yyyy-MM-dd}'
-                            and not exists (select 1 from {2}qctnewOrder where a.code=erpOrderNo)
+                            and not exists (select 1 from {2}RaldalinNewOrder where a.code=erpOrderNo)
                             group by CONVERT(varchar(7),voucherdate, 23);", start, end, RaldalinConfig.SchemePrefix);
 
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());

@@ -930,7 +930,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             string sql = "select CONVERT(varchar(7),FDate, 23) as [date],count(1) as [count] " +
                             "from ICStockBill a" +
                             " where FDate >= '" + start.ToString("yyyy-MM-dd") + "' and FDate <= '" + end.ToString("yyyy-MM-dd") + "'" +
-                            " and not exists (select 1 from raldalin_sys_data..qctnewOrder where a.FBillNo=erpOrderNo)" +
+                            " and not exists (select 1 from raldalin_sys_data..RaldalinNewOrder where a.FBillNo=erpOrderNo)" +
                             " group by CONVERT(varchar(7),FDate, 23);";
 
             // Month keys are unique because of the group by, so ToDictionary does not meet

@@ -757,7 +757,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             string sql = @"select CONVERT(varchar(7),FDate, 23) as [date],count(1) as [count] 
                             from SEOrder a
                             where FDate >= '" + start.ToString("yyyy-MM-dd") + "' and FDate <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists (select 1 from raldalin_sys_data..qctnewOrder where a.FBillNo=erpOrderNo)
+                            and not exists (select 1 from raldalin_sys_data..RaldalinNewOrder where a.FBillNo=erpOrderNo)
                             group by CONVERT(varchar(7),FDate, 23);";
             // Months with no matching bills have no key in the dictionary.
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(),

@@ -652,8 +652,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
         public override List<int> GetAllEcShopSkuId(IDataBase db, int shopId)
         {
             string tableName = raldalinRelationsTableName;
-            #region 判断是否存在QctProductRelationsDetail
-            //先判断是否存在QctProductRelationsDetail
+            #region 判断是否存在RaldalinProductRelationsDetail
+            //先判断是否存在RaldalinProductRelationsDetail
             string sql_select;
             // When RaldalinProductRelationsDetail exists, SKU ids are read from it instead of the
             // relations table.

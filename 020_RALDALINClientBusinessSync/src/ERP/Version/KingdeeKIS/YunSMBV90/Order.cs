@@ -600,11 +600,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Style 23 gives yyyy-mm-dd, and varchar(7) keeps yyyy-mm, so a bill dated 2021-03-15
-            // counts under 2021-03; bills whose number appears in qctnewOrder are left out.
+            // counts under 2021-03; bills whose number appears in RaldalinNewOrder are left out.
             var exist = $@"select CONVERT(varchar(7),FDate, 23) as [date],count(1) as [count] 
                             from T_CC_StockBill a
                             where FDate >= '{ start.ToString("yyyy-MM-dd")}' and FDate <= '{end.ToString("yyyy-MM-dd")}'
-                            and not exists (select 1 from {CoreInit.RuntimeCfg.Base.ObnoTor_Database}qctnewOrder where a.FBillNo=erpOrderNo)
+                            and not exists (select 1 from {CoreInit.RuntimeCfg.Base.ObnoTor_Database}RaldalinNewOrder where a.FBillNo=erpOrderNo)
                             group by CONVERT(varchar(7),FDate, 23);";
             return db.GetDataTable(exist).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());
         }

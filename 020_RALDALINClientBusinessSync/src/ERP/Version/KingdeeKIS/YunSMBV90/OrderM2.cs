@@ -516,11 +516,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
         {
             // Orders are counted per month. Style 23 gives yyyy-mm-dd, and the seven-character
             // varchar keeps only the year and month. Both bounds are inclusive, and bills listed
-            // in qctnewOrder are excluded.
+            // in RaldalinNewOrder are excluded.
             string sql = @"select CONVERT(varchar(7),FDate, 23) as [date],count(1) as [count] 
                             from t_XS_Order a
                             where FDate >= '" + start.ToString("yyyy-MM-dd") + @"' and FDate <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists (select 1 from raldalin_sys_data..qctnewOrder where a.FBillNo=erpOrderNo)
+                            and not exists (select 1 from raldalin_sys_data..RaldalinNewOrder where a.FBillNo=erpOrderNo)
                             group by CONVERT(varchar(7),FDate, 23);";
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));
         }

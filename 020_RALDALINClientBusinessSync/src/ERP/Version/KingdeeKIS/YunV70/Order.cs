@@ -817,7 +817,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
 
 
         /// <summary>
-        /// Bills linked to qctnewOrder are left out; the rest are counted by month with a "yyyy-MM"
+        /// Bills linked to RaldalinNewOrder are left out; the rest are counted by month with a "yyyy-MM"
         /// key, so 2 bills in March give one entry of 2.
         /// </summary>
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
@@ -825,7 +825,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             var sql = "select CONVERT(varchar(7),FDate, 23) as [date],count(1) as [count] " +
                             "from SEOrder a" +
                             $" where FDate >= '{start.ToString("yyyy-MM-dd")}' and FDate <= '{end.ToString("yyyy-MM-dd")}'" +
-                            " and not exists (select 1 from raldalin_sys_data..qctnewOrder where a.FBillNo=erpOrderNo)" +
+                            " and not exists (select 1 from raldalin_sys_data..RaldalinNewOrder where a.FBillNo=erpOrderNo)" +
                             " group by CONVERT(varchar(7),FDate, 23);";
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());
         }

@@ -922,11 +922,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Groups by year-month. The 7-character style-23 text gives, for example, "2021-03".
-            // Bills listed in qctnewOrder are left out.
+            // Bills listed in RaldalinNewOrder are left out.
             string sql = @"select CONVERT(varchar(7),FDate, 23) as [date],count(1) as [count] 
                             from SEOrder a
                             where FDate >= '" + start.ToString("yyyy-MM-dd") + @"' and FDate <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists (select 1 from raldalin_sys_data..qctnewOrder where a.FBillNo=erpOrderNo)
+                            and not exists (select 1 from raldalin_sys_data..RaldalinNewOrder where a.FBillNo=erpOrderNo)
                             group by CONVERT(varchar(7),FDate, 23);";
 
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());

@@ -17,7 +17,7 @@ using RALDALIN.Client.Infrastructure.Log;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
 {
     /// <summary>
-    /// Stages raw ERP stock into RaldalinExtractStockOriginal, diffs it against QCTEXTRACTSTOCK to
+    /// Stages raw ERP stock into RaldalinExtractStockOriginal, diffs it against RaldalinExtractStock to
     /// find changes, and marks vanished stock for deletion; staging and delete lookup are kept
     /// apart by two static flags shared across instances.
     /// </summary>
@@ -212,7 +212,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
 			                a.JobNumber,
 			                a.OutFactoryDate,
 			                a.UsefulEndDate
-                            from QCTEXTRACTSTOCK a
+                            from RaldalinExtractStock a
                             LEFT JOIN RaldalinExtractStockOriginal B ON A.WAREHOUSEID=B.WarehouseId AND A.ERPPRODUCTID=B.ErpProductId AND A.JOBNUMBER=B.JobNumber AND A.OUTFACTORYDATE=B.OutFactoryDate AND A.USEFULENDDATE=B.UsefulEndDate
                             where b.WarehouseId is null and a.issync>=0
                             ";
@@ -320,7 +320,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
                 // product name differ, or the extracted row was marked deleted (IsSync below 0);
                 // rows with an empty UnitName are dropped.
                 fullCmd = $@" 
-                    LEFT JOIN QCTEXTRACTSTOCK B ON A.WAREHOUSEID=B.WarehouseId AND A.ERPPRODUCTID=B.ErpProductId AND A.JOBNUMBER=B.JobNumber AND A.OUTFACTORYDATE=B.OutFactoryDate AND A.USEFULENDDATE=B.UsefulEndDate AND B.ShopId={param.shopId}
+                    LEFT JOIN RaldalinExtractStock B ON A.WAREHOUSEID=B.WarehouseId AND A.ERPPRODUCTID=B.ErpProductId AND A.JOBNUMBER=B.JobNumber AND A.OUTFACTORYDATE=B.OutFactoryDate AND A.USEFULENDDATE=B.UsefulEndDate AND B.ShopId={param.shopId}
                     WHERE A.UnitName<>'' AND ( B.ID IS NULL OR A.Qty<>B.QTY OR A.UnitName<>B.UNITNAME OR A.ErpProductName<>B.ERPPRODUCTNAME OR B.ISSYNC < 0)";
             }
 

@@ -1403,7 +1403,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
         public override List<RaldalinNewOrder> GetRepairSaleOrderList(IDataBase db, int shopId)
         {
 
-            var repairTradeMemo = db.GetString(string.Format("select  keyvalue from qctextconfig where shopid='{0}' and keyword='{1}'", shopId, EnumIdentification.ReadOnlyTradeMemo));
+            var repairTradeMemo = db.GetString(string.Format("select  keyvalue from RaldalinExtConfig where shopid='{0}' and keyword='{1}'", shopId, EnumIdentification.ReadOnlyTradeMemo));
             // When the shop's ReadOnlyTradeMemo setting is true, repair is skipped and an empty
             // list is returned.
             if (repairTradeMemo?.ToBoolean(false) == true)
@@ -1444,7 +1444,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
         public override List<RaldalinNewOrder> GetRepairSaleOrder2List(IDataBase db, int shopId)
         {
 
-            var repairTradeMemo = db.GetString(string.Format("select  keyvalue from qctextconfig where shopid='{0}' and keyword='{1}'", shopId, EnumIdentification.ReadOnlyTradeMemo));
+            var repairTradeMemo = db.GetString(string.Format("select  keyvalue from RaldalinExtConfig where shopid='{0}' and keyword='{1}'", shopId, EnumIdentification.ReadOnlyTradeMemo));
             if (repairTradeMemo?.ToBoolean(false) == true)
             {
                 return new List<RaldalinNewOrder>();
@@ -1601,7 +1601,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                             "from OrderIndex a " +
                             "where BillType=300 " +
                             "and BillDate >= '" + start.ToString("yyyy-MM-dd") + "' and BillDate <= '" + end.ToString("yyyy-MM-dd") + "' " +
-                            "and not exists (select 1 from qctnewOrder where a.BillCode=erpOrderNo) " +
+                            "and not exists (select 1 from RaldalinNewOrder where a.BillCode=erpOrderNo) " +
                             "group by CONVERT(varchar(7),BillDate, 23);";
 
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(),

@@ -908,12 +908,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
         {
             // Groups bills by a 7-character year-month key. The end date has no time part, but
             // imported bills are stored at midnight, so orders on the end date are still counted.
-            // Bills with a matching erpOrderNo in qctnewOrder are left out.
+            // Bills with a matching erpOrderNo in RaldalinNewOrder are left out.
             var sql = "select CONVERT(varchar(7),BillDate, 23) as [date],count(1) as [count] \r\n" +
                       "from OrderIndex a\r\n" +
                       "where BillType=300 \r\n" +
                       "and BillDate >= '" + start.ToString("yyyy-MM-dd") + "' and BillDate <= '" + end.ToString("yyyy-MM-dd") + "'\r\n" +
-                      "and not exists (select 1 from qctnewOrder where a.BillCode=erpOrderNo)\r\n" +
+                      "and not exists (select 1 from RaldalinNewOrder where a.BillCode=erpOrderNo)\r\n" +
                       "group by CONVERT(varchar(7),BillDate, 23);";
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull());
         }

@@ -135,7 +135,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRALEVIA
 
         #region 获取仓库列表
         /// <summary>
-        /// Warehouses are listed from QCTEXTRACTSTOCK, grouped so each warehouse id, number and
+        /// Warehouses are listed from RaldalinExtractStock, grouped so each warehouse id, number and
         /// name combination appears once, with empty EC mapping columns.
         /// </summary>
         public override PageResult<List<ErpWarehouseInfo>> GetWarehousePageList(IDataBase db, QueryPageParam query)
@@ -146,7 +146,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRALEVIA
                                       WarehouseName,
                                      '' ecWarehouseId,
                                      '' ecWarehouseCode,
-                                     '' ecWarehouseName  from QCTEXTRACTSTOCK group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
+                                     '' ecWarehouseName  from RaldalinExtractStock group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
             // Wrapped as a derived table so the paging helper can order by warehouseId.
             db.AddSelect(@"(" + clmSql + ")y", @"y.warehouseId");
 

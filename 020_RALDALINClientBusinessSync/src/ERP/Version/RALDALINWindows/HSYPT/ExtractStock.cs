@@ -125,7 +125,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT
                                      '' ecWarehouseId,
                                      '' ecWarehouseCode,
                                      '' ecWarehouseName 
-                                from QCTEXTRACTSTOCK group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
+                                from RaldalinExtractStock group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
 
             // Paging and ordering by warehouse id are done over this subquery by the database
             // layer.

@@ -213,7 +213,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
                                       WarehouseName,
                                      '' ecWarehouseId,
                                      '' ecWarehouseCode,
-                                     '' ecWarehouseName  from QCTEXTRACTSTOCK group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
+                                     '' ecWarehouseName  from RaldalinExtractStock group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
             // The grouped warehouses are wrapped as a derived table y and paged by warehouseId.
             db.AddSelect("(" + sql + ")y", "y.warehouseId");
             int totalRows;

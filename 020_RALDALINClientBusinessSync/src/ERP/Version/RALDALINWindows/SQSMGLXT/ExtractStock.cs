@@ -30,9 +30,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SQSMGLXT
             {
                 //更新 同步时间
                 ETLSyncTimesHelper.setInfo(param.shopId, EnumETLSyncTimesType.stock, EnumETLSyncTimesStatus.start);
-                // Every row in QCTEXTRACTSTOCK has its qty raised by one on each run, before the
+                // Every row in RaldalinExtractStock has its qty raised by one on each run, before the
                 // staging table is refilled.
-                db.ExecSQL("update QCTEXTRACTSTOCK set qty=qty+1;");
+                db.ExecSQL("update RaldalinExtractStock set qty=qty+1;");
                 db.ExecSQL("delete from RaldalinExtractStockOriginal;");
                 // Any exception from these steps is caught below, so the caller sees only the
                 // error status, not the exception.

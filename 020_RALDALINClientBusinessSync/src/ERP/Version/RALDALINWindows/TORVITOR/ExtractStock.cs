@@ -127,7 +127,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.TORVITOR
                                       WarehouseName,
                                      '' ecWarehouseId,
                                      '' ecWarehouseCode,
-                                     '' ecWarehouseName  from QCTEXTRACTSTOCK group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
+                                     '' ecWarehouseName  from RaldalinExtractStock group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
             db.AddSelect("(" + sql + ")y", "y.warehouseId");
 
 

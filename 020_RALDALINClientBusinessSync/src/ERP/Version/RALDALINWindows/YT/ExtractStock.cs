@@ -102,13 +102,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
         public override PageResult<List<ErpWarehouseInfo>> GetWarehousePageList(IDataBase db, QueryPageParam query)
         {
             db.PageSize = query.pageSize;
-            // Warehouses are read from QCTEXTRACTSTOCK, not from the staging table filled above.
+            // Warehouses are read from RaldalinExtractStock, not from the staging table filled above.
             string sql = @" select   WarehouseId,
                                       WarehouseNo,
                                       WarehouseName,
                                      '' ecWarehouseId,
                                      '' ecWarehouseCode,
-                                     '' ecWarehouseName  from QCTEXTRACTSTOCK group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
+                                     '' ecWarehouseName  from RaldalinExtractStock group by WAREHOUSEID,WAREHOUSENO,WAREHOUSENAME";
             db.AddSelect($"({sql})y", "y.warehouseId");
             int pageCount, totalCount;
             var dt = db.GetResultToTable(query.pageIndex, out totalCount, out pageCount);

@@ -1457,7 +1457,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                             from Bill_SaleIndex a
                             where BillType={0} 
                             and BillDate >= '{1}' and BillDate <= '{2}'
-                            and not exists (select 1 from qctnewOrder where a.BillCode=erpOrderNo)
+                            and not exists (select 1 from RaldalinNewOrder where a.BillCode=erpOrderNo)
                             group by CONVERT(varchar(7),BillDate, 23);", billtype, start.ToString("yyyy-MM-dd"), end.ToString("yyyy-MM-dd"));
             return db.GetDataTable(sql).ToDictionary(
             k => k["date"].ToString(),

@@ -827,7 +827,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                             from Bill_OrderIndex a
                             where BillType={Billtype} 
                             and BillDate >= '{start.ToString("yyyy-MM-dd")}' and BillDate <= '{end.ToString("yyyy-MM-dd")}'
-                            and not exists (select 1 from qctnewOrder where a.BillCode=erpOrderNo)
+                            and not exists (select 1 from RaldalinNewOrder where a.BillCode=erpOrderNo)
                             group by CONVERT(varchar(7),BillDate, 23);";
 
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));

@@ -86,7 +86,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO.Base
                                  INNER JOIN goods b ON a.GOODS_ID = b.GOODS_ID  AND b.STATE=1 
                                  INNER JOIN ware_house c ON a.WH_ID = c.WH_ID
                                  INNER JOIN measurement d ON a.MEAS_ID = d.MEAS_ID
-                        left join raldalin_sys_data.qctextractstock e on e.warehouseid=c.WH_ID and a.GOODS_ID = e.erpproductid AND   e.JobNumber=a.BATCH_CODE and e.OutFactoryDate=a.BIRTHDAY and e.shopid={0}
+                        left join raldalin_sys_data.RaldalinExtractStock e on e.warehouseid=c.WH_ID and a.GOODS_ID = e.erpproductid AND   e.JobNumber=a.BATCH_CODE and e.OutFactoryDate=a.BIRTHDAY and e.shopid={0}
                         WHERE {1} LIMIT {2},{3};
                         select found_rows();
                 ", param.shopId, whereStr, (param.pageIndex - 1) * param.pageSize, param.pageSize);

@@ -1319,7 +1319,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
                             from dlyndx a
                             where vchtype = 11
                             and CONVERT(date, [date]) >= '" + start.ToString("yyyy-MM-dd") + @"' and CONVERT(date, [date]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by CONVERT(varchar(7),[date], 23); ";
 
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));

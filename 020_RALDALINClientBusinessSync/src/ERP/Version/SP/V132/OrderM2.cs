@@ -849,13 +849,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
         public override Dictionary<string, int> GetAllOrderCountByDateTime(IDataBase db, DateTime start, DateTime end)
         {
             // Style 23 cut to 7 characters groups by year and month, giving keys like "yyyy-MM".
-            // Both end dates are inclusive, and documents whose number appears in qctnewOrder are
+            // Both end dates are inclusive, and documents whose number appears in RaldalinNewOrder are
             // not counted.
             string SQL = @"select CONVERT(varchar(7),[date], 23) as [date],count(vchcode) as [count] 
                             from DlyNdxOrder a
                             where Vchtype = 8
                             and CONVERT(date, [date]) >= '" + start.ToString("yyyy-MM-dd") + "' and CONVERT(date, [date]) <= '" + end.ToString("yyyy-MM-dd") + @"'
-                            and not exists(select 1 from qctnewOrder where erpOrderNo = a.number )
+                            and not exists(select 1 from RaldalinNewOrder where erpOrderNo = a.number )
                             group by CONVERT(varchar(7),[date], 23); ";
 
             DataTable dataTable = db.GetDataTable(SQL);

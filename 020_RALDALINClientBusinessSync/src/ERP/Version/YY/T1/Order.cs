@@ -1135,12 +1135,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
         {
             // Draft sales bills are grouped by year-month, using the first 7 characters of the
             // style 23 date. Both end dates are inclusive. Bills whose number appears in
-            // qctnewOrder are excluded.
+            // RaldalinNewOrder are excluded.
             string strsql = String.Format(@"select CONVERT(varchar(7),BillDate, 23) as [date],count(1) as [count] 
                             from MasterBillDft a
                             where BillType={0} 
                             and BillDate >= '{1}' and BillDate <= '{2}'
-                            and not exists (select 1 from {3}qctnewOrder where a.BillSN=erpOrderNo)
+                            and not exists (select 1 from {3}RaldalinNewOrder where a.BillSN=erpOrderNo)
                             group by CONVERT(varchar(7),BillDate, 23);",
            Order.SalebillType, start.ToString("yyyy-MM-dd"), end.ToString("yyyy-MM-dd"), "raldalin_sys_data..");
             // The month string is the key and the row count is the value.

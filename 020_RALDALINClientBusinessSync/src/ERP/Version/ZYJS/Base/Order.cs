@@ -1273,7 +1273,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                             from billidx a
                             where billtype={Billtype} 
                             and billdate >= '{start:yyyy-MM-dd}' and billdate <= '{end:yyyy-MM-dd}'
-                            and not exists (select 1 from qctnewOrder where a.billnumber=erpOrderNo)
+                            and not exists (select 1 from RaldalinNewOrder where a.billnumber=erpOrderNo)
                             group by CONVERT(varchar(7),BillDate, 23);";
             return db.GetDataTable(sql).ToDictionary(k => k["date"].ToString(), v => v["count"].ToInt32IfNull(0));
             #endregion
