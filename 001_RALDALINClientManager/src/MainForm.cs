@@ -221,13 +221,13 @@ namespace RALDALIN.Client.Manager
                     }
                     #endregion
 
-                    this.loadInfo();
+                    this.Invoke((MethodInvoker)(() => this.loadInfo()));
                 }
                 catch
                 {
                     MessageBox.Show("停止失败请稍后再试");
                 }
-                this.btnStop.Enabled = true;
+                this.Invoke((MethodInvoker)(() => this.btnStop.Enabled = true));
             });
         }
 
