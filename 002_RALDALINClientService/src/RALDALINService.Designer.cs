@@ -47,6 +47,8 @@ namespace RALDALIN.Client.Service
         private Timer timerFull;
         private Timer timerGetDeleteEcShop;
         private Timer timerNoticeServer;
+        private Timer timerDeleteNotice;
+        private Timer timerDeleteOldOrder;
         private static object _obj = new object();
         #endregion
 
@@ -102,6 +104,8 @@ namespace RALDALIN.Client.Service
             if (this.timerFull != null) { this.timerFull.Stop(); }
             if (this.timerGetDeleteEcShop != null) { this.timerGetDeleteEcShop.Stop(); }
             if (timerNoticeServer != null) { timerNoticeServer.Stop(); }
+            if (timerDeleteNotice != null) { timerDeleteNotice.Stop(); }
+            if (timerDeleteOldOrder != null) { timerDeleteOldOrder.Stop(); }
         }
 
         public void writeLog(string info)
@@ -213,7 +217,7 @@ namespace RALDALIN.Client.Service
 
             if (string.IsNullOrEmpty(id))
             {
-                for (int i = userList.Count - 1; i > 0; i--)
+                for (int i = userList.Count - 1; i >= 0; i--)
                 {
                     if (WebConfigHelper.GetappSettings(userList[i], "standAlone") == "1")
                     {
@@ -452,11 +456,11 @@ namespace RALDALIN.Client.Service
         /// </summary>
         public void startDeleteNoticeTimer()
         {
-            timerNoticeServer = new System.Timers.Timer();
-            timerNoticeServer.Interval = 3600000 * 12;//12小时
-            timerNoticeServer.Elapsed += new ElapsedEventHandler(timerDeleteNotice_Elapsed);
-            timerNoticeServer.Enabled = true;
-            timerNoticeServer.Start();
+            timerDeleteNotice = new System.Timers.Timer();
+            timerDeleteNotice.Interval = 3600000 * 12;//12小时
+            timerDeleteNotice.Elapsed += new ElapsedEventHandler(timerDeleteNotice_Elapsed);
+            timerDeleteNotice.Enabled = true;
+            timerDeleteNotice.Start();
 
         }
         /// <summary>
@@ -479,11 +483,11 @@ namespace RALDALIN.Client.Service
         /// </summary>
         public void startDeleteOldOrder()
         {
-            timerFull = new System.Timers.Timer();
-            timerFull.Interval = 3600000 * 12;//12小时
-            timerFull.Elapsed += new ElapsedEventHandler(timerDeleteOldOrder_Elapsed);
-            timerFull.Enabled = true;
-            timerFull.Start();
+            timerDeleteOldOrder = new System.Timers.Timer();
+            timerDeleteOldOrder.Interval = 3600000 * 12;//12小时
+            timerDeleteOldOrder.Elapsed += new ElapsedEventHandler(timerDeleteOldOrder_Elapsed);
+            timerDeleteOldOrder.Enabled = true;
+            timerDeleteOldOrder.Start();
 
         }
         /// <summary>
