@@ -13,7 +13,7 @@ namespace RALDALIN.Client.Infrastructure
             return type.GetProperties()
                 .Where(item => item.Name == attributeName)
                 .Select(item => (DescriptionAttribute[])item.GetCustomAttributes(typeof(DescriptionAttribute), false))
-                .Select(v => v[0].Description).FirstOrDefault();
+                .Select(v => v.Length > 0 ? v[0].Description : null).FirstOrDefault();
         }
     }
 }
