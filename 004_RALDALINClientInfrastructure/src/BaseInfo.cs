@@ -85,7 +85,7 @@ namespace RALDALIN.Client.Infrastructure
             {
                 if (ValidationHelper.IsNullOrEmpty(GetBaseInfoAppSection("DESKey")))
                 {
-                    return "CHANGE_ME_DES_KEY_24CHRS"; ;
+                    throw new System.Configuration.ConfigurationErrorsException("DESKey is not configured.");
                 }
                 else
                 {
