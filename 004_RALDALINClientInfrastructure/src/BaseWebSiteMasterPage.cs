@@ -40,7 +40,7 @@ namespace RALDALIN.Client.Infrastructure
             {
                 if (!ValidationHelper.IsNullOrEmpty(_bodyID))
                 {
-                    _bodyID = string.Format("id=\"{0}\"", _bodyID);
+                    return string.Format("id=\"{0}\"", _bodyID);
                 }
                 return _bodyID;
             }
