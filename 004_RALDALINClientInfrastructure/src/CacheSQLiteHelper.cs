@@ -79,7 +79,7 @@ namespace RALDALIN.Client.Infrastructure
                 {
                     return state;
                 }
-                if(typeof(T).IsValueType || typeof(T)==typeof(string))
+                if(typeof(T).IsPrimitive && typeof(T) != typeof(char))
                 {
                     state=(T)Convert.ChangeType(val, typeof(T));
                 }
