@@ -61,9 +61,9 @@ namespace RALDALIN.Client.Infrastructure
                 // The result is kept in a field so the error report can read the compiler output.
                 _result = provider.CompileAssemblyFromSource(_options, sources);
 
-                // Warnings are also counted in Errors, so a compile that only has warnings still
-                // goes to the error branch.
-                if (_result.Errors.Count == 0)
+                // Warnings are also counted in Errors, so only real errors send the compile
+                // to the error branch.
+                if (!_result.Errors.HasErrors)
                 {
                     return _result.CompiledAssembly;
                 }
