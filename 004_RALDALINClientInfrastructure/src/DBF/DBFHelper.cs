@@ -25,7 +25,10 @@ namespace RALDALIN.Client.Infrastructure.DBF
         public static DataTable GetTable(string path, Encoding encoding = null)
         {
             // Unlike GetData, a null encoding is passed to DbfTable.Open unchanged.
-            return DbfTable.Open(path, encoding).AsDataTable();
+            using (DbfTable dbf = DbfTable.Open(path, encoding))
+            {
+                return dbf.AsDataTable();
+            }
         }
     }
 }
