@@ -102,6 +102,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         private int _pageCount;
         #endregion
         protected static SshClient sshClient;
+        private static readonly object sshLocker = new object();
         #region 受保护属性
 
         /// <summary>
@@ -971,7 +972,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             string conStr = GetConnectionString();
             if (port > 0)
             {
-                conStr = conStr + string.Format("Port={0};", port);
+                conStr = (string.IsNullOrEmpty(conStr) || conStr.EndsWith(";") ? conStr : conStr + ";") + string.Format("Port={0};", port);
             }
             if (toReadServer && !string.IsNullOrEmpty(ConStrRead) && _transaction == null)
                 return CreateConnection(ConStrRead);
@@ -1237,6 +1238,11 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 _dataAdapter.Dispose();
                 _ds.Dispose();
 
+                // In a transaction the error is passed on, so the transaction is rolled back.
+                if (_isTransaction)
+                {
+                    throw;
+                }
                 return null;
             }
             finally
@@ -1313,7 +1319,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         /// <returns></returns>
         public DataView GetDataView(String sql)
         {
-            return GetDataSet(sql).Tables[0].DefaultView;
+            return GetDataTable(sql)?.DefaultView;
         }
 
         /// <summary>
@@ -1459,6 +1465,11 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             catch (Exception ex)
             {
                 WriteErrorLog(sql, ex);
+                if (_con != null)
+                {
+                    _con.Close();
+                    _con.Dispose();
+                }
                 throw ex;
             }
             finally
@@ -1750,13 +1761,14 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         /// <returns></returns>
         public Byte[] GetBytes(String sql)
         {
-            if (ValidationHelper.IsNullOrEmpty(this.ExecScalar(sql)))
+            object value = this.ExecScalar(sql);
+            if (ValidationHelper.IsNullOrEmpty(value))
             {
                 return new byte[0];
             }
             try
             {
-                return (Byte[])this.ExecScalar(sql);
+                return (Byte[])value;
             }
             catch
             {
@@ -1963,7 +1975,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             }
             finally
             {       
-                this.toReadServer = false;
+                this.EndProcess();
             }
 
         }
@@ -3104,6 +3116,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 ILog log = LogHelper.GetLogger();
                 log.Caption = "将IDataReader转换为实体集合失败";
                 log.WriteTraceLog(ex);
+                throw;
             }
 
             return result;
@@ -3249,20 +3262,34 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 return 0;
             };
 
-            sshClient = new SshClient(sshHost, sshPort, sshUser, sshPassword);
-            sshClient.Connect();
-
-            ForwardedPortLocal myPortForwardered =
-                new ForwardedPortLocal("localhost", sshHost, dbPort);
-            //新版Sharpssh中ForwardPort已作废，改用ForwardedPortLocal。。
-            sshClient.AddForwardedPort(myPortForwardered);
-            //启动端口转发线程
-            if (!myPortForwardered.IsStarted)
+            lock (sshLocker)
             {
-                myPortForwardered.Start();
-            }
+                if (sshClient != null && sshClient.IsConnected && sshClient.ConnectionInfo.Host == sshHost
+                    && sshClient.ConnectionInfo.Port == sshPort && sshClient.ConnectionInfo.Username == sshUser)
+                {
+                    var started = sshClient.ForwardedPorts.OfType<ForwardedPortLocal>().FirstOrDefault(p => p.IsStarted);
+                    if (started != null)
+                    {
+                        return started.BoundPort.ToInt32IfNull(0);
+                    }
+                }
+                sshClient?.Dispose();
 
-            return myPortForwardered.BoundPort.ToInt32IfNull(0);
+                sshClient = new SshClient(sshHost, sshPort, sshUser, sshPassword);
+                sshClient.Connect();
+
+                ForwardedPortLocal myPortForwardered =
+                    new ForwardedPortLocal("localhost", sshHost, dbPort);
+                //新版Sharpssh中ForwardPort已作废，改用ForwardedPortLocal。。
+                sshClient.AddForwardedPort(myPortForwardered);
+                //启动端口转发线程
+                if (!myPortForwardered.IsStarted)
+                {
+                    myPortForwardered.Start();
+                }
+
+                return myPortForwardered.BoundPort.ToInt32IfNull(0);
+            }
         }
 
         public string DataBaseKey
