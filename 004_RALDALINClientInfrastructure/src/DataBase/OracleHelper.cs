@@ -137,16 +137,15 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             }
 
             string paramName = GetParamName(columnName);
-            // Qualified names such as "t.col" are written as they are; bare names are wrapped in
-            // backquotes.
+            // Qualified names such as "t.col" and bare names are both written as they are.
             if (columnName.IndexOf('.') >= 0)
                 SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             else
-                SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             // For Like, the value is merged into the pattern and quotes are removed, because it is
             // sent as a bound parameter, not as literal SQL; e.g. pattern "'%{0}%'" and value "ab"
             // bind "%ab%".
-            if (queryOperator == QueryOperator.Like && pattern.IndexOf("{0}") != -1)
+            if (queryOperator == QueryOperator.Like && !string.IsNullOrEmpty(pattern) && pattern.IndexOf("{0}") != -1)
             {
                 pattern = pattern.Replace("'", "");
                 pattern = pattern.Replace("{0}", value.ToString());
@@ -173,14 +172,14 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 if (columnName.IndexOf('.') >= 0)
                     SqlWhere.Append(" and ( {0}='' or {0} is null ) ", columnName);
                 else
-                    SqlWhere.Append(" and ( `{0}`='' or {0} is null ) ", columnName);
+                    SqlWhere.Append(" and ( {0}='' or {0} is null ) ", columnName);
                 return;
             }
 
             if (columnName.IndexOf('.') >= 0)
                 SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             else
-                SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             AddInParam(paramName, value);
         }
 
@@ -198,7 +197,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             if (columnName.IndexOf('.') >= 0)
                 SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             else
-                SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             AddInParam(paramName, value);
         }
 
