@@ -141,10 +141,10 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             if (columnName.IndexOf('.') >= 0)
                 SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             else
-                SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             // For Like, the value is merged into the pattern without quotes because it is bound as
             // a parameter; pattern "'%{0}%'" with "ab" binds "%ab%".
-            if (queryOperator == QueryOperator.Like && pattern.IndexOf("{0}") != -1)
+            if (queryOperator == QueryOperator.Like && !string.IsNullOrEmpty(pattern) && pattern.IndexOf("{0}") != -1)
             {
                 pattern = pattern.Replace("'", "");
                 pattern = pattern.Replace("{0}", value.ToString());
@@ -169,14 +169,14 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 if (columnName.IndexOf('.') >= 0)
                     SqlWhere.Append(" and ( {0}='' or {0} is null ) ", columnName);
                 else
-                    SqlWhere.Append(" and ( `{0}`='' or {0} is null ) ", columnName);
+                    SqlWhere.Append(" and ( {0}='' or {0} is null ) ", columnName);
                 return;
             }
 
             if (columnName.IndexOf('.') >= 0)
                 SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             else
-                SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             AddInParam(paramName, value);
         }
 
@@ -195,7 +195,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             if (columnName.IndexOf('.') >= 0)
                 SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             else
-                SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             AddInParam(paramName, value);
         }
 
