@@ -129,11 +129,11 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             sqlHelper.Append(" a.is_identity IsIdentity,c.definition DefaultValue,");
             sqlHelper.Append(" isnull(d.is_primary_key,0) IsPK,f.[value] Comment ");
             sqlHelper.Append(" from sys.columns a");
-            sqlHelper.Append(" left join sys.types b on a.system_type_id=b.system_type_id");
+            sqlHelper.Append(" left join sys.types b on a.user_type_id=b.user_type_id");
             sqlHelper.Append(" left join sys.default_constraints  c on a.default_object_id=c.[object_id]");
-            // IsPK comes from the index that holds this column, if any. A column with no index row
+            // IsPK comes from the primary key index that holds this column, if any. A column with no index row
             // gets NULL here, which is turned into 0 by isnull in the select list.
-            sqlHelper.Append(" left join sys.indexes d on d.[object_id]=@object_id and d.index_id= (");
+            sqlHelper.Append(" left join sys.indexes d on d.[object_id]=@object_id and d.is_primary_key=1 and d.index_id in (");
             sqlHelper.Append("	select e.index_id from sys.index_columns e");
             sqlHelper.Append("	where e.[object_id]=@object_id and e.column_id=a.column_id");
             sqlHelper.Append(" )");
