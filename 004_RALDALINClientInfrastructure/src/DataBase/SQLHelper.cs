@@ -156,11 +156,11 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             strHelper.Append(" a.is_identity IsIdentity,c.definition DefaultValue,");
             strHelper.Append(" isnull(d.is_primary_key,0) IsPK,f.[value] Comment ");
             strHelper.Append(" from sys.columns a");
-            strHelper.Append(" left join sys.types b on a.system_type_id=b.system_type_id");
+            strHelper.Append(" left join sys.types b on a.user_type_id=b.user_type_id");
             strHelper.Append(" left join sys.default_constraints  c on a.default_object_id=c.[object_id]");
-            // IsPK comes from the index that holds this column. A column with no index gets 0
+            // IsPK comes from the primary key index that holds this column. Any other column gets 0
             // through isnull.
-            strHelper.Append(" left join sys.indexes d on d.[object_id]=@object_id and d.index_id= (");
+            strHelper.Append(" left join sys.indexes d on d.[object_id]=@object_id and d.is_primary_key=1 and d.index_id in (");
             strHelper.Append("\tselect e.index_id from sys.index_columns e");
             strHelper.Append("\twhere e.[object_id]=@object_id and e.column_id=a.column_id");
             strHelper.Append(" )");
@@ -546,21 +546,22 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         public override void AddFullTextByContains(string columnName, string value)
         {
             // Quotes are stripped and whitespace runs split the terms. "a  b" gives two Contains
-            // conditions, on @p0 and @p1. This needs a full-text index on the column.
+            // conditions, each on its own parameter. This needs a full-text index on the column.
             value = value.Trim().Replace("'", "").Replace("\"", "");
             value = RegexHelper.Replace(value, @"(\s)+", "|");
-            string[] valueArr = value.Split(new char[] { '|' });
+            string[] valueArr = value.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < valueArr.Length; i++)
             {
+                string pName = GetParamName(columnName);
                 if (columnName.IndexOf('.') >= 0)
                 {
-                    SqlWhere.Append(" and Contains( {0}, @p{1} )", columnName, i);
+                    SqlWhere.Append(" and Contains( {0}, {1}{2} )", columnName, GetParameterPrefix(), pName);
                 }
                 else
                 {
-                    SqlWhere.Append(" and Contains( [{0}], @p{1} )", columnName, i);
+                    SqlWhere.Append(" and Contains( [{0}], {1}{2} )", columnName, GetParameterPrefix(), pName);
                 }
-                this.AddInParam("p" + i.ToString(), System.Data.DbType.String, valueArr[i]);
+                this.AddInParam(pName, System.Data.DbType.String, valueArr[i]);
             }
         }
         #endregion
