@@ -140,6 +140,12 @@ namespace RALDALIN.Client.Infrastructure.DataBase
         /// </summary>
         static System.Collections.Concurrent.ConcurrentDictionary<string, bool> insertCheck = new ConcurrentDictionary<string, bool>();
 
+        /// <summary>
+        /// True while the current thread holds the write flag it set in LockCheck.
+        /// </summary>
+        [ThreadStatic]
+        private static bool holdsWriteFlag;
+
         public override bool ExecSQL(string sql)
         {
             // The flag is set before the write runs. The finally block clears it on every outcome,
@@ -164,7 +170,11 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             }
             finally
             {
-                insertCheck.Clear();
+                if (holdsWriteFlag)
+                {
+                    holdsWriteFlag = false;
+                    insertCheck.Clear();
+                }
             }
         }
 
@@ -199,8 +209,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             finally
             {
                 Cmd.Dispose();
-                // The write flag and the parameters are cleared whatever the outcome.
-                insertCheck.Clear();
+                // The parameters are cleared whatever the outcome; this method sets no write flag.
                 clearParamter();
             }
         }
@@ -227,6 +236,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                     System.Threading.Thread.Sleep(KONG_SECONDS);
                 }
                 insertCheck.TryAdd("insert", true);
+                holdsWriteFlag = true;
             }
         }
 
