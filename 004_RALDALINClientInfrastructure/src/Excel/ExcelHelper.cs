@@ -70,6 +70,7 @@ namespace RALDALIN.Client.Infrastructure.Excel
             }
 
             //插入数据
+            if (data.RowData != null)
             foreach (var item in data.RowData)
             {
                 // Each row goes after the last one created: header in row 0, first data row in row
