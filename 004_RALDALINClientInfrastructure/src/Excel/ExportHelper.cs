@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Infrastructure.Excel
         public string GetFileRelativeUrl(HttpContext context, string name)
         {
             var applicationPath = context.Request.ApplicationPath;
-            return $"{applicationPath}{EXCEL_DOWNLOAD_FOLDER}/{name}";
+            return $"{applicationPath.TrimEnd('/')}/{EXCEL_DOWNLOAD_FOLDER}/{name}";
         }
 
 
