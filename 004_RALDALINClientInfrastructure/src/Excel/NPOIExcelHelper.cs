@@ -28,7 +28,7 @@ namespace RALDALIN.Client.Infrastructure.Excel
             }
             using (MemoryStream ms = Export(dtSource, strHeaderText))
             {
-                using (FileStream fs = new FileStream(strFileName, FileMode.OpenOrCreate))
+                using (FileStream fs = new FileStream(strFileName, FileMode.Create))
                 {
                     byte[] data = ms.ToArray();
                     fs.Write(data, 0, data.Length);
@@ -111,9 +111,10 @@ namespace RALDALIN.Client.Infrastructure.Excel
                                 font.Boldweight = 700;
                                 headStyle.SetFont(font);
                                 headerRow.GetCell(0).CellStyle = headStyle;
-                                // The title spans columns 0 to Count-1. A one-column table gives a
-                                // one-cell region.
-                                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 0, dtSource.Columns.Count - 1));
+                                // The title spans columns 0 to Count-1. A one-column table is not
+                                // merged.
+                                if (dtSource.Columns.Count > 1)
+                                    sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 0, dtSource.Columns.Count - 1));
 
                             }
                             #endregion
@@ -166,7 +167,7 @@ namespace RALDALIN.Client.Infrastructure.Excel
                         cell.CellStyle = cs;
                         string drValue = row[column].ToString();
                         // Written as text first, then overwritten by the type switch. Column types
-                        // not listed, such as Single or Guid, end up as empty cells.
+                        // not listed, such as Single or Guid, keep the text.
                         cell.SetCellValue(drValue);
 
                         switch (column.DataType.ToString())
@@ -191,10 +192,9 @@ namespace RALDALIN.Client.Infrastructure.Excel
                             case "System.Int32":
                             case "System.Int64":
                             case "System.Byte":
-                                int intV = 0;
-                                // Int64 values outside the Int32 range fail int.TryParse and are
-                                // written as 0.
-                                int.TryParse(drValue, out intV);
+                                long intV = 0;
+                                // Values that fail to parse are written as 0.
+                                long.TryParse(drValue, out intV);
                                 cell.SetCellValue(intV);
                                 break;
                             case "System.Decimal": //浮点型 
@@ -207,7 +207,6 @@ namespace RALDALIN.Client.Infrastructure.Excel
                                 cell.SetCellValue("");
                                 break;
                             default:
-                                cell.SetCellValue("");
                                 break;
                         }
                     }
@@ -229,14 +228,16 @@ namespace RALDALIN.Client.Infrastructure.Excel
         {
             using (FileStream fs = new FileStream(sourcePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
+                MemoryStream buffer = new MemoryStream();
+                fs.CopyTo(buffer);
                 IWorkbook workbook;
                 try
                 {
-                    workbook = new XSSFWorkbook(fs);
+                    workbook = new XSSFWorkbook(new MemoryStream(buffer.ToArray()));
                 }
                 catch (Exception ex)
                 {
-                    workbook = new HSSFWorkbook(fs);
+                    workbook = new HSSFWorkbook(new MemoryStream(buffer.ToArray()));
                 }
                 return workbook;
             }
@@ -283,13 +284,15 @@ namespace RALDALIN.Client.Infrastructure.Excel
         public static DataTable ReadToDataTable(System.IO.Stream fileStream)
         {
             IWorkbook workbook;
+            MemoryStream buffer = new MemoryStream();
+            fileStream.CopyTo(buffer);
             try
             {
-                workbook = new XSSFWorkbook(fileStream);
+                workbook = new XSSFWorkbook(new MemoryStream(buffer.ToArray()));
             }
             catch (Exception ex)
             {
-                workbook = new HSSFWorkbook(fileStream);
+                workbook = new HSSFWorkbook(new MemoryStream(buffer.ToArray()));
             }
             return ReadToDataTable(workbook, 0);
         }
@@ -360,7 +363,7 @@ namespace RALDALIN.Client.Infrastructure.Excel
             // rows.
             var lastRowNum = sheet.LastRowNum - skipLastRows;
 
-            for (int i = (sheet.FirstRowNum + skipFirstRows + 1); i <= lastRowNum; i++)
+            for (int i = (skipFirstRows + 1); i <= lastRowNum; i++)
             {
                 IRow row = sheet.GetRow(i);
                 DataRow dataRow = dt.NewRow();
