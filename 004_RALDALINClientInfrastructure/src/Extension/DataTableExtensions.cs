@@ -104,7 +104,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
                         Type type = Nullable.GetUnderlyingType(pi.PropertyType);
                         if (type != null)
                         {
-                            pi.SetValue(result, Convert.ChangeType(drSource[pi.Name], type), null);
+                            pi.SetValue(result, type.IsEnum ? Enum.Parse(type, drSource[pi.Name].ToString()) : Convert.ChangeType(drSource[pi.Name], type), null);
                         }
                         else if (pi.PropertyType == typeof(string))
                         {
@@ -284,7 +284,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
                 Type type = Nullable.GetUnderlyingType(pi.PropertyType);
                 if (type != null)
                 {
-                    pi.SetValue(result, Convert.ChangeType(drSource[comparePiName], type), null);
+                    pi.SetValue(result, type.IsEnum ? Enum.Parse(type, drSource[comparePiName].ToString()) : Convert.ChangeType(drSource[comparePiName], type), null);
                 }
                 else if (typeof(System.Enum).IsAssignableFrom(pi.PropertyType))
                 {
