@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
             foreach (var item in p)
             {
                 var method = item.GetGetMethod();
-                if (method == null || !method.IsPublic)
+                if (method == null || !method.IsPublic || item.GetIndexParameters().Length > 0)
                 {
                     continue;
                 }
@@ -217,7 +217,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
             foreach (var item in p)
             {
                 var method = item.GetGetMethod();
-                if (method == null || !method.IsPublic)
+                if (method == null || !method.IsPublic || item.GetIndexParameters().Length > 0)
                 {
                     continue;
                 }
@@ -376,7 +376,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
             var dt = new DataTable();
 
             // 将属性信息添加到DataTable的列中
-            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, p.PropertyType)).ToArray());
+            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, GetCoreType(p.PropertyType))).ToArray());
 
             // 将对象的属性值添加到DataTable的行中
             if (collection.Count() > 0)
@@ -452,8 +452,14 @@ namespace RALDALIN.Client.Infrastructure.Extension
             var ut = Nullable.GetUnderlyingType(propertyInfo.PropertyType);
             if(ut != null)
             {
-                // For Nullable<T>, the value is converted to T before it is assigned.
-                propertyInfo.SetValue(obj, Convert.ChangeType(value, ut), null);
+                // For Nullable<T>, a null value is assigned as is; otherwise the value is converted
+                // to T (enums are parsed from text) before it is assigned.
+                if (value == null)
+                {
+                    propertyInfo.SetValue(obj, null, null);
+                    return;
+                }
+                propertyInfo.SetValue(obj, ut.IsEnum ? Enum.Parse(ut, value.ToString()) : Convert.ChangeType(value, ut), null);
                 return;
             }
             if (typeof(Enum).IsAssignableFrom(propertyInfo.PropertyType))
