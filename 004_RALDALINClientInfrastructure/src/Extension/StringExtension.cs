@@ -530,7 +530,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
         {
             return source.IsNullOrWhiteSpace()
                 ? null
-                : (int?)(decimal.TryParse(source, out decimal result) ? (int)result : int.MaxValue) == int.MaxValue
+                : (int?)(decimal.TryParse(source, out decimal result) && result > int.MinValue - 1m && result < int.MaxValue + 1m ? (int)result : int.MaxValue) == int.MaxValue
                     ? null
                     : (int?)(decimal.TryParse(source, out result) ? (int)result : int.MaxValue);
         }
@@ -1181,9 +1181,8 @@ namespace RALDALIN.Client.Infrastructure.Extension
         /// <returns></returns>
         public static StringBuilder TrimStart(this StringBuilder source, string value, bool ignoreCase = false)
         {
-            // The ignoreCase parameter is not passed on, so the prefix is always compared
-            // case-sensitively.
-            if (source.StartWith(value))
+            // The ignoreCase parameter is passed on to the prefix comparison.
+            if (source.StartWith(value, ignoreCase))
             {
                 source = source.Remove(0, value.Length);
             }
@@ -1453,6 +1452,11 @@ namespace RALDALIN.Client.Infrastructure.Extension
                 //获取table内容
                 foreach (JObject currJrow in jsonArray)
                 {
+                    foreach (JProperty currProperty in currJrow.Properties())
+                    {
+                        if (!table.Columns.Contains(currProperty.Name))
+                            table.Columns.Add(currProperty.Name);
+                    }
                     DataRow currRow = table.NewRow();
                     foreach (JProperty currProperty in currJrow.Properties())
                     {
