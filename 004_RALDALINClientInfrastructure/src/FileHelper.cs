@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
-                string[] names = GetFileNames(directoryPath, searchPattern, true);
+                string[] names = GetFileNames(directoryPath, searchPattern, isSearchChild);
                 if (names.Length == 0)
                 {
                     return false;
@@ -253,8 +253,8 @@ namespace RALDALIN.Client.Infrastructure
         }
 
         /// <summary>
-        /// A missing file gives an empty array. Reading stops at the first empty line, so lines
-        /// after a blank one are not returned.
+        /// A missing file gives an empty array. Empty lines are kept, and reading stops at the end
+        /// of the file.
         /// </summary>
         public static string[] GetLines(string filePath, Encoding encoding)
         {
@@ -270,7 +270,7 @@ namespace RALDALIN.Client.Infrastructure
                     while (true)
                     {
                         string item = reader.ReadLine();
-                        if (ValidationHelper.IsNullOrEmpty(item))
+                        if (item == null)
                         {
                             break;
                         }
@@ -912,9 +912,8 @@ namespace RALDALIN.Client.Infrastructure
             // held only by an elevated process.
             System.Security.AccessControl.DirectorySecurity dirSecurity = dir1.GetAccessControl(AccessControlSections.All);
 
-            // Both flags with PropagationFlags.None make the rules apply to the folder and to its
-            // subfolders and files at every depth.
-            InheritanceFlags iFlags = InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit;
+            // With no inheritance flags the rules apply to the folder itself only.
+            InheritanceFlags iFlags = InheritanceFlags.None;
 
             //添加ereryone用户组的访问权限规则 完全控制权限
             FileSystemAccessRule rule = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, iFlags, PropagationFlags.None, AccessControlType.Allow);
