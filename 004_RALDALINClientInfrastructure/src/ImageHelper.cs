@@ -39,7 +39,10 @@ namespace RALDALIN.Client.Infrastructure
                 return null;
             try
             {
-                return Image.FromStream(stream);
+                MemoryStream buffer = new MemoryStream();
+                stream.CopyTo(buffer);
+                buffer.Position = 0;
+                return Image.FromStream(buffer);
             }
             finally
             {
