@@ -47,13 +47,13 @@ namespace RALDALIN.Client.Infrastructure
         {
             int len = arr.Length;
 
-            // Performs arr.Length swaps of two random positions in place. An empty array is left
-            // untouched.
-            for (int i = 0; i < len; i++)
+            // Swaps each position, from the last down, with a random position at or before it, in
+            // place. An empty array is left untouched.
+            for (int i = len - 1; i > 0; i--)
             {
                 // i1 may equal i2, in which case that step changes nothing.
-                int i1 = GetRandomInt(0, arr.Length);
-                int i2 = GetRandomInt(0, arr.Length);
+                int i1 = i;
+                int i2 = GetRandomInt(0, i + 1);
                 T tmp = arr[i1];
 
                 arr[i1] = arr[i2];
