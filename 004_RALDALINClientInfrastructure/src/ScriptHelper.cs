@@ -451,11 +451,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <param name="windowSet"></param>
         public static void OpenWindowByHtml(string html, string windowSet)
         {
-            html = html.Replace("</script>", "<\\/script>");
-            html = html.Replace("\"", "'");
-            html = html.Replace("\r", "");
-            html = html.Replace("\n", "");
-            html = html.Replace("\r\n", "");
+            html = HttpUtility.JavaScriptStringEncode(html);
 
             StringHelper stringHelper = new StringHelper();
             stringHelper.AppendNewLine("function OpenWindow()");
