@@ -22,13 +22,17 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
-                // The handler runs only when the caller is off the UI thread; on the UI thread
-                // nothing happens, so callers must not rely on this to run the update there.
+                // Off the UI thread the handler is marshalled to it; on the UI thread it runs
+                // directly.
                 if (controlID.InvokeRequired)
                 {
                     // Invoke blocks until the UI thread has run the handler, so a worker that
                     // calls this while the UI thread waits on that worker will deadlock.
                     controlID.Invoke(invokeHandler);
+                }
+                else
+                {
+                    invokeHandler.DynamicInvoke();
                 }
             }
             catch (Exception ex)
@@ -55,6 +59,10 @@ namespace RALDALIN.Client.Infrastructure
                     // The single parameter is passed as one element of the Invoke params array.
                     controlID.Invoke(invokeHandler, parameter);
                 }
+                else
+                {
+                    invokeHandler.DynamicInvoke(parameter);
+                }
             }
             catch (Exception ex)
             {
@@ -73,12 +81,16 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
-                // Same rule as the other overloads: nothing runs when already on the UI thread.
+                // Same rule as the other overloads: the handler runs directly when already on the UI thread.
                 if (controlID.InvokeRequired)
                 {
                     // The array is spread into the handler's arguments, so its length and types
                     // must match the handler's signature.
                     controlID.Invoke(invokeHandler, parameters);
+                }
+                else
+                {
+                    invokeHandler.DynamicInvoke(parameters);
                 }
             }
             catch (Exception ex)
