@@ -41,9 +41,9 @@ namespace RALDALIN.Client.Infrastructure
                     endTime = GetMonthEndDay(DateTime.Now).ToString("yyyy-MM-dd");
                     break;
                 case 5:
-                    // This starts at the end of the month two months back, not on day 1, e.g. on
-                    // 15 May it starts 31 Mar.
-                    startTime = GetMonthEndDay(DateTime.Now.AddMonths(-2)).ToString("yyyy-MM-dd");
+                    // This starts on day 1 of the month two months back, e.g. on
+                    // 15 May it starts 1 Mar.
+                    startTime = GetMonthFirstDay(DateTime.Now.AddMonths(-2)).ToString("yyyy-MM-dd");
                     endTime = DateTime.Now.ToString("yyyy-MM-dd");
                     break;
                 case 6:
