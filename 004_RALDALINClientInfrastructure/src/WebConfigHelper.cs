@@ -228,14 +228,18 @@ namespace RALDALIN.Client.Infrastructure
         public static List<Configuration> GetWebConfigList()
         {
             string webPath = AppDomain.CurrentDomain.BaseDirectory;
-            // Stores are listed from User two levels up, not from App_Data\User, and there is no
-            // one-level-up fallback.
-            string[] userDirList = FileHelper.GetDirectories(System.IO.Path.Combine(System.IO.Directory.GetParent(webPath).Parent.FullName, "User"));
+            // Stores are listed from App_Data\User two levels up, falling back to one level up.
+            string userPath = System.IO.Path.Combine(new string[] { System.IO.Directory.GetParent(webPath).Parent.FullName, "App_Data", "User" });
+            if (!System.IO.Directory.Exists(userPath))
+            {
+                userPath = System.IO.Path.Combine(new string[] { System.IO.Directory.GetParent(webPath).FullName, "App_Data", "User" });
+            }
+            string[] userDirList = FileHelper.GetDirectories(userPath);
             List<Configuration> configs = new List<Configuration>();
             var length = userDirList.Length;
             for (int i = 0; i < length; i++)
             {
-                string configPath = System.IO.Path.Combine(System.IO.Directory.GetParent(webPath).Parent.FullName, "User", userDirList[i], "Web.config");
+                string configPath = System.IO.Path.Combine(userPath, userDirList[i], "Web.config");
                 ExeConfigurationFileMap configMap = new ExeConfigurationFileMap();
                 configMap.ExeConfigFilename = configPath;
                 configs.Add(ConfigurationManager.OpenMappedExeConfiguration(configMap, ConfigurationUserLevel.None));
