@@ -189,7 +189,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <returns></returns>
         public static string GetDomain(string url)
         {
-            string pattern = @"^http://([^/:]+)(:(\d)+)?(/.*)?$";
+            string pattern = @"^https?://([^/:]+)(:(\d)+)?(/.*)?$";
             return RegexHelper.GetMatchValue(url, pattern, "$1");
         }
 
@@ -200,7 +200,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <returns></returns>
         public static string GetDomainAndPort(string url)
         {
-            string pattern = @"^http://([^/:]+)(:(\d)+)?(/.*)?$";
+            string pattern = @"^https?://([^/:]+)(:(\d)+)?(/.*)?$";
             return RegexHelper.GetMatchValue(url, pattern, "$1$2");
          }
 
@@ -333,10 +333,6 @@ namespace RALDALIN.Client.Infrastructure
             string tempKey;
             string tempValue;
             string[] params_data = new string[getCount + postCount];
-            if (!string.IsNullOrEmpty(exceptKey))
-            {
-                params_data = new string[getCount + postCount - 1];
-            }
 
             int index = 0;
 
@@ -362,6 +358,7 @@ namespace RALDALIN.Client.Infrastructure
                 }
             }
 
+            Array.Resize(ref params_data, index);
             return params_data;
         }
         #endregion 参数处理
