@@ -179,6 +179,7 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
+                _sc.Refresh();
                 //如果不支持Stop 则直接返回false
                 if (!_sc.CanStop)
                 {
@@ -223,6 +224,7 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
+                _sc.Refresh();
                 //如果不支持Pause 则直接返回false
                 if (!_sc.CanPauseAndContinue)
                 {
@@ -266,6 +268,7 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
+                _sc.Refresh();
                 //如果不支持 则直接返回false
                 if (!_sc.CanPauseAndContinue)
                 {
