@@ -268,19 +268,20 @@ namespace RALDALIN.Client.Infrastructure
             {
                 CreateRootElement();
                 XmlNode node;
+                XmlDocument doc = parentNode as XmlDocument ?? parentNode.OwnerDocument;
 
                 // New nodes take the root's namespace so they serialize without an empty xmlns
                 // declaration.
-                if (!ValidationHelper.IsNullOrEmpty(_xml.DocumentElement.NamespaceURI))//是否存在命名空间
+                if (!ValidationHelper.IsNullOrEmpty(doc.DocumentElement.NamespaceURI))//是否存在命名空间
                 {
-                    node = _xml.CreateNode(nodeType, nodeName, _xml.DocumentElement.NamespaceURI);
+                    node = doc.CreateNode(nodeType, nodeName, doc.DocumentElement.NamespaceURI);
                 }
                 else
                 {
-                    node = _xml.CreateNode(nodeType, nodeName, string.Empty);
+                    node = doc.CreateNode(nodeType, nodeName, string.Empty);
                 }
 
-                // A null parent, for example from an XPath that matched nothing, throws here and
+                // A null parent, for example from an XPath that matched nothing, throws and
                 // is logged; the method returns null.
                 return parentNode.AppendChild(node);
             }
@@ -306,9 +307,9 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
-                // _xml is only set by CreateRootElement; calling this before any other member
-                // throws and is logged.
-                XmlAttribute attr = _xml.CreateAttribute(name);
+                // The attribute comes from the node's own document, which an uncached reload of
+                // _xml may have replaced since the node was made.
+                XmlAttribute attr = parentNode.OwnerDocument.CreateAttribute(name);
                 // Appending an attribute whose name already exists replaces the old one.
                 return parentNode.Attributes.Append(attr);
 
@@ -335,7 +336,7 @@ namespace RALDALIN.Client.Infrastructure
         {
             try
             {
-                XmlAttribute attr = _xml.CreateAttribute(name);
+                XmlAttribute attr = parentNode.OwnerDocument.CreateAttribute(name);
                 attr.Value = value;
 
                 parentNode.Attributes.Append(attr);
