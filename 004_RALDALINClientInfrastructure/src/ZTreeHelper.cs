@@ -28,11 +28,11 @@ namespace RALDALIN.Client.Infrastructure
                 string kValue = dr[kField].ToString();
                
                 str.Append("{");
-                // Values are written without JSON escaping, so quotes or backslashes in names or
-                // ids break the output.
-                str.AppendFormat("\"name\":\"{0}\",", dr[TextField].ToString());
-                str.AppendFormat("\"id\":\"{0}\",", dr[kField].ToString());
-                str.AppendFormat("\"isParent\":\"{0}\"", dr[isParent].ToString());
+                // Values are JSON-escaped, so quotes or backslashes in names or
+                // ids keep the output valid.
+                str.AppendFormat("\"name\":\"{0}\",", JsonEscape(dr[TextField].ToString()));
+                str.AppendFormat("\"id\":\"{0}\",", JsonEscape(dr[kField].ToString()));
+                str.AppendFormat("\"isParent\":\"{0}\"", JsonEscape(dr[isParent].ToString()));
        
                 
                 // Children are built with DtToJson, so deeper levels use the full node layout
@@ -69,9 +69,9 @@ namespace RALDALIN.Client.Infrastructure
 
                 str.Append("{");
 
-                str.AppendFormat("\"name\":\"{0}\",", dr[TextField].ToString());
-                str.AppendFormat("\"id\":\"{0}\",", dr[kField].ToString());
-                str.AppendFormat("\"pId\":\"{0}\",", dr[kField].ToString());
+                str.AppendFormat("\"name\":\"{0}\",", JsonEscape(dr[TextField].ToString()));
+                str.AppendFormat("\"id\":\"{0}\",", JsonEscape(dr[kField].ToString()));
+                str.AppendFormat("\"pId\":\"{0}\",", JsonEscape(dr[kField].ToString()));
                 str.AppendFormat("\"url\":\"{0}\",", "http://www.baidu.com");
                 str.AppendFormat("\"icon\":\"{0}\",", "");
                 str.AppendFormat("\"open\":\"{0}\",", true);
@@ -87,6 +87,21 @@ namespace RALDALIN.Client.Infrastructure
             str.Append("]");
 
             return str.ToString();
+        }
+
+        private static string JsonEscape(string s)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in s)
+            {
+                if (c == '"' || c == '\\')
+                    sb.Append('\\').Append(c);
+                else if (c < ' ')
+                    sb.AppendFormat("\\u{0:x4}", (int)c);
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
         }
     }
 }
