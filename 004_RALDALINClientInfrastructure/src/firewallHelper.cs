@@ -19,8 +19,8 @@ namespace RALDALIN.Client.Infrastructure
             // dropped, so "80; x" becomes "80x".
             port = SanitizePort(port);
             ruleName = SanitizeRuleName(ruleName);
-            var inCommand = $"{FirewallCmd} add rule name=\"{ruleName}\" dir=in localport={port} action=allow";
-            var outCommand = $"{FirewallCmd} add rule name=\"{ruleName}\" dir=out localport={port} action=allow";
+            var inCommand = $"{FirewallCmd} add rule name=\"{ruleName}\" dir=in protocol=TCP localport={port} action=allow";
+            var outCommand = $"{FirewallCmd} add rule name=\"{ruleName}\" dir=out protocol=TCP localport={port} action=allow";
             RunCmd(inCommand);
             RunCmd(outCommand);
         }
@@ -30,8 +30,8 @@ namespace RALDALIN.Client.Infrastructure
             port = SanitizePort(port);
             ruleName = SanitizeRuleName(ruleName);
             // Deletes only rules matching name, direction and port.
-            var inCommand = $"{FirewallCmd} delete rule name=\"{ruleName}\" dir=in localport={port}";
-            var outCommand = $"{FirewallCmd} delete rule name=\"{ruleName}\" dir=out localport={port}";
+            var inCommand = $"{FirewallCmd} delete rule name=\"{ruleName}\" dir=in protocol=TCP localport={port}";
+            var outCommand = $"{FirewallCmd} delete rule name=\"{ruleName}\" dir=out protocol=TCP localport={port}";
             RunCmd(inCommand);
             RunCmd(outCommand);
         }
