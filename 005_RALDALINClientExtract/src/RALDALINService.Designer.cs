@@ -271,7 +271,7 @@ namespace RALDALIN.Client.Extract
                 }
                 if (string.IsNullOrEmpty(isStandAlone))
                 {
-                    for (int i = userList.Count - 1; i > 0; i--)
+                    for (int i = userList.Count - 1; i >= 0; i--)
                     {
                         var isDedicate = WebConfigHelper.GetappSettings(userList[i], "standAlone");
                         if (isDedicate == "1")
@@ -379,7 +379,7 @@ namespace RALDALIN.Client.Extract
             SyncTimeConfig stc = new SyncTimeConfig(DateTime.Now, config.shopID, isSyncSql);
 
             //抓单
-            boExtractOrder = config.AuthorityObj.isExtractOrder.ToBool();
+            bool boExtractOrder = config.AuthorityObj.isExtractOrder.ToBool();
             if (boExtractOrder //判断是否有抓单权限
                 && stc.ExtractOrder//时间间隔
                 )
@@ -388,7 +388,7 @@ namespace RALDALIN.Client.Extract
                 syncWork.Add(worker);
             }
             //抓库存
-            boExtractStock = config.AuthorityObj.isExtractStock.ToBool();
+            bool boExtractStock = config.AuthorityObj.isExtractStock.ToBool();
             if (boExtractStock //判断是否有抓库存权限
                 && stc.ExtractStock//时间间隔
                 )
