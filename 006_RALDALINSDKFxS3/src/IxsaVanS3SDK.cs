@@ -260,7 +260,7 @@ namespace RALDALIN.SDK.FxS3
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiUrl);
                 if (ApiUrl.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                     ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);
                     request = WebRequest.Create(ApiUrl) as HttpWebRequest;
                     request.ProtocolVersion = HttpVersion.Version11;
