@@ -274,7 +274,7 @@ namespace RALDALIN.Msg.Push
             // process-wide and affect every later request in the process, not just this one.
             if (url.StartsWith("https", StringComparison.OrdinalIgnoreCase))
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);
                 request = WebRequest.Create(url) as HttpWebRequest;
                 request.ProtocolVersion = HttpVersion.Version11;
@@ -337,7 +337,7 @@ namespace RALDALIN.Msg.Push
                 {//Multipart Form
                     String seperator = "\r\n";
                     String boundary = Guid.NewGuid().ToString().Replace("-", "");
-                    request.ContentType = "multipart/form-data; boundary=----" + boundary;
+                    request.ContentType = "multipart/form-data; boundary=" + boundary;
                     foreach (String key in postingData.Keys)
                     {
                         sw.Write("--" + boundary + seperator);
@@ -346,7 +346,7 @@ namespace RALDALIN.Msg.Push
                     }
                     foreach (PushHttpUploadingFile file in files)
                     {
-                        sw.Write("----" + boundary + seperator);
+                        sw.Write("--" + boundary + seperator);
                         sw.Write(@"Content-Disposition: form-data; name=""{0}""; filename=""{1}""{2}", file.FieldName,
                             file.FileName, seperator);
                         string contentType = "";
@@ -356,8 +356,8 @@ namespace RALDALIN.Msg.Push
                         sw.Flush();
                         formData.Write(file.Data, 0, file.Data.Length);
                         sw.Write(seperator);
-                        sw.Write("----" + boundary + "--" + seperator);
                     }
+                    sw.Write("--" + boundary + "--" + seperator);
                 }
                 else
                 {//Normal Form
@@ -482,8 +482,12 @@ namespace RALDALIN.Msg.Push
         /// <returns></returns>
         public Stream GetStream()
         {
-            // GetResponse can return null, and this method does not check for it.
+            // GetResponse can return null, and then this method returns null.
             HttpWebResponse response = GetResponse();
+            if (response == null)
+            {
+                return null;
+            }
             return response.GetResponseStream();
         }
 
@@ -655,7 +659,11 @@ namespace RALDALIN.Msg.Push
             {
                 this.verb = savedVerb;
                 // Returns -1 when the server sends no length. A failed request gives a null
-                // response, which throws here.
+                // response, and -1 is returned for it as well.
+                if (headResp == null)
+                {
+                    return -1;
+                }
                 return (int)headResp.ContentLength;
             }
         }
