@@ -74,7 +74,7 @@ namespace RALDALIN.Client.WebServer
             if (tryCount > 0)
             {
                 Thread.Sleep(1000);
-                return KillCGIProess(name, fileName, tryCount--);
+                return KillCGIProess(name, fileName, tryCount--) || GetProcessFirst(name, fileName) == null;
             }
             return false;
         }
