@@ -19,7 +19,7 @@ namespace RALDALIN.SDK.SymeVia
             List<string> arr = new List<string>() { timestamp, requestId, paramStr, secret };
             // Sorting makes the signature independent of argument order, but it also means the
             // strings are no longer tied to their positions.
-            arr.Sort();
+            arr.Sort(StringComparer.Ordinal);
             string sign = WebHelper.SHA256Encrypt(string.Join("", arr));
             return sign;
         }
