@@ -706,8 +706,9 @@ namespace RALDALIN.SDK.HH
         /// <returns></returns>
         private bool updateShopIdDatabaseName(HH_Notice_ShopId_DatabaseName notice)
         {
-            // Rewrites the name on this shop's rows only.
-            string sql = $@"update HH_Notice_ShopId_DatabaseName set DatabaseName=@DatabaseName where ShopId=@ShopId;";
+            // Removes other shops' rows with this DatabaseName, then rewrites the name on this shop's rows.
+            string sql = $@"delete from HH_Notice_ShopId_DatabaseName where DatabaseName=@DatabaseName and ShopId<>@ShopId;
+                           update HH_Notice_ShopId_DatabaseName set DatabaseName=@DatabaseName where ShopId=@ShopId;";
             db.AddInParam($"ShopId", notice.ShopId);
             db.AddInParam($"DatabaseName", notice.DatabaseName);
             return db.ExecSQL(sql);
