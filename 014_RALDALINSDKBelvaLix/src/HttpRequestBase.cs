@@ -67,7 +67,7 @@ namespace RALDALIN.SDK.BelvaLix
         }
         public T SumbitToServer<T>(Dictionary<string, string> postParam)
         {
-            return SumbitToServerNoToken(postParam).ParseFormJson<T>();
+            return SumbitToServer(postParam).ParseFormJson<T>();
         }
 
         /// <summary>
