@@ -6,6 +6,7 @@ namespace RALDALIN.SDK.BelvaLix.Model
     /// Customer record with its licence numbers and their expiry dates. All dates and times stay
     /// unparsed strings, so parse them before comparing or checking expiry.
     /// </summary>
+    [DataContract]
     public class BTypeResult
     {
         [DataMember(Name = "编号")]
