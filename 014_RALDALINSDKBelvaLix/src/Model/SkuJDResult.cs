@@ -19,6 +19,7 @@ namespace RALDALIN.SDK.BelvaLix.Model
     /// convert it to decimal before doing arithmetic, which avoids binary floating-point rounding.
     /// </summary>
     [Serializable]
+    [DataContract]
     public class GoodsPriceResultDetail
     {
         [DataMember(Name = "商品编号")]
