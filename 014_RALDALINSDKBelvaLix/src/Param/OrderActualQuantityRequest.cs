@@ -5,6 +5,7 @@ namespace RALDALIN.SDK.BelvaLix.Param
     /// <summary>
     /// 易BaseERP：“网上销售”的网销销售管理查询订单实际参数定义
     /// </summary>
+    [DataContract]
     public class OrderActualQuantityRequest
     {
         /// <summary>
