@@ -5,6 +5,7 @@ namespace RALDALIN.SDK.BelvaLix.Param
     /// <summary>
     /// Status query for one return order, identified by institution and online sales order number.
     /// </summary>
+    [DataContract]
     public class ReturnOrderStateRequest
     {
         [DataMember(Name = "公司机构")]
