@@ -7,14 +7,14 @@ namespace RALDALIN.Client.Model.LANMENEX
         public string endDate { get; set; }
 
         /// <summary>
-        /// Auto-property holding the value behind pageIndex; it starts at 0 until it is set, and
+        /// Auto-property holding the value behind pageIndex; it starts at 1 until it is set, and
         /// only the setter clamps it.
         /// </summary>
         private int _pageIndex
         {
             get;
             set;
-        }
+        } = 1;
         public int pageIndex
         {
             get
