@@ -12,6 +12,7 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// Field names are kept as the camelCase keys the price request uses, so renaming them
         /// changes the serialized output.
         /// </summary>
+        [JsonProperty("owner")]
         public string OwnerName { get; set; }//owner
         public string orderTypeCode { get; set; }//orderTypeCode
         public string billDate { get; set; }//billDate
