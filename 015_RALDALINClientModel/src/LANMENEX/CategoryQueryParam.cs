@@ -17,6 +17,7 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// Blank or whitespace becomes "00000", so the query always sends a parent id; that value
         /// stands for the root level.
         /// </summary>
+        [DataMember]
         public string parId
         {
             get
