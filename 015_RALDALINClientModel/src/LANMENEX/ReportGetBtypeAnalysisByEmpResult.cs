@@ -80,7 +80,7 @@ namespace RALDALIN.Client.Model.LANMENEX
         /// <summary>
         /// 毛利润
         /// </summary>
-        public decimal grossProfitTotal { get { return orderTotal - returnTotal; } }
+        public decimal grossProfitTotal { get; set; }
 
         /// <summary>
         /// Per-date breakdown for the period. It may be null when statistics are not returned.
