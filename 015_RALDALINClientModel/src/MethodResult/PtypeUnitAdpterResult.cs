@@ -33,7 +33,7 @@ namespace RALDALIN.Client.Model.MethodResult
         /// <summary>
         /// 最大库存单位数
         /// </summary>
-        public decimal maxQty { get { return qty / Rate; } }
+        public decimal maxQty { get { return Rate == 0 ? 0 : qty / Rate; } }
 
         /// <summary>
         /// 扩展信息1:当前单位库存
