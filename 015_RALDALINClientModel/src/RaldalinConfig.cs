@@ -684,9 +684,8 @@ namespace RALDALIN.Client.Model
                 var t = ExtInfo.Find(x => x.KeyWord == EnumIdentification.StockSyncUnitType.ToString());
                 if (t == null)
                 {
-                    // A missing key gives SideUnit, unlike the BaseUnit used for the other
-                    // fallbacks.
-                    return StockSyncUnitType.SideUnit;
+                    // A missing key gives BaseUnit, like the other fallbacks.
+                    return StockSyncUnitType.BaseUnit;
                 }
                 return t.KeyValue.ToEnum(StockSyncUnitType.BaseUnit);
             }
