@@ -279,7 +279,8 @@ namespace RALDALIN.SDK.RENMETRA
                 signobj["managename"] = this.NewManageName;
                 model.sign = SignHelper.GetSignature(signobj, this.ApiInfo.SignKey);
                 var result2 = this.SumbitToServer<RENMETRAResutBase<RENMETRAResultResponse>>(model);
-                // result2 is dereferenced without a null check here. The first attempt's message
+                if (result2 == null) return result;
+                // A missing retry result falls back to the first attempt's result. The first attempt's message
                 // and response entries are merged in only when the retry also fails and the first
                 // attempt returned a non-blank message. For example, messages "B" and "A" become
                 // "B;A".
@@ -328,8 +329,9 @@ namespace RALDALIN.SDK.RENMETRA
 
               var result2=  this.SumbitToServer<RENMETRAResultQueryBase<R>>(model);
 
-                // result2 is not null-checked. Messages and responses from the first attempt are
+                // A missing retry result falls back to the first attempt's result. Messages and responses from the first attempt are
                 // merged only when both attempts fail and the first one carried a message.
+                if (result2 == null) return result;
                 if(result2.code<=0&& result !=null && !string.IsNullOrWhiteSpace(result.message))
                 {
                     result2.message = result2.message + ";" + result.message;
@@ -456,8 +458,9 @@ namespace RALDALIN.SDK.RENMETRA
 
                 var result2 = this.SumbitToServer<ResultBasicDataAdd>(model);
 
-                // result2 is used without a null check. The first attempt's details are merged
+                // A missing retry result falls back to the first attempt's result. The first attempt's details are merged
                 // only when both attempts fail.
+                if (result2 == null) return result;
                 if(result2.code <= 0 && result != null && !string.IsNullOrWhiteSpace(result.message))
                 {
                     result2.message = result2.message + ";" + result.message;
@@ -879,6 +882,7 @@ namespace RALDALIN.SDK.RENMETRA
 
 
                 var result2 = this.SumbitToServer<ResultBillAdd>(model);
+                if (result2 == null) return result;
                 // This behaves the same as the other merges: only when both attempts fail and the
                 // first attempt's message is not blank.
                 if (result2.code <= 0 && result != null && !string.IsNullOrWhiteSpace(result.message))
@@ -1075,7 +1079,8 @@ namespace RALDALIN.SDK.RENMETRA
                 model.sign = SignHelper.GetSignature(signobj, this.ApiInfo.SignKey);
 
                 var result2 = this.SumbitToServer<RENMETRAResultQueryBase<T>>(model);
-                // result2 is not null-checked. The first attempt's message and responses are
+                if (result2 == null) return result;
+                // A missing retry result falls back to the first attempt's result. The first attempt's message and responses are
                 // appended only when both attempts fail.
                 if (result2.code <= 0 && result != null && !string.IsNullOrWhiteSpace(result.message))
                 {
