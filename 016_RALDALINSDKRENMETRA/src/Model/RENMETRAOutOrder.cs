@@ -228,7 +228,7 @@ namespace RALDALIN.SDK.RENMETRA.Model
         /// <summary>
         /// 列 mltotal [mdecimal](20, 4)  NOT NULL DEFAULT(0) 单据成本标准币（未税）
         /// </summary>
-        public int mltotal { get; set; }
+        public double mltotal { get; set; }
         /// <summary>
         /// 来源内码
         /// </summary>
@@ -385,32 +385,32 @@ namespace RALDALIN.SDK.RENMETRA.Model
         /// <summary>
         /// 含税单价
         /// </summary>
-        public int price { get; set; }
+        public double price { get; set; }
 
         /// <summary>
         /// 含税金额
         /// </summary>
-        public int total { get; set; }
+        public double total { get; set; }
 
         /// <summary>
         /// 折扣率
         /// </summary>
-        public int discount { get; set; }
+        public double discount { get; set; }
 
         /// <summary>
         /// 折扣单价
         /// </summary>
-        public int discountprice { get; set; }
+        public double discountprice { get; set; }
 
         /// <summary>
         /// 折扣金额
         /// </summary>
-        public int discounttotal { get; set; }
+        public double discounttotal { get; set; }
 
         /// <summary>
         /// 税率
         /// </summary>
-        public int tax { get; set; }
+        public double tax { get; set; }
 
         /// <summary>
         /// 未税单价
