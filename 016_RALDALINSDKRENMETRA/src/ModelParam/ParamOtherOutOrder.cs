@@ -15,7 +15,7 @@ namespace RALDALIN.SDK.RENMETRA.ModelParam
         /// 其他入库：计算也没用。默认不计算
         /// 其他出库：默认计算
         /// </summary>
-        public int nsetcost { get; set; }
+        public int nsetcost { get; set; } = 1;
         /// <summary>
         /// 明细
         /// </summary>
