@@ -350,7 +350,7 @@ namespace RALDALIN.SDK
                 {
                     s.Append("&");
                 }
-                s.AppendFormat("{0}={1}", key, data[key]);
+                s.AppendFormat("{0}={1}", key, Uri.EscapeDataString(data[key] ?? ""));
                 index++;
             }
             return s.ToString();
@@ -408,7 +408,7 @@ namespace RALDALIN.SDK
                 log.Caption = "请求接口失败";
                 var sb = new StringHelper();
 
-                sb.Append("请求地址：" + http.Url);
+                sb.Append("请求地址：" + APIUrl);
                 if (!string.IsNullOrEmpty(msg))
                     sb.Append(msg);
                 log.Content = sb;
