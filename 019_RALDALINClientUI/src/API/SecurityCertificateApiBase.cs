@@ -306,7 +306,7 @@ namespace RALDALIN.Client.UI.API
                     case "LANMENEX.WMS.AddPaymentBill":
                         RALDALIN.Client.Model.APIParam.ParamPayBill payBill = data.ParseFormJson<RALDALIN.Client.Model.APIParam.ParamPayBill>();
                         wmsBillNo = payBill.WMSBillNo;
-                        erpBillNo = payBill.ERPBillNos != null && payBill.ERPBillNos.Count > 0 ? string.Join(",", payBill.ERPBillNos.Select(p => erpBillNo)) : "";
+                        erpBillNo = payBill.ERPBillNos != null && payBill.ERPBillNos.Count > 0 ? string.Join(",", payBill.ERPBillNos.Select(p => p.erpBillNo)) : "";
                         break;
                     case "LANMENEX.WMS.SetBillStatus":
                         var billStatus = data.ParseFormJson<RALDALIN.Client.Model.LANMENEX.BillStatusParam>();
