@@ -105,8 +105,8 @@ namespace RALDALIN.Client.UI.API
                 return new
                 {
                     rows = page.rowCount,
-                    pages = page.pageSize,
-                    pageSize = page.pageCount,
+                    pages = page.pageCount,
+                    pageSize = page.pageSize,
                     page = get.pageIndex,
                     list = page.data
                 };
@@ -163,8 +163,8 @@ namespace RALDALIN.Client.UI.API
                 return new
                 {
                     rows = page.rowCount,
-                    pages = page.pageSize,
-                    pageSize = page.pageCount,
+                    pages = page.pageCount,
+                    pageSize = page.pageSize,
                     page = get.pageIndex,
                     list = page.data
                 };
@@ -264,8 +264,8 @@ namespace RALDALIN.Client.UI.API
             return new
             {
                 rows = page.rowCount,
-                pages = page.pageSize,
-                pageSize = page.pageCount,
+                pages = page.pageCount,
+                pageSize = page.pageSize,
                 page = get.pageIndex,
                 list = page.data
             };
