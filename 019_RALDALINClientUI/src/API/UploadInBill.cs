@@ -168,6 +168,13 @@ namespace RALDALIN.Client.UI.API
 
             int rowcount = 0;
             int pageTotal = 0;
+            int totalCount = 0;
+            bool allStatus = parm.Status.Length > 1;
+            if (allStatus)
+            {
+                query.pageIndex = 1;
+                query.pageSize = parm.pageIndex * parm.pageSize;
+            }
             List<UpBillList> upBillList = new List<UpBillList>();
             // Status 1 rows are bills still waiting for upload: they come from the bill index, not
             // the upload table, so they have no warehouse number and their SyncCount is fixed at
@@ -178,6 +185,7 @@ namespace RALDALIN.Client.UI.API
                 var wList = SyncFactory.GetUpInOrder(shopId.ToString()).GetBillIndex(db, query, out rowcount);
                 if (wList != null && rowcount != 0)
                 {
+                    totalCount += rowcount;
                     // For example, 25 rows with a page size of 10 give a page count from
                     // getPageCount(25, 10); the same rowcount is used as the row total in the
                     // response.
@@ -205,6 +213,7 @@ namespace RALDALIN.Client.UI.API
                 if (raldalinModels != null && raldalinModels.data != null && raldalinModels.data.Count > 0)
                 {
                     rowcount = raldalinModels.rowCount;
+                    totalCount += rowcount;
                     pageTotal = pageHelper.getPageCount(rowcount, query.pageSize);
                     raldalinModels.data.ForEach(n =>
                     {
@@ -223,15 +232,15 @@ namespace RALDALIN.Client.UI.API
                 }
             }
 
-            // When several statuses run, each branch overwrites rowcount and pageTotal, so the
-            // totals returned are those of the last branch that found rows, while upBillList holds
-            // the rows of every branch.
+            // When several statuses run, each branch reads its rows up to the requested page, and
+            // the merged rows are paged again below with the summed totals.
             if (parm.Status.Where(p => p == 3).Any())
             {
                 raldalinModels = raldalin.GetFailList(db, query);
                 if (raldalinModels != null && raldalinModels.data != null && raldalinModels.data.Count > 0)
                 {
                     rowcount = raldalinModels.rowCount;
+                    totalCount += rowcount;
                     pageTotal = pageHelper.getPageCount(rowcount, query.pageSize);
                     raldalinModels.data.ForEach(n =>
                     {
@@ -248,6 +257,14 @@ namespace RALDALIN.Client.UI.API
                         });
                     });
                 }
+            }
+            if (allStatus)
+            {
+                query.pageIndex = parm.pageIndex;
+                query.pageSize = parm.pageSize;
+                rowcount = totalCount;
+                pageTotal = pageHelper.getPageCount(rowcount, query.pageSize);
+                upBillList = upBillList.Skip((query.pageIndex - 1) * query.pageSize).Take(query.pageSize).ToList();
             }
             #endregion
             return new
