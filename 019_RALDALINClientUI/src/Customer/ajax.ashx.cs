@@ -135,6 +135,11 @@ namespace RALDALIN.Client.UI.Customer
             {
                 var cfg = GetRaldalinConfig();
                 var sInfo = cfgService.GetStypeInfoBySrec(db, cfg.Srec);
+                if (sInfo == null)
+                {
+                    WebHelper.ResponseWrite(new Model.PageListModleEntity().GetJsonByObj(), true);
+                    return;
+                }
                 param.StypeId = sInfo.StypeID;
             }
 
