@@ -524,8 +524,8 @@ namespace RALDALIN.Client.UI.UI.ABill
 
         public void addABill(List<PayListItemResult> list,RaldalinConfig cfg)
         {
-            // Any error from insertIntoDb is swallowed, so the caller still reports success for
-            // the page it fetched.
+            // Any error from insertIntoDb is passed on, so the caller does not report success for
+            // a page whose receipts were not saved.
             try
             {
                 // The SyncABill is built from the first cfg seen and then reused for later calls
@@ -540,7 +540,7 @@ namespace RALDALIN.Client.UI.UI.ABill
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
