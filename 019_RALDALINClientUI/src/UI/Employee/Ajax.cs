@@ -310,10 +310,6 @@ namespace RALDALIN.Client.UI.UI.Employee
                     item.Message = msg;
                     dal.AddUploadLog(db, item);
                 }
-                 // Once the log rows are written the method reports true whatever the API
-                 // answered, so the caller counts failed pushes as successes; only an exception
-                 // yields false.
-                 isSuccess = true;
              }
              catch (Exception)
              {
