@@ -122,11 +122,12 @@ namespace RALDALIN.Client.UI.UI.Handler
             var isCache = isCacheStr.ToBoolean(true);
 
             var shopid = LoginUser.getLoginShopId;
-            // The cache key holds only the shop id, not the start and end dates, so a cached
-            // result built for one date range is returned for any other range until it expires.
-            var rsModel = CacheManager.GetCache<RaldalinGetOrderSourceResult>(_getOrderSourceCacheKey(shopid));
+            // The cache key holds the shop id and the requested start and end dates, so each
+            // date range is cached separately until it expires.
+            var cacheKey = string.Format("{0}_{1}_{2}", _getOrderSourceCacheKey(shopid), WebHelper.GetRequestParam("start"), WebHelper.GetRequestParam("end"));
+            var rsModel = CacheManager.GetCache<RaldalinGetOrderSourceResult>(cacheKey);
             // The database is queried when debugging, when the caller passes isCache=false, or
-            // when nothing is cached; each query overwrites the shop's cached entry.
+            // when nothing is cached; each query overwrites the cached entry of its range.
             if ((isDebug || !isCache) || rsModel == null)
             {//调试模式，非缓存，未缓存
                 var db = MyDBHelper.DataBaseHelper.GetDB(shopid.ToString());
@@ -135,7 +136,7 @@ namespace RALDALIN.Client.UI.UI.Handler
                 rsModel = _qctdal.GetOrderSource(db, config, start, end);
 
                 // 600 seconds keeps order sources for ten minutes per shop.
-                CacheManager.SetCache(_getOrderSourceCacheKey(shopid), rsModel,600);
+                CacheManager.SetCache(cacheKey, rsModel,600);
             }
 
             write(rsModel, true);
