@@ -483,6 +483,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             if (masterDb.MultiDbList != null && masterDb.MultiDbList.Count > 0)
             {
                 string erpType = WebConfigHelper.GetappSettings(shopID.ToString(), "erpType");
+                var hasUnCallBackOrder = false;
                 var extendedConfigs = WebHelper.GetRequestParam("extendedConfig").ParseFormJson<List<ExtendedConfig>>();
                 var settingExtendedConfigs = ExtendedConfig.Get(erpType);
                 List<RaldalinExtConfig> raldalinExtConfigs = null;
@@ -508,9 +509,14 @@ namespace RALDALIN.Client.UI.UI.Handler
                             if(_count > 0)
                             {
                                 writeError(1, "订单还未回写完成前不可以切换订单下载类型");
+                                hasUnCallBackOrder = true;
                             }
                         }
                     });
+                }
+                if (hasUnCallBackOrder)
+                {
+                    return;
                 }
                 masterDb.MultiDbList.ForEach(i => {
                     try
@@ -564,6 +570,7 @@ namespace RALDALIN.Client.UI.UI.Handler
                 raldalinConfig.extCfg.isSyncReturnedOrder = WebHelper.GetRequestParam("isSyncReturnedOrder").ToBool();
                 raldalinConfig.extCfg.isSyncReturnedOrderCallBack = WebHelper.GetRequestParam("isSyncReturnedOrderCallBack").ToBool();
                 raldalinConfig.extCfg.isSyncPriceTrace = 0;
+                raldalinConfig.extCfg.isSyncMember = WebHelper.GetRequestParam("isSyncMember").ToBool() ? 1 : 0;
             }
             if (null != raldalinExtConfigs)
             {
