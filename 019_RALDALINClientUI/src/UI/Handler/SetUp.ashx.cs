@@ -512,7 +512,10 @@ namespace RALDALIN.Client.UI.UI.Handler
             var ret = raldalinDal.UpdateConfig(db, config);
             if (ret && raldalinExtConfigs != null)
             {
-                CheckSDK(db, raldalinExtConfigs, config.shopID);
+                if (!CheckSDK(db, raldalinExtConfigs, config.shopID))
+                {
+                    return;
+                }
                 raldalinDal.SaveExtConfig(db, raldalinExtConfigs);
             }
             write(1);
@@ -552,7 +555,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             return true;
         }
 
-        private void CheckSDK(IDataBase db, List<RaldalinExtConfig> raldalinExtConfigs, int shopID)
+        private bool CheckSDK(IDataBase db, List<RaldalinExtConfig> raldalinExtConfigs, int shopID)
         {
             var versionName = WebConfigHelper.GetappSettings(LoginUser.getLoginShopId.ToString(), "Version");
             if (LoginUser.IsJalveVan() && versionName.Replace("JalveVan.V", "").ToInt32IfNullOrEmpty(0) >= 170)
@@ -560,9 +563,10 @@ namespace RALDALIN.Client.UI.UI.Handler
                 if (!SyncFactory.GetConfig(LoginUser.getLoginShopId.ToString()).CheckSDK(db, raldalinExtConfigs, shopID))
                 {
                     writeError(1, "获取用户授权信息失败，请重新获取企业授权码");
-                    return;
+                    return false;
                 }
             }
+            return true;
         }
 
         private List<CustomFieldData> GetCustomField(IDataBase db, int shop)
@@ -1211,7 +1215,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             }
             erpFields?.ForEach(c => { c.TypeName = c.TypeName.IsNullOrWhiteSpace() ? billType : c.TypeName; });
             List<BillCustomFieldRelation> res = new List<BillCustomFieldRelation>();
-            foreach (var item in erpFields)
+            foreach (var item in erpFields ?? new List<CustomFieldData>())
             {
                 var use = relations?.Find(x => x.erpFieldCode == item.DataField && (string.IsNullOrEmpty(x.billType) || x.billType == item.TypeName));
                 res.Add(new BillCustomFieldRelation()
@@ -1254,7 +1258,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             }
             erpFields?.ForEach(c => { c.TypeName = c.TypeName.IsNullOrWhiteSpace() ? billType : c.TypeName; });
             List<BillCustomFieldRelation> res = new List<BillCustomFieldRelation>();
-            foreach (var item in erpFields)
+            foreach (var item in erpFields ?? new List<CustomFieldData>())
             {
                 var use = relations?.Find(x => x.erpFieldCode == item.DataField && (string.IsNullOrEmpty(x.billType) || x.billType == item.TypeName));
                 res.Add(new BillCustomFieldRelation()
@@ -1809,6 +1813,7 @@ namespace RALDALIN.Client.UI.UI.Handler
                     if (setUpOrderConfigModel.BackBillType == Model.UploadBackBillTypeEnum.销售通知单.ToString())
                     {
                         writeError(200, "单据上载状态非草稿，回写不能设置成通知单");
+                        return;
                     }
                 }
             }
@@ -1887,6 +1892,7 @@ namespace RALDALIN.Client.UI.UI.Handler
             if (data == null || data.Count == 0)
             {
                 writeError(200, "请传入分支机构对应关系");
+                return;
             }
 
             List<RaldalinExtConfig> raldalinExtConfigs = new List<RaldalinExtConfig>();
