@@ -138,10 +138,9 @@ namespace RALDALIN.Client.UI.UI.Import
                     return;
                 }
                 // The ERP lookup may return near matches, so only rows whose ERP number equals the
-                // trimmed shop supplier number or the trimmed given ERP number are kept. Both
-                // fields are trimmed here, so a row with either one null would throw inside the
-                // lambda.
-                var data2 = data.FindAll(j => j.ErpBtypeNo == x.EcShopSupplierNo.Trim() || j.ErpBtypeNo == x.ErpBtypeNo.Trim());
+                // trimmed shop supplier number or the trimmed given ERP number are kept. A null
+                // field is compared as null instead of being trimmed.
+                var data2 = data.FindAll(j => j.ErpBtypeNo == x.EcShopSupplierNo?.Trim() || j.ErpBtypeNo == x.ErpBtypeNo?.Trim());
                 if (data2 == null || !data2.Any())
                 {
                     addData.message = "不存在匹配的Erp供应商";
@@ -177,8 +176,8 @@ namespace RALDALIN.Client.UI.UI.Import
                 }
             });
 
-            // When errorList is empty, this call writes no response at all. The caller then
-            // receives nothing, even when some rows succeeded.
+            // When errorList is empty, this call still writes the counts and resets the reserved
+            // export entry.
             SetExportResult(shopId, successNum, failNum, _exportResultSupplierCacheKey, errorList, _buildSupplierErrorExcel);
         }
 
@@ -258,10 +257,9 @@ namespace RALDALIN.Client.UI.UI.Import
                     failNum++;
                     return;
                 }
-                // Only the shop store number is compared here, even when the row gave a separate
-                // ERP number. A row found by its ERP number still fails unless the two numbers are
-                // equal.
-                var data2 = data.FindAll(j => j.ErpBtypeNo == x.EcShopStoreNo.Trim());
+                // The candidate's ERP number is compared with the trimmed shop store number and
+                // with the trimmed given ERP number; a null field is compared as null.
+                var data2 = data.FindAll(j => j.ErpBtypeNo == x.EcShopStoreNo?.Trim() || j.ErpBtypeNo == x.ErpBtypeNo?.Trim());
                 if (data2 == null || !data2.Any())
                 {
                     addData.message = "不存在匹配的Erp往来单位";
@@ -295,7 +293,7 @@ namespace RALDALIN.Client.UI.UI.Import
                 }
             });
 
-            // Like the supplier path, this writes no response when every remaining row succeeded.
+            // Like the supplier path, this writes the counts even when every remaining row succeeded.
             SetExportResult(shopId, successNum, failNum, _exportResultCustomerCacheKey, errorList, _buildCustomerErrorExcel);
         }
 
@@ -775,9 +773,14 @@ namespace RALDALIN.Client.UI.UI.Import
         #region 导出失败excel的操作
         private void SetExportResult<T>(int shopId, int successNum, int failNum, string key, List<T> errorList, Func<List<T>, string, ExcelData> ac)
         {
-            // With no errors there is no spreadsheet, and also no response and no state change.
-            // The entry stays in Exporting state.
-            if (errorList == null || errorList.Count == 0) return;
+            // With no errors there is no spreadsheet; the counts are written and the entry is
+            // reset to NotExport.
+            if (errorList == null || errorList.Count == 0)
+            {
+                DeleteSetCustomerExportFile(key);
+                WebHelper.ResponseWrite(new { errorUrl = 0, successNum, failNum }.GetJsonByObj());
+                return;
+            }
             ExportResult entity = ExportHelper.Instance
                 .GetExportResult<ExportResult>(shopId, key);
             try
