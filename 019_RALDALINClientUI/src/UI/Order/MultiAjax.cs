@@ -281,8 +281,8 @@ namespace RALDALIN.Client.UI.UI.Order
                         })
                     };
                 }),
-                syncState = appConfig.isSyncOrder,
-                syncOrderCallBack = appConfig.isSyncOrderCallBack,
+                syncState = appConfig?.isSyncOrder,
+                syncOrderCallBack = appConfig?.isSyncOrderCallBack,
                 isCancelOrder = cancelOrder,
                 isShowExpressList = isShowExpressList,
                 isShowEspressFreight = isShowEspressFreight
