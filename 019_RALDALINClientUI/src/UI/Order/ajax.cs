@@ -705,12 +705,17 @@ namespace RALDALIN.Client.UI.UI.Order
             }
 
             var result = this.downOrdersByTime(BeginTime, EndTime, cfg, pageIndex);
+            if (result == null || result.code != 0 || result.result == null)
+            {
+                this.writeError(-1, "根据时间范围下载订单失败");
+                return;
+            }
 
             var r = new
             {
                 page = result.result.pageCount,
                 total = result.result.total,
-                rows = result.result.orders.Select(q => new
+                rows = result.result.orders == null ? null : result.result.orders.Select(q => new
                 {
                     orderId = q.orderID,
                     orderStatus = q.tradeStatus,
@@ -749,7 +754,7 @@ namespace RALDALIN.Client.UI.UI.Order
             var apiResult = raldalinSdk.OrderGetAll(customFields);
             // Orders are stored only on a successful call with a non-null list; a failed result is
             // still returned to the caller unchanged.
-            if (apiResult != null && apiResult.code == 0 && apiResult.result.orders != null)
+            if (apiResult != null && apiResult.code == 0 && apiResult.result?.orders != null)
             {
                 var bll = new TimeDownLoadOrderProcess(false);
                 bll.addBill(apiResult.result.orders, cfg);
