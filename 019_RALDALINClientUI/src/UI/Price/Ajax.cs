@@ -880,7 +880,10 @@ namespace RALDALIN.Client.UI.UI.Price
                 }
             }
             if (leftTimes <= 0)
-                WebHelper.ResponseWrite(new { isSuccess = 1, msg = "本月可重置上传5次已使用完。不可重置上传！" }.GetJsonByObj(), true);
+            {
+                WebHelper.ResponseWrite(new { isSuccess = 0, msg = "本月可重置上传5次已使用完。不可重置上传！" }.GetJsonByObj(), true);
+                return;
+            }
 
             RaldalinPriceTraceDal priceTrack = new RaldalinPriceTraceDal();
             priceTrack.ReDoPriceTrace(db, LoginUser.getLoginShopId);
