@@ -89,7 +89,7 @@ namespace RALDALIN.Client.UI.UI.Products
             // At this point the product already exists on the server, so a failure here asks for
             // the links to be set by hand instead of retrying the upload.
             if (APIResul_2 == null || APIResul_2.code != 0 || APIResul_2.result == null || APIResul_2.result.skuList == null
-                || APIResul_2.result.skuList.Count == 0) return APIResul_2?.message ?? "上传成功！获取sku信息失败！请手动设置对应关系";
+                || APIResul_2.result.skuList.Count == 0) return "上传成功！获取sku信息失败！请手动设置对应关系";
             #endregion
 
             #region 保存到本地
