@@ -340,9 +340,12 @@ namespace RALDALIN.Client.UI.UI.Products
                 {
                     ILog onlineLogDal = new LogHelper();
                     //发生异常，把任务状态设置为导出失败
-                    cache.State = ExportStateType.ExceptinonState;
-                    cache.ErrorMsg = ex.Message;
-                    ExportHelper.Instance.SetExportResult(shopId, _exportSetShopProductRelationsCacheKey, cache);
+                    if (cache != null)
+                    {
+                        cache.State = ExportStateType.ExceptinonState;
+                        cache.ErrorMsg = ex.Message;
+                        ExportHelper.Instance.SetExportResult(shopId, _exportSetShopProductRelationsCacheKey, cache);
+                    }
                     onlineLogDal.WriteTraceLog(ex);
                 }
             }
@@ -2211,7 +2214,7 @@ namespace RALDALIN.Client.UI.UI.Products
             CacheSQLiteHelper.Instance.Set(shopId, ECSHOPDELETEDSKUIDCACHEKEY, allDeleteIds);
 
             //本次检查的数量 - 已删除的skuid数量
-            var checkedCount = thisCheckSkuIds.Except(doDeleteIds).Count();
+            var checkedCount = thisCheckSkuIds.Except(doDeleteIds ?? new List<int>()).Count();
             var pageCount = skuIds.Count % pageSize == 0 ? skuIds.Count / pageSize : skuIds.Count / pageSize + 1;
             // Only the last page, or a later one, applies the collected deletions. Stopping
             // earlier leaves them cached for the next run.
@@ -2808,9 +2811,12 @@ namespace RALDALIN.Client.UI.UI.Products
                 {
                     ILog onlineLogDal = new LogHelper();
                     //发生异常，把任务状态设置为导出失败
-                    cache.State = ExportStateType.ExceptinonState;
-                    cache.ErrorMsg = ex.Message;
-                    ExportHelper.Instance.SetExportResult(shopId, _exportSetShopProductShelvedCacheKey, cache);
+                    if (cache != null)
+                    {
+                        cache.State = ExportStateType.ExceptinonState;
+                        cache.ErrorMsg = ex.Message;
+                        ExportHelper.Instance.SetExportResult(shopId, _exportSetShopProductShelvedCacheKey, cache);
+                    }
                     onlineLogDal.WriteTraceLog(ex);
                 }
             }
