@@ -266,9 +266,14 @@ namespace RALDALIN.Client.UI.UI.ReturnedOrder
                     message += string.Format("根据时间范围强制下载退货单本月还剩：{0}次", MonthMaxSyncTotal - toMonthCanSyncCount);
                 }
             }
-            // getReturnedOrder returns null when the API code is non-zero, and the property access
-            // below would then throw.
+            // getReturnedOrder returns null when the API code is non-zero, which is reported as an
+            // error.
             Model.APIResult.CoreAPIResult<Model.APIResult.ReturnedResult> getFenxiaoOrders = getReturnedOrder(BeginTime, EndTime, raldalinConfig, page);
+            if (getFenxiaoOrders == null)
+            {
+                writeError(-1, "下载退货单失败");
+                return;
+            }
             var dic = new
             {
                 page = page,
