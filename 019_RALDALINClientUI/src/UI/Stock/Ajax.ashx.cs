@@ -174,6 +174,7 @@ namespace RALDALIN.Client.UI.UI.Stock
             if (_authority.isOpenMatchMutiStorage == "1" && !_config.isSyncStorage && !_config.isSyncUpdateStorage)
             {
                 WebHelper.ResponseWrite(new { data = 0 }.GetJsonByObj());
+                return;
             }
             string EcShopStorageID = WebHelper.GetRequestParam("EcShopStorageID");
             var _db = MyDBHelper.DataBaseHelper.GetDB(LoginUser.getLoginShopId.ToString());
