@@ -261,7 +261,7 @@ namespace RALDALIN.Client.UI.UI.UpOrder
                     // The summary counts the product lines in the stored payload and sums their
                     // SaleQty. For example, two lines of 3 and 1.5 give "共2个商品，购买数量：4.5", with the
                     // final number formatted by ToKeepDecimalPlaces.
-                    var result = $"共{details.Detail.Count()}个商品，购买数量：{details.Detail.Sum(p=>p.SaleQty).ToKeepDecimalPlaces()}";
+                    var result = $"共{details?.Detail.Count() ?? 0}个商品，购买数量：{details?.Detail.Sum(p=>p.SaleQty).ToKeepDecimalPlaces()}";
 
                     return new
                     {
@@ -273,7 +273,7 @@ namespace RALDALIN.Client.UI.UI.UpOrder
                         q.ErpUserName,
                         pushTime,
                         IsErp = false,
-                        detail = details.Detail.Select(c=>new
+                        detail = details?.Detail.Select(c=>new
                         {
                             c.ErpProductNo,
                             c.ErpProductName,
@@ -485,7 +485,7 @@ namespace RALDALIN.Client.UI.UI.UpOrder
                     // This builds the same line-count and quantity summary as the inbound list,
                     // but from the outbound payload. For example, lines of 10 and 5 report 2
                     // products and a quantity of 15.
-                    var result = $"共{details.Detail.Count()}个商品，购买数量：{details.Detail.Sum(p=>p.SaleQty).ToKeepDecimalPlaces()}";
+                    var result = $"共{details?.Detail.Count() ?? 0}个商品，购买数量：{details?.Detail.Sum(p=>p.SaleQty).ToKeepDecimalPlaces()}";
 
                     return new
                     {
@@ -497,7 +497,7 @@ namespace RALDALIN.Client.UI.UI.UpOrder
                         q.ErpUserName,
                         pushTime,
                         IsErp = false,
-                        detail = details.Detail.Select(c => new {
+                        detail = details?.Detail.Select(c => new {
                             c.ErpProductNo,
                             c.ErpProductName,
                             SaleQty = c.SaleQty.ToKeepDecimalPlaces(),
