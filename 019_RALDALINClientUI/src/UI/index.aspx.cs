@@ -84,7 +84,7 @@ namespace RALDALIN.Client.UI.UI
             authority = result.EcshopAuthorityText.ParseFormJson<Authority>();
             // Any value other than 1 in extCfg.isSyncCancel leaves cancel sync off; isSyncBuy is
             // read only when extCfg exists.
-            isSyncCancel = raldalinConfig != null;
+            isSyncCancel = raldalinConfig != null && raldalinConfig.extCfg != null;
             if (raldalinConfig!=null && raldalinConfig.extCfg!=null)
             {
                 isSyncCancel = isSyncCancel && raldalinConfig.extCfg!=null;
