@@ -252,14 +252,14 @@ namespace RALDALIN.Client.UI.UI.shop
                 dic.Add("OnlyDelRelation", "False");
                 var raldalinApi = new SDK.RaldalinServiceAPI(raldalinConfig.appSecret, raldalinConfig.AccessToken, raldalinConfig.shopID);//--API接口调用对象
                 var result = raldalinApi.DeleteAllStore(dic);
-                // Local rows are removed only when the shop reports code 0. Any other code still
-                // sets success, so the reply says success even when nothing was deleted.
+                // Local rows are removed, and success is reported, only when the shop reports
+                // code 0.
                 if (result.code == 0)
                 {
                     dal.DeleteRaldalinCustomer(db, raldalinConfig.shopID);
+                    infoSucc = true;
+                    info = "删除成功";
                 }
-                infoSucc = true;
-                info = "删除成功";
             }
             catch (Exception ex)
             {
@@ -299,20 +299,23 @@ namespace RALDALIN.Client.UI.UI.shop
                 var result = raldalinApi.DeleteAllProduct(dic);
                 if (result.code == 0)
                 {
-                    // Unlike ClearProduct, SP shops fall through to the shared product delete
-                    // here.
+                    // As in ClearProduct, FZ and SP shops use their own product delete.
                     if (LoginUser.IsFZ())
                     {
                         dal.DeleteRaldalinProductFZ(db, raldalinConfig.shopID);
+                    }
+                    else if (LoginUser.IsSP())
+                    {
+                        dal.DeleteRaldalinProductSP(db, raldalinConfig.shopID);
                     }
                     else
                     {
                         dal.DeleteRaldalinProduct(db, raldalinConfig.shopID);
                     }
                     ClearProductOtherInfo(db, raldalinConfig);
+                    infoSucc = true;
+                    info = "删除成功";
                 }
-                infoSucc = true;
-                info = "删除成功";
             }
             catch (Exception ex)
             {
