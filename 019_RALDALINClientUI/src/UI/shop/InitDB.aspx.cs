@@ -33,7 +33,7 @@ namespace RALDALIN.Client.UI.UI.shop
             // 获取shopID
             int loginShopID = LoginUser.getLoginShopId;
             Model.APIResult.RaldalinUserEcshopResult shopModel = new CoreAPI().GetUserEcshopByID(loginShopID);
-            if (shopModel.UserID != LoginUser.getInfo.ID)
+            if (shopModel == null || shopModel.UserID != LoginUser.getInfo.ID)
             {
                 writInfo("商城不存在！", true);
                 return;
