@@ -15,6 +15,20 @@ namespace RALDALIN.Client.UI.Utils
         protected override void OnPreInit(EventArgs e)
         {
             toLogin();
+            base.OnPreInit(e);
+        }
+
+        /// <summary>
+        /// 返回地址只允许http/https或相对地址
+        /// </summary>
+        private static bool IsSafeReturnUrl(string url)
+        {
+            if (url.StartsWith("/"))
+                return true;
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+                return uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps;
+            return Uri.IsWellFormedUriString(url, UriKind.Relative);
         }
 
         /// <summary>
@@ -41,7 +55,7 @@ namespace RALDALIN.Client.UI.Utils
                 }
                 return;
             }
-            if (string.IsNullOrEmpty(returnUrl))
+            if (string.IsNullOrEmpty(returnUrl) || !IsSafeReturnUrl(returnUrl))
             {
                 Response.Clear();
                 Response.Write("<div>登录过期</div>");
