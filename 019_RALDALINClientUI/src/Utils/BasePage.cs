@@ -41,6 +41,7 @@ namespace RALDALIN.Client.UI.Utils
                 toSettingPage();
             }
             RaldalinOperationHelper.recordOperatLog();
+            base.OnPreInit(e);
         }
 
         RaldalinConfig _raldalinConfig;
@@ -282,7 +283,7 @@ namespace RALDALIN.Client.UI.Utils
                 _dic.AddOrUpdate(key,strValue,(k,v)=>
                     {
                         _dic[k] = v;
-                        return v;
+                        return strValue;
                     });
             }catch(Exception ex)
             {
