@@ -44,8 +44,8 @@ namespace RALDALIN.Client.UI.Utils
                     WebHelper.SetSession<CustomerLoginInfo>(CustomerSessionKey, info);
                     return true;
                 }
-                else if ((!string.IsNullOrEmpty(customerId) && customerId != info.ecshopCustomerId) ||  //session不为空用户ID做比较
-                       (!string.IsNullOrEmpty(shopId) && shopId != info.shopId))
+                else if (info != null && ((!string.IsNullOrEmpty(customerId) && customerId != info.ecshopCustomerId) ||  //session不为空用户ID做比较
+                       (!string.IsNullOrEmpty(shopId) && shopId != info.shopId)))
                 {
                     WebHelper.ClearSession();
                     info = null;
