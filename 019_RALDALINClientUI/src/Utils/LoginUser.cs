@@ -92,6 +92,10 @@ namespace RALDALIN.Client.UI.Utils
         public static bool haveExtrace {
             get
             {
+                if (GetLoginShop == null)
+                {
+                    return false;
+                }
                 Authority Authority = GetLoginAuthority;
                 if (Authority.isExtractOrder.ToBool())//是否是采购订单提单员
                 {
