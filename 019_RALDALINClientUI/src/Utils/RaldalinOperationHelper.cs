@@ -39,8 +39,9 @@ namespace RALDALIN.Client.UI.Utils
             // matches no entry.
             var model = getLogMapper.Find(x => x.webPath.ToLower() == webpath.ToLower() && x.keyword.ToLower() == mth.ToLower());
             if (model == null) return;
-            // The matched entry is the shared cached object, so these writes are visible to every
-            // other request that matches it.
+            // The matched entry is the shared cached object, so this request logs a new entry with
+            // its keyword, module and description.
+            model = new RaldalinOperationLog { keyword = model.keyword, module = model.module, OperationInfo = model.OperationInfo };
             model.webPath = webpath.ToLower();
             model.IP = WebHelper.ClientIP;
             model.reqbody = WebHelper.GetReqBodyCtx;
