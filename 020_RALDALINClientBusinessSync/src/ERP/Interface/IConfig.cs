@@ -804,7 +804,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             // A null response, a non-zero code, or a missing result all give an empty list rather
             // than null.
             if (result == null || result.code != 0
-                || result.result == null)
+                || result.result == null || result.result.extendFileds == null)
             {
                 return cfdList;
             }
