@@ -430,9 +430,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <returns></returns>
         public virtual List<RaldalinNewOrder> GetShopOriginalInOrder(IDataBase db, List<string> erpOrders)
         {
-            // Unlike the outgoing version, there is no empty-list check here, so an empty list
-            // produces the clause "in ()".
-            string sql = $@"select ErpReturnedOrderId as erpOrderNo,content as OriginalInfo from RaldalinReturnedOrderLog where ErpReturnedOrderId in ({erpOrders.ToJoinSqlString()})";
+            // Like the outgoing version, an empty joined list returns an empty result before any
+            // SQL runs.
+            string inStr = erpOrders.ToJoinSqlString();
+            if (inStr.IsNullOrEmpty())
+                return new List<RaldalinNewOrder>();
+            string sql = $@"select ErpReturnedOrderId as erpOrderNo,content as OriginalInfo from RaldalinReturnedOrderLog where ErpReturnedOrderId in ({inStr})";
 
             return db.GetEntityList<RaldalinNewOrder>(sql);
         }
