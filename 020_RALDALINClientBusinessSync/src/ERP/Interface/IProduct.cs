@@ -1156,6 +1156,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                     cfg = cfg
 
                 });
+            skuinfo = skuinfo?.Where(r => r != null && r.ErpProductID == ptypeInfo.Prec.ToString()).ToList();
 
             // If the stock item already has a type-1 link to another shop SKU, the call fails with
             // -1 and names both sides.
@@ -1553,9 +1554,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             db.AddInParam("parName", queryParam.ParName);
             db.AddInParam("reasonType", queryParam.ReasonType);
             db.AddInParam("erpProductNo", queryParam.ErpProductNo);
-            db.AddInParam("erpProductName ", queryParam.ErpProductName);
+            db.AddInParam("erpProductName", queryParam.ErpProductName);
             db.AddInParam("ecProductNo", queryParam.EcProductNo);
-            db.AddInParam("ecProductName ", queryParam.EcProductName);
+            db.AddInParam("ecProductName", queryParam.EcProductName);
             db.AddInParam("pageIndex", queryParam.pageIndex);
             db.AddInParam("pageSize", queryParam.pageSize);
             db.AddInParam("shopId", shopId);
