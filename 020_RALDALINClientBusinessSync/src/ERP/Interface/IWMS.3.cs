@@ -551,7 +551,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             #endregion
             // The remark update and the status row share one transaction. If either fails with
             // WMSException, both roll back, and the message is then written outside the
-            // transaction. Exceptions of any other type leave this method with no rollback and no
+            // transaction. Exceptions of any other type are rolled back and rethrown with no
             // status write.
             try
             {
@@ -571,6 +571,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 upOrder.Message = ex.Message;
                 UpdateUpOrder(db, upOrder, orderType);
                 throw new WMSException(ex.ErrorCode, upOrder.Message);
+            }
+            catch (Exception)
+            {
+                db.RollbackTransaction();
+                throw;
             }
             return param.ERPBillNo;
         }
