@@ -520,13 +520,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
 
                 if (paramReceipted != null && !paramReceipted.WmsStatus.IsNullOrEmpty())
                 {
-                    // The receipt runs on a pool thread using the same db object, and it is not
-                    // awaited. Its exceptions never reach this method's catch blocks, and
-                    // SetOrderStatus runs at once.
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(x =>
+                    // The receipt runs before SetOrderStatus on the same db object. Its exceptions
+                    // are logged and do not change the status result.
+                    try
                     {
                         SaleReceipted(db, shopId, cfg, paramReceipted);
-                    }), null);
+                    }
+                    catch (Exception ex)
+                    {
+                        writeLog("单据签收：" + shopId, ex);
+                    }
                 }
                 return SetOrderStatus(db, param.BillNo, erpOrderType, customerFields, strRemark, cfg.SummaryOrComment);
 
