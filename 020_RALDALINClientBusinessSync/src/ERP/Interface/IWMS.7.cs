@@ -51,8 +51,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         /// <param name="param"></param>
         public virtual void SaleReceipted(IDataBase db, int shopID, RaldalinConfig cfg, ParamSaleReceipted param)
         {
-            // Any failure while recording the receipt is swallowed, so a caller never learns
-            // whether the bill code row was saved.
+            // Any failure while recording the receipt is passed on to the caller, so it learns
+            // that the bill code row was not saved.
             try
             {
                 RaldalinUpOrderBase order = GetUpOrder(db, param.ERPBillNo, shopID, (int)param.OrderTypeCode, 2);
@@ -98,6 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
