@@ -961,10 +961,11 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime";
             string sqlBtype = @"SELECT * FROM BType where UserCode=@storeNo";
             db.AddInParam("storeNo", rtnStore.storeNo);
             DataRow dr = db.GetDataRow(sqlBtype);
-            if (rtnStore != null)
+            if (dr == null)
             {
-                rtnStore.storeID = dr["Bid"].ToString();
+                return null;
             }
+            rtnStore.storeID = dr["Bid"].ToString();
             return rtnStore;
         }
 
