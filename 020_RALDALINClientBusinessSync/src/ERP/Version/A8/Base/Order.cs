@@ -318,10 +318,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 order.createTime = order.createTime.ToDateTimeIfNull(new DateTime()).ToString("yyyy-MM-dd 00:00:00.000");
                 int indexId = this.addOrderIndex(IDB, cfg, erpcfg, order, ErpOrderNo);
                 // -1 means the bill code already exists, and 0 means the insert returned no
-                // identity. Both return "" with the transaction neither committed nor rolled back
-                // here; only DestroyTransaction in finally runs. Because of this early return, the
-                // indexId < 1 branch below is never reached.
-                if ((indexId == -1) || (indexId <= 0))
+                // identity. An existing bill returns "" with the transaction neither committed nor
+                // rolled back here; only DestroyTransaction in finally runs. A missing identity
+                // falls to the indexId < 1 branch below.
+                if (indexId == -1)
                 {
                     return "";
                 }
@@ -1370,7 +1370,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 pageSize = param.pageSize
             };
             result.pageCount = pageHelper.getPageCount(result.total, result.pageSize);
-            if (((dataSetByProc.Tables[2] != null) && (dataSetByProc.Tables[2].Rows != null)) && (dataSetByProc.Tables[2].Rows.Count > 0))
+            if ((dataSetByProc.Tables.Count > 2) && ((dataSetByProc.Tables[2] != null) && (dataSetByProc.Tables[2].Rows != null)) && (dataSetByProc.Tables[2].Rows.Count > 0))
             {
                 result.unit = dataSetByProc.Tables[2].Rows[0]["unit"].ToString();
                 result.averagePrice = dataSetByProc.Tables[2].Rows[0]["averagePrice"].ToDecimalIfNull(new decimal());
