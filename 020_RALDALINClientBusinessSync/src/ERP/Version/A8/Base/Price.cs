@@ -336,7 +336,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 a.StypeId='{1}' and a.BtypeFlag='{2}'  and pu.Rate=1  
                 and b.typeId is not null and p.typeId is not NULL
                 and d.EcShopSkuID is not null and c.EcShopStoreID is  not null 
-                and (raldalin.Price!=a.Price or raldalin.Price is null) {3}
+                and (raldalin.Price!=a.Price or raldalin.Price is null) {4}
                 
                ----同步删除
                  /*
@@ -384,7 +384,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                   where   		 
                   b.typeId is not null and p.typeId is not NULL
 		          and d.EcShopSkuID is not null and c.EcShopStoreID is  not null 
-                  and a.Price is null  and raldalin.Price!=-1 and raldalin.shopId={0} {3}
+                  and a.Price is null  and raldalin.Price!=-1 and raldalin.shopId={0} {4}
             ", cfg.shopID, TypeId, BtypeFlag, cfg.PriceTraceTime, strWhere);
 			DataTable dt1 = db.GetDataTable(sql1);
 
@@ -394,7 +394,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 			{
 				result.list.AddRange(dt1.ToEntitiyList<RaldalinPriceTrace>());
 			}
-			result.list = dt.ToEntitiyList<RaldalinPriceTrace>();
 			result.pagesize = pageSize;
 			result.count = rowCount;
 			result.pagecount = pageCount;
