@@ -183,7 +183,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             var raldalinConfig = new RaldalinDal().GetRaldalinConfig(db, shopId.ToString());
             db.ColumnNames = string.Format($@"qp.ID,qp.EcShopProductID,qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification,p.pid as ErpProductID,
                     p.usercode as ErpProductNo,p.fullname as ErpProductName,qp.CreateTime,qp.OwnerID,qp.OwnerNo,qp.OwnerName, 
-                    {PriceTypeTest[raldalinConfig.MktPriceType]} as MktPrice,{PriceTypeTest[raldalinConfig.PriceType]} as Price,{PriceTypeTest[raldalinConfig.CostPriceType]} as CostPrice,qp.IsSpec,qp.SpecJson ");
+                    {GetPriceColumn(raldalinConfig.MktPriceType)} as MktPrice,{GetPriceColumn(raldalinConfig.PriceType)} as Price,{GetPriceColumn(raldalinConfig.CostPriceType)} as CostPrice,qp.IsSpec,qp.SpecJson ");
             db.AddInParam("ecShopSkuNo", ecShopSkuNo);
             db.AddFilter("(p.usercode = @ecShopSkuNo)");
             var resultList = db.GetResultToTable(pageCurrent, out int rowCount, out int pageCount).ToEntitiyList<RaldalinProductRelations>();
@@ -335,7 +335,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             }
             if (string.IsNullOrWhiteSpace(sql)) return dt;
             sql = "(" + sql + ")y";
-            db.AddSelect(string.Format(sql, shopID, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.MktPriceType], PriceTypeTest[raldalinConfig.CostPriceType]), "y.ErpProductID");
+            db.AddSelect(string.Format(sql, shopID, GetPriceColumn(raldalinConfig.PriceType), GetPriceColumn(raldalinConfig.MktPriceType), GetPriceColumn(raldalinConfig.CostPriceType)), "y.ErpProductID");
             db.AddInWhere("y.Reason", ReasonType);
             db.AddWhereByTextBox("y.ErpProductNo", ErpProductNo, QueryOperator.Like);
             db.AddWhereByTextBox("y.ErpProductName", ErpProductName, QueryOperator.Like);
@@ -380,7 +380,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             var strTop = "";
             if (top != 0) strTop = @"top " + top.ToString();
 
-            return db.GetEntityList<RaldalinProductRelations>(string.Format(sql, shopID, strTop, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.MktPriceType], PriceTypeTest[raldalinConfig.CostPriceType]));
+            return db.GetEntityList<RaldalinProductRelations>(string.Format(sql, shopID, strTop, GetPriceColumn(raldalinConfig.PriceType), GetPriceColumn(raldalinConfig.MktPriceType), GetPriceColumn(raldalinConfig.CostPriceType)));
         }
         /// <summary>
         /// 获取修改商品
@@ -420,7 +420,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             var strTop = "";
             if (top != 0) strTop = @"top " + top.ToString();
 
-            return db.GetEntityList<RaldalinProductRelations>(string.Format(sql, shopID, strTop, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.MktPriceType], PriceTypeTest[raldalinConfig.CostPriceType]));
+            return db.GetEntityList<RaldalinProductRelations>(string.Format(sql, shopID, strTop, GetPriceColumn(raldalinConfig.PriceType), GetPriceColumn(raldalinConfig.MktPriceType), GetPriceColumn(raldalinConfig.CostPriceType)));
         }
         /// <summary>
         /// 获取商品删除的商品
@@ -516,6 +516,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 };
                 return _priceTypeTest;
             }
+        }
+
+        private string GetPriceColumn(int priceType)
+        {
+            return PriceTypeTest.ContainsKey(priceType) ? PriceTypeTest[priceType] : "''";
         }
 
         public override Dictionary<int, string> GetPriceTypeTest()
@@ -627,7 +632,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             var config = new RaldalinDal().GetRaldalinConfig(db, shopID.ToString());
             string sql = $@"
                 select p.pid as ErpProductID,p.usercode as ErpProductNo,p.fullname as ErpProductName
-                ,{PriceTypeTest[config.MktPriceType]} as MktPrice,{PriceTypeTest[config.PriceType]} as Price,{PriceTypeTest[config.CostPriceType]} as CostPrice
+                ,{GetPriceColumn(config.MktPriceType)} as MktPrice,{GetPriceColumn(config.PriceType)} as Price,{GetPriceColumn(config.CostPriceType)} as CostPrice
                 from  ptype p
                 left join PType_Price d on d.ptypeid=p.typeId 
                 where p.pid in
@@ -879,14 +884,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                 " + customColumns + @"
                             from ptype p
                             LEFT JOIN   Ptype_CustomColumns pc ON p.typeId=pc.typeid
-                            where p.pid in(@ProductIds)";
+                            where p.pid in(" + string.Join(",", ptypeids) + ")";
             DataTable dt = db.GetDataTable(sql);
 
             Dictionary<string, object> dicColumn = new Dictionary<string, object>();
             List<ERPCustomField> lt = new List<ERPCustomField>();
             foreach (DataRow row in dt.Rows)
             {
-                dicColumn.Clear();
                 dicColumn = row.ToDictionary(false, false);
                 ERPCustomField erpCustomField = row.ToEntity<ERPCustomField>();
                 erpCustomField.OtherColumn = dicColumn;
