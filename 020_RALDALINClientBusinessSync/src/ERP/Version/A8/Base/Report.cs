@@ -1210,10 +1210,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             result.BusinessBoard.GrossProfitRate = result.BusinessBoard.SaleIncome == 0 ? 0 : (result.BusinessBoard.GrossProfit / result.BusinessBoard.SaleIncome).ToKeepDecimalPlaces(4);
             // Level 2 is enough to reach the top-level accounts 00001 and 00002. Their ratio,
             // 00002 over 00001, is the asset-liability ratio, and it is 0 when 00001 is 0. A null
-            // sheet would throw on Find.
+            // sheet counts as 0 for both accounts.
             var balanceSheet = _GetBalanceSheet(db, cfg, new ReportGetBalanceSheet() { level=2, showZero=0});
-            var balance0001Total = balanceSheet.Find(i => i.atypeId == "00001")?.total ?? 0;
-            var balance0002Total = balanceSheet.Find(i => i.atypeId == "00002")?.total ?? 0;
+            var balance0001Total = balanceSheet?.Find(i => i.atypeId == "00001")?.total ?? 0;
+            var balance0002Total = balanceSheet?.Find(i => i.atypeId == "00002")?.total ?? 0;
             result.BusinessBoard.AssetLiabilityRatio = balance0001Total == 0 ? 0 : (balance0002Total / balance0001Total).ToKeepDecimalPlaces(4);
 
             //采购分析
