@@ -101,11 +101,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 db.AddInParam("NUnitID", drList[i]["NUnitID"]);
                 db.AddInParam("NQty", drList[i]["NQty"]);
                 db.AddInParam("UnitRate", drList[i]["UnitRate"]);
-                // MQty and MUnitRate are added a second time here, now taken from the source row,
-                // after the computed values were added above. Which value the statement receives
-                // depends on how AddInParam handles a repeated name.
-                db.AddInParam("MQty", drList[i]["MQty"]);
-                db.AddInParam("MUnitRate", drList[i]["MUnitRate"]);
                 db.AddInParam("MSalePrice", drList[i]["MSalePrice"]);
                 db.AddInParam("MDiscountPrice", drList[i]["MDiscountPrice"]);
                 db.AddInParam("MTaxPrice", drList[i]["MTaxPrice"]);
@@ -315,7 +310,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
         {
             string sql = @"SELECT a.billNumberId,a.billtype,a.BillDate,a.Billcode,a.[comment],a.btypeid,a.etypeid,a.ktypeid,a.period,
                                         a.totalqty,a.Stypeid,a.atypeID,a.DtypeId,a.TEL,a.PackWay,a.Tax,a.WayBillCode,a.[explain],a.etypeid2,a.totalmoney,
-                                        a.IfAudit,a.Ntotalmoney,a.ntotalinmoney,a.redWord,a.totalinmoney,a.CID
+                                        a.IfAudit,a.Ntotalmoney,a.ntotalinmoney,a.redWord,a.totalinmoney,a.CID,a.CustomerTotal,a.NCustomerTotal,a.Checke
                                       from OrderIndex a 
                                       where a.Billcode=@Billcode;";
             // The billtype parameter is added although the query filters only on Billcode, so the
@@ -352,10 +347,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                   @ptypeid as c22, @ktypeid2 as c23, @vipCZMoney  as c24, @ktypeid3  as c25, @checkTime  as c26, @IfAudit  as c27, @Assessor  as c28, @Audit_explain  as c29, @OtherInOutType  as c30,
                                   @AlertDay  as c31, @atypeid  as c32, @draft  as c33, @CID  as c34, @DealBTypeID  as c35, @Ntotalmoney  as c36, @atypeid1  as c37, 1  as c38,@preferencemoney  as c39,@NPreferenceMoney  as c40,@ntotalinmoney  as c41,@UF5 as c42)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
-            // When the NOT EXISTS filter suppresses the insert, @@IDENTITY yields no new key for
+            // When the NOT EXISTS filter suppresses the insert, SCOPE_IDENTITY() yields no new key for
             // this statement, and ToInt32IfNull(0) turns a null result into 0, which SaleWarehouse
             // treats as an insert failure.
-            sql += "select @@IDENTITY;";
+            sql += "select SCOPE_IDENTITY();";
             //获取销售单据号前缀
             string atypeid = GetAtypeid(db, orderIndex.Rows[0]["Stypeid"].ToString(), SaleBilltype);
             // A customer total of zero, null or missing means the order's own inclusive total is
