@@ -122,10 +122,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                         rowNew["BillNumberId"] = dtDetail.Rows[0]["BillNumberId"].ToString();
                         rowNew["ETypeID"] = dtDetail.Rows[0]["ETypeID"].ToString();
                         rowNew["BTypeID"] = dtDetail.Rows[0]["BTypeID"].ToString();
+                        decimal newDetailQty = detail.qty.ToDecimalIfNull(0);
                         AddNewSaleDetail(db, shopID, detail, rowNew);
                         // Only quantity is added, because lines created by AddNewSaleDetail carry
                         // zero price and zero money.
-                        qtyTotal += detail.qty.ToDecimalIfNull(0);
+                        qtyTotal += newDetailQty;
                         isCheckBatch = false;
                         continue;
                     }
