@@ -354,6 +354,7 @@ namespace  RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 var dtProductUnit = SyncFactory.GetProduct(shopID.ToString()).GetProductUnitByPtypeId(db, productIds.ToJoinSqlString());
                 if (dtProductUnit == null || dtProductUnit.Rows.Count == 0)
                 {
+                    db.RollbackTransaction();
                     return "未找到商品的单位信息";
                 }
                 string remark = "";
