@@ -215,7 +215,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                     DataRow iRow = dt.NewRow();
                     // Header values are copied from the first row of the ERP bill. This relies on
                     // the bill having at least one detail line; an empty billDt has no row 0.
-                    iRow["BillNumberId"] = billDt.Rows[0]["BillNumberId"];
+                    iRow["BillNumberId"] = billIndex > 0 ? (object)billIndex : billDt.Rows[0]["BillNumberId"];
                     iRow["STypeId"] = billDt.Rows[0]["STypeId"];
                     iRow["MakeDate"] = billDt.Rows[0]["BillDate"];
                     iRow["OldBillNumberID"] = "0";
