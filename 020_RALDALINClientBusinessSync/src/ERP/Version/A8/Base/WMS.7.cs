@@ -129,10 +129,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                         rowNew["MakeDate"] = dtDetail.Rows[0]["BillDate"];
                         rowNew["BTypeID"] = dtDetail.Rows[0]["btypeid"];
                         rowNew["OldBillNumberID"] = "0";
+                        decimal addedQty = detail.qty.ToDecimalIfNull();
                         AddNewBuyBackDetail(db, shopId, detail, rowNew);
                         isCheckBatch = false;
                         // Added lines carry zero money, so only the quantity total grows here.
-                        totalQty = totalQty + detail.qty.ToDecimalIfNull();
+                        totalQty = totalQty + addedQty;
                     }
                     else if (dtDetailRows.Length > 0)
                     {
@@ -177,6 +178,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                     detail.assUnit = detail.unit;
                                     detail.unitRate = "1";
                                     unitRow = GetUnit(dtDetailRows[0]["ptypeid"].ToString(), dtUnit, new List<ParamCallBackDetail>() { detail });
+                                    orderTax = new IxsaVanOrderTaxHelper(db, shopId).GetBackTaxHelper(detail, row, unitRow);
                                 }
                                 // The flag only ever goes from true to false; a later batch cannot
                                 // restore it.
@@ -269,8 +271,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             rowNew["PriceSource"] = row["PriceSource"];
                             tableNew.Rows.Add(rowNew);
 
-                            // Totals add one share per batch row, so a line split into several
-                            // batches counts orderTax.qty and TaxedMoney once for each batch.
+                            // Totals add each batch row's own quantity and taxed money.
                             totalQty = totalQty + orderTax.qty;
                             taxTotalMoney = taxTotalMoney + orderTax.TaxedMoney;
                         }
@@ -397,11 +398,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                     : "";
                 row["OldID"] = "";
                 row["InputCostPrice"] = 0;
-                // Batch number and dates come straight from the reply, even when batches were
-                // looked up above.
-                row["GoodsNumber"] = detail.batchNumber;
-                row["ProduceDate"] = detail.manufactureDate;
-                row["ValidDate"] = detail.validityDate;
+                // Batch-tracked goods take batch number and dates from the looked-up batch;
+                // other goods take them from the reply.
+                row["GoodsNumber"] = pdRow["IfUseGoodsNum"].ToBoolean(false) ? dr1.JobNumber : detail.batchNumber;
+                row["ProduceDate"] = pdRow["IfUseGoodsNum"].ToBoolean(false) ? dr1.OutFactoryDate : detail.manufactureDate;
+                row["ValidDate"] = pdRow["IfUseGoodsNum"].ToBoolean(false) ? dr1.UsefulEndDate : detail.validityDate;
                 row["GoodsBTypeID"] = 0;
                 row["GoodsCostPrice"] = 0;
                 row["HandZeroCost"] = 0;
