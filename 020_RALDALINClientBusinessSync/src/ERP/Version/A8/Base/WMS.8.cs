@@ -202,9 +202,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                     newRow["MUnitRate"] = unitDatarow["UnitRate"].ToDecimalIfNull(0);
 
                     newRow["MUnitMsg"] = erpDetailRow["MUnitMsg"];
-                    // MPrice multiplies the line amount by the matched unit's rate. With price 2,
-                    // quantity 24 and rate 12 this gives 576.
-                    newRow["MPrice"] = (price * qty * unitDatarow["UnitRate"].ToDecimalIfNull(0)).ToKeepDecimalPlaces(2);
+                    // MPrice multiplies the base price by the matched unit's rate. With price 2
+                    // and rate 12 this gives 24.
+                    newRow["MPrice"] = (price * unitDatarow["UnitRate"].ToDecimalIfNull(0)).ToKeepDecimalPlaces(2);
                     newRow["Incargoid"] = erpDetailRow["Incargoid"];
                     newRow["Outcargoid"] = erpDetailRow["Outcargoid"];
                     newRow["ItemId"] = erpDetailRow["ItemId"];
@@ -438,7 +438,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                     newRow["MUnitRate"] = unitDatarow["UnitRate"].ToDecimalIfNull(0);
 
                     newRow["MUnitMsg"] = erpDetailRow["MUnitMsg"];
-                    newRow["MPrice"] = (price * qty * unitDatarow["UnitRate"].ToDecimalIfNull(0)).ToKeepDecimalPlaces(2);
+                    newRow["MPrice"] = (price * unitDatarow["UnitRate"].ToDecimalIfNull(0)).ToKeepDecimalPlaces(2);
                     newRow["Incargoid"] = erpDetailRow["Incargoid"];
                     newRow["Outcargoid"] = erpDetailRow["Outcargoid"];
                     newRow["ItemId"] = erpDetailRow["ItemId"];
@@ -560,10 +560,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                }
                newRow["KTypeId"] = goodsCheckIsUsing["ktypeId"];
                newRow["PTypeId"] = goodsCheckIsUsing["ptypeid"];
-               // Qty is taken from the auxiliary quantity, not the batch quantity. When the batch
-               // quantity matched, both sides keep the confirmation's values; when it differed,
-               // the reset above made the two equal.
-               newRow["Qty"] = detail.assQty;
+               // Qty is taken from the confirmed base quantity, not the batch quantity. When the
+               // batch quantity matched, both sides keep the confirmation's values; when it
+               // differed, the reset above made the two equal.
+               newRow["Qty"] = detail.qty;
                newRow["ProjectId1"] = "";
                newRow["ProjectId2"] = "";
                newRow["Comment"] = OrderImportUtil.SubOrderCommentLength(" 回写新增：" + detail.assQty + detail.assUnit + remark);
