@@ -88,9 +88,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             db.AddInParam("ktypeid", ktypeid ?? "");
             db.AddInParam("ptypeid", ptypeid ?? "");
             db.AddInParam("stypeid", stypeid ?? "");
+            db.AddInParam("cargoid", cargoid);
 
             // Only billtype is formatted into the text; the other values travel as parameters.
-            string sql = string.Format("exec Web_StockGoodsNumber @OperatorID=@operId,@Ktypeid=@ktypeid,@PtypeId=@ptypeid,@isgoodsnumber=0,@billtypeid={0},@btypeid='',@cargoid=1,@wxproperty=0,@itemid=0,@iscombined=0,@stypeid=@stypeid,@isall=0,@filterStr='',@AllowNegative=0",
+            string sql = string.Format("exec Web_StockGoodsNumber @OperatorID=@operId,@Ktypeid=@ktypeid,@PtypeId=@ptypeid,@isgoodsnumber=0,@billtypeid={0},@btypeid='',@cargoid=@cargoid,@wxproperty=0,@itemid=0,@iscombined=0,@stypeid=@stypeid,@isall=0,@filterStr='',@AllowNegative=0",
                 billtype);
 
             return db.GetDataTable(sql);
@@ -193,10 +194,23 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 
                 List<string> newSerialArrayList = new List<string>();
 
-                // One serial is issued per unit of qty. serialNo must hold at least qty entries,
-                // or serialNo[0] throws.
+                // One serial is issued per unit of qty. When serialNo runs out, available serials
+                // from the ERP fill the remainder.
                 for (int i = 0; i < (int)goodsBatch.qty; i++)
                 {
+                    if (serialNo.Count == 0)
+                    {
+                        var freeRow = dt?.Select().FirstOrDefault();
+                        if (freeRow == null)
+                        {
+                            goodsBatch.productIsUpdate = true;
+                            break;
+                        }
+                        newSerialArrayList.Add(freeRow["Serial"].ToString());
+                        dt.Rows.Remove(freeRow);
+                        continue;
+                    }
+
                     if (dt == null || dt.Rows.Count == 0)
                     {
                         // No serials are available in the ERP, so the caller's serial is submitted
