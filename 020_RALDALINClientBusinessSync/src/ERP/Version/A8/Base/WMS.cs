@@ -420,7 +420,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
         {
             string sql = @"SELECT a.billNumberId,a.billtype,a.BillDate,a.Billcode,a.[comment],a.btypeid,a.etypeid,a.ktypeid,a.period,
                                         a.totalqty,a.Stypeid,a.atypeID,a.DtypeId,a.TEL,a.PackWay,a.Tax,a.WayBillCode,a.[explain],a.etypeid2,a.totalmoney,
-                                        a.IfAudit,a.Ntotalmoney,a.ntotalinmoney,a.redWord,a.totalinmoney,a.CID
+                                        a.IfAudit,a.Ntotalmoney,a.ntotalinmoney,a.redWord,a.totalinmoney,a.CID,a.Checke
                                       from OrderIndex a 
                                       where a.Billcode=@Billcode;";
             db.AddInParam("Billcode", ERPBillNo);
