@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8
             PurchaseStypeByEType belongType = cfg.ExtInfo.FirstOrDefault(x => x.KeyWord == EnumIdentification.IPurchaseStypeByEType.ToString()).KeyValue.ToEnum(PurchaseStypeByEType.BelongStock);
             if (belongType == PurchaseStypeByEType.BelongStock)
             {
-                if (ktype != null)
+                if (ktype != null && !string.IsNullOrEmpty(ktype.StypeID))
                 {
                     erpcfg.STypeId = ktype.StypeID;
                     if (!string.IsNullOrEmpty(ktype.KtypeID))
