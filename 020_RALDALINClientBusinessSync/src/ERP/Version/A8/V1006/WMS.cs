@@ -148,6 +148,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V1006
                     if (item.money.ToDecimalIfNull(0) > 0)
                     {
                         nunCompleteTotal = item.money.ToDecimalIfNull(0);
+                        totalMoney -= nunCompleteTotal;
                         if (nunCompleteTotal != rowAccountInfo["nunCompleteTotal"].ToDecimalIfNull(0))
                             isSelect = 0;
                     }
