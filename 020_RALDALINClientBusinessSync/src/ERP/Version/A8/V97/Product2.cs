@@ -103,7 +103,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V97
 	                                    select p.typeId from ptype p
 	                                    inner join qctproductSelect qps on p.typeId=qps.erpProductId and qps.shopId={raldalinConfig.shopID}
                                         where p.deleted=0 and p.sonnum=0
-	                                    union all
+	                                    union
 	                                    select p.typeId from ptype p
 	                                    where p.deleted=0 and p.sonnum=0 and exists (
 		                                    select erpProductId from
