@@ -473,7 +473,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
             db.AddInParam("DealBTypeID", raldalinConfigErp.BTypeId);
 
             //文本金额
-            db.AddInParam("NTotalMoney", order.itemsFee.ToInt32IfNull(0));
+            db.AddInParam("NTotalMoney", order.itemsFee.ToDecimalIfNull(0));
 
             // Non-positive card ids, including the -1 fallback, are stored as -1.
             VipCardID = raldalinConfigErp.VipCardID > 0 ? raldalinConfigErp.VipCardID : -1;
