@@ -153,7 +153,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             // Wrapping the union as y lets paging, filters and sorting act on the combined set.
             // y.ErpBtypeID is the key column passed for paging.
             db.AddSelect(string.Format("({0}) y", strsqladd.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -256,25 +256,24 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             {
                 if (strsqladd.Length > 0)
                     strsqladd.AppendLine(" union ALL ");
-                // Grouping also uses TelAndAddress, Comment and Tel1, so only rows that agree on
-                // those fields count together. Example: two suppliers coded S01 with different
-                // Tel1 form two groups of one and are not listed.
+                // Grouping is by code or by name alone, so every clashing row counts together.
+                // TelAndAddress, Comment and Tel1 are taken as the largest value in each group.
                 strsqladd.Append(@" 
                --编号重复
                 select(select top 1 b1.bid from btype b1 where b1.UserCode = b.UserCode) as ErpBtypeID,
                 b.UserCode as ErpBtypeNo,
                 (select top 1 b1.fullname from btype b1 where b1.UserCode = b.UserCode) as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,'' as Province,'' as city,'' as county,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel ,'' parName,'' as Area  
+                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,'' as Province,'' as city,'' as county,max(b.TelAndAddress) Address,max(b.Comment) Remark,max(b.Tel1) ErpBtypeTel ,'' parName,'' as Area  
                  from btype b
-                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.UserCode,b.TelAndAddress,b.Comment,b.Tel1 HAVING count(1) > 1
+                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.UserCode HAVING count(1) > 1
 
                 UNION all--名称重复
                 select(select top 1 b1.bid from btype b1 where b1.FullName = b.FullName) as ErpBtypeID,
                 (select top 1 b1.UserCode from btype b1 where b1.FullName = b.FullName) as ErpBtypeNo,
                 b.FullName as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,'' as Province,'' as city,'' as county,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel,'' parName,'' as Area  
+                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,'' as Province,'' as city,'' as county,max(b.TelAndAddress) Address,max(b.Comment) Remark,max(b.Tel1) ErpBtypeTel,'' parName,'' as Area  
                  from btype b
-                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.FullName,b.TelAndAddress,b.Comment,b.Tel1 HAVING count(1) > 1");
+                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.FullName HAVING count(1) > 1");
             }
 
             //添加失败列表
@@ -299,7 +298,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             List<RaldalinSupplierRelations> list = new List<RaldalinSupplierRelations>(); ;
             db.PageSize = pageSize; //单页行数
             db.AddSelect(string.Format("({0}) y", strsqladd.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
