@@ -212,9 +212,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                                   @FeeDeductType as c47,@IsNeedTransport as c48,@TransportId as c49,@DeliveryAddress as c50)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
             // The INSERT is guarded by NOT EXISTS on BillCode or UF5, so a concurrent duplicate
-            // inserts nothing; @@IDENTITY then returns the last identity of the session, and the
+            // inserts nothing; SCOPE_IDENTITY() then returns null, read as 0, and the
             // caller treats anything below 1 as a failed import.
-            sql += @"select @@IDENTITY;";
+            sql += @"select SCOPE_IDENTITY();";
 
 
             string period = GetPeriod(db);
