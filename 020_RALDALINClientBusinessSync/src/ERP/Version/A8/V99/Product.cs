@@ -142,16 +142,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                 }
                 dtSet.Rows.Add(dr);
             }
-            if (dtSet.Rows.Count > 0)
+            // A base unit with rate 1 is required; if none exists, nothing is written and false
+            // is returned.
+            var baseRate = sku.units.Find(i => i.rate.ToDecimalIfNull() == 1);
+            if (dtSet.Rows.Count > 0 && baseRate != null)
             {
                 db.AddInParam("ptypeid", ptypeId);
                 db.AddInParam("items", SqlDbType.Structured, "Type_UnitConvertSet", dtSet);
                 ret = db.ExecProc("Gp_InsertUnitConvertSet");
                 if (ret)
                 {
-                    // A base unit with rate 1 is required here; if none exists, baseRate is null
-                    // and the next lines throw.
-                    var baseRate = sku.units.Find(i => i.rate.ToDecimalIfNull() == 1);
                     // field1 and field2 are the first two units with rate above 1 and different
                     // rates, in list order. Any further units are not written to the extension
                     // table.
