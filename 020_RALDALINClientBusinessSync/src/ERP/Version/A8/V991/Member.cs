@@ -585,7 +585,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V991
             result.data = data.ToEntitiyList<MemberRelation>();
             result.rowCount = totalCount;
             result.pageCount = pageCount;
-            result.pageCount = query.pageIndex;
             result.pageSize = query.pageSize;
 
             return result;
@@ -655,7 +654,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V991
             result.data = data.ToEntitiyList<MemberRelation>();
             result.rowCount = totalCount;
             result.pageCount = pageCount;
-            result.pageCount = query.pageIndex;
             result.pageSize = query.pageSize;
 
             return result;
@@ -684,7 +682,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V991
             result.data = data.ToEntitiyList<RaldalinVipCardRelation>();
             result.rowCount = totalCount;
             result.pageCount = pageCount;
-            result.pageCount = query.pageIndex;
             result.pageSize = query.pageSize;
 
             return result;
