@@ -82,6 +82,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
                     db.RollbackTransaction();
                     result.message = resultStr;
                     _raldalinOtherBillDal.AddPaymentBillRelation(db, cfg.shopID, pay, 2, result.message, "0");
+                    return result;
                 }
 
 
