@@ -113,9 +113,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
                     // "100".
                     item.TotalMoney = (item.TotalMoney.ToDecimalIfNull() - item.PmtFee.ToDecimalIfNull()).ToString();
                     // Takes the first item row for this bill. Select returns an empty array when
-                    // the bill has no item rows, so indexing [0] throws; a bill in the page with
-                    // no SaleBill lines cannot reach this line safely.
-                    item.ErpOrderCode = items.Select("OrderId=" + item.OrderId)[0]["BillOrderCode"].ToString();
+                    // the bill has no item rows, and such a bill gets an empty code.
+                    item.ErpOrderCode = items.Select("OrderId=" + item.OrderId).Select(r => r["BillOrderCode"].ToString()).FirstOrDefault() ?? "";
                     item.OrderItems = itemList
                         .Where(p => p.OrderId == item.OrderId)
                         .ToList();
@@ -177,10 +176,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
             }
             else if (!string.IsNullOrEmpty(param.ErpEmployeeNo))
             {
-                // This reuses the parameter name UserCode. If both an ERP customer number and an
-                // ERP employee number are given, the same name is added twice.
-                db.AddInParam("UserCode", param.ErpEmployeeNo);
-                where.Append("and e.UserCode=@UserCode ");
+                // This uses its own parameter name, separate from the customer number.
+                db.AddInParam("EmpUserCode", param.ErpEmployeeNo);
+                where.Append("and e.UserCode=@EmpUserCode ");
             }
             if (!string.IsNullOrEmpty(param.EcEmployeeId))
             {
