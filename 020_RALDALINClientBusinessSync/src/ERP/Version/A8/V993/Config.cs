@@ -232,17 +232,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 select(select top 1 b1.bid from btype b1 where b1.UserCode = b.UserCode) as ErpBtypeID,
                 b.UserCode as ErpBtypeNo,
                 (select top 1 b1.fullname from btype b1 where b1.UserCode = b.UserCode) as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel ,'' parName,'' as Area  
+                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,(select top 1 b1.TelAndAddress from btype b1 where b1.UserCode = b.UserCode) Address,(select top 1 b1.Comment from btype b1 where b1.UserCode = b.UserCode) Remark,(select top 1 b1.Tel1 from btype b1 where b1.UserCode = b.UserCode) ErpBtypeTel ,'' parName,'' as Area  
                  from btype b
-                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.UserCode,b.TelAndAddress,b.Comment,b.Tel1 HAVING count(1) > 1
+                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.UserCode HAVING count(1) > 1
 
                 UNION all--名称重复
                 select(select top 1 b1.bid from btype b1 where b1.FullName = b.FullName) as ErpBtypeID,
                 (select top 1 b1.UserCode from btype b1 where b1.FullName = b.FullName) as ErpBtypeNo,
                 b.FullName as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel,'' parName,'' as Area   
+                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,(select top 1 b1.TelAndAddress from btype b1 where b1.FullName = b.FullName) Address,(select top 1 b1.Comment from btype b1 where b1.FullName = b.FullName) Remark,(select top 1 b1.Tel1 from btype b1 where b1.FullName = b.FullName) ErpBtypeTel,'' parName,'' as Area   
                  from btype b
-                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.FullName,b.TelAndAddress,b.Comment,b.Tel1 HAVING count(1) > 1");
+                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.FullName HAVING count(1) > 1");
 
            }
            
@@ -269,7 +269,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
            #region 查询部分
            db.PageSize = pageSize;
            db.AddSelect(string.Format("({0}) y", sb.ToString()), "y.ErpBtypeID");
-           if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
+           if (!flag)
            {
                int reasonValue;
                // Reasons are re-parsed as integers before being written into the filter, so text
