@@ -400,7 +400,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                 qr.EcShopStoreID 
                             from nVipCardSign b
                             inner join btype b1 on b.BtypeId=b1.typeid
-                            inner join RaldalinCustomerRelations qr on qr.ErpBtypeID=b1.bid
+                            inner join RaldalinCustomerRelations qr on qr.ErpBtypeID=b.VipCardID
                             where b1.deleted=0 and b1.sonnum=0 and qr.shopID=@shopID and qr.EcShopStoreID in({tmpUserIds.ToJoinString(',')})";
             db.AddInParam("shopID", shopID);
             return db.GetEntityList<Model.BtypeRelations>(sql);
