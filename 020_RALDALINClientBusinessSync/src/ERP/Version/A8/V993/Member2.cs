@@ -32,10 +32,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             query.dicWhere?.TryGetValue("ErpCustomerName", out ErpCustomerName);
             query.dicWhere?.TryGetValue("ReasonType", out ReasonType);
             var shopId = query.shopId;
-            // ReasonType has to be present. If the key is missing, Split runs on null and throws.
+            // A missing ReasonType is treated as an empty value.
             // Split never returns an empty array, so a missing or empty value only means "all"
             // through the "" or "0" entries.
-            var tp = ReasonType.Split(',');
+            var tp = (ReasonType ?? "").Split(',');
             var search_all = tp.Length == 0 || tp.Contains("0") || tp.Contains("");
             // Only cards already recorded in RaldalinCustomerSelect for this shop count as "new" or
             // "duplicate code". The changed, deleted and failed lists do not apply this filter.
