@@ -58,8 +58,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
             db.AddInParam("atypecomment", "");
-            // The procedure's result is not checked, so a failure here still returns null.
+            // A failure of the procedure, a negative return value, is reported to the caller.
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入订单收款方式出错!";
+            }
             return null;
         }
     }
