@@ -62,8 +62,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
             db.AddInParam("atypecomment", "");
-            // The result is not checked. Only a failed header update returns an error message.
+            // A failed header update or a failed payment-row insert (a negative return value)
+            // returns an error message.
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入订单支付方式出错!";
+            }
             return null;
         }
     }
