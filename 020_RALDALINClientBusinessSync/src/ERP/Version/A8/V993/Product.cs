@@ -336,8 +336,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             var btypeTable = db.GetDataTable("select top 1 * from btype where typeId='" + (erp.BtypeInfo.BtypeID ?? "").Replace("'", "''") + "'");
             if (btypeTable != null && btypeTable.Rows.Count > 0)
             {
-                // These keys exist only when the btype row is found. SetPtypePrice indexes them
-                // directly and throws KeyNotFoundException otherwise.
+                // These keys exist only when the btype row is found. SetPtypePrice treats
+                // missing keys as empty values.
                 erpKey.Add("Price", btypeTable.Rows[0]["Price"].ToString());
                 erpKey.Add("buyprice", btypeTable.Rows[0]["buyprice"].ToString());
                 erpKey.Add("SaleZekou", btypeTable.Rows[0]["SaleZekou"].ToString());
@@ -510,12 +510,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 
         private void SetPtypePrice(BillPTypePriceParam queryParam, DataRow row, ResultPTypeuUitsList unit, Dictionary<string, object> erpKey)
         {
-            var Tax = erpKey["Tax"].ToDecimalIfNull(); var SaleZekou = erpKey["SaleZekou"].ToDecimalIfNull();
-            var BuyZekou = erpKey["BuyZekou"].ToDecimalIfNull(); var disCount = erpKey["disCount"].ToDecimalIfNull(1);
-            var strSalePrice = erpKey["Price"].ToString(); var strBuyPrice = erpKey["buyprice"].ToString();
+            var Tax = erpKey["Tax"].ToDecimalIfNull(); var SaleZekou = erpKey.ContainsKey("SaleZekou") ? erpKey["SaleZekou"].ToDecimalIfNull() : 0;
+            var BuyZekou = erpKey.ContainsKey("BuyZekou") ? erpKey["BuyZekou"].ToDecimalIfNull() : 0; var disCount = erpKey["disCount"].ToDecimalIfNull(1);
+            var strSalePrice = erpKey.ContainsKey("Price") ? erpKey["Price"].ToString() : ""; var strBuyPrice = erpKey.ContainsKey("buyprice") ? erpKey["buyprice"].ToString() : "";
             var PricePlaces = erpKey["PricePlaces"].ToInt32IfNull(); var DiscountPlaces = erpKey["DiscountPlaces"].ToInt32IfNull();
             var PriceStrategy = erpKey["PriceStrategy"] as Dictionary<int, string>;
-            var PriceTrackConfig = erpKey["PriceTrackConfig"] as Dictionary<string, int>;
+            var PriceTrackConfig = erpKey.ContainsKey("PriceTrackConfig") ? erpKey["PriceTrackConfig"] as Dictionary<string, int> : new Dictionary<string, int>();
             if (queryParam.userType == "1")
             {
                 //销售预警
@@ -535,8 +535,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         //如果是促销样卡最低售价，则按 客户促销折扣Btype中，以往促销出货价最低的记录（取具体客户），同款商品取 该记录 的折扣 设置为 折扣预警参考价
                         case "SaleRecPrice":
                             // The recent-sale-price strategy applies only when the track config
-                            // flag equals 1. A missing PriceTrackConfig entry (null when the
-                            // second table is empty) throws here.
+                            // flag equals 1. A missing PriceTrackConfig entry (when the second
+                            // table is empty) counts as an empty config and skips this strategy.
                             if (PriceTrackConfig.ContainsKey("saleRecentlyPriceTrack") && PriceTrackConfig["saleRecentlyPriceTrack"] == 1)
                             {
                                 SaleRecPrice(row, unit, Tax, SaleZekou, disCount, strSalePrice, PricePlaces, DiscountPlaces);
