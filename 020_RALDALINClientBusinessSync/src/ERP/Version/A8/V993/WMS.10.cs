@@ -130,7 +130,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Money, TotalMon.ToKeepDecimalPlaces(2, false), TotalMon.ToKeepDecimalPlaces(2, false), dateSetSql, BuyGoodsExchangeType, erpBillNoSql));
 
 
-                DraftQTY(db, billIndex.Rows[0]["BillNumberId"].ToInt32IfNull(0), SaleGoodsExchangeType.ToInt32IfNull(0));
+                DraftQTY(db, billIndex.Rows[0]["BillNumberId"].ToInt32IfNull(0), BuyGoodsExchangeType.ToInt32IfNull(0));
                 AddMultAtype(db, dtMulAccount);
 
                 // 更新Summary或Comment
@@ -140,7 +140,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     // Comment or explain, a space is used in its place. The incoming remark is
                     // merged into the existing comment unless the comment already contains it.
                     var AppendStr = (billIndex.Rows[0]["Comment"].ToString().Contains(strBackRemark) || billIndex.Rows[0]["explain"].ToString().Contains(strBackRemark)) ? " " : strBackRemark;
-                    param.remark = billIndex.Rows[0]["Comment"].ToString().Contains(param.remark) ? billIndex.Rows[0]["Comment"].ToString() :
+                    param.remark = billIndex.Rows[0]["Comment"].ToString().Contains(param.remark ?? "") ? billIndex.Rows[0]["Comment"].ToString() :
                         billIndex.Rows[0]["Comment"].ToString() + " " + param.remark;
                     UpdateBillSummaryOrComment(db, billIndex.Rows[0]["BillNumberID"].ToInt32IfNull(0), param.RaldalinConfig.SummaryOrComment, AppendStr + param.remark,
                         billIndex.Rows[0]["Comment"].ToString(), billIndex.Rows[0]["explain"].ToString(), "BillIndex");
@@ -259,7 +259,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         var lstGoodsBatchInfo = new List<GoodsBatchQuery>();
                         if (drBackDetail["IfUseGoodsNum"].ToBoolean(false))
                         {
-                            if (inorout == "o")
+                            if (string.Equals(inorout, "O", StringComparison.OrdinalIgnoreCase))
                             {
                                 lstGoodsBatchInfo = GetGoodsBatchInfoList(db, shopID, drBackDetail, "", SaleBilltype.ToInt32IfNull(0), pCallBack);
                             }
@@ -301,7 +301,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             comment = pCallBack.remark;
                             //如果数量不等则修改商品的的数
                             //当出库时
-                            if (drBackDetail["IfUseGoodsNum"].ToBoolean(false) && inorout == "o")
+                            if (drBackDetail["IfUseGoodsNum"].ToBoolean(false) && string.Equals(inorout, "O", StringComparison.OrdinalIgnoreCase))
                             {
                                 // When the allocated batch quantity differs from the returned
                                 // quantity, the callback item is rewritten to that quantity in the
@@ -363,7 +363,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             buyGoodsRow["intisUnitTow"] = drBackDetail["IsUnit2"];
                             if (drBackDetail["IfSerial"].ToBoolean(false))
                             {
-                                buyGoodsRow["Serial"] = GetSerial(db, inorout == "o" ? 1 : 0, pCallBack.serialNo, goodBatch, drBackDetail["STypeID"].ToString());
+                                buyGoodsRow["Serial"] = GetSerial(db, string.Equals(inorout, "O", StringComparison.OrdinalIgnoreCase) ? 1 : 0, pCallBack.serialNo, goodBatch, drBackDetail["STypeID"].ToString());
                                 isCheckBatch = isCheckBatch && !goodBatch.productIsUpdate;
                             }
                             else
