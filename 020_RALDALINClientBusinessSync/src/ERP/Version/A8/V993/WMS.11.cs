@@ -255,8 +255,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 //3、插入BillIndex
                 BIndex = AddSaleBackIndexInfo(db, param, erpNumber, Alertday);
                 // AddSaleBackIndexInfo returns 0 rather than -1 when its duplicate guard inserts
-                // nothing, so this check does not catch that case.
-                if (BIndex == -1)
+                // nothing, so this check treats any id not above 0 as a failure.
+                if (BIndex <= 0)
                 {
                     throw new WMSException(-2, "添加销售退货单信息失败！");
                 }
@@ -306,7 +306,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             {
                 // Posting runs after commit, so a posting failure still leaves the saved bill;
                 // StopCallBack prevents the callback from creating it again.
-                throw new WMSException(StopCallBack, "单据保存成功，" + ex.Message, param.ERPBillNo);
+                throw new WMSException(StopCallBack, "单据保存成功，" + ex.Message, erpNumber);
             }
 
             return erpNumber;
