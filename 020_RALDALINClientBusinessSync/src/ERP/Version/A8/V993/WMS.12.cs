@@ -177,6 +177,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 assPrice,
                 total;
             var isShowMDate = IsSetDate(param.RaldalinConfig.ExtInfo);
+            var headKTypeId = param.raldalinConfigErp.KTypeId;
+            var headKtypeInfo = param.raldalinConfigErp.KtypeInfo;
             foreach (var c in list)
             {
                 var plist = product.GetErpProductByEcNo(db, shopId, new List<string> {c.skuNo});
@@ -192,8 +194,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 
                 var rowunit = GetUnit(pinfo.ERPType, units, new List<ParamCallBackDetail> {detailParam});
                 // When a line names a different storage than the header, the ERP config is
-                // reloaded and overwrites the warehouse on param. The overwrite stays in place for
-                // the following lines until another line triggers a new lookup.
+                // reloaded and overwrites the warehouse on param. Lines using the header's storage
+                // get the header's warehouse back.
                 if (param.storageNo != c.storageNo)
                 {
                     config.shopId = shopId;
@@ -202,6 +204,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     var erpConfig = GetErpConfig(db, config, param.RaldalinConfig);
                     param.raldalinConfigErp.KTypeId = erpConfig.KTypeId;
                     param.raldalinConfigErp.KtypeInfo = erpConfig.KtypeInfo;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headKTypeId;
+                    param.raldalinConfigErp.KtypeInfo = headKtypeInfo;
                 }
 
                 #region 如果商品不启用 批号 日期
@@ -288,7 +295,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         price = buyprice["Price"].ToDecimalIfNull();
                         // The assistant-unit price comes from the cost total over the assistant
                         // quantity. For example, a total of 120 with assQty 10 gives 12.
-                        assPrice = buyprice["Total"].ToDecimalIfNull() / c.assQty.ToDecimalIfNull();
+                        if (c.assQty.ToDecimalIfNull() != 0)
+                            assPrice = buyprice["Total"].ToDecimalIfNull() / c.assQty.ToDecimalIfNull();
                         total = buyprice["Total"].ToDecimalIfNull();
                     }
                 }
