@@ -507,13 +507,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     if (item.money.ToDecimalIfNull() > 0)//单个核销金额大于0
                     {
                         money = item.money.ToDecimalIfNull();
-                        // An explicit amount is written off as given and is not taken from
-                        // totalMoney. Only bills without an amount use up the running remainder.
+                        // An explicit amount is written off as given, up to what is left of
+                        // totalMoney, and uses up the running remainder like bills without one.
                         if (money != row["nunCompleteTotal"].ToDecimalIfNull())//核销金额不等于销售单的核销额
                         {
                             // Once set to 0, IsSelect is never set back to 1. Every later bill in
                             // the list is then also sent as not selected.
                             IsSelect = 0;
+                        }
+                        totalMoney -= money;
+                        if (totalMoney < 0)
+                        {
+                            money -= Math.Abs(totalMoney);
+                            IsSelect = 0;
+                            isBreak = true;
                         }
                     }
                     else//没有填写核销金额（付款单填负值，收款单填正值）
