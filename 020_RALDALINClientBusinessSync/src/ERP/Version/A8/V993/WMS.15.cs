@@ -46,6 +46,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             var detailList = param.detail;
             var showOrder = 1;//默认显示序号为1
             IxsaVanOrderTaxHelper helper = null;
+            var headKTypeId = param.raldalinConfigErp.KTypeId;
+            var headKtypeInfo = param.raldalinConfigErp.KtypeInfo;
             var goodsIsGift = false;//是否赠品
             List<GoodsBatchQuery> goodsBatchInfoList = new List<GoodsBatchQuery>();
             string detailComment = "";
@@ -77,6 +79,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     RaldalinConfigErp erpConfigNew = GetErpConfig(db, paramConfigNew, param.RaldalinConfig);
                     param.raldalinConfigErp.KTypeId = erpConfigNew.KTypeId;
                     param.raldalinConfigErp.KtypeInfo = erpConfigNew.KtypeInfo;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headKTypeId;
+                    param.raldalinConfigErp.KtypeInfo = headKtypeInfo;
                 }
                 //临时多仓库代码-结束
 
@@ -304,6 +311,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             paramConfigNew.shopId = shopId;
             var detailList = param.detail;
             var showOrder = 1;//默认显示序号为1
+            var headKTypeId = param.raldalinConfigErp.KTypeId;
+            var headKtypeInfo = param.raldalinConfigErp.KtypeInfo;
             var goodsIsGift = false;//是否赠品
             string detailComment = "";
             var isSetDate = IsSetDate(param.RaldalinConfig.ExtInfo);//获取是否添加保质期和生产日期
@@ -327,6 +336,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     RaldalinConfigErp erpConfigNew = GetErpConfig(db, paramConfigNew, param.RaldalinConfig);
                     param.raldalinConfigErp.KTypeId = erpConfigNew.KTypeId;
                     param.raldalinConfigErp.KtypeInfo = erpConfigNew.KtypeInfo;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headKTypeId;
+                    param.raldalinConfigErp.KtypeInfo = headKtypeInfo;
                 }
                 //临时多仓库代码-结束
 
