@@ -51,6 +51,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             //取系统变量 "ExtInfo"　配置都标识默认返回二期的批次与效期字段
             bool isSetDate = IsSetDate(param.RaldalinConfig.ExtInfo);
 
+            var headerKTypeId = param.raldalinConfigErp.KTypeId;
+            var headerKtypeInfo = param.raldalinConfigErp.KtypeInfo;
+
             foreach (ParamCallBackDetail deatil in list)
             {
                 List<RaldalinProductRelations> productRelations = product.GetErpProductByEcNo(db, shopId, new List<string>() { deatil.skuNo });
@@ -67,8 +70,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 ParamCallBackDetail callBackDetail = deatil.Copy<ParamCallBackDetail>();
                 DataRow dataRow = GetUnit(productRelation.ERPType, ProductUnits, new List<ParamCallBackDetail> { callBackDetail });
                 // A line stored in a different warehouse than the bill header reloads the
-                // warehouse config and overwrites KTypeId and KtypeInfo on param.raldalinConfigErp,
-                // so every later line also uses that warehouse until another line changes it.
+                // warehouse config and overwrites KTypeId and KtypeInfo on param.raldalinConfigErp;
+                // a line in the header warehouse restores the header values.
                 if (param.storageNo != deatil.storageNo)
                 {
                     paramConfig.shopId = shopId;
@@ -77,6 +80,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     RaldalinConfigErp ErpConfig = GetErpConfig(db, paramConfig, param.RaldalinConfig);
                     param.raldalinConfigErp.KTypeId = ErpConfig.KTypeId;
                     param.raldalinConfigErp.KtypeInfo = ErpConfig.KtypeInfo;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headerKTypeId;
+                    param.raldalinConfigErp.KtypeInfo = headerKtypeInfo;
                 }
                 goods = new List<GoodsBatchQuery>();
 
@@ -447,11 +455,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 db.AddInParam("MUnitMsg_" + showOrder, "");
                 db.AddInParam("MPrice_" + showOrder, 0);
 
-                // When the secondary unit rate is 0 or less, none of the nqty, stocknqty, NUnitID
-                // or UnitRate parameters for this line is added, but the insert still refers to
-                // them.
+                // When there is no secondary unit or its rate is 0 or less, the nqty, stocknqty,
+                // NUnitID and UnitRate parameters for this line are added as 0.
                 dataRow = ProductUnits.Select("ptypeid='" + productRelation.ERPType + "' and RateType=1").FirstOrDefault();
-                if (dataRow != null)
+                if (dataRow != null && dataRow["UnitRate"].ToDecimalIfNull() > 0)
                 {
                     if (dataRow["UnitRate"].ToDecimalIfNull() > 0)
                     {
