@@ -370,7 +370,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                     detail.unitRate = "1";
                                     Unit = GetUnit((Drs[0]["ptypeid"].ToString()), dtUnit, new List<ParamCallBackDetail>() { detail });
                                 }
-                                isCheckBatch = isCheckBatch ? true : (dr.productIsUpdate ? false : true);
+                                isCheckBatch = isCheckBatch && !dr.productIsUpdate;
                             }
 
                             IxsaVanOrderTaxHelper back = new IxsaVanOrderTaxHelper(db, shopID).GetBackTaxHelper(detail, Dr, Unit);
@@ -443,7 +443,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             if (Dr["IfSerial"].ToBoolean(false))
                             {
                                 nextRow["Serial"] = GetSerial(db,1, detail.serialNo, dr, dtDetail.Rows[0]["STypeID"].ToString());
-                                isCheckBatch = isCheckBatch ? true : (dr.productIsUpdate ? false : true);
+                                isCheckBatch = isCheckBatch && !dr.productIsUpdate;
                             }
                             else
                                 nextRow["Serial"] = "";
