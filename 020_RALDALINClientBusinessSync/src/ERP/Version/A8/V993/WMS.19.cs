@@ -239,9 +239,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 {
                     if (helper.MPrice > 0)
                     {
-                        helper.Price = helper.MPrice / helper.qty;
-                        helper.disPrice = helper.MdisPrice / helper.qty;
-                        helper.TaxedPrice = helper.MTaxedPrice / helper.qty;
+                        helper.Price = helper.MPrice / helper.MUnitRate;
+                        helper.disPrice = helper.MdisPrice / helper.MUnitRate;
+                        helper.TaxedPrice = helper.MTaxedPrice / helper.MUnitRate;
                     }
                 }
                 if (helper.MPrice.IsNull() || helper.MPrice == 0)
@@ -507,7 +507,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             // warehouse is kept.
             newRow["ktypeid"] = addDataParam.ParamCallBack.raldalinConfigErp.KTypeId.IsNullOrEmpty() ?
                 oldRow["ktypeid"].ToString() : addDataParam.ParamCallBack.raldalinConfigErp.KTypeId;
-            newRow["BillCode"] = addDataParam.ParamCallBack.billDate.ToDateTimeIfNull(new DateTime()).ToString("yyyy-MM-dd");
+            newRow["BillDate"] = addDataParam.ParamCallBack.billDate.ToDateTimeIfNull(new DateTime()).ToString("yyyy-MM-dd");
             newRow["Billcode"] = addDataParam.NewErpNumber;
             newRow["BillType"] = addDataParam.ErpVchType;
             string remark = "原单:" + addDataParam.ParamCallBack.ERPBillNo + " 第三方回写生成 " + addDataParam.ParamCallBack.remark;
