@@ -86,6 +86,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         datarowDetail = customFieldDetailsTable.NewRow();
                         datarowDetail["BillId"] = billId;
                         datarowDetail["Detailid"] = dataorginal["id"];
+                        datarowDetail["BillType"] = erpBillType;
+                        customFieldDetailsTable.Rows.Add(datarowDetail);
                     }
                     // Quantities accumulate onto the existing custom-field value, so a callback
                     // that is replayed adds the same amount again.
@@ -99,6 +101,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         datarowDetail = customFieldDetailsTable.NewRow();
                         datarowDetail["BillId"] = billId;
                         datarowDetail["Detailid"] = dataorginal["id"];
+                        datarowDetail["BillType"] = erpBillType;
+                        customFieldDetailsTable.Rows.Add(datarowDetail);
                     }
                     datarowDetail[cfdPairs["OutQty"]] = datarowDetail[cfdPairs["OutQty"]].ToDecimalIfNull(decimal.Zero) + pDetail.assQty.ToDecimalIfNull(decimal.Zero);
                 }
@@ -107,8 +111,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 // Each carries the running total, so the last one written wins.
                 if (datarowDetail != null)
                 {
-                    // ItemArray copies the values into the clone, so a row built with NewRow is
-                    // never attached to customFieldDetailsTable itself. IsAdd records whether an
+                    // ItemArray copies the values into the clone. IsAdd records whether an
                     // INSERT or an UPDATE will be generated.
                     dtDetailCustomfield.Rows.Add(datarowDetail.ItemArray);
                     dtDetailCustomfield.Rows[dtDetailCustomfield.Rows.Count - 1]["IsAdd"] = isAdd;
@@ -150,10 +153,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         }
                         // For orderType 2 the OUT field is prefixed with a comma, which is
                         // stripped here. If neither key is configured, fieldData stays empty and
-                        // the UPDATE has an empty SET clause.
+                        // no UPDATE is generated.
                         fieldData = fieldData.TrimStart(',');
-                        sqlExec += String.Format(@"update Custom_BillDetails set {0} where BillId={1} and Detailid={2} and BillType={3};"
-                          , fieldData, itemDetail["BillId"], itemDetail["Detailid"], erpBillType);
+                        if (!fieldData.IsNullOrEmpty())
+                            sqlExec += String.Format(@"update Custom_BillDetails set {0} where BillId={1} and Detailid={2} and BillType={3};"
+                              , fieldData, itemDetail["BillId"], itemDetail["Detailid"], erpBillType);
                     }
                     else
                     {
