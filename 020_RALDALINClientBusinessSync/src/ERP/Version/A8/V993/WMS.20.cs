@@ -160,6 +160,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     // Batch-tracked products get their batches from GetGoodsBatchInfoList. Other
                     // products get one synthetic batch carrying the confirmed quantity and the
                     // row's cost price.
+                    batchs = new List<GoodsBatchQuery>();
                     if (raldalinProduct.IsJobNumber == 1)
                     {
                         // Inbound transfers run the batch-consistency check before batches are
