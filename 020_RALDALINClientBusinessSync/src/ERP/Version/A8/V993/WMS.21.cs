@@ -476,8 +476,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 dr["MQty"] = detail.assQty;
                 dr["MUnitRate"] = rowUnitInfo["UnitRate"].ToDecimalIfNull();
                 dr["MUnitMsg"] = rowDetail["MUnitMsg"];
-                // For example, price 5 × qty 24 × rate 12 gives 1440.00.
-                dr["MPrice"] = (price * goods.qty * rowUnitInfo["UnitRate"].ToDecimalIfNull()).ToKeepDecimalPlaces(2);
+                // For example, price 5 × rate 12 gives 60.00.
+                dr["MPrice"] = (price * rowUnitInfo["UnitRate"].ToDecimalIfNull()).ToKeepDecimalPlaces(2);
 
                 dr["Incargoid"] = rowDetail["Incargoid"];
                 dr["Outcargoid"] = rowDetail["Outcargoid"];
