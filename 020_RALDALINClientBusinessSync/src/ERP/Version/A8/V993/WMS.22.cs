@@ -84,10 +84,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     // Direction code 1 means inbound and 0 means outbound. Both serial lookup and
                     // product update follow the order direction.
                     newRow["Serial"] = GetSerial(db, addDataParam.OrderInOrOut == EnumUpInOrOut.入库 ? 1 : 0, detail.serialNo, detailRom, rowDetail["STypeID"].ToString());
-                    // This overwrites the flag instead of combining it, so a serial-tracked line
-                    // can clear a flag that an earlier line or batch set. The other bill types use
-                    // OR here.
-                    addDataParam.IsUpdateProuct = detailRom.productIsUpdate;
+                    // The flag is combined with OR, as in the other bill types, so a flag that an
+                    // earlier line or batch set is kept.
+                    addDataParam.IsUpdateProuct = addDataParam.IsUpdateProuct || detailRom.productIsUpdate;
                 }
                 else
                 {
