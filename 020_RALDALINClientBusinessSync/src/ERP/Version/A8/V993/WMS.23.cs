@@ -37,7 +37,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             // one warehouse line can become several bill rows.
             foreach (var item in goodsBatches)
             {
-                DataRow rowNew1 = rowNew.Table.NewRow();
+                DataRow rowNew1 = tb_type.NewRow();
 
                 rowNew1["STypeID"] = rowNew["STypeID"];
                 rowNew1["BillNumberId"] = rowNew["BillNumberId"];
@@ -162,7 +162,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             DataTable tb_type = rowNew.Table.Clone();
             var row = GetUnit(raldalinProduct.ERPType, unitTable, new List<ParamCallBackDetail> { detail });
             var unit = unitTable.Select($"ptypeid = '{raldalinProduct.ERPType}' and RateType=1").FirstOrDefault();
-            DataRow rowNew1 = rowNew.Table.NewRow();
+            DataRow rowNew1 = tb_type.NewRow();
 
             rowNew1["BillNumberId"] = rowNew["BillNumberId"];
             rowNew1["PtypeId"] = raldalinProduct.ERPType;
@@ -265,7 +265,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             DataTable tb_type = rowNew.Table.Clone();
             var row = GetUnit(raldalinProduct.ERPType, unitTable, new List<ParamCallBackDetail> { detail });
             var unit = unitTable.Select($"ptypeid = '{raldalinProduct.ERPType}' and RateType=1").FirstOrDefault();
-            DataRow rowNew1 = rowNew.Table.NewRow();
+            DataRow rowNew1 = tb_type.NewRow();
 
             rowNew1["BillNumberId"] = rowNew["BillNumberId"];
             rowNew1["PtypeId"] = raldalinProduct.ERPType;
@@ -370,7 +370,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             // that batch's number and dates.
             foreach (var item in goodsBatches)
             {
-                DataRow rowNew1 = rowNew.Table.NewRow();
+                DataRow rowNew1 = tb_type.NewRow();
 
                 rowNew1["STypeID"] = rowNew["STypeID"];
                 rowNew1["ETypeID"] = rowNew["ETypeID"];
@@ -483,7 +483,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             // Other stock issues produce one row per batch. An empty list yields an empty table.
             foreach (var item in goodsBatches)
             {
-                DataRow rowNew1 = rowNew.Table.NewRow();
+                DataRow rowNew1 = tb_type.NewRow();
                 rowNew1["BillNumberId"] = rowNew["BillNumberId"];
                 rowNew1["STypeID"] = rowNew["STypeID"];
                 rowNew1["ETypeID"] = rowNew["ETypeID"];
@@ -505,10 +505,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 }
                 rowNew1["PtypeId"] = rowNew["PtypeId"];
                 rowNew1["KTypeId"] = rowNew["ktypeId"];
-                // Qty here takes assQty, in the reported unit, while NQty below divides qty, the
-                // base quantity. The two agree only after a batch rewrite or when the reported
-                // unit is the base unit.
-                rowNew1["Qty"] = detail.assQty;
+                // Qty here takes qty, the base quantity, which NQty below also divides.
+                rowNew1["Qty"] = detail.qty;
                 rowNew1["JobNumber"] = "";
                 rowNew1["GoodsNo"] = 0;
                 // OutFactoryDate is always DateTime.MaxValue. The real production date goes into
@@ -519,11 +517,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 rowNew1["Serial"] = raldalinProduct.IsEnableSerial == "1" ? GetSerial(db, 1, detail.serialNo, item, rowNew["STypeId"].ToString()) : "";
                 rowNew1["InputCostPrice"] = 0;
                 rowNew1["GoodsOrder"] = -1;
-                // Batch number and dates come from the detail line, not from the batch item. Every
-                // row in the loop gets the same values.
-                rowNew1["GoodsNumber"] = detail.batchNumber;
-                rowNew1["ProduceDate"] = detail.manufactureDate;
-                rowNew1["ValidDate"] = detail.validityDate;
+                // Batch number and dates come from the batch item, so each row carries its own
+                // batch values.
+                rowNew1["GoodsNumber"] = item.JobNumber;
+                rowNew1["ProduceDate"] = item.OutFactoryDate;
+                rowNew1["ValidDate"] = item.UsefulEndDate;
                 rowNew1["GoodsBTypeID"] = "";
                 rowNew1["GoodsCostPrice"] = 0;
                 rowNew1["GoodsCostTotal"] = 0;
