@@ -29,7 +29,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
         {
             string WMSSNCode = String.Empty;
 
-            DataTable dt = new DataTable();
+            DataTable dt = rowNew.Table.Clone();
             DataRow unit = GetUnit(raldalinProduct.ERPType, unitTable, new List<ParamCallBackDetail>() { detail });
             // unit2 is the product's RateType=1 unit. When it is absent, NUnitId and UnitRate stay
             // unset and NQty stays 0.
@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
 
                 dr["PtypeId"] = rowNew["PtypeId"];
                 dr["KTypeId"] = rowNew["ktypeId"];
-                dr["Qty"] = detail.assQty;
+                dr["Qty"] = detail.qty;
                 dr["SalePrice"] = "0";
                 dr["Discount"] = 0;
                 dr["DiscountPrice"] = "0";
@@ -127,7 +127,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 // column is empty.
                 dr["Serial"] = raldalinProduct.IsEnableSerial == "1" ? GetSerial(db, 1, detail.serialNo, goodsBatch, rowNew["STypeId"].ToString()) : "";
 
-                dt.Rows.Add(dr);
+                dt.Rows.Add(dr.ItemArray);
             }
 
             return dt;
@@ -207,7 +207,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     if (item.Qty - item.BackQty > backQty)
                     {
                         dr["Qty"] = item.Qty - item.BackQty - backQty;
-                        dr["MQty"] = dr["MQty"];
+                        dr["MQty"] = item.Qty != 0 ? dr["MQty"].ToDecimalIfNull(0) * (item.Qty - item.BackQty - backQty) / item.Qty : dr["MQty"];
 
                         dtDetail.Rows.Add(dr.ItemArray);
                     }
@@ -264,7 +264,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     if (IsSyncWaveOrder && orderItem.Qty - orderItem.BackQty > 0)
                     {
                         dr["Qty"] = orderItem.Qty - orderItem.BackQty;
-                        dr["MQty"] = dr["MQty"];
+                        dr["MQty"] = orderItem.Qty != 0 ? orderItem.SaleQty * (orderItem.Qty - orderItem.BackQty) / orderItem.Qty : dr["MQty"];
                     }
                 }
 
