@@ -40,7 +40,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                              "        where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
             // The new header id is read back in the same batch as the insert. Callers pass it on
             // as indexId to the detail writers.
-            sqlmanager += $"select @@IDENTITY;";
+            sqlmanager += $"select SCOPE_IDENTITY();";
             db.AddInParam("totalinmoney", row["totalinmoney"]);
             db.AddInParam("ntotalinmoney", row["ntotalinmoney"]);
             db.AddInParam("atypeid", row["atypeID"]);
@@ -52,7 +52,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             db.AddInParam("Explain", row["Explain"]);
             db.AddInParam("BtypeId", row["btypeid"]);
             db.AddInParam("EtypeId", row["etypeid"]);
-            db.AddInParam("Ktypeid", row["etypeid"]);
+            db.AddInParam("Ktypeid", row["ktypeid"]);
             db.AddInParam("STypeID", row["Stypeid"]);
             db.AddInParam("Checke", row["Checke"]);
             db.AddInParam("Period", row["Period"]);
@@ -168,6 +168,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 indexTable.Rows[0]["BillDate"] = GetBillDate(
                     paramCallBack.RaldalinConfig.ExtInfo, paramCallBack.billDate,
                     indexTable.Rows[0]["BillDate"].ToString(), "yyyy-MM-dd");
+                db.AddInParam("BillDate", indexTable.Rows[0]["BillDate"]);
+            }
+            else
+            {
                 db.AddInParam("BillDate", indexTable.Rows[0]["BillDate"]);
             }
             // A null ERPBillNo is sent as an empty string, so the update below then matches only
