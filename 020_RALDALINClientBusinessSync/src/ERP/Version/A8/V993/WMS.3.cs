@@ -134,7 +134,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                 detail.unitRate = "1";
                                 dr = GetUnit(drDetailSelect[0]["ptypeid"].ToString(), dtUnits, new List<ParamCallBackDetail>() { detail });
                             }
-                            isCheckBatch = isCheckBatch ? true : (gb.productIsUpdate == true ? false : true);
+                            isCheckBatch = isCheckBatch ? (gb.productIsUpdate == true ? false : true) : false;
                         }
                         IxsaVanOrderTaxHelper bt = new IxsaVanOrderTaxHelper(db, shopID).GetBackTaxHelper(detail, row, dr);
 
@@ -151,7 +151,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         drNew["ValidDate"] = gb.UsefulEndDate;//到期日期
                         drNew["GoodsBTypeID"] = row["GoodsBTypeID"];
                         drNew["GoodsCostPrice"] = gb.price;
-                        drNew["GoodsCostTotal"] = row["GoodsCostPrice"].ToDecimalIfNull(0) * bt.qty;
+                        drNew["GoodsCostTotal"] = gb.price * bt.qty;
                         drNew["HandZeroCost"] = row["HandZeroCost"];
                         if (StypeTransferInBilltype == billType)
                         {
@@ -188,7 +188,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         if (row["IfSerial"].ToBoolean(false))//启用序列号
                         {
                             drNew["Serial"] = GetSerial(db, 1, detail.serialNo, gb, dtDetail.Rows[0]["STypeID"].ToString());
-                            isCheckBatch = isCheckBatch ? true : (gb.productIsUpdate == true ? false : true);
+                            isCheckBatch = isCheckBatch ? (gb.productIsUpdate == true ? false : true) : false;
                         }
                         else
                         {
@@ -444,7 +444,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 config.erpBillKtypeId = dtBill.Rows[0]["KtypeId"].ToString();//查找ERP关联仓库
                 param.raldalinConfigErp = new WMS().GetErpConfig(db, config, param.RaldalinConfig);//查找ERP关联仓库
                 //是否存在多账户信息
-                DataTable dtMulAtype = GetMulAccount(db, param.ERPBillNo, SaleOrderReturnBilltype);
+                DataTable dtMulAtype = GetMulAccount(db, param.ERPBillNo, "6");
                 DataTable dtDetail = db.GetDataTable("select a.*,p.UserCode as PUserCode,p.IfUseGoodsNum,p.IfSerial,b.etypeid,b.btypeid,b.Stypeid,b.BillDate,pu.FullName as SaleUnitName from BuyBackBill a inner join BillIndex b on a.BillNumberId = b.BillNumberId  inner join ptype p on a.PtypeId = p.typeId left join PType_Units pu ON a.MUnitID = pu.UnitsId where b.BillType = 6 and b.BillCode = '" + ToSqlText(param.ERPBillNo) + "'"); //查询单据明细
 
                 db.BeginTransaction();
