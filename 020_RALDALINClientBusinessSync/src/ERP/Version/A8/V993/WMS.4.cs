@@ -41,8 +41,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 // The detail rows are read before the transaction starts. They are the source for
                 // matching callback lines and for the values copied into the rebuilt rows.
                 // BillType 126 keeps this query to received-gift bills.
-                DataTable dtDetail = db.GetDataTable("select a.*,p.UserCode as PUserCode,p.IfUseGoodsNum,p.IfSerial,b.etypeid,b.btypeid,b.Stypeid,b.BillDate from givemebill a inner join BillIndex b on a.BillNumberId = b.BillNumberId " +
+                DataTable dtDetail = db.GetDataTable("select a.*,p.UserCode as PUserCode,p.IfUseGoodsNum,p.IfSerial,b.etypeid,b.btypeid,b.Stypeid,b.BillDate,pu.FullName as SaleUnitName from givemebill a inner join BillIndex b on a.BillNumberId = b.BillNumberId " +
                     " inner join ptype p on a.PtypeId = p.typeId " +
+                    " left join PType_Units pu ON a.MUnitID = pu.UnitsId" +
                     " where b.BillType = 126 and b.BillCode = '" + EscapeSqlValue(param.ERPBillNo) + "'");
                 // Everything from here to the commit runs as one unit. That covers the
                 // draft-quantity delete, the row delete and reinsert, the totals and the remark.
@@ -473,7 +474,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                     json.unitRate = "1";                                    
                                     drUnit = GetUnit(drIds[0]["ptypeid"].ToString(), dtProductUnit, new List<ParamCallBackDetail>() { json });
                                 }
-                                isCheckBatch = isCheckBatch ? true : !temp.productIsUpdate;
+                                isCheckBatch = isCheckBatch && !temp.productIsUpdate;
                             }
                             DataRow drTemp = dtTemp.NewRow();
                             //单位换算重算金额等
@@ -504,7 +505,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             {
                                 // Serials are taken for each batch, using the old line's staff id.
                                 drTemp["Serial"] = GetSerial(db, 1, json.serialNo, temp, drDetail["STypeId"].ToString());
-                                isCheckBatch = isCheckBatch ? true : !temp.productIsUpdate;
+                                isCheckBatch = isCheckBatch && !temp.productIsUpdate;
                             }
                             else
                             {
