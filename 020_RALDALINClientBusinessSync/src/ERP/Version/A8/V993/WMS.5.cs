@@ -114,7 +114,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             ? " " : strBackRemark;
                         // Appends the WMS remark to the existing Comment unless Comment already
                         // contains it, so repeated callbacks do not duplicate the text.
-                        param.remark = billTable.Rows[0]["Comment"].ToString().Contains(param.remark) ?
+                        param.remark = billTable.Rows[0]["Comment"].ToString().Contains(param.remark ?? "") ?
                             billTable.Rows[0]["Comment"].ToString() : billTable.Rows[0]["Comment"].ToString() + " " + param.remark;
                         UpdateBillSummaryOrComment(db, billNumberId, param.RaldalinConfig.SummaryOrComment, tmepComment + param.remark,
                             billTable.Rows[0]["Comment"].ToString(),
@@ -458,7 +458,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     var tmepComment = (billTable.Rows[0]["Comment"].ToString().Contains(strBackRemark) ||
                         billTable.Rows[0]["explain"].ToString().Contains(strBackRemark))
                         ? " " : strBackRemark;
-                    param.remark = billTable.Rows[0]["Comment"].ToString().Contains(param.remark) ?
+                    param.remark = billTable.Rows[0]["Comment"].ToString().Contains(param.remark ?? "") ?
                         billTable.Rows[0]["Comment"].ToString() : billTable.Rows[0]["Comment"].ToString() + " " + param.remark;
                     UpdateBillSummaryOrComment(db, billTable.Rows[0]["BillNumberID"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment, tmepComment + param.remark,
                         billTable.Rows[0]["Comment"].ToString(),
