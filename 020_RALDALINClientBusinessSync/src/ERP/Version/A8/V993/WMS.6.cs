@@ -74,7 +74,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     List<GoodsBatchQuery> list = new List<GoodsBatchQuery>();
                     if (drNew["IfUseGoodsNum"].ToBoolean(false))
                     {
-                        if (inorout == "o")
+                        if (string.Equals(inorout, "o", StringComparison.OrdinalIgnoreCase))
                         {
                             list = this.GetGoodsBatchInfoList(db, shopID, drNew,"",SaleBilltype.ToInt32IfNull(0), detail2);
                         }
@@ -106,7 +106,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     foreach (GoodsBatchQuery query5 in list)
                     {
                         remark = detail2.remark;
-                        if (drNew["IfUseGoodsNum"].ToBoolean(false) && (inorout == "o"))
+                        if (drNew["IfUseGoodsNum"].ToBoolean(false) && string.Equals(inorout, "o", StringComparison.OrdinalIgnoreCase))
                         {
                             // The batch lookup may split or cap the quantity. When the batch qty
                             // differs from the requested qty, the line is forced to base units
@@ -122,7 +122,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             // Once a batch or serial lookup clears isCheckBatch, it stays false
                             // for the rest of the detail lines. A later product update flag can
                             // only lower it, never restore it.
-                            isCheckBatch = (isCheckBatch ? true : !query5.productIsUpdate);
+                            isCheckBatch = isCheckBatch && !query5.productIsUpdate;
                         }
                         DataRow drUnit = this.GetUnit(rowArray[0]["ptypeid"].ToString(), unitTable, new List<ParamCallBackDetail> { detail2 });
                         IxsaVanOrderTaxHelper helper = new IxsaVanOrderTaxHelper(db, shopID).GetBackTaxHelper(detail2, drNew, drUnit);
@@ -164,8 +164,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         row2["intisUnitTow"] = drNew["IsUnit2"];
                         if (rowArray[0]["IfSerial"].ToBoolean(false))
                         {
-                            row2["Serial"] = this.GetSerial(db, (inorout == "o") ? 1 : 0, detail2.serialNo, query5, drNew["STypeID"].ToString());
-                            isCheckBatch = (isCheckBatch ? true : !query5.productIsUpdate);
+                            row2["Serial"] = this.GetSerial(db, string.Equals(inorout, "o", StringComparison.OrdinalIgnoreCase) ? 1 : 0, detail2.serialNo, query5, drNew["STypeID"].ToString());
+                            isCheckBatch = isCheckBatch && !query5.productIsUpdate;
                         }
                         else
                         {
@@ -176,10 +176,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         row2["ProduceDate"] = query5.OutFactoryDate;
                         row2["ValidDate"] = query5.UsefulEndDate;
                         row2["GoodsBTypeID"] = drNew["GoodsBTypeID"];
-                        // Batch cost comes from the query only when inorout is "O" in upper case.
-                        // Callers that pass lower-case "o" (the form tested elsewhere in this
-                        // method) get the bill row's GoodsCostPrice instead.
-                        row2["GoodsCostPrice"] = (inorout == "O") ? query5.price : drNew["GoodsCostPrice"];
+                        // Batch cost comes from the query when inorout is "o" in either case.
+                        // Other directions get the bill row's GoodsCostPrice instead.
+                        row2["GoodsCostPrice"] = string.Equals(inorout, "o", StringComparison.OrdinalIgnoreCase) ? query5.price : drNew["GoodsCostPrice"];
                         row2["HandZeroCost"] = drNew["HandZeroCost"];
                         row2["Tax"] = helper.tax;
                         row2["SaleTotal"] = helper.SaleTotal;
