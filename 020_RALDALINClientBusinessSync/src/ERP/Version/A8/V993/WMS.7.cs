@@ -218,7 +218,7 @@ where b.BillType = " + billTypeId + " and b.BillCode = '" + billCode + "'");
                                 unitRow = GetUnit(rows[0]["ptypeid"].ToString(), dttmp, new List<ParamCallBackDetail>() { detail });
                             }
 
-                            isCheckBatch = isCheckBatch || !queryTmp.productIsUpdate;
+                            isCheckBatch = isCheckBatch && !queryTmp.productIsUpdate;
                         }
                         // Prices, tax and unit quantities are recomputed from the callback detail
                         // for each batch entry. Each entry therefore becomes its own child row.
@@ -302,7 +302,7 @@ where b.BillType = " + billTypeId + " and b.BillCode = '" + billCode + "'");
                             // The serial lookup uses the STypeID of the first bill detail row for
                             // every line.
                             newRowCom["Serial"] = GetSerial(db, 1, detail.serialNo, queryTmp, dtSale.Rows[0]["STypeID"].ToString());
-                            isCheckBatch = isCheckBatch || !queryTmp.productIsUpdate;
+                            isCheckBatch = isCheckBatch && !queryTmp.productIsUpdate;
                         }
                         else
                         {
