@@ -418,10 +418,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                     GetUnit(drList[0]["ptypeid"].ToString(), dtProductUnit, new List<ParamCallBackDetail>() { detail });
                                 }
                                 // isCheckBatch latches to false: once any batch reports
-                                // productIsUpdate while the flag is already false it stays false;
-                                // otherwise it is reset to true. Posting is later refused when
+                                // productIsUpdate it stays false. Posting is later refused when
                                 // this ends up false.
-                                isCheckBatch = g.productIsUpdate && !isCheckBatch ? false : true;
+                                isCheckBatch = g.productIsUpdate ? false : isCheckBatch;
                             }
 
                             DataRow drNew = dtDetailTmp.NewRow();
@@ -430,7 +429,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             if (drList[0]["IfSerial"].ToBoolean(false))
                             {
                                 drNew["Serial"] = GetSerial(db, 1, detail.serialNo, g, dr["STypeId"].ToString());
-                                isCheckBatch = g.productIsUpdate && !isCheckBatch ? false : true;
+                                isCheckBatch = g.productIsUpdate ? false : isCheckBatch;
                             }
                             else
                             {
