@@ -198,8 +198,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
             {
                 return batchs;
             }
-            // Each row is mapped into a GoodsBatchQuery, but the object is never added to batchs,
-            // so the list returned is always empty.
+            // Each row is mapped into a GoodsBatchQuery and added to batchs.
             foreach (DataRow row in goodsTable.Rows)
             {
                 GoodsBatchQuery gb = new GoodsBatchQuery();
@@ -213,6 +212,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                 {
                     gb.CargoId = row["CargoId"].ToString();
                 }
+                batchs.Add(gb);
             }
             return batchs;
         }
