@@ -1275,9 +1275,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
 
                 DateTime dtNow = DateTime.Now;
 
-                // Any fixed term below 9999 wins, even 0; a total of 0 or less is turned into 9999
+                // A fixed term from 1 to below 9999 wins; a total of 0 or less is turned into 9999
                 // at the end.
-                if (arLimitTime < dft)
+                if (arLimitTime > 0 && arLimitTime < dft)
                 {
                     rValue = arLimitTime;
                 }
@@ -1507,7 +1507,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
         #endregion
         #region 删除订单
         /// <summary>
-        /// Returns true when no live draft of this type is linked to the order, false when the
+        /// Returns true when no live bill of this type is linked to the order, false when the
         /// linked bill is no longer a draft, and otherwise the result of the delete.
         /// </summary>
         public override bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order)
@@ -1515,7 +1515,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
             string sql = $@"select a.orderID,a.erpOrderNo,a.issync,b.draft,b.billNumberID
                             from RaldalinNewOrder a
                             left join BillIndex b on a.erpOrderNo = b.Billcode 
-                            where a.isCancel =0 and b.billtype={billtype} and b.draft=1 and a.shopId={cfg.shopID} and a.orderID=@orderID";
+                            where a.isCancel =0 and b.billtype={billtype} and a.shopId={cfg.shopID} and a.orderID=@orderID";
             db.AddInParam("orderID", order.orderID);
             var row = db.GetDataRow(sql);
             if (row == null)
