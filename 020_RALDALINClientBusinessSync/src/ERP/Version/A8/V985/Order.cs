@@ -186,9 +186,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
                                   9999  as c31, @atypeid  as c32, @draft  as c33, @CID  as c34, @DealBTypeID  as c35, @Ntotalmoney  as c36, @atypeid1  as c37, 1  as c38,@preferencemoney  as c39,@NPreferenceMoney  as c40,@ntotalinmoney  as c41,@UF5 as c42)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
 
-            // When NOT EXISTS stops the insert, the identity read here is not this bill's id. The
-            // caller treats null or 0 as failure through ToInt32IfNull(0).
-            sql += "select @@IDENTITY;";
+            // When NOT EXISTS stops the insert, SCOPE_IDENTITY() returns null. The caller treats
+            // null or 0 as failure through ToInt32IfNull(0).
+            sql += "select SCOPE_IDENTITY();";
 
 
             string period = GetPeriod(db);

@@ -172,8 +172,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
             get
             {
                 // The NOT EXISTS guard skips the insert when the code already exists as BillCode
-                // or as explain for the same BillType. In that case @@IDENTITY returns no new id
-                // and the caller treats it as a failure.
+                // or as explain for the same BillType. In that case SCOPE_IDENTITY() returns no new
+                // id and the caller treats it as a failure.
                 return @"  INSERT INTO [OrderIndex]  ([btypeid],
                                                           [etypeid],
                                                           [ktypeid],
@@ -239,7 +239,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
                                                           @ifaudit as c32
                                                         )a where  Not EXISTS(select billcode from OrderIndex where (BillCode=@billcode or explain=@billcode) and BillType=@BillType); 
 
-                                                        select @@IDENTITY;";
+                                                        select SCOPE_IDENTITY();";
             }
         }
 

@@ -301,7 +301,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
                                   @FeeDeductType as c47,@IsNeedTransport as c48,@TransportId as c49)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
 
-            strSQL += "select @@IDENTITY;";
+            strSQL += "select SCOPE_IDENTITY();";
 
             #endregion
 
