@@ -135,7 +135,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
 
             string sql = $@"SELECT s.BillNumberId AS OrderId,s.ID AS ItemId,p.Pid AS ProductId,p.UserCode AS ProductNo,p.FullName AS ProductName,
                                       s.costprice AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.FullName AS Unit,s.Qty AS Qty,mpu.FullName AS MUnit,s.MQty AS MQty,s.MSalePrice AS MPrice,
+                                      (s.Qty * s.DiscountPrice) AS DiscountTotal,pu.FullName AS Unit,s.Qty AS Qty,mpu.FullName AS MUnit,s.MQty AS MQty,s.MSalePrice AS MPrice,
                                    isnull(oi.Billcode,'') as BillOrderCode
                                     FROM SaleBill s
                                     LEFT JOIN ptype p ON p.typeId=s.PtypeId
@@ -276,7 +276,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
 
             string sql = $@"SELECT s.BillNumberId AS OrderId,s.ID AS ItemId,p.Pid AS ProductId,p.UserCode AS ProductNo,p.FullName AS ProductName,
                                       s.costprice AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.FullName AS Unit,s.Qty AS Qty,mpu.FullName AS MUnit,s.MQty AS MQty,s.MSalePrice AS MPrice
+                                      (s.Qty * s.DiscountPrice) AS DiscountTotal,pu.FullName AS Unit,s.Qty AS Qty,mpu.FullName AS MUnit,s.MQty AS MQty,s.MSalePrice AS MPrice
                                     FROM SaleBackBill s
                                     LEFT JOIN ptype p ON p.typeId=s.PtypeId
                                     LEFT JOIN PType_Units pu ON pu.UnitsId=s.UnitID
