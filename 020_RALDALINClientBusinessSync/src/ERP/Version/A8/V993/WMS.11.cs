@@ -337,9 +337,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                   @ptypeid as c22, @ktypeid2 as c23, @vipCZMoney  as c24, @ktypeid3  as c25, @checkTime  as c26, @IfAudit  as c27, @Assessor  as c28, @Audit_explain  as c29, @OtherInOutType  as c30,
                                   @AlertDay  as c31, @atypeid  as c32, @draft  as c33, @CID  as c34, @DealBTypeID  as c35, @Ntotalmoney  as c36, @atypeid1  as c37, 1  as c38,@preferencemoney  as c39,@NPreferenceMoney  as c40,@ntotalinmoney  as c41,@UF5 as c42)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
-            // After a skipped insert, @@IDENTITY holds no new id; the caller then gets 0 via
+            // After a skipped insert, SCOPE_IDENTITY() holds no new id; the caller then gets 0 via
             // ToInt32IfNull, not -1.
-            sql += "select @@IDENTITY;";
+            sql += "select SCOPE_IDENTITY();";
 
             string Period = GetPeriod(db);
             string Atypeid = GetAtypeid(db, param.raldalinConfigErp.KtypeInfo.StypeID, SaleOrderReturnBilltype);
