@@ -373,9 +373,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                     //获取单位信息
                                     unitrow = GetUnit(outRow[0]["ptypeid"].ToString(), ptableUnit, new List<ParamCallBackDetail>() { details[i] });
                                 }                                
-                                // If isCheckBatch is already true it stays true. Otherwise it
-                                // becomes true only when this batch reports no product update.
-                                isCheckBatch = isCheckBatch ? true : goodsbatch.productIsUpdate ? false : true;
+                                // isCheckBatch becomes false once a batch reports a product update
+                                // and stays false.
+                                isCheckBatch = isCheckBatch && !goodsbatch.productIsUpdate;
                             }
                             
 
@@ -404,9 +404,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             if (outRow[0]["IfSerial"].ToBoolean(false))
                             {
                                 dr["Serial"] = GetSerial(db, 1, details[i].serialNo, goodsbatch, outRow[0]["STypeID"].ToString());
-                                // For serial goods this overwrites isCheckBatch with this batch's
-                                // result alone, whatever earlier lines set.
-                                isCheckBatch = goodsbatch.productIsUpdate ? false : true;
+                                isCheckBatch = isCheckBatch && !goodsbatch.productIsUpdate;
                             }
                             else
                             {
