@@ -515,7 +515,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 {
                     //判断单据是拣货或回传备注
                     string pickingStr = (dtDraft.Rows[0]["Comment"].ToString().Contains(strBackRemark) || dtDraft.Rows[0]["explain"].ToString().Contains(strBackRemark)) ? " " : strBackRemark;
-                    param.remark = dtDraft.Rows[0]["Comment"].ToString().Contains(param.remark) ? dtDraft.Rows[0]["Comment"].ToString() :
+                    param.remark = dtDraft.Rows[0]["Comment"].ToString().Contains(param.remark ?? "") ? dtDraft.Rows[0]["Comment"].ToString() :
                         dtDraft.Rows[0]["Comment"].ToString() + " " + param.remark;
                     UpdateBillSummaryOrComment(db, indx, param.RaldalinConfig.SummaryOrComment,
                         pickingStr + param.remark, dtDraft.Rows[0]["Comment"].ToString(), dtDraft.Rows[0]["explain"].ToString(), "BillIndex");
