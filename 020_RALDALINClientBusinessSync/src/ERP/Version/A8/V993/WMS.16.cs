@@ -43,6 +43,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             IxsaVanOrderTaxHelper helper = new IxsaVanOrderTaxHelper { };
             List<GoodsBatchQuery> listGoodsBatchQuery = new List<GoodsBatchQuery>();
             string remark = "";
+            var headKTypeId = param.raldalinConfigErp.KTypeId;
+            var headKtypeInfo = param.raldalinConfigErp.KtypeInfo;
             // Read once per bill. For products without batches it decides whether the reported
             // production and expiry dates are kept or blanked.
             bool isSetDate = IsSetDate(param.RaldalinConfig.ExtInfo);
@@ -69,6 +71,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                             param.RaldalinConfig); //获取ERP中相关配置信息
                     param.raldalinConfigErp.KTypeId = configERP.KTypeId;//仓库
                     param.raldalinConfigErp.KtypeInfo = configERP.KtypeInfo;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headKTypeId;
+                    param.raldalinConfigErp.KtypeInfo = headKtypeInfo;
                 }
                 // Reset for every item so batches of one product never carry over into the next
                 // product's rows.
@@ -293,6 +300,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             IxsaVanOrderTaxHelper helper = new IxsaVanOrderTaxHelper { };
             List<GoodsBatchQuery> listGoodsBatchQuery = new List<GoodsBatchQuery>();
             string remark = "";
+            var headKTypeId = param.raldalinConfigErp.KTypeId;
+            var headKtypeInfo = param.raldalinConfigErp.KtypeInfo;
             bool isSetDate = IsSetDate(param.RaldalinConfig.ExtInfo);
             foreach (ParamCallBackDetail item in details)
             {
@@ -317,6 +326,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                             param.RaldalinConfig); //获取ERP中相关配置信息
                     param.raldalinConfigErp.KTypeId = configERP.KTypeId;//仓库
                     param.raldalinConfigErp.KtypeInfo = configERP.KtypeInfo;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headKTypeId;
+                    param.raldalinConfigErp.KtypeInfo = headKtypeInfo;
                 }
                 listGoodsBatchQuery = new List<GoodsBatchQuery>();
                 // Unlike the purchase bill, a sales order always reads batch-tracked products from
