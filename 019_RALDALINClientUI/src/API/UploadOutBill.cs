@@ -141,6 +141,13 @@ namespace RALDALIN.Client.UI.API
 
             int rowCount = 0;  //总记录数
             int pageCount = 0;  //总页数
+            int totalCount = 0;
+            bool allStatus = paraUpBill.Status.Length > 1;
+            if (allStatus)
+            {
+                param.pageIndex = 1;
+                param.pageSize = paraUpBill.pageIndex * paraUpBill.pageSize;
+            }
 
             List<UpBillList> upBillList = new List<UpBillList>();
 
@@ -154,6 +161,7 @@ namespace RALDALIN.Client.UI.API
                 var billlist = dal.GetBillIndex(db, param, out rowCount);
                 if (billlist != null && rowCount != 0)
                 {
+                    totalCount += rowCount;
                     pageCount = pageHelper.getPageCount(rowCount, param.pageSize);
                     billlist.ForEach(n => upBillList.Add(new UpBillList
                     {
@@ -172,13 +180,13 @@ namespace RALDALIN.Client.UI.API
             PageResult<List<RaldalinUpOutOrder>> reslt = new PageResult<List<RaldalinUpOutOrder>>();
             if (paraUpBill.Status.Where(p => p == (int)EnumBillStatus.SyncSuccess).Any())
             {
-                // Each status block overwrites rowCount and pageCount, so when the status is All
-                // the totals come from whichever block ran last with data (the fail list, if it
-                // had rows), while upBillList holds the rows from every block together.
+                // When the status is All, each block reads its rows up to the requested page, and
+                // the merged rows are paged again below with the summed totals.
                 reslt = raldalinDal1.GetSuccessList(db, param);
                 if (reslt != null && reslt.data != null && reslt.data.Count > 0)
                 {
                     rowCount = reslt.rowCount;
+                    totalCount += rowCount;
                     pageCount = pageHelper.getPageCount(rowCount, param.pageSize);
                     reslt.data.ForEach(n => upBillList.Add(new UpBillList
                     {
@@ -200,6 +208,7 @@ namespace RALDALIN.Client.UI.API
                 if (reslt != null && reslt.data != null && reslt.data.Count > 0)
                 {
                     rowCount = reslt.rowCount;
+                    totalCount += rowCount;
                     pageCount = pageHelper.getPageCount(rowCount, param.pageSize);
                     reslt.data.ForEach(n => upBillList.Add(new UpBillList
                     {
@@ -213,6 +222,15 @@ namespace RALDALIN.Client.UI.API
                         Message = n.Message
                     }));
                 }
+            }
+
+            if (allStatus)
+            {
+                param.pageIndex = paraUpBill.pageIndex;
+                param.pageSize = paraUpBill.pageSize;
+                rowCount = totalCount;
+                pageCount = pageHelper.getPageCount(rowCount, param.pageSize);
+                upBillList = upBillList.Skip((param.pageIndex - 1) * param.pageSize).Take(param.pageSize).ToList();
             }
 
             return new
