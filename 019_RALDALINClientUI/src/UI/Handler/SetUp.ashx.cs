@@ -447,6 +447,7 @@ namespace RALDALIN.Client.UI.UI.Handler
                 config.extCfg.isSyncCancel = WebHelper.GetRequestParam("isSyncCancel").ToBool() ? 1 : 0;
                 config.extCfg.isSyncReturnedOrder = WebHelper.GetRequestParam("isSyncReturnedOrder").ToBool();
                 config.extCfg.isSyncReturnedOrderCallBack = WebHelper.GetRequestParam("isSyncReturnedOrderCallBack").ToBool();
+                config.extCfg.isSyncMember = WebHelper.GetRequestParam("isSyncMember").ToBool() ? 1 : 0;
             }
             var raldalinDal = new RaldalinDal();
             var erpType = WebConfigHelper.GetappSettings(LoginUser.getLoginShopId.ToString(), "erpType");
