@@ -281,15 +281,14 @@ namespace RALDALIN.SDK.BelvaLix
             sb.Append(APIUrl);
             sb.Append("?");
             int index = 0;
-            // Keys and values are appended without URL encoding, so values containing & or =
-            // change the query.
+            // Values are URL-encoded, so values containing & or = keep the query intact.
             foreach (string key in data.Keys)
             {
                 if (index > 0)
                 {
                     sb.Append("&");
                 }
-                sb.AppendFormat("{0}={1}", key, data[key]);
+                sb.AppendFormat("{0}={1}", key, Uri.EscapeDataString(data[key] ?? ""));
                 index++;
             }
             return sb.ToString();
