@@ -92,7 +92,7 @@ namespace RALDALIN.SDK.RENMETRA.Model
         /// <summary>
         /// 单据金额
         /// </summary>
-        public int total { get; set; }
+        public double total { get; set; }
         /// <summary>
         /// 单据摘要
         /// </summary>
@@ -321,32 +321,32 @@ namespace RALDALIN.SDK.RENMETRA.Model
         /// <summary>
         /// 含税单价
         /// </summary>
-        public int price { get; set; }
+        public double price { get; set; }
 
         /// <summary>
         /// 含税金额
         /// </summary>
-        public int total { get; set; }
+        public double total { get; set; }
 
         /// <summary>
         /// 折扣率
         /// </summary>
-        public int discount { get; set; }
+        public double discount { get; set; }
 
         /// <summary>
         /// 折扣单价
         /// </summary>
-        public int discountprice { get; set; }
+        public double discountprice { get; set; }
 
         /// <summary>
         /// 折扣金额
         /// </summary>
-        public int discounttotal { get; set; }
+        public double discounttotal { get; set; }
 
         /// <summary>
         /// 税率
         /// </summary>
-        public int tax { get; set; }
+        public double tax { get; set; }
 
         /// <summary>
         /// 未税单价
@@ -356,12 +356,12 @@ namespace RALDALIN.SDK.RENMETRA.Model
         /// <summary>
         /// 税额
         /// </summary>
-        public int taxtotal { get; set; }
+        public double taxtotal { get; set; }
 
         /// <summary>
         /// 不含税金额
         /// </summary>
-        public int tax_total { get; set; }
+        public double tax_total { get; set; }
 
         /// <summary>
         /// 副单位数量

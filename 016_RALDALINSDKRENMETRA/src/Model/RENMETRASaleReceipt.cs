@@ -9,8 +9,8 @@ namespace RALDALIN.SDK.RENMETRA.Model
     {
         #region 表头字段
 		/// <summary>
-		/// Money fields here (total, billtotal, mltotal) are int, so fractional amounts in a
-		/// response will not fit them.
+		/// Money fields here (total, billtotal, mltotal) are double, so fractional amounts in a
+		/// response fit them.
 		/// </summary>
 		public int rownum { get; set; }
         public int vchcode { get; set; }
@@ -42,11 +42,11 @@ namespace RALDALIN.SDK.RENMETRA.Model
 		public string musercode { get; set; }
 		public string mfullname { get; set; }
 		/// <summary>
-		/// total and billtotal are both whole numbers here; the order-detail type uses double for
-		/// its bill totals.
+		/// total and billtotal are double, like the order-detail type's bill totals, so cents are
+		/// kept.
 		/// </summary>
-		public int total { get; set; }
-		public int billtotal { get; set; }
+		public double total { get; set; }
+		public double billtotal { get; set; }
 		public string summary { get; set; }
 		public string gatheringdate { get; set; }
 		public string userdefined01 { get; set; }
@@ -74,7 +74,7 @@ namespace RALDALIN.SDK.RENMETRA.Model
 		public int difatype { get; set; }
 		public string difatypename { get; set; }
 		public string atypeid { get; set; }
-		public int mltotal { get; set; }
+		public double mltotal { get; set; }
         public string source1 { get; set; }
         public string source2 { get; set; }
 
@@ -102,7 +102,7 @@ namespace RALDALIN.SDK.RENMETRA.Model
 		public string atypeid { get; set; }
 		public string ausercode { get; set; }
 		public string afullname { get; set; }
-		public int total { get; set; }
+		public double total { get; set; }
 		public string freedom01 { get; set; }
 		public string freedom02 { get; set; }
 		public string freedom03 { get; set; }
@@ -141,7 +141,7 @@ namespace RALDALIN.SDK.RENMETRA.Model
 		public string atypeid { get; set; }
 		public string ausercode { get; set; }
 		public string afullname { get; set; }
-		public int total { get; set; }
+		public double total { get; set; }
 		public string freedom01 { get; set; }
 		public string freedom02 { get; set; }
 		public string freedom03 { get; set; }
@@ -186,13 +186,13 @@ namespace RALDALIN.SDK.RENMETRA.Model
 		public string receivebusercode { get; set; }
 		public string receivebfullname { get; set; }
 		/// <summary>
-		/// billtotal, billbalancetotal and billcurbalancetotal are double, while billbalanceedtotal
-		/// and total are int.
+		/// billtotal, billbalanceedtotal, billbalancetotal, total and billcurbalancetotal are all
+		/// double.
 		/// </summary>
 		public double billtotal { get; set; }
-		public int billbalanceedtotal { get; set; }
+		public double billbalanceedtotal { get; set; }
 		public double billbalancetotal { get; set; }
-		public int total { get; set; }
+		public double total { get; set; }
 		public double billcurbalancetotal { get; set; }
 		public string freedom01 { get; set; }
 		public string freedom02 { get; set; }
