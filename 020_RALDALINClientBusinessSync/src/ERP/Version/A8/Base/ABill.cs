@@ -425,7 +425,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                 @UF5 as c42,0 as c43)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
             // The new id is read back in the same batch as the insert.
-            string endsql = "select @@IDENTITY;";
+            string endsql = "select SCOPE_IDENTITY();";
             #region 参数赋值
 
             string Period = new Order().GetPeriod(db);
@@ -691,7 +691,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                 @UF5 as c42,0 as c43,
                                 0 as allowinvoicing,0 as FeeDeductType,'{DateTime.Now.ToString("HH:mm:ss")}' as BillTime)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
-            string endsql = "select @@IDENTITY;";
+            string endsql = "select SCOPE_IDENTITY();";
             #region 参数赋值
 
             string Period = new Order().GetPeriod(db);

@@ -262,7 +262,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                                           @IfAudit as c40
                                                         )a where  Not EXISTS(select billcode from OrderIndex where (BillCode=@billcode or explain=@billcode) and BillType=@BillType); 
 
-                                                        select @@IDENTITY;";
+                                                        select SCOPE_IDENTITY();";
             }
         }
         /// <summary>

@@ -456,9 +456,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                                   @AlertDay  as c31, @atypeid  as c32, @draft  as c33, @CID  as c34, @DealBTypeID  as c35, @Ntotalmoney  as c36, @atypeid1  as c37, 1  as c38,@preferencemoney  as c39,@NPreferenceMoney  as c40,@ntotalinmoney  as c41,@UF5 as c42)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
 
-            // @@IDENTITY is read in the same batch; when the guarded insert adds no row, the
+            // SCOPE_IDENTITY() is read in the same batch; when the guarded insert adds no row, the
             // result is the -1 check seen by the caller.
-            sql += "select @@IDENTITY;";
+            sql += "select SCOPE_IDENTITY();";
             string atypeid = GetAtypeid(db, orderIndex.Rows[0]["Stypeid"].ToString(), WMS.BuyBilltype);
 
             db.AddInParam("totalinmoney", dr["totalinmoney"]);
