@@ -394,9 +394,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
         {
             var emp = new Config().GetEmployeeForReport(db, cfg.shopID, param.erpEmpId, param.erpEmpNo, param.ecEmpId, param.ecEmpNo);
             db.AddInParam("erpEtypeId", emp?.EtypeID ?? "");
-            // The parameter name carries a trailing space ("shopId "). It must stay identical to
-            // what the procedure binding expects.
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
             // Only 1 and 2 are valid values. Anything outside that range falls back to 1, which
@@ -553,7 +551,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             // Passes null as the employee id when none was resolved. The procedure then covers all
             // employees.
             db.AddInParam("erpEtypeId", emp?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             var ds = db.GetDataSetByProc("Raldalin_Report_GetCustomerBizWarning");
 
             // The result is indexed without a null check, so the procedure must return both
