@@ -73,7 +73,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 }
                 iRow["KTypeId"] = billParam["ktypeId"];
                 iRow["PTypeId"] = billParam["ptypeid"];
-                iRow["Qty"] = detail.assQty;
+                iRow["Qty"] = detail.qty;
                 iRow["JobNumber"] = "";
                 iRow["GoodsNo"] = 0;
                 // A new line has no known factory date, so the maximum date is stored.
@@ -85,9 +85,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 iRow["Serial"] = StringExtension.ToBoolean(billParam["IfSerial"], false) ? GetSerial(db, 1, detail.serialNo, batch, rowNew["STypeId"].ToString()) : "";
                 iRow["InputCostPrice"] = 0;
                 iRow["GoodsOrder"] = -1;
-                iRow["GoodsNumber"] = detail.batchNumber;
-                iRow["ProduceDate"] = detail.manufactureDate;
-                iRow["ValidDate"] = detail.validityDate;
+                iRow["GoodsNumber"] = useGoodsNum ? batch.JobNumber : detail.batchNumber;
+                iRow["ProduceDate"] = useGoodsNum ? batch.OutFactoryDate : detail.manufactureDate;
+                iRow["ValidDate"] = useGoodsNum ? batch.UsefulEndDate : detail.validityDate;
                 iRow["GoodsBTypeID"] = "";
                 iRow["GoodsCostPrice"] = 0;
                 iRow["GoodsCostTotal"] = 0;
@@ -372,7 +372,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             Dictionary<string, string> billParam = GetBillNewDetailParam(db, shopId, detail.skuNo, detail.storageNo, detail.assUnit);
 
             rowNew["PtypeId"] = billParam["ptypeid"];
-            rowNew["Qty"] = detail.assQty;
+            rowNew["Qty"] = detail.qty;
             rowNew["SalePrice"] = 0;
             rowNew["Discount"] = 0;
             rowNew["DiscountPrice"] = 0;

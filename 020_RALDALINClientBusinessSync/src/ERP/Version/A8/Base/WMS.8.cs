@@ -570,11 +570,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                newRow["IsUnit2"] = 0;
                newRow["Serial"] = goodsCheckIsUsing["IfSerial"].ToBoolean(false) ? GetSerial(db, 1, detail.serialNo, goodsBatch, rowNew["STypeId"].ToString()) : "";
                newRow["InputCostPrice"] = 0;
-               // Batch number and dates come from the confirmation, not from the batch picked,
-               // even though serial lookup uses that batch.
-               newRow["GoodsNumber"] = detail.batchNumber;
-               newRow["ProduceDate"] = detail.manufactureDate;
-               newRow["ValidDate"] = detail.validityDate;
+               // Batch-tracked goods take batch number and dates from the batch picked; other
+               // goods take them from the confirmation.
+               newRow["GoodsNumber"] = goodsCheckIsUsing["IfUseGoodsNum"].ToBoolean(false) ? goodsBatch.JobNumber : detail.batchNumber;
+               newRow["ProduceDate"] = goodsCheckIsUsing["IfUseGoodsNum"].ToBoolean(false) ? goodsBatch.OutFactoryDate : detail.manufactureDate;
+               newRow["ValidDate"] = goodsCheckIsUsing["IfUseGoodsNum"].ToBoolean(false) ? goodsBatch.UsefulEndDate : detail.validityDate;
                newRow["GoodsBTypeID"] = "";
                newRow["GoodsCostPrice"] = 0;
                newRow["HandZeroCost"] = 0;
