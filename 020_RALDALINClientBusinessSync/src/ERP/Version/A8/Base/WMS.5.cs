@@ -383,9 +383,10 @@ namespace  RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                         detailNew["BillType"] = dtDetail.Rows[0]["BillType"];
                         detailNew["STypeId"] = dtDetail.Rows[0]["STypeId"];
                         detailNew["BTypeID"] = dtDetail.Rows[0]["BTypeID"].ToString();
+                        decimal newDetailQty = detail.qty.ToDecimalIfNull(decimal.Zero);
                         this.AddNewOtherDetail(db, shopID, detail, detailNew);
                         isCheckBatch = false;
-                        totalQty += detail.qty.ToDecimalIfNull(decimal.Zero);
+                        totalQty += newDetailQty;
                         continue;
                     }
                     var row = rows[0];
