@@ -111,7 +111,7 @@ namespace RALDALIN.Client.UI.UI.Order
                 result = qsa.OrderGetAll(dic);
                 if (result != null && result.code == 0)
                 {
-                    if (result.result.orders != null)
+                    if (result.result?.orders != null)
                         addBill(result.result.orders, cfg);
                 }
                 if (result != null && result.code == 0 && result.result != null)
