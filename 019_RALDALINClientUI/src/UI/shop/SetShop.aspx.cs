@@ -62,7 +62,7 @@ namespace RALDALIN.Client.UI.UI.shop
         }
         public List<SupportErp> getSupportErp(int haveYYErp, bool haveExtract)
         {
-            var model = LoginUser.GetLoginShop.EcshopAuthorityText.ParseFormJson<Authority>();
+            var model = LoginUser.GetLoginShop?.EcshopAuthorityText.ParseFormJson<Authority>();
             var haveMultiDB = model != null ? (model.isOpenMultiDb == null ? false : model.isOpenMultiDb.ToBoolean()) : false;
             var suppport = SuppportErpHelper.SuppportErp;
             if (haveYYErp > 0)
