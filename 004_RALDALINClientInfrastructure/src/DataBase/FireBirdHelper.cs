@@ -100,19 +100,19 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             string paramName = GetParamName(columnName);
 
 
-            // Dotted names like "t.col" go in as written; plain names are wrapped in backticks.
+            // Dotted names like "t.col" and plain names both go in as written.
             if (columnName.IndexOf('.') >= 0)
             {
                   SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             }
             else
             {
-                  SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
+                  SqlWhere.Append(" and ( {0} {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             }
 
             // For Like, the pattern's quotes are removed and {0} is replaced with the value, e.g.
             // "%{0}%" with "ab" binds "%ab%".
-            if (queryOperator == QueryOperator.Like && pattern.IndexOf("{0}") != -1)
+            if (queryOperator == QueryOperator.Like && !string.IsNullOrEmpty(pattern) && pattern.IndexOf("{0}") != -1)
             {
                 pattern = pattern.Replace("'", "");
                 pattern = pattern.Replace("{0}", value.ToString());

@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 SqlWhere.Append(" and ( `{0}` {1} {2}{3} ) ", columnName, GetOperator(queryOperator), GetParameterPrefix(), paramName);
             }
 
-            if (queryOperator == QueryOperator.Like && pattern.IndexOf("{0}") != -1)
+            if (queryOperator == QueryOperator.Like && !string.IsNullOrEmpty(pattern) && pattern.IndexOf("{0}") != -1)
             {
                 pattern = pattern.Replace("'", "");
                 pattern = pattern.Replace("{0}", value.ToString());

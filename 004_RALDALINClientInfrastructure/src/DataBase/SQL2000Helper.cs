@@ -296,7 +296,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                 // A Like pattern holding "{0}" wraps the value. For example, "%{0}%" with "abc"
                 // gives "%abc%". Quotes are stripped from the pattern because the result is sent
                 // as a parameter, not as SQL text.
-                if (pattern.IndexOf("{0}") != -1)
+                if (!string.IsNullOrEmpty(pattern) && pattern.IndexOf("{0}") != -1)
                 {
                     pattern = pattern.Replace("'", "");
                     pattern = pattern.Replace("{0}", value.ToString());

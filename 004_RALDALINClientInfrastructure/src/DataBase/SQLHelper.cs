@@ -316,7 +316,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
             // For Like with a pattern such as "%{0}%" and the value "ab", the bound parameter
             // becomes "%ab%". Quotes are removed from the pattern because the value travels as a
             // parameter.
-            if (queryOperator == QueryOperator.Like && pattern.IndexOf("{0}") != -1)
+            if (queryOperator == QueryOperator.Like && !string.IsNullOrEmpty(pattern) && pattern.IndexOf("{0}") != -1)
             {
                 pattern = pattern.Replace("'", "");
                 pattern = pattern.Replace("{0}", value.ToString());
