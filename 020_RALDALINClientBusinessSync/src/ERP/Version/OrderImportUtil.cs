@@ -880,12 +880,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
             else
             {
                 // In the Default mode, the sales type and warehouse come from the mapping for the
-                // order's shop warehouse. When no mapping exists, erpcfg is left unchanged.
+                // order's shop warehouse. When no mapping exists, erpcfg is left unchanged, and an
+                // empty sales type or warehouse keeps the configured one.
                 var ecshopStorageId = StorageId;
                 var configStorage = SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpStypeByEcShopStorageId(db, cfg.shopID, ecshopStorageId);
                 if (configStorage != null)
                 {
-                    erpcfg.STypeId = configStorage.StypeID;
+                    if (!string.IsNullOrEmpty(configStorage.StypeID))
+                    {
+                        erpcfg.STypeId = configStorage.StypeID;
+                    }
                     if (!string.IsNullOrEmpty(configStorage.KtypeID))
                     {
                         erpcfg.KTypeId = configStorage.KtypeID;

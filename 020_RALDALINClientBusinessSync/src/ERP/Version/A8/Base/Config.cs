@@ -1109,14 +1109,14 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime";
                 {
                     sql.AppendLine(" union ALL ");
                 }
-                // A deleted customer is a mapping of this shop whose unit is gone or has left the
-                // "00001" branch, and that has no failure record.
+                // A deleted customer is a mapping of this shop whose unit is gone, soft-deleted or has
+                // left the "00001" branch, and that has no failure record.
                 sql.AppendFormat(
                     @" 
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal,0 as YfTotal,3 as Reason,qc.EcShopStoreID,'删除' as message,
                 '' as province,'' as city,'' as county,'' as address
-                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={0} and LEFT(b.parid,5)='00001'
+                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={0} and LEFT(b.parid,5)='00001' and b.deleted=0
                 left join RaldalinCustomerFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
                 where b.bid is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopID);
             }
@@ -1349,7 +1349,7 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime,b.TelAndAddres
                     @" 
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,0 as YsTotal,0 as YfTotal,3 as Reason,qc.EcShopSupplierID,'删除' as message,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel,'' parName  
-                from RaldalinSupplierRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={0} and LEFT(b.parid,5)='00002'
+                from RaldalinSupplierRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={0} and LEFT(b.parid,5)='00002' and b.deleted=0
                 left join RaldalinSupplierFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
                 where b.bid is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopID);
             }
@@ -1361,25 +1361,23 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime,b.TelAndAddres
                     sql.AppendLine(" union ALL ");
                 }
                 // For suppliers, reason 4 covers both duplicated codes and duplicated names.
-                // Address, remark and phone are part of the grouping, so duplicates that differ in
-                // those fields are split into separate rows.
                 sql.Append(
                     @" 
                --编号重复
                 select(select top 1 b1.bid from btype b1 where b1.UserCode = b.UserCode) as ErpBtypeID,
                 b.UserCode as ErpBtypeNo,
                 (select top 1 b1.fullname from btype b1 where b1.UserCode = b.UserCode) as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel ,'' parName 
+                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,max(b.TelAndAddress) Address,max(b.Comment) Remark,max(b.Tel1) ErpBtypeTel ,'' parName 
                  from btype b
-                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.UserCode,b.TelAndAddress,b.Comment,b.Tel1 HAVING count(1) > 1
+                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.UserCode HAVING count(1) > 1
 
                 UNION all--名称重复
                 select(select top 1 b1.bid from btype b1 where b1.FullName = b.FullName) as ErpBtypeID,
                 (select top 1 b1.UserCode from btype b1 where b1.FullName = b.FullName) as ErpBtypeNo,
                 b.FullName as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel,'' parName  
+                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,max(b.TelAndAddress) Address,max(b.Comment) Remark,max(b.Tel1) ErpBtypeTel,'' parName  
                  from btype b
-                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.FullName,b.TelAndAddress,b.Comment,b.Tel1 HAVING count(1) > 1");
+                where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00002'  GROUP BY b.FullName HAVING count(1) > 1");
             }
             if (isAll || array.Contains("5"))
             {

@@ -735,7 +735,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             db.AddInParam("yhtype", 0);
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入订单收款方式出错!";
+            }
             return null;
         }
 
@@ -1193,12 +1198,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 string sql = @"select a.orderID,a.erpOrderNo,a.issync,b.draft,b.billNumberID
                             from RaldalinNewOrder a
                             left join BillIndex b on a.erpOrderNo = b.Billcode
-                            where a.isCancel =0  and b.draft=1 and a.shopId = @shopId and a.orderID=@orderID";
+                            where a.isCancel =0  and b.billtype=@billtype and a.shopId = @shopId and a.orderID=@orderID";
+                db.AddInParam("billtype", "11");
                 db.AddInParam("shopId", cfg.shopID.ToString());
                 db.AddInParam("orderID", order.orderID);
                 db.AddInWhere("b.billtype", "11");
                 DataRow dataRow = db.GetDataRow(sql);
-                // No matching draft sale bill counts as nothing to delete, which is success.
+                // No matching sale bill counts as nothing to delete, which is success; a posted one
+                // gives false below.
                 if (dataRow == null)
                 {
                     db.RollbackTransaction();

@@ -518,7 +518,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             }
         }
 
-        private string GetPriceColumn(int priceType)
+        protected string GetPriceColumn(int priceType)
         {
             return PriceTypeTest.ContainsKey(priceType) ? PriceTypeTest[priceType] : "''";
         }

@@ -80,9 +80,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                             from ptype p 
                             left join PType_Price d on d.ptypeid=p.typeId and d.IsDefaultUnit=1
                             LEFT JOIN RaldalinProductRelations qp on p.pid=qp.ErpProductID and qp.shopID={3}
-                            where sonnum=0 {4}", PriceTypeTest[raldalinConfig.MktPriceType],
-                                                 PriceTypeTest[raldalinConfig.PriceType],
-                                                 PriceTypeTest[raldalinConfig.CostPriceType], query.shopId, sWhere);
+                            where sonnum=0 {4}", GetPriceColumn(raldalinConfig.MktPriceType),
+                                                 GetPriceColumn(raldalinConfig.PriceType),
+                                                 GetPriceColumn(raldalinConfig.CostPriceType), query.shopId, sWhere);
             // The query is wrapped as derived table y so the paging helper can sort and page on
             // y.ErpProductID.
             db.AddSelect("(" + proSql + ")y", "y.ErpProductID");
@@ -131,9 +131,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
             db.AddInParam("shopId", shopID.ToString());
             // The price column names are passed as parameters, so the procedure chooses the
             // columns itself instead of having them spliced in here.
-            db.AddInParam("PriceField", PriceTypeTest[raldalinConfig.PriceType]);
-            db.AddInParam("MktPriceField", PriceTypeTest[raldalinConfig.MktPriceType]);
-            db.AddInParam("costPriceField", PriceTypeTest[raldalinConfig.CostPriceType]);
+            db.AddInParam("PriceField", GetPriceColumn(raldalinConfig.PriceType));
+            db.AddInParam("MktPriceField", GetPriceColumn(raldalinConfig.MktPriceType));
+            db.AddInParam("costPriceField", GetPriceColumn(raldalinConfig.CostPriceType));
             db.AddInParam("uploadType", 0);
             db.AddInParam("pageIndex", 1);
             db.AddInParam("size", top);
@@ -148,9 +148,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
         public override List<RaldalinProductRelations> GetUpdateProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
         {
             db.AddInParam("shopId", shopID.ToString());
-            db.AddInParam("PriceField", PriceTypeTest[raldalinConfig.PriceType]);
-            db.AddInParam("MktPriceField", PriceTypeTest[raldalinConfig.MktPriceType]);
-            db.AddInParam("costPriceField", PriceTypeTest[raldalinConfig.CostPriceType]);
+            db.AddInParam("PriceField", GetPriceColumn(raldalinConfig.PriceType));
+            db.AddInParam("MktPriceField", GetPriceColumn(raldalinConfig.MktPriceType));
+            db.AddInParam("costPriceField", GetPriceColumn(raldalinConfig.CostPriceType));
             db.AddInParam("uploadType", 1);
             db.AddInParam("pageIndex", 1);
             db.AddInParam("size", top);
@@ -300,7 +300,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
 
             // Every {0} in the branches becomes shopID; the price arguments fill no placeholder in
             // any branch.
-            db.AddSelect(string.Format(sqlReason, shopID, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.MktPriceType], PriceTypeTest[raldalinConfig.CostPriceType]), "y.ErpProductID");
+            db.AddSelect(string.Format(sqlReason, shopID, GetPriceColumn(raldalinConfig.PriceType), GetPriceColumn(raldalinConfig.MktPriceType), GetPriceColumn(raldalinConfig.CostPriceType)), "y.ErpProductID");
             db.AddInWhere("y.Reason", ReasonType);
             db.AddWhereByTextBox("y.ErpProductNo", ErpProductNo, QueryOperator.Like);
             db.AddWhereByTextBox("y.ErpProductName", ErpProductName, QueryOperator.Like);
@@ -333,7 +333,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
                 select ErpPtypeId from RaldalinProductSpecAIResult  where ErpGroupPtypeId={0}
                 )
                
-               ", prec, PriceTypeTest[raldalinConfig.MktPriceType], PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType]);
+               ", prec, GetPriceColumn(raldalinConfig.MktPriceType), GetPriceColumn(raldalinConfig.PriceType), GetPriceColumn(raldalinConfig.CostPriceType));
             // By default, products already linked to this shop are left out; haveSetRelation =
             // true keeps them.
             if (!haveSetRelation)
@@ -457,7 +457,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V98
             // Without an ORDER BY, which unit counts as first is not fixed.
             string SqlT = @"
                 select p.pid as ErpProductID,p.usercode as ErpProductNo,p.fullname as ErpProductName,[Standard] package,p.[Type] as modelType,p.EntryCode as barCode,
-                  " + PriceTypeTest[raldalinConfig.MktPriceType] + " as MktPrice," + PriceTypeTest[raldalinConfig.PriceType] + " as Price," + PriceTypeTest[raldalinConfig.CostPriceType] + @" as CostPrice,
+                  " + GetPriceColumn(raldalinConfig.MktPriceType) + " as MktPrice," + GetPriceColumn(raldalinConfig.PriceType) + " as Price," + GetPriceColumn(raldalinConfig.CostPriceType) + @" as CostPrice,
                 (SELECT x.fullname FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId where y.ptypeid=p.typeId and y.isdefaultunit=1) as unit,
                 (select top 1 x.fullname FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId where y.ptypeid=p.typeId and y.isdefaultunit=0) as bigUnit1,
                 (select top 1 y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId where y.ptypeid=p.typeId and y.isdefaultunit=0) as UnitRate1,

@@ -254,9 +254,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
 
-            // The procedure's result is not checked. Only a failed header update is reported as an
-            // error.
+            // A failure of the procedure, a negative return value, is reported to the caller.
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入订单支付方式出错!";
+            }
 
             return null;
         }

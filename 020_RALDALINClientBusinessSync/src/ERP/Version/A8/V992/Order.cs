@@ -59,7 +59,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
             //在付款单中插入数据调用存储过程添加 付款方式
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入订单收款方式出错!";
+            }
             return null;
         }
 

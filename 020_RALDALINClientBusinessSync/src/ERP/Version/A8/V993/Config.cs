@@ -219,7 +219,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                sb.AppendFormat(@" 
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,0 as YsTotal,0 as YfTotal,3 as Reason,qc.EcShopSupplierID,'删除' as message,b.TelAndAddress Address,b.Comment Remark,b.Tel1 ErpBtypeTel,'' parName,'' as Area    
-                from RaldalinSupplierRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={0} and LEFT(b.parid,5)='00002'
+                from RaldalinSupplierRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={0} and LEFT(b.parid,5)='00002' and b.deleted=0
                 left join RaldalinSupplierFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
                 where b.bid is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopID);
            }

@@ -120,13 +120,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                     strSql.AppendLine(" union ALL ");
                 }
 
-                // Deleted: a relation for this shop whose customer is no longer found under 00001.
+                // Deleted: a relation for this shop whose customer is no longer found live under 00001.
                 // Customers with a failure record are excluded.
                 strSql.Append($@" 
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal,0 as YfTotal,'' Area,3 as Reason,qc.EcShopStoreID,'删除' as message,
                 '' as province,'' as city,'' as county,'' as address,'' Remark,'' parName 
-                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={query.shopId} and LEFT(b.parid,5)='00001'
+                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.bid and qc.shopID ={query.shopId} and LEFT(b.parid,5)='00001' and b.deleted=0
                 left join RaldalinCustomerFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={query.shopId} 
                 where b.bid is NULL and qpf.ErpBtypeID is null and qc.shopID ={query.shopId}
                 {searchWhere2}

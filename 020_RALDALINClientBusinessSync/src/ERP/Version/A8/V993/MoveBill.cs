@@ -167,8 +167,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                   0 as AssetBusinessTypeId,@BillTime as c44,null as Transporterid,@PosId as c46,
                                   @FeeDeductType as c47,@IsNeedTransport as c48,@TransportId as c49)a
                         where Not EXISTS(select billcode from BillIndex where (BillCode=@Billcode or UF5=@UF5) and BillType=@billtype);";
-            // @@IDENTITY can return an id created by a trigger on BillIndex rather than this row.
-            str += "select @@IDENTITY;";
+            // When NOT EXISTS stops the insert, SCOPE_IDENTITY() returns null, read as 0 below.
+            str += "select SCOPE_IDENTITY();";
             Order order = new Order();
             string period = order.GetPeriod(db);
             // Comment is cut to 255 characters to fit the column.

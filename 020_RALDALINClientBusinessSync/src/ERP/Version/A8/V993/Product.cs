@@ -184,7 +184,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             db.AddInParam("Parid", "");
             db.AddInParam("ReasonType", ReasonType);
             db.AddInParam("usercode", ErpProductNo);
-            db.AddInParam("fullname ", ErpProductName);
+            db.AddInParam("fullname", ErpProductName);
             db.AddInParam("page", pageCurrent);
             db.AddInParam("pageSize", pageSize);
             db.AddInParam("shopId", shopID);

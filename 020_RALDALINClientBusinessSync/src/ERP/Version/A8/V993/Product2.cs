@@ -32,11 +32,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
         public override QueryListResult<RaldalinProductRelations> GetProductCanNot(IDataBase db, RaldalinConfig raldalinConfig, string ErpProductNo, string ErpProductName, string ReasonType, int pageCurrent, int pageSize)
         {
             // The parameter set and names must match what the Raldalin_GetProductCanNot procedure
-            // expects; the name "fullname " is passed with its trailing space as it stands.
+            // expects.
             db.AddInParam("Parid", "");
             db.AddInParam("ReasonType", ReasonType);
             db.AddInParam("usercode", ErpProductNo);
-            db.AddInParam("fullname ", ErpProductName);
+            db.AddInParam("fullname", ErpProductName);
             db.AddInParam("page", pageCurrent);
             db.AddInParam("pageSize", pageSize);
             db.AddInParam("shopId", raldalinConfig.shopID);

@@ -307,10 +307,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         dr["BillNumberId"] = billIndex.ToString();
                         dr["ETypeID"] = dtOrderDetail.Rows[0]["ETypeID"].ToString();
                         dr["BTypeID"] = dtOrderDetail.Rows[0]["BTypeID"].ToString();
+                        decimal newDetailQty = details[i].qty.ToDecimalIfNull(0);
                         AddNewSaleDetail(db, shopId, details[i], dr);
 
                         // New lines add to the total quantity but not to totalTaxedMoney.
-                        qty = qty + details[i].qty.ToDecimalIfNull(0);
+                        qty = qty + newDetailQty;
                         isCheckBatch = false;
                     }
                     else

@@ -328,8 +328,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         drNew["BillNumberId"] = dtDetail.Rows[0]["BillNumberId"].ToString();
                         drNew["BillType"] = billType;
                         drNew["BTypeID"] = dtDetail.Rows[0]["btypeid"];
+                        decimal newDetailQty = detail.qty.ToDecimalIfNull(0);
                         AddNewCommissionbillDetail(db, shopID, detail, drNew);
-                        TotalQty += detail.qty.ToDecimalIfNull(0);
+                        TotalQty += newDetailQty;
                         isCheckBatch = false;
                     }
                     #endregion

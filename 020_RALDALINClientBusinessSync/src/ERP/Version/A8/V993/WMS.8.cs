@@ -299,11 +299,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         nr["ETypeID"] = sd.Rows[0]["ETypeID"].ToString();
                         nr["BTypeID"] = sd.Rows[0]["BTypeID"].ToString();
                         //添加明细
+                        decimal newDetailQty = pcd.qty.ToDecimalIfNull();
                         AddNewComSaleReturnDetail(db, shopID, pcd, nr, dt);
 
                         // Quantities of newly added lines count toward the total directly. Matched
                         // lines only reach the total through the bundle reconciliation below.
-                        qtyTotal += pcd.qty.ToDecimalIfNull();
+                        qtyTotal += newDetailQty;
                         isCheckBatch = false;
                     }
                     else

@@ -407,9 +407,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V994
             db.AddInParam("yhtype", 0);
             db.AddInParam("couponcode", "");
             db.AddInParam("viptotal", 0);
-            // No return value is read, so this method always reports success. Only an exception
-            // from ExecProc stops the import.
+            // A failure of the procedure, a negative return value, is reported to the caller.
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入收款方式出错!";
+            }
             return null;
         }
 

@@ -1140,8 +1140,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
 
             db.AddInParam("atypecomment", "");
 
-            // The procedure's result is not checked, so this step cannot report a failure.
+            // A failure of the procedure, a negative return value, is reported to the caller.
+            db.AddReturnParam();
             db.ExecProc("Gp_InsertMultAtype");
+            if (db.GetReturnValue<int>() < 0)
+            {
+                return "导入订单收款方式出错!";
+            }
 
             return null;
         }
