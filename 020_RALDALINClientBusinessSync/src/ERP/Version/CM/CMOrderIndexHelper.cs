@@ -247,7 +247,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             db.AddInParam("Custom04", goodsBatch.OutFactoryDate);
             db.AddInParam("BlockNo", goodsBatch.JobNumber);
             db.AddInParam("ProDate", goodsBatch.UsefulEndDate);
-            db.AddInParam("Position ", "");//储位？
+            db.AddInParam("Position", "");//储位？
             db.AddInParam("SourceVchtype", 0);
             db.AddInParam("SourceVchcode", 0);
             db.AddInParam("SourceDlyOrder", 0);

@@ -389,7 +389,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             var erpEmpInfo = new Config().GetEmployeeForReport(db,cfg.shopID, param.erpEmpId, param.erpEmpNo, param.ecEmpId, param.ecEmpNo);
 
             db.AddInParam("erpEtypeId", erpEmpInfo?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
             // Display type is limited to 1 or 2; anything else becomes 1.
@@ -511,7 +511,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             }
 
             db.AddInParam("erpEtypeId", erpEmpInfo?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             var ds = db.GetDataSetByProc("Raldalin_Report_GetCustomerBizWarning");
             if (ds == null || ds.Tables == null || ds.Tables.Count != 2) { return null; }
 

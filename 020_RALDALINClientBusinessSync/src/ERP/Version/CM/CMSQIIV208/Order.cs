@@ -107,8 +107,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 
             var sIds = ids.ToJoinSqlString();
 
-            // DiscountTotal is computed as discount times DiscountPrice, for example 0.9 * 20 =
-            // 18.
             string sql = $@"SELECT 
                                     s.Vchcode AS OrderId,
                                     s.DlyOrder AS ItemId,
@@ -121,7 +119,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
                                     s.TaxTotal AS TaxTotal,
                                     s.discount AS Discount,
                                     s.DiscountPrice AS DiscountPrice,
-                                    (s.discount * s.DiscountPrice) AS DiscountTotal,
+                                    (s.Qty * s.DiscountPrice) AS DiscountTotal,
                                     pu.UnitName AS Unit,
                                     s.Price AS Price,
                                     s.Qty AS Qty,

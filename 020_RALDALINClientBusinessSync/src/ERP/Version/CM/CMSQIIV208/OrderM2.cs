@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
 
             var sql = $@"SELECT s.Vchcode AS OrderId,s.DlyOrder AS ItemId,p.rec AS ProductId,p.usercode AS ProductNo,p.fullname AS ProductName,
                                       s.price AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,s.Qty AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
+                                      (s.Qty * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,s.Qty AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
                                     FROM bakdlyorder s
                                     LEFT JOIN ptype p ON p.typeid=s.PtypeId
                                     LEFT JOIN xw_PtypeUnit pu ON pu.PTypeId=p.typeid AND pu.IsBase=1

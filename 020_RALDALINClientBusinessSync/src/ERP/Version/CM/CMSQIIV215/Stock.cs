@@ -38,9 +38,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
             db.AddInParam("sCustom3", "");
             db.AddInParam("sCustom4", "");
             db.AddInParam("sProDate", "");
-            // The parameter name here has a trailing space, and it is passed to the procedure
-            // exactly as written.
-            db.AddInParam("sPSTypeID ", "");
+            db.AddInParam("sPSTypeID", "");
             db.AddInParam("operatorid", "00001");
 
             return db.GetDataTableByProc("P_XIWA_PTypeCustomQtyList");

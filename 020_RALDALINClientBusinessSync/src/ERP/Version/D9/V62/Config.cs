@@ -1065,7 +1065,7 @@ b.BTypeCode as ErpBtypeNo,b.BTypeName as ErpBtypeName,qc.CreateTime";
             db.PageSize = pageSize;
             // Paging runs over the combined list, using y.ErpBtypeID as the key.
             db.AddSelect(string.Format("({0}) y", subSql.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1273,7 +1273,7 @@ b.BTypeCode as ErpBtypeNo,b.BTypeName as ErpBtypeName,qc.CreateTime";
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", subSql.ToString()), "y.ErpBtypeID");
 
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1473,7 +1473,7 @@ b.BTypeCode as ErpBtypeNo,b.BTypeName as ErpBtypeName,qc.CreateTime";
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", subSql.ToString()), "y.ErpEtypeID");
 
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

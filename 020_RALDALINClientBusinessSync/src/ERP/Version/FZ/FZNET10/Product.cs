@@ -673,7 +673,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                                 p.rec as ErpProductId,
                                 " + txt3 + @"
                             from ptype p
-                            where p.rec in(@ProductIds)";
+                            where p.rec in(" + string.Join(",", productIds) + ")";
             db.AddInParam("ProductIds", string.Join(",", productIds));
             var dt = db.GetDataTable(sql);
 
@@ -683,7 +683,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             {
                 // dic is replaced by a new dictionary for each row, so each model keeps its own
                 // OtherColumn with every column of its row, including the custom-field aliases.
-                dic.Clear();
                 dic = dr.ToDictionary();
                 var model = dr.ToEntity<ERPCustomField>();
                 model.OtherColumn = dic;

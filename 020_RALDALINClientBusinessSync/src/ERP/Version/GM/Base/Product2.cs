@@ -155,8 +155,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             db.AddInParam("Parid", "");
             db.AddInParam("ReasonType", ReasonType);
             db.AddInParam("usercode", ErpProductNo);
-            // The parameter name carries a trailing space and is passed as written.
-            db.AddInParam("fullname ", ErpProductName);
+            db.AddInParam("fullname", ErpProductName);
             db.AddInParam("page", pageCurrent);
             db.AddInParam("pageSize", pageSize);
             db.AddInParam("shopId", raldalinConfig.shopID);

@@ -340,7 +340,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
         public override ReportGetEmpSalesPerformanceResult GetEmpSalesPerformance(IDataBase db, RaldalinConfig cfg, ReportGetEmpSalesPerformanceParam param) {
             var erpEmp = new Config().GetEmployeeForReport(db, cfg.shopID, param.erpEmpId, param.erpEmpNo, param.ecEmpId, param.ecEmpNo);
             db.AddInParam("erpEtypeId", erpEmp?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
             // Any display type outside 1 to 2 is forced to 1.
@@ -458,7 +458,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             }
 
             db.AddInParam("erpEtypeId", etypeInfo?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
 
 
             DataSet dataSet = db.GetDataSetByProc("Raldalin_Report_GetCustomerBizWarning");

@@ -116,7 +116,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208
                                     s.TaxTotal AS TaxTotal,
                                     s.discount AS Discount,
                                     s.DiscountPrice AS DiscountPrice,
-                                    (s.discount * s.DiscountPrice) AS DiscountTotal,
+                                    (s.Qty * s.DiscountPrice) AS DiscountTotal,
                                     pu.UnitName AS Unit,
                                     s.Price AS Price,
                                     s.Qty AS Qty,

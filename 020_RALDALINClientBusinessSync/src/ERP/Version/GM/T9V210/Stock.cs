@@ -41,7 +41,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
             db.AddInParam("sCustom3", ""); //C供应商 
             db.AddInParam("sCustom4", ""); //D供应商 
             db.AddInParam("sProDate", ""); //有效批号时间范围:"", "1"判断商品过期,"2"判断商品是否近效,‘3’只读取过期数据
-            db.AddInParam("sPSTypeID ", ""); //查询仓位数量ID列表，多个逗号连接
+            db.AddInParam("sPSTypeID", ""); //查询仓位数量ID列表，多个逗号连接
             // The operator id is a fixed default rather than the signed-in user.
             db.AddInParam("operatorid", "00001"); //工号，本系统传默认“00001”
             return db.GetDataTableByProc("P_XIWA_PTypeCustomQtyList"); //获取商品批次和对应的数量

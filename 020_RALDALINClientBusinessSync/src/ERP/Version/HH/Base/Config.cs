@@ -903,7 +903,7 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
             List<RaldalinSupplierRelations> list = new List<RaldalinSupplierRelations>();
             db.PageSize = pageSize;
             db.AddSelect($"({sb.ToString()}) y", "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter($"y.Reason in ({ReasonType})");
 
@@ -1157,7 +1157,7 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
             List<RaldalinEmployeeRelations> list = new List<RaldalinEmployeeRelations>();
             db.PageSize = pageSize;
             db.AddSelect($"({sb.ToString()}) y", "y.ErpEtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter($"y.Reason in ({ReasonType})");
 

@@ -2795,7 +2795,7 @@ order BY itemID asc,goodsType asc;";
             result.pageCount = pageHelper.getPageCount(result.total, result.pageSize);
             // The third result set (unit and price summary) is optional; without it those fields
             // keep their defaults.
-            if (ds.Tables[2] != null && ds.Tables[2].Rows != null && ds.Tables[2].Rows.Count > 0)
+            if (ds.Tables.Count > 2 && ds.Tables[2] != null && ds.Tables[2].Rows != null && ds.Tables[2].Rows.Count > 0)
             {
                 result.unit = ds.Tables[2].Rows[0]["unit"].ToString();
                 result.averagePrice = ds.Tables[2].Rows[0]["averagePrice"].ToDecimalIfNull(0);

@@ -367,7 +367,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             db.AddInParam("Parid", "");
             db.AddInParam("ReasonType", ReasonType);
             db.AddInParam("usercode", ErpProductNo);
-            db.AddInParam("fullname ", ErpProductName);
+            db.AddInParam("fullname", ErpProductName);
             db.AddInParam("page", pageCurrent);
             db.AddInParam("pageSize", pageSize);
             db.AddInParam("shopId", shopID);
@@ -892,7 +892,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                                 " + fileds + @"
                             from ptype p
                             " + join + @"
-                            where p.prec in(@ProductIds)";
+                            where p.prec in(" + string.Join(",", ids) + ")";
             var dt = db.GetDataTable(sql);
             if (dt == null)
                 return null;
@@ -900,7 +900,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             var result = new List<ERPCustomField>();
             foreach (DataRow row in dt.Rows)
             {
-                dic.Clear();
                 dic = row.ToDictionary(false, false);
                 ERPCustomField obj = row.ToEntity<ERPCustomField>();
                 obj.OtherColumn = dic;
@@ -1050,8 +1049,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             db.AddInParam("Pgholunit", "");
             db.AddInParam("Pgholunitrate", 1);
             db.AddInParam("PPTypeid", "");
-            db.AddInParam("KWManCode ", 0);
-            db.AddInParam("IsWeight ", 0);
+            db.AddInParam("KWManCode", 0);
+            db.AddInParam("IsWeight", 0);
             db.AddInParam("DefBtypeID", "");
             db.AddInParam("PoolDiscount", 0);
             db.AddInParam("DefaultTax", 0);

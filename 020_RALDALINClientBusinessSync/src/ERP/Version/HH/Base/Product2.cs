@@ -86,9 +86,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             db.AddInParam("Parid", "");
             db.AddInParam("ReasonType", ReasonType);
             db.AddInParam("usercode", ErpProductNo);
-            // The parameter name carries a trailing space, so it must match the name exactly as
-            // the procedure binding expects it.
-            db.AddInParam("fullname ", ErpProductName);
+            db.AddInParam("fullname", ErpProductName);
             db.AddInParam("page", pageCurrent);
             db.AddInParam("pageSize", pageSize);
             db.AddInParam("shopId", raldalinConfig.shopID);

@@ -419,10 +419,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             db.AddInParam("nType", 0);
             db.AddInParam("lsFee", 0);
             db.AddInParam("dfcTotal", 0);
-            // The trailing spaces in these two parameter names are passed to the procedure exactly
-            // as written.
-            db.AddInParam("nFcRate ", 1);
-            db.AddInParam("szFctypeid ", "00001");
+            db.AddInParam("nFcRate", 1);
+            db.AddInParam("szFctypeid", "00001");
             db.ExecProc("Lcb_SaveToGatheringDly");
             #endregion
 

@@ -435,7 +435,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
         {
             EtypeInfo etypeInfo = new Config().GetEmployeeForReport(db, cfg.shopID, param.erpEmpId, param.erpEmpNo, param.ecEmpId, param.ecEmpNo);
             db.AddInParam("erpEtypeId", etypeInfo?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
 
@@ -566,7 +566,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             }
 
             db.AddInParam("erpEtypeId", etypeInfo?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             var ds = db.GetDataSetByProc("Raldalin_Report_GetCustomerBizWarning");
             // Exactly two result sets are expected, order first and payment second; any other
             // count returns null.

@@ -567,10 +567,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             db.AddInParam("nType", 0);
             db.AddInParam("lsFee", 0);
             db.AddInParam("dfcTotal", 0);
-            // The names "nFcRate " and "szFctypeid " contain a trailing space and must match the
-            // procedure's parameter names as sent.
-            db.AddInParam("nFcRate ", 1);
-            db.AddInParam("szFctypeid ", "00001");
+            db.AddInParam("nFcRate", 1);
+            db.AddInParam("szFctypeid", "00001");
             db.ExecProc("Lcb_SaveToGatheringDly");
             // abillVchcode is an int, so formatting it into the SQL text cannot inject anything
             // else.

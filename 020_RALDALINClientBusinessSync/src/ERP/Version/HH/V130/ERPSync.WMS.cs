@@ -105,7 +105,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 // the remark. For example, summary "A" and remark "B" give "A B". If the summary
                 // already contains the remark, the summary is kept as it is. An empty remark is
                 // always contained, so that also keeps the summary.
-                param.remark = head.Rows[0]["summary"].ToString().Contains(param.remark) ? head.Rows[0]["summary"].ToString() : head.Rows[0]["summary"].ToString() + " " + param.remark;
+                param.remark = head.Rows[0]["summary"].ToString().Contains(param.remark ?? "") ? head.Rows[0]["summary"].ToString() : head.Rows[0]["summary"].ToString() + " " + param.remark;
                 UpdateBillSummaryOrComment(db, head.Rows[0]["Vchcode"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment, sumStr + param.remark, head.Rows[0]["summary"].ToString(), head.Rows[0]["Comment"].ToString());
             }else
                 UpdateBillSummaryOrComment(db, head.Rows[0]["Vchcode"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment, strBackRemark + param.remark, head.Rows[0]["summary"].ToString(), head.Rows[0]["Comment"].ToString());
@@ -151,7 +151,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             if (orderType == 1)
             {
                 var sumStr = head.Rows[0]["summary"].ToString().Contains(strBackRemark) || head.Rows[0]["summary"].ToString().Contains(strBackRemark) ? " " : strBackRemark;
-                param.remark = head.Rows[0]["summary"].ToString().Contains(param.remark) ? head.Rows[0]["summary"].ToString() : head.Rows[0]["summary"].ToString() + " " + param.remark;
+                param.remark = head.Rows[0]["summary"].ToString().Contains(param.remark ?? "") ? head.Rows[0]["summary"].ToString() : head.Rows[0]["summary"].ToString() + " " + param.remark;
                 UpdateBillSummaryOrComment(db, head.Rows[0]["Vchcode"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment, sumStr + param.remark, head.Rows[0]["summary"].ToString(), head.Rows[0]["Comment"].ToString());
             }
             else
@@ -195,7 +195,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             if (orderType == 1)
             {
                 var sumStr = head.Rows[0]["summary"].ToString().Contains(strBackRemark) || head.Rows[0]["summary"].ToString().Contains(strBackRemark) ? " " : strBackRemark;
-                param.remark = head.Rows[0]["summary"].ToString().Contains(param.remark) ? head.Rows[0]["summary"].ToString() : head.Rows[0]["summary"].ToString() + " " + param.remark;
+                param.remark = head.Rows[0]["summary"].ToString().Contains(param.remark ?? "") ? head.Rows[0]["summary"].ToString() : head.Rows[0]["summary"].ToString() + " " + param.remark;
                 UpdateBillSummaryOrComment(db, head.Rows[0]["Vchcode"].ToInt32IfNull(), param.RaldalinConfig.SummaryOrComment, sumStr + param.remark, head.Rows[0]["summary"].ToString(), head.Rows[0]["Comment"].ToString());
             }
             else

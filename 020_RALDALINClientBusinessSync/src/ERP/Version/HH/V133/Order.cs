@@ -1494,9 +1494,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                     // The total shown is the bill total minus the summed discount rows. For
                     // example, 120 with a pmtFee of 20 shows 100.
                     item.TotalMoney = (item.TotalMoney.ToDecimalIfNull() - item.PmtFee.ToDecimalIfNull()).ToString();
-                    // Every bill on the page is expected to have at least one detail row. Indexing
-                    // [0] on an empty Select throws.
-                    item.ErpOrderCode = dts.Select("OrderId=" + item.OrderId)[0]["BillOrderCode"].ToString();
+                    // A bill with no detail rows gets an empty code.
+                    item.ErpOrderCode = dts.Select("OrderId=" + item.OrderId).Select(r => r["BillOrderCode"].ToString()).FirstOrDefault() ?? "";
                     item.OrderItems = allDetail.Where(p => p.OrderId == item.OrderId).ToList();
                 }
             }
@@ -1528,7 +1527,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             var idsStr = ids.ToJoinSqlString();
             string sql = $@"SELECT s.Vchcode AS OrderId,s.DlyOrder AS ItemId,p.prec AS ProductId,p.pusercode AS ProductNo,p.pfullname AS ProductName,
                                       s.costprice AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,ABS(s.Qty) AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice,isnull(do.Number,'') as BillOrderCode
+                                      (ABS(s.Qty) * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,ABS(s.Qty) AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice,isnull(do.Number,'') as BillOrderCode
                                     FROM dlysale s
                                     LEFT JOIN ptype p ON p.ptypeid=s.PtypeId
                                     LEFT JOIN xw_PtypeUnit pu ON pu.PTypeId=p.ptypeid AND pu.IsBase=1
@@ -1686,7 +1685,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             var idsStr = ids.ToJoinSqlString();
             string sql = $@"SELECT s.Vchcode AS OrderId,s.DlyOrder AS ItemId,p.prec AS ProductId,p.pusercode AS ProductNo,p.pfullname AS ProductName,
                                       s.costprice AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,ABS(s.Qty) AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
+                                      (ABS(s.Qty) * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,ABS(s.Qty) AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
                                     FROM bakdly s
                                     LEFT JOIN ptype p ON p.ptypeid=s.PtypeId
                                     LEFT JOIN xw_PtypeUnit pu ON pu.PTypeId=p.ptypeid AND pu.IsBase=1
@@ -1708,7 +1707,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             var idsStr = ids.ToJoinSqlString();
             string sql = $@"SELECT s.Vchcode AS OrderId,s.DlyOrder AS ItemId,p.prec AS ProductId,p.pusercode AS ProductNo,p.pfullname AS ProductName,
                                       s.costprice AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,ABS(s.Qty) AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
+                                      (ABS(s.Qty) * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,ABS(s.Qty) AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
                                     FROM dlysale s
                                     LEFT JOIN ptype p ON p.ptypeid=s.PtypeId
                                     LEFT JOIN xw_PtypeUnit pu ON pu.PTypeId=p.ptypeid AND pu.IsBase=1

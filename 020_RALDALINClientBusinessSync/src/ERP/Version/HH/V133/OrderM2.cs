@@ -723,7 +723,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
 
             string sqlsd = @"SELECT s.Vchcode AS OrderId,s.DlyOrder AS ItemId,p.prec AS ProductId,p.pusercode AS ProductNo,p.pfullname AS ProductName,
                                       s.costprice AS CostPrice,s.total AS CostTotal,s.TaxPrice AS TaxPrice,s.TaxTotal AS TaxTotal,s.discount AS Discount,s.DiscountPrice AS DiscountPrice,
-                                      (s.discount * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,s.Qty AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
+                                      (s.Qty * s.DiscountPrice) AS DiscountTotal,pu.Unit1 AS Unit,s.Qty AS Qty,'' AS MUnit,'' AS MQty,'' AS MPrice
                                     FROM bakdlyorder s
                                     LEFT JOIN ptype p ON p.ptypeid=s.PtypeId
                                     LEFT JOIN xw_PtypeUnit pu ON pu.PTypeId=p.ptypeid AND pu.IsBase=1
@@ -760,8 +760,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             }
             else if (!string.IsNullOrEmpty(param.ErpEmployeeNo))
             {
-                db.AddInParam("UserCode", param.ErpEmployeeNo);
-                builder.Append("and e.UserCode=@UserCode ");
+                db.AddInParam("EUserCode", param.ErpEmployeeNo);
+                builder.Append("and e.UserCode=@EUserCode ");
             }
             if (!string.IsNullOrEmpty(param.EcEmployeeId))
             {

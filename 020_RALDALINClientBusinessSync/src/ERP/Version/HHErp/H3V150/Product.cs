@@ -50,10 +50,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V150
             db.AddInParam("Pgholunit", "");
             db.AddInParam("Pgholunitrate", 1);
             db.AddInParam("PPTypeid", "");
-            // The space inside these parameter names is part of the name passed to AddInParam;
-            // keep it exactly as written when editing.
-            db.AddInParam("KWManCode ", 0);
-            db.AddInParam("IsWeight ", 0);
+            db.AddInParam("KWManCode", 0);
+            db.AddInParam("IsWeight", 0);
             db.AddInParam("DefBtypeID", "");
             db.AddInParam("PoolDiscount", 0);
             db.AddInParam("DefaultTax", 0);

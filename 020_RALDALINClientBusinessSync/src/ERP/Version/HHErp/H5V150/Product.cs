@@ -55,9 +55,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150
             db.AddInParam("Pgholunit", "");
             db.AddInParam("Pgholunitrate", 1);
             db.AddInParam("PPTypeid", "");
-            // These parameter names contain a trailing space and are passed exactly as written.
-            db.AddInParam("KWManCode ", 0);
-            db.AddInParam("IsWeight ", 0);
+            db.AddInParam("KWManCode", 0);
+            db.AddInParam("IsWeight", 0);
             db.AddInParam("DefBtypeID", "");
             db.AddInParam("PoolDiscount", 0);
             db.AddInParam("DefaultTax", 0);

@@ -47,9 +47,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150
             db.AddInParam("Pgholunit", "");
             db.AddInParam("Pgholunitrate", 1);
             db.AddInParam("PPTypeid", "");
-            // The trailing space is part of the parameter name as passed; keep it.
-            db.AddInParam("KWManCode ", 0);
-            db.AddInParam("IsWeight ", 0);
+            db.AddInParam("KWManCode", 0);
+            db.AddInParam("IsWeight", 0);
             db.AddInParam("DefBtypeID", "");
             db.AddInParam("PoolDiscount", 0);
             db.AddInParam("DefaultTax", 0);

@@ -590,8 +590,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             db.AddInParam("p_Pgholunit", "");//赠品关联主单位
             db.AddInParam("p_Pgholunitrate", 1);//赠品关联主单位包换系数
             db.AddInParam("p_PPTypeid", "");//赠品关联主商品（套装时填写）
-            db.AddInParam("p_KWManCode ", 0);//货位管理
-            db.AddInParam("p_IsWeight ", 0);
+            db.AddInParam("p_KWManCode", 0);//货位管理
+            db.AddInParam("p_IsWeight", 0);
             db.AddInParam("p_DefBtypeID", "");//商品默认供应商
             db.AddInParam("p_PoolDiscount", 0);//客户折扣批价
             db.AddInParam("p_DefaultTax", 0);// 默认税率

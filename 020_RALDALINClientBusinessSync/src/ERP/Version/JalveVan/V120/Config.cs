@@ -886,7 +886,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             }
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", sbSql.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

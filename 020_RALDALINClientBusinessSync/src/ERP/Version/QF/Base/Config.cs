@@ -1296,7 +1296,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             var list = new List<RaldalinEmployeeRelations>();
             db.PageSize = pageSize;
             db.AddSelect($"({sbObj.ToString()}) y", "y.ErpEtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1648,7 +1648,7 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime";
             var list = new List<RaldalinSupplierRelations>();
             db.PageSize = pageSize;
             db.AddSelect($"({sbObj.ToString()}) y", "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

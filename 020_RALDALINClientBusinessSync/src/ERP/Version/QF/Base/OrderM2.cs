@@ -283,23 +283,23 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             db.AddInParam("NextBillId", null);
             db.AddInParam("OfficeId", 0);
             db.AddInParam("OutStockLaw", 0);
-            db.AddInParam("SendWay ", sendway);
+            db.AddInParam("SendWay", sendway);
             db.AddInParam("RedBillid", null);
             // The line count covers goods items only; the optional freight line is not included.
             db.AddInParam("BillDetailCount", index.orderItems.Count);
-            db.AddInParam("InvoiceID ", null);
+            db.AddInParam("InvoiceID", null);
             db.AddInParam("HandOverTime", null);
             db.AddInParam("invoice", "");
-            db.AddInParam("JsFlag ", "");
+            db.AddInParam("JsFlag", "");
             db.AddInParam("BillID", 0);
             db.AddInParam("KeepBillID", 0);
-            db.AddInParam("flag ", 0);
+            db.AddInParam("flag", 0);
             db.AddInParam("DRec", erpcfg.DTypeId);
             db.AddInParam("VipCardID", 0);
-            db.AddInParam("BTYPEAttorneyid ", 0);
+            db.AddInParam("BTYPEAttorneyid", 0);
             db.AddInParam("YS_Weway", "");
             db.AddInParam("YS_ADDR", "");
-            db.AddInParam("YS_DW ", "");
+            db.AddInParam("YS_DW", "");
             db.AddInParam("YS_Date", null);
             db.AddInParam("YS_WKFS", "");
             db.AddInParam("YS_WKZT", "");
@@ -443,7 +443,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 db.AddInParam("jobnumber", batchInfo.JobNumber);
                 db.AddInParam("unit", unitId);
                 db.AddInParam("Qty", qty);
-                db.AddInParam("FactQty ", 0);
+                db.AddInParam("FactQty", 0);
                 db.AddInParam("SalePrice", detailprice);
                 db.AddInParam("TaxPrice", detailprice);
                 db.AddInParam("costprice", batchInfo.price);
@@ -566,7 +566,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             // Freight is always quantity 1 in unit 1 at rate 1, so price, total and tax total all
             // equal the freight amount.
             db.AddInParam("Qty", 1);
-            db.AddInParam("FactQty ", 0);
+            db.AddInParam("FactQty", 0);
             db.AddInParam("SalePrice", dlyFee);
             db.AddInParam("TaxPrice", dlyFee);
             db.AddInParam("costprice", batchInfo.price);

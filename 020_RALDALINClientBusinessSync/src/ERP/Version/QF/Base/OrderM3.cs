@@ -454,25 +454,25 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             //OutStockLaw
             db.AddInParam("OutStockLaw", 0);
             //SendWay
-            db.AddInParam("SendWay ", "");
+            db.AddInParam("SendWay", "");
             //RedBillid
             db.AddInParam("RedBillid", null);
             //BillDetailCount
             db.AddInParam("BillDetailCount", index.orderItems.Count);
             //InvoiceID    
-            db.AddInParam("InvoiceID ", null);
+            db.AddInParam("InvoiceID", null);
             //HandOverTime
             db.AddInParam("HandOverTime", null);
             //invoice
             db.AddInParam("invoice", "");
             //JsFlag
-            db.AddInParam("JsFlag ", "");
+            db.AddInParam("JsFlag", "");
             //BillID
             db.AddInParam("BillID", 0);
             //KeepBillID
             db.AddInParam("KeepBillID", 0);
             //flag
-            db.AddInParam("flag ", 0);
+            db.AddInParam("flag", 0);
             //增值税
             if (!string.IsNullOrWhiteSpace(erpcfg.DTypeId))
             {
@@ -482,13 +482,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             db.AddInParam("VipCardID", 0);
 
             //BTYPEAttorneyid
-            db.AddInParam("BTYPEAttorneyid ", 0);
+            db.AddInParam("BTYPEAttorneyid", 0);
             //YS_Weway
             db.AddInParam("YS_Weway", "");
             //YS_ADDR
             db.AddInParam("YS_ADDR", "");
             //YS_DW
-            db.AddInParam("YS_DW ", "");
+            db.AddInParam("YS_DW", "");
             //YS_Date
             db.AddInParam("YS_Date", null);
             //YS_WKFS

@@ -791,8 +791,6 @@ else ISNULL((select top 1 SubValue from sysdata where SubName='DefaultTax' and S
             }
             var intProductId=productIdList.Select(i => i.ToInt32IfNullOrEmpty(0)).ToList().Distinct();
             string productIds = string.Join(",", intProductId);
-            // The joined list is passed as one parameter inside IN(@ProductIds). SQL Server
-            // compares it as a single value and does not split it into several ids.
             db.AddInParam("ProductIds",productIds);
             string productSql = @"select 
                                 p.Rec as ErpProductId,
@@ -825,7 +823,7 @@ else ISNULL((select top 1 SubValue from sysdata where SubName='DefaultTax' and S
                             from ptype p
                             left JOIN cstype c on c.Rec=p.Area
                             left JOIN KindOFQlyCheckList k on k.kindID=p.KindOfQlyCheck
-                            where p.Rec in(@ProductIds);";
+                            where p.Rec in(" + productIds + ");";
             DataTable dtProduct = db.GetDataTable(productSql);
             Dictionary<string, object> dicProduct = new Dictionary<string, object>();
             List<ERPCustomField> productList = new List<ERPCustomField>();
@@ -833,7 +831,6 @@ else ISNULL((select top 1 SubValue from sysdata where SubName='DefaultTax' and S
             {
                 // Each row gets a new dictionary from ToDictionary, so earlier OtherColumn values
                 // are not shared between rows.
-                dicProduct.Clear();
                 dicProduct = item.ToDictionary();
                 var customField = item.ToEntity<ERPCustomField>();
                 customField.OtherColumn = dicProduct;

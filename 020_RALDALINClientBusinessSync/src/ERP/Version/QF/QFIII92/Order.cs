@@ -71,25 +71,24 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             db.AddInParam("NextBillId", null);
             db.AddInParam("OfficeId", 0);
             db.AddInParam("OutStockLaw", 0);
-            // Several parameter names here end in a space; they are passed exactly as written.
-            db.AddInParam("SendWay ", "");
+            db.AddInParam("SendWay", "");
             db.AddInParam("RedBillid", null);
             // The detail count is the number of returned items, which matches the number of rows
             // addReturnedOrderDetail writes when every line succeeds.
             db.AddInParam("BillDetailCount", index.returnedItems.Count);
-            db.AddInParam("InvoiceID ", null);
+            db.AddInParam("InvoiceID", null);
             db.AddInParam("HandOverTime", null);
             db.AddInParam("invoice", "");
-            db.AddInParam("JsFlag ", "");
+            db.AddInParam("JsFlag", "");
             db.AddInParam("BillID", 0);
             db.AddInParam("KeepBillID", 0);
-            db.AddInParam("flag ", 0);
+            db.AddInParam("flag", 0);
             db.AddInParam("DRec", erpcfg.DTypeId);
             db.AddInParam("VipCardID", 0);
-            db.AddInParam("BTYPEAttorneyid ", 0);
+            db.AddInParam("BTYPEAttorneyid", 0);
             db.AddInParam("YS_Weway", "");
             db.AddInParam("YS_ADDR", "");
-            db.AddInParam("YS_DW ", "");
+            db.AddInParam("YS_DW", "");
             db.AddInParam("YS_Date", null);
             db.AddInParam("YS_WKFS", "");
             db.AddInParam("YS_WKZT", "");

@@ -81,7 +81,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             var list = new List<ERPCustomField>();
             foreach (DataRow row in firstLevel.Rows)
             {
-                one.Clear();
                 one = row.ToDictionary(false, false);
                 var temp = row.ToEntity<ERPCustomField>();
                 temp.OtherColumn = one;

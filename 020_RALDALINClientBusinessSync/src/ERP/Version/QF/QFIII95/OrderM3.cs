@@ -75,16 +75,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
             db.AddInParam("NextBillId", null);//NextBillId
             db.AddInParam("OfficeId", 0);//OfficeId
             db.AddInParam("OutStockLaw", 0);//出库方式
-            db.AddInParam("SendWay ", "");//SendWay
+            db.AddInParam("SendWay", "");//SendWay
             db.AddInParam("RedBillid", null);//RedBillid
             db.AddInParam("BillDetailCount", index.orderItems.Count);//BillDetailCount
-            db.AddInParam("InvoiceID ", null);//InvoiceID
+            db.AddInParam("InvoiceID", null);//InvoiceID
             db.AddInParam("HandOverTime", null);//HandOverTime
             db.AddInParam("invoice", "");//invoice
-            db.AddInParam("JsFlag ", "");//JsFlag
+            db.AddInParam("JsFlag", "");//JsFlag
             db.AddInParam("BillID", 0);//BillID
             db.AddInParam("KeepBillID", 0);//KeepBillID
-            db.AddInParam("flag ", 0);//flag
+            db.AddInParam("flag", 0);//flag
             // DRec is added only when a DTypeId is configured, so the procedure otherwise sees no
             // such parameter.
             if (!string.IsNullOrWhiteSpace(erpcfg.DTypeId))
@@ -92,10 +92,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
                 db.AddInParam("DRec", erpcfg.DTypeId);
             }
             db.AddInParam("VipCardID", 0);//会员卡ID
-            db.AddInParam("BTYPEAttorneyid ", 0);//经办人
+            db.AddInParam("BTYPEAttorneyid", 0);//经办人
             db.AddInParam("YS_Weway", "");//YS_Weway
             db.AddInParam("YS_ADDR", "");//物流地址
-            db.AddInParam("YS_DW ", "");//物流单位
+            db.AddInParam("YS_DW", "");//物流单位
             db.AddInParam("YS_Date", null);//YS_Date
             db.AddInParam("YS_WKFS", "");//YS_WKFS
             db.AddInParam("YS_WKZT", "");//YS_WKZT

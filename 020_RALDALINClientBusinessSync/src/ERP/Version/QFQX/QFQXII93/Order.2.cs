@@ -133,16 +133,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
             db.AddInParam("NextBillId", null);
             db.AddInParam("OfficeId", 0);
             db.AddInParam("OutStockLaw", 0);
-            db.AddInParam("SendWay ", "");
+            db.AddInParam("SendWay", "");
             db.AddInParam("RedBillid", null);
             db.AddInParam("BillDetailCount", index.returnedItems.Count);
-            db.AddInParam("InvoiceID ", null);
+            db.AddInParam("InvoiceID", null);
             db.AddInParam("HandOverTime", null);
             db.AddInParam("invoice", "");
-            db.AddInParam("JsFlag ", "");
+            db.AddInParam("JsFlag", "");
             db.AddInParam("BillID", 0);
             db.AddInParam("KeepBillID", 0);
-            db.AddInParam("flag ", 0);
+            db.AddInParam("flag", 0);
             // DRec is passed only when a department id is configured; otherwise the procedure gets
             // no such parameter.
             if (!string.IsNullOrWhiteSpace(erpcfg.DTypeId))
@@ -151,10 +151,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
             }
 
             db.AddInParam("VipCardID", 0);
-            db.AddInParam("BTYPEAttorneyid ", 0);
+            db.AddInParam("BTYPEAttorneyid", 0);
             db.AddInParam("YS_Weway", "");
             db.AddInParam("YS_ADDR", "");
-            db.AddInParam("YS_DW ", "");
+            db.AddInParam("YS_DW", "");
             db.AddInParam("YS_Date", null);
             db.AddInParam("YS_WKFS", "");
             db.AddInParam("YS_WKZT", "");

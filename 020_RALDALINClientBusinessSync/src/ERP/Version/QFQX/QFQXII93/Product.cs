@@ -86,14 +86,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
                             from ptype p
                             left JOIN cstype c on c.Rec=p.Area
                             left JOIN KindOFQlyCheckList k on k.kindID=p.KindOfQlyCheck
-                            where p.Rec in(@ProductIds);";
+                            where p.Rec in({ptypeids});";
 
             var tb = db.GetDataTable(sql);
             Dictionary<string, object> dic = new Dictionary<string, object>();
             var oList = new List<ERPCustomField>();
             foreach (DataRow dr in tb.Rows)
             {
-                dic.Clear();
                 // Every column of the row, including those not mapped to ERPCustomField, is kept
                 // in OtherColumn.
                 dic = dr.ToDictionary(false, false);

@@ -93,19 +93,19 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII95
             db.AddInParam("NextBillId", null);    // 下个环节id  Int null  20150806
             db.AddInParam("OfficeId", 0);  // 轮流配置 int    20150806
             db.AddInParam("OutStockLaw", 0);// 出库方式   int     20150806
-            db.AddInParam("SendWay ", "");  // 发货方式    string  as空    20150806
+            db.AddInParam("SendWay", "");  // 发货方式    string  as空    20150806
             db.AddInParam("RedBillid", null);// 红冲单据号ID     Int null     20150806
             // The detail count is taken from orderItems before any line is written. If
             // AddOrderDetail stops early on an unmatched item, fewer lines exist than this count
             // says.
             db.AddInParam("BillDetailCount", index.orderItems.Count); // 明细总行数    20150806
-            db.AddInParam("InvoiceID ", null); //发票 id   Int null       20150806
+            db.AddInParam("InvoiceID", null); //发票 id   Int null       20150806
             db.AddInParam("HandOverTime", null);// 交接时间 dateTime null        20150806
             db.AddInParam("invoice", "");  //发票  string   as’’     20150806
-            db.AddInParam("JsFlag ", "");  //结算标识 string  as ‘’   20150806
+            db.AddInParam("JsFlag", "");  //结算标识 string  as ‘’   20150806
             db.AddInParam("BillID", 0);
             db.AddInParam("KeepBillID", 0);
-            db.AddInParam("flag ", 0);//（0：正常 3：历史数据） int 
+            db.AddInParam("flag", 0);//（0：正常 3：历史数据） int 
 
             // DRec is added only when a department is configured, so the procedure sees the
             // parameter as absent rather than empty.
@@ -114,10 +114,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII95
                 db.AddInParam("DRec", erpcfg.DTypeId);
             }
             db.AddInParam("VipCardID", 0);
-            db.AddInParam("BTYPEAttorneyid ", 0);  // 往来单位授权代表编号   20150806
+            db.AddInParam("BTYPEAttorneyid", 0);  // 往来单位授权代表编号   20150806
             db.AddInParam("YS_Weway", "");	//计量方式        20150806
             db.AddInParam("YS_ADDR", "");	// 收货地址        20150806
-            db.AddInParam("YS_DW ", "");	// 承运商        20150806
+            db.AddInParam("YS_DW", "");	// 承运商        20150806
             db.AddInParam("YS_Date", null);	// 送货到期日        20150806
             db.AddInParam("YS_WKFS", "");	// 物流方式        20150806
             db.AddInParam("YS_WKZT", "");	//物流状态        20150806

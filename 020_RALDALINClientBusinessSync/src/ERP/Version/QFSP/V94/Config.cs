@@ -1029,7 +1029,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFSP.V94
 
             db.PageSize = pageSize;
             db.AddSelect(string.Format(@"({0}) y", sb), "y.ErpEtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1259,7 +1259,7 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime";
 
             db.PageSize = pageSize;
             db.AddSelect(string.Format(@"({0}) y", sb), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

@@ -846,7 +846,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             // Paging runs over the unioned set as y, so the No and Name filters apply to every
             // reason branch alike.
             db.AddSelect(string.Format("({0}) y", sb.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1047,7 +1047,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             List<RaldalinSupplierRelations> data = new List<RaldalinSupplierRelations>();
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", sb.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1246,7 +1246,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             List<RaldalinEmployeeRelations> data = new List<RaldalinEmployeeRelations>();
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", sb.ToString()), "y.ErpEtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

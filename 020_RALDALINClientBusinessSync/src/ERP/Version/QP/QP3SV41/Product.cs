@@ -821,8 +821,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 return null;
             }
             customFields = string.Join(",", selectedFields);
-            // The joined id list is sent as one value, for example "3,7,9". "in(@ProductIds)" then
-            // compares rec with that single value and does not treat it as three ids.
             db.AddInParam("ProductIds", string.Join(",", prodctIdAry));
             // This parameter is registered, but the SQL text never refers to it.
             db.AddInParam("filed", customFields);
@@ -833,15 +831,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                             LEFT JOIN QP_PType_Ext pc ON p.TypeId=pc.PtypeId
                             LEFT JOIN QP_RepairAutoType pt on p.Type=pt.TypeID and pt.TypeId <> '00000' AND ISNULL(pt.deleted,0)=0 
                             LEFT JOIN ptype Par on Par.typeId=p.ParId
-                            where p.rec in(@ProductIds)) a";
+                            where p.rec in(" + string.Join(",", prodctIdAry) + ")) a";
             DataTable dt = db.GetDataTable(sql);
             Dictionary<string, object> dic = new Dictionary<string, object>();
             List<ERPCustomField> list = new List<ERPCustomField>();
             foreach (DataRow dr in dt.Rows)
             {
-                // dic is replaced on the next line anyway, so each row gets its own dictionary as
+                // dic is replaced on the next line, so each row gets its own dictionary as
                 // OtherColumn.
-                dic.Clear();
                 dic = dr.ToDictionary(false, false);
                 ERPCustomField erpCustomField = dr.ToEntity<ERPCustomField>();
                 erpCustomField.OtherColumn = dic;

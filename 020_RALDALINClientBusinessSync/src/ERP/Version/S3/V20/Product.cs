@@ -950,7 +950,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                             from Bas_ptype p
                             left join Bas_PType_Assist pa on pa.PID=p.PID
 							left join Bas_Ptype_UserDefine pu on pu.PID=p.PID
-                            where p.pid in(@ProductIds)";
+                            where p.pid in(" + string.Join(",", productIDLst) + ")";
 
             var tb = db.GetDataTable(strsql);
             Dictionary<string, object> dr = new Dictionary<string, object>();
@@ -960,7 +960,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             {
                 // Each row gets the dictionary built for it, so every entity keeps its own column
                 // map.
-                dr.Clear();
                 dr = item.ToDictionary(false, false);
                 var erpcuField = item.ToEntity<ERPCustomField>();
                 erpcuField.OtherColumn = dr;

@@ -212,7 +212,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             Config config = new Config();
             var erpEmp = config.GetEmployeeForReport(db, cfg.shopID, param.erpEmpId, param.erpEmpNo, param.ecEmpId, param.ecEmpNo);
             db.AddInParam("erpEtypeId", erpEmp?.Erec);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
             // Display types outside 1–2 are forced to 1.
@@ -329,7 +329,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                 && (erpEmp == null || string.IsNullOrEmpty(erpEmp.EtypeID)))
                 throw new CustomReportException("未找到对应的职员信息，或者没有对应关系");
             db.AddInParam("erpEtypeId", erpEmp?.EtypeID);
-            db.AddInParam("shopId ", cfg.shopID);
+            db.AddInParam("shopId", cfg.shopID);
 
             var ds = db.GetDataSetByProc("Raldalin_Report_GetCustomerBizWarning");
 

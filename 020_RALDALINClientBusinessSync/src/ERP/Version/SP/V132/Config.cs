@@ -859,9 +859,7 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
             if (string.IsNullOrEmpty(sb.ToString())) { rowCount = 0; return null; }
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", sb.ToString()), "y.ErpBtypeID");
-            // This filter only runs for an empty ReasonType, which already means all categories;
-            // category selection is done by the union blocks above.
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }
@@ -1055,8 +1053,7 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
             if (string.IsNullOrEmpty(sb.ToString())) { rowCount = 0; return null; }
             db.PageSize = pageSize;
             db.AddSelect(string.Format("({0}) y", sb.ToString()), "y.ErpEtypeID");
-            // Same as for suppliers: reached only with an empty ReasonType.
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

@@ -370,10 +370,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 order.createTime = order.createTime.ToDateTimeIfNull(DateTime.MinValue).ToString("yyyy-MM-dd 00:00:00.000");
 
                 db.BeginTransaction();
-                // A non-positive id from the index insert, including -1 for a duplicate number, is
-                // reported as "" and so counted as already existing.
+                // -1 from the index insert, a duplicate number, is reported as "" and so counted
+                // as already existing; any other non-positive id is a failure.
                 int BillID =AddOrderIndex(db, cfg, erpCfg, order,ErpOrderNo);
-                if (BillID == -1 || BillID <= 0) return "";
+                if (BillID == -1) return "";
+                if (BillID < 1)
+                {
+                    db.RollbackTransaction();
+                    ql.addLog(cfg.shopID, jobbatchId, order, "订单导入失败", 2);
+                    return "0";
+                }
                 //添加明细
                 string isSuccess = AddOrderDetail(db, cfg, erpCfg, BillID, order.orderItems, order.createTime.ToDateTimeIfNull(DateTime.MinValue));
                 if (!string.IsNullOrEmpty(isSuccess))

@@ -125,7 +125,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
             // The combined query is wrapped as derived table y so that paging, filters and sorting
             // work the same way for every reason.
             db.AddSelect(string.Format("({0}) y", sql.ToString()), "y.ErpBtypeID");
-            if (ReasonType != "0" && string.IsNullOrEmpty(ReasonType))
+            if (ReasonType != "0" && !string.IsNullOrEmpty(ReasonType))
             {
                 db.AddFilter("y.Reason in (" + ReasonType + ")");
             }

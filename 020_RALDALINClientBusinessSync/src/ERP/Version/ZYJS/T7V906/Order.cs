@@ -20,8 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
     {
         /// <summary>
         /// Returns "1" when the order is committed and "0" after any logged failure. Returns ""
-        /// when the header is not created, for example when the bill number already exists; nothing
-        /// is logged for that case.
+        /// when the bill number already exists; nothing is logged for that case.
         /// </summary>
         public override string AddErpOrder(RaldalinConfig cfg, int jobbatchId, OrderIndexResult order, string ErpOrderNo)
         {
@@ -49,9 +48,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
                 db.BeginTransaction();
 
                 int indexId = this.AddOrderIndex(db, cfg, erpcfg, order, ErpOrderNo);
-                // AddOrderIndex returns -1 for an existing bill and 0 when the procedure's id
-                // cannot be parsed. Both stop the import here, before any rollback or log.
-                if (indexId == -1 || indexId <= 0) return "";
+                // AddOrderIndex returns -1 for an existing bill, which stops the import here
+                // before any rollback or log, and 0 when the procedure's id cannot be parsed.
+                if (indexId == -1) return "";
+                if (indexId < 1)
+                {
+                    db.RollbackTransaction();
+                    logDal.addLog(cfg.shopID, jobbatchId, order, "订单导入失败");
+                    return "0";
+                }
                 // Detail lines use the same connection and transaction, so a failure at any line
                 // rolls back the header and the earlier lines too.
                 string cemssage = AddOrderDetail(db, cfg, erpcfg, indexId, order.orderItems, order.createTime.ToDateTimeIfNull());
