@@ -946,11 +946,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 cfg.BTypeId = _btypeId;
 
                 var stype = SyncFactory.GetConfig(raldalinConfig.shopID.ToString()).GetErpStypeByEcShopStorageId(db, raldalinConfig.shopID, returnedOrder.warehouseId);
-                // A mapped warehouse sets the stype. The storage is only overridden when the
-                // mapping has a non-empty KtypeID.
+                // A mapped warehouse overrides the stype and the storage only where the mapping
+                // has a non-empty StypeID and KtypeID.
                 if (stype != null)
                 {
-                    cfg.STypeId = stype.StypeID;
+                    if (!string.IsNullOrEmpty(stype.StypeID))
+                    {
+                        cfg.STypeId = stype.StypeID;
+                    }
                     if (!string.IsNullOrEmpty(stype.KtypeID))
                     {
                         cfg.KTypeId = stype.KtypeID;
