@@ -82,6 +82,20 @@ namespace RALDALIN.Tests.Infrastructure.DataBase
         }
 
         [Fact]
+        public void FailedQueryInATransaction_Throws_AndRollsTheWriteBack()
+        {
+            IDataBase db = NewTable();
+            try
+            {
+                db.BeginTransaction();
+                Insert(db, 1, "A1", 1);
+                Assert.ThrowsAny<Exception>(() => db.GetDataTable("select * from t_h004b_missing"));
+                Assert.Equal(0, db.GetInt32("select count(*) from " + _table));
+            }
+            finally { Drop(); }
+        }
+
+        [Fact]
         public void PagedQuery_CountsTheFilteredRows_AndClampsThePageIndex()
         {
             IDataBase db = NewTable();

@@ -21,6 +21,13 @@ namespace RALDALIN.Tests.Infrastructure
         }
 
         [Fact]
+        public void ToInt32_GivesNullForANumberBeyondTheIntRange()
+        {
+            Assert.Equal(12, "12".ToInt32());
+            Assert.Null("13800138000".ToInt32());
+        }
+
+        [Fact]
         public void ToBool_IsTrueForTrueAndPositiveNumbersOnly()
         {
             Assert.True("TRUE".ToBool());

@@ -6,6 +6,7 @@ using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Excel;
+using RALDALIN.Client.Model.LANMENEX;
 using Xunit;
 
 namespace RALDALIN.Tests.Model
@@ -44,6 +45,16 @@ namespace RALDALIN.Tests.Model
 
             cfg.ExtInfo[0].KeyValue = "no such type";
             Assert.Equal(DownLoadOrderTypeEnum.SalesWarehousingReceipt, cfg.DownLoadOrderType);
+        }
+
+        [Fact]
+        public void CategoryQueryAndInfo_CarryTheirFieldsThroughJson()
+        {
+            Assert.Equal("001", "{\"parId\":\"001\"}".ParseFormJson<CategoryQueryParam>().parId);
+
+            var json = new CategoryInfo { id = "7", parId = "001", code = "C7", name = "饮料", hasChild = true }.GetJsonByObj();
+
+            Assert.Equal("{\"id\":\"7\",\"parId\":\"001\",\"code\":\"C7\",\"name\":\"饮料\",\"hasChild\":true}", json);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK.BelvaLix;
+using RALDALIN.SDK.BelvaLix.Model;
 using RALDALIN.SDK.BelvaLix.Param;
 using Xunit;
 
@@ -98,6 +99,22 @@ namespace RALDALIN.Tests.SDK.BelvaLix
                 Assert.Equal(2, Payload(server.Hits.Single(h => (string)Payload(h)["接口数据"]["明细"][0]["公司机构"] == "A"))["接口数据"]["明细"].Count());
                 Assert.True(result.Success);
                 Assert.Equal("S-A", result.details.Single().skuCode);
+            }
+        }
+
+        [Fact]
+        public void ReturnOrderState_IsAskedForUnderTheFieldNamesOfTheOtherRequests()
+        {
+            using (var server = new LoopbackServer(h => LoopbackServer.Answer(200, Base64("{\"success\":true,\"code\":0,\"state\":\"已审核\"}"))))
+            {
+                var api = new BaseApi(Parameters(server.BaseUrl, "01"));
+
+                var result = api.BasePush<ReturnOrderStateRequest, OrderStatusResult>(new ReturnOrderStateRequest { CorporateInstitutions = "01", OnlineSalesOrderNumber = "R1" }, "网上销售订单退货状态", "1");
+
+                var sent = Payload(server.Hits.Single())["接口数据"];
+                Assert.Equal("01", (string)sent["公司机构"]);
+                Assert.Equal("R1", (string)sent["网上销售单号"]);
+                Assert.Equal("已审核", result.State);
             }
         }
 

@@ -94,6 +94,19 @@ namespace RALDALIN.Tests.SDK.HH
         }
 
         [Fact]
+        public void AShopMovedToAnotherShopsDatabase_TakesItsNoticesOver()
+        {
+            var store = NewStore();
+            store.SaveNoticeShopIdDatabaseName(new HH_Notice_ShopId_DatabaseName { ShopId = 505, DatabaseName = "dbG" });
+            store.SaveNoticeShopIdDatabaseName(new HH_Notice_ShopId_DatabaseName { ShopId = 506, DatabaseName = "dbH" });
+            Assert.True(store.SaveNoticeShopIdDatabaseName(new HH_Notice_ShopId_DatabaseName { ShopId = 506, DatabaseName = "dbG" }));
+            store.SaveNotice(BaseNotice("dbG", Item("P1")));
+
+            Assert.Empty(store.GetNoticeBaseInfo(new HHNoticeQuery { shopId = 505 }));
+            Assert.Equal("P1", store.GetNoticeBaseInfo(new HHNoticeQuery { shopId = 506 }).Single().TypeId);
+        }
+
+        [Fact]
         public void DeleteNotice_RemovesTheNoticeAndItsDetails()
         {
             var store = NewStore();

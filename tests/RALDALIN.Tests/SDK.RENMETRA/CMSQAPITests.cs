@@ -79,6 +79,18 @@ namespace RALDALIN.Tests.SDK.RENMETRA
         }
 
         [Fact]
+        public void A_retry_that_gets_no_answer_gives_back_the_first_refusal()
+        {
+            using (var server = new Loopback("{\"code\":0,\"message\":\"A\",\"response\":[]}").Answer(500, "oops"))
+            {
+                var result = new CMSQAPI(Info(server.Url)).BuyAdd(new ParamBuyAdd { number = "B-2" });
+
+                Assert.Equal(2, server.Requests.Count);
+                Assert.Equal("A", result.message);
+            }
+        }
+
+        [Fact]
         public void OutOrderQuery_asks_for_sale_bills_and_reads_the_typed_page()
         {
             using (var server = new Loopback("{\"code\":1,\"message\":\"\",\"pagecount\":3,\"response\":[{\"vchcode\":77,\"vchtype\":11}]}"))

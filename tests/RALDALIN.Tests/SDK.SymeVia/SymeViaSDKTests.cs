@@ -27,7 +27,7 @@ namespace RALDALIN.Tests.SDK.SymeVia
         private static string ExpectedSign(LoopbackServer.Hit hit, string body)
         {
             var parts = new List<string> { hit.Headers["X-Timestamp"], hit.Headers["X-Nonce"], body, "s3cret" };
-            parts.Sort();
+            parts.Sort(StringComparer.Ordinal);
             using (var sha = SHA256.Create())
                 return BitConverter.ToString(sha.ComputeHash(Encoding.ASCII.GetBytes(string.Concat(parts)))).Replace("-", "").ToLower();
         }

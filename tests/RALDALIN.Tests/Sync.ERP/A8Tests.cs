@@ -1,7 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Business.Sync.ERP.Version;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.QueryResult;
 using Xunit;
 using A8 = RALDALIN.Client.Business.Sync.ERP.Version.A8;
 
@@ -40,6 +46,68 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(expected, row["UnitName"]);
         }
 
+        // The columns the A8 V993 builders of new bill rows fill in.
+        private const string DetailColumns = "BillNumberId STypeID ETypeID OldBillNumberID PtypeId KTypeId Qty JobNumber Jobno GoodsNo OutFactoryDate Comment IsUnit2 "
+            + "intisUnitTow Serial InputCostPrice GoodsOrder GoodsNumber ProduceDate ValidDate GoodsBTypeID GoodsCostPrice GoodsCostTotal HandZeroCost Price Total "
+            + "SalePrice Discount DiscountPrice TaxPrice TaxTotal OrderID Tax SaleTotal TaxMoney NSalePrice NSaleTotal NDiscountPrice NTotal NTaxPrice NTaxTotal "
+            + "NTaxMoney UnitId NQty NUnitId UnitRate NUnitMsg MUnitId MQty MUnitRate MUnitMsg MPrice MSalePrice MDiscountPrice MTaxPrice CurMSalePrice "
+            + "CurMDiscountPrice CurMTaxPrice CargoId ItemId IsCombined ShowOrder contractid entryCode PriceSource IsGift BeforePromoID ReferPrice PriceStyle "
+            + "PromoType OMBillID LendBillID LendBillNumberID ID DiyID combinationptypeid pindexid IsPromotion";
+
+        /// <summary>
+        /// A new line for a batch product, reported as 2 boxes of 12, becomes a bill row with the
+        /// base quantity 24 and the batch's own number.
+        /// </summary>
+        [Theory]
+        [InlineData("Sale")]
+        [InlineData("OtherInOut")]
+        [InlineData("Commission")]
+        public void NewLineInBoxesBecomesABillRowInBaseUnits(string bill)
+        {
+            var table = new DataTable();
+            foreach (var name in DetailColumns.Split(' ')) { table.Columns.Add(name); }
+            DataRow rowNew = table.NewRow();
+            rowNew["PtypeId"] = "P1";
+            var units = Units();
+            units.Columns.Add("UnitsId");
+            units.Columns.Add("RateType");
+            units.Rows[1]["RateType"] = "1";
+            var detail = new ParamCallBackDetail { skuName = "S1", qty = "24", unit = "个", assQty = "2", assUnit = "箱", unitRate = "12", batchNumber = "D0" };
+            var product = new RaldalinProductRelations { ERPType = "P1", IsJobNumber = 1 };
+            var batches = new List<GoodsBatchQuery> { new GoodsBatchQuery { JobNumber = "B1", qty = 24 } };
+            var wms = new A8.V993.WMS();
+
+            DataTable rows = bill == "Sale" ? wms.GetNewTBType_Sale(null, units, detail, product, rowNew, batches)
+                : bill == "OtherInOut" ? wms.GetNewTBType_OtherInOutBill(null, units, detail, product, rowNew, batches)
+                : wms.GetNewTBType_Commission(null, units, detail, product, rowNew, batches);
+
+            Assert.Single(rows.Rows);
+            Assert.Equal("24", rows.Rows[0]["Qty"]);
+            Assert.Equal("2", rows.Rows[0]["MQty"]);
+            Assert.Equal("B1", rows.Rows[0]["GoodsNumber"]);
+        }
+
+        /// <summary>
+        /// When only the box (12 pieces) has a price, the piece price is the box price over 12.
+        /// </summary>
+        [Fact]
+        public void PieceBasePriceComesFromTheBoxPriceOverItsRate()
+        {
+            var prices = new DataTable();
+            prices.Columns.Add("UId", typeof(int));
+            foreach (var name in new[] { "Price", "DiscountPrice", "TaxPrice", "DiscountRate", "Tax" }) { prices.Columns.Add(name, typeof(decimal)); }
+            prices.Rows.Add(2, 60m, 60m, 60m, 1m, 0m);
+            var helper = new IxsaVanOrderTaxHelper
+            {
+                DitDefFomat = new Dictionary<string, object> { { "price", 4 }, { "total", 2 } },
+                baseUnitId = "1", MUnitID = "2", MUnitRate = 12, qty = 24, MQty = 2
+            };
+
+            new A8.V993.WMS().PositiveIxsaVanOrderTaxHelper(helper, prices);
+
+            Assert.Equal(5m, helper.Price);
+        }
+
         [Theory]
         [InlineData("P2", "个", "1")]
         [InlineData("P1", "件", "24")]
@@ -47,6 +115,40 @@ namespace RALDALIN.Tests.Sync.ERP
         {
             var ex = Assert.Throws<WMSException>(() => new A8.V993.WMS().GetUnit(ptypeid, Units(), Line(unit, rate)));
             Assert.Equal(-2, ex.ErrorCode);
+        }
+
+        private class BuyImport : A8.IxsaVanBuyImportUtil
+        {
+            public static void Set(RaldalinConfig cfg, RaldalinConfigErp erpcfg, KtypeInfo ktype) => SetStockAndStype(null, cfg, erpcfg, null, null, ktype, "");
+        }
+
+        [Fact]
+        public void PurchaseWarehouseWithoutExpenseTypeKeepsTheDefault()
+        {
+            var cfg = new RaldalinConfig { ExtInfo = new List<RaldalinExtConfig> { new RaldalinExtConfig { KeyWord = "IPurchaseStypeByEType", KeyValue = "BelongStock" } } };
+            var erpcfg = new RaldalinConfigErp { STypeId = "S01", KTypeId = "K02" };
+
+            BuyImport.Set(cfg, erpcfg, new KtypeInfo { KtypeID = "K02", StypeID = "" });
+
+            Assert.Equal("S01", erpcfg.STypeId);
+            Assert.Equal("K02", erpcfg.KTypeId);
+        }
+
+        [Fact]
+        public void SerialsShortOfTheQuantityAreFilledFromTheErpStock()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "a8-serial-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            db.ExecSQL("create table GP_CruPTypeSerial (PtypeID text, KtypeID text, STypeId text, State int, Serial text);"
+                + "insert into GP_CruPTypeSerial values ('P1', 'K1', 'S1', 1, 'SN1'), ('P1', 'K1', 'S1', 1, 'SN2'), ('P1', 'K1', 'S1', 1, 'SN3');");
+            var batch = new GoodsBatchQuery { ptypeId = "P1", ktypeId = "K1", qty = 3 };
+
+            string serial = new A8.V993.WMS().GetSerial(db, 1, new List<string> { "SN1" }, batch, "S1");
+
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+            Assert.Equal("яSN1яSN2яSN3я", serial);
+            Assert.False(batch.productIsUpdate);
         }
     }
 }

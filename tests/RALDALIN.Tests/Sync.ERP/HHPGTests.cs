@@ -1,6 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
@@ -50,6 +55,58 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal("690001", query.ptype.Select("ptypeid='P1'")[0]["barCode"]);
             Assert.Equal(3, query.ptypeUnits.Rows.Count);
             Assert.Equal(96m, System.Convert.ToDecimal(query.ptypeUnits.Select("Unit1='case'")[0]["RetailPrice"]));
+            db.ExecSQL("drop schema " + Schema + " cascade;");
+        }
+
+        [Fact]
+        public void AShopWithoutCustomFieldsGetsAnEmptyList()
+        {
+            const int shopId = 91806;
+            using (var server = new Loopback("{\"code\":0,\"message\":\"\",\"result\":{\"billType\":1}}"))
+            {
+                // The shop's own Web.config names the platform server the adapter asks.
+                string path = WebConfigHelper.GetWebConfigPath(shopId.ToString());
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, "<?xml version=\"1.0\"?><configuration><appSettings><add key=\"apiurl\" value=\"" + server.Url + "\"/></appSettings></configuration>");
+
+                var fields = new HHPG.Config().GetCustomFieldData(null, 1, new RaldalinConfig { shopID = shopId, appKey = "key1", appSecret = "sec1", AccessToken = "tok1" });
+
+                Assert.Empty(fields);
+                Assert.Single(server.Requests);
+            }
+        }
+
+        private class ErpProduct : HHPG.Product
+        {
+            public ImportProductResult Add(IDataBase db, RaldalinConfig cfg, Sku sku) => AddProductToERP(db, cfg, sku);
+        }
+
+        /// <summary>
+        /// Downloading a shop product that the ERP lacks creates it through the ERP's function
+        /// p_hh_BasicInsertP, which PostgreSQL binds by parameter name, then writes its unit and
+        /// barcode.
+        /// </summary>
+        [Fact]
+        public void ADownloadedProductIsCreatedInTheErp()
+        {
+            IDataBase db = ErpDb();
+            var texts = new[] { "p_Parid", "p_FullName", "p_UserCode", "p_Name", "p_NamePy", "p_Replace", "p_Type", "p_Standard", "p_Area", "p_Comment", "p_SideUnit", "p_Pgholunit", "p_PPTypeid", "p_DefBtypeID" };
+            var ints = new[] { "p_CostMode", "p_property", "p_LifeDay", "p_IsStop", "p_pgManCode", "p_snManCode", "p_PJobManCode", "p_Pgholunitrate", "p_KWManCode", "p_IsWeight", "p_PoolDiscount", "p_DefaultTax", "p_AllowModifyPrice", "p_SourceWayZZ", "p_SourceWayWG", "p_SourceWayWW", "p_uErueMode" };
+            db.ExecSQL("alter table ptype add pusercode varchar(26), add soncount int default 0, add isstop int default 0, add deleted int default 0;"
+                + "alter table xw_PtypeUnit add Comment varchar(10), add keyid varchar(40);"
+                + "alter table xw_PtypeBarCode add Ordid int, add keyid varchar(40), add kwtypeid varchar(25);"
+                + "alter table xw_P_PtypePrice add UpDateDt varchar(30), add KeyId varchar(40);"
+                + "create function p_hh_BasicInsertP(" + string.Join(",", texts.Select(n => "\"" + n + "\" text").Concat(ints.Select(n => "\"" + n + "\" int")))
+                + ", out po_returnvalue int, out p_rlttypeid text, out p_errorvalue text) as $$ begin"
+                + " insert into ptype (ptypeid, prec, pusercode, pfullname) values ('P9', 109, \"p_UserCode\", \"p_FullName\");"
+                + " po_returnvalue := 0; p_rlttypeid := 'P9'; p_errorvalue := ''; end $$ language plpgsql;");
+            var sku = new Sku { skuNo = "K-9", skuName = "Kettle", price = "30", units = new List<Unit> { new Unit { name = "pc", rate = "1", baseUnit = "1", barCode = "690009" } } };
+
+            var result = new ErpProduct().Add(db, new RaldalinConfig { ExtInfo = new List<RaldalinExtConfig>() }, sku);
+
+            Assert.True(result.IsSuccess, result.message);
+            Assert.Equal("109", result.prec);
+            Assert.Equal("P9", db.GetString("select PTypeId from xw_PtypeBarCode where BarCode='690009'"));
             db.ExecSQL("drop schema " + Schema + " cascade;");
         }
     }

@@ -61,6 +61,15 @@ namespace RALDALIN.Tests.UI
         }
 
         [Fact]
+        public void Price_trace_reupload_is_refused_when_the_months_resets_are_used()
+        {
+            var db = UiSite.ConfiguredShop(93418);
+            db.ExecSQL($"insert into RaldalinExtConfig(KEYWORD, KEYVALUE, KEYDESC, SHOPID) values('ReSetPriceTraceTimes', '0', '{System.DateTime.Now:yyyy-MM}', 93418)");
+            Assert.StartsWith("{\"isSuccess\":0,", UiSite.Run(new P.Price.Ajax(), "/UI/Price/Ajax.ashx", "mth=ReDoPriceTrace", 93418));
+            Assert.Equal("0", Ext(db, 93418, "ReSetPriceTraceTimes"));
+        }
+
+        [Fact]
         public void ProductShare_lists_the_chosen_products_of_the_asked_kind()
         {
             var db = UiSite.ConfiguredShop(93417);

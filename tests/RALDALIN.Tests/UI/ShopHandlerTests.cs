@@ -38,6 +38,14 @@ namespace RALDALIN.Tests.UI
         }
 
         [Fact]
+        public void SetUp_lists_no_custom_field_relations_for_an_erp_without_custom_fields()
+        {
+            UiSite.ConfiguredShop(93407);
+            WebConfigHelper.SetShopAppSetting(93407, "Version", "SP.V132");
+            Assert.Equal("{\"code\":0,\"result\":[]}", UiSite.Run(new H.SetUp(), "/UI/Handler/SetUp.ashx", "mth=GetBillCustomFieldRelation&billType=11", 93407));
+        }
+
+        [Fact]
         public void Sys_keeps_the_read_database_settings_of_the_shop()
         {
             UiSite.Shop(93404);
