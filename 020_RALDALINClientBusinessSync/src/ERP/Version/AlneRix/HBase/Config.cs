@@ -186,7 +186,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
             {
                 // The delivery-fee product is looked up only when a product code is configured.
                 // Otherwise the field is set to an empty string rather than left null.
-                cfgErp.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).PtypeID;
+                var pInfo = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (pInfo == null)
+                {
+                    return null;
+                }
+                cfgErp.DlyFeePTypeId = pInfo.PtypeID;
             }
             else
             {
@@ -301,7 +306,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase
         public override KtypeInfo GetKtypeInfoByKTypeID(IDataBase db, string ktypeid)
         {
             db.AddInParam("ktypeid", ktypeid);
-            string sql = "select id as ktypeid,id as kusercode,name as kfullname,0 as Soncount,'' as parid,id as Krec from stock where id=@ktypeid";
+            string sql = "select id as ktypeid,id as kusercode,`name` as kfullname,0 as Soncount,'' as parid,id as Krec from t_base_storage_info where id=@ktypeid";
 
             return db.GetEntity<KtypeInfo>(sql);
         }
