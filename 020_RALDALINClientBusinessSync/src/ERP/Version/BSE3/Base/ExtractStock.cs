@@ -68,9 +68,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
         /// </summary>
         public override bool AddRaldalinEcShopStock(IDataBase db, List<RaldalinExtractStock> list, int isSync, string message)
         {
-            // A null list returns false; an empty list also returns false, because no SQL runs and
-            // result stays false.
-            if (list == null)
+            // A null list returns false; an empty list also returns false, before any SQL runs.
+            if (list == null || list.Count == 0)
             {
                 return false;
             }
