@@ -120,7 +120,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
                                 qp.OwnerName,
                                 qp.IsEcDelete
                             from cp p 
-                            -- inner join AA_InventoryClass c on p.idinventoryclass=c.id
+                            left join AA_InventoryClass c on p.idinventoryclass=c.id
                             LEFT JOIN {0}RaldalinProductRelations qp on p.cpbh=qp.ErpProductID and qp.shopID={1}
                             where sfyx='1' {2}",
             SysDbPrefix, query.shopId, where);
@@ -181,8 +181,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             }
             if (string.IsNullOrWhiteSpace(ParID) == false)
             {
-                // This condition refers to alias c, which the subquery in the paged overload does
-                // not define.
+                // This condition refers to alias c, which the subquery in the paged overload joins
+                // to AA_InventoryClass.
                 db.AddInParam("ParID", ParID);
                 where.Append(" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
             }
@@ -274,7 +274,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             left join {2}RaldalinProductFail qpf on qpf.ErpProductID=p.cpbh and qpf.shopID={3} and qpf.state=1
             left join AA_InventoryPrice pp on pp.idinventory=p.cpbh and pp.idunit=p.idunit
             where sfyx='1' and qp.ErpProductID is NULL  and qpf.ErpProductID is null
-            and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+            and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
            -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)
             union ALL--修改
             select p.cpbh as ErpProductID,p.cpbh as ErpProductNo,p.cpmc as ErpProductName,2 as Reason,'修改' as message
@@ -283,7 +283,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             left join AA_InventoryPrice pp on pp.idinventory=p.cpbh and pp.idunit=p.idunit
             where sfyx='1' and qp.ErpProductID is not NULL  and qpf.ErpProductID is null
             and (p.cpbh!=qp.ErpProductNo or p.cpmc!=qp.ErpProductName) 
-            and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+            and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
            -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)
             union all--删除
             select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,3 as Reason,'删除' as message
@@ -365,15 +365,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id) as bigUnit3,
                 ISNULL((select top 1 up.rateOfExchange from AA_Unit c inner join AA_InventoryUnitPrice up on c.id=up.idunit and up.idinventory=p.cpbh where isMainUnit!=1 and c.idunitgroup=p.idunitgroup and c.id not in(
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id),0) as UnitRate3,
-                CONVERT(decimal,ISNULL({1},0)) as Price, 
-                CONVERT(decimal,ISNULL({2},0)) as CostPrice,
-                CONVERT(decimal,ISNULL({3},0)) as mktPrice,
+                CONVERT(money,ISNULL({1},0)) as Price, 
+                CONVERT(money,ISNULL({2},0)) as CostPrice,
+                CONVERT(money,ISNULL({3},0)) as mktPrice,
                 '1' as Reason
                 from cp p LEFT JOIN {4}RaldalinProductRelations qp on qp.ErpProductID=p.cpbh and qp.shopID={5}
                 left join {6}RaldalinProductFail qpf on qpf.ErpProductID=p.cpbh and qpf.shopID={7} and qpf.state=1
                 left join AA_InventoryPrice pp on pp.idinventory=p.cpbh and pp.idunit=p.idunit
                 where sfyx='1' and qp.ErpProductID is NULL  and qpf.ErpProductID is null
-                and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+                and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
                -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)
                 ", topStr, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType], PriceTypeTest[raldalinConfig.MktPriceType],
                 SysDbPrefix, shopID, SysDbPrefix, shopID);
@@ -418,7 +418,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             and (p.cpbh!=qp.ErpProductNo or p.cpmc!=qp.ErpProductName 
             or {8}!=qp.Price or {9}!=qp.CostPrice
             ) 
-            and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+            and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
            -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)", topStr, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType], PriceTypeTest[raldalinConfig.MktPriceType],
             SysDbPrefix, shopID, SysDbPrefix, shopID,
             PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType]);
