@@ -160,11 +160,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                 // the push and the event callback for that order.
                 RaldalinConfig cfgClone = (RaldalinConfig)cfg.Clone();
                 string result = MutexHelper.GetMutexExec(orders[i].orderID, callBall, cfgClone, JobbatchId, orders[i]);
+                if (!string.IsNullOrEmpty(result) && result.Trim('1') == "") result = "1";
                 switch (result)
                 {
                     // An order counts as a success only when every unit's push returned "1". For a
-                    // two-unit order that is "11", which falls to the default case and is counted
-                    // as a failure.
+                    // two-unit order that is "11", which is treated as "1" before this switch.
                     case "1":
                         importOrderResult.successCount++;
                         break;
@@ -213,13 +213,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
 
             //取出该订单时， 更新按该订单处理的次数
             string out_ = AddErpOrder(cfg, 0, oListResult.result.orders[0]);
-            if (out_ != "1" && out_ != "")
+            if (out_.Trim('1') != "")
             {
                 callEvent(cfg, oListResult.result.orders[0], false);
                 return "同步失败";
             }
 
-            // The log is marked as handled only after the push returned "1" or empty. Other
+            // The log is marked as handled only after every push returned "1" or empty. Other
             // results leave the log open so it can be retried again.
             bll.UpdateState(idb, logId, 1, model.OrderId, cfg.shopID.ToString());
             callEvent(cfg, oListResult.result.orders[0], true);
@@ -256,11 +256,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                     //接口订单分组事宜机构分组
                     IEnumerable<IGrouping<string, RaldalinProductRelations>> selectProductCodeListGroup = selectProductCodeList.GroupBy(x => x.OwnerNo);
                     int i = 1;
-                    //开启事务
-                    db.BeginTransaction();
                     //组装企m订单对象
                     foreach (var group in selectProductCodeListGroup)
                     {
+                        //开启事务
+                        db.BeginTransaction();
                         var skus = selectProductCodeList.FindAll(x => x.OwnerNo == group.Key.ToString());
                         var details = GetJKReturnOrderDetailParam(db, order, skus, raldalinConfig.shopID);
                         
@@ -312,6 +312,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                                 raldalinReturnedOrderDal.AddReturnedLog(raldalinConfig.shopID, JobbatchId, order, result.Message, 6);
                                 break;
                             default:
+                                db.RollbackTransaction();
                                 raldalinReturnedOrderDal.AddReturnedLog(raldalinConfig.shopID, JobbatchId, order, result.Message, 6);
                                 break;
                         }
@@ -609,9 +610,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
                 {
                     continue;
                 }
-                // Find returns null when no order line matches this SKU, and dereferencing that
-                // result throws, so the whole return import stops.
-                int itemID = itemIDlist.Find(p => p.productNo == orderItem.skuNo).itemID.ToInt32IfNull(0);
+                // Find returns null when no order line matches this SKU, and the line number is
+                // then sent as 0.
+                var orderLine = itemIDlist.Find(p => p.productNo == orderItem.skuNo);
+                int itemID = orderLine == null ? 0 : orderLine.itemID.ToInt32IfNull(0);
                 res.Add(new ReturnOrderDetailRequest()
                 {
                     OnlineSalesLineNumber = itemID,
