@@ -357,11 +357,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BelvaLix.Base
             // The shop ID is inserted both in the join and in the where clause. Because the where
             // clause repeats the join condition, the left join behaves as an inner join.
             string sql = string.Format(@"
-            select a.SP_ID as ptypeid,a.[YZ-ID] as prec,a.PMGG as pfullname,b.EcShopSkuID,b.EcShopProductID
+            select a._id as ptypeid,a._id as prec,a.名称 as pfullname,b.EcShopSkuID,b.EcShopProductID
            from 
-            SPXX a
-            left JOIN RaldalinProductRelations b on a.[YZ-ID]=b.ErpProductID and b.shopID='{0}'
-            where a.[YZ-ID]=b.ErpProductID and b.shopID='{1}' and b.EcShopSkuID in ({2});
+            商品信息 a
+            left JOIN RaldalinProductRelations b on a._id=b.ErpProductID and b.shopID='{0}'
+            where a._id=b.ErpProductID and b.shopID='{1}' and b.EcShopSkuID in ({2});
            ", shopID, shopID, skuIdValues);
             var ds = db.GetDataSet(sql);
 
