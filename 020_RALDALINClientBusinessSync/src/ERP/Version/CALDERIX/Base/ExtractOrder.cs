@@ -454,7 +454,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
             var saleOrderDetailSql = $@"
                        SELECT 
                        A.RETURN_HEADER_ID ERPORDERID,
-                       B.AUTO_XT_NUM ERPORDERNO,
+                       B.AUTO_CT_NUM ERPORDERNO,
                        A.ITEM_ID ERPPRODUCTID,
                        C.ITEM_NUM ERPPRODUCTNO,
                        C.ITEM_NAME ERPPRODUCTNAME,
@@ -467,9 +467,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
                        NVL( C.OUTER_BAR_CODE,C.SINGLE_BAR_CODE)  SALEUNITBARCODE,
                        A.MIN_UOM_QUANTITY QTY,
                        A.QUANTITY SALEQTY,
-                       A.CONVERSION_QUANTITY UNITRATE,
-                       CAST(A.COST_TC_TE/A.MIN_UOM_QUANTITY AS DECIMAL(18,4))PRICE, 
-                       A.COST_TC_TE MONEY,
+                       A.CONTENTS UNITRATE,
+                       CAST(A.UC_TE AS DECIMAL(18,4))PRICE, 
+                       A.TC_TE MONEY,
                        CAST(A.DISCOUNT_RATE/100 AS DECIMAL(18,4)) DISCOUNT,
                        CAST(A.TC_TE/A.MIN_UOM_QUANTITY AS DECIMAL(18,4))  DISPRICE,
                        CAST(A.TC_TE AS  DECIMAL(18,4)) DISMONEY,
@@ -488,8 +488,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
                        '' OUTFACTORYDATE,
                        '' USEFULENDDATE,
                        1  USEDTYPE		      
-                       FROM SO_RETURN_LINES A
-                       INNER JOIN SO_RETURN_HEADERS B ON A.RETURN_HEADER_ID=B.RETURN_HEADER_ID
+                       FROM PO_RETURN_LINES A
+                       INNER JOIN PO_RETURN_HEADERS B ON A.RETURN_HEADER_ID=B.RETURN_HEADER_ID
                        INNER JOIN GD_ITEMS C ON A.ITEM_ID=C.ITEM_ID
                        INNER JOIN CO_BRAND D ON C.BRAND_ID=D.BRAND_ID
                        INNER JOIN  OR_INVENTORIES E ON B.INVENTORY_ID=E.INVENTORY_ID  
@@ -539,7 +539,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
 
         /// <summary>
         /// Walks one document type page by page and adds each page's orders to list. It stops on
-        /// the first page that comes back null or empty, or once pageIndex passes the page count
+        /// the first page that comes back null, or once pageIndex passes the page count
         /// the database reported. It returns the last page's result, which can be an empty one.
         /// </summary>
         private PageResult<List<RaldalinExtractOrder>> BeginQuery(IDataBase db,
@@ -552,10 +552,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, actionList, actionDetail);
-                // GetOrderIndexList also returns an empty result when a page's headers have no
-                // qualifying lines. Such a page therefore ends paging for this type, even if later
-                // pages exist.
-                if (result == null || result.data == null || result.data.Count <= 0)
+                // GetOrderIndexList returns an empty list with the page counts when a page's
+                // headers have no qualifying lines, so paging goes on to later pages.
+                if (result == null || result.data == null)
                     break;
                 list.AddRange(result.data);
                 pageParam.pageIndex++;
@@ -610,10 +609,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
             //获取入库单明细
             var ids = orderIndexList.Select(p => p.ErpOrderId).Distinct().ToJoinSqlString();
             var dtOrderDetail = db.GetDataTable(actionDetail.Invoke(ids));
-            // When none of the page's headers have lines, the page yields no orders, and its row
-            // and page counts are not reported.
+            // When none of the page's headers have lines, the page yields no orders, but its row
+            // and page counts are still reported.
+            result.rowCount = rowsCount;
+            result.pageCount = pageCount;
             if (dtOrderDetail == null || dtOrderDetail.Rows.Count == 0)
+            {
+                result.data = new List<RaldalinExtractOrder>();
                 return result;
+            }
             List<RaldalinUploadExtractOrderItem> detailsList = dtOrderDetail.ToEntitiyList<RaldalinUploadExtractOrderItem>();
             var orderList = GetOrderList(db, pageParam.shopId, orderIndexList, detailsList);
             result.data = orderList;
