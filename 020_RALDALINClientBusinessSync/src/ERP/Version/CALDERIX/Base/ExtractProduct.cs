@@ -113,9 +113,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
                             ) A
                           WHERE {0}  
                     ", whereSql);
-            // One item can give up to three rows with the same SKUID, so ordering within a page by
-            // y.SKUID alone is not unique.
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            // One item can give up to three rows with the same SKUID, so the rows are also ordered
+            // by rate, unit name and barcode to keep page contents fixed.
+            db.AddSelect("(" + sql + ")y", "y.SKUID, y.SKUUNITRATE, y.SKUUNITNAME, y.BARCODE");
 
             int totalRecords;
             int totalPages;
