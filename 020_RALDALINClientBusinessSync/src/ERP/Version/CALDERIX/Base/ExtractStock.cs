@@ -105,9 +105,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
             string warehouseCode = query.dicWhere["warehouseCode"].ToStringIfNull("");
             if (!string.IsNullOrEmpty(warehouseCode))
             {
-                // This filter uses the "@" parameter prefix, whereas the product queries in this
-                // ERP use ":".
-                whereSql += " and (A.INVENTORY_NUM = @warehouseCode)";
+                // This filter uses the ":" parameter prefix, as the product queries in this
+                // ERP do.
+                whereSql += " and (A.INVENTORY_NUM = :warehouseCode)";
                 db.AddInParam("warehouseCode", warehouseCode);
             }
             db.PageSize = query.pageSize;
