@@ -72,7 +72,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
                 left join (select usercode,count(0) as num from btype b where b.deleted=0 and b.sonnum=0 AND b.isclient = 1 GROUP BY b.usercode) g1 on g1.usercode=b.usercode and g1.num>1
                 left join (select FullName,count(0) as num from btype b where b.deleted=0 and b.sonnum=0 AND b.isclient = 1 GROUP BY b.FullName) g2 on g2.FullName=b.FullName and g2.num>1
                 where b.deleted=0 and b.sonnum=0 and qc.ErpBtypeID is NULL  and qpf.ErpBtypeID is null AND b.isclient = 1
-                and g1.usercode is null 
+                and g1.usercode is null and g2.FullName is null 
                 {2}
                ", shopId, shopId, strWhere));
 
@@ -111,7 +111,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,0 as YsTotal ,0 as YfTotal,3 as Reason,qc.EcShopStoreID,'删除' as message,'' as  ErpBtypeTel,
                 '' as province,'' as city,'' as county,'' as address,'' Remark,'' parName 
-                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.rec AND b.isclient = 1 and qc.shopID ={0}
+                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.rec AND b.isclient = 1 and b.deleted = 0 and qc.shopID ={0}
                 left join RaldalinCustomerFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
                 where b.rec is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopId);
             }
