@@ -93,10 +93,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             }
             db.PageSize=query.pageSize;
             // Each product gives one row for each filled unit slot: unit 1 at rate 1, then units 2
-            // and 3 at their UnitRate values. Because all rows share skuId, the paging key is not
-            // unique.
+            // and 3 at their UnitRate values. Rows of one product share skuId, so paging uses a row
+            // number ordered by skuId and unit slot.
             string sql = @"
                             select A.*,
+                                ROW_NUMBER() OVER (ORDER BY A.skuId, A.unitNo) pageKey,
                                 ISNULL(R.EcShopSkuID,'') ecSkuId,
                                 ISNULL(R.EcShopSkuNo,'') ecSkuCode,
                                 ISNULL(R.EcShopSkuName,'') ecSkuName
@@ -106,7 +107,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 	                            a.UserCode skuCode,
 	                            a.FullName skuName,
 	                            a.Unit1 skuUnitName,
-	                            1 skuUnitRate
+	                            1 skuUnitRate,
+	                            1 unitNo
 	                            from ptype a
 	                            where Unit1<>''
 	                            union all
@@ -115,7 +117,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 	                            a.UserCode skuCode,
 	                            a.FullName,
 	                            a.Unit2 ,
-	                            a.UnitRate1 
+	                            a.UnitRate1 ,
+	                            2 unitNo
 	                            from ptype a
 	                            where Unit2<>''
 	                            union all
@@ -124,14 +127,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 	                            a.UserCode skuCode,
 	                            a.FullName,
 	                            a.Unit3 ,
-	                            a.unitrate2 
+	                            a.unitrate2 ,
+	                            3 unitNo
 	                            from ptype a
 	                            where Unit3<>''
                             ) a
                             LEFT JOIN RaldalinProductRelations R  ON A.skuId=ErpProductID AND R.ShopId='" + query.shopId.ToString() + @"'
                           WHERE " + whereSql + @"  
                     ";
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            db.AddSelect("(" + sql + ")y", "y.pageKey");
             int rowCount, pageCount = 0;
             var data = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
 
