@@ -785,8 +785,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             decimal result = 0;
             if (list == null || !list.Any()) { return result; }
             result =
-                 list.Where(i => i.atypeId == "0000100001").Sum(i => i.total)
-                + list.Where(i => i.atypeId == "0000100405").Sum(i => i.total)
+                 list.Where(i => i.atypeId == "0000100405").Sum(i => i.total)
                 ;
             return result;
         }
@@ -918,8 +917,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 
             var result = new List<ReportAtypeBaseTree>();
             //-----重新生成目录树
-            var incomeTotal = list.Where(i => i.atypeId.StartsWith("00006")).Sum(i => i.total);
-            var outlayTotal = list.Where(i => i.atypeId.StartsWith("00007")).Sum(i => i.total);
+            var incomeTotal = list.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total);
+            var outlayTotal = list.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total);
             result.Add(new ReportAtypeBaseTree() { atypeId = "00006", level = 1, name = "收入类", total = incomeTotal });
             result.Add(new ReportAtypeBaseTree() { atypeId = "00007", level = 1, name = "支出类", total = outlayTotal });
 
@@ -977,8 +976,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             // Gross profit over sale income, rounded to 4 places; zero income gives 0 instead of
             // dividing by zero. For example, 400 / 1000 = 0.4000.
             result.BusinessBoard.GrossProfitRate = result.BusinessBoard.SaleIncome == 0 ? 0 : ((decimal)result.BusinessBoard.GrossProfit / result.BusinessBoard.SaleIncome).ToKeepDecimalPlaces(4);
-            var totalAssets = balanceList.Find(i => i.atypeId == "00001")?.total ?? 0;
-            var totalLiabilities = balanceList.Find(i => i.atypeId == "00002")?.total ?? 0;
+            var totalAssets = balanceList?.Find(i => i.atypeId == "00001")?.total ?? 0;
+            var totalLiabilities = balanceList?.Find(i => i.atypeId == "00002")?.total ?? 0;
             // Liabilities over assets, rounded to 4 places, and 0 when assets are 0. For example,
             // 250 / 1000 = 0.2500.
             result.BusinessBoard.AssetLiabilityRatio = totalAssets == 0 ? 0 : ((decimal)totalLiabilities / totalAssets).ToKeepDecimalPlaces(4);
