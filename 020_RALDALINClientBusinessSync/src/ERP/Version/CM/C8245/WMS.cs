@@ -325,7 +325,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.C8245
         /// <returns></returns>
         protected virtual bool BillDelivery(IDataBase db, int shopId, RaldalinConfig cfg, BillStatusParam param, int inOrOut, string erpOrderType, DataTable dataTable)
         {
-            bool reValue = false;
+            bool reValue = true;
             db.AddInParam("Xml", string.Format("<Root><Record VchCode=\"{0}\" VchType=\"{1}\" ParVchType=\"{2}\" /></Root>"
               , dataTable.Rows[0]["Vchcode"]
               , dataTable.Rows[0]["VchType"]
