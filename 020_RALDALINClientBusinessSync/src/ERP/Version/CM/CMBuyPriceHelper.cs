@@ -66,7 +66,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             Qty = item.qty.ToDecimalIfNull(0);
             Price = item.price.ToDecimalIfNull(0).ToKeepDecimalPlaces(6);
             Total = item.total.ToDecimalIfNull(0);
-            Discount = item.discount.ToDecimalIfNull(0);
+            Discount = item.discount.ToDecimalIfNull(1);
             DiscountPrice = item.discountPrice.ToDecimalIfNull(0).ToKeepDecimalPlaces(6);
             DiscountTotal = item.discountTotal.ToDecimalIfNull(0);
             Tax = item.tax.ToDecimalIfNull(0);
