@@ -264,8 +264,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             }
             list = new List<ParamSerialNo>();
             // The loop runs once per unit, truncating a fractional qty; each pass consumes the
-            // head of serialNo, so serialNo must hold at least qty entries or serialNo[0] throws.
-            for (int i = 0; i < (int)goodsBatch.qty; i++)
+            // head of serialNo, and the loop ends early once serialNo is used up.
+            for (int i = 0; i < (int)goodsBatch.qty && serialNo.Count > 0; i++)
             {
                 // Once the ledger rows run out, the remaining serials pass through unchanged and
                 // flag the batch for update.
