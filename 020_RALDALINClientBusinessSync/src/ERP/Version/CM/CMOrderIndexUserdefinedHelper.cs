@@ -77,15 +77,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             try
             {
                 var dlyCorpDesKey = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.SetDlyCorpFiled.ToString())?.KeyValue;
-                // These only run when the order's carrier name is empty, so the target field
-                // receives an empty value. The target field name comes from the config value.
-                if (string.IsNullOrEmpty(index.dlyCorpName) && !string.IsNullOrEmpty(dlyCorpDesKey))
+                // These only run when the order has a carrier name or waybill, which is copied
+                // into the target field. The target field name comes from the config value.
+                if (!string.IsNullOrEmpty(index.dlyCorpName) && !string.IsNullOrEmpty(dlyCorpDesKey))
                 {
                     this.SetFiledValue(dlyCorpDesKey, index.dlyCorpName, true);
                 }
 
                 var waybillDesKey = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.SetWaybillFiled.ToString())?.KeyValue;
-                if (string.IsNullOrEmpty(index.waybill) && !string.IsNullOrEmpty(waybillDesKey))
+                if (!string.IsNullOrEmpty(index.waybill) && !string.IsNullOrEmpty(waybillDesKey))
                 {
                     this.SetFiledValue(waybillDesKey, index.waybill, true);
                 }
