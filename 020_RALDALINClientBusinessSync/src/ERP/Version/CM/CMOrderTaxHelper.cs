@@ -197,6 +197,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             {
                 return GetUnitID(ptype, MaxUnitName, rate);
             }
+            unitRate = 1;
             return 1;
         }
 
@@ -258,6 +259,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
         {
             if (tax == 0) { return; }
             TaxedPrice = disPrice + disPrice * (tax / 100);
+            MTaxedPrice = MdisPrice + MdisPrice * (tax / 100);
             TaxedMoney = disMoney + disMoney * (tax / 100);
             TaxMoney = disMoney * (tax / 100);
         }
@@ -281,7 +283,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             MdisPrice = MdisPrice.ToKeepDecimalPlaces(6, false);
             // With a discount in force, the undiscounted Money is recovered by dividing by
             // disCount. Example: disMoney 80 with disCount 0.8 gives Money 100.
-            if (disCount != 1)
+            if (disCount != 1 && disCount != 0)
             {
                 Money = disMoney / disCount;
                 Price = Money / qty;
@@ -289,7 +291,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
                 MPrice = Money / MQty;
                 MPrice = MPrice.ToKeepDecimalPlaces(6, false);
             }
-            else
+            else if (disCount == 1)
             {
                 Money = disMoney;
                 Price = disPrice;
