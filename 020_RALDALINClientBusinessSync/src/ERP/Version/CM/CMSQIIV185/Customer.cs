@@ -89,7 +89,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185
             {
                 string paramName = string.Format("UserCode_{0}", i);
                 db.AddInParam(paramName, listCodes[i]);
-                listParam.Add(paramName);
+                listParam.Add("@" + paramName);
             }
             string sql = @"select 
                                 typeid as btypeid,
