@@ -326,8 +326,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185
                 btSql += $" and typeid in({bTypeIds}) ";
             }
 
-            // The filter parameters are not cleared after this query and stay on db while the loop
-            // runs.
+            // GetDataTable clears the filter parameters after this query, so they do not reach
+            // the per-unit calls in the loop.
             var dtBt = db.GetDataTable(btSql);
             if (dtBt == null || dtBt.Rows == null || dtBt.Rows.Count == 0)
             {
@@ -439,6 +439,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185
 
             // Names are looked up only for the units on the returned page.
             var idList = result.list.Select(i => i.erpBTypeId).Distinct().ToList();
+            if (idList.Count == 0) return result;
             var btSql = @"select 
                         typeid as BtypeID,
                         usercode as BUserCode,
