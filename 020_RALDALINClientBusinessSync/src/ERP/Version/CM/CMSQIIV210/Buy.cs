@@ -283,6 +283,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
             backDetail = backDetail.OrderBy(p => p.storageNo).ToList();
             foreach (var detai in backDetail)
             {
+                dlyndRows = null;
                 if (!detai.erpdetailId.IsNullOrWhiteSpace())
                 {
                     // Matching first tries the exact order line (Dlyorder) together with the SKU,
@@ -551,9 +552,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
 
             var configParam = new Client.Model.APIParam.ParamConfig();
             configParam.shopId = shopId;
-            // The configuration lookup uses the line's storage number, and its result sets the
+            // The configuration lookup uses the routed warehouse code, and its result sets the
             // final warehouse code and name.
-            configParam.storageNo = backDetail.storageNo;
+            configParam.storageNo = detail.kusercode;
             var raldalinConfig = wMS.GetErpConfig(db, configParam, param.RaldalinConfig);
             detail.kusercode = raldalinConfig?.KtypeInfo?.KUserCode;
             detail.kfullname = raldalinConfig?.KtypeInfo?.KFullName;
@@ -915,6 +916,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                 // The gift flag is used both for matching and for the new line, so a gift line and
                 // a normal line of the same SKU stay apart.
                 isdetailsign = IWMS.GoodsIsGift(detai.goodsStatus) ? 1 : 0;
+                dlyndRows = null;
                 if (!detai.erpdetailId.IsNullOrWhiteSpace())
                 {
                     dlyndRows = bakDlyOrder.Select("Dlyorder='" + detai.erpdetailId + "' and skuNo='" + detai.skuNo + "'");
@@ -1208,8 +1210,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                     detail.kusercode = cpktypeInfo.KUserCode;
                     detail.kfullname = cpktypeInfo.KFullName;
                 }
-                detail.kusercode = raldalinConfig?.KtypeInfo?.KUserCode;
-                detail.kfullname = raldalinConfig?.KtypeInfo?.KFullName;
+                else
+                {
+                    detail.kusercode = raldalinConfig?.KtypeInfo?.KUserCode;
+                    detail.kfullname = raldalinConfig?.KtypeInfo?.KFullName;
+                }
 
                 // Unordered return items are also added at zero price with no discount.
                 detail.qty = backDetail.qty.ToDecimalIfNull();
