@@ -129,7 +129,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,0 as YsTotal ,0 as YfTotal,3 as Reason,qc.EcShopStoreID,'删除' as message,'' as  ErpBtypeTel,
                 '' as province,'' as city,'' as county,'' as address,'' Remark,'' parName 
                 from RaldalinCustomerRelations qc 
-                LEFT JOIN btype b on qc.ErpBtypeID = b.rec AND b.isclient = 1 and qc.shopID ={0}
+                LEFT JOIN btype b on qc.ErpBtypeID = b.rec AND b.isclient = 1 and b.deleted = 0 and qc.shopID ={0}
                 left join RaldalinCustomerFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={1} 
                 where b.rec is NULL and qpf.ErpBtypeID is null and qc.shopID ={2}
                 {3}
