@@ -181,6 +181,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
             IWMS dServer = SyncFactory.GetWMS(shopId.ToString());
             foreach (var detail in params1)
             {
+                drbakDly = null;
                 // The first lookup matches both the ERP line id and the SKU. If that finds
                 // nothing, the second lookup matches the SKU alone.
                 if (!string.IsNullOrWhiteSpace(detail.erpdetailId))
@@ -425,6 +426,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
             string detailNotes = string.Empty;
             foreach (var detail in params1)
             {
+                drbakDly = null;
                 if (!string.IsNullOrWhiteSpace(detail.erpdetailId))
                 {
                     drbakDly = bakDlyOrder.Select("Dlyorder='" + EscapeFilterValue(detail.erpdetailId) + "' and skuNo='" + EscapeFilterValue(detail.skuNo) + "'");
