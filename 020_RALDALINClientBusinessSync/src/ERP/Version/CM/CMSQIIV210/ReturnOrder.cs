@@ -70,9 +70,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
         public virtual DataSet GetReturnOrderInfo(IDataBase db, string ERPBillNo, int draft = 1)
         {
             // The draft flag picks the detail source. The default value 1 reads BakDly and adds
-            // account-type names; any other value reads Dlysale without them. The filter
-            // a.PtypeId=p.typeId makes the product join act as an inner join, so rows without a
-            // product are dropped.
+            // account-type names; any other value reads Dlysale without them. The filter on
+            // a.PtypeId keeps rows with a matching product and rows with an empty product id,
+            // such as the settlement row.
             string sql = $@"select  a.*,k.UserCode as KUserCode, k.FullName as KFullName,
                                               b.UserCode as BUserCode,b.FullName as BFullName,e.UserCode as EUserCode,e.FullName as EFullName,
                                               d.UserCode as DUserCode,d.FullName as DFullName,b1.UserCode as SettleUserCode,
@@ -96,7 +96,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                                             LEFT JOIN Stock k ON a.KTypeID= k.typeId
 		                                    left join T_Jxc_PtypeUnit pu on a.unit=pu.nUnit and a.PtypeId=pu.PtypeId
 		                                    {(draft == 1 ? "left join atypecw at on at.typeId=a.atypeid" : "")}
-		                                    where a.PtypeId=p.typeId AND b.Number=@ERPBillNo and b.draft=@draft
+		                                    where (a.PtypeId=p.typeId or a.PtypeId='') AND b.Number=@ERPBillNo and b.draft=@draft
 		                                    order by a.Vchcode asc ";
 
             // Parameters are cleared first because the database object is shared and may still
@@ -606,16 +606,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                     pfullname = raldalinProduct.ErpProductName,
                 };
                 // The stock config is fetched again only when a line's storage number differs from
-                // the bill's. erpConfig keeps the last value fetched, so later lines with the
-                // bill's own storage number reuse the previous line's config.
+                // the bill's. Lines with the bill's own storage number use the bill's config.
+                var lineErpConfig = erpConfig;
                 if (param.storageNo != backDetail.storageNo)
                 {
                     paramConfig.shopId = shopId;
                     paramConfig.storageNo = backDetail.storageNo;
-                    erpConfig = wms.GetErpConfig(db, paramConfig, param.RaldalinConfig);
+                    lineErpConfig = wms.GetErpConfig(db, paramConfig, param.RaldalinConfig);
                 }
-                paramAddDetail.kusercode = erpConfig.KtypeInfo?.KUserCode;
-                paramAddDetail.kfullname = erpConfig.KtypeInfo?.KFullName;
+                paramAddDetail.kusercode = lineErpConfig.KtypeInfo?.KUserCode;
+                paramAddDetail.kfullname = lineErpConfig.KtypeInfo?.KFullName;
                 paramAddDetail.nunit = unitRow["nUnit"].ToInt32IfNull();
                 paramAddDetail.qty = backDetail.qty.ToDecimalIfNull(0);
                 paramAddDetail.price = backDetail.price.ToDecimalIfNull(0);
