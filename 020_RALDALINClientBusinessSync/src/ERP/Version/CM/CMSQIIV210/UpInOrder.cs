@@ -88,22 +88,25 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                 // The page index must advance before the query, otherwise the same batch would be
                 // read forever.
                 index++;
-                // Parameters are added again on every pass, so each call to the procedure gets the
-                // current batch.
-                db.AddInParam("shopId", pageParam.shopId);
-                db.AddInParam("orderIds", batchOrderIds.ToJoinSqlString());
-                db.AddInParam("orderType", orderType);
-                db.AddInParam("pageIndex", 1);
-                // Each batch asks for at most 1000 detail rows on page 1; lines beyond that for
-                // the same 50 orders are not read.
-                db.AddInParam("pageSize", 1000);
-                // An OrderStatus of "1" asks for draft bills (1); any other status asks for 2.
-                db.AddInParam("draft", config.OrderStatus == "1" ? 1 : 2);
-
-                DataTable dtDetail = db.GetDataTableByProc("RALDALIN_Upload_InOrderDetail");
-                if (dtDetail != null && dtDetail.Rows.Count > 0)
+                int detailPageIndex = 1;
+                while (true)
                 {
+                    // Parameters are added again on every pass, so each call to the procedure gets
+                    // the current batch.
+                    db.AddInParam("shopId", pageParam.shopId);
+                    db.AddInParam("orderIds", batchOrderIds.ToJoinSqlString());
+                    db.AddInParam("orderType", orderType);
+                    db.AddInParam("pageIndex", detailPageIndex);
+                    // Each batch reads detail rows 1000 per page until a page comes back short.
+                    db.AddInParam("pageSize", 1000);
+                    // An OrderStatus of "1" asks for draft bills (1); any other status asks for 2.
+                    db.AddInParam("draft", config.OrderStatus == "1" ? 1 : 2);
+
+                    DataTable dtDetail = db.GetDataTableByProc("RALDALIN_Upload_InOrderDetail");
+                    if (dtDetail == null || dtDetail.Rows.Count == 0) { break; }
                     listDetail.AddRange(dtDetail.ToEntitiyList<RaldalinUploadStockInDetail>());
+                    if (dtDetail.Rows.Count < 1000) { break; }
+                    detailPageIndex++;
                 }
             }
 
