@@ -73,28 +73,36 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                 {
                     break;
                 }
-                // The page counter must advance before the query, because the continue below skips
-                // the rest of the body. Moving this line after the query would repeat the same
-                // batch forever whenever a batch returns no rows.
+                // The batch counter advances before the query, so every pass through the body
+                // moves on to the next batch even when a batch returns no rows.
                 pageSize++;
-                db.AddInParam("shopId", pageParam.shopId);
-                db.AddInParam("orderIds", _list.ToJoinSqlString());
-                db.AddInParam("orderType", orderType);
-                db.AddInParam("pageIndex", 1);
-                // Each batch reads one page of at most 1000 detail rows. Lines past that for the
-                // same 50 orders are not fetched.
-                db.AddInParam("pageSize", 1000);
-                // Draft mode comes from the bill config: status "1" asks for draft documents (1),
-                // any other status asks for posted ones (2).
-                db.AddInParam("draft", config.OrderStatus == "1" ? 1 : 2);
-
-                var querylist = db.GetDataTableByProc("RALDALIN_Upload_OutOrderDetail");
-                if (querylist == null || querylist.Rows.Count == 0)
+                var pageIndex = 1;
+                while (true)
                 {
-                    continue;
-                }
+                    db.AddInParam("shopId", pageParam.shopId);
+                    db.AddInParam("orderIds", _list.ToJoinSqlString());
+                    db.AddInParam("orderType", orderType);
+                    db.AddInParam("pageIndex", pageIndex);
+                    // Each batch reads pages of at most 1000 detail rows until a page comes back
+                    // short.
+                    db.AddInParam("pageSize", 1000);
+                    // Draft mode comes from the bill config: status "1" asks for draft documents (1),
+                    // any other status asks for posted ones (2).
+                    db.AddInParam("draft", config.OrderStatus == "1" ? 1 : 2);
 
-                detailsList.AddRange(querylist.ToEntitiyList<RaldalinUploadStockOutDetail>());
+                    var querylist = db.GetDataTableByProc("RALDALIN_Upload_OutOrderDetail");
+                    if (querylist == null || querylist.Rows.Count == 0)
+                    {
+                        break;
+                    }
+
+                    detailsList.AddRange(querylist.ToEntitiyList<RaldalinUploadStockOutDetail>());
+                    if (querylist.Rows.Count < 1000)
+                    {
+                        break;
+                    }
+                    pageIndex++;
+                }
             } while (_orderIds != null && _orderIds.Count > 0);
             return detailsList;
         }
