@@ -135,16 +135,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
                 {
                     errordesc = "财贸API插件未配置正确:";
                 }
-                ctd.AddMoveBillRelation(db, cfg.shopID, bill, 3, errordesc + ex.Message, "0");
+                result.message = errordesc + ex.Message;
+                ctd.AddMoveBillRelation(db, cfg.shopID, bill, 3, result.message, "0");
                 ILog logger = LogHelper.GetLogger();
                 logger.Caption = "CM下载调拨单异常";
                 logger.Content.AppendNewLine(ex.Message);
                 logger.WriteTraceLog(ex);
                 logger.WriteLog();
+                return result;
             }
-            // Reached after a caught general exception as well as after a successful post, so a
-            // bill that threw still returns code 1 with the success message; the failure is only
-            // visible in the relation record with status 3 and in the log.
+            // Reached only after a successful post; every failure returns earlier with its own
+            // message.
             result.code = 1;
             result.message = "导入订单成功";
 
