@@ -29,7 +29,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215Multi
             // the default "21.5".
             if (!string.IsNullOrEmpty(versionOrg) && versionOrg.Length > 3)
             {
-                versionOrg = versionOrg.Replace("Multi", "");
+                versionOrg = versionOrg.Replace("Multi", "").Trim();
                 versionOrg = versionOrg.Trim().Substring(versionOrg.Length - 3, 3);
                 version = versionOrg.Substring(0, 2) + "." + versionOrg.Substring(2, 1);
             }
