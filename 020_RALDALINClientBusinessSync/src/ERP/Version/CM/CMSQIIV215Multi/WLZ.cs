@@ -196,7 +196,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215Multi
                 }
 
             }
-            catch (Exception)
+            catch (BusinessException)
             { 
             }
         }
