@@ -436,11 +436,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                 db.AddInParam("NUnitID", "0");
                 db.AddInParam("NQty", "0");
                 db.AddInParam("UnitRate", "0");
-                // MUnitID, MQty and MUnitRate are added a second time here with the base unit, the
-                // raw quantity and rate 1, after the multi-unit values added above.
-                db.AddInParam("MUnitID", unit);
-                db.AddInParam("MQty", details[i].qty);
-                db.AddInParam("MUnitRate", "1");
                 db.AddInParam("MSalePrice", details[i].price);
                 db.AddInParam("MDiscountPrice", details[i].discountPrice);
                 db.AddInParam("MTaxPrice", details[i].taxedPrice);
