@@ -94,9 +94,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                             LEFT JOIN RaldalinProductRelations R WITH (NOLOCK) ON  a.GoodsID=R.ErpProductID AND R.ShopId='{1}'
                           WHERE {0}  
                     ", whereSql, query.shopId.ToString());
-            // Because one goods item can have several units, paging by SKUID does not give a
-            // unique order.
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            // Because one goods item can have several units, paging orders by SKUID and then by
+            // unit name and rate.
+            db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
 
             int totalRecords;
             int totalPages;
