@@ -279,7 +279,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                 if (ktypeList != null && ktypeList.Any())
                 {
                     // A line whose StorageId maps to an ERP warehouse uses that warehouse's
-                    // position id. WhsID itself is still the configured KTypeId.
+                    // position id, and WhsID is that warehouse as well.
                     var ktype = ktypeList.Find(i => i.EcShopStorageID == item.StorageId);
                     if (ktype != null)
                     {
@@ -306,7 +306,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                 db.AddInParam("GoodsID", ptypeid);//商品ID
                 db.AddInParam("Ppt1ID", 0);//批次1
                 db.AddInParam("Ppt2ID", 0);//批次2
-                db.AddInParam("WhsID", erpcfg.KTypeId.ToInt32IfNullOrEmpty(0));//货位
+                db.AddInParam("WhsID", whsid.ToInt32IfNullOrEmpty(0));//货位
                 db.AddInParam("WhsPtID", whsPtId);//货位Id
                 db.AddInParam("UnitID", unitId);//单位Id
                 db.AddInParam("Convfactor", convfactor);//单位换算系数
@@ -485,8 +485,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                             where (a.issync=0 or a.issync=2)  and a.isCancel=0 and sb.BIllNo is not null and sb.IsDraft=0
                             AND EXISTS(select a1.BillNo
                                         from PD_SellOrdBill  a1
-                                        where a1.StopTag=0
-                                        and Not EXISTS(select id from RaldalinOrderM2CallBack where erpOrderNo=a1.BillCode))
+                                        where a1.StopTag=0 and a1.BillNo=b.BillNo
+                                        and Not EXISTS(select id from RaldalinOrderM2CallBack where erpOrderNo=sb.BillCode))
                             AND a.shopId='{0}'", shopId);
 
             return db.GetEntityList<RaldalinNewOrder>(sqlOrder);
