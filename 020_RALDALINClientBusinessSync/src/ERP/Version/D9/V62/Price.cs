@@ -505,7 +505,7 @@ where ErpProductId=@ErpProductId and ErpUnitId=@ErpUnitId and shopId=@shopId;";
             from BD_Goods_Price pp
             LEFT JOIN BD_Goods p on pp.GoodsID=p.GoodsID
             LEFT JOIN RaldalinProductRelations qpr on p.GoodsID=qpr.erpproductid 
-            LEFT JOIN RaldalinProductPrice qpp on qpp.ProductRelationsID=qpr.ID
+            LEFT JOIN RaldalinProductPrice qpp on qpp.ProductRelationsID=qpr.ID and qpp.ErpUnitId=pp.UnitID
             where qpr.ID is not NULL 
             and ( qpp.ID is NULL or pp.RaldalinUpdateTime>{longUpTime})
             and qpr.shopID={cfg.shopID}
