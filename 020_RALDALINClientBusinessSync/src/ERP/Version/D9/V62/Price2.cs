@@ -154,8 +154,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                 where += " AND p.GoodsName like '%'+@ErpProductName+'%'";
             }
              
-            // The time filter is formatted as the constant 2, not minPriceUpdateTime or maxTime,
-            // so any row with RaldalinUpdateTime above 2 matches.
+            // The time filter is formatted with maxTime, so only rows with RaldalinUpdateTime
+            // after the last synced retail price time match.
             string sql = string.Format(@"
             select qpp.ID, qpr.ErpProductNo,qpr.ErpProductName,qpr.ID as ProductRelationsID,qpr.EcshopSkuID,
                 pp.RaldalinUpdateTime,qpr.shopID,pp.Unit as ErpUnit,pp.UnitID as ErpUnitId,
@@ -169,7 +169,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
             where qpr.ID is not NULL 
             and ( qpp.ID is NULL or pp.RaldalinUpdateTime>{0})
             and qpr.shopID={1}
-            {2}", 2, cfg.shopID, where);
+            {2}", maxTime, cfg.shopID, where);
             string _tbName = "(" + sql + ")y";
             // Paging keys on y.Id, which is qpp.ID and is null for prices never synced.
             db.AddSelect(_tbName, "y.Id");
