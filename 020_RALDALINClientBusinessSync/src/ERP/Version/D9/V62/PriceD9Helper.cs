@@ -60,7 +60,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                 inner join BD_Goods p on p.GoodsID=raldalin.ErpProductID and raldalin.shopId={1}      
                 inner join RaldalinCustomerRelations c on b.BTypeID=c.ErpBtypeID and c.shopId={2}
                 inner join RaldalinProductRelations  d on p.GoodsID=d.ErpProductID and d.shopId={3}
-                left join PD_PriceTrail a on a.BtypeID=b.BTypeID and a.GoodsID=p.GoodsID 
+                left join PD_PriceTrail a on a.BtypeID=b.BTypeID and a.GoodsID=p.GoodsID and a.UnitID=raldalin.ErpUnitId
                 left JOIN BD_Goods_Price pu ON raldalin.ErpProductID = pu.GoodsID AND raldalin.ErpUnitId = pu.UnitID
                 where a.SellPrice is null and a.PchPrice is null and raldalin.Price not In(-1, -2, -3, -4) and raldalin.shopId={4} ",
                 shopId, shopId, shopId, shopId, shopId);
