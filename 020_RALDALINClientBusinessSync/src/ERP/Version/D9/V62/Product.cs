@@ -545,7 +545,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
             if (!string.IsNullOrEmpty(keyword))
             {
                 db.AddInParam("keyword", keyword);
-                strKeyWhere = "and (p.PUserCode like '%'+@keyword+'%' or p.GoodsName like '%'+@keyword+'%')";
+                strKeyWhere = "and (p.GoodsNo like '%'+@keyword+'%' or p.GoodsName like '%'+@keyword+'%')";
             }
 
             string havingWhere = "";
@@ -727,7 +727,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
                 ,d.{1} as MktPrice,d.{2} as Price,d.{3} as CostPrice, d.Unit as unit, d.UnitId as unitId
                 from  BD_Goods p
                 left join BD_Goods_Price  d on d.GoodsID=p.GoodsID and IsSaleDefaultUnit=1
-                where p.pid in
+                where p.GoodsID in
                 (
                 select ErpPtypeId from RaldalinProductSpecAIResult  where ErpGroupPtypeId={0}
                 )  and  p.Stt=1 and p.Del=0
