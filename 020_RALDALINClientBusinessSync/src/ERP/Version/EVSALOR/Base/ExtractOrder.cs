@@ -34,12 +34,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
 
             /*入库单*/
             pageParam.pageSize = 50; /*先获取获取表头*/
-            // Inbound documents are read 50 headers per page until a page comes back empty or the
+            // Inbound documents are read 50 headers per page until a page comes back with no headers or the
             // page index passes the reported page count.
             do
             {
                 result = this.GetOrderIndexList(db, pageParam, "入库单"); /*最终返回参数，获取最终返回参数*/
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -55,7 +55,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
             do
             {
                 result = this.GetOrderIndexList(db, pageParam, "出库单"); /*最终返回参数，获取最终返回参数*/
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -146,8 +146,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
             //判断 存储过程记录是否为空值
             if (details == null || details.Rows.Count == 0)
             {
-                // A page whose headers have no lines returns an empty result, which also stops the
-                // paging loop.
+                // A page whose headers have no lines returns no orders but keeps the page count, so
+                // paging goes on.
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = DS.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
 
