@@ -149,10 +149,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 FROM RaldalinStorageRelations q
                 LEFT JOIN  Stock k ON q.ErpStorageID=k.Rec 
                 LEFT JOIN Branch e ON k.BranchID=e.BranchID
-                WHERE k.Rec IS NOT NULL AND q.EcShopStorageID=@StorageId;";
+                WHERE k.Rec IS NOT NULL AND q.EcShopStorageID=@StorageId AND q.shopID=@shopID;";
             db.AddInParam("StorageId", storageId);
-            // shopID is added as a parameter but the query does not filter on it, so a storage id
-            // mapped in several shops returns whichever row comes first.
+            // shopID limits the lookup to this shop's mapping of the storage id.
             db.AddInParam("shopID", shopID);
             return db.GetEntity<KtypeInfo>(sql);
         }
