@@ -722,8 +722,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 if (string.IsNullOrWhiteSpace(ParId) || ParId == "00000")
                 {
                     string str = $@"select 
-                                        OrderID as Brec, 
-                                        OrderID as BtypeID,
+                                        CardTypeID as Brec, 
+                                        CardTypeID as BtypeID,
                                         '' as BUserCode,
                                         Name as BFullName,
                                         0 as Soncount,
