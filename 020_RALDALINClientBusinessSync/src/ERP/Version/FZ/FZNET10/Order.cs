@@ -883,7 +883,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             result.AddInParam("IfCheck", 0);
             result.AddInParam("Check", "");
             result.AddInParam("Period", 0);
-            result.AddInParam("RedWord", false);
+            result.AddInParam("RedWord", "F");
             result.AddInParam("Account", "");
             result.AddInParam("InputNo", "00000");
             //erp导入数量现贷记录数总数
