@@ -387,7 +387,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 , cfg
                 , 0
                 , 0
-                , new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, 1).AddMonths(1).AddDays(-1));
+                , new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, 1).AddMonths(1).AddDays(-1)) ?? new List<ReportAtypeBaseTree>();
 
             // The month figures sum the months field and the totals sum the total field of rows
             // with exactly these ids.
@@ -450,10 +450,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 return total;
             }
 
-            // Two ids are summed here. Where never yields null, so the ?? only returns 0 in form;
+            // Only the stock id is summed here. Where never yields null, so the ?? only returns 0 in form;
             // an empty match already sums to 0.
             total = list.Where(
-                i => i.atypeId == "0000100003" || i.atypeId == "0000100001"
+                i => i.atypeId == "0000100001"
             )?.Sum(
                 i => i.total
             ) ?? 0;
@@ -640,7 +640,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 , 0
                 , 1
                 , param.startTime.ToDateTimeIfNullOrEmpty()
-                , param.endTime.ToDateTimeIfNullOrEmpty());
+                , param.endTime.ToDateTimeIfNullOrEmpty()) ?? new List<ReportAtypeBaseTree>();
 
             // A showZero of 0 removes zero-total rows before the tree is built, so their subtrees
             // disappear with them.
