@@ -564,7 +564,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
             db.AddInParam("colorid", colorid);
             db.AddInParam("qty", -details.qty.ToDecimalIfNull(decimal.Zero));
             db.AddInParam("costtotal", 0);
-            db.AddInParam("discounttotal", details.total);
+            db.AddInParam("discounttotal", -details.total.ToDecimalIfNull(decimal.Zero));
             db.AddInParam("convert", convert);
             db.AddInParam("bargaintotal", -tax_total);
             db.AddInParam("tax_total", -tax_total);
