@@ -20,7 +20,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
         {
             // Products whose usercode is shared by another active leaf product are excluded, so a
             // code maps to only one product.
-            string queryWhere = " and NOT EXISTS(select usercode from ptype p where p.deleted=0 and p.sonnum=0 and p.stop=0 and p.usercode=usercode and p.rec<>rec)";
+            string queryWhere = " and NOT EXISTS(select usercode from ptype p1 where p1.deleted=0 and p1.sonnum=0 and p1.stop=0 and p1.usercode=p.usercode and p1.rec<>p.rec)";
             // A top below 1 means the default of 1000 rows, all taken from the first page.
             int topCount = top < 1 ? 1000 : top;
             return new ProductFZHelper().GetAddProduct(db, raldalinConfig, 1, topCount, queryWhere).list;
