@@ -32,7 +32,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
                             LEFT JOIN GoodsStocks gs on gsd.OrderId=gs.OrderId
                             LEFT JOIN ptype p on p.typeid=gs.ptypeid 
                             LEFT JOIN stock s on s.typeid=gs.ktypeid
-                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.ErpColorId =gsd.ColorId  and qpd.shopID={0}
+                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.ErpSizeId=gsd.SizeId and qpd.ErpColorId =gsd.ColorId  and qpd.shopID={0}
                             LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.rec and qs.shopID={0}
                             where qpd.ID is not NULL
                             and qs.EcShopStorageID is not NULL
@@ -81,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
         {
             List<StockInfo> stockInfoList = new List<StockInfo>();
             db.PageSize = pageSize;
-            // Unlike GetAllSkuStock, the product mapping here also has to match the size, so a
+            // As in GetAllSkuStock, the product mapping here also has to match the size, so a
             // mapped color with an unmapped size still counts as blocked.
             db.AddSelect($@"Goodsstockdetail gsd 
             LEFT JOIN GoodsStocks gs on gsd.OrderId=gs.OrderId
