@@ -335,9 +335,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
             //商品类别是否存在
             if (cfg.extCfg != null && !string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
-                // Throws if the configured delivery-fee product rec no longer exists, since
-                // GetPtypeInfoByPrec can return null and PtypeID is read directly.
-                erpCfg.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).PtypeID;
+                // Returns null if the configured delivery-fee product rec no longer exists.
+                PtypeInfo dlyFeePtype = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (dlyFeePtype == null)
+                    return null;
+                erpCfg.DlyFeePTypeId = dlyFeePtype.PtypeID;
             }
             else
             {
@@ -1398,14 +1400,13 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime";
 
         public override KtypeInfo GetErpStypeByEcShopStorageId(IDataBase db, int shopID, string storageId)
         {
-            // The shopID parameter is bound but not referenced, so links of every shop match the
-            // storage id.
+            // Only links of the given shop match the storage id.
             string strCmd = @"
               SELECT k.Rec AS Krec,k.typeId AS KtypeID,k.UserCode AS KUserCode,k.FullName AS KFullName,e.BranchID AS StypeID 
                 FROM RaldalinStorageRelations q
                 LEFT JOIN  Stock k ON q.ErpStorageID=k.Rec 
                 LEFT JOIN Branch e ON k.BranchID=e.BranchID
-                WHERE k.Rec IS NOT NULL AND q.EcShopStorageID=@StorageId;";
+                WHERE k.Rec IS NOT NULL AND q.EcShopStorageID=@StorageId AND q.shopID=@shopID;";
 
             db.AddInParam("StorageId", storageId);
             db.AddInParam("shopID", shopID);
