@@ -41,8 +41,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
 
 
         /// <summary>
-        /// Matches on either phone column and returns the first row found, with no check on the
-        /// deleted flag or on leaf status, so a match can be a deleted or group row.
+        /// Matches on either phone column and returns the first row found; only leaf rows
+        /// (sonnum=0) that are not deleted can match.
         /// </summary>
         public override BtypeInfo GetErpBtypeByEcshopMobile(IDataBase db, int shopId, string mobile)
         {
@@ -50,7 +50,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
                       e.BranchId as STypeID,e.DtypeID as DtypeID 
                       FROM btype b 
                       left join employee e on e.typeId=b.etypeid
-                      WHERE  (b.Tel1=@Mobile OR b.Tel2=@Mobile) ";
+                      WHERE  b.deleted=0 and b.sonnum=0 and (b.Tel1=@Mobile OR b.Tel2=@Mobile) ";
 
             db.AddInParam("Mobile", mobile);
             // shopId is bound but the query never reads it, so every shop shares the same phone
