@@ -1043,7 +1043,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
 
                 db.AddInParam("billNumberID", indexId);
                 db.AddInParam("ptypeid", ptypeid);
-                db.AddInParam("date", DateTime.Now.ToString("yyyy-MM-dd"));
+                db.AddInParam("date", BillDate.ToString("yyyy-MM-dd"));
                 db.AddInParam("qty", details[i].returnedQty);
                 db.AddInParam("SalePrice", details[i].returnedPrice);
                 db.AddInParam("total", details[i].returnedTotal);
