@@ -326,7 +326,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
             // This filter drops products whose code is shared by another live, unstopped and
             // non-parent item. Such codes are listed under reason 4 instead.
             var repeatSql = @"and NOT EXISTS(
-                select usercode from ptype  where p.deleted = 0 and p.sonnum = 0 and p.stop=0 and p.rec<> rec and usercode = p.usercode 
+                select usercode from ptype p1 where p1.deleted = 0 and p1.sonnum = 0 and p1.stop=0 and p.rec<> p1.rec and p1.usercode = p.usercode 
                 )
                 ";
             var hasEqualRaldalinProductSql = $@" and not EXISTS( select Id  from RaldalinProductRelationsDetail raldalin1 where raldalin1.ErpProductID=p.rec and raldalin1.EcShopProductID!=qp.EcShopProductID and raldalin1.shopId={shopID}) ";
@@ -428,7 +428,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
 
         public override List<RaldalinProductRelations> GetAddProduct(IDataBase db, RaldalinConfig raldalinConfig, int shopID, int top = 0)
         {
-            string repeatSql = @" and NOT EXISTS(select usercode from ptype p where p.deleted=0 and p.sonnum=0 and p.stop=0 and p.usercode=usercode and p.rec<>rec)";
+            string repeatSql = @" and NOT EXISTS(select usercode from ptype p1 where p1.deleted=0 and p1.sonnum=0 and p1.stop=0 and p1.usercode=p.usercode and p1.rec<>p.rec)";
             // A top below 1 means a default limit of 1000 rows.
             int rawCount = top < 1 ? 1000 : top;
             return new ProductFZHelper().GetAddProductFzCS(db,raldalinConfig, 1, rawCount,repeatSql).list;
@@ -446,8 +446,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
             List<RaldalinProductRelations> list = new List<RaldalinProductRelations>();
             string hasEqualRaldalinProductSql = $@"
                      and NOT EXISTS(
-                                    select usercode from ptype p where p.deleted=0 and p.sonnum=0 and p.rec<>rec
-                                    and  usercode=p.usercode 
+                                    select usercode from ptype p1 where p1.deleted=0 and p1.sonnum=0 and p1.rec<>p.rec
+                                    and  p1.usercode=p.usercode 
                                     ) 
                     and not EXISTS(select Id  from RaldalinProductRelationsDetail raldalin1 where raldalin1.ErpProductID=p.rec and raldalin1.EcShopProductID!=qp.EcShopProductID and raldalin1.shopId={shopID})";
            
