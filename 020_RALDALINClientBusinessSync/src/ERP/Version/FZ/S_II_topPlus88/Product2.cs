@@ -44,10 +44,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
             // Both checks exclude a live leaf product whose code or full name is shared by another
             // row, so duplicates are never offered for add or update.
             var codeTerm = @" and NOT EXISTS(
-                select usercode from ptype  where p.deleted = 0 and p.sonnum = 0 and p.stop=0 and p.rec<> rec and usercode = p.usercode 
+                select usercode from ptype  where deleted = 0 and sonnum = 0 and stop=0 and p.rec<> rec and usercode = p.usercode 
                 )
                 and NOT EXISTS(
-                    select usercode from ptype  where p.deleted = 0 and p.sonnum = 0 and p.stop=0 and p.rec<> rec
+                    select usercode from ptype  where deleted = 0 and sonnum = 0 and stop=0 and p.rec<> rec
                     and p.FullName = FullName 
                 )
                 ";
