@@ -34,7 +34,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
                             LEFT JOIN GoodsStocks gs on gsd.OrderId=gs.OrderId
                             LEFT JOIN ptype p on p.typeid=gs.ptypeid 
                             LEFT JOIN stock s on s.typeid=gs.ktypeid
-                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.ErpColorId =gsd.ColorId  and qpd.shopID={0}
+                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.ErpSizeId=gsd.SizeId and qpd.ErpColorId =gsd.ColorId  and qpd.shopID={0}
                             LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.rec and qs.shopID={0}
                             where qpd.ID is not NULL
                             and qs.EcShopStorageID is not NULL
@@ -44,10 +44,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus88
                             SELECT {1} qpd.EcShopSkuID,qs.EcShopStorageID,qpd.OwnerID,0 as Qty,3 as type FROM RaldalinStock gsk 
                             LEFT JOIN ptype p on p.rec=gsk.ErpProductID 
                             LEFT JOIN stock s on s.rec=gsk.ErpStorageID
-                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.shopID={0}
+                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.ErpSizeId=gsk.ErpSizeId and qpd.ErpColorId=gsk.ErpColorId and qpd.shopID={0}
                             LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.rec and qs.shopID={0}
                             LEFT JOIN GoodsStocks gs on  gs.PtypeId=p.typeId and gs.KtypeId=s.typeid 
-                            LEFT JOIN Goodsstockdetail gsd on gsd.OrderId=gs.OrderId  and gsk.SizeID=gsd.SizeId and gsk.ColorID=gsk.ColorID
+                            LEFT JOIN Goodsstockdetail gsd on gsd.OrderId=gs.OrderId  and gsk.ErpSizeId=gsd.SizeId and gsk.ErpColorId=gsd.ColorId
                             where qpd.ID is not NULL
                             and qs.EcShopStorageID is not NULL
                             and gsd.OrderId is NULL
