@@ -117,7 +117,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDERP
                   fd.Total = (fd.Price * param.qty.ToDecimalIfNull(0)).ToDecimalPlaces(DitPrice, DitPriceType);
                   fd.TaxNoTotal = (fd.Total / (1 + fd.Tax)).ToDecimalPlaces(DitPrice, DitPriceType);
                   fd.TaxTotal = (fd.Total - fd.TaxNoTotal);
-                  fd.TaxNoPrice = (fd.TaxNoTotal / fd.Qty).ToDecimalPlaces(DitPrice, DitPriceType);
+                  if (fd.Qty != 0)
+                      fd.TaxNoPrice = (fd.TaxNoTotal / fd.Qty).ToDecimalPlaces(DitPrice, DitPriceType);
               }
 
           } 
