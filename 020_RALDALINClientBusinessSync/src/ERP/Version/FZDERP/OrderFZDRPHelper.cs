@@ -165,7 +165,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDERP
                }
            }
            //更具对应仓库更新仓库信息
-           if (!string.IsNullOrEmpty(StorageId) && OrderImportUtil.isMatchWarehouse(cfg))
+           if (btype != null && !string.IsNullOrEmpty(StorageId) && OrderImportUtil.isMatchWarehouse(cfg))
            {
                List<string> kidsStore = new List<string>();
                kidsStore.Add(StorageId);
