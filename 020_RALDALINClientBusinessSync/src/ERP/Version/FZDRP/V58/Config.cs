@@ -349,7 +349,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 3 as Reason,qc.EcShopSupplierID,'删除' as message
                 from RaldalinSupplierRelations qc LEFT JOIN Supplier b on qc.ErpBtypeID = b.SplId and qc.shopID ={0}
                 left join RaldalinSupplierFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
-                where b.rec is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopID);
+                where b.SplId is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopID);
 
             }
             //4重复编号
@@ -468,9 +468,9 @@ b.SplCode as ErpBtypeNo,b.SplName as ErpBtypeName,qc.CreateTime";
         public override global::RALDALIN.Client.Model.BtypeInfo GetErpBtypeByEcShopSupplierId(global::RALDALIN.Client.Infrastructure.DataBase.IDataBase db, int shopID, string supplierId)
         {
             string sql = @"
-                select SplId as btypeid,SplCode as busercode,SplName as bfullname,soncount,rec as Brec 
+                select SplId as btypeid,SplCode as busercode,SplName as bfullname,SonNum as soncount,SplId as Brec 
                 from Supplier where
-                rec in (select top(1) ErpBtypeID from  RaldalinSupplierRelations where EcShopSupplierID =@supplierId and shopID=@shopID ); ";
+                SplId in (select top(1) ErpBtypeID from  RaldalinSupplierRelations where EcShopSupplierID =@supplierId and shopID=@shopID ); ";
             db.AddInParam("supplierId", supplierId);
             db.AddInParam("shopID", shopID);
             return db.GetEntity<global::RALDALIN.Client.Model.BtypeInfo>(sql);
