@@ -113,7 +113,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 agingmode,agingmonth,agingtime,discode) 
                 values
                 (
-                @ctmid,-1,@ctmcode,@ctmname,@spell,'S',0,
+                @ctmid,@parid,@ctmcode,@ctmname,@spell,'S',0,
                 @lvl,1,0,0,4,1,0,
                 @assigncnlid,238,'J','A','Y',
                 @stldate,0,'P',1,0,0,
@@ -127,10 +127,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 @agingmode,1,1,null
                 ) ";
             // Default parent group, replaced only when the config supplies a non-empty value.
-            string parId = "00002";
+            string parId = "-1";
             string InsertCusParentId = getInsertCusParentId(config);
             parId = string.IsNullOrEmpty(InsertCusParentId) ? parId : InsertCusParentId;
             db.AddInParam("ctmid", ctmId);
+            db.AddInParam("parid", parId);
             // rtnStore is read with ?. here but dereferenced without a check after the insert, so
             // a null store still fails once the insert succeeds.
             db.AddInParam("ctmcode", rtnStore?.storeNo);
