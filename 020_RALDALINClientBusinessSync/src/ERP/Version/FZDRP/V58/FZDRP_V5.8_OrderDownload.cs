@@ -68,10 +68,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                     }
                     else if (orderType == 2)
                     {
-                        // The outbound branch tests outOrderType against 1 but inOrderType against
-                        // 2. A maintainer changing either condition should keep the two branches
-                        // in step deliberately.
-                        if (outOrderType != 1 && inOrderType != 2)
+                        // The outbound branch tests outOrderType against 1 and 2, as the inbound
+                        // branch tests inOrderType. A maintainer changing either condition should
+                        // keep the two branches in step deliberately.
+                        if (outOrderType != 1 && outOrderType != 2)
                         {
                             raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
                             raldalinUpOrder.CallBackErpNewOrderNo = param.ERPBillNo;
@@ -240,10 +240,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             DataRow trsRow = null;
             DataTable detailDataTable = dataSet.Tables[1];
             DataRow[] detailRows = null;
-            // The highest existing RowId becomes the first number reassigned to notice rows
+            // One above the highest existing RowId becomes the first number reassigned to notice rows
             // matched without a row id, and it is incremented after each use. Max throws on an
             // empty detail table, so the notice must carry at least one detail row.
-            int maxRow = detailDataTable.AsEnumerable().Max(p => Convert.ToInt32(p["RowId"]));
+            int maxRow = detailDataTable.AsEnumerable().Max(p => Convert.ToInt32(p["RowId"])) + 1;
 
             decimal totalQty;
             decimal totalStdPrice;
