@@ -88,8 +88,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 
 
                 // addWslBill returns 0 when the insert fails and -1 when the bill code already
-                // exists. Only 0 is treated as failure here.
-                if (this.addWslBill(db, vchcode, btype, cfg, erpcfg, order, ErpOrderNo) == 0)
+                // exists. Both are treated as failure here.
+                if (this.addWslBill(db, vchcode, btype, cfg, erpcfg, order, ErpOrderNo) <= 0)
                 {
                     db.RollbackTransaction();
                     return "";
@@ -1002,9 +1002,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 db.AddInParam("a_orderID", order.orderID);
                 db.AddInWhere("b.typeno", "PF102");
                 var dataTable = db.GetDataRow(sql);
-                // Returning here leaves the transaction begun above without commit or rollback.
+                // With no matching bill the transaction begun above is rolled back before returning.
                 if (dataTable == null)
                 {
+                    db.RollbackTransaction();
                     return true;
                 }
                 if (dataTable["ifTally"].ToInt32IfNull(0) == 0)
