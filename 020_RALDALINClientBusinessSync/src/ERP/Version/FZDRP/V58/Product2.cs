@@ -202,7 +202,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 // Deleted means a relation row for this shop still exists but the good is gone
                 // from Goods.
                 union += string.Format(@"
-                            select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,3 as Reason,p.Stt as IsStop,'删除' as message
+                            select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,p.Stt as IsStop,3 as Reason,'删除' as message
                             from RaldalinProductRelations qp 
                             LEFT JOIN Goods p on qp.ErpProductID=p.GoodsId
                             left join raldalinProductFail qpf on qpf.ErpProductID=qp.ErpproductID and qpf.shopID={0} and qpf.state=3
