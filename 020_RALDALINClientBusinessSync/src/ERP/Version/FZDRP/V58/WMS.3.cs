@@ -53,7 +53,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                         drsExecNew = dtExecNew.Select(string.Format("GoodsId='{0}' and SKU1Id={1} and SKU2Id='{2}'", productRelation.ErpProductID, productRelation.ErpColorId, productRelation.ErpSizeId));
                         if (drsExecNew != null && drsExecNew.Count() > 0)
                         {
-                            drsExecNew[0]["RowId"] = maxRowId; maxRowId++;
+                            drsExecNew[0]["RowId"] = ++maxRowId;
                         }
                     }
 
@@ -323,7 +323,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                         drsExecNew = dtExecNew.Select(string.Format("GoodsId='{0}' and SKU1Id={1} and SKU2Id='{2}'", productRelation.ErpProductID, productRelation.ErpColorId, productRelation.ErpSizeId));
                         if (drsExecNew != null && drsExecNew.Count() > 0)
                         {
-                            drsExecNew[0]["RowId"] = maxRowId; maxRowId++;
+                            drsExecNew[0]["RowId"] = ++maxRowId;
                         }
                     }
 
