@@ -44,11 +44,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                     // whose field equals that same value; the product must also belong to this
                     // shop and carry the same product ID.
                     var productInfo = raldalinProductList.Where(o =>
-                      (string.IsNullOrEmpty(item.skuNo) ? "" : o.SkuNO).Equals(item.skuNo)
-                      && (string.IsNullOrEmpty(item.skuId) ? "" : o.SkuID).Equals(item.skuId)
+                      (string.IsNullOrEmpty(item.skuNo) ? "" : o.SkuNO).Equals(item.skuNo ?? "")
+                      && (string.IsNullOrEmpty(item.skuId) ? "" : o.SkuID).Equals(item.skuId ?? "")
                       && o.ShopId == shopID
                       && o.ID == item.productID
-                      && ((string.IsNullOrEmpty(item.styleNo) ? "" : o.StyleNO).Equals(item.styleNo))).FirstOrDefault();
+                      && ((string.IsNullOrEmpty(item.styleNo) ? "" : o.StyleNO).Equals(item.styleNo ?? ""))).FirstOrDefault();
 
                     // One unmatched line throws, which rolls back the whole bill in the caller, so
                     // a partial return is never saved.
@@ -219,7 +219,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 // resending and importing the same return a second time.
                 if (param.isDraft == "2")//单据过账操作
                 {
-                    BackToPass(db, billno, newBillcode, SPTHCKD, shopId);
+                    BackToPass(db, billno, newBillcode, PFTHRKD, shopId);
                 }
             }
             catch (WMSException wmsEx)
