@@ -232,7 +232,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 if (param.isDraft == "2")
                 {
                     //入库新建的直接提交过账
-                    BackToPass(db, newBillno, billno, SPTHCKD, shopId);
+                    BackToPass(db, newBillno, billno, SPJHRKD, shopId);
                 }
             }
             catch (WMSException ex)
