@@ -218,10 +218,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 // This runs as a second statement in the same batch, after any custom-field
                 // update.
                 sql += "update " + tableInfo.TableIndexName + " set Remark=@summary where BillCode=@Number and TypeNo=@Vchtype;";
-                string strSetSummary = GetSummaryOrComment(summaryOrComment, strRemark, dt.Rows[0]["Remark"].ToString(), dt.Rows[0]["Comment"].ToString());
-                // The remark is appended to the existing Remark with a space and cut to 255
+                string strSetSummary = GetSummaryOrComment(summaryOrComment, strRemark, dt.Rows[0]["Remark"].ToString(), dt.Rows[0]["Comment"].ToString())[summaryOrComment == 2 ? "Comment" : "Summary"];
+                // The value chosen for the summary or comment mode is cut to 255
                 // characters.
-                db.AddInParam("summary", OrderImportUtil.SubOrderCommentLength((dt.Rows[0]["Remark"].ToString() + " " + strRemark), 255));
+                db.AddInParam("summary", OrderImportUtil.SubOrderCommentLength(strSetSummary, 255));
             }
 
             // If there are no custom fields and no remark, there is nothing to write, so the call
@@ -331,7 +331,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 if (param.isDraft == "2")
                 {
 
-                    BackToPass(db, billcode, newBillcode, WMS.SPTHCKD, shopId);
+                    BackToPass(db, billcode, newBillcode, WMS.PFXSCKD, shopId);
                 }
             }
             catch (WMSException wex)
