@@ -152,8 +152,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 erpcfg.ETypeId = ETypeID;
 
                 // The create time is cut to midnight, so the header date and every detail date
-                // carry no time of day. A value that cannot be read falls back to new DateTime().
-                buy.createTime = buy.createTime.ToDateTimeIfNull(new DateTime()).ToString("yyyy-MM-dd 00:00:00.000");
+                // carry no time of day. A value that cannot be read falls back to today.
+                buy.createTime = buy.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd 00:00:00.000");
 
                 int indexId = addBuyIndex(cmd, cfg, erpcfg, buy);
                 // -1 means the bill number is already in DlyNdx. It rolls back without a log entry
