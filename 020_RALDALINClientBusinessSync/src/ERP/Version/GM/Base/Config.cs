@@ -108,7 +108,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             // string.
             if (cfg.extCfg != null && !String.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
-                erpCfg.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).PtypeID;
+                PtypeInfo pInfo = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (pInfo == null)
+                {
+                    return null;
+                }
+                erpCfg.DlyFeePTypeId = pInfo.PtypeID;
             }
             else
             {
@@ -413,6 +418,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             string qStr = "SELECT * FROM BType where UserCode=@storeNo";
             db.AddInParam("storeNo", rtnStore?.storeNo);
             var mDataRow = db.GetDataRow(qStr);
+            if (mDataRow == null)
+            {
+                return null;
+            }
 
             if (rtnStore != null)
             {
