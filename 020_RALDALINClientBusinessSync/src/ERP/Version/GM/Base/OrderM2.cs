@@ -190,19 +190,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                     selectStr += ",bill.ErpWaybillcode";
                     billSql += $",b1.{dlyCode} as ErpWaybillcode";
                 }
-                // The derived table has top 1 inside it, so it yields at most one audited sale
-                // overall, the one with the highest vchcode and no callback. It is not one sale
-                // per order, so only the order whose header matches that sale gets carrier data.
+                // The derived table numbers the audited sales of each source order, so every order
+                // gets its own sale with the highest vchcode and no callback.
                 joinstr = $@"
 
                     left  join(
-                            select top 1 a1.sourcevchcode{billSql}
+                            select a1.sourcevchcode{billSql},
+                                        ROW_NUMBER() over(partition by a1.sourcevchcode order by b1.Vchcode desc) as bill_rn
                                         from dlysale  a1
                                         inner join dlyndx b1 on  a1.vchcode=b1.vchcode and b1.vchtype=11
                                         where a1.vchtype=11 and b1.draft=2 and a1.SourceVchcode<>0
                                         and not exists(select id from RaldalinOrderM2CallBack where erporderno=b1.number)
-                                        order by b1.Vchcode desc
-                            ) bill on bill.SourceVchcode=b.Vchcode 
+                            ) bill on bill.SourceVchcode=b.Vchcode and bill.bill_rn=1
                      ";
             }
             string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
