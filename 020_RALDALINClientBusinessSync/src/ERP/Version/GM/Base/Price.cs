@@ -383,11 +383,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             {
                 var item = list[i];
 
-                // The PrePrice column is picked by the relation's position, not by its
-                // ErpPriceCode. The first relation reads PrePrice1 whatever trade price it maps.
+                // The PrePrice column is picked through PreSalePriceMap from the relation's
+                // ErpPriceCode, the same column the write path stores it in.
                 // Its alias is the ERP price code, so callers read the value under that code.
-                column += $",PrePrice{i + 1} as {item.ErpPriceCode}";
-                columns.Add($"PrePrice{i + 1}");
+                var preSalePriceCol = PreSalePriceMap[item.ErpPriceCode];
+                column += $",{preSalePriceCol} as {item.ErpPriceCode}";
+                columns.Add(preSalePriceCol);
             }
 
 
