@@ -689,13 +689,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             // Monthly income and expense take only ten-character account ids under "00006" and
             // "00007", which keeps one level of accounts and avoids counting a parent together
             // with its children.
-            var incomeMonth = balance.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total);
-            var outlayMonth = balance.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total);
+            var incomeMonth = balance?.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
+            var outlayMonth = balance?.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
             // The all-time figures read the balance sheet from 2001-01-01 to now, so every posting
             // after that date is included.
             var allBalance = this._GetBalanceSheet(db, cfg, 0, 0, new DateTime(2001, 1, 1), DateTime.Now);
-            var incomeTotal = allBalance.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total);
-            var outlayTotal = allBalance.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total);
+            var incomeTotal = allBalance?.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
+            var outlayTotal = allBalance?.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
 
             return new ReportGetBusinessStatusResult() {
                 buyCustomerCount = dataSet.Tables[0].Rows[0][0].ToInt32IfNull(0),
@@ -732,7 +732,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             }
             //0000100001现金
             //0000100405库存商品
-            stockAmount = list.Where(i => i.atypeId == "0000100001" || i.atypeId == "0000100405").Sum(i => i.total);
+            stockAmount = list.Where(i => i.atypeId == "0000100405").Sum(i => i.total);
             return stockAmount;
         }
 
@@ -856,8 +856,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             var atypeTree = this._GetBalanceSheet(db, cfg, 0, 1, param.startTime.ToDateTimeIfNullOrEmpty(), param.endTime.ToDateTimeIfNullOrEmpty());
             // Only income and expense accounts are kept, and the bare "00007" row is dropped
             // because an expense root is built below from the summed children. The "00006" row
-            // itself passes the filter and is counted in incomeTotal.
-            atypeTree = atypeTree?.Where(i => (i.atypeId.StartsWith("00006") || i.atypeId.StartsWith("00007")) && i.atypeId != "00007")?.ToList();
+            // itself passes the filter but is left out of incomeTotal, which sums only
+            // ten-character accounts.
+            atypeTree = atypeTree?.Where(i => (i.atypeId.StartsWith("00006") || i.atypeId.StartsWith("00007")) && i.atypeId != "00007")?.ToList() ?? new List<ReportAtypeBaseTree>();
             // Zero rows are removed before the totals are summed, so this choice does not change
             // the totals; it only hides lines from the tree.
             if (param.showZero == 0) {
@@ -867,8 +868,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             var tree = new List<ReportAtypeBaseTree>();
             // The totals are computed before the level cut below, so the two roots always reflect
             // every depth even when the children shown are trimmed.
-            var incomeTotal = atypeTree.Where(i => i.atypeId.StartsWith("00006")).Sum(i => i.total);
-            var outlayTotal = atypeTree.Where(i => i.atypeId.StartsWith("00007")).Sum(i => i.total);
+            var incomeTotal = atypeTree.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total);
+            var outlayTotal = atypeTree.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total);
             // The two root nodes are made here rather than read from the balance sheet, which
             // gives both a level of 1 so getChildList attaches level-2 accounts under them.
             tree.Add(new ReportAtypeBaseTree { atypeId = "00006", level = 1, name = "收入类", total = incomeTotal });
@@ -927,8 +928,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
             // income, to avoid dividing by zero, e.g. 400 / 1000 gives 0.4000.
             report.BusinessBoard.GrossProfitRate = report.BusinessBoard.SaleIncome == 0 ? 0 : (report.BusinessBoard.GrossProfit / report.BusinessBoard.SaleIncome).ToKeepDecimalPlaces(4);
 
-            var totalAssets = atypeTree.Find(i => i.atypeId == "00001")?.total ?? 0; //总资产
-            var totalDebt = atypeTree.Find(i => i.atypeId == "00002")?.total ?? 0;   //总负债
+            var totalAssets = atypeTree?.Find(i => i.atypeId == "00001")?.total ?? 0; //总资产
+            var totalDebt = atypeTree?.Find(i => i.atypeId == "00002")?.total ?? 0;   //总负债
             // The debt-to-asset ratio uses the "00001" and "00002" roots, is set to 0 when assets
             // are zero, and is kept to four decimal places, e.g. 250 / 1000 gives 0.2500.
             report.BusinessBoard.AssetLiabilityRatio = totalAssets == 0 ? 0 : (totalDebt / totalAssets).ToKeepDecimalPlaces(4);
@@ -1160,7 +1161,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
 
             // These four figures come from the current month's balance sheet; each one falls back
             // to 0 when its account row is absent.
-            result.moneyBalance = list.Find(i => i.atypeId == "00001")?.total ?? 0;//现金余额
+            result.moneyBalance = list.Find(i => i.atypeId == "0000100001")?.total ?? 0;//现金余额
             result.stockBalance = list.Find(i => i.atypeId == "0000100405")?.total ?? 0;//库存余额
             result.customerOwe = list.Find(i => i.atypeId == "0000100122")?.total ?? 0;//客户集欠
             result.supplierOwe = list.Find(i => i.atypeId == "0000200202")?.total ?? 0;//供应商集欠
