@@ -273,7 +273,6 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qs.CreateTime";
                         LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.rec and qs.shopID={0}
                         where qp.EcShopSkuID is not NULL
                         and qs.EcShopStorageID is not NULL
-                        and qsk.ID is NULL
                         and RaldalinUpdateTime>@StorageTime
                         GROUP BY qp.EcShopSkuID,qs.EcShopStorageID,qp.OwnerID
                         UNION ALL
@@ -666,9 +665,8 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
         public override PageResult<List<ErpStockInfo>> GetStockPageList(IDataBase db, QueryPageParam query)
         {
             int pagecount, pagetotal;
-            // Shop-side filters (ecSkus, ecStockNo) go into the outer WHERE through filter.
-            // ERP-side filters (skus, stockNo) go into the inner product × warehouse subquery
-            // through wSql. Every list is passed as a table parameter.
+            // Shop-side filters (ecSkus, ecStockNo) and ERP-side filters (skus, stockNo) go into
+            // the outer WHERE through filter. Every list is passed as a table parameter.
             string filter = "1=1";
             String ecSkus = null, skus = null, ecStockNo = null, stockNo = null;
 
@@ -687,12 +685,12 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             if (query.dicWhere.TryGetValue("skus", out skus) && !string.IsNullOrWhiteSpace(skus))
             {
                 RaldalinTableParamHelper.addRaldalinParamTable(db, skus.Split(',').ToList(), "ecId", "RaldalinTableParam_skus");
-                wSql += " and p.UserCode in (select ecId from @RaldalinTableParam_skus) ";
+                filter += " and p.UserCode in (select ecId from @RaldalinTableParam_skus) ";
             }
             if (query.dicWhere.TryGetValue("stockNo", out stockNo) && !string.IsNullOrWhiteSpace(stockNo))
             {
                 RaldalinTableParamHelper.addRaldalinParamTable(db, stockNo.Split(',').ToList(), "ecId", "RaldalinTableParam_stockNo");
-                wSql += " and d.ErpStorageNo in (select ecId from @RaldalinTableParam_stockNo) ";
+                filter += " and d.ErpStorageNo in (select ecId from @RaldalinTableParam_stockNo) ";
             }
 
             PageResult<List<ErpStockInfo>> result = new PageResult<List<ErpStockInfo>>();
