@@ -83,6 +83,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             var billNumberId = billList.Select(x => x.ErpOrderId).ToList();
             //查询此页单据明细
             var billDetailList = GetSaleBillDetail(db, billNumberId);
+            // Material-issue slips keep their lines in DlyOther, not in DlySale.
+            billDetailList.AddRange(ProduceOrderGetPageListDetail(db, billList.Where(x => x.BillType.ToString() == LLCKBillType).Select(x => x.ErpOrderId).ToList()));
             //拼装详细数据
             foreach (var bill in billList)
             {
