@@ -213,10 +213,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 string formulaNew = formula.Formula;
                 // Replaces the longest variable names first so a short name never overwrites part
                 // of a longer one that contains it, e.g. a "tax" replacement must not break
-                // "taxprice" or "tax_total". The method does not check FormulaDetail for null, so
-                // a formula whose column has no detail rows throws here and is caught below, which
-                // leaves the result null.
-                formula.FormulaDetail.OrderByDescending(d => d.FormulaColumnName.Length).ToList().ForEach(d =>
+                // "taxprice" or "tax_total". A formula whose column has no detail rows is used
+                // without substitution.
+                (formula.FormulaDetail ?? new List<CMBillFormulaDetail>()).OrderByDescending(d => d.FormulaColumnName.Length).ToList().ForEach(d =>
                 {
                     string value = GetFormulaColumnValue(db, d.FormulaColumnName);
                     formulaNew = formulaNew.Replace(d.FormulaColumnName, value);
