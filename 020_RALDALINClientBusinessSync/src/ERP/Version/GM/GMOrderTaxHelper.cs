@@ -201,6 +201,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 return GetUnitID(ptype, MaxUnitName, rate);
             }
             // With unit matching off, the line always uses base unit 1.
+            unitRate = 1m;
             return 1;
         }
         /// <summary>
@@ -278,6 +279,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
             // Tax is added to the discounted values without rounding. For example, disMoney 100
             // with tax 13 gives TaxedMoney 113 and TaxMoney 13.
             TaxedPrice = disPrice + (disPrice * (tax / 100));
+            MTaxedPrice = MdisPrice + (MdisPrice * (tax / 100));
             TaxedMoney = disMoney + (disMoney * (tax / 100));
             TaxMoney = disMoney * (tax / 100);
         }
