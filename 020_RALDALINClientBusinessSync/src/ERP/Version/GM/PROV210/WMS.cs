@@ -716,15 +716,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.PROV210
                 lldAddDetail.pfullname = raldalinProduct.ErpProductName;
                 backDetail.storageNo = backDetail.storageNo.IsNullOrEmpty() ? param.storageNo : backDetail.storageNo;
                 lldAddDetail.kusercode = backDetail.storageNo;
-                // The returned-goods warehouse set here is always overwritten by the policy
-                // warehouse just below.
+                // Cp goods take the returned-goods warehouse when one is configured; other
+                // lines take the policy warehouse.
                 if (IWMS.GoodsIsCP(backDetail.goodsStatus) && cpktypeInfo != null)
                 {
                     lldAddDetail.kusercode = cpktypeInfo.KUserCode;
                     lldAddDetail.kfullname = cpktypeInfo.KFullName;
                 }
-                lldAddDetail.kusercode = erpConfig?.KtypeInfo?.KUserCode;
-                lldAddDetail.kfullname = erpConfig?.KtypeInfo?.KFullName;
+                else
+                {
+                    lldAddDetail.kusercode = erpConfig?.KtypeInfo?.KUserCode;
+                    lldAddDetail.kfullname = erpConfig?.KtypeInfo?.KFullName;
+                }
                 // New lines carry zero price and money. Their value is left to the recalculation
                 // step and to manual review, since such a bill is never auto-approved.
                 lldAddDetail.qty = backDetail.qty.ToDecimalIfNull(0);
