@@ -55,11 +55,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208
                                      left join DlyndxOrder do on do.Vchcode=bi.SourceVchcode and do.VchType=bi.SourceVchtype
                                      WHERE bi.VchType='11' {where}
                                 ";
-            // Without the draft flag only vouchers with draft=2 are listed. With it, no draft
-            // condition is added here.
+            // Without the draft flag only vouchers with draft=2 are listed. With it, only vouchers
+            // with draft=1 are listed.
             if (!param.IsDraft)
             {
                 sql += " and bi.draft=2 ";
+            }
+            else
+            {
+                sql += " and bi.draft=1";
             }
 
             // ShopId is referenced by both relation joins. Those joins also feed the EC customer
@@ -252,7 +256,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208
         }
 
         /// <summary>
-        /// Lists sale return vouchers (VchType 45). Unlike deliveries, the draft flag selects
+        /// Lists sale return vouchers (VchType 45). As for deliveries, the draft flag selects
         /// draft=1 and not drafts select draft=2.
         /// </summary>
         public override PageResult<List<OrderPageResult>> GetReturnedList(IDataBase db, QueryOrderParam param)
@@ -265,7 +269,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V208
                                         (select ABS(SUM(qty)) from dlysale where vchcode=bi.vchcode) AS ItemsQty,
                                         bi.BillTotal  AS ItemsMoney,
                                         (select sum(debittotal) from DlyA where vchtype=bi.vchtype and vchcode=bi.vchcode and usedtype=6) as pmtFee,
-                                        bi.BillTotal-(select sum(debittotal) from DlyA where vchtype=bi.vchtype and vchcode=bi.vchcode and usedtype=6) as TotalMoney,
+                                        bi.BillTotal-isnull((select sum(debittotal) from DlyA where vchtype=bi.vchtype and vchcode=bi.vchcode and usedtype=6),0) as TotalMoney,
                                         '' AS AddName,'' AS AddProvince,'' AS AddCity,'' AS AddDistrict,'' AS AddAddr 
                                      FROM dlyndx bi 
                                      LEFT JOIN btype b ON b.typeId=bi.btypeid
