@@ -540,7 +540,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
             ParamConfig paramConfig = new ParamConfig
             {
                 shopId = shopId  ,
-                storageNo = backDetail.storageNo
+                storageNo = detail.kusercode
             };
             var erpConfig = wMS.GetErpConfig(db, paramConfig, param.RaldalinConfig);
             detail.kusercode = erpConfig?.KtypeInfo?.KUserCode;
@@ -1065,7 +1065,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
                     if (dr["manserialnum"].ToString() == "1")
                     {
                         detail.serialno = CMOrderIndexHelper.GetSerialNo(db, (int)VchTypeManage.采购退货, item.serialNo, by);
-                        buyAdd.productIsUpdate = by.productIsUpdate;
+                        buyAdd.productIsUpdate = buyAdd.productIsUpdate || by.productIsUpdate;
                     }
 
                     buyAdd.detail.Add(detail);
@@ -1185,14 +1185,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
                 detail.pfullname = raldalinProduct.ErpProductName; 
                 backDetail.storageNo = backDetail.storageNo.IsNullOrEmpty() ? param.storageNo : backDetail.storageNo;
                 detail.kusercode =  backDetail.storageNo;
+                detail.kusercode = erpConfig?.KtypeInfo?.KUserCode;
+                detail.kfullname = erpConfig?.KtypeInfo?.KFullName;
                 if (IWMS.GoodsIsCP(backDetail.goodsStatus) && cpktypeInfo != null)
                 {   //商品状态   xf=新品  ys=展示  cp=残次   jx=机修 zp=赠品
                     detail.kusercode = cpktypeInfo.KUserCode;
                     detail.kfullname = cpktypeInfo.KFullName;
                 }
                 
-                detail.kusercode = erpConfig?.KtypeInfo?.KUserCode;
-                detail.kfullname = erpConfig?.KtypeInfo?.KFullName;
                 // Quantity comes from the possibly rewritten callback item, and every price stays
                 // zero with discount 1.
                 detail.qty = backDetail.qty.ToDecimalIfNull(0m);
