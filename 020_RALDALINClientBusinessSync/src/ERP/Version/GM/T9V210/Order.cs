@@ -739,7 +739,7 @@ a.DetailSign, p.UserCode AS skuNo,p.FullName AS skuName,pu.nUnit as SaleUnitId,p
             #region 仓库默认参数
             var paramConfig = new Model.APIParam.ParamConfig();
             paramConfig.shopId = shopId;
-            paramConfig.storageNo = backDetail.storageNo;
+            paramConfig.storageNo = backDetail.storageNo.IsNullOrEmpty() ? param.storageNo : backDetail.storageNo;
             var outErpConfig = wMS.GetErpConfig(db, paramConfig, param.RaldalinConfig);
             #endregion
             // This is a stand-alone row with just the columns that the batch lookup reads for a
