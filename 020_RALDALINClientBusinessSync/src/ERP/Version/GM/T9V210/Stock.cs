@@ -110,7 +110,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
             string Custom2 = dr["STypeID"].ToString();
             if (!string.IsNullOrWhiteSpace(Custom2))
             {
-                model.Custom2 = db.GetDataTable("Select TypeId as Id,UserCode as [No],FullName as [Name] From Custom1 where TypeId='" + Custom2.Replace("'", "''") + "'").ToEntity<NoAndName>();
+                model.Custom2 = db.GetDataTable("Select TypeId as Id,UserCode as [No],FullName as [Name] From Custom2 where TypeId='" + Custom2.Replace("'", "''") + "'").ToEntity<NoAndName>();
             };
             // Attributes 3 and 4 are copied as raw ids without a lookup.
             model.Custom3 = dr["c3TypeId"].ToString();
