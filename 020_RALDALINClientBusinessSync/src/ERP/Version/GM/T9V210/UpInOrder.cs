@@ -152,7 +152,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
 
                 if (item.WarehouseNo.IsNullOrEmpty())
                 {
-                    var detail = item.Detail.First();
+                    var detail = detailList.First();
                     item.WarehouseId = detail.WarehouseId;
                     item.WarehouseNo = detail.WarehouseNo;
                     item.WarehouseName = detail.WarehouseName;
