@@ -360,25 +360,32 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
         /// <returns></returns>
         public override List<RaldalinUploadStockOutDetail> GetErpBillDetail(IDataBase db, int shopId, List<string> orderIds, string orderType, string draft)
         {
-            db.AddInParam("shopId", shopId);
-            db.AddInParam("orderIds", orderIds.ToJoinSqlString());
-            db.AddInParam("orderType", orderType);
-            db.AddInParam("pageIndex", 1);
-            db.AddInParam("pageSize", 1000);
-            db.AddInParam("draft", draft);
-            var detailDs = db.GetDataSetByProc("RALDALIN_Upload_OutOrderDetail");
-            if (detailDs != null && detailDs.Tables.Count > 0 && detailDs.Tables[0].Rows.Count > 0)
+            var result = new List<RaldalinUploadStockOutDetail>();
+            int pageIndex = 1, pageSize = 1000, rows;
+            do
             {
-                var list = detailDs.Tables[0].ToEntitiyList<RaldalinUploadStockOutDetail>();
-                list.ForEach(d => {
-                    // Dates that carry the default-date value from the database are blanked so
-                    // they are not sent as real dates.
-                    d.ManufactureDate = d.ManufactureDate.Contains("1900-01-01") ? "" : d.ManufactureDate;
-                    d.ValidityDate = d.ValidityDate.Contains("1900-01-01") ? "" : d.ValidityDate;
-                });
-                return list;
-            }
-            return new List<RaldalinUploadStockOutDetail>();
+                rows = 0;
+                db.AddInParam("shopId", shopId);
+                db.AddInParam("orderIds", orderIds.ToJoinSqlString());
+                db.AddInParam("orderType", orderType);
+                db.AddInParam("pageIndex", pageIndex++);
+                db.AddInParam("pageSize", pageSize);
+                db.AddInParam("draft", draft);
+                var detailDs = db.GetDataSetByProc("RALDALIN_Upload_OutOrderDetail");
+                if (detailDs != null && detailDs.Tables.Count > 0 && detailDs.Tables[0].Rows.Count > 0)
+                {
+                    rows = detailDs.Tables[0].Rows.Count;
+                    var list = detailDs.Tables[0].ToEntitiyList<RaldalinUploadStockOutDetail>();
+                    list.ForEach(d => {
+                        // Dates that carry the default-date value from the database are blanked so
+                        // they are not sent as real dates.
+                        d.ManufactureDate = d.ManufactureDate.Contains("1900-01-01") ? "" : d.ManufactureDate;
+                        d.ValidityDate = d.ValidityDate.Contains("1900-01-01") ? "" : d.ValidityDate;
+                    });
+                    result.AddRange(list);
+                }
+            } while (rows == pageSize);
+            return result;
         }
 
         /// <summary>
