@@ -176,6 +176,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 //更新导入记录
                 if (!dal2.AddBuyReturnRelation(db, cfg.shopID, buy, (int)RALDALINEnums.OrderImportStatus.Success, "", ""))
                 {
+                    db.RollbackTransaction();
                     result.message = "订单导入失败";
                     dal2.AddBuyReturnRelation(db, cfg.shopID, buy, (int)RALDALINEnums.OrderImportStatus.Failure, result.message, "0");
                     return result;
