@@ -141,9 +141,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 string erpOrderNo = GetErpOrderNoById(db, vchcode);//(erp类型 单据类型 erp唯一标志）
 
                 RALDALIN.RaldalinOrderDal dal = new RALDALIN.RaldalinOrderDal();
-                // The relation is recorded with the ErpOrderNo argument, not the number read back
-                // from the ERP. When the short overload is used, that argument is empty.
-                if (!dal.addRelation(db, cfg, order, ErpOrderNo))
+                // The relation is recorded with the number read back from the ERP.
+                if (!dal.addRelation(db, cfg, order, erpOrderNo))
                 {
                     theOrderLogDal.addLog(cfg.shopID, JobbatchId, order, "销售单导入失败", 2, "0");
                     return "0";
@@ -151,7 +150,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 // Success is logged only after the bill exists in the ERP and the relation is
                 // stored. A failed relation write still leaves the ERP bill behind, and it is
                 // logged as a failure.
-                theOrderLogDal.addLog(cfg.shopID, JobbatchId, order, "导入销售单成功，ERP单据编号：" + erpOrderNo, 1, ErpOrderNo, db);
+                theOrderLogDal.addLog(cfg.shopID, JobbatchId, order, "导入销售单成功，ERP单据编号：" + erpOrderNo, 1, erpOrderNo, db);
                 return "1";
             }
             catch (Exception ex)
@@ -550,7 +549,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 int vchcode = addResult.code;
 
                 string erpOrderNo = GetErpOrderNoById(db, vchcode);//(erp类型 单据类型 erp唯一标志）
-                // Unlike the sales path, the return is stored under the number read back from the
+                // As in the sales path, the return is stored under the number read back from the
                 // ERP.
                 if (!raldalinRetOrderDal.AddReturned(db, raldalinConfig.shopID, returnedOrder, erpOrderNo))
                 {
@@ -677,8 +676,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 {
                     pusercode = saleBackDetailHelper.ptypeInfo.ErpProductNo,
                     pfullname = saleBackDetailHelper.ptypeInfo.ErpProductName,
-                    kusercode = erpcfg.KtypeInfo.KUserCode,
-                    kfullname = erpcfg.KtypeInfo.KFullName,
+                    kusercode = matchktypeInfo.KUserCode,
+                    kfullname = matchktypeInfo.KFullName,
                     unitname = "",
                     nunit = saleBackDetailHelper.unitId,
                     qty = saleBackDetailHelper.qty,
