@@ -36,7 +36,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
             // keep the default "21.5".
             if (!string.IsNullOrEmpty(adAppVersion) && adAppVersion.Length > 3)
             {
-                adAppVersion = adAppVersion.Replace("Multi", "");
+                adAppVersion = adAppVersion.Replace("Multi", "").Trim();
                 adAppVersion = adAppVersion.Trim().Substring(adAppVersion.Length - 3, 3);
                 versionNo = adAppVersion.Substring(0, 2) + "." + adAppVersion.Substring(2, 1);
             }
