@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V240
             Record_NdxXML.SetAttribute("ProjectID", "");
             Record_NdxXML.SetAttribute("ProjectID2", "");
             Record_NdxXML.SetAttribute("ETypeID2", "");
-            Record_NdxXML.SetAttribute("SourceVchcode", "1000");
+            Record_NdxXML.SetAttribute("SourceVchcode", rowIndex["Vchcode"].ToString());
             Record_NdxXML.SetAttribute("SourceVchtype", rowIndex["Vchtype"].ToString());
             Record_NdxXML.SetAttribute("SourceDlyorder", "0");
             Record_NdxXML.SetAttribute("SourceTimeStamp", "0");
