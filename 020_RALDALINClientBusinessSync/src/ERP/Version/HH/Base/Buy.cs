@@ -112,7 +112,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 // from it. The mapped supplier therefore has to be written into it before
                 // addBuyIndex runs.
                 erpcfg.BTypeId = btypeId;
-                erpcfg.BTypeId = btypeId;
+                erpcfg.KTypeId = ktypeId;
 
                 // Normalises createTime to midnight before it is used. Both the header date and
                 // every detail row then carry the same day. A null value goes through
