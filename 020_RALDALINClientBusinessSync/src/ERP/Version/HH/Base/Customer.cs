@@ -95,12 +95,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             //拼接参数
             List<string> paramCodes = new List<string>();
             // Each code gets its own parameter, UserCode_0, UserCode_1 and so on, so codes are
-            // never pasted into the SQL. Three codes give "in(UserCode_0,UserCode_1,UserCode_2)".
+            // never pasted into the SQL. Three codes give "in(@UserCode_0,@UserCode_1,@UserCode_2)".
             for (int i = 0; i < userCodeList.Count; i++)
             {
                 string key = string.Format("UserCode_{0}", i);
                 db.AddInParam(key, userCodeList[i]);
-                paramCodes.Add(key);
+                paramCodes.Add("@" + key);
             }
 
             string sql = @"select 
