@@ -390,7 +390,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             db.AddInParam("Vchcode", billId);
             db.AddInParam("BillType", billType);
             // Lookup by id has no draft filter; it returns whatever state the bill is in.
-            return db.GetDataTable("select  Vchcode,VchType,number,btypeid,ktypeid,etypeid,Total from Dlyndx where Vchcode=@Vchcode and VchType=@BillType");
+            return db.GetDataTable("select  Vchcode,VchType,number,btypeid,ktypeid,etypeid,Total,fctypeid from Dlyndx where Vchcode=@Vchcode and VchType=@BillType");
         }
         /// <summary>
         /// point
@@ -493,7 +493,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             // addOrderDetailDlyFee, which adds the freight line under the same condition. Example:
             // itemsFee 100 and dlyFee 8 give 108; without dlyFeePrec the total is 100.
             decimal Total= index.itemsFee.ToDecimalIfNull(0);
-            if (!string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg != null && !string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 Total += index.dlyFee.ToDecimalIfNull(0);
             }
@@ -1642,15 +1642,19 @@ order BY itemID asc,goodsType asc;";
                         delete from DlyNdx where Vchcode=@Vchcode and draft=1 and VchType=@billtype";
                     db.AddInParam("Vchcode", dr["Vchcode"].ToString());
                     db.AddInParam("billtype", VchType);
-                    db.ExecSQL(cmdText);
+                    if (!db.ExecSQL(cmdText))
+                    {
+                        db.RollbackTransaction();
+                        return false;
+                    }
                 }
                 db.CommitTransaction();
             }
             catch (Exception)
             {
                 db.RollbackTransaction();
+                return false;
             }
-            // Returns true after any exception once it has been rolled back.
             return true;
         }
 
@@ -1788,7 +1792,7 @@ order BY itemID asc,goodsType asc;";
              {
                  throw new Exception("重新保存单据失败");
              }
-             if (this.PassDraftDly(db, vchCode, newCheckVchCode, dtRow, cfg) < 0)
+             if (this.PassDraftDly(db, vchCode, newCheckVchCode, dtRow, cfg) <= 0)
              {
                  throw new Exception("过账失败");
              }
