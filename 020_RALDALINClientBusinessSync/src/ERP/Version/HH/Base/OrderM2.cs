@@ -212,16 +212,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 }
                 // For each ERP order this picks the newest delivery (highest vchcode) that has not
                 // been called back yet, and exposes the configured columns from Xw_ndxVsf.
-                tableWhere = @"left join (
+                tableWhere = @"outer apply (
                                 select top 1 a1.OrderCode" + tableWhere + @"
                                 from dlysale a1
                                 LEFT JOIN Xw_ndxVsf x ON a1.Vchcode = x.Vchcode AND a1.VchType = x.vchtype
                                 inner JOIN dlyndx b1 on  a1.vchcode=b1.vchcode and b1.vchtype=11
-                                where a1.vchtype = 11";
+                                where a1.vchtype = 11 and a1.OrderCode = b.Vchcode";
                 tableWhere += @"
                                 and Not EXISTS(select id from RaldalinOrderM2CallBack where erpOrderNo=b1.number)
                                 order by b1.Vchcode desc
-                            ) temp on temp.OrderCode = b.Vchcode";
+                            ) temp";
             }
 
             string lastSyncTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -530,7 +530,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             // product gives a total of 95; with a freight product the total is 105 and a 10.00
             // freight line is added.
             decimal nTotal = index.finalFee.ToDecimalIfNull() + index.pmtFee.ToDecimalIfNull();
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec)) nTotal -= index.dlyFee.ToDecimalIfNull();
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec)) nTotal -= index.dlyFee.ToDecimalIfNull();
             db.AddInParam("nTotal", nTotal);
             db.AddInParam("nYearPeriod", 1);
             string DeptID = string.IsNullOrEmpty(erpcfg.DTypeId) ? "" : erpcfg.DTypeId;
