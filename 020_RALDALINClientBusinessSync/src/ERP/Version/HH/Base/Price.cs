@@ -264,7 +264,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             List<RaldalinPriceRelations> list = new List<RaldalinPriceRelations>();
             db.PageSize = pageSize;
 
-            int PriceNum = 10;
+            int PriceNum = 7;
             RaldalinExtConfig raldalinExtConfig = new RaldalinDal().GetRaldalinExtConfig(db, shopID, EnumIdentification.PriceCount.ToString());
             if (raldalinExtConfig != null) PriceNum = raldalinExtConfig.KeyValue.ToInt32IfNullOrEmpty(7);
 
@@ -322,7 +322,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             string col = "";
             string v = "";
 
-            // The fallback here is 7, while GetRaldalinPriceRelations falls back to 10 when no
+            // The fallback here is 7, the same as in GetRaldalinPriceRelations when no
             // PriceCount config exists. A present but empty config value gives 7 in both.
             int PriceNum = 7;
             RaldalinExtConfig raldalinExtConfig = new RaldalinDal().GetRaldalinExtConfig(db, dr["shopID"].ToInt32IfNull(0), EnumIdentification.PriceCount.ToString());
