@@ -553,7 +553,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
         public override ReportGetCustomerBizWarningResult GetCustomerBizWarning(IDataBase db, RaldalinConfig cfg, ReportGetCustomerBizWarningParam param)
         {
             EtypeInfo etypeInfo = new Config().GetEmployeeForReport(db, cfg.shopID, param.erpEmpId, param.erpEmpNo, param.ecEmpId, param.ecEmpNo);
-            if ((!string.IsNullOrWhiteSpace(param.erpEmpId) && param.ecEmpId.ToInt32IfNullOrEmpty(0) != 0)
+            if (!string.IsNullOrWhiteSpace(param.erpEmpId)
                || !string.IsNullOrWhiteSpace(param.erpEmpNo)
                || (!string.IsNullOrWhiteSpace(param.ecEmpId) && param.ecEmpId.ToInt32IfNullOrEmpty(0) != 0)
                || !string.IsNullOrWhiteSpace(param.ecEmpNo)
@@ -1099,11 +1099,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             var kucunList = db.GetDataTableByProc("p_hh_GetPtypeFlow").ToEntitiyList<PHHGetPtypeFlowModel>();
             result.StockStatistic.InStorage = new CountAndMoney();
             result.StockStatistic.OutStorage = new CountAndMoney();
-            if (jSaleNotBuyOrderList != null && jSaleNotBuyOrderList.Any())
+            if (kucunList != null && kucunList.Any())
             {
-                // Stock in/out totals are computed only when the list split off at line 976 has
-                // rows; otherwise InStorage and OutStorage stay as new objects holding default
-                // values, even if kucunList has movement rows.
+                // Stock in/out totals are computed only when kucunList has movement rows;
+                // otherwise InStorage and OutStorage stay as new objects holding default
+                // values.
                 var qtyIn = kucunList.Sum(f => f.QBUY) + kucunList.Sum(f => f.QSALEBACK) + kucunList.Sum(f => f.QPRODUCE_IN) + kucunList.Sum(f => f.QGET) +
                     kucunList.Sum(f => f.QALLOT_IN) + kucunList.Sum(f => f.QPRICE_ALLOT_IN) + kucunList.Sum(f => f.QSALESWITCH_IN) + kucunList.Sum(f => f.QBUYSWITCH_IN)
                     + kucunList.Sum(f => f.QCOMMISSIONBACK) + kucunList.Sum(f => f.QRECOMMISSION) + kucunList.Sum(f => f.QGIVEME) + kucunList.Sum(f => f.QCHANGE_IN) + kucunList.Sum(f => f.QOHTBACK_IN) + kucunList.Sum(f => f.QOHTFINING_IN) + kucunList.Sum(f => f.RATION_QTY_IN) + kucunList.Sum(f => f.RATION_QTY_BACK_IN) + kucunList.Sum(f => f.QBORROW) + kucunList.Sum(f => f.JMD_QTY_IN) + kucunList.Sum(f => f.JMD_QTY_BACK_IN) + kucunList.Sum(f => f.Branch_QTY_IN) + kucunList.Sum(f => f.ProduceBack_QTY_IN) + kucunList.Sum(f => f.ProduceFIN_QTY_IN) + kucunList.Sum(f => f.QLEND_BACK);
