@@ -263,7 +263,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             PageResult<List<StockInfo>> rst = new PageResult<List<StockInfo>>()
             {
                 data = listData,
-                pageCount = param.pageCurrent,
+                pageCount = 0,
                 pageSize = param.pageSize,
                 rowCount = 0
             };
@@ -309,6 +309,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
 
             rst.data = dtVirtualStockStatus.ToEntitiyList<StockInfo>();
             rst.rowCount = totalcount;
+            rst.pageCount = pageHelper.getPageCount(totalcount, param.pageSize);
             return rst;
         }
 
