@@ -170,10 +170,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
                     isPStutas = true;
                     break;
                 case 2://2-按折后金额分摊
-                    totals = erpBakdlyList.Sum(p => p.discounttotal.ToDecimalIfNull());
+                    totals = erpBakdlyList.Where(p => p.PStutas == 0).Sum(p => p.discounttotal.ToDecimalIfNull());
                     break;
                 case 3://3-按含税金额分摊
-                    totals = erpBakdlyList.Sum(p => p.Tax_total.ToDecimalIfNull());
+                    totals = erpBakdlyList.Where(p => p.PStutas == 0).Sum(p => p.Tax_total.ToDecimalIfNull());
                     break;
                 default:
                     totals = erpBakdlyList.Sum(p => p.AssQty.ToDecimalIfNull());
@@ -189,12 +189,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
             // lines visited and the last of them takes the remainder.
             if (!isPStutas)
             {
-                // The weight total above still sums every line, including lines that are skipped
-                // here.
+                // The weight total above sums the same lines that are visited here.
                 lineCount = erpBakdlyList.Where(p => p.PStutas == 0).Count();
             }
 
             decimal FeeTotal = 0;
+            if (totals == 0)
+            {
+                return;
+            }
             decimal freightPrice = feeTotals / totals;
             foreach (var info in erpBakdlyList.Where(p => isPStutas || p.PStutas == 0).ToList())
             {
@@ -259,19 +262,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
             switch (freightTypeSet)
             {
                 case 1://1-按数量分摊
-                    // The weight totals count only rows whose atypeid equals this value. The loop
-                    // below selects rows by PStutas alone.
-                    totals = dataTable.Compute("Sum(AssQty)", "atypeid='0000100001'").ToDecimalIfNull();
+                    // The weight totals count the same rows that the loop below visits.
+                    totals = dataTable.Compute("Sum(AssQty)", "").ToDecimalIfNull();
                     isPStutas = true;
                     break;
                 case 2://2-按折后金额分摊
-                    totals = dataTable.Compute("Sum(discounttotal)", "atypeid='0000100001'").ToDecimalIfNull();
+                    totals = dataTable.Compute("Sum(discounttotal)", "PStutas=0").ToDecimalIfNull();
                     break;
                 case 3://3-按含税金额分摊
-                    totals = dataTable.Compute("Sum(Tax_total)", "atypeid='0000100001'").ToDecimalIfNull();
+                    totals = dataTable.Compute("Sum(Tax_total)", "PStutas=0").ToDecimalIfNull();
                     break;
                 default:
-                    totals = dataTable.Compute("Sum(AssQty)", "atypeid='0000100001'").ToDecimalIfNull();
+                    totals = dataTable.Compute("Sum(AssQty)", "").ToDecimalIfNull();
                     isPStutas = true;
                     break;
             }
@@ -292,6 +294,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
             // Declared outside the loop, so a row visited when the rate is not positive gets the
             // FeeTotal value left from the previous row.
             decimal FeeTotal = 0;
+            if (totals == 0)
+            {
+                return;
+            }
             decimal freightPrice = feeTotals / totals;
             // An empty filter selects every row.
             foreach (DataRow dr in dataTable.Select(isPStutas ? "" : "PStutas=0"))
