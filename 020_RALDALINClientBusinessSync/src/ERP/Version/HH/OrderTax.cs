@@ -374,6 +374,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
             // Example: disPrice 10 at tax 13 gives a taxed price of 11.3, and tax is stored
             // afterwards as 0.13.
             TaxedPrice = disPrice + disPrice * (tax / 100);
+            MTaxedPrice = MdisPrice + MdisPrice * (tax / 100);
             TaxedMoney = disMoney + disMoney * (tax / 100);
             TaxMoney = disMoney * (tax / 100);
             checkAmount();
@@ -391,7 +392,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
             }
 
             var rate = tax / 100;
-            TaxedPrice = Price;
+            TaxedPrice = disPrice;
             // Tax is split out of the taxed total. Example: 113 at 13% gives disMoney 100.00 and
             // TaxMoney 13.00. Qty or MQty of 0 makes the divisions below throw.
             disMoney = TaxedMoney / (1M + rate);
