@@ -332,15 +332,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     db.RollbackTransaction();
                     return "0";
                 }
-                // Posting happens after commit, so a posting failure leaves the committed,
-                // unposted bill in place and returns "0".
-                db.CommitTransaction();
+                // Posting happens before commit, so a posting failure rolls back the whole
+                // order and returns "0".
 
                 //过账  + 记库存
                 if (!PassDly(db,0, oldcode, configErp))
                 { 
+                    db.RollbackTransaction();
                     return "0";
                 }
+                db.CommitTransaction();
                 return "1";
             }
             catch (Exception exception)
