@@ -862,7 +862,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                                 qr.EcShopStoreID 
                             from VipCards b
                             inner join btype b1 on b.BtypeId=b1.btypeid
-                            inner join RaldalinCustomerRelations qr on qr.ErpBtypeID=b1.brec
+                            inner join RaldalinCustomerRelations qr on qr.ErpBtypeID=b.CardID
                             where b1.deleted=0 and b1.bsonnum=0 and qr.shopID=@shopID and qr.EcShopStoreID in({lisIds.ToJoinString(',')}) ";
             db.AddInParam("shopID", shopID);
             return db.GetEntityList<BtypeRelations>(sql);
