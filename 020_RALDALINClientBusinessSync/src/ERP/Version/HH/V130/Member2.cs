@@ -114,7 +114,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                  from VipCards b
                 where b.CardState = 0 and b.deleted=0
                 " + EXistsVip + @"
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID and qpf.shopID=" + shopId + @") 
                 GROUP BY b.CardNo HAVING count(1) > 1
                 ");
             }
