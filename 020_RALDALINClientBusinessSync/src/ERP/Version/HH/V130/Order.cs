@@ -873,7 +873,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             // procedure's rows are still read below whatever the result.
             if (result >= 0)
             {
-                addFcBakdly(db, newVchcode, VchType);
+                addFcBakdly(db, newVchcode, vchtype.ToString());
             }
             if (dsBakdly != null && dsBakdly.Rows.Count > 0)
             {
@@ -1325,6 +1325,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 
                 throw new WMSException(ex.ErrorCode, ex.Message);
             }
+            catch (Exception)
+            {
+                db.RollbackTransaction();
+                SetRaldalinUpOrderSync(raldalinUpOrder, param, EnumUpOrderStatus.ConfirmReFailed);
+                throw;
+            }
         }
 
         protected virtual void RedErpDlnNdx(IDataBase db, int vchCode, string etypeid, StopBillParam param)
@@ -1341,7 +1347,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             db.AddInOutParam("szktypeido", DbType.String, 50, "");//返回的是以逗号分割的仓库ID字符
             db.AddInOutParam("szkwtypeido", DbType.String, 50, "");//返回的是以逗号分割的货位ID字符
             db.AddInOutParam("szSltypeido", DbType.String, 50, "");//返回的是以逗号分割的职员ID字符
-            db.ExecProc("Z_CreateRed");
+            if (!db.ExecProc("Z_CreateRed"))
+                throw new WMSException(-2, "红冲失败");
         }
 
         /// <summary>
