@@ -265,9 +265,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             db.AddInOutParam("SzKWtypeid", DbType.String, 100, "");
             db.AddInOutParam("SzSLtypeid", DbType.String, 100, "");
             db.AddInOutParam("RetMsg", DbType.String, 100, "");
-            // The procedure's result and RetMsg are not checked, so a failure here still returns
-            // success.
-            db.ExecProc("Z_createOrderDly");
+            // A failed procedure call is reported as an error so the order is rolled back.
+            if (!db.ExecProc("Z_createOrderDly"))
+                return "导入订单收款金额出错";
             return "";
         }
 
