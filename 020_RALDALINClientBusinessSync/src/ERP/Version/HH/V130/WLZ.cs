@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 
                 var currentBtype = btypeDt.AsEnumerable().FirstOrDefault(r => r["btypeid"].ToStringIfNull("") == btypeid);
 
-                if (qm != null)
+                if (currentBtype != null)
                 {
                     list.Add(new BTypeWLZModel()
                     {
