@@ -61,18 +61,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             }
             // Three result sets come back in one batch: the header (top 1 by number), its lines
             // ordered by DlyOrder, and the Xw_ndxVsf extension row limited to the given vchType.
-            // The header and lines queries do not filter on vchType, so any bill with that number
-            // matches.
+            // The header and lines queries also filter on vchType, so only a bill of that type
+            // matches; type 0 matches any type.
             string sql = string.Format(@"select top 1 s.kusercode,s2.kusercode as  kusercode2,b.btypeid as BtypeID,b.BUserCode as BUserCode,b.bfullname as BFullName,e.etypeid as EtypeID,e.EUserCode as EUserCode,e.EFullName as EFullName,e.Department as DtypeId,a.* from {0} a 
                                     left join Stock s on s.ktypeid=a.ktypeid 
                                     left join Stock s2 on s2.ktypeid=a.ktypeid2
                                     left join btype b on b.btypeid=a.btypeid
                                     left join Employee e on e.etypeid=a.etypeid
-                                    where a.Number=@ERPBillNo ;
+                                    where a.Number=@ERPBillNo and ({4}=0 or a.VchType={4}) ;
 
                                     SELECT case when p.PJobManCode=1 or (p.costmode<>0 and p.costmode<>4) then 1 else 0 end as PJobManCode,p.CostMode,p.SNManCode,p.pusercode,p.pfullName,pu.Unit1 as SaleUnitName,s.kusercode,s2.kusercode as  kusercode2,a.*
                                     FROM {1} a 
-	                                inner join {2} b on a.Vchcode=b.Vchcode
+	                                inner join {2} b on a.Vchcode=b.Vchcode and ({4}=0 or b.VchType={4})
                                     left join ptype p on a.ptypeid=p.ptypeid
                                     left join xw_PtypeUnit pu ON pu.PTypeId=p.ptypeid and pu.Ordid=a.unit
                                     left join Stock s on s.ktypeid=a.ktypeid 
