@@ -150,6 +150,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 // Matching goes from strictest to loosest: first ERP detail id plus SKU plus
                 // status, then SKU plus status plus batch (if a batch was given), then SKU alone.
                 // Each fallback runs only when the step before it matched nothing.
+                atypeRows = null;
                 if (!param1.erpdetailId.IsNullOrWhiteSpace())
                 {
                     atypeRows = bakDlyOrder.Select(string.Format("DlyOrder='{0}' and pusercode='{1}' and PStutas={2}", param1.erpdetailId, param1.skuNo, goodsStatus));
