@@ -178,6 +178,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 // other cases it stays 0.
                 if (usedtype == 2)
                     pStutas = IWMS.GoodsIsGift(mparam.goodsStatus) ? 1 : 0;//相同商品是否为赠品
+                allDetail = null;
                 if (!mparam.erpdetailId.IsNullOrWhiteSpace())
                 {
                     // Matching is tried in order from narrowest to widest. First by ERP detail id,
@@ -186,9 +187,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     // as they are, so a quote inside them changes the expression.
                     allDetail = bakDlyOrder.Select(string.Format("DlyOrder='{0}' and pusercode='{1}' and PStutas={2}", mparam.erpdetailId, mparam.skuNo, pStutas));
                 }
-                // allDetail still holds the '0000100001' rows from before the loop, or the
-                // previous item's match. When erpdetailId is blank, it is only non-empty, not
-                // null, so the SKU fallbacks do not run and the previous rows are reused.
+                // allDetail is cleared for each item. When erpdetailId is blank, it stays
+                // null, so the SKU fallbacks run.
                 if (allDetail == null || allDetail.Count() <= 0)
                 {
                     allDetail = bakDlyOrder.Select("pusercode='" + mparam.skuNo + "'" + string.Format("{0} and PStutas={1}", mparam.batchNumber.IsNullOrEmpty() ? "" : " and Blockno='" + mparam.batchNumber + "'", pStutas));
@@ -248,6 +248,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     });
                 }
                 #endregion
+                int snOffset = 0;
                 foreach (var tmp in goodsBatchList)
                 {
                     if (bakDlyOrderRow["PJobManCode"].ToInt32IfNull(0) == (int)EnumIsBatchManagement.Enable)
@@ -330,8 +331,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     if (mparam.serialNo != null && mparam.serialNo.Count > 0)
                     {
                         //批次处理
-                        mparam.serialNo = mparam.serialNo.Skip(0).Take((int)tmp.qty).ToList();
-                        var modelSn = SetSnBakdly(db, bakDlyOrderRow["btypeid"].ToString(), vchcode, usedtype == 1 ? 1 : 0, 0, param.billDate, mparam.serialNo, tmp);
+                        var batchSn = mparam.serialNo.Skip(snOffset).Take((int)tmp.qty).ToList();
+                        snOffset += (int)tmp.qty;
+                        var modelSn = SetSnBakdly(db, bakDlyOrderRow["btypeid"].ToString(), vchcode, usedtype == 1 ? 1 : 0, 0, param.billDate, batchSn, tmp);
                         AddSnBakdly(db, new List<GoodsSerialNoQuery>() { modelSn });
                     }
                     #endregion
