@@ -131,6 +131,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             var sn = new Dictionary<int, GoodsSerialNoQuery>();
             List<GoodsBatchQuery> wbList = null;
             string isgoodsGift = "";
+            string orderKTypeId = param.raldalinConfigErp.KTypeId;
             // index counts batch rows across the whole order rather than source lines, so it keeps
             // counting across lines and is used as the row number and the serial-number key.
             foreach (var dr in details)
@@ -146,8 +147,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 var dq = GetUnit(ptype.ERPType, unitTable, new System.Collections.Generic.List<ParamCallBackDetail> { detail });
 
                 // When a line's storage differs from the order's, the warehouse id held in the
-                // shared param is overwritten. Later lines that match the order's storage keep
-                // this overwritten value, because it is never reset.
+                // shared param is overwritten. Each line first restores the order's warehouse id,
+                // so later lines that match the order's storage use the order's value.
+                param.raldalinConfigErp.KTypeId = orderKTypeId;
                 if (param.storageNo != dr.storageNo)
                 {
                     config.shopId = shopId;
@@ -359,6 +361,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     index++;
                 }
             }
+            param.raldalinConfigErp.KTypeId = orderKTypeId;
 
             //循环完成后，批量写数据
 
