@@ -124,7 +124,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     //兼容不传生产日期和过期日期
                     dr =
                          tabGoodsStock.Select(
-                                              "SnNo<>'" + EscapeQuote(serialNo[0]) + "'"
+                                              "SnNo='" + EscapeQuote(serialNo[0]) + "'"
                                              )
                          .FirstOrDefault();
                     if (dr != null)
