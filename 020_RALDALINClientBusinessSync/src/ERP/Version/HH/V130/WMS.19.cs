@@ -164,6 +164,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             foreach (ParamCallBackDetail item in details) //ntfmqry
             {
                 PStutas = IWMS.GoodsIsGift(item.goodsStatus) ? 1 : 0;
+                goodsDetails = null;
                 if (!item.erpdetailId.IsNullOrWhiteSpace())
                 {
                     goodsDetails = dly.Select(string.Format("DlyOrder='{0}' and pusercode='{1}' and PStutas={2}{3}", item.erpdetailId, item.skuNo, PStutas,usedtypeFilter));
