@@ -172,8 +172,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                         tempTable.Rows.Add(row.ItemArray);
                     }
                 }
-                // BackQty is replaced with this callback's sum, not added to. Items with no
-                // matching callback detail get 0.
+                // BackQty carries only this callback's sum, since saving the item adds it to the
+                // stored BackQty. Items with no matching callback detail get 0.
                 item.BackQty = backQty;
             }
             return raldalinUpOrderItems;
@@ -263,13 +263,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
         /// <param name="orderItem"></param>
         public virtual void SetQtyAndPrice(IDataBase db, int shopId, DataRow item, RaldalinUpOrderItem orderItem)
         {
-            // The auxiliary unit is kept only if the returned quantity divides evenly into it.
+            // The auxiliary unit is kept only if the remaining quantity divides evenly into it.
             if (item["UnitRate"].ToDecimalIfNull(0) != 1)
             {
-                // For example, with UnitRate 12, BackQty 5 leaves a remainder, so the line falls
-                // back to the base unit with rate 1 and the base tax price. BackQty 24 with Qty 36
-                // keeps the unit and gives assQty 3.
-                if (orderItem.BackQty % item["UnitRate"].ToDecimalIfNull(0) != 0)
+                // For example, with UnitRate 12, a remaining Qty of 7 leaves a remainder, so the
+                // line falls back to the base unit with rate 1 and the base tax price. A remaining
+                // Qty of 36 keeps the unit and gives assQty 3.
+                if (item["Qty"].ToDecimalIfNull(0) % item["UnitRate"].ToDecimalIfNull(0) != 0)
                 {
                     item["unit"] = 0;
                     item["UnitRate"] = 1;
@@ -341,14 +341,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     var orderRow = returnTable.Select("ColRowNo=" + item.ColRowNo).FirstOrDefault();
                     decimal diff = 0;
                     // The gap is measured on the first positive total of the stored line, in the
-                    // order tax-included, discounted, plain. It is always taken against the
-                    // group's tax-included sum.
+                    // order tax-included, discounted, plain. It is taken against the group's sum
+                    // of the same total.
                     if ((bakRow["tax_total"].ToDecimalIfNull(0) > 0))
                         diff = bakRow["tax_total"].ToDecimalIfNull(0) - item.sumTaxtotal.ToDecimalIfNull(0);
                     else if ((bakRow["DiscountTotal"].ToDecimalIfNull(0) > 0))
-                        diff = bakRow["DiscountTotal"].ToDecimalIfNull(0) - item.sumTaxtotal.ToDecimalIfNull(0);
+                        diff = bakRow["DiscountTotal"].ToDecimalIfNull(0) - item.DiscountTotal.ToDecimalIfNull(0);
                     else if ((bakRow["total"].ToDecimalIfNull(0) > 0))
-                        diff = bakRow["total"].ToDecimalIfNull(0) - item.sumTaxtotal.ToDecimalIfNull(0);
+                        diff = bakRow["total"].ToDecimalIfNull(0) - item.Total.ToDecimalIfNull(0);
                     // For example, stored tax_total 100.00 against a group sum of 99.98 gives a
                     // diff of 0.02, added to the receivable.
                     taxedMoney += diff;
