@@ -91,7 +91,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 dbquery.AddInParam("IsPOS", GetRowValue(dr, "IsPOS", 0));
                 dbquery.AddInParam("savemenid",GetRowValue(dr, "savemenid", 0));
                 dbquery.AddInParam("mdtypeid",GetRowValue(dr,"mdtypeid", 0));
-                dbquery.AddInParam("", GetRowValue(dr, "isAccept", 0));
+                dbquery.AddInParam("isAccept", GetRowValue(dr, "isAccept", 0));
                 dbquery.AddInParam("DataSource", GetRowValue(dr, "DataSource", ""));
                 dbquery.AddInParam("MenID", GetRowValue(dr, "MenID", 0));
                 dbquery.AddInParam("noinvoice", GetRowValue(dr, "noinvoice", 0));
