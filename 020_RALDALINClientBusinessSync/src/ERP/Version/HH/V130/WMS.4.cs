@@ -435,6 +435,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 {
                     throw new WMSException(-2, "添加其他入库单失败！");
                 }
+                string strResult = "";
 
                 //添加到子单据
                 int rows = param.detail.Count;
@@ -456,9 +457,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                         // assigned here before the call.
                         param.detail = item;
 
-                        var result = AddDetail(db, masterId, shopId, param, OtherInOrderVchtype);
+                        strResult = AddDetail(db, masterId, shopId, param, OtherInOrderVchtype);
 
-                        if (!string.IsNullOrWhiteSpace(result))
+                        if (!string.IsNullOrWhiteSpace(strResult))
                         {
                             break;
                         }
@@ -468,9 +469,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 else
                 {
                     // With 50 or fewer lines, the details go in one call.
-                    AddDetail(db, masterId, shopId, param, OtherInOrderVchtype);
+                    strResult = AddDetail(db, masterId, shopId, param, OtherInOrderVchtype);
                 }
 
+                if (!string.IsNullOrEmpty(strResult))
+                {
+                    throw new WMSException(-2, strResult);
+                }
                 db.CommitTransaction();
             }
             catch (WMSException e)
@@ -561,6 +566,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     }
                     db.RollbackTransaction();
                     throw new WMSException(e.ErrorCode, e.Message);
+                }
+                catch (Exception e)
+                {
+                    db.RollbackTransaction();
+                    throw new WMSException(-2, e.Message);
                 }
                 raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
                 raldalinUpOrder.CallBackErpNewOrderNo = strBillNumber;
@@ -702,6 +712,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 }
                 UpdateUpOrder(db, raldalinUpOrder, 2);
                 throw new WMSException(e.ErrorCode, raldalinUpOrder.Message);
+            }
+            catch (Exception e)
+            {
+                db.RollbackTransaction();
+                raldalinUpOrder.Message = "单据回调失败。" + e.Message;
+                UpdateUpOrder(db, raldalinUpOrder, 2);
+                throw new WMSException(-2, raldalinUpOrder.Message);
             }
             raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
             raldalinUpOrder.CallBackErpNewOrderNo = param.ERPBillNo;
