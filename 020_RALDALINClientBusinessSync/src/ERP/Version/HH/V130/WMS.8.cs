@@ -80,6 +80,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                         if (money0 < 0)
                         {
                             money = money - Math.Abs(money0);
+                            money0 = 0;
                         }
                     }
 
