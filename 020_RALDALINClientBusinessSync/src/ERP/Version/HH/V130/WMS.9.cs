@@ -126,6 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             pramJK.shopId = shopId;
             var stockISDK = SyncFactory.GetStock(shopId.ToString());
             var productISDK = SyncFactory.GetProduct(shopId.ToString());
+            var headerKTypeId = param.raldalinConfigErp.KTypeId;
 
             foreach (var d in list)
             {
@@ -144,14 +145,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 var dRow = GetUnit(q.ERPType, dtProduct, new List<ParamCallBackDetail>() { ParamCallBackDetailInfo });
 
                 // A line stored in a different storage than the bill header swaps in that
-                // storage's ERP warehouse id. The id is written back into the shared config, so it
-                // stays in effect for every later line until another differing line changes it.
+                // storage's ERP warehouse id. The id is written back into the shared config, and
+                // lines in the header storage use the header's warehouse id again.
                 if (param.storageNo != d.storageNo)
                 {
                     pramJK.shopId = shopId;
                     pramJK.storageNo = d.storageNo;
                     var qctconfigerp = GetErpConfig(db, pramJK, param.RaldalinConfig);
                     param.raldalinConfigErp.KTypeId = qctconfigerp.KTypeId;
+                }
+                else
+                {
+                    param.raldalinConfigErp.KTypeId = headerKTypeId;
                 }
                 #endregion              
 
@@ -259,8 +264,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     // otherwise on the main quantity. Example: price 12, rate 6, assQty 2 gives
                     // total 24.00; with qty 12 the unit price becomes 24 / 12 = 2.000000.
                     DiscountTotalDec = (GoodsPrice * (dRow["URate"].ToInt32IfNull(1) > 1 ? d.assQty : d.qty).ToDecimalIfNull()).ToKeepDecimalPlaces(2);
-                    // A main quantity of zero makes this division throw.
-                    DiscountPriceDec = (DiscountTotalDec / d.qty.ToDecimalIfNull()).ToKeepDecimalPlaces(6);
+                    // A main quantity of zero gives a unit price of zero.
+                    DiscountPriceDec = d.qty.ToDecimalIfNull() == 0 ? 0 : (DiscountTotalDec / d.qty.ToDecimalIfNull()).ToKeepDecimalPlaces(6);
 
                 }
                 DiscountPrice += detailSplitCode + DiscountPriceDec;//折扣价
@@ -339,6 +344,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 }
                 i++;
             }
+            param.raldalinConfigErp.KTypeId = headerKTypeId;
             db.AddInParam("szRowId", szRowId);//明细编号
             db.AddInParam("vchcode", indexId);
             db.AddInParam("ColRowNo", ColRowNo);//交货对应号
