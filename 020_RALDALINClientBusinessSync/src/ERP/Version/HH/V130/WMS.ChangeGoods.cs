@@ -358,9 +358,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                             if (goodsRow != null && goodsRow["PtypeId"].IsNotNull())
                             {
                                 // The WMS quantity is added to the already counted number, keyed
-                                // by row Id. Dictionary.Add throws if two merged lines hit the
-                                // same row Id.
-                                packWHlist.Add(goodsRow["Id"].ToInt32IfNull(0), item.qty.ToDecimalIfNull(0) + goodsRow["CheckedNumber"].ToDecimalIfNull(0));
+                                // by row Id. Merged lines that hit the same row Id add up.
+                                var rowId = goodsRow["Id"].ToInt32IfNull(0);
+                                packWHlist[rowId] = item.qty.ToDecimalIfNull(0) + (packWHlist.ContainsKey(rowId) ? packWHlist[rowId] : goodsRow["CheckedNumber"].ToDecimalIfNull(0));
                                 // Skipping here means no segment is appended to any delimited
                                 // list, which keeps all the lists aligned.
                                 continue;//此与ERP的逻辑有关 如包装存的明细不能需要新增 而是将数量加到已增加的明细就可以了
