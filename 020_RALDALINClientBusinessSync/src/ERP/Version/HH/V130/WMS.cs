@@ -205,6 +205,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     UpdateUpOrder(db, raldalinUpOrder,1);
                     throw new WMSException(ex.ErrorCode, raldalinUpOrder.Message);
                 }
+                catch (Exception)
+                {
+                    db.RollbackTransaction();
+                    throw;
+                }
                 raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
                 raldalinUpOrder.CallBackErpNewOrderNo = ERPBillNew;
                 //过账
@@ -359,6 +364,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 UpdateUpOrder(db, raldalinUpOrder,1);
                 throw new WMSException(ex.ErrorCode, raldalinUpOrder.Message);
             }
+            catch (Exception)
+            {
+                db.RollbackTransaction();
+                throw;
+            }
 
             raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
             raldalinUpOrder.CallBackErpNewOrderNo = param.ERPBillNo;
@@ -507,18 +517,22 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                         // param.detail is replaced by each batch in turn, so after the loop it
                         // holds only the last batch written.
                         param.detail = detailTemp;
-                        // A non-empty string from AddDetail stops further batches. The rows
-                        // already written are still committed below.
-                        if (!string.IsNullOrWhiteSpace(AddDetail(db, vpID, shopId, param, BuyVchtype)))
+                        // A non-empty string from AddDetail rolls back the whole bill.
+                        string detailMsg = AddDetail(db, vpID, shopId, param, BuyVchtype);
+                        if (!string.IsNullOrWhiteSpace(detailMsg))
                         {
-                            break;
+                            throw new WMSException(-2, detailMsg);
                         }
                         i = i + 1;
                     } while ((i - 1) * length < detailCount);
                 }
                 else
                 {
-                    AddDetail(db, vpID, shopId, param, BuyVchtype);
+                    string detailMsg = AddDetail(db, vpID, shopId, param, BuyVchtype);
+                    if (!string.IsNullOrWhiteSpace(detailMsg))
+                    {
+                        throw new WMSException(-2, detailMsg);
+                    }
                 }
                 db.CommitTransaction();
 
@@ -616,6 +630,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 }
                 UpdateUpOrder(db, raldalinUpOrder, 1);
                 throw new WMSException(ex.ErrorCode, raldalinUpOrder.Message);
+            }
+            catch (Exception)
+            {
+                db.RollbackTransaction();
+                throw;
             }
             raldalinUpOrder.CallBackOrderNo = param.WMSBillNo;
             raldalinUpOrder.CallBackErpNewOrderNo = param.ERPBillNo;
