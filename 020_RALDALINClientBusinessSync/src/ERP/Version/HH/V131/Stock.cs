@@ -30,7 +30,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
 			group by a.PtypeId,a.goodsorderID
 			) b on zg.ptypeid=b.PtypeId and zg.GoodsOrderID=b.goodsorderID
             where zg.ktypeid=@ktypeId and zg.ptypeid=@ptypeid
-            order by GOODSORDERID asc,(zg.qty-ISNULL(b.Qty,0)) desc";
+            order by zg.GoodsOrderID asc,(zg.qty-ISNULL(b.Qty,0)) desc";
             // Parameters are bound by name, so the same value serves every use of @ptypeid and
             // @ktypeId in the query.
             db.AddInParam("ptypeid", param.ptypeId);
