@@ -122,7 +122,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 KtypeInfo storageErp = Business.Sync.ERP.Version.SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpKtypeByEcShopStorageId(db, cfg.shopID, buy.storageID);
                 string ktype = "";
                 // If no warehouse mapping exists, the default warehouse from configuration is
-                // used. The value is not copied into erpcfg, and the header and line inserts read
+                // used. The value is copied into erpcfg, because the header and line inserts read
                 // erpcfg.KTypeId.
                 if (storageErp != null && !string.IsNullOrEmpty(storageErp.KtypeID))
                 {
@@ -132,6 +132,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 {
                     ktype = erpcfg.KTypeId;
                 }
+                erpcfg.KTypeId = ktype;
 
                 // The mapped supplier is stored on erpcfg because the header, line and discount
                 // inserts all read BTypeId from there.
@@ -208,8 +209,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                     bllOrder.AddBuyReturnRelation(db, cfg.shopID, buy, 2, result.message, "0");
                     return result;
                 }
-
-                bllOrder.AddBuyReturnRelation(db, cfg.shopID, buy, 1, "", "");
 
                 // Commit happens only after every step and the success relation have gone through.
                 db.CommitTransaction();
@@ -359,8 +358,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             db.AddInParam("Comment", "");
             db.AddInParam("btypeid", erpcfg.BTypeId);
             db.AddInParam("etypeid", erpcfg.ETypeId);
-            // This reads erpcfg.KTypeId, so it takes the warehouse held in erpcfg, not the mapped
-            // warehouse worked out by the caller.
+            // This reads erpcfg.KTypeId, which holds the warehouse worked out by the caller.
             db.AddInParam("ktypeid", erpcfg.KTypeId);
             db.AddInParam("ktypeid2", "");
             db.AddInParam("Atypeid", "0000100001");
