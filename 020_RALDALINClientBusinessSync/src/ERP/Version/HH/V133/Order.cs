@@ -836,8 +836,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             szProjectid += detailSplitCode + erpcfg.DTypeId;
             retailPrice += detailSplitCode + 0;
             nHandInputZero += "ǒǜ0";
-            // This single line has no separator before its value, unlike the other columns.
-            nPstatus += "0";
+            // The freight row's status is always 0, led by the separator like the other columns.
+            nPstatus += "ǒǜ0";
             nVipCardID += "ǒǜ0";
             nPromoVchCode += "ǒǜ0";
             dFeeTotal += detailSplitCode + 0;
