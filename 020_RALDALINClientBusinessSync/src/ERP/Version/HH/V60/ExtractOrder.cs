@@ -113,9 +113,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V60
                     }
 
                 });
-                // oldid holds the raw type code of the order handled before this one, not of this
-                // order, so the UsedType flip depends on the previous order in the list.
-                if (oldid == "142")
+                // The UsedType flip depends on this order's raw type code, checked before the code
+                // is converted below.
+                if (item.OrderTypeCode == "142")
                 {
                     orderdetail.ForEach(p =>
                     {
@@ -126,7 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V60
                 item.OrderDetail.AddRange(orderdetail);
                 oldid = item.OrderTypeCode;
                 // The raw code is stored in oldid before the code and name are converted, because
-                // the next order's check above needs the unconverted value.
+                // both conversions need the unconverted value.
                 item.OrderTypeCode = HHOrderIndexHelper.UpOrderCode(oldid);
                 item.OrderType = HHOrderIndexHelper.UpOrderName(oldid);
                 // The copy is taken before OrderItems, the warehouse fallback and the red-word
