@@ -90,8 +90,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V60
                             FROM ptype C
                           WHERE " + whereStr + @"  
                     ";
-            // Each product appears twice, once with its first unit and rate and once with its
-            // second, so a product with two units gives two rows that share one skuId.
+            // Each product appears once with its first unit and rate and again with its second
+            // when it has one, so a product with two units gives two rows that share one skuId.
             SQL += @"
 
                 union all
@@ -105,7 +105,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V60
                             '' ecSkuCode,
                             '' ecSkuName
                             FROM ptype C
-                          WHERE " + whereStr + @"  
+                          WHERE " + whereStr + @" and isnull(Unit2,'')<>'' 
                     ";
             // Sorting by SKUID, the skuId alias, is not unique because of the union, so the two
             // unit rows of one product may fall in any order across pages.
