@@ -202,7 +202,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150
                     decimal price = string.IsNullOrWhiteSpace(item.price) ? sku.price.ToDecimalIfNull() * item.rate.ToDecimalIfNull(1) : item.price.ToDecimalIfNull();
                     sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ",
                                                safeTypeId, ordId, priceCfg.PriceTypeId,
-                                               price, DateTime.Now, keyId);
+                                               price.ToString(CultureInfo.InvariantCulture), DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), keyId);
                 }
 
                 if (mktPriceCfg != null)
@@ -217,7 +217,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150
                     }
                     sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ",
                                                safeTypeId, ordId, mktPriceCfg.PriceTypeId,
-                                               mktPrice, DateTime.Now, keyId);
+                                               mktPrice.ToString(CultureInfo.InvariantCulture), DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), keyId);
                 }
 
                 if (costMktPriceCfg != null)
@@ -230,7 +230,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H5V150
                     }
                     sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ",
                                                safeTypeId, ordId, costMktPriceCfg.PriceTypeId,
-                                               cost, DateTime.Now, keyId);
+                                               cost.ToString(CultureInfo.InvariantCulture), DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), keyId);
                 }
                 // ordId must advance once per unit, after all of that unit's rows, so barcodes and
                 // prices share the unit's UnitID.
