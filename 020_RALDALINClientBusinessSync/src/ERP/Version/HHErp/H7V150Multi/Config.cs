@@ -56,13 +56,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
         /// <returns></returns>
         public override List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
         {
-            // In both branches this overload calls the base method with false, whatever onlyType
-            // holds.
+            // In both branches this overload passes onlyType on to the base method.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                return base.GetBtypeInfoListByParID(db, parid, false);
+                return base.GetBtypeInfoListByParID(db, parid, onlyType);
             }
-            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid, false);
+            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid, onlyType);
         }
 
         /// <summary>
