@@ -386,6 +386,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             {
                 // Each ERP number is kept next to its shop order number so query results can be
                 // mapped back to the pay record.
+                if (pays[i].bizNo == null)
+                {
+                    continue;
+                }
                 bizNoCodes.AddRange(pays[i].bizNo.Select(x => new HHBakGatheringInfo() { Number = OrderImportUtil.getErpNumber(x, cfg.shopID), ECOrderNo = x }));
             }
             var shopId = cfg.shopID;
@@ -405,14 +409,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                     inner join BakDly a on b.Vchcode=a.Vchcode and a.usedtype='2' and a.Vchtype=11 and a.atypeid not in ('0000100001','000040000390000')
                     where b.Number in (" + numberList + @") and b.draft=1
                     union all 
-                    select b.number,a.GatheringVchCode 
+                    select b.number,COALESCE(a.GatheringVchCode,0) 
                     from  dlyndx b
-                    inner join  BakGathering a on a.vchcode=b.Vchcode and b.vchtype=11
+                    left join  BakGathering a on a.vchcode=b.Vchcode and b.vchtype=11
                     where b.Number in (" + numberList + @") and b.vchtype=11 and b.draft=2
                     union all 
-                    select b.number,a.GatheringVchCode 
+                    select b.number,COALESCE(a.GatheringVchCode,0) 
                     from  dlyndx b
-                    inner join  GatheringDly a on a.vchcode=b.Vchcode and b.vchtype=11
+                    left join  GatheringDly a on a.vchcode=b.Vchcode and b.vchtype=11
                     where b.Number in (" + numberList + @") and b.draft=2
                     ";
             var bills = db.GetEntityList<HHBakGatheringInfo>(sql);
@@ -431,10 +435,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             // yet.
             for (int i = pays.Count - 1; i > -1; i--)
             {
-                var exitOrders = bills.Find(x => pays[i].bizNo.Contains(x.ECOrderNo));
+                var exitOrders = bills.FindAll(x => pays[i].bizNo != null && pays[i].bizNo.Contains(x.ECOrderNo));
                 // Unposted drafts come back with their own vchcode, which is positive, so a record
-                // is moved only when a posted gathering code is 0 or less.
-                if (exitOrders != null && exitOrders.GatheringVchCode <= 0)
+                // is moved only when none of its bills has a gathering code above 0.
+                if (exitOrders.Count > 0 && !exitOrders.Any(x => x.GatheringVchCode > 0))
                 {
                     results.Add(pays[i]);
                     pays.RemoveAt(i);
