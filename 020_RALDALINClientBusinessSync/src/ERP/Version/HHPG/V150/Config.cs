@@ -245,6 +245,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 sbWhere.Append(" and b.bfullname like @ErpSupplierName");
                 db.AddInParam("ErpSupplierName", "%" + ErpSupplierName + "%");
             }
+            string sbWhereDel = sbWhere.ToString().Replace("b.busercode", "qc.ErpBtypeNo").Replace("b.bfullname", "qc.ErpBtypeName");
             //新增
             if (isAll || reasons.Contains("1"))//1
             {
@@ -307,7 +308,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 left join btype bp on bp.soncount > 0 and bp.leveal <> 0 and b.parid = bp.btypeid  
                 left join RaldalinSupplierFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={shopID} 
                 where b.brec is NULL and qpf.ErpBtypeID is null and qc.shopID ={shopID}
-                {sbWhere}
+                {sbWhereDel}
                 ");
             }
 
@@ -481,6 +482,7 @@ where deleted=0 and esonnum=0", shopID);
                 sbWhere.Append(" and b.efullname like @ErpEmployeeName");
                 db.AddInParam("ErpEmployeeName", "%" + ErpEmployeeName + "%");
             }
+            string sbWhereDel = sbWhere.ToString().Replace("b.eUsercode", "qc.ErpEtypeNo").Replace("b.efullname", "qc.ErpEtypeName");
             //新增
             if (isAll || reasons.Contains("1"))//1
             {
@@ -532,7 +534,7 @@ where deleted=0 and esonnum=0", shopID);
                 from RaldalinEmployeeRelations qc LEFT JOIN Employee b on qc.ErpEtypeID = b.eRec and b.deleted=0 and qc.shopID ={shopID} 
                 left join raldalinEmployeeFail qpf on qpf.ErpEtypeID=qc.ErpEtypeID and qpf.shopID={shopID} 
                 where b.eRec is NULL and qpf.ErpEtypeID is null and qc.shopID ={shopID}
-               {sbWhere}
+               {sbWhereDel}
                 ");
             }
 
