@@ -26,7 +26,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             // "12" is not matched by "123".
             string strSqlInsert = string.Format(@"insert into RaldalinCustomerSelect (erpCustomerId, erpCustomerNo, ErpCustomerName, shopId)  
                                 select btypeid, busercode, bfullname,{0} 
-                                from btype where POSITION(',' || @bIds || ',' in ',' || btypeid || ',') > 0", shopId, bIds);
+                                from btype where POSITION(',' || btypeid || ',' in ',' || @bIds || ',') > 0", shopId, bIds);
             // The second Format call is a no-op in effect, since the first already replaced the
             // placeholders.
             strSqlInsert = string.Format(strSqlInsert, shopId, bIds);
