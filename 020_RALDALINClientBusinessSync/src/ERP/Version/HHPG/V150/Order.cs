@@ -992,7 +992,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         public override bool delErpOrder(IDataBase db, RaldalinConfig cfg, OrderIndexResult order)
         {
             // Deletes the draft voucher of a non-cancelled order inside one transaction; returns
-            // true when nothing matches, false when the voucher is not a draft, and true after any
+            // true when nothing matches, false when the voucher is not a draft, and false after any
             // exception.
             try
             {
@@ -1031,9 +1031,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             }
             catch (Exception ex)
             {
-                // Errors are logged and rolled back, but the method still returns true.
+                // Errors are logged and rolled back, and the method returns false.
                 writeLog("删除草稿失败", ex);
                 db.RollbackTransaction();
+                return false;
             }
             return true;
 
