@@ -221,8 +221,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         /// </summary>
         public override List<RaldalinPriceRelations> GetRaldalinPriceRelations(IDataBase db, string keyWord, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
-            // Without a shop setting, at most 10 price types are listed; a blank setting gives 7.
-            int priceNum = 10;
+            // Without a shop setting, or with a blank one, at most 7 price types are listed.
+            int priceNum = 7;
             RaldalinExtConfig ext = new RaldalinDal().GetRaldalinExtConfig(db, shopID, EnumIdentification.PRESALEPRICENUM.ToString());
             if (ext != null)
             {
