@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         {
             // Each selected ptypeid is matched by wrapping both sides in commas, so "12" matches
             // in "5,12,30" but not inside "112"; single quotes are doubled before embedding.
-            var sql = string.Format(@"insert into RaldalinProductSelect (erpProductId, erpProductNo, ErpProductName, shopId)  select ptypeid, pusercode, pfullname,{0} from ptype where POSITION(',' || '{1}' || ',' in ',' || ptypeid || ',') > 0 ", shopId, pIds?.Replace("'", "''"));
+            var sql = string.Format(@"insert into RaldalinProductSelect (erpProductId, erpProductNo, ErpProductName, shopId)  select ptypeid, pusercode, pfullname,{0} from ptype where POSITION(',' || ptypeid || ',' in ',' || '{1}' || ',') > 0 ", shopId, pIds?.Replace("'", "''"));
 
             return db.ExecSQL(sql);
         }
