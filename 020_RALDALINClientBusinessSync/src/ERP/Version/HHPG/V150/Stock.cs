@@ -94,8 +94,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             bool isAll = !reasonTypearr.Any() || reasonTypearr.Contains("0") || reasonTypearr.Contains("");
             var sql = new StringBuilder();
             var sqlOnWhere = new StringBuilder();
-            // The same code and name filters are appended to every reason block, so all of them
-            // use the s alias.
+            // The same code and name filters are appended to every reason block; reason 3 reads
+            // them from the relation row instead of the s alias.
             if (!string.IsNullOrWhiteSpace(ErpStorageNo))
             {
                 db.AddInParam("ErpStorageNo", "%" + ErpStorageNo + "%");
@@ -148,13 +148,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 if (sql.Length > 0)
                     sql.AppendLine(" union ALL ");
                 // Reason 3 covers a relation whose warehouse is missing or deleted.
+                var sqlOnWhereRelation = sqlOnWhere.ToString().Replace("s.kusercode", "qs.ErpStorageNo").Replace("s.kfullname", "qs.ErpStorageName");
                 sql.Append($@" 
                 --删除
                  select qs.ErpStorageID,qs.ErpStorageNo,qs.ErpStorageName,3 as Reason,qs.EcShopStorageID,'删除' as message
                 from RaldalinStorageRelations qs LEFT JOIN stock s on qs.ErpStorageID=s.krec and qs.shopID={shopID} and s.deleted=0 
                 left join RaldalinStorageFail qpf on qpf.ErpStorageID=qs.ErpStorageID and qpf.shopID={shopID}
                 where s.krec is NULL and qs.shopID={shopID}  and qpf.ErpStorageID is null
-                {sqlOnWhere}
+                {sqlOnWhereRelation}
                 ");
             }
             if (isAll || reasonTypearr.Contains("4"))
