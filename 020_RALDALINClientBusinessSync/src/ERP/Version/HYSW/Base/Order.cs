@@ -424,11 +424,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
 
         public override bool delErpOrder(IDataBase db, RaldalinConfig cfg, APIResult.OrderIndexResult order)
         {
-            // This joins on b.Number, while the other queries join on XSD_ID. If no uncancelled
+            // This joins on XSD_ID, like the other queries. If no uncancelled
             // order has a flags=0 header, nothing is deleted and true is still returned.
             var sql = string.Format(@"select a.orderID,a.erpOrderNo,a.issync,b.flags
                             from {0}RaldalinNewOrder a
-                            left join salprofsTEMP b on a.erpOrderNo = b.Number
+                            left join salprofsTEMP b on a.erpOrderNo = b.XSD_ID
                             where a.isCancel = 0 and b.flags=0  and a.shopId = {1} and a.orderID=@a_orderID", "raldalin_sys_data..", cfg.shopID);
             db.AddInParam("a_orderID", order.orderID);
             DataRow row = db.GetDataRow(sql);
