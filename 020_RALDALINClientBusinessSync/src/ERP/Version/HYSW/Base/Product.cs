@@ -96,9 +96,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
                             LEFT JOIN {0}RaldalinProductRelations qp on p.[YZ-ID]=qp.ErpProductID and qp.shopID={1}
                             where 1=1 {2}", "raldalin_sys_data..", query.shopId, otherWhere);
 
-            // Pages on the wrapped query ordered by EcShopSkuID; filter parameters were already
+            // Pages on the wrapped query ordered by ErpProductID and ID; filter parameters were already
             // added to db by GetProductWhereByDicWhere, so it must run first.
-            db.AddSelect("(" + sql + ")y", "y.EcShopSkuID");
+            db.AddSelect("(" + sql + ")y", "y.ErpProductID,y.ID");
             db.PageSize = query.pageSize;
             int pageCount;
             int rowCount;
@@ -197,7 +197,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
         /// <returns></returns>
         public override bool LogicDeleteRaldalinProductRelationByEcShopSkuId(IDataBase db, int shopId, List<int> skuIdList)
         {
-            // An empty or null list returns false before any flag is reset.
+            // An empty or null list, or one holding only zero ids, returns false before any flag is reset.
             if (skuIdList == null || !skuIdList.Any())
                 return false;
             bool result = false;
@@ -205,6 +205,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HYSW.Base
             // it is replaced by a copy.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+                return false;
             //先将其余的IsEcDelete=1在改回来
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
 
