@@ -85,7 +85,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
 
             decimal taxRate = this.tax / 100;
             //逆向计算后，相关单价
-            this.TaxedPrice = this.Price;//税后
+            this.TaxedPrice = this.disPrice;//税后
                                          //逆向计算后，相关金额
             this.disMoney = this.TaxedMoney / (1 + taxRate);
 
