@@ -719,14 +719,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
                     {
                         orderUpload.MUnitID = unitRow["UnitsId"].ToString();
                         orderUpload.MUnitRate = unitRow["UnitRate"].ToDecimalIfNull(0);
-                        if (orderUpload.baseUnitId == orderUpload.MUnitID)
-                        {
-                            // Line-unit prices are scaled by the unit rate. For example, Price 1.5
-                            // at rate 12 gives 18.
-                            orderUpload.MPrice = orderUpload.Price * orderUpload.MUnitRate;
-                            orderUpload.MdisPrice = orderUpload.disPrice * orderUpload.MUnitRate;
-                            orderUpload.MTaxedPrice = orderUpload.TaxedPrice * orderUpload.MUnitRate;
-                        }
+                        // Line-unit prices are scaled by the unit rate, 1 for the base unit. For example,
+                        // Price 1.5 at rate 12 gives 18.
+                        orderUpload.MPrice = orderUpload.Price * orderUpload.MUnitRate;
+                        orderUpload.MdisPrice = orderUpload.disPrice * orderUpload.MUnitRate;
+                        orderUpload.MTaxedPrice = orderUpload.TaxedPrice * orderUpload.MUnitRate;
                     }
                 }
             
