@@ -65,14 +65,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
         /// <returns>获取可同步库存</returns>
         public override PageResult<List<RaldalinExtractStock>> GetExtractStockCan(IDataBase db, ExtractQueryPageParam param)
         {
-           // The whole result is read in one query and is not paged. The paging fields below are
-           // not derived from it.
+           // The whole result is read in one query and is not paged, so it is reported as one page
+           // holding every row.
            var dt= db.GetDataTable(GetExtractStockCanSql(param));
            var result = new PageResult<List<RaldalinExtractStock>>
             {
                 pageSize = param.pageSize,
                 pageCount = 1,
-                rowCount = 251
+                rowCount = dt.Rows.Count
             };
             var  list = new List<RaldalinExtractStock>();
            // Each row is read as the upload model and copied into the stock entity. OriginalInfo
