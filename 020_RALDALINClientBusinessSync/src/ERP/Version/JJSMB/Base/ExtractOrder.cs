@@ -36,7 +36,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JJSMB.Base
                 // Each page call appends rows; the loop stops on an empty page or once pageIndex
                 // passes the page count reported by the previous call.
                 result = GetBillList(db, pageParam, "采购单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null)
                     break;
                 ls.AddRange(result.data);
                 pageParam.pageIndex++;
@@ -51,7 +51,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JJSMB.Base
             do
             {
                 result = GetBillList(db, pageParam, "销售单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null)
                     break;
                 ls.AddRange(result.data);
                 pageParam.pageIndex++;
@@ -117,6 +117,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JJSMB.Base
 
             if (dtOrderItem == null || dtOrderItem.Rows.Count == 0)
             {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
             var tempOrderItemList = dtOrderItem.ToEntitiyList<RaldalinUploadExtractOrderItem>();
