@@ -219,7 +219,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
                                 b.cCusName as ErpBtypeName,
                                 qc.CreateTime
                             from jrjp_cust b 
-                            -- inner join t_bs_customerClass c on b.idpartnerclass=c.id
+                            LEFT JOIN t_bs_customerClass c on b.idpartnerclass=c.id
                             LEFT JOIN raldalin_sys_data..RaldalinCustomerRelations qc on b.cCusCode=qc.ErpBtypeID and qc.shopID={query.shopId}
                             where 1=1 {productWhere}";
             // The query is wrapped as a derived table so that paging can sort on y.ErpBtypeID.
@@ -317,8 +317,8 @@ b.cCusCode as ErpBtypeNo,b.cCusName as ErpBtypeName,qc.CreateTime";
                 from jrjp_cust b LEFT JOIN raldalin_sys_data..RaldalinCustomerRelations qc on qc.ErpBtypeID=b.cCusCode and qc.shopID={shopID}
                 left join raldalin_sys_data..RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.cCusCode and qpf.shopID={shopID}
                 where 1=1 and qc.ErpBtypeID is NULL  and qpf.ErpBtypeID is null
-                and b.cCusCode not in (select Code from jrjp_cust b where 1=1  GROUP BY b.cCusCode HAVING count(1)>1)
-                and b.cCusName not in (select Name from jrjp_cust b where 1=1  GROUP BY b.cCusName HAVING count(1)>1)
+                and b.cCusCode not in (select b.cCusCode from jrjp_cust b where 1=1  GROUP BY b.cCusCode HAVING count(1)>1)
+                and b.cCusName not in (select b.cCusName from jrjp_cust b where 1=1  GROUP BY b.cCusName HAVING count(1)>1)
                 and PartnerType <>  N'226'
                ");
             }
@@ -337,8 +337,8 @@ b.cCusCode as ErpBtypeNo,b.cCusName as ErpBtypeName,qc.CreateTime";
                  left join raldalin_sys_data..RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.cCusCode and qpf.shopID={shopID}
                  where 1=1 and qc.ErpBtypeID is not NULL and qpf.ErpBtypeID is null
                  and (b.cCusName!= qc.ErpBtypeName Or b.cCusCode!=qc.ErpBtypeNo )
-                 and b.cCusCode not in (select Code from jrjp_cust b where 1=1  GROUP BY b.cCusCode HAVING count(1)>1)
-                 and b.cCusName not in (select Name from jrjp_cust b where 1=1  GROUP BY b.cCusName HAVING count(1)>1)
+                 and b.cCusCode not in (select b.cCusCode from jrjp_cust b where 1=1  GROUP BY b.cCusCode HAVING count(1)>1)
+                 and b.cCusName not in (select b.cCusName from jrjp_cust b where 1=1  GROUP BY b.cCusName HAVING count(1)>1)
                  and PartnerType <>  N'226'
                  ");
             }
