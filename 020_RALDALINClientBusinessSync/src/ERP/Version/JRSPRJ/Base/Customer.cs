@@ -40,6 +40,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
             // mutates the caller's list.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+                return false;
             // Every existing delete mark for the shop is cleared first, so after this call only
             // the ids passed in stay marked.
             string sqlWhere = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);
