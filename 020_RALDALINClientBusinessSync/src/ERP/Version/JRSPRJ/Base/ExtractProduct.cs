@@ -139,9 +139,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
                             LEFT JOIN raldalin_sys_data..RaldalinProductRelations R  ON A.skuId=ErpProductID AND R.ShopId='" + query.shopId.ToString() + @"'
                           WHERE " + whereSql + @"  
                     ";
-            // Paging sorts on skuId alone, and all unit rows of an item share that id, so their
-            // order within an item is not fixed by the sort.
-            db.AddSelect("(" + dataSql + ")y", "y.skuId");
+            // Paging sorts on skuId, then unit name, rate and shop SKU id, so the unit rows of an
+            // item keep a fixed order across pages.
+            db.AddSelect("(" + dataSql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount = 0, pageCount = 0;
             var data = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>()
