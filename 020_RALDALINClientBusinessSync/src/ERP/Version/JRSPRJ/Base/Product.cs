@@ -176,7 +176,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
             if (dicWhere.TryGetValue("ParID", out itemClassId) && !string.IsNullOrWhiteSpace(itemClassId))
             {
                 db.AddInParam("ParID", itemClassId);
-                whereStr.Append(" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
+                whereStr.Append(" and exists (select 1 from AA_InventoryClass c where c.id=p.idinventoryclass and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID))");
             }
             return whereStr.ToString();
         }
@@ -274,7 +274,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
             left join {2}RaldalinProductFail qpf on qpf.ErpProductID=p.cInvCode and qpf.shopID={3} and qpf.state=1
             left join AA_InventoryPrice pp on pp.idinventory=p.cInvCode and pp.idunit=p.idunit
             where 1=1 and qp.ErpProductID is NULL  and qpf.ErpProductID is null
-            and p.cInvCode not in (select code from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
+            and p.cInvCode not in (select p.cInvCode from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
            -- and p.cInvName not in (select name from jrjp_item p where 1=1 GROUP BY p.cInvName HAVING count(1)>1)
             union ALL--修改
             select p.cInvCode as ErpProductID,p.cInvCode as ErpProductNo,p.cInvName as ErpProductName,2 as Reason,'修改' as message
@@ -283,7 +283,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
             left join AA_InventoryPrice pp on pp.idinventory=p.cInvCode and pp.idunit=p.idunit
             where 1=1 and qp.ErpProductID is not NULL  and qpf.ErpProductID is null
             and (p.cInvCode!=qp.ErpProductNo or p.cInvName!=qp.ErpProductName) 
-            and p.cInvCode not in (select code from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
+            and p.cInvCode not in (select p.cInvCode from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
            -- and p.cInvName not in (select name from jrjp_item p where 1=1 GROUP BY p.cInvName HAVING count(1)>1)
             union all--删除
             select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,3 as Reason,'删除' as message
@@ -359,15 +359,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id) as bigUnit3,
                 ISNULL((select top 1 up.rateOfExchange from AA_Unit c inner join AA_InventoryUnitPrice up on c.id=up.idunit and up.idinventory=p.cInvCode where isMainUnit!=1 and c.idunitgroup=p.idunitgroup and c.id not in(
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id),0) as UnitRate3,
-                CONVERT(decimal,ISNULL({1},0)) as Price, 
-                CONVERT(decimal,ISNULL({2},0)) as CostPrice,
-                CONVERT(decimal,ISNULL({3},0)) as mktPrice,
+                ISNULL({1},0) as Price, 
+                ISNULL({2},0) as CostPrice,
+                ISNULL({3},0) as mktPrice,
                 '1' as Reason
                 from jrjp_item p LEFT JOIN {4}RaldalinProductRelations qp on qp.ErpProductID=p.cInvCode and qp.shopID={5}
                 left join {6}RaldalinProductFail qpf on qpf.ErpProductID=p.cInvCode and qpf.shopID={7} and qpf.state=1
                 left join AA_InventoryPrice pp on pp.idinventory=p.cInvCode and pp.idunit=p.idunit
                 where 1=1 and qp.ErpProductID is NULL  and qpf.ErpProductID is null
-                and p.cInvCode not in (select code from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
+                and p.cInvCode not in (select p.cInvCode from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
                -- and p.cInvName not in (select name from jrjp_item p where 1=1 GROUP BY p.cInvName HAVING count(1)>1)
                 ", stop, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType], PriceTypeTest[raldalinConfig.MktPriceType], RaldalinDBConfig.DBPrefix, shopID, RaldalinDBConfig.DBPrefix, shopID);
             return db.GetEntityList<RaldalinProductRelations>(sDoSQL);
@@ -416,7 +416,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
             and (p.cInvCode!=qp.ErpProductNo or p.cInvName!=qp.ErpProductName 
             or {8}!=qp.Price or {9}!=qp.CostPrice
             ) 
-            and p.cInvCode not in (select code from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
+            and p.cInvCode not in (select p.cInvCode from jrjp_item p where 1=1 GROUP BY p.cInvCode HAVING count(1)>1)
            -- and p.cInvName not in (select name from jrjp_item p where 1=1 GROUP BY p.cInvName HAVING count(1)>1)"
             , stop, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType], PriceTypeTest[raldalinConfig.MktPriceType], RaldalinDBConfig.DBPrefix, shopID, RaldalinDBConfig.DBPrefix, shopID, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType]);
             return db.GetEntityList<RaldalinProductRelations>(sDoSql);
