@@ -103,12 +103,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
         /// <returns>返回仓库数据</returns>
         public override PageResult<List<ErpWarehouseInfo>> GetWarehousePageList(IDataBase db, QueryPageParam query)
         {
-            // The warehouseCode filter is an exact match bound as an @ parameter.
+            // The warehouseCode filter is an exact match bound as a ":" parameter.
             var whereStr = "";
             var warehouseCode = query.dicWhere["warehouseCode"].ToStringIfNull("");
             if (!string.IsNullOrEmpty(warehouseCode))
             {
-                whereStr += " and CODE=@warehouseCode";
+                whereStr += " and CODE=:warehouseCode";
                 db.AddInParam("warehouseCode", warehouseCode);
             }
 
