@@ -74,10 +74,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
 
             PageResult<List<RaldalinExtractStock>> result = new PageResult<List<RaldalinExtractStock>>();
             result.pageSize = param.pageSize;
-            // The paging fields are fixed values here and do not come from the query: one page,
-            // and a row count of 251.
+            // The whole result is reported as one page holding every row.
             result.pageCount = 1;
-            result.rowCount = 251;
+            result.rowCount = dt1.Rows.Count;
 
             List<RaldalinExtractStock> lsResult = new List<RaldalinExtractStock>();
             var list = dt1.ToEntitiyList<RaldalinUploadExtractStock>();
