@@ -465,10 +465,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
             {
                 result = GetOrderIndexList(db, pageParam, actionList, actionDetail);
 
-                // An empty page ends paging for this type. GetOrderIndexList also returns an empty
-                // result when a page's bills have no non-zero lines, so paging for the type stops
-                // there as well.
-                if (result == null || result.data == null || result.data.Count <= 0)
+                // A page with no bills ends paging for this type. A page whose bills have no
+                // non-zero lines comes back with no orders but with the page count, so paging goes on.
+                if (result == null || result.data == null)
                 {
                     break;
                 }
@@ -484,8 +483,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
 
         /// <summary>
         /// Reads one page of bill headers, fetches the lines for those bills in one query, and
-        /// pairs them. When there are no headers or no lines, the result has pageCount 0 and no
-        /// data.
+        /// pairs them. When there are no headers, the result has pageCount 0 and no data; when
+        /// there are no lines, it has no orders but keeps the page count.
         /// </summary>
         private PageResult<List<RaldalinExtractOrder>> GetOrderIndexList(IDataBase db, ExtractQueryPageParam pageParam, Func<ExtractQueryPageParam, string> actionList, Func<string, string> actionDetail)
         {
@@ -514,6 +513,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
             DataTable detailsTable = db.GetDataTable(actionDetail(ids));
             if (detailsTable == null || detailsTable.Rows.Count == 0)
             {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = allNum;
+                result.pageCount = maxPage;
                 return result;
             }
 
