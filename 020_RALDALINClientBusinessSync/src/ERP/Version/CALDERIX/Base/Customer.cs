@@ -29,11 +29,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
             bool flag = false;
             //eop除去id=0的
             storeIdList.RemoveAll(i => i == 0); storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any()) return false;
             // Earlier delete marks for the shop are cleared first, so only the ids passed now end
             // up flagged.
             string sql = string.Format(@"update RaldalinCustomerRelations set IsEcDelete=0 where ShopId={0} and IsEcDelete=1;", shopId);
             db.ExecSQL(sql);
-            // If only zeros were passed, the list is now empty and this builds "in ()".
             if (storeIdList.Count < 100)
             {
                 string sql2 = string.Format(@"update RaldalinCustomerRelations set IsEcDelete=1 where ShopId={0} and EcShopStoreID in ({1});", shopId, storeIdList.ToJoinString());

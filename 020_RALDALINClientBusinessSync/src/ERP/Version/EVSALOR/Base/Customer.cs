@@ -37,6 +37,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
             // lists.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             // Every flag for the shop is cleared first, so after this call only the passed store
             // ids are marked deleted.
             string updStr1 = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;"

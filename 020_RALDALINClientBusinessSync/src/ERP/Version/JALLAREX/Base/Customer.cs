@@ -44,6 +44,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
             // Zero IDs are removed and duplicates collapsed, so a list such as 0,5,5 flags only
             // store 5; the caller's list loses its zeros because RemoveAll works in place.
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
 
             // The reset must come before the marking, or links flagged by an earlier run would
             // stay flagged after their store came back.

@@ -64,6 +64,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
             // caller's list in place, then rebinds to a new distinct copy.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             //先全部更新为0
             string resetSql = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;","raldalin_sys_data..", shopId);
             db.ExecSQL(resetSql);

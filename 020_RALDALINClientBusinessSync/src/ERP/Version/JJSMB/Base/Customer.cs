@@ -60,6 +60,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JJSMB.Base
             // list in place.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
 
             // All marks for the shop are cleared first, so after this call only the given stores
             // stay marked deleted.
