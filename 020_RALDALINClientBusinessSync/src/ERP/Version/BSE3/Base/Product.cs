@@ -527,6 +527,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             // only one IN list.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (skuIdList.Any() == false) return false;
             //重置当前店铺的关联关系删除状态
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
             // Fewer than 100 IDs fit in one update statement; larger lists are split into batches

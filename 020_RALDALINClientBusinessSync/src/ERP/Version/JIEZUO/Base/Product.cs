@@ -491,6 +491,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
             // IN list, so each id appears once per statement.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+                return false;
             // Every flag for the shop is cleared first, so after this call only the ids in this
             // list are marked as deleted online; an id missing from the list loses its earlier
             // mark.

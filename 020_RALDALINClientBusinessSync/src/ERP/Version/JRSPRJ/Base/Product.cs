@@ -520,6 +520,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
             skuIdList.RemoveAll(i => i == 0);
             //去重
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any()) return false;
             //重置逻辑删除状态
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
 
