@@ -159,8 +159,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             {
                 db.AddInParam("ParID", ParID);
                 // This matches customers whose class inId starts with the inId of the chosen
-                // class, which takes in all descendant classes. The inner join on c is commented
-                // out in the caller, so this clause refers to an alias that is not joined there.
+                // class, which takes in all descendant classes. The caller joins t_bs_customerClass
+                // as c.
                 sb.Append(" and left(c.inId,(select len(inId) from t_bs_customerClass where id=@ParID))=(select inId from t_bs_customerClass where id=@ParID)");
             }
             return sb.ToString();
@@ -185,7 +185,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
                                 b.dwmc as ErpBtypeName,
                                 qc.CreateTime
                             from kh b 
-                            -- inner join t_bs_customerClass c on b.idpartnerclass=c.id
+                            LEFT JOIN t_bs_customerClass c on b.idpartnerclass=c.id
                             LEFT JOIN {0}RaldalinCustomerRelations qc on b.khbh=qc.ErpBtypeID and qc.shopID={1}
                             where khlx=0 and sfyx=1 {2}", "raldalin_sys_data..", query.shopId, whereString);
             // The derived table is aliased y and paged by y.ErpBtypeID.

@@ -187,7 +187,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
                                 b.dwmc as ErpBtypeName,
                                 qc.CreateTime
                             from kh b 
-                            -- inner join t_bs_customerClass c on b.idpartnerclass=c.id
+                            LEFT JOIN t_bs_customerClass c on b.idpartnerclass=c.id
                             LEFT JOIN {0}RaldalinCustomerRelations qc on b.khbh=qc.ErpBtypeID and qc.shopID={1}
                             where khlx=0 and sfyx=1 {2}",
                                           "raldalin_sys_data..", query.shopId, where);
@@ -284,8 +284,8 @@ b.khbh as ErpBtypeNo,b.dwmc as ErpBtypeName,qc.CreateTime";
                 from kh b LEFT JOIN {0}RaldalinCustomerRelations qc on qc.ErpBtypeID=b.khbh and qc.shopID={1}
                 left join {2}RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.khbh and qpf.shopID={3}
                 where khlx=0 and sfyx=1 and qc.ErpBtypeID is NULL  and qpf.ErpBtypeID is null
-                and b.khbh not in (select Code from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
-                and b.dwmc not in (select Name from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
+                and b.khbh not in (select b.khbh from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
+                and b.dwmc not in (select b.dwmc from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
                 and PartnerType <>  N'226'
                ", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID));
             }
@@ -303,8 +303,8 @@ b.khbh as ErpBtypeNo,b.dwmc as ErpBtypeName,qc.CreateTime";
                  left join {2}RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.khbh and qpf.shopID={3}
                  where khlx=0 and sfyx=1 and qc.ErpBtypeID is not NULL and qpf.ErpBtypeID is null
                  and (b.dwmc!= qc.ErpBtypeName Or b.khbh!=qc.ErpBtypeNo )
-                 and b.khbh not in (select Code from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
-                 and b.dwmc not in (select Name from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
+                 and b.khbh not in (select b.khbh from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
+                 and b.dwmc not in (select b.dwmc from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
                  and PartnerType <>  N'226'
                  ", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID));
             }
