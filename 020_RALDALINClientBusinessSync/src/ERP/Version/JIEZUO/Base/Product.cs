@@ -92,7 +92,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
                                 qp.OwnerName,
                                 qp.IsEcDelete
                             from cp p 
-                            -- inner join AA_InventoryClass c on p.idinventoryclass=c.id
+                            left join AA_InventoryClass c on p.idinventoryclass=c.id
                             LEFT JOIN {0}RaldalinProductRelations qp on p.cpbh=qp.ErpProductID and qp.shopID={1}
                             where sfyx='1' {2}", "raldalin_sys_data..", query.shopId, eShopWhere);
             // The query is wrapped as derived table y so the paging helper can sort it by
@@ -152,8 +152,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
             if (dicWhere.TryGetValue("ParID", out ParID) && !String.IsNullOrWhiteSpace(ParID))
             {
                 db.AddInParam("ParID", ParID);
-                // This condition refers to alias c, and the query built in
-                // GetRaldalinProductRelations does not join a table with that alias.
+                // This condition refers to alias c, which the query built in
+                // GetRaldalinProductRelations joins to AA_InventoryClass.
                 sb.Append(" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
             }
 
@@ -318,9 +318,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id) as bigUnit3,
                 ISNULL((select top 1 up.rateOfExchange from AA_Unit c inner join AA_InventoryUnitPrice up on c.id=up.idunit and up.idinventory=p.cpbh where isMainUnit!=1 and c.idunitgroup=p.idunitgroup and c.id not in(
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id),0) as UnitRate3,
-                CONVERT(decimal,ISNULL({1},0)) as Price, 
-                CONVERT(decimal,ISNULL({2},0)) as CostPrice,
-                CONVERT(decimal,ISNULL({3},0)) as mktPrice,
+                CONVERT(money,ISNULL({1},0)) as Price, 
+                CONVERT(money,ISNULL({2},0)) as CostPrice,
+                CONVERT(money,ISNULL({3},0)) as mktPrice,
                 '1' as Reason
                 from cp p LEFT JOIN {4}RaldalinProductRelations qp on qp.ErpProductID=p.cpbh and qp.shopID={5}
                 left join {6}RaldalinProductFail qpf on qpf.ErpProductID=p.cpbh and qpf.shopID={7} and qpf.state=1
