@@ -55,11 +55,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
                                      left join DlyndxOrder do on do.Vchcode=bi.SourceVchcode and do.VchType=bi.SourceVchtype
                                      WHERE bi.VchType='11' {queryWhere}
                                 ";
-            // Without IsDraft only rows with draft=2 are returned; with IsDraft no draft filter is
-            // added, so both states come back.
+            // Without IsDraft only rows with draft=2 are returned; with IsDraft only rows with
+            // draft=1 are returned.
             if (!param.IsDraft)
             {
                 sql += " and bi.draft=2 ";
+            }
+            else
+            {
+                sql += " and bi.draft=1";
             }
 
             // ShopId is bound for every query because the customer and employee relation joins
@@ -281,7 +285,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
                                         (select ABS(SUM(qty)) from dlysale where vchcode=bi.vchcode) AS ItemsQty,
                                         bi.BillTotal  AS ItemsMoney,
                                         (select sum(debittotal) from DlyA where vchtype=bi.vchtype and vchcode=bi.vchcode and usedtype=6) as pmtFee,
-                                        bi.BillTotal-(select sum(debittotal) from DlyA where vchtype=bi.vchtype and vchcode=bi.vchcode and usedtype=6) as TotalMoney,
+                                        bi.BillTotal-isnull((select sum(debittotal) from DlyA where vchtype=bi.vchtype and vchcode=bi.vchcode and usedtype=6),0) as TotalMoney,
                                         '' AS AddName,'' AS AddProvince,'' AS AddCity,'' AS AddDistrict,'' AS AddAddr 
                                      FROM dlyndx bi 
                                      LEFT JOIN btype b ON b.typeId=bi.btypeid
@@ -291,7 +295,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV208
                                      left join RaldalinEmployeeRelations qer on qer.ErpEtypeID=e.rec and qer.ShopId=@ShopId
                                      WHERE bi.VchType='45' {queryWhere}
                                 ";
-            // Unlike delivery notes, returns filter drafts strictly: draft=2 when not drafting and
+            // As with delivery notes, returns filter drafts strictly: draft=2 when not drafting and
             // draft=1 when drafting.
             if (!param.IsDraft)
             {
