@@ -686,7 +686,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
 	                                left join T_Jxc_PtypeUnit pu on a.unit=pu.nUnit and a.PtypeId=pu.PtypeId 
 	                                left join Dlyndx b on a.Vchcode=b.Vchcode
                                     " + (draft == 1 ? @"left join atypecw at on at.typeId=a.atypeid" : "") + @"  
-	                                where a.PtypeId=p.typeId AND b.Number=@ERPBillNo
+	                                where (a.PtypeId=p.typeId or a.PtypeId='') AND b.Number=@ERPBillNo
 	                                order by a.Vchcode asc ";
 
             db.ClearParam();
@@ -785,7 +785,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
 	                                left join T_Jxc_PtypeUnit pu on a.unit=pu.nUnit and a.PtypeId=pu.PtypeId 
 	                                left join Dlyndx b on a.Vchcode=b.Vchcode
                                     " + (draft == 1 ? @"left join atypecw at on at.typeId=a.atypeid" : "") + @"
-	                                where a.PtypeId=p.typeId AND b.Number=@ERPBillNo and b.draft=@draft
+	                                where (a.PtypeId=p.typeId or a.PtypeId='') AND b.Number=@ERPBillNo and b.draft=@draft
 	                                order by a.Vchcode asc ";
 
             db.ClearParam();
