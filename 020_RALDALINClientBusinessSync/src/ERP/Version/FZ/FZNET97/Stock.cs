@@ -42,10 +42,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET97
                             SELECT {1} qpd.EcShopSkuID,qs.EcShopStorageID,qpd.OwnerID,0 as Qty,3 as type FROM RaldalinStock gsk 
                             LEFT JOIN ptype p on p.rec=gsk.ErpProductID 
                             LEFT JOIN stock s on s.rec=gsk.ErpStorageID
-                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.shopID={0}
+                            LEFT JOIN RaldalinProductRelationsDetail qpd on qpd.ErpProductID=p.rec and qpd.ErpSizeId=gsk.ErpSizeId and qpd.ErpColorId=gsk.ErpColorId and qpd.shopID={0}
                             LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.rec and qs.shopID={0}
                             LEFT JOIN GoodsStocks gs on  gs.PtypeId=p.typeId and gs.KtypeId=s.typeid 
-                            LEFT JOIN Goodsstockdetail gsd on gsd.OrderId=gs.OrderId  and gsk.SizeID=gsd.SizeId and gsk.ColorID=gsd.ColorId
+                            LEFT JOIN Goodsstockdetail gsd on gsd.OrderId=gs.OrderId  and gsk.ErpSizeId=gsd.SizeId and gsk.ErpColorId=gsd.ColorId
                             where qpd.ID is not NULL
                             and qs.EcShopStorageID is not NULL
                             and gsd.OrderId is NULL
