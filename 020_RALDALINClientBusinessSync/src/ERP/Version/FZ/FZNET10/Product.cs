@@ -266,7 +266,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
         {
             // Excludes products whose usercode is also used by another live record (different
             // rec).
-            string filterWhereSql = " and NOT EXISTS(select usercode from ptype p where p.deleted=0 and p.sonnum=0 and p.stop=0 and p.usercode=usercode and p.rec<>rec)";
+            string filterWhereSql = " and NOT EXISTS(select usercode from ptype p1 where p1.deleted=0 and p1.sonnum=0 and p1.stop=0 and p1.usercode=p.usercode and p1.rec<>p.rec)";
        
             // A top below 1 falls back to 1000 rows.
             int recordCount = top < 1 ? 1000 : top;
