@@ -165,7 +165,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
             from BD_Goods_Price pp
             LEFT JOIN BD_Goods p on pp.GoodsID=p.GoodsID
             LEFT JOIN RaldalinProductRelations qpr on p.GoodsID=qpr.erpproductid 
-            LEFT JOIN RaldalinProductPrice qpp on qpp.ProductRelationsID=qpr.ID
+            LEFT JOIN RaldalinProductPrice qpp on qpp.ProductRelationsID=qpr.ID and qpp.ErpUnitId=pp.UnitID
             where qpr.ID is not NULL 
             and ( qpp.ID is NULL or pp.RaldalinUpdateTime>{0})
             and qpr.shopID={1}
