@@ -917,8 +917,8 @@ values(
 
                 db.AddInParam("billNumberID", indexId);
                 db.AddInParam("ptypeid", ptypeId);
-                // Return lines are dated on the import day, not on the return creation date.
-                db.AddInParam("date", DateTime.Now.ToString("yyyy-MM-dd"));
+                // Return lines carry the return creation date, as the header does.
+                db.AddInParam("date", BillDate.ToString("yyyy-MM-dd"));
                 db.AddInParam("qty", details[i].returnedQty);
                 db.AddInParam("SalePrice", details[i].returnedPrice);
                 db.AddInParam("total", details[i].returnedTotal);
