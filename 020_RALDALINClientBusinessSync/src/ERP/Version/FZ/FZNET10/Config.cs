@@ -115,8 +115,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             erpCfg.DTypeId = !string.IsNullOrEmpty(eInfo.DtypeID) ? eInfo.DtypeID : erpCfg.DTypeId;
             if (cfg.extCfg!=null&&!string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
-                // Assumes the product lookup finds the record; a null result would throw here.
-                erpCfg.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).PtypeID;
+                // A delivery-fee product that no longer exists makes the config null as well.
+                PtypeInfo pInfo = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (pInfo == null) { return null; }
+                erpCfg.DlyFeePTypeId = pInfo.PtypeID;
             }
             else
             {
