@@ -142,12 +142,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
         /// </summary>
         public override BtypeInfo GetErpBtypeByEcshopMobile(IDataBase db, int shopId, string mobile)
         {
-            // Only undeleted customers count; either phone column may match, and TOP 1 with no
+            // Only undeleted leaf customers count; either phone column may match, and TOP 1 with no
             // ORDER BY picks any one match.
             string sql = @"SELECT TOP 1 b.typeid as btypeid,b.usercode as busercode,b.fullname as bfullname,b.soncount,b.parid,b.Rec as Brec,'' as etypeid,
                       '' as STypeID,'' as DtypeID 
                       FROM btype b
-                      WHERE b.Deleted=0 and (b.Tel1=@Mobile OR b.Tel2=@Mobile) ";
+                      WHERE b.Deleted=0 and b.sonnum=0 and (b.Tel1=@Mobile OR b.Tel2=@Mobile) ";
             db.AddInParam("Mobile", mobile);
             return db.GetEntity<BtypeInfo>(sql);
         }
