@@ -96,10 +96,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             DataRow drDetail = null;
 
             DataTable dtNotice = dataSet.Tables[1];
-            // Starts from the highest RowId already on the notice. Any row reused by the
+            // Starts one above the highest RowId already on the notice. Any row reused by the
             // goods/colour/size fallback below is given the next free RowId, so its RowId stays
             // unique. Throws if table 1 has no rows, and also if any RowId is DBNull.
-            int newRowId = dtNotice.AsEnumerable().Max(p => Convert.ToInt32(p["RowId"]));
+            int newRowId = dtNotice.AsEnumerable().Max(p => Convert.ToInt32(p["RowId"])) + 1;
 
             string sqlNotice = " Insert Into WslDetailRet (billno,goodsid,sku1id,sku2id,rowid,qty,vldqty,stopqty,ntfqty,execqty,tmpqty,tmpqty1,referprice,stdprice,discount,price,total,stoptotal,vldtotal,stdtotal,costprice,remark,adjbillno,inbinid,outbinid,billstate,batchno,productdate,expirydate,rfid,tax,taxtotal,taxnoprice,taxnototal) Values (@billno,@goodsid,@sku1id,@sku2id,@rowid,@qty,@vldqty,@stopqty,@ntfqty,@execqty,@tmpqty,@tmpqty1,@referprice,@stdprice,@discount,@price,@total,@stoptotal,@vldtotal,@stdtotal,@costprice,@remark,@adjbillno,@inbinid,@outbinid,@billstate,@batchno,@productdate,@expirydate,@rfid,@tax,@taxtotal,@taxnoprice,@taxnototal);";
 

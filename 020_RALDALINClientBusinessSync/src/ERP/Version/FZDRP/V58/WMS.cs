@@ -310,10 +310,9 @@ values
             DataRow drOne = null;
             var dt = dataSet.Tables[1];
             DataRow[] rows = null;
-            // The highest RowId already on the notice; a shipped SKU whose own RowId no longer
-            // matches takes this value and the next, so the new number can clash with the row that
-            // already holds the maximum.
-            var max = dt.AsEnumerable().Max((p) => { return Convert.ToInt32(p["RowId"]); });
+            // One above the highest RowId already on the notice; a shipped SKU whose own RowId no
+            // longer matches takes this value and the next.
+            var max = dt.AsEnumerable().Max((p) => { return Convert.ToInt32(p["RowId"]); }) + 1;
             string sql = @"Insert Into WslDetail (billno,goodsid,sku1id,sku2id,rowid,qty,vldqty,stopqty,ntfqty,execqty,tmpqty,tmpqty1,referprice,stdprice
 ,discount,price,total,stoptotal,vldtotal,stdtotal,costprice,remark,adjbillno,inbinid,outbinid,pmbillno,saletage,billstate,batchno,productdate,expirydate,rfid,tax,taxtotal,taxnoprice,taxnototal) 
 Values (@billno,@goodsid,@sku1id,@sku2id,@rowid,@qty,@vldqty,@stopqty,@ntfqty,@execqty,@tmpqty,@tmpqty1,@referprice,@stdprice
