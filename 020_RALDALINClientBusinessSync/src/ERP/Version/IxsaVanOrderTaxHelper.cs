@@ -615,9 +615,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
             if (this.tax == 0) return;
 
             decimal TAXRate = tax / 100;
-            // TaxedPrice takes Price before Price is replaced by the net discounted price below,
-            // so this order matters.
-            this.TaxedPrice = Price; //无税的价格
+            // TaxedPrice takes disPrice before disPrice is replaced by the net discounted price
+            // below, so this order matters.
+            this.TaxedPrice = disPrice; //无税的价格
             
             this.disMoney = this.TaxedMoney/ (1 + TAXRate);
             TaxMoney = TaxedMoney - disMoney;
