@@ -763,7 +763,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,0 as YsTotal ,0 as YfTotal,3 as Reason,qc.EcShopStoreID,'删除' as message,'' as  ErpBtypeTel,
                 '' as province,'' as city,'' as county,'' as address,'' Remark,'' parName 
-                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.rec AND b.isclient = 1 and qc.shopID ={0}
+                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.rec AND b.isclient = 1 and b.deleted = 0 and qc.shopID ={0}
                 left join RaldalinCustomerFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
                 where b.rec is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", shopID);
                 strSql.AppendLine();
