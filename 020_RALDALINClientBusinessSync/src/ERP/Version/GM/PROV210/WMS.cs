@@ -620,13 +620,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.PROV210
         protected virtual List<ParamLLDAddDetail> GetParamNewAddDetail(IDataBase db, IWMS wMS, int shopId, int vchtype, RaldalinProductRelations raldalinProduct, ParamCallBack param, ParamCallBackDetail backDetail, KtypeInfo cpktypeInfo)
         {
             // Builds bill lines for a SKU that is not on the original order. Lines are priced at
-            // zero and placed in the warehouse resolved from the line's own storageNo.
+            // zero and placed in the warehouse resolved from the line's storageNo, or the
+            // header's when the line has none.
             List<ParamLLDAddDetail> lldAddDetails = new List<ParamLLDAddDetail>();
             #region 处理仓库策略
             ParamConfig config = new ParamConfig()
             {
                 shopId = shopId,
-                storageNo = backDetail.storageNo
+                storageNo = backDetail.storageNo.IsNullOrEmpty() ? param.storageNo : backDetail.storageNo
             };
             var erpConfig = wMS.GetErpConfig(db, config, param.RaldalinConfig);
 

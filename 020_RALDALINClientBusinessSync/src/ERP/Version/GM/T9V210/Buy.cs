@@ -1087,7 +1087,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
 
             ParamConfig paramConfig = new ParamConfig();
             paramConfig.shopId = shopId;
-            paramConfig.storageNo = backDetail.storageNo;
+            paramConfig.storageNo = backDetail.storageNo.IsNullOrEmpty() ? param.storageNo : backDetail.storageNo;
             var erpConfig = wMS.GetErpConfig(db, paramConfig, param.RaldalinConfig);
 
             DataTable dt = new DataTable
