@@ -142,7 +142,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
 
                 // The creation time is cut to midnight in place, so the header date and every line
                 // date fall on the same day.
-                buy.createTime = buy.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd 00:00:00.000");
+                buy.createTime = buy.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd 00:00:00.000");
                 int raiseId = addBuyIndex( db, cfg, erpcfg, buy);
                 // -1 means the number is already present. This outcome is counted as existing and
                 // writes no import record.
