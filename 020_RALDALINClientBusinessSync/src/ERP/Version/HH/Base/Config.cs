@@ -862,12 +862,13 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
                 {
                     sb.AppendLine(" union ALL ");
                 }
-                sb.Append(@" 
+                string emptyCols = isCol ? " ,'' as province,'' as city,'' as county,'' as address " : "";
+                sb.AppendFormat(@" 
                --编号重复
                 select(select top 1 b1.brec from btype b1 where b1.busercode = b.busercode) as ErpBtypeID,
                 b.busercode as ErpBtypeNo,
                 (select top 1 b1.bfullname from btype b1 where b1.busercode = b.busercode) as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,'' as ErpBtypeTel,'' province,'' city,'' as county,'' address,'' Remark,'' parName 
+                4 as Reason,0 as EcShopSupplierID,'编号重复' as message,'' as ErpBtypeTel,'' Remark,'' parName {0} 
                  from btype b
                 where b.deleted = 0 and b.bsonnum = 0  GROUP BY b.busercode HAVING count(1) > 1
 
@@ -875,9 +876,9 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
                 select(select top 1 b1.brec from btype b1 where b1.bFullName = b.bfullname) as ErpBtypeID,
                 (select top 1 b1.busercode from btype b1 where b1.bFullName = b.bfullname) as ErpBtypeNo,
                 b.bfullname as ErpBtypeName,0 as YsTotal,0 as YfTotal,
-                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,'' as ErpBtypeTel,'' province,'' city,'' as county,'' address,'' Remark,'' parName 
+                4 as Reason,0 as EcShopSupplierID,'名称重复' as message,'' as ErpBtypeTel,'' Remark,'' parName {0} 
                  from btype b
-                where b.deleted = 0 and b.bsonnum = 0 GROUP BY b.bfullname HAVING count(1) > 1");
+                where b.deleted = 0 and b.bsonnum = 0 GROUP BY b.bfullname HAVING count(1) > 1", emptyCols);
 
             }
             if (isAll || ReasonTypes.Contains("5"))//失败
@@ -1481,7 +1482,10 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
                 list.ForEach(i =>
                 {
                     index = Array.FindIndex(captionStr, c => c == i.Label);
-                    i.Label = captionStr[index + 1];
+                    if (index >= 0 && index + 1 < captionStr.Length)
+                    {
+                        i.Label = captionStr[index + 1];
+                    }
                 });
             }
             // Both the fallback path and the Xw_BS_DSFCustomFields path end here, so every
