@@ -580,7 +580,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             sql += $@" left join (select a.ErpGroupPtypeID,COUNT(b.ErpProductID) SyncNum from RaldalinProductSpecAIResult a inner join RaldalinProductRelations b on a.ErpPtypeID = b.ErpProductID and b.shopId={shopID} group by a.ErpGroupPtypeID) c on b.ErpGroupPtypeID = c.ErpGroupPtypeID ";
             db.AddSelect(sql, "p.prec");
             db.AddFilter("deleted=0");
-            db.AddFilter("isstop = 1");
+            db.AddFilter("isstop = 0");
             db.AddFilter("psonnum=0");
             string SyncState = "";
             if (param.extParam.ContainsKey("SyncState"))
