@@ -693,7 +693,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             if (allType || reasonTypes.Contains("4"))
             {
                 if (sbsql.Length > 0) { sbsql.AppendLine(" union ALL "); }
-                sbsql.Append(@" 
+                sbsql.Append($@" 
                 --编号重复
                 select(select top 1 b1.CardID from VipCards b1 where b1.CardNo = b.CardNo and b1.deleted=0) as ErpBtypeID,
                 b.CardNo as ErpBtypeNo,
@@ -701,7 +701,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from VipCards b
                 where b.CardState=0 and b.deleted=0
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID and qpf.shopID={shopId}) 
                 GROUP BY b.CardNo HAVING count(1) > 1
                 ");
             }
