@@ -177,15 +177,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     // current line.
                     Ps = GoodsIsGift(r.goodsStatus) ? 1 : 0;
                 }
+                detailrows = null;
                 if (!r.erpdetailId.IsNullOrWhiteSpace())
                 {
                     //HH 形态转换/拆分的出入库的bakdly先建的占位分录 对应的jxcdetailid为原始出库的物资的子订单据明细id， 现在要根据erpdetailId找到占位分录中对应的条目
                     detailrows = bakDlyOrder.Select(string.Format("DlyOrder='{0}' and pusercode='{1}' and PStutas={2}", EscapeFilterValue(r.erpdetailId), EscapeFilterValue(r.skuNo), Ps));
                 }
-                // detailrows still holds the result of the previous iteration, or the initial
-                // placeholder list on the first pass. This fallback only runs when that
-                // carried-over array is empty, so a line without erpdetailId can reuse rows
-                // matched for an earlier line.
+                // detailrows is cleared for each line, so a line without erpdetailId falls back
+                // to the SKU match.
                 if (detailrows == null || detailrows.Count() <= 0)
                 {
                     detailrows = bakDlyOrder.Select("pusercode='" + EscapeFilterValue(r.skuNo) + "'" + string.Format("{0} and PStutas={1}", (r.batchNumber.IsNullOrEmpty() ? "" : " and Blockno='" + EscapeFilterValue(r.batchNumber) + "'"), Ps));
