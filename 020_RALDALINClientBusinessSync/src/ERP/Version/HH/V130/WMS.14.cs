@@ -254,6 +254,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                         qty = r.qty.ToDecimalIfNull()
                     });
                 }
+                int snOffset = 0;
                 foreach (var item in getbathList)
                 {
                     
@@ -341,14 +342,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                     if (r.serialNo != null && r.serialNo.Count > 0)
                     {
 
-                        // The serial numbers are cut to the quantity of this batch. Skip(0) starts
-                        // from the front every time, and r.serialNo is overwritten, so each later
-                        // batch of the same line takes from the already shortened list. The (int)
-                        // cast drops any fraction of the quantity.
-                        r.serialNo = r.serialNo.Skip(0).Take((int)item.qty).ToList();
+                        // Each batch takes the next serial numbers, as many as its quantity. The
+                        // (int) cast drops any fraction of the quantity.
+                        var batchSn = r.serialNo.Skip(snOffset).Take((int)item.qty).ToList();
+                        snOffset += (int)item.qty;
                         // The serial direction flag is 1 only for usedtype 1; every other usedtype
                         // is passed 0.
-                        var bdSN = SetSnBakdly(db, Dlyndxrow["btypeid"].ToString(), vchcode, usedtype == 1 ? 1 : 0, 0, param.billDate, r.serialNo, item);
+                        var bdSN = SetSnBakdly(db, Dlyndxrow["btypeid"].ToString(), vchcode, usedtype == 1 ? 1 : 0, 0, param.billDate, batchSn, item);
                         AddSnBakdly(db, new List<GoodsSerialNoQuery>() { bdSN });
                     }
                 }
