@@ -188,6 +188,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 UpdateUpOrder(db, model, 2);
                 throw new WMSException(wmsEx.ErrorCode, model.Message);
             }
+            catch (Exception)
+            {
+                db.RollbackTransaction();
+                throw;
+            }
 
             // The callback numbers are set before posting, so the record saved on a posting
             // failure already links both bill numbers.
