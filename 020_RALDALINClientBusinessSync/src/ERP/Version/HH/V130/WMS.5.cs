@@ -89,6 +89,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 {
                     msg = AddDetail(db, orderId, shopId, param, SalenVchtype);
                 }
+                if (!string.IsNullOrWhiteSpace(msg))
+                {
+                    throw new WMSException(-2, msg);
+                }
 
                 // Commit happens before posting. Posting runs outside the transaction, so a
                 // posting failure leaves the saved bill in place. That is why posting errors below
@@ -334,7 +338,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                             string msg = AddDetail(db, orderId, shopId, param, 6);
                             if (!string.IsNullOrWhiteSpace(msg))
                             {
-                                break;
+                                throw new WMSException(-2, msg);
                             }
                             pageIndex++;
                         }
@@ -342,9 +346,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 }
                 else
                 {
-                    // With 50 lines or fewer the returned message is not checked, and the commit
-                    // below still runs.
-                    AddDetail(db, orderId, shopId, param, 6);
+                    string msg = AddDetail(db, orderId, shopId, param, 6);
+                    if (!string.IsNullOrWhiteSpace(msg))
+                    {
+                        throw new WMSException(-2, msg);
+                    }
                 }
 
                 db.CommitTransaction();
@@ -663,7 +669,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                             string msg = AddDetail(db, orderId, shopId, param, OtherOutOrderVchtype);
                             if (!string.IsNullOrWhiteSpace(msg))
                             {
-                                break;
+                                throw new WMSException(-2, msg);
                             }
                             pageIndex++;
                         }
@@ -671,9 +677,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
                 }
                 else
                 {
-                    // As with the purchase return bill, the result of the single-batch call is
-                    // ignored.
-                    AddDetail(db, orderId, shopId, param, OtherOutOrderVchtype);
+                    string msg = AddDetail(db, orderId, shopId, param, OtherOutOrderVchtype);
+                    if (!string.IsNullOrWhiteSpace(msg))
+                    {
+                        throw new WMSException(-2, msg);
+                    }
                 }
                 db.CommitTransaction();
             }
