@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Data;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Business.Sync.Utils;
@@ -181,7 +182,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V150
                     {
                         retailPrice = unit.price.ToDecimalIfNull();
                     }
-                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, priceTypeCfg.PriceTypeId, retailPrice, DateTime.Now, unitKeyId);
+                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, priceTypeCfg.PriceTypeId, retailPrice.ToString(CultureInfo.InvariantCulture), DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), unitKeyId);
                 }
                 #endregion
                 #region 市场价
@@ -195,7 +196,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V150
                     {
                         marketPrice = marketPrice * unit.rate.ToDecimalIfNull(1);
                     }
-                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, marketPriceCfg.PriceTypeId, marketPrice, DateTime.Now, unitKeyId);
+                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, marketPriceCfg.PriceTypeId, marketPrice.ToString(CultureInfo.InvariantCulture), DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), unitKeyId);
                 }
                 #endregion
                 #region 成本价
@@ -207,7 +208,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V150
                     {
                         costPrice = costPrice * unit.rate.ToDecimalIfNull(1);
                     }
-                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, costPriceCfg.PriceTypeId, costPrice, DateTime.Now, unitKeyId);
+                    sql += string.Format("INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{0}', '{1}', '{2}','{3}', '{4}', '{5}'); ", SqlText(pTypeId), j, costPriceCfg.PriceTypeId, costPrice.ToString(CultureInfo.InvariantCulture), DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), unitKeyId);
                 }
                 #endregion
 
