@@ -196,7 +196,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             }
 
             string sqlParamList = @"select  name   from   syscolumns 
-								where   id=object_id('XW_BS_UpdateXwDsf') and name like '@xwDsf%'
+								where   id=object_id('XW_BS_UpdateXwDsf') and (name like '@xwDsf%' or name = '@ndlyorder')
 								order by name";
             DataTable dtParams = db.GetDataTable(sqlParamList);
 
@@ -374,7 +374,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 dic["btypeid"] += detailSplitCode + erpcfg.BTypeId;
                 dic["etypeid"] += detailSplitCode + erpcfg.ETypeId;
                 dic["fcrate"] += "ǒǜ1";
-                dic["fctotal"] = detailSplitCode + taxHelper.Money;
+                dic["fctotal"] += detailSplitCode + taxHelper.Money;
                 dic["customer"] += detailSplitCode;
                 dic["bomtype"] += detailSplitCode;
                 dic["bomvchcode"] += "ǒǜ0";
