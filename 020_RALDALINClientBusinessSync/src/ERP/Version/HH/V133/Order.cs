@@ -219,7 +219,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             }
 
             DataTable dtCustRt = db.GetDataTable(@"select  name   from   syscolumns 
-								where   id=object_id('XW_BS_UpdateXwDsf') and name like '@xwDsf%'
+								where   id=object_id('XW_BS_UpdateXwDsf') and (name like '@xwDsf%' or name in ('@ndlyorder','@szRowId'))
 								order by name");
 
             // Bakdly rows must already exist for indexId, so this runs only after the detail
