@@ -95,6 +95,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 and (b.bFullName!= qc.ErpBtypeName Or b.bUserCode!=qc.ErpBtypeNo or COALESCE(b.ARTotal,0)!=COALESCE(qc.YsTotal,0) or COALESCE(b.APTotal,0)!=COALESCE(qc.YfTotal,0) )
                 and Not EXISTS(select busercode from btype where deleted=0 and bsonnum=0 and busercode=b.busercode and b.brec!=brec )
                 {whereSql}
+                {bussSql}
                  ");
             }
             //--删除
