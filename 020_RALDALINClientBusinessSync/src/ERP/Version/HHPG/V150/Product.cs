@@ -777,13 +777,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         /// <returns></returns>
         public override bool LogicDeleteRaldalinProductRelationByEcShopSkuId(IDataBase db, int shopId, List<int> skuIdList)
         {
-            // Returns false for an empty list without touching any flags.
+            // Returns false for an empty list, or one holding only zero ids, without touching any flags.
             if (skuIdList == null || !skuIdList.Any()) return false;
             bool isOk = false;
 
             //去重处理
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any()) return false;
             // All delete flags for the shop are reset first, so after this call only the listed
             // SKUs stay marked as deleted in the shop.
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
