@@ -506,6 +506,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             // This changes the caller's list, and id 0 is never flagged.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList(); ;
+            if (!storeIdList.Any()) return false;
             var sql = string.Format(@"update RaldalinCustomerRelations set IsEcDelete=0 where ShopId={0} and IsEcDelete=1;", shopId);
             db.ExecSQL(sql);
             // Ids go 100 per IN list. For example, 250 ids become three updates of 100, 100 and

@@ -42,6 +42,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             // real store id is sent only once.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             // Every flag for the shop is cleared before marking, so after the call only the passed
             // store ids are flagged deleted.
             string sqlresetAllIsEcDelete = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", SysBaseDataName, shopId);

@@ -60,6 +60,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V190
             //逻辑刪除 值為0和重复数据，防止记录归零
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             //1、先重置所有记录的逻辑删除标志
             var sql = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;",
                 "raldalin_sys_data..", shopId);

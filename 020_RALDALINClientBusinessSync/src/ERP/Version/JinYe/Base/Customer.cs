@@ -46,6 +46,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
             // mutates the caller's list.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             // The reset runs first and its result is ignored, so only the ids below end up flagged
             // and the return value reflects the flagging alone.
             var sql1 = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);

@@ -46,6 +46,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 // place before it is rebound to a new list.
                 storeIdList.RemoveAll(i => i == 0);
                 storeIdList = storeIdList.Distinct().ToList();
+                if (!storeIdList.Any())
+                {
+                    return false;
+                }
 
                 // All flags for the shop are cleared first, so after this call only the given
                 // stores are marked deleted, not those from earlier calls.
@@ -64,8 +68,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 {
                     StringBuilder sbSql = new StringBuilder(1000);
                     int index = 1; int total = 100;
-                    // The loop stops on the first empty page. If the list held only zeros, nothing
-                    // is appended and an empty batch is executed.
+                    // The loop stops on the first empty page.
                     while (true)
                     {
                         var cstids = storeIdList.Skip(((index - 1) * total)).Take(total)?.ToList();

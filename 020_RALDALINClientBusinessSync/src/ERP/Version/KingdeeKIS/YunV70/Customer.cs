@@ -59,6 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             // caller also sees the cleaned list.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any()) { return false; }
             //清空所有客户映射表的IsEcDelete字段，准备删除
             string sql = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);//当前这次有效的属于历史数据要清空掉状态
             // The reset runs first and its result is ignored; the return value reflects only the

@@ -44,6 +44,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom.Base
             // dropped.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             // Flags are reset first, so afterwards only stores in the current list are marked
             // deleted. The result of the reset is not checked.
             string reSetSql = $@"update raldalin_sys_data..RaldalinCustomerRelations set IsEcDelete=0 where ShopId={shopId} and IsEcDelete=1;";

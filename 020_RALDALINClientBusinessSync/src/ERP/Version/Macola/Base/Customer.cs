@@ -52,6 +52,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.Macola.Base
             // only.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
 
             //更新所有相关数据的删除标志为未删除
             string sql = $@"update raldalin_sys_data..RaldalinCustomerRelations set IsEcDelete=0 where ShopId={shopId} and IsEcDelete=1;";

@@ -38,10 +38,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base
             // place.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             string sqlReset = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);
             // The reset comes first so that only the ids passed in this call end up marked.
             db.ExecSQL(sqlReset);
-            // If every id was 0, the list is now empty and the IN clause below comes out as "()".
             if (storeIdList.Count < 100)
             {
                 string sql = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=1 where ShopId={1} and EcShopStoreID in ({2});", "raldalin_sys_data..", shopId, storeIdList.ToJoinString(','));

@@ -44,6 +44,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SINBA.Base
             bool result = false;
             storeIdList.RemoveAll(new Predicate<int>(i => i == 0));
             storeIdList = storeIdList.Distinct().ToList();
+            if (storeIdList.Any() == false)
+            {
+                return false;
+            }
             // Clears all of the shop's flags first, so only the stores in this call end up marked
             // as deleted.
             string sql = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;"

@@ -53,6 +53,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SSS4.Base
             // Zero ids are dropped and duplicates removed. RemoveAll changes the caller's list.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             //尝试重置一下
             var sql0 = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", ConStr.sysdb, shopId);
             db.ExecSQL(sql0);

@@ -37,6 +37,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
             // Zero ids are dropped and duplicates removed; this changes the caller's list in
             // place.
             storeIdList.RemoveAll(i => i == 0); storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any()) { return false; }
             // Clears every flag for the shop first, so after the run only the stores in this list
             // are marked removed.
             string sqlReset = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);

@@ -55,14 +55,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.TIGER.Base
             // a new list, which the caller does not see.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
 
             //重置 枚举关系表 是否被Ec删除
             string sql_delete = $@"update raldalin_sys_data..RaldalinCustomerRelations set IsEcDelete=0 where ShopId={shopId} and IsEcDelete=1;";
             // Clearing first means stores left out of this call end up with IsEcDelete=0. The
             // result of the clear is ignored, and only the final update decides the return value.
             db.ExecSQL(sql_delete);
-            // The count is taken after filtering, so a list of only zeros leads to "in ()", which
-            // SQL Server rejects.
             if (storeIdList.Count() < 100)
             {
                 string sql = $@"update raldalin_sys_data..RaldalinCustomerRelations set IsEcDelete=1 where ShopId={shopId} and EcShopStoreID in ({storeIdList.ToJoinString(',')});";

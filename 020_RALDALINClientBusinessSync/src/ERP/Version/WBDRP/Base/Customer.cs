@@ -33,6 +33,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
             // single id 5.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any()) return false;
             // Every flag for the shop is cleared first, so after this call only the ids passed in
             // remain marked deleted.
             string sql = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);

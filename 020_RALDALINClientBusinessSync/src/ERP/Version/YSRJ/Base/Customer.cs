@@ -39,6 +39,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
             // place before being replaced.
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+                return false;
 
             #region 先清空
             // Every existing deletion mark for the shop is cleared first, so after this call only

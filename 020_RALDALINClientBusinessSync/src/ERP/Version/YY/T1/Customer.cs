@@ -65,6 +65,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             //移除无用的
             storeIdList.RemoveAll(i => i == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             // Every flag for the shop is reset first, so after this call only the IDs passed in
             // are marked deleted. Without the reset, flags from an earlier run would remain.
             string sql = string.Format("update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);

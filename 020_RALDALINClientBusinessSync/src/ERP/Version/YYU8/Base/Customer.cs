@@ -29,9 +29,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
                 }
             bool flag = false;
             // Zero ids are dropped and duplicates removed before building the IN list; a list of
-            // only zeros leaves an empty IN list.
+            // only zeros returns false before the reset.
             storeIdList.RemoveAll(i => i == default(int));
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
 
             //先把QctCustomerRelations IsEcDelete设置为0
             string resetSql = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;", "raldalin_sys_data..", shopId);

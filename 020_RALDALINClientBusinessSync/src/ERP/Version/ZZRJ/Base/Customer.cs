@@ -45,14 +45,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
             bool is_del = false;
             storeIdList.RemoveAll(s => s == 0);
             storeIdList = storeIdList.Distinct().ToList();
+            if (!storeIdList.Any())
+            {
+                return false;
+            }
             //每个店铺只能有一个标记删除的档案
             string resetEcDeleteSQL = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=0 where ShopId={1} and IsEcDelete=1;",
                                           "raldalin_sys_data..", shopId);
             // Clearing runs before the new flags are set, so after this call only the given stores
             // carry the flag; its result is not checked.
             db.ExecSQL(resetEcDeleteSQL);
-            // A list that held only zeros gets here empty and builds "in ()", which the database
-            // will reject.
             if (storeIdList.Count < 100)//只有一批
             {
                 string updateRaldalinCRSql = string.Format(@"update {0}RaldalinCustomerRelations set IsEcDelete=1 where ShopId={1} and EcShopStoreID in ({2});", "raldalin_sys_data..", shopId, storeIdList.ToJoinString(','));
