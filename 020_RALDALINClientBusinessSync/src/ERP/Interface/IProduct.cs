@@ -149,6 +149,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             // de-duplicated into a new list.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
             // All flags for the shop are cleared first, so after this call only the ids passed in
             // carry IsEcDelete=1.
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);

@@ -494,6 +494,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             // list.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any()) return false;
             // All marks for the shop are cleared first, so after this call only the listed SKUs
             // are marked deleted.
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);

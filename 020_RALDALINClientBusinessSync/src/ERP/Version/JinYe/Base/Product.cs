@@ -427,9 +427,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
             // duplicates are removed so each id appears once in the generated IN lists.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any()) return false;
             // The reset must run first: every relation of the shop is cleared to IsEcDelete=0,
-            // then only the ids passed in are set back to 1. A list holding only zeros still
-            // clears the flags, because the reset runs after the empty check.
+            // then only the ids passed in are set back to 1.
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
             // Under 100 ids a single UPDATE with one IN list is sent; from 100 up the ids are
             // split into IN lists of at most 100 each.

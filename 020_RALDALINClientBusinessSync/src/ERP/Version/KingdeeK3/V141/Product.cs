@@ -689,6 +689,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             // changed in place by RemoveAll; the reassignment only replaces the local reference.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
 
             //先重置所有的IsEcDelete状态为0
             _resetAllIsEcDeleteRaldalinProductRelation(db, shopId);
@@ -696,9 +700,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             //由于IN (sql)，sql参数不能超过1000，所以此处采用切割执行。
             if (skuIdList.Count < 100)
             {
-                // Below 100 ids one UPDATE is sent. The list was checked as non-empty before the
-                // zero ids were removed, so a list holding only zeros reaches here empty and
-                // produces "in ()".
+                // Below 100 ids one UPDATE is sent.
                 string sql_ex = string.Format(@"update {0}RaldalinProductRelations set IsEcDelete=1 where ShopId={1} and EcShopSkuID in ({2});", raldalinDataPrefix, shopId, skuIdList.ToJoinString(','));
                 result = db.ExecSQL(sql_ex);
             }

@@ -380,6 +380,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             skuIdList.RemoveAll(i => i == 0);
             //去重
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
             // This clears every IsEcDelete flag for the shop before setting them again. The list
             // must therefore hold every SKU currently deleted in the shop, because SKUs left out
             // lose their flag. An empty or null list returns false before the reset, so existing

@@ -445,6 +445,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             // place before it is reassigned to the distinct copy.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
             // Every flag for the shop is cleared before the new ones are set. The list is
             // therefore the complete set of SKUs to flag: a SKU left out of a later call loses its
             // flag.

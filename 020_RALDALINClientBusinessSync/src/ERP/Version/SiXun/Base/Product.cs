@@ -417,10 +417,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
             }
             bool flag = false;
             // Zero is dropped before the duplicates are removed, so a list of only zeros becomes
-            // empty here. It still runs the reset and then an update with an empty IN list,
-            // because the empty check above has already passed.
+            // empty here and returns false before the reset.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();//去重
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
             // Every flag for this shop is cleared before the new set is marked, so only the SKUs
             // in this call end up deleted; a SKU dropped from the list since the previous call

@@ -423,6 +423,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
             // list. This also changes the contents of the caller's list.
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
             // Every flag for the shop is cleared first, so after this call only the given sku ids
             // are marked as removed from the shop.
             this.ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);

@@ -574,8 +574,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                 return false;
             }
 
-            // After zeros are removed the list may be empty, and the reset still runs. The UPDATE
-            // then gets an empty IN () list, and the result depends on ExecSQL.
+            // After zeros are removed the list may be empty; then false comes back before the reset.
             bool flag = false;
 
             //去掉skuId为0的,因为有的商品只有一个规格且skuId是0,如果进行删除,就出现在平台删掉所有数据的情况
@@ -583,6 +582,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
 
             //去重
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
 
             // Every flag for the shop is cleared before the new ones are set, so the list passed
             // in must be the full set of removed sku ids. An id left out of a later call loses its

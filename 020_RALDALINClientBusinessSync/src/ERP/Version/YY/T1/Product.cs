@@ -546,6 +546,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             //数据可能有0，需要剔除
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
 
             //重置逻辑状态
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);

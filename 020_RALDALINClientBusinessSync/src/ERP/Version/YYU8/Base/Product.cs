@@ -454,6 +454,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
 
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();//先去掉重复的和为0的skuId
+            if (skuIdList.Any() == false)
+                return false;
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);//先全部更新为未删除状态
             // With 100 or more IDs, one UPDATE per 100 IDs is built. All of them are sent in a
             // single ExecSQL call. For example, 250 IDs give three statements of 100, 100 and 50.

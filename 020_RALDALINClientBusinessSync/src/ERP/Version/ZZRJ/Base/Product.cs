@@ -447,6 +447,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
             bool bl = false;
             skuIdList.RemoveAll(i => i == 0);
             skuIdList = skuIdList.Distinct().ToList();
+            if (!skuIdList.Any())
+            {
+                return false;
+            }
             // The reset runs as a separate statement before the flagging update. If the flagging
             // statement fails, the shop is left with no flags at all.
             ResetAllIsEcDeleteRaldalinProductRelation(db, shopId);
