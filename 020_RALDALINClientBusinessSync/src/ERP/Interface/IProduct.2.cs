@@ -390,6 +390,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             // Zero ids are removed and duplicates dropped before the IN lists are built. A zero
             // never marks a relation, and repeated ids do not inflate a chunk.
             storageIdList = storageIdList.Distinct().ToList();
+            if (!storageIdList.Any()) { return false; }
             var resetSql = $"update RaldalinStorageRelations set IsEcDelete=0 where ShopId={shopId} and IsEcDelete=1;";
             // The reset must run before the marking. Afterwards, only the ids passed in this call
             // carry IsEcDelete=1 for the shop, and flags from an earlier call are cleared. The

@@ -813,6 +813,10 @@ where ErpStorageID=@ErpStorageID and shopID=@shopID";
             // list.
             storageIdList.RemoveAll(i => i == 0);
             storageIdList = storageIdList.Distinct().ToList();
+            if (!storageIdList.Any())
+            {
+                return false;
+            }
 
             // All flags are cleared first, so only the IDs passed in this call end up flagged as
             // deleted.

@@ -627,6 +627,8 @@ where ErpStorageID=@ErpStorageID and shopID=@shopID";
             // RemoveAll.
             storageIdList.RemoveAll(i => i == 0);
             storageIdList = storageIdList.Distinct().ToList();
+            if (!storageIdList.Any())
+                return false;
             // All deletion flags of the shop are first reset. Only the IDs in this call end up
             // flagged, so the flags always reflect the latest list.
             var sql = $"update {sys_data}RaldalinStorageRelations set IsEcDelete=0 where ShopId={shopId} and IsEcDelete=1;";

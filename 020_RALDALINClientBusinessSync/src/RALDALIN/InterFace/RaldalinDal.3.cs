@@ -33,6 +33,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             // built; the caller sees the zeros removed.
             storageIdList.RemoveAll(i => i == 0);
             storageIdList = storageIdList.Distinct().ToList();
+            if (!storageIdList.Any())
+                return false;
 
             // First clears the delete flag on every row of this shop, so after the call only the
             // IDs passed in this time stay flagged, and flags from earlier calls are dropped.

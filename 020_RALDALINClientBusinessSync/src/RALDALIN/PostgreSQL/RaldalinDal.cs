@@ -1371,6 +1371,7 @@ where ErpStorageID=@ErpStorageID and shopID=@shopID";
             storageIdList.RemoveAll(i => i == 0);
             //对ID过滤
             storageIdList = storageIdList.Distinct().ToList();
+            if (!storageIdList.Any()) return false;
             //重置删除标记
             var skuStr = $"update RaldalinStorageRelations set IsEcDelete=0 where ShopId={shopId} and IsEcDelete=1;";
             db.ExecSQL(skuStr);
