@@ -191,9 +191,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
         {
             //新增获取门店预设类型数量
             RaldalinDal raldalinDal = new RaldalinDal();
-            // This is the number of preset price slots for the shop. It falls back to 10 when the
-            // config row is missing or its value is empty.
-            int count = raldalinDal.GetRaldalinExtConfig(db, shopID, EnumIdentification.ShopPreSalePriceCount.ToString())?.KeyValue?.ToInt32IfNullOrEmpty(10) ?? 10;
+            // This is the number of preset price slots for the shop. It falls back to 7, as in
+            // SetRaldalinProductPrice, when the config row is missing or its value is empty.
+            int count = raldalinDal.GetRaldalinExtConfig(db, shopID, EnumIdentification.ShopPreSalePriceCount.ToString())?.KeyValue?.ToInt32IfNullOrEmpty(7) ?? 7;
             // Only the first count price fields, ordered by id, are taken before any bound or
             // keyword filter applies. Paging and filtering therefore never reach slots beyond
             // count.
