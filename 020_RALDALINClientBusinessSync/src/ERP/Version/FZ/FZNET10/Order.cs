@@ -1221,10 +1221,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                                      left join DlyndxOrder do on do.Vchcode=bi.OrderList and do.VchType=8
                                      WHERE bi.VchType='11' " + query + @"
                                 ";
-            // Unless drafts are requested, only bills with draft=2 are listed.
+            // Unless drafts are requested, only bills with draft=2 are listed; with drafts, only
+            // bills with draft=1.
             if (!param.IsDraft)
             {
                 sql += " and bi.draft=2 ";
+            }
+            else
+            {
+                sql += " and bi.draft=1";
             }
             db.AddInParam("ShopId", param.ShopId);
             db.PageSize = param.PageSize;
@@ -1412,6 +1417,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             if (!param.IsDraft)
             {
                 sql += " and bi.draft=2 ";
+            }
+            else
+            {
+                sql += " and bi.draft=1";
             }
             db.AddInParam("ShopId", param.ShopId);
             db.PageSize = param.PageSize;
