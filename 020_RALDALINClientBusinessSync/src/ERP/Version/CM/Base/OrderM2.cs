@@ -217,18 +217,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
                     fieldsql = fieldsql + ",bill.ErpWaybillcode";
                     waveField = waveField + $",b1.[{wavebill.Replace("]", "]]")}] as ErpWaybillcode";
                 }
-                // This takes the single newest approved sales bill (vchtype 11, draft 2, with a
-                // source bill) that has not been called back yet. Because of "top 1", at most one
-                // order in the whole list gets carrier or waybill values from this join.
+                // This numbers the approved sales bills (vchtype 11, draft 2, with a source bill)
+                // not called back yet per source order, so every order gets its newest one.
                 joinsql = $@"
                     left  join(
-                            select top 1 a1.sourcevchcode{waveField}
+                            select a1.sourcevchcode{waveField},
+                                        ROW_NUMBER() over(partition by a1.sourcevchcode order by b1.Vchcode desc) as bill_rn
                                         from dlysale  a1
                                         inner join dlyndx b1 on  a1.vchcode=b1.vchcode and b1.vchtype=11
                                         where a1.vchtype=11 and b1.draft=2 and a1.SourceVchcode<>0
                                         and not exists(select id from RaldalinOrderM2CallBack where erporderno=b1.number)
-                                        order by b1.Vchcode desc
-                            ) bill on bill.SourceVchcode=b.Vchcode 
+                            ) bill on bill.SourceVchcode=b.Vchcode and bill.bill_rn=1
                      ";
             }
             
