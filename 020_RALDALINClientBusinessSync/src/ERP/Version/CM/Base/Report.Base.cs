@@ -1217,7 +1217,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
 
             // Each field takes the balance of one exact account id from the current-month balance
             // sheet, or 0 if that row is missing.
-            result.moneyBalance = data.Find(i => i.atypeId == "00001")?.total ?? 0;
+            result.moneyBalance = data.Find(i => i.atypeId == "0000100001")?.total ?? 0;
             result.stockBalance = data.Find(i => i.atypeId == "0000100405")?.total ?? 0;
             result.customerOwe = data.Find(i => i.atypeId == "0000100122")?.total ?? 0;
             result.supplierOwe = data.Find(i => i.atypeId == "0000200202")?.total ?? 0;
