@@ -109,6 +109,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 and (b.FullName!= qc.ErpBtypeName Or b.UserCode!=qc.ErpBtypeNo)
                 and g1.usercode is null 
                 {searchWhere1}
+                {joinTpl}
                 ");
                
             }

@@ -22,7 +22,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
        {
            // When isPart is set, only customers under a selection for this shop are kept: the
            // selected id equals the customer's typeId or is a leading prefix of its ParId, so
-           // selecting a parent also covers its descendants. Only the new and duplicate branches
+           // selecting a parent also covers its descendants. The new, changed and duplicate branches
            // apply this filter.
            string sp = "";
            if (isPart)
@@ -111,7 +111,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                 where b.deleted=0 and b.sonnum=0 and qc.ErpBtypeID is not NULL and qpf.ErpBtypeID is null AND b.isclient = 1
                 and (b.FullName!= qc.ErpBtypeName Or b.UserCode!=qc.ErpBtypeNo or isnull(b.ARTotal,0)!=isnull(qc.YsTotal,0) or isnull(b.APTotal,0)!=isnull(qc.YfTotal,0))
                 {2}
-                ", query.shopId, query.shopId, search));
+                {3}
+                ", query.shopId, query.shopId, search, sp));
 
            }
 

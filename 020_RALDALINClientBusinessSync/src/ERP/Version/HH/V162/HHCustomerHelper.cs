@@ -104,7 +104,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V162
                  and (b.bFullName!= qc.ErpBtypeName Or b.bUserCode!=qc.ErpBtypeNo or isnull(b.ARTotal,0)!=isnull(qc.YsTotal,0) or isnull(b.APTotal,0)!=isnull(qc.YfTotal,0) )
                  and Not EXISTS(select busercode from btype where deleted=0 and bsonnum=0 and busercode=b.busercode and b.brec!=brec )
                 {2}
-                 ", query.shopId, query.shopId, swhere2));
+                {3}
+                 ", query.shopId, query.shopId, swhere2, swhere));
             }
 
             //删除的
