@@ -10,6 +10,7 @@ using RALDALIN.Client.Model.Price;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.Extension;
 using System.Data;
+using System.Globalization;
 using RALDALIN.Client.Business.Sync.RALDALIN;
 using RALDALIN.Client.Business.Sync.Utils;
 using RALDALIN.Client.Model.CustomField;
@@ -1217,7 +1218,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                     keyid = "{" + Guid.NewGuid().ToString() + "}";
                     var price = string.IsNullOrWhiteSpace(unit.price) ? sku.price.ToDecimalIfNull() * unit.rate.ToDecimalIfNull(1m) : unit.price.ToDecimalIfNull();
                     sql +=
-                        $"INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{pTypeId}', '{ordId}', '{priceConfig.PriceTypeId}','{price}', '{DateTime.Now}', '{keyid}'); ";
+                        $"INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{pTypeId}', '{ordId}', '{priceConfig.PriceTypeId}','{price.ToString(CultureInfo.InvariantCulture)}', '{DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture)}', '{keyid}'); ";
                 }
                 if (mktPriceConfig != null)
                 {
@@ -1229,7 +1230,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                         unit.rate.ToDecimalIfNull(1m);
                     }
                     sql +=
-                        $"INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{pTypeId}', '{ordId}', '{mktPriceConfig.PriceTypeId}','{mktPrice}', '{DateTime.Now}', '{keyid}'); ";
+                        $"INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{pTypeId}', '{ordId}', '{mktPriceConfig.PriceTypeId}','{mktPrice.ToString(CultureInfo.InvariantCulture)}', '{DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture)}', '{keyid}'); ";
                 }
                 if (costPrice != null)
                 {
@@ -1241,7 +1242,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                         unit.rate.ToDecimalIfNull(1m);
                     }
                     sql +=
-                        $"INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{pTypeId}', '{ordId}', '{costPrice.PriceTypeId}','{cost}', '{DateTime.Now}', '{keyid}'); ";
+                        $"INSERT INTO xw_P_PtypePrice(PTypeId, UnitID, PRTypeId, Price, UpDateDt, KeyId) VALUES ('{pTypeId}', '{ordId}', '{costPrice.PriceTypeId}','{cost.ToString(CultureInfo.InvariantCulture)}', '{DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture)}', '{keyid}'); ";
                 }
                 ordId++;
             }
