@@ -675,6 +675,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V994
                 // Each pay can carry several bizNo values, so one pay adds one row per order
                 // number. Each row pairs the ERP bill code derived from the order number with the
                 // raw order number.
+                if (pays[i].bizNo == null)
+                {
+                    continue;
+                }
                 orders.AddRange(pays[i].bizNo.Select(x => new { Number = OrderImportUtil.getErpNumber(x, cfg.shopID), ECOrderNo = x }));
             }
             // The table named by defaultParamNamePrefix only exists after addRaldalinParamTable has
@@ -701,7 +705,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V994
                 // Walks backwards so RemoveAt(i) does not shift the indexes still to be visited. A
                 // pay is matched when any of its bizNo values equals an ECOrderNo returned by the
                 // query.
-                var payed = dt.AsEnumerable().FirstOrDefault(x => pays[i].bizNo.Contains(x["ECOrderNo"].ToStringIfNull()));
+                var payed = dt.AsEnumerable().FirstOrDefault(x => pays[i].bizNo != null && pays[i].bizNo.Contains(x["ECOrderNo"].ToStringIfNull()));
                 if (payed != null)
                 {
                     // Only pays whose ERP bill has no received amount (totalinmoney zero or below)

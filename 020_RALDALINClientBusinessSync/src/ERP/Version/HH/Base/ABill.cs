@@ -595,7 +595,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             {
                 // Each order number is kept both as the platform value and as its ERP number. The
                 // query joins on the ERP number and reports the platform value back so results can
-                // be matched to bizNo. A null bizNo here would throw.
+                // be matched to bizNo.
+                if (pays[i].bizNo == null)
+                {
+                    continue;
+                }
                 bizpaylogList.AddRange(pays[i].bizNo.Select(x => new HHBakGatheringInfo()
                 {
                     Number = OrderImportUtil.getErpNumber(x, cfg.shopID),
@@ -634,7 +638,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             for (int i = pays.Count - 1; i > -1; i--)
             {
                 //该单据已下载
-                var bakInfos = entity.Where(x => pays[i].bizNo.Contains(x.ECOrderNo)).ToList();
+                var bakInfos = entity.Where(x => pays[i].bizNo != null && pays[i].bizNo.Contains(x.ECOrderNo)).ToList();
                 // A payment whose orders have no ERP bill at all stays in pays and is therefore
                 // excluded.
                 if (bakInfos.Count == 0)
