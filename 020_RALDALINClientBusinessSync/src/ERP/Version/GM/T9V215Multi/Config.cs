@@ -47,11 +47,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215Multi
         {
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                return base.GetBtypeInfoListByParID(db, parid, false);
+                return base.GetBtypeInfoListByParID(db, parid, onlyType);
             }
 
-            // The onlyType argument is ignored here; false is always passed to the base call.
-            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid, false);
+            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid, onlyType);
         }
         #endregion
 

@@ -61,13 +61,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65Multi
         /// <returns>供应商客户列表</returns>
         public override List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid, bool onlyType)
         {
-            // onlyType is ignored. False is always passed on, so details are returned whatever the
-            // caller asks for.
+            // In both branches this overload passes onlyType on to the base method.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                return base.GetBtypeInfoListByParID(db, parid,false);
+                return base.GetBtypeInfoListByParID(db, parid,onlyType);
             }
-            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid,false);
+            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid,onlyType);
         }
 
         /// <summary>
