@@ -95,9 +95,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SYREREX.V150
                 head["etypeid"] += detailSplitCode + erpcfg.ETypeId;
                 //汇率
                 head["fcrate"] += "ǒǜ1";
-                // This column is assigned rather than appended, so only the last row's amount is
-                // kept in it.
-                head["fctotal"] = detailSplitCode + taxHelper.Money;
+                head["fctotal"] += detailSplitCode + taxHelper.Money;
 
                 //客户
               head["customer"] += detailSplitCode;
