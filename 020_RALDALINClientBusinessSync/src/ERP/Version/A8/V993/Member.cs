@@ -239,7 +239,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             {
                 if (sbUnion.Length > 0) sbUnion.AppendLine(" union ALL ");
 
-                sbUnion.Append(@" 
+                sbUnion.Append($@" 
                 --编号重复
                 select(select top 1 b1.VipCardID from nVipCardSign b1 where b1.VipCardCode = b.VipCardCode and b1.deleted=0) as ErpBtypeID,
                 b.VipCardCode as ErpBtypeNo,
@@ -247,7 +247,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from nVipCardSign b
                 where b.deleted=0
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.VipCardID) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.VipCardID and qpf.shopID={shopId}) 
                 GROUP BY b.VipCardCode HAVING count(1) > 1
                 ");
             }

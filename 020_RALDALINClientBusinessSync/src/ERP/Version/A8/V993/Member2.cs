@@ -97,7 +97,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             }
             // Reason 4, duplicate code: one row per code shared by two or more live cards. The ID
             // and name come from an arbitrary live card with that code. The failure check here is
-            // not limited to this shop.
+            // limited to this shop.
             if (search_all || tp.Contains("4"))
             {
                 if (sbSql.Length > 0)
@@ -113,7 +113,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                  from nVipCardSign b
                 where b.deleted=0
                 " + SelectCustomer + @"
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.VipCardID) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.VipCardID and qpf.shopID=" + shopId + @") 
                 GROUP BY b.VipCardCode HAVING count(1) > 1
                 ");
             }

@@ -634,7 +634,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                     sb.AppendLine(" union ALL ");
                 }
                 //编号重复
-                sb.Append(@" 
+                sb.Append($@" 
                 --编号重复
                 select(select top 1 b1.CardID from VipCards b1 where b1.CardNo = b.CardNo and b1.deleted=0) as ErpBtypeID,
                 b.CardNo as ErpBtypeNo,
@@ -642,7 +642,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from VipCards b
                 where b.CardState=1 and b.deleted=0
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID and qpf.shopID={shopId}) 
                 GROUP BY b.CardNo HAVING count(1) > 1
                 ");
             }

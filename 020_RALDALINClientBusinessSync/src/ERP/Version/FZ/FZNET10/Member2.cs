@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                 // Appended by concatenation rather than interpolation because shopWhere is already
                 // built. One row comes back per card number shared by more than one active card.
                 // ID and name come from the first undeleted card with that number. Cards with a
-                // failure row for any shop are left out.
+                // failure row for this shop are left out.
                 sql.Append(@" 
                 --编号重复
                 select(select top 1 b1.CardID from VipCards b1 where b1.CardNo = b.CardNo and b1.deleted=0) as ErpBtypeID,
@@ -104,7 +104,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
                  from VipCards b
                 where b.CardState = 1 and b.deleted=0
                 " + shopWhere + @"
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.CardID and qpf.shopID=" + shopId + @") 
                 GROUP BY b.CardNo HAVING count(1) > 1
                 ");
             }

@@ -673,7 +673,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 {
                     sb.AppendLine(" union ALL ");
                 }
-                sb.Append(@" 
+                sb.Append($@" 
                --编号重复
                 select(select top 1 b1.brec from btype b1 where b1.bUserCode = b.bUserCode) as ErpBtypeID,
                 b.BUserCode as ErpBtypeNo,
@@ -682,7 +682,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 '' as province,'' as city,'' as county,'' as address
                  from btype b
                 where b.deleted = 0 and b.bsonnum = 0 
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec and qpf.shopID={shopID}) 
                 GROUP BY b.bUserCode HAVING count(1) > 1
                 ");
             }

@@ -138,7 +138,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                  from btype b
                 where b.deleted = 0 and b.bsonnum = 0 
                 " + strExistsSql + @"
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec)
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec and qpf.shopID=" + ShopId + @")
                 GROUP BY b.bUserCode HAVING count(1) > 1
                 ");
             }

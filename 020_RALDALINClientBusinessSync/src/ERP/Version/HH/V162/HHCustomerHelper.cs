@@ -151,9 +151,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V162
                 where b.deleted = 0 and b.bsonnum = 0 
                 {0}
                 {1}
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec)  
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec and qpf.shopID={2})  
                 GROUP BY b.bUserCode HAVING count(1) > 1
-                ", swhere2, swhere));
+                ", swhere2, swhere, query.shopId));
             }
             //同步失败的
             if (isAll || reasonType.Contains("5"))

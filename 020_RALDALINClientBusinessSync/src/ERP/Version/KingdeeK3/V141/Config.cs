@@ -234,7 +234,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from t_Item b
                 where FItemClassID={BtypeItemClassID} and b.FDeleted=0 and b.FDetail=1 
-                and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID) 
+                and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={shopID}) 
                 GROUP BY b.FNumber HAVING count(1) > 1
                 ");
             }

@@ -190,7 +190,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 }
                 // Groups sharing a number, and separately groups sharing a name, appear once each.
                 // The id and the other field come from an arbitrary first row. These failure
-                // checks are not filtered by shop.
+                // checks are filtered by shop.
                 sbSelect.Append(string.Format(@" 
                --编号重复
                 select(select top 1 b1.FItemID from t_Item b1 where b1.FNumber = b.FNumber and b1.FItemClassID={0} ) as ErpBtypeID,
@@ -200,7 +200,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                  from t_Item b
                 where FItemClassID={2} and b.FDeleted=0 and b.FDetail=1 
                 {3}
-                and not exists (select 1 from {4}RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID) 
+                and not exists (select 1 from {4}RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={10}) 
                 GROUP BY b.FNumber HAVING count(1) > 1
 
                 UNION all--名称重复
@@ -211,12 +211,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                  from t_Item b
                 where FItemClassID={7} and b.FDeleted=0 and b.FDetail=1
                 {8}
-                and not exists (select 1 from {9}RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID)
+                and not exists (select 1 from {9}RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={10})
                 GROUP BY b.FName HAVING count(1) > 1", Customer2.BtypeItemClassID, Customer2.BtypeItemClassID, Customer2.BtypeItemClassID,
 
                 strWriteSql,
                 "raldalin_sys_data..", Customer2.BtypeItemClassID, Customer2.BtypeItemClassID, Customer2.BtypeItemClassID,
-                strWriteSql, "raldalin_sys_data.."));
+                strWriteSql, "raldalin_sys_data..", shopid));
             }
             #endregion
 

@@ -193,7 +193,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
 
                 // Reason 4 (duplicates): one row for each repeated FNumber and one for each
                 // repeated FName. The id and the other field come from an arbitrary top 1 match.
-                // These checks do not filter on item class or shop.
+                // These checks do not filter on item class.
                 sqlAll.Append(string.Format(@" 
                --编号重复
                 select(select top 1 b1.FItemID from t_Item b1 where b1.FNumber = b.FNumber) as ErpBtypeID,
@@ -203,7 +203,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                  from t_Item b
                 where b.FDeleted=0 and b.FDetail=1 
                 {0}
-                and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID) 
+                and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={1}) 
                 GROUP BY b.FNumber HAVING count(1) > 1
 
                 UNION all--名称重复
@@ -214,8 +214,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                  from t_Item b
                 where b.FDeleted=0 and b.FDetail=1 
                 {0}
-                and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID)
-                GROUP BY b.FName HAVING count(1) > 1", whereCustomer));
+                and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={1})
+                GROUP BY b.FName HAVING count(1) > 1", whereCustomer, shopId));
             }
             #endregion
             #region 5.客户资料同步失败
