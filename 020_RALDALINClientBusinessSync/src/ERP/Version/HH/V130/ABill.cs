@@ -325,9 +325,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 
                 dalLog.addLog(cfg.shopID, sendId, order, "导入订单成功", 1, strHelpCode,db);
 
-                // A negative new voucher code means the draft could not become a bill, so the
+                // A new voucher code of 0 or less means the draft could not become a bill, so the
                 // order import is rolled back.
-                if (PassDraftDly(db, 0, oldcode, cfg, configErp) < 0)
+                if (PassDraftDly(db, 0, oldcode, cfg, configErp) <= 0)
                 {
                     db.RollbackTransaction();
                     return "0";
@@ -461,7 +461,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 
         /// <summary>
         /// Converts the draft order into a bill with nAdraft 3 and returns the new voucher code
-        /// from the out parameter. A negative code signals failure; the procedure's return value is
+        /// from the out parameter. A code of 0 or less signals failure; the procedure's return value is
         /// read but ignored.
         /// </summary>
         public virtual int PassDraftDly(IDataBase db, int Vchcode, int newCode ,RaldalinConfig cfg, RaldalinConfigErp erpCfg)

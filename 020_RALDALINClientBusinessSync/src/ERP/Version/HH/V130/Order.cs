@@ -408,9 +408,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             DataRow[] returnRow;
             int newCode = BackToReSave(db, oldCode, vchtype, out message, out returnRow, notVerifyCode);
             if (newCode <= 0) throw new WMSException(-1, "重新保存单据失败:" + message);
-            // The draft step returns 0 on failure, so the "< 0" test never catches that case. A
-            // failed draft shows up later, when posting or the draft=2 check fails.
-            if (BackToPassDraftDly(db, oldCode, newCode, dr) < 0) throw new WMSException(-1, "预过账失败");
+            if (BackToPassDraftDly(db, oldCode, newCode, dr) <= 0) throw new WMSException(-1, "预过账失败");
             //142,17,21 的totle是根据ktypeid2来取的，所以传ktypeid2
             if (vchtype == 142 || vchtype == 17 || vchtype == 21)
             {

@@ -501,7 +501,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
             // Finishes the draft from the header identity in newvchcode. The in/out parameters are
             // sized to 100 characters, and RetMsg is not read back, so a message from the
             // procedure never reaches the caller.
-            db.ExecProc("Z_createOrderDly");
+            if (!db.ExecProc("Z_createOrderDly"))
+                return "导入订单收款金额出错";
             return "";
         }
     }
