@@ -452,7 +452,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
             db.AddInParam("IsPOS", GetRowValue(item, "IsPOS", 0));
             db.AddInParam("savemenid", GetRowValue(item, "savemenid", 0));
             db.AddInParam("mdtypeid", GetRowValue(item, "mdtypeid", 0));
-            db.AddInParam("", GetRowValue(item, "isAccept", 0));
+            db.AddInParam("isAccept", GetRowValue(item, "isAccept", 0));
             db.AddInParam("DataSource", GetRowValue(item, "DataSource", ""));
             db.AddInParam("MenID", GetRowValue(item, "MenID", 0));
             db.AddInParam("noinvoice", GetRowValue(item, "noinvoice", 0));
