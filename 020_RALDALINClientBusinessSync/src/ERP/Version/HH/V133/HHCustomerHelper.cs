@@ -112,8 +112,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 ", query.shopId, query.shopId, query.shopId,whereSql2));
             }
             // Groups leaf customers by code and keeps codes used more than once. The id and name
-            // are whichever row TOP 1 picks. The failure check ignores shopId, so a failure
-            // recorded for any shop hides the row.
+            // are whichever row TOP 1 picks. Only a failure recorded for this shop hides the row.
             if (showAll || reasonType.Contains("4"))
             {
                 //查重复              
@@ -134,9 +133,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
                 where b.deleted = 0 and b.bsonnum = 0 
                 {0}
                 {1}
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec)  
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.brec and qpf.shopID={2})  
                 GROUP BY b.bUserCode HAVING count(1) > 1
-                ", whereSql, wherePartSql));
+                ", whereSql, wherePartSql, query.shopId));
             }
             // Failures for this shop are listed with the stored message. b may be null, so the
             // code and name can be null.

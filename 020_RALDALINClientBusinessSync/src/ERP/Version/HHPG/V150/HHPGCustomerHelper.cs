@@ -134,7 +134,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 where b.deleted = 0 and b.bsonnum = 0 
                 {whereSql}                
                 {bussSql}
-                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID::int=b.brec) 
+                and not exists (select 1 from RaldalinCustomerFail qpf where qpf.ErpBtypeID::int=b.brec and qpf.shopID={query.shopId}) 
                 GROUP BY b.bUserCode HAVING count(1) > 1
                 ");
             }
