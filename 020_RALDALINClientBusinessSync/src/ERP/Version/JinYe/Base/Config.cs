@@ -373,8 +373,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
                 from kh b LEFT JOIN raldalin_sys_data..RaldalinCustomerRelations qc on qc.ErpBtypeID=b.khbh and qc.shopID={shopID}
                 left join raldalin_sys_data..RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.khbh and qpf.shopID={shopID}
                 where khlx=0 and sfyx=1 and qc.ErpBtypeID is NULL  and qpf.ErpBtypeID is null
-                and b.khbh not in (select Code from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
-                and b.dwmc not in (select Name from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
+                and b.khbh not in (select b.khbh from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
+                and b.dwmc not in (select b.dwmc from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
                 and PartnerType <>  N'226'
                ");
             }
@@ -397,8 +397,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
                  left join raldalin_sys_data..RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.khbh and qpf.shopID={shopID}
                  where khlx=0 and sfyx=1 and qc.ErpBtypeID is not NULL and qpf.ErpBtypeID is null
                  and (b.dwmc!= qc.ErpBtypeName Or b.khbh!=qc.ErpBtypeNo )
-                 and b.khbh not in (select Code from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
-                 and b.dwmc not in (select Name from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
+                 and b.khbh not in (select b.khbh from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
+                 and b.dwmc not in (select b.dwmc from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
                  and PartnerType <>  N'226'
                  ");
             }

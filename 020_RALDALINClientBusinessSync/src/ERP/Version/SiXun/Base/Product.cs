@@ -202,7 +202,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
             left join {2}RaldalinProductFail qpf on qpf.ErpProductID=p.cpbh and qpf.shopID={3} and qpf.state=1
             left join AA_InventoryPrice pp on pp.idinventory=p.cpbh and pp.idunit=p.idunit
             where sfyx='1' and qp.ErpProductID is NULL  and qpf.ErpProductID is null
-            and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+            and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
            -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)
             union ALL--修改
             select p.cpbh as ErpProductID,p.cpbh as ErpProductNo,p.cpmc as ErpProductName,2 as Reason,'修改' as message
@@ -211,7 +211,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
             left join AA_InventoryPrice pp on pp.idinventory=p.cpbh and pp.idunit=p.idunit
             where sfyx='1' and qp.ErpProductID is not NULL  and qpf.ErpProductID is null
             and (p.cpbh!=qp.ErpProductNo or p.cpmc!=qp.ErpProductName) 
-            and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+            and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
            -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)
             union all--删除
             select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,3 as Reason,'删除' as message
@@ -294,7 +294,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
                 left join {6}RaldalinProductFail qpf on qpf.ErpProductID=p.cpbh and qpf.shopID={7} and qpf.state=1
                 left join AA_InventoryPrice pp on pp.idinventory=p.cpbh and pp.idunit=p.idunit
                 where sfyx='1' and qp.ErpProductID is NULL  and qpf.ErpProductID is null
-                and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+                and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
                -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)
                 ", topS, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType], PriceTypeTest[raldalinConfig.MktPriceType], "raldalin_sys_data..",
                 shopID, "raldalin_sys_data..", shopID);
@@ -329,7 +329,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
             and (p.cpbh!=qp.ErpProductNo or p.cpmc!=qp.ErpProductName 
             or {8}!=qp.Price or {9}!=qp.CostPrice
             ) 
-            and p.cpbh not in (select code from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
+            and p.cpbh not in (select p.cpbh from cp p where sfyx='1' GROUP BY p.cpbh HAVING count(1)>1)
            -- and p.cpmc not in (select name from cp p where sfyx='1' GROUP BY p.cpmc HAVING count(1)>1)", topS, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType], PriceTypeTest[raldalinConfig.MktPriceType],
                   "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, PriceTypeTest[raldalinConfig.PriceType], PriceTypeTest[raldalinConfig.CostPriceType]);
             return db.GetEntityList<RaldalinProductRelations>(sql);

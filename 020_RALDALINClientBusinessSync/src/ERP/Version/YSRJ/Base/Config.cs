@@ -329,8 +329,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                 from kh b LEFT JOIN {0}RaldalinCustomerRelations qc on qc.ErpBtypeID=b.khbh and qc.shopID={1}
                 left join {2}RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.khbh and qpf.shopID={3}
                 where khlx=0 and sfyx=1 and qc.ErpBtypeID is NULL  and qpf.ErpBtypeID is null
-                and b.khbh not in (select Code from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
-                and b.dwmc not in (select Name from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
+                and b.khbh not in (select b.khbh from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
+                and b.dwmc not in (select b.dwmc from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
                 and PartnerType <>  N'226'
                ", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID));
             }
@@ -349,8 +349,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                  left join {2}RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.khbh and qpf.shopID={3}
                  where khlx=0 and sfyx=1 and qc.ErpBtypeID is not NULL and qpf.ErpBtypeID is null
                  and (b.dwmc!= qc.ErpBtypeName Or b.khbh!=qc.ErpBtypeNo )
-                 and b.khbh not in (select Code from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
-                 and b.dwmc not in (select Name from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
+                 and b.khbh not in (select b.khbh from kh b where khlx=0 and sfyx=1  GROUP BY b.khbh HAVING count(1)>1)
+                 and b.dwmc not in (select b.dwmc from kh b where khlx=0 and sfyx=1  GROUP BY b.dwmc HAVING count(1)>1)
                  and PartnerType <>  N'226'
                  ", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID));
             }
