@@ -267,7 +267,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
                                 b.dwmc as ErpBtypeName,
                                 qc.CreateTime
                             from kh b 
-                            -- inner join t_bs_customerClass c on b.idpartnerclass=c.id
+                            LEFT JOIN t_bs_customerClass c on b.idpartnerclass=c.id
                             LEFT JOIN raldalin_sys_data..RaldalinCustomerRelations qc on b.khbh=qc.ErpBtypeID and qc.shopID={query.shopId}
                             where khlx=0 and sfyx=1 {Where}";
 

@@ -77,7 +77,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
                                 qp.OwnerName,
                                 qp.IsEcDelete
                             from cp p 
-                            -- inner join AA_InventoryClass c on p.idinventoryclass=c.id
+                            left join AA_InventoryClass c on p.idinventoryclass=c.id
                             LEFT JOIN {0}RaldalinProductRelations qp on p.cpbh=qp.ErpProductID and qp.shopID={1}
                             where sfyx='1' {2}", qctdb, query.shopId, strWhere);
             // The query is wrapped as derived table y so that paging can order by y.ErpProductID.
@@ -130,8 +130,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
             if (!string.IsNullOrWhiteSpace(ParID))
             {
                 db.AddInParam("ParID", ParID);
-                // This condition refers to alias c, and the query that uses this builder has its
-                // join to AA_InventoryClass commented out.
+                // This condition refers to alias c, which the query that uses this builder joins
+                // to AA_InventoryClass.
                 sbWhere.Append(@" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
             }
             return sbWhere.ToString();

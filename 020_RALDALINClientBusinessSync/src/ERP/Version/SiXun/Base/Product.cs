@@ -77,7 +77,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
                                 qp.OwnerName,
                                 qp.IsEcDelete
                             from cp p 
-                            -- inner join AA_InventoryClass c on p.idinventoryclass=c.id
+                            left join AA_InventoryClass c on p.idinventoryclass=c.id
                             LEFT JOIN {0}RaldalinProductRelations qp on p.cpbh=qp.ErpProductID and qp.shopID={1}
                             where sfyx='1' {2}", "raldalin_sys_data..", query.shopId, where);
             // The query is wrapped as a derived table y so the paging helper can sort and page on

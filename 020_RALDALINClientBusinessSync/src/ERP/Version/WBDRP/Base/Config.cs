@@ -208,7 +208,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
                 db.AddInParam("ParID", ParID);//分类编号
                 // The filter keeps customers whose class inId starts with the chosen class's inId.
                 // This matches the class itself and all classes below it.
-                strWhere.Append(" and left(c.inId,(select len(inId) from t_bs_customerClass where id=@ParID))=(select inId from t_bs_customerClass where id=@ParID)");//包含下级
+                strWhere.Append(" and exists (select 1 from t_bs_customerClass c where c.id=b.idpartnerclass and left(c.inId,(select len(inId) from t_bs_customerClass where id=@ParID))=(select inId from t_bs_customerClass where id=@ParID))");//包含下级
             }
 
             return strWhere.ToString();

@@ -134,7 +134,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
             if (dicWhere.TryGetValue("ParID", out ParID) && !string.IsNullOrWhiteSpace(ParID))
             {
                 db.AddInParam("ParID", ParID);
-                sbWhere.Append(@" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
+                sbWhere.Append(@" and exists (select 1 from AA_InventoryClass c where c.id=p.idinventoryclass and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID))");
             }
             return sbWhere.ToString();
         }

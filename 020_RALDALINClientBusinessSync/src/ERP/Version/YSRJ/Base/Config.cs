@@ -217,7 +217,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                                 b.dwmc as ErpBtypeName,
                                 qc.CreateTime
                             from kh b 
-                            -- inner join t_bs_customerClass c on b.idpartnerclass=c.id
+                            LEFT JOIN t_bs_customerClass c on b.idpartnerclass=c.id
                             LEFT JOIN {0}RaldalinCustomerRelations qc on b.khbh=qc.ErpBtypeID and qc.shopID={1}
                             where khlx=0 and sfyx=1 {2}", "raldalin_sys_data..", query.shopId, productWhere);
             // The SQL is wrapped as derived table y so paging can order by y.ErpBtypeID.

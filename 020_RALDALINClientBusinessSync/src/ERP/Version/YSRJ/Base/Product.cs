@@ -100,7 +100,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                                 qp.OwnerName,
                                 qp.IsEcDelete
                             from cp p 
-                            -- inner join AA_InventoryClass c on p.idinventoryclass=c.id
+                            left join AA_InventoryClass c on p.idinventoryclass=c.id
                             LEFT JOIN {0}RaldalinProductRelations qp on p.cpbh=qp.ErpProductID and qp.shopID={1}
                             where sfyx='1' {2}",
                             RALDALIN_SYS_DATA_TABLE_NAME,
@@ -165,8 +165,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
             {
                 db.AddInParam("ParID", ParID);
 
-                // This filter uses alias c, which the query in GetRaldalinProductRelations does not
-                // join, so passing ParID there makes the SQL fail.
+                // This filter uses alias c, which the query in GetRaldalinProductRelations joins
+                // to AA_InventoryClass.
                 stringBuilder.Append(" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
             }
 

@@ -186,8 +186,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
         }
         /// <summary>
         /// Pages the active customers left-joined to this shop's relations. The where clause is
-        /// built against aliases b, qc and c. With the class join commented out, a ParID filter
-        /// references c, which the query never defines.
+        /// built against aliases b, qc and c, the customer's class.
         /// </summary>
         public override List<RaldalinCustomerRelations> GetRaldalinCustomerRelations(IDataBase db, QueryPageParam query)
         {
@@ -203,7 +202,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
                                 b.Name as ErpBtypeName,
                                 qc.CreateTime
                             from t_bs_customer b 
-                            -- inner join t_bs_customerClass c on b.idpartnerclass=c.id
+                            LEFT JOIN t_bs_customerClass c on b.idpartnerclass=c.id
                             LEFT JOIN {0}RaldalinCustomerRelations qc on b.Id=qc.ErpBtypeID and qc.shopID={1}
                             where b.[stop]=0 {2}","raldalin_sys_data..",query.shopId, where);
           

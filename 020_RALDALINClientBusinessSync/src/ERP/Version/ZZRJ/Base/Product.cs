@@ -138,9 +138,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
             if (dicWhere.TryGetValue("ParID", out parID) && !string.IsNullOrWhiteSpace(parID))
             {
                 db.AddInParam("ParID", parID);
-                // This clause refers to alias c, which the FROM clause in
-                // GetRaldalinProductRelations does not define.
-                sb.Append(" and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID)");
+                sb.Append(" and exists (select 1 from AA_InventoryClass c where c.id=p.idinventoryclass and left(c.inId,(select len(inId) from AA_InventoryClass where id=@ParID))=(select inId from AA_InventoryClass where id=@ParID))");
             }
             return sb.ToString();
         }
