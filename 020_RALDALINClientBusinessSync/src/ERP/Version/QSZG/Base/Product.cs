@@ -330,9 +330,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id) as bigUnit3,
                 ISNULL((select top 1 up.rateOfExchange from AA_Unit c inner join AA_InventoryUnitPrice up on c.id=up.idunit and up.idinventory=p.cpbh where isMainUnit!=1 and c.idunitgroup=p.idunitgroup and c.id not in(
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id),0) as UnitRate3,
-                CONVERT(decimal,ISNULL({1},0)) as Price, 
-                CONVERT(decimal,ISNULL({2},0)) as CostPrice,
-                CONVERT(decimal,ISNULL({3},0)) as mktPrice,
+                CONVERT(money,ISNULL({1},0)) as Price, 
+                CONVERT(money,ISNULL({2},0)) as CostPrice,
+                CONVERT(money,ISNULL({3},0)) as mktPrice,
                 '1' as Reason
                 from cp p LEFT JOIN {4}RaldalinProductRelations qp on qp.ErpProductID=p.cpbh and qp.shopID={5}
                 left join {6}RaldalinProductFail qpf on qpf.ErpProductID=p.cpbh and qpf.shopID={7} and qpf.state=1

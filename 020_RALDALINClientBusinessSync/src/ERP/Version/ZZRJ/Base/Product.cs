@@ -305,9 +305,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id) as bigUnit3,
                 ISNULL((select top 1 up.rateOfExchange from AA_Unit c inner join AA_InventoryUnitPrice up on c.id=up.idunit and up.idinventory=p.id where isMainUnit!=1 and c.idunitgroup=p.idunitgroup and c.id not in(
                 select top 2 c.id from AA_Unit c where isMainUnit!=1 and c.idunitgroup=p.idunitgroup order by c.id) order by c.id),0) as UnitRate3,
-                CONVERT(decimal,ISNULL({PriceTypeTest[raldalinConfig.PriceType]},0)) as Price, 
-                CONVERT(decimal,ISNULL({PriceTypeTest[raldalinConfig.CostPriceType]},0)) as CostPrice,
-                CONVERT(decimal,ISNULL({PriceTypeTest[raldalinConfig.MktPriceType]},0)) as mktPrice,
+                CONVERT(money,ISNULL({PriceTypeTest[raldalinConfig.PriceType]},0)) as Price, 
+                CONVERT(money,ISNULL({PriceTypeTest[raldalinConfig.CostPriceType]},0)) as CostPrice,
+                CONVERT(money,ISNULL({PriceTypeTest[raldalinConfig.MktPriceType]},0)) as mktPrice,
                 '1' as Reason
                 from t_bs_product p LEFT JOIN {"raldalin_sys_data.." }RaldalinProductRelations qp on qp.ErpProductID=p.id and qp.shopID={shopID}
                 left join {"raldalin_sys_data.." }RaldalinProductFail qpf on qpf.ErpProductID=p.id and qpf.shopID={shopID} and qpf.state=1
