@@ -459,7 +459,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
 
             //如果ExtCfg为空则说明该商店不会去拉运费这个类别
             if (cfg.extCfg != null && !string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
-                res.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).Prec.ToString();
+            {
+                var ptype = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (ptype == null)
+                    return null;
+                res.DlyFeePTypeId = ptype.Prec.ToString();
+            }
             else
                 res.DlyFeePTypeId = "";
 
