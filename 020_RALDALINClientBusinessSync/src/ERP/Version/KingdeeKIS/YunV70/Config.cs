@@ -772,8 +772,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             if (cfg.extCfg != null && !string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 // If the delivery-fee product is not found, GetPtypeInfoByPrec returns nothing and
-                // reading .Prec fails.
-                erp.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).Prec.ToString();
+                // so does this method.
+                var ptype = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (ptype == null)
+                    return null;
+                erp.DlyFeePTypeId = ptype.Prec.ToString();
             }
             else
             {

@@ -351,7 +351,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
 
             /// 运费类商品
             if (cfg.extCfg != null && !string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
-                m.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).PtypeID;
+            {
+                var ptype = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (ptype == null)
+                    return null;
+                m.DlyFeePTypeId = ptype.PtypeID;
+            }
             else
                 m.DlyFeePTypeId = "";
 

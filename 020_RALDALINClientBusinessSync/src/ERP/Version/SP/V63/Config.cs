@@ -303,8 +303,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V63
             if (cfg.extCfg != null && !string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 // If the delivery-fee product record is missing or deleted, GetPtypeInfoByPrec
-                // returns null and reading PtypeID throws.
-                model.DlyFeePTypeId = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec).PtypeID;
+                // returns null and so does this method.
+                var ptype = GetPtypeInfoByPrec(db, cfg.extCfg.dlyFeePrec);
+                if (ptype == null)
+                    return null;
+                model.DlyFeePTypeId = ptype.PtypeID;
             }
             else
             {
