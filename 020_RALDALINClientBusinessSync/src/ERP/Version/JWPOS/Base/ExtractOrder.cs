@@ -28,13 +28,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JWPOS.Base
             // Page size is forced to 50 whatever the caller asked for.
             pageParam.pageSize = 50;
 
-            // Purchase orders are read page by page until an empty page or the last page reported
+            // Purchase orders are read page by page until a page with no headers or the last page reported
             // by the procedure.
             do
             {
                 result = GetOrderIndexList(db, pageParam, "采购单");
 
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                     break;
 
                 list.AddRange(result.data);
@@ -49,7 +49,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JWPOS.Base
             {
                 result = GetOrderIndexList(db, pageParam, "销售单");
 
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                     break;
 
                 list.AddRange(result.data);
@@ -117,10 +117,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JWPOS.Base
 
             DataTable dtDetails = db.GetDataTableByProc("raldalin_sys_data..RALDALIN_Extract_OrderItemList");
 
-            // When no line items come back, the headers are dropped and an empty result with zero
-            // counts is returned.
+            // When no line items come back, the headers are dropped but the page count is kept.
             if (dtDetails == null || dtDetails.Rows.Count == 0)
+            {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
+            }
 
             List<RaldalinUploadExtractOrderItem> detailsList = dtDetails.ToEntitiyList<RaldalinUploadExtractOrderItem>();
 

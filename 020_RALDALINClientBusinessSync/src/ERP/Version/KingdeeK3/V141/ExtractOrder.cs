@@ -103,8 +103,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
 
             if (orderItemTable == null || orderItemTable.Rows.Count == 0)
             {
-                // If the item procedure returns no rows, the empty result is returned and the page
-                // of orders is thrown away, with rowCount left at 0.
+                // If the item procedure returns no rows, the page of orders is thrown away but the
+                // page count is kept, so paging goes on.
+                pageResult.data = new List<RaldalinExtractOrder>();
+                pageResult.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull();
+                pageResult.pageCount = pageHelper.getPageCount(pageResult.rowCount, pageResult.pageSize);
                 return pageResult;
             }
             var orderItemList = orderItemTable.ToEntitiyList<RaldalinUploadExtractOrderItem>();

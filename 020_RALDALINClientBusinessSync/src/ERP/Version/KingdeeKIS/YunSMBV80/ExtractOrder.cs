@@ -100,10 +100,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
             db.AddInParam("dbname", _dbName);
             db.AddInParam("ErpOrderNo", erpOrderNos.ToJoinSqlString());
             var dtOrderDetail = db.GetDataTableByProc($"raldalin_sys_data..RALDALIN_Extract_OrderItemList");
-            // When the orders have no item rows at all, the page comes back empty with rowCount 0,
-            // even though orders were found.
+            // When the orders have no item rows at all, the page comes back with no orders but
+            // keeps the page count, so paging goes on.
             if (dtOrderDetail == null || dtOrderDetail.Rows.Count == 0)
             {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = dataSet.Tables[1].Rows[0][0].ToInt32IfNull();
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
             var listOrderDetail = dtOrderDetail.ToEntitiyList<RaldalinUploadExtractOrderItem>();

@@ -67,10 +67,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.Macola.Base
             pageParam.pageSize = 100;
             do
             {
-                // Loop ends on the first empty page or once pageIndex passes the page count
+                // Loop ends on the first page with no headers or once pageIndex passes the page count
                 // reported by the last fetched page.
                 pageResult = this.GetOrderIndexList(db, pageParam, "采购单");
-                if (pageResult == null || pageResult.data == null || pageResult.data.Count <= 0)
+                if (pageResult == null || pageResult.data == null || (pageResult.data.Count <= 0 && pageResult.pageCount <= 0))
                 {
                     break;
                 }
@@ -84,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.Macola.Base
             do
             {
                 pageResult = this.GetOrderIndexList(db, pageParam, "销售单");
-                if (pageResult == null || pageResult.data == null || pageResult.data.Count <= 0)
+                if (pageResult == null || pageResult.data == null || (pageResult.data.Count <= 0 && pageResult.pageCount <= 0))
                 {
                     break;
                 }
@@ -164,10 +164,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.Macola.Base
             db.AddInParam("ErpOrderNo", orderNoList.ToJoinSqlString());//订单编号
 
             var dtList = db.GetDataTableByProc("RALDALIN_Extract_OrderItemList");
-            // Headers without any items give an empty page with rowCount 0, which ends the paging
-            // loop in the caller.
+            // Headers without any items give no orders but keep the page count, so the paging
+            // loop in the caller goes on.
             if (dtList == null || dtList.Rows.Count == 0)
             {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
             List<RaldalinUploadExtractOrderItem> detailsList = dtList.ToEntitiyList<RaldalinUploadExtractOrderItem>();

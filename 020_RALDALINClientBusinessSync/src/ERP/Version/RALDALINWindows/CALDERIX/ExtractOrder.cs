@@ -274,8 +274,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
                 PageResult<List<RaldalinExtractOrder>> result = new PageResult<List<RaldalinExtractOrder>>();
                 do
                 {
-                    // A null result or null data means the page was empty or had no lines.
-                    // Anything else counts as a filled page.
+                    // A null result or null data means the page was empty. Anything else, a page
+                    // without lines too, keeps the page count.
                     result = GetOrderIndexList(db, pageParam, actionList, actionDetail);
                     if (result == null || result.data == null)
                     {
@@ -330,7 +330,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
             DataTable orderItemDt = db.MultiDb.DB.GetDataTable(actionDetail(orderIds));
             if (orderItemDt == null || orderItemDt.Rows.Count == 0)
             {
-                result.data = null;
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = rowCount;
+                result.pageCount = pageCount;
                 return result;
             }
             string sql = "";

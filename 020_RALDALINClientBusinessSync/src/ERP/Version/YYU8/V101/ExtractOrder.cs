@@ -66,9 +66,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.V101
                 do
                 {
                     result = this.GetOrderIndexList(db, pageParam, type.Key);
-                    // An empty or failed page ends this type's loop, so a page whose orders all
-                    // lack detail lines also stops paging for that type.
-                    if (result == null || result.data == null || result.data.Count <= 0) break;
+                    // A failed page or one with no headers ends this type's loop; a page whose orders
+                    // all lack detail lines keeps the page count, so paging goes on.
+                    if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0)) break;
                     orderList.AddRange(result.data);
                     pageParam.pageIndex++;
                     Thread.Sleep(10);
@@ -136,9 +136,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.V101
 
             var dt = db.GetDataTableByProc("raldalin_sys_data..RALDALIN_Extract_OrderIndexDetailList");
 
-            // Orders are dropped when no details come back, yet the row count from table 1 is not
-            // applied in that case.
-            if (dt == null || dt.Rows.Count == 0) return result;
+            // Orders are dropped when no details come back, but the row count from table 1 still
+            // gives the page count.
+            if (dt == null || dt.Rows.Count == 0)
+            {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = result.rowCount.getPageCount(result.pageSize);
+                return result;
+            }
 
             var detailsList = dt.ToEntitiyList<RaldalinUploadExtractOrderItem>();
             var orderList = this.GetSalesOrderList(db, pageParam.shopId, bsType, list, detailsList);

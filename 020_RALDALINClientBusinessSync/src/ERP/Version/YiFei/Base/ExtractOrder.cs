@@ -39,10 +39,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
             pageParam.pageSize = 50;
             do
             {
-                // An empty or null page ends the loop at once, even if pageCount says more pages
-                // remain.
+                // A null page or one with no headers ends the loop; a page whose headers have no
+                // lines keeps the page count, so paging goes on.
                 result = GetOrderIndexList(db, pageParam, "采购单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -62,7 +62,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "采购退货单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -80,7 +80,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "销售单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -99,7 +99,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "销售退货单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -118,7 +118,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "其他单据");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -191,8 +191,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
             var detailsDataSet = db.GetDataTableByProc("raldalin_sys_data..RALDALIN_Extract_OrderItemList");
             if (detailsDataSet == null || detailsDataSet.Rows.Count == 0)
             {
-                // Headers without any detail rows give an empty result with pageCount 0, which
-                // ends the caller's loop.
+                // Headers without any detail rows give no orders but keep the page count, so
+                // the caller's loop goes on.
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = dataSet.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
             var detailsList = detailsDataSet.ToEntitiyList<RaldalinUploadExtractOrderItem>();

@@ -37,13 +37,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
             List<RaldalinExtractOrder> orderList = new List<RaldalinExtractOrder>();
             // Page size is fixed at 100 here, whatever the caller passed in.
             pageParam.pageSize = 100;
-            // Collects every page into one list; the loop stops on an empty page or once pageIndex
+            // Collects every page into one list; the loop stops on a page with no headers or once pageIndex
             // passes the page count reported by the last page.
             do
             {
                 //分页获取订单列表
                 indexPageResult = GetOrderIndexList(db, pageParam);
-                if (indexPageResult == null || indexPageResult.data == null || indexPageResult.data.Count <= 0) break;
+                if (indexPageResult == null || indexPageResult.data == null || (indexPageResult.data.Count <= 0 && indexPageResult.pageCount <= 0)) break;
 
                 orderList.AddRange(indexPageResult.data);
                 pageParam.pageIndex++;
@@ -102,9 +102,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
 
             //获取订单明细数据
             DataTable dtOrderDetail = db.GetDataTableByProc("RALDALIN_Extract_OrderItemList");
-            // If no order on the page has any items, the whole page is returned empty and the
-            // paging loop stops, even if later pages hold orders.
-            if (dtOrderDetail == null || dtOrderDetail.Rows.Count == 0) return indexPageResult;
+            // If no order on the page has any items, the page is returned with no orders but with
+            // the page count, so the paging loop goes on.
+            if (dtOrderDetail == null || dtOrderDetail.Rows.Count == 0)
+            {
+                indexPageResult.data = new List<RaldalinExtractOrder>();
+                indexPageResult.rowCount = orderSetOrder.Tables[1].Rows[0][0].ToInt32IfNull();
+                indexPageResult.pageCount = pageHelper.getPageCount(indexPageResult.rowCount, indexPageResult.pageSize);
+                return indexPageResult;
+            }
             var orderDetailList = dtOrderDetail.ToEntitiyList<RaldalinUploadExtractOrderItem>();
 
 

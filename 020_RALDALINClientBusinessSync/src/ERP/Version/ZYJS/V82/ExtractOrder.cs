@@ -50,8 +50,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V82
 
                 list = GetOrderIndexList(db, pageParam);
 
-                // Stops on an empty page, so a page with orders but no items ends the loop early.
-                if (list == null || list.data == null || list.data.Count <= 0)
+                // Stops on a page with no orders; a page with orders but no items keeps the page count.
+                if (list == null || list.data == null || (list.data.Count <= 0 && list.pageCount <= 0))
                 {
                     break;
                 }
@@ -96,6 +96,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V82
             DataTable dt = db.GetDataTableByProc("RALDALIN_Extract_OrderItemList");
             if (dt == null || dt.Rows.Count == 0)
             {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull();
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
             List<RaldalinUploadExtractOrderItem> detailsList = dt.ToEntitiyList<RaldalinUploadExtractOrderItem>();

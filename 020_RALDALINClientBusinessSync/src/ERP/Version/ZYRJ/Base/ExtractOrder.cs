@@ -46,13 +46,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
             // is changed as a side effect.
             pageParam.pageSize = 50;
 
-            // Each bill type is paged until an empty page comes back or the page index passes the
+            // Each bill type is paged until a page with no headers comes back or the page index passes the
             // page count reported by the last call. Results from all four types are gathered into
             // one list.
             do
             {
                 result = GetOrderIndexList(db, pageParam, "采购单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -68,7 +68,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "采购退货单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -81,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "销售单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
             do
             {
                 result = GetOrderIndexList(db, pageParam, "销售退货单");
-                if (result == null || result.data == null || result.data.Count <= 0)
+                if (result == null || result.data == null || (result.data.Count <= 0 && result.pageCount <= 0))
                 {
                     break;
                 }
@@ -165,6 +165,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
 
             if (dt == null || dt.Rows.Count == 0)
             {
+                result.data = new List<RaldalinExtractOrder>();
+                result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull(0);
+                result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
                 return result;
             }
             var detailsList = dt.ToEntitiyList<RaldalinUploadExtractOrderItem>();
