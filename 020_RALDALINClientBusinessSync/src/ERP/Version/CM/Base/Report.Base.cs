@@ -739,12 +739,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             var list1 = this._GetBalanceSheet(db, cfg, 0, 0, new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, 1).AddMonths(1).AddDays(-1));
             // Only 10-character ids under each prefix are summed, so one level of accounts is
             // counted and parents and grandchildren are not added twice.
-            var incomeMonth = list1.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total);
-            var outlayMonth = list1.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total);
+            var incomeMonth = list1?.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
+            var outlayMonth = list1?.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
 
             var list2 = _GetBalanceSheet(db, cfg, 0, 0, new DateTime(2001, 1, 1), System.DateTime.Now);
-            var incomeTotal = list2.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total);
-            var outlayTotal = list2.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total);
+            var incomeTotal = list2?.Where(i => i.atypeId.StartsWith("00006") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
+            var outlayTotal = list2?.Where(i => i.atypeId.StartsWith("00007") && i.atypeId.Length == 10).Sum(i => i.total) ?? 0;
 
             var result = new ReportGetBusinessStatusResult()
             {
@@ -907,7 +907,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             var data = _GetBalanceSheet(db, cfg, 0, 1,param.startTime.ToDateTimeIfNullOrEmpty(),param.endTime.ToDateTimeIfNullOrEmpty());
             // Keeps only the two income and expense branches. The bare "00007" row itself is
             // excluded so its total is not counted again by the sums below.
-            var list = data?.Where(i => (i.atypeId.StartsWith("00006") || i.atypeId.StartsWith("00007")) && i.atypeId != "00007")?.ToList();
+            var list = data?.Where(i => (i.atypeId.StartsWith("00006") || i.atypeId.StartsWith("00007")) && i.atypeId != "00007")?.ToList() ?? new List<ReportAtypeBaseTree>();
             // When showZero is 0, zero-balance rows are removed before totals and tree building,
             // so they never show as children.
             if (param.showZero == 0)
