@@ -476,10 +476,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
                 taxHelper.Money = taxHelper.Money.ToKeepDecimalPlaces(2, false);
                 taxHelper.disMoney = taxHelper.Money * taxHelper.disCount;
                 taxHelper.disMoney = taxHelper.disMoney.ToKeepDecimalPlaces(2, false);
-                taxHelper.disPrice = taxHelper.disMoney / taxHelper.qty;
+                if (taxHelper.qty != 0)
+                    taxHelper.disPrice = taxHelper.disMoney / taxHelper.qty;
                 taxHelper.TaxedMoney = taxHelper.disMoney * (1 + taxHelper.tax / 100);
                 taxHelper.TaxedMoney = taxHelper.TaxedMoney.ToKeepDecimalPlaces(2, false);
-                taxHelper.TaxedPrice = taxHelper.TaxedMoney / taxHelper.qty;
+                if (taxHelper.qty != 0)
+                    taxHelper.TaxedPrice = taxHelper.TaxedMoney / taxHelper.qty;
                 taxHelper.TaxTotal = taxHelper.TaxedMoney - taxHelper.disMoney;
                 taxHelper.MdisPrice = (taxHelper.disPrice * unitRow["UnitRate"].ToDecimalIfNull(0)).ToKeepDecimalPlaces(6, false);
                 taxHelper.MTaxedPrice = (taxHelper.TaxedPrice * unitRow["UnitRate"].ToDecimalIfNull(0)).ToKeepDecimalPlaces(6, false);

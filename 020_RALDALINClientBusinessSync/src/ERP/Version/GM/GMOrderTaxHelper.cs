@@ -489,10 +489,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 result.Money = result.Money.ToKeepDecimalPlaces(2);
                 result.disMoney = result.Money * result.disCount;
                 result.disMoney = result.disMoney.ToKeepDecimalPlaces(2);
-                result.disPrice = result.disMoney / result.qty;
+                if (result.qty != 0)
+                    result.disPrice = result.disMoney / result.qty;
                 result.TaxedMoney = result.disMoney * (1 + result.tax / 100);
                 result.TaxedMoney = result.TaxedMoney.ToKeepDecimalPlaces(2);
-                result.TaxedPrice = result.TaxedMoney / result.qty;
+                if (result.qty != 0)
+                    result.TaxedPrice = result.TaxedMoney / result.qty;
                 result.TaxTotal = result.TaxedMoney - result.disMoney;
                 result.MdisPrice = (result.disPrice * unitRow["UnitRate"].ToDecimalIfNull()).ToKeepDecimalPlaces(6);
                 result.MTaxedPrice = (result.TaxedPrice * unitRow["UnitRate"].ToDecimalIfNull()).ToKeepDecimalPlaces(6);

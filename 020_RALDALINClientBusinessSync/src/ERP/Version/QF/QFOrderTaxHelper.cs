@@ -59,17 +59,22 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF
                 item.Money = item.Money.ToKeepDecimalPlaces(2, false);
                 item.disMoney = item.Money * (item.disCount / 100);
                 item.disMoney = item.disMoney.ToKeepDecimalPlaces(2, false);
-                // Divides by qty, so a zero returned quantity throws here.
-                item.disPrice = item.disMoney / item.qty;
+                // A zero returned quantity keeps the stored unit prices.
+                if (item.qty != 0)
+                    item.disPrice = item.disMoney / item.qty;
                 item.TaxedMoney = item.disMoney * (item.tax / 100 + 1);
                 item.TaxedMoney = item.TaxedMoney.ToKeepDecimalPlaces(2, false);
-                item.TaxedPrice = item.TaxedMoney / item.qty;
+                if (item.qty != 0)
+                    item.TaxedPrice = item.TaxedMoney / item.qty;
                 // Unit prices for the matched unit keep 6 decimals while amounts keep 2.
-                item.MPrice = item.Money / tAssQty;
+                if (tAssQty != 0)
+                    item.MPrice = item.Money / tAssQty;
                 item.MPrice = item.MPrice.ToKeepDecimalPlaces(6, false);
-                item.MdisPrice = item.disMoney / tAssQty;
+                if (tAssQty != 0)
+                    item.MdisPrice = item.disMoney / tAssQty;
                 item.MdisPrice = item.MdisPrice.ToKeepDecimalPlaces(6, false);
-                item.MTaxedPrice = item.TaxedMoney / tAssQty;
+                if (tAssQty != 0)
+                    item.MTaxedPrice = item.TaxedMoney / tAssQty;
                 item.MTaxedPrice = item.MTaxedPrice.ToKeepDecimalPlaces(6, false);
             }
             // Tax is always the difference of the rounded amounts, so tax-inclusive equals
