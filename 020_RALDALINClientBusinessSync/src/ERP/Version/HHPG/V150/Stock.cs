@@ -342,7 +342,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
 			group by a.PtypeId,a.goodsorderID
 			) b on zg.ptypeid=b.PtypeId and zg.GoodsOrderID=b.goodsorderID
             where zg.ktypeid=@ktypeId and zg.ptypeid=@ptypeid
-            order by GOODSORDERID asc,(zg.qty-COALESCE(b.Qty,0)) desc limit 1";
+            order by zg.GoodsOrderID asc,(zg.qty-COALESCE(b.Qty,0)) desc limit 1";
             db.AddInParam("ptypeid", param.ptypeId);
             db.AddInParam("ktypeId", param.ktypeId);
             return db.GetEntity<GoodsBatchQuery>(sql);
