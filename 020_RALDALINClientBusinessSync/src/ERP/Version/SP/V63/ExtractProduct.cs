@@ -83,8 +83,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V63
                             FROM ptype C
                           WHERE {where}  
                     ";
-            // Each product appears twice, once with Unit1/UnitRate1 and once with Unit2/UnitRate2,
-            // so rowCount is twice the product count.
+            // Each product appears once with Unit1/UnitRate1 and again with Unit2/UnitRate2 when it
+            // has a second unit.
             sql1 = sql1 + $@"
 
                 union all
@@ -98,7 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V63
                             '' ecSkuCode,
                             '' ecSkuName
                             FROM ptype C
-                          WHERE {where}  
+                          WHERE {where} and isnull(Unit2,'')<>'' 
                     ";
             db.PageSize = query.pageSize;
             // The page is ordered by SKUID, so both unit rows of a product share the same key.
