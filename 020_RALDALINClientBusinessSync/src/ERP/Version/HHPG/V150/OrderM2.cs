@@ -78,9 +78,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 db.ExecSQL(sql);
             }
             
-            // This always returns true, even when the procedure fails, so callers cannot tell
-            // success from failure by the result.
-            return true;
+            // A failed procedure returns false, so the caller keeps the order for a later pass.
+            return resultcode >= 0;
         }
 
 
