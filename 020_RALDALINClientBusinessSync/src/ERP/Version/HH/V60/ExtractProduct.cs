@@ -107,9 +107,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V60
                             FROM ptype C
                           WHERE " + whereStr + @" and isnull(Unit2,'')<>'' 
                     ";
-            // Sorting by SKUID, the skuId alias, is not unique because of the union, so the two
-            // unit rows of one product may fall in any order across pages.
-            db.AddSelect("(" + SQL + ")y", "y.SKUID");
+            // Sorting by SKUID, then unit name and rate, keeps the two unit rows of one product in
+            // a fixed order across pages.
+            db.AddSelect("(" + SQL + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int pageCount = 0, rowCount = 0;
             DataTable dt = db.GetResultToTable(query.pageIndex, out pageCount, out rowCount);
 

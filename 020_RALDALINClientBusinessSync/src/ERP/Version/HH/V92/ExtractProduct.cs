@@ -62,9 +62,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V92
                             
                           WHERE {where}  
                     ";
-            // The union is wrapped as derived table y and paged by y.SKUID, so one product's unit
-            // rows share a key.
-            db.AddSelect("(" + strUnion + ")y", "y.SKUID");
+            // The union is wrapped as derived table y and paged by y.SKUID, then unit name and
+            // rate, so one product's unit rows keep a fixed order.
+            db.AddSelect("(" + strUnion + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
 
             var tbl = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
 

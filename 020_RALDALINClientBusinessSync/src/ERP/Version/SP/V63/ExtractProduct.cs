@@ -101,10 +101,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V63
                           WHERE {where} and isnull(Unit2,'')<>'' 
                     ";
             db.PageSize = query.pageSize;
-            // The page is ordered by SKUID, so both unit rows of a product share the same key.
+            // The page is ordered by SKUID, then unit name and rate, so both unit rows of a
+            // product keep a fixed order.
             db.AddSelect(
           "(" + sql1 + ")y",
-              "y.SKUID"
+              "y.SKUID,y.skuUnitName,y.skuUnitRate"
                );
 
             var dt = db.GetResultToTable(query.pageIndex, out int row, out int totalpageCount);
