@@ -309,7 +309,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
             MdisPrice = MdisPrice.ToKeepDecimalPlaces(6);
             // The pre-discount total is rebuilt from the rate. For example, disMoney 90 with
             // disCount 0.9 gives Money 100.
-            if (disCount != 1m)
+            if (disCount != 1m && disCount != 0m)
             {
                 Money = disMoney / disCount;
                 Price = Money / qty;
@@ -317,7 +317,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 MPrice = Money / MQty;
                 MPrice = MPrice.ToKeepDecimalPlaces(6);
             }
-            else
+            else if (disCount == 1m)
             {
                 Money = disMoney;
                 Price = disPrice;

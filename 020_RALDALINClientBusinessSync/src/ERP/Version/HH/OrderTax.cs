@@ -406,7 +406,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
 
             tax = tax / 100;
 
-            if (disCount != 1)
+            if (disCount != 1 && disCount != 0)
             {
                 // The listed total is recovered by dividing out the discount; for example 90 at a
                 // discount of 0.9 gives 100.
@@ -417,7 +417,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
                 MPrice = Money / MQty;
                 MPrice = MPrice.ToKeepDecimalPlaces(6);
             }
-            else
+            else if (disCount == 1)
             {
                 Money = disMoney;
                 Price = disPrice;
