@@ -184,7 +184,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 --删除
                 select qc.ErpBtypeID,qc.ErpBtypeNo,qc.ErpBtypeName,0 as YsTotal,0 as YfTotal,3 as Reason,qc.EcShopStoreID,'删除' as message,
                 b.tel1 as  ErpBtypeTel,'' as address,'' Remark,'' parName
-                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.rec and qc.shopID ={0} and LEFT(b.parid,5)='00001'
+                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ErpBtypeID = b.rec and qc.shopID ={0} and LEFT(b.parid,5)='00001' and b.deleted=0
                 left join RaldalinCustomerFail qpf on qpf.ErpBtypeID=qc.ErpBtypeID and qpf.shopID={0} 
                 where b.rec is NULL and qpf.ErpBtypeID is null and qc.shopID ={0}", cfg.shopID);
             }

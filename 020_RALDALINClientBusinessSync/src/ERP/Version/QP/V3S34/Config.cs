@@ -709,7 +709,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.V3S34
                 sb.AppendFormat(@" 
                 --删除
                 select qc.ERPType as ErpBtypeID,qc.ERPType,qc.ErpBtypeNo,qc.ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal,0 as YfTotal,3 as Reason,qc.EcShopStoreID,'删除' as message
-                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ERPType = b.typeid and qc.shopID ={0} and LEFT(b.parid,5)='00001'
+                from RaldalinCustomerRelations qc LEFT JOIN btype b on qc.ERPType = b.typeid and qc.shopID ={0} and LEFT(b.parid,5)='00001' and b.deleted=0
                 left join RaldalinCustomerFail qpf on qpf.ERPType=qc.ERPType and qpf.shopID={0} 
                 where b.typeid is NULL and qpf.ERPType is null and qc.shopID ={0}", shopID);
             }
