@@ -516,6 +516,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.SaleDeliveryDetails = new List<SaleDeliveryDetailsParam>();
             foreach (var detail in backDetail)
             {
+                rowDetails = null;
                 if (detail.qty.ToDecimalIfNull(0) <= 0 || detail.assQty.ToDecimalIfNull(0) <= 0)
                 {
                     throw new WMSException(-2, "商品:" + detail.skuNo + "，请传入数量");
@@ -878,6 +879,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.VoucherDetails = new List<PurchaseDetailsParam>();
             foreach (var detail in backDetail)
             {
+                rowDetails = null;
                 if (!detail.erpdetailId.IsNullOrWhiteSpace())
                 {
                     rowDetails = billDetial.Select("id='" + detail.erpdetailId + "' and pusercode='" + detail.skuNo + "'");
@@ -1113,6 +1115,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.TransDetails = new List<TransDetailsDetailsParam>();
             foreach (var detail in backDetail)
             {
+                rowDetails = null;
                 if (!detail.erpdetailId.IsNullOrWhiteSpace())
                 {
                     rowDetails = billDetial.Select("id='" + detail.erpdetailId + "' and pusercode='" + detail.skuNo + "'");

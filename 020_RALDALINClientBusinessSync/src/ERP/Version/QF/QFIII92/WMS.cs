@@ -1150,6 +1150,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             int ord = 1;
             foreach (ParamCallBackDetail backDetail in detailList)
             {
+                rows = null;
                 if (!backDetail.erpdetailId.IsNullOrWhiteSpace())
                 {
                     rows = detailTable.Select("ord='" + backDetail.erpdetailId + "' and PUserCode='" + backDetail.skuNo + "'");
@@ -1392,6 +1393,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             int ord = 1;
             foreach (ParamCallBackDetail backDetail in detailList)
             {
+                rows = null;
                 if (!backDetail.erpdetailId.IsNullOrWhiteSpace())
                 {
                     rows = detailTable.Select("ord='" + backDetail.erpdetailId + "' and PUserCode='" + backDetail.skuNo + "'");
@@ -3103,12 +3105,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             int ord = 1;
             foreach (ParamCallBackDetail backDetail in detailList)
             {
+                rows = null;
                 if (!backDetail.erpdetailId.IsNullOrWhiteSpace())
                 {
                     // When the WMS gives the original line ord, the line is matched by ord plus
-                    // SKU. If that finds nothing, the match falls back to SKU alone. Because rows
-                    // is declared outside the loop and not reset, a line without erpdetailId whose
-                    // earlier match succeeded reuses the previous line's rows.
+                    // SKU. If that finds nothing, the match falls back to SKU alone.
                     rows = detailTable.Select("ord='" + backDetail.erpdetailId + "' and PUserCode='" + backDetail.skuNo + "'");
                 }
                 if (rows == null || rows.Count() <= 0)
@@ -3283,6 +3284,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             int ord = 1;
             foreach (ParamCallBackDetail backDetail in detailList)
             {
+                rows = null;
                 if (!backDetail.erpdetailId.IsNullOrWhiteSpace())
                 {
                     rows = detailTable.Select("ord='" + backDetail.erpdetailId + "' and PUserCode='" + backDetail.skuNo + "'");
