@@ -70,19 +70,29 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V210
                     break;
                 }
                 i++;
-                db.AddInParam("shopId", pageParam.shopId);
-                db.AddInParam("orderIds",  currentIDs.ToJoinSqlString());
-                db.AddInParam("orderType", orderType);
-                db.AddInParam("pageIndex", 1);
-                // Each batch asks for one page of up to 1000 detail rows.
-                db.AddInParam("pageSize", 1000);
-                // The procedure's draft flag is 1 only when the config's OrderStatus is "1". Any
-                // other status, including empty, sends 2.
-                db.AddInParam("draft", (queryConfig.OrderStatus == "1" ? 1 : 2));
-                DataTable detailDt = db.GetDataTableByProc("RALDALIN_Upload_OutOrderDetail");
-                if (detailDt != null && detailDt.Rows.Count > 0)
+                var pageIndex = 1;
+                while (true)
                 {
+                    db.AddInParam("shopId", pageParam.shopId);
+                    db.AddInParam("orderIds",  currentIDs.ToJoinSqlString());
+                    db.AddInParam("orderType", orderType);
+                    db.AddInParam("pageIndex", pageIndex);
+                    // Each batch reads pages of up to 1000 detail rows until a page comes back short.
+                    db.AddInParam("pageSize", 1000);
+                    // The procedure's draft flag is 1 only when the config's OrderStatus is "1". Any
+                    // other status, including empty, sends 2.
+                    db.AddInParam("draft", (queryConfig.OrderStatus == "1" ? 1 : 2));
+                    DataTable detailDt = db.GetDataTableByProc("RALDALIN_Upload_OutOrderDetail");
+                    if (detailDt == null || detailDt.Rows.Count == 0)
+                    {
+                        break;
+                    }
                     result.AddRange(detailDt.ToEntitiyList<RaldalinUploadStockOutDetail>());
+                    if (detailDt.Rows.Count < 1000)
+                    {
+                        break;
+                    }
+                    pageIndex++;
                 }
             } while (orderIds != null && orderIds.Count > 0);
             return result;
