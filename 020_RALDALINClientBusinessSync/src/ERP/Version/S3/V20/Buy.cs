@@ -441,9 +441,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                 db.AddInParam("NUnitID", "0");
                 db.AddInParam("NQty", "0");
                 db.AddInParam("UnitRate", "0");
-                db.AddInParam("MUnitID", UnitID);
-                db.AddInParam("MQty", details[i].qty);
-                db.AddInParam("MUnitRate", "1");
                 db.AddInParam("MSalePrice", details[i].price);
                 db.AddInParam("MDiscountPrice", details[i].discountPrice);
                 db.AddInParam("MTaxPrice", details[i].taxedPrice);
