@@ -120,9 +120,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV215
             if (!string.IsNullOrWhiteSpace(STypeID))
             {
                 db.AddInParam("STypeID", STypeID);
-                // The STypeID code is looked up in the Custom1 table as well, the same table the
-                // FTypeID lookup uses.
-                result.Custom2 = db.GetDataTable("Select TypeId as Id,UserCode as [No],FullName as [Name] From Custom1 where TypeId=@STypeID").ToEntity<NoAndName>();
+                result.Custom2 = db.GetDataTable("Select TypeId as Id,UserCode as [No],FullName as [Name] From Custom2 where TypeId=@STypeID").ToEntity<NoAndName>();
 
             }
             result.Custom3 = dr["c3TypeId"].ToString();
