@@ -326,27 +326,34 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
 
         public override List<RaldalinUploadStockOutDetail> GetErpBillDetail(IDataBase db, int shopId, List<string> orderIds, string orderType, string draft)
         {
-            db.AddInParam("shopId", shopId);
-            db.AddInParam("orderIds", orderIds.ToJoinSqlString());
-            db.AddInParam("orderType", orderType);
-            db.AddInParam("pageIndex", 1);
-            db.AddInParam("pageSize", 1000);
-            db.AddInParam("draft", draft);
-            var dataset = db.GetDataSetByProc("RALDALIN_Upload_OutOrderDetail");
-            // Tables.Count >= 0 is always true, so an empty DataSet would fail at Tables[0].
-            if (dataset != null && dataset.Tables.Count >= 0 && dataset.Tables[0].Rows.Count > 0)
+            var result = new List<RaldalinUploadStockOutDetail>();
+            int pageIndex = 1, pageSize = 1000, rows;
+            do
             {
-                var dt = dataset.Tables[0];
-                var detailList = dt?.ToEntitiyList<RaldalinUploadStockOutDetail>();
-                detailList.ForEach(d => {
-                    // A date containing 1900-01-01 is the database's empty date and is turned into
-                    // an empty string. A null date string would throw here.
-                    d.ManufactureDate = d.ManufactureDate.Contains("1900-01-01") ? "" : d.ManufactureDate;
-                    d.ValidityDate = d.ValidityDate.Contains("1900-01-01") ? "" : d.ValidityDate;
-                });
-                return detailList;
-            }
-            return new List<RaldalinUploadStockOutDetail>();
+                rows = 0;
+                db.AddInParam("shopId", shopId);
+                db.AddInParam("orderIds", orderIds.ToJoinSqlString());
+                db.AddInParam("orderType", orderType);
+                db.AddInParam("pageIndex", pageIndex++);
+                db.AddInParam("pageSize", pageSize);
+                db.AddInParam("draft", draft);
+                var dataset = db.GetDataSetByProc("RALDALIN_Upload_OutOrderDetail");
+                // Tables.Count >= 0 is always true, so an empty DataSet would fail at Tables[0].
+                if (dataset != null && dataset.Tables.Count >= 0 && dataset.Tables[0].Rows.Count > 0)
+                {
+                    var dt = dataset.Tables[0];
+                    rows = dt.Rows.Count;
+                    var detailList = dt?.ToEntitiyList<RaldalinUploadStockOutDetail>();
+                    detailList.ForEach(d => {
+                        // A date containing 1900-01-01 is the database's empty date and is turned into
+                        // an empty string. A null date string would throw here.
+                        d.ManufactureDate = d.ManufactureDate.Contains("1900-01-01") ? "" : d.ManufactureDate;
+                        d.ValidityDate = d.ValidityDate.Contains("1900-01-01") ? "" : d.ValidityDate;
+                    });
+                    result.AddRange(detailList);
+                }
+            } while (rows == pageSize);
+            return result;
         }
 
         /// <summary>
