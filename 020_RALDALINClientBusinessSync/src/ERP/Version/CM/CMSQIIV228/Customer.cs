@@ -179,7 +179,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV228
             {
                 var parm = $"UserCode_{i}";
                 db.AddInParam(parm, strs[i]);
-                pms.Add(parm);
+                pms.Add("@" + parm);
             }
             var sql = $@"select 
                                 typeid as btypeid,

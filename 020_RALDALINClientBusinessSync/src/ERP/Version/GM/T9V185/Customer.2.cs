@@ -92,7 +92,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
                 // "in(@UserCode_0,@UserCode_1)".
                 var key = string.Format("UserCode_{0}", i);
                 db.AddInParam(key, codes[i]);
-                userKeys.Add(key);
+                userKeys.Add("@" + key);
             }
             var sql = @"select 
                                 typeid as btypeid,
