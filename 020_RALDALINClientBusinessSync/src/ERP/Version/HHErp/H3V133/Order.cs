@@ -74,7 +74,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H3V133
             // Total is finalFee plus pmtFee, less dlyFee when dlyFeePrec is empty. Example: 100 +
             // 5 - 10 = 95, or 105 when dlyFeePrec is set.
             decimal Total = index.finalFee.ToDecimalIfNull(0m) + index.pmtFee.ToDecimalIfNull(0m);
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 Total = Total - index.dlyFee.ToDecimalIfNull(0m);
             }
