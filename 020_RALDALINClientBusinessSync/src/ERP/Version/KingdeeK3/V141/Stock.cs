@@ -163,8 +163,7 @@ s.FNumber as ErpStorageNo,s.FName as ErpStorageName,qs.CreateTime";
             public override PageResult<List<StockInfo>> GetVirtualStockCan(IDataBase db, QueryStockCanParam param)
             {
                 List<StockInfo> entity = new List<StockInfo>();
-                // pageCount is filled with the requested page index, not a computed page count.
-                PageResult<List<StockInfo>> pagedata = new PageResult<List<StockInfo>>() { data = entity, pageCount=param.pageCurrent,pageSize=param.pageSize, rowCount= 0 };
+                PageResult<List<StockInfo>> pagedata = new PageResult<List<StockInfo>>() { data = entity, pageCount=0,pageSize=param.pageSize, rowCount= 0 };
 
                 // All the procedure filters are passed as "00000"; their meaning comes from the
                 // stored procedure.
@@ -211,6 +210,7 @@ s.FNumber as ErpStorageNo,s.FName as ErpStorageName,qs.CreateTime";
                 }
                 pagedata.data = entity;
                 pagedata.rowCount = rowCount;
+                pagedata.pageCount = pageHelper.getPageCount(rowCount, param.pageSize);
 
                 return pagedata;
             }

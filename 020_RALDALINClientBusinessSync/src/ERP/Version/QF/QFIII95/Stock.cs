@@ -1,6 +1,7 @@
 namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
 {
     using global::RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92;
+    using global::RALDALIN.Client.Infrastructure;
     using global::RALDALIN.Client.Infrastructure.DataBase;
     using global::RALDALIN.Client.Infrastructure.Extension;
     using global::RALDALIN.Client.Model;
@@ -19,11 +20,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
         {
             List<StockInfo> data = new List<StockInfo>();
             // On an empty result the caller still gets an empty page that echoes the requested
-            // page number and size.
+            // page size.
             PageResult<List<StockInfo>> result = new PageResult<List<StockInfo>>
             {
                 data = data,
-                pageCount = param.pageCurrent,
+                pageCount = 0,
                 pageSize = param.pageSize,
                 rowCount = 0
             };
@@ -51,6 +52,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
             }
             result.data = dt.ToEntitiyList<StockInfo>();
             result.rowCount = rowCount;
+            result.pageCount = pageHelper.getPageCount(rowCount, param.pageSize);
             return result;
         }
     }

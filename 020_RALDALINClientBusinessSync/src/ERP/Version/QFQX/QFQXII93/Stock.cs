@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
+using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
@@ -206,8 +207,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
         }
 
         /// <summary>
-        /// pageCount is filled with the requested page number, and rowCount stays 0 unless the
-        /// procedure returns a one-row count table.
+        /// pageCount is computed from rowCount, and rowCount stays 0 unless the procedure returns a
+        /// one-row count table.
         /// </summary>
         public override PageResult<List<StockInfo>> GetVirtualStockCan(IDataBase db, QueryStockCanParam param)
         {
@@ -216,7 +217,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
             PageResult<List<StockInfo>> result = new PageResult<List<StockInfo>>()
             {
                 data = data,
-                pageCount = param.pageCurrent,
+                pageCount = 0,
                 pageSize = param.pageSize,
                 rowCount = 0
             };
@@ -245,6 +246,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
             }
             result.data = dt.ToEntitiyList<StockInfo>();
             result.rowCount = Count;
+            result.pageCount = pageHelper.getPageCount(Count, param.pageSize);
             return result;
 
         }
