@@ -345,7 +345,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
             decimal Taxtemp = tax / 100;
             // Treats the incoming total as tax-inclusive; for example, 113 at 13% splits into 100
             // net and 13 tax.
-            TaxedPrice = Price;
+            TaxedPrice = disPrice;
             disMoney = TaxedMoney / (1 + Taxtemp);
             TaxMoney = TaxedMoney - disMoney;
             // Assumes qty is non-zero, otherwise this division throws.

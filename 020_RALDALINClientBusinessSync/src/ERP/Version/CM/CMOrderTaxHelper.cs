@@ -273,7 +273,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
         {
             if (tax == 0) { return; }
             decimal tmpTax = tax / 100;
-            TaxedPrice = Price;
+            TaxedPrice = disPrice;
             disMoney = TaxedMoney / (1 + tmpTax);
             disMoney = disMoney.ToKeepDecimalPlaces(2, false);
             TaxMoney = TaxedMoney - disMoney;

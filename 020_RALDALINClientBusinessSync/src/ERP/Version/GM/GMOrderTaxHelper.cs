@@ -297,7 +297,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
             // TaxedMoney is the inclusive amount. For example, 113 with tax 13 gives disMoney
             // 100.00 and TaxMoney 13.
             var t = tax / 100;
-            TaxedPrice = Price;
+            TaxedPrice = disPrice;
             disMoney = TaxedMoney / (1 + t);
             // Only disMoney is rounded, to 2 places, so TaxMoney absorbs the rounding remainder
             // and disMoney plus TaxMoney still equals TaxedMoney.

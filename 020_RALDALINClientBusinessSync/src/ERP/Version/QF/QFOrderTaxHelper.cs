@@ -258,7 +258,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF
                 return;
             }
             var taxNo = this.tax / 100;
-            this.TaxedPrice = Price;
+            this.TaxedPrice = this.disPrice;
             // Example: taxed 113.00 at 13 gives 100.00 and tax 13.00; rounding first keeps the two
             // summing to the taxed amount.
             this.disMoney = this.TaxedMoney / (1 + taxNo);
