@@ -244,6 +244,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF
             // Example: discounted 100.00 at 13 gives taxed 113.00 and tax 13.00; the amounts are
             // not rounded here.
             this.TaxedPrice = this.disPrice + this.disPrice * (this.tax / 100);
+            this.MTaxedPrice = this.MdisPrice + this.MdisPrice * (this.tax / 100);
             this.TaxedMoney = this.disMoney + this.disMoney * (this.tax / 100);
             this.TaxMoney = this.disMoney * (this.tax / 100);
             checkAmount();
