@@ -90,7 +90,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                             LEFT JOIN RaldalinProductRelations R WITH (NOLOCK) ON  C.Pid=R.ErpProductID  AND R.ShopId='" + query.shopId.ToString() + @"'
                           WHERE " + whereSql + @"  
                     ";
-            db.AddSelect($"({strDataSource})y", "y.SKUID");
+            db.AddSelect($"({strDataSource})y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             var table = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
 
             return new PageResult<List<ErpSkuUnitInfo>>

@@ -60,9 +60,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V36
                             ) A
 
                     ";
-            // Paging is ordered by SKUID. All unit rows of one product share it, so their order
-            // within a page is not fixed.
-            db.AddSelect($"({strDataSource})y", "y.SKUID");
+            // Paging is ordered by SKUID, then unit name and rate, so the unit rows of one product
+            // keep a fixed order across pages.
+            db.AddSelect($"({strDataSource})y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
           
              
  

@@ -126,9 +126,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.EVSALOR.Base
                           WHERE " + sqlWhere + @"  
                     ";
             #endregion
-            // Several rows can share the same SKUID, so the order within one id is not fixed and
-            // rows may move between pages.
-            db.AddSelect("(" + sqlcmd + ")y", "y.SKUID");
+            // Several rows can share the same SKUID, so paging sorts on unit name, rate and shop
+            // SKU id as well.
+            db.AddSelect("(" + sqlcmd + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
 
             int pageCount = 0;
             int rowCount = 0;

@@ -113,9 +113,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JJSMB.Base
                           WHERE " + wherestr + @"  
                     ";
 
-            // The sort key is SKUID, and both unit rows of a good share it, so a good's two rows
-            // may fall on different pages.
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            // The sort key is SKUID, then unit name and rate, so both unit rows of a good keep a
+            // fixed order across pages.
+            db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
 
             int recordCount, pageCount;
             var dt = db.GetResultToTable(query.pageIndex, out recordCount, out pageCount);

@@ -112,7 +112,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                     WHERE " + condition + @"  
                 ";
 
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            db.AddSelect("(" + sql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate");
 
             int recordCount;
             int pageCount;
@@ -164,7 +164,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                         WHERE " + condition + @"  
                     ";
 
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            db.AddSelect("(" + sql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate");
 
             int recordCount;
             int pageCount;

@@ -123,8 +123,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.Base
                             )      A
                           WHERE {whereSql}  
                     ";
-            // The subclass SKU SQL must expose skuCode and SKUID columns.
-            db.AddSelect("(" + wareHouseSql + ")y", "y.SKUID");
+            // The subclass SKU SQL must expose skuCode, SKUID, skuUnitName and skuUnitRate columns.
+            db.AddSelect("(" + wareHouseSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int rowcount;
             int pagecount;
             DataTable resultDataTable = db.GetResultToTable(query.pageIndex, out rowcount, out pagecount);

@@ -113,9 +113,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.LSPJB
                           WHERE {where}   and isnull(c.Unit3,'') <> ''  
                     ";
 
-            // Paging is by SKUID, and all unit rows of one product share it, so their order within
-            // a page is not fixed.
-            db.AddSelect($"({sqlMain})y", "y.SKUID");
+            // Paging is by SKUID, then unit name and rate, so the unit rows of one product keep a
+            // fixed order across pages.
+            db.AddSelect($"({sqlMain})y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int rowCount, pageCount;
             var dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>()

@@ -128,7 +128,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
                     ", strWhere);
 
             //关联主键
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.SKUID");
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.SKUID,y.SKUUNITNAME,y.SKUUNITRATE,y.BARCODE");
 
             // Filled by GetResultToTable before the return below uses them.
             int totalCount, pageCount;

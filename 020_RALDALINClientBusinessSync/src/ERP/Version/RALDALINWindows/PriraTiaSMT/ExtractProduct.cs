@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
                     from VR0086 a LEFT JOIN AAA049 b ON a.o01292 = b.o01292 
                           WHERE " + sWhere + @"  
                     ";
-            db.MultiDb.DB.AddSelect("(" + mainSql + ")y", "y.SKUID");
+            db.MultiDb.DB.AddSelect("(" + mainSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int totalcount, pagecount;
             DataTable dt = db.MultiDb.DB.GetResultToTable(query.pageIndex, out totalcount, out pagecount);
             return new PageResult<List<ErpSkuUnitInfo>>()

@@ -83,9 +83,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO.Base
                     LEFT JOIN measurement c ON b.MEAS_ID = c.MEAS_ID   
                     LEFT JOIN {0}qctproductrelations d ON d.ErpProductID = a.Goods_Id AND d.shopId = {1} 
                     where {2} ", "raldalin_sys_data.", query.shopId, strwhere);
-            // Rows are ordered by skuId. Goods with many units share one skuId, so their order
-            // within a page is not fixed by this key.
-            db.AddSelect("(" + strSql + ")y", "y.skuId");
+            // Rows are ordered by skuId, then unit name, rate and shop SKU id, so the units of one
+            // goods keep a fixed order across pages.
+            db.AddSelect("(" + strSql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int count = 0, pageCount = 0;
             var dt = db.GetResultToTable(query.pageIndex, out count, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>()

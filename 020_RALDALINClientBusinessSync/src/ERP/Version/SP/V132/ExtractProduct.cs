@@ -90,8 +90,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
                           WHERE " + sqlWhere + @"  
                     ";
 
-            // The page key is the skuId alias, so products with several units share one key value.
-            db.AddSelect("(" + sqlSkus + ")y", "y.SKUID");
+            // The page key is the skuId alias, then unit name, rate and shop SKU id, since products
+            // with several units share one skuId.
+            db.AddSelect("(" + sqlSkus + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>

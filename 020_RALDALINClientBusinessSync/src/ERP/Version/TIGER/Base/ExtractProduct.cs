@@ -111,9 +111,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.TIGER.Base
                           WHERE {whrSql}  
                     ";
 
-            // SKUID is shared by the two unit rows of one item, so the paging key is not unique
-            // per row.
-            db.AddSelect("(" + strSql + ")y", "y.SKUID");
+            // SKUID is shared by the two unit rows of one item, so paging sorts on unit name and
+            // rate as well.
+            db.AddSelect("(" + strSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int pageCount;
             int rowCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out pageCount, out rowCount);

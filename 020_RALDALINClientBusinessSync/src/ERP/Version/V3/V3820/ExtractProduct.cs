@@ -90,9 +90,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3820
                             LEFT JOIN RaldalinProductRelations R WITH (NOLOCK) ON  C.skuId=R.ErpProductID  AND R.ShopId='" + query.shopId.ToString() + @"'
                           WHERE " + strWhere + @"  
                     ";
-            // Paging orders by skuId, and both unit rows of one product share it, so a product's
-            // two rows can fall on different pages.
-            db.AddSelect("(" + strSql + ")y", "y.SKUID");
+            // Paging orders by skuId, then unit name, rate and shop SKU id, so both unit rows of
+            // one product keep a fixed order across pages.
+            db.AddSelect("(" + strSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>

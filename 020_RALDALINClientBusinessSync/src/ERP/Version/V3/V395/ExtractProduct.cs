@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V395
                           WHERE {WheresoreNum}  
                     ";
 
-            db.AddSelect($"({sql})y", "y.SKUID");
+            db.AddSelect($"({sql})y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             var dt = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
 
             return new PageResult<List<ErpSkuUnitInfo>>

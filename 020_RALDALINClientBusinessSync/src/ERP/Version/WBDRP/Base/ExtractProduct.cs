@@ -134,7 +134,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
                             ) a
                             LEFT JOIN raldalin_sys_data..RaldalinProductRelations R WITH (NOLOCK) ON  a.skuId=R.ErpProductID AND R.ShopId='" + query.shopId.ToString() + @"'
                             WHERE " + strWhere+"  \r\n                    ";
-            db.AddSelect("(" + strSql + ")y", "y.SKUID");
+            db.AddSelect("(" + strSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             var data = new PageResult<List<ErpSkuUnitInfo>>

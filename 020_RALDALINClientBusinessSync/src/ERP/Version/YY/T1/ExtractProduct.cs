@@ -139,9 +139,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
                             LEFT JOIN {0}RaldalinProductRelations d ON d.ErpProductID = a.skuId AND d.shopId = {1} 
                     where {2} ", "raldalin_sys_data..", "@shopId", whereSql);
 
-            // Paging orders by skuId, and all unit rows of a product share that skuId, so their
-            // order within a page is not fixed.
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            // Paging orders by skuId, then unit name, rate and shop SKU id, so the unit rows of a
+            // product keep a fixed order across pages.
+            db.AddSelect("(" + sql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             var dt = db.GetResultToTable(query.pageIndex, out int total, out int totalPage);
 
             return new PageResult<List<ErpSkuUnitInfo>>

@@ -135,9 +135,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
                     WHERE " + keyword + @"  
                     ";
 
-            // Paging is ordered by SKUID, which repeats for each unit of a product, so rows
-            // sharing a SKUID have no fixed order across pages.
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            // Paging is ordered by SKUID, then unit name and rate, so the unit rows of a product
+            // keep a fixed order across pages.
+            db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             DataTable pageTable = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
 
             return new PageResult<List<ErpSkuUnitInfo>>
