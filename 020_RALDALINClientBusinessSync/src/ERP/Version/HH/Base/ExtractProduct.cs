@@ -96,7 +96,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                           WHERE " + whereString + @"  
                     ";
 
-            db.AddSelect("(" + ProductSql + ")y", "y.SKUID");
+            db.AddSelect("(" + ProductSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>()

@@ -134,9 +134,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JALLAREX.Base
                     ";
 
             int listCount, pageCount;
-            // Paging is by skuId, which every unit row of the same product shares, so this key
-            // does not fix the order of units within a product.
-            db.AddSelect("(" + sqlFormat + ")y", "y.skuId");
+            // Paging is by skuId, then unit name, rate and barcode, so the unit rows of a product
+            // keep a fixed order across pages.
+            db.AddSelect("(" + sqlFormat + ")y", "y.SKUID,y.SKUUNITNAME,y.SKUUNITRATE,y.BARCODE");
             var table = db.GetResultToTable(query.pageIndex, out listCount, out pageCount);
 
             return new PageResult<List<ErpSkuUnitInfo>>

@@ -125,9 +125,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JIEZUO.Base
                               FROM b_ware C
                              WHERE   c.unit3<>'' and " + strWhere + @"  
                     ";
-            // Sorting by SKUID alone leaves rows of one product with several units in no fixed
-            // order across pages.
-            db.AddSelect("(" + strSql + ")y", "y.SKUID");
+            // Sorting by SKUID, then unit name, rate and shop SKU id, keeps the rows of one product
+            // with several units in a fixed order across pages.
+            db.AddSelect("(" + strSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>

@@ -97,7 +97,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JWPOS.Base
                     WHERE {sqlwhere}  
                     ";
 
-            db.AddSelect($"({sql})y", "y.SKUID");
+            db.AddSelect($"({sql})y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
 

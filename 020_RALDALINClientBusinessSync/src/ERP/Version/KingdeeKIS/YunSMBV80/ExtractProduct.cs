@@ -103,9 +103,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
                     INNER JOIN dbo.vw_Unit B WITH(NOLOCK) ON A.FItemID=B.FSrcItemId 
                     WHERE {where}  
                 ";
-            // The join gives one row per item and unit, so a single skuId can appear on several
-            // rows of a page.
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            // The join gives one row per item and unit, so paging orders by unit name and rate
+            // after skuId to keep those rows in a fixed order across pages.
+            db.AddSelect("(" + sql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate");
             var tRes = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
             // A result with no columns is treated as a version mismatch so that the caller falls
             // back to the older schema.
@@ -142,7 +142,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
                         INNER JOIN dbo.t_MeasureUnit B WITH(NOLOCK) ON A.FUnitGroupID=B.FUnitGroupID  
                         WHERE {where}  
                     ";
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            db.AddSelect("(" + sql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate");
             var tRes = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
             return new PageResult<List<ErpSkuUnitInfo>>()
             {

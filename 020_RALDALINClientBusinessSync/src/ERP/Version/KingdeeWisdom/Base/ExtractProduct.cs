@@ -107,7 +107,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom.Base
                           A
                           WHERE " + where + @"  
                     ";
-           db.AddSelect("(" + sql + ")y", "y.SKUID");
+           db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
 
            var dt = db.GetResultToTable(query.pageIndex, out int rowCount, out int pageCount);
            return new PageResult<List<ErpSkuUnitInfo>>

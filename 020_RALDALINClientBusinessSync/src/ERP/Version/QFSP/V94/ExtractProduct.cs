@@ -132,7 +132,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFSP.V94
                             LEFT JOIN RaldalinProductRelations R  ON A.skuId=ErpProductID AND R.ShopId='{query.shopId.ToString() }'
                           WHERE {skuSql}  
                     ";
-            db.AddSelect($"({mainSql})y", "y.skuId");
+            db.AddSelect($"({mainSql})y", "y.skuId,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int rowCount, pageCount;
             var table = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
 

@@ -99,9 +99,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SSS4.Base
                           WHERE " + where + @"  
                     ";
 
-            // Paging on SKUID, which repeats across a product's unit rows, so page edges are
-            // decided by the pager's handling of equal keys.
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            // Paging on SKUID, then unit name, rate and shop SKU id, so the unit rows of a product
+            // keep a fixed order across pages.
+            db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
 
             int rowCount, pageCount;
             var dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);

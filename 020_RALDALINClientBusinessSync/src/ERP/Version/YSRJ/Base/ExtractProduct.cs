@@ -113,9 +113,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                     ) a 
                     LEFT JOIN {0}RaldalinProductRelations d ON d.ErpProductID = a.skuId AND d.shopId = {1} 
                     where {2} ", dbName, query.shopId, strWhere);
-            // Paging is ordered by skuId, and one product can appear as up to three rows that
-            // share the same skuId.
-            db.AddSelect("(" + sql + ")y", "y.skuId");
+            // Paging is ordered by skuId, unit name, rate and shop SKU id: one product can appear as
+            // up to three rows that share the same skuId.
+            db.AddSelect("(" + sql + ")y", "y.skuId,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int total, totalpage;
 
             var result = db.GetResultToTable(query.pageIndex, out total, out totalpage);

@@ -116,7 +116,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.V101
                             LEFT JOIN raldalin_sys_data..RaldalinProductRelations R WITH (NOLOCK) ON  a.cInvCode=R.ErpProductID AND R.ShopId='" + query.shopId.ToString() + @"'
                           WHERE " + where + @"  
                     ";
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate,y.ecSkuId");
             int allpages, pages;
             var dt = db.GetResultToTable(query.pageIndex, out allpages, out pages);
 

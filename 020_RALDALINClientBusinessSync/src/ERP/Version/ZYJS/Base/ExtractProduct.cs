@@ -122,7 +122,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                     WHERE {where}  
                     ";
 
-            db.AddSelect("(" + sql + ")y", "y.SKUID");
+            db.AddSelect("(" + sql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
                  
             int rows, pageCounts;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rows, out pageCounts);

@@ -102,7 +102,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
                     ) A 
                     WHERE " + skuWhere + @"  
                     ";
-            db.AddSelect("(" + querySkuSql + ")y", "y.SKUID");
+            db.AddSelect("(" + querySkuSql + ")y", "y.SKUID,y.skuUnitName,y.skuUnitRate");
             int rowCount, pageCount;
             DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
 
