@@ -150,5 +150,33 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal("яSN1яSN2яSN3я", serial);
             Assert.False(batch.productIsUpdate);
         }
+
+        [Fact]
+        public void CallbackMovingALineToTheBoxPricesItByTheBoxRate()
+        {
+            var line = new DataTable();
+            foreach (var name in new[] { "qty", "UnitID", "UnitRate", "MUnitID", "MUnitRate", "MQty", "NQty", "Price", "comment" }) { line.Columns.Add(name); }
+            line.Rows.Add("12", "1", "1", "1", "1", "12", "0", "2", "");
+            var unit = new DataTable();
+            foreach (var name in new[] { "UnitsId", "IsDefaultUnit", "UnitRate" }) { unit.Columns.Add(name); }
+            unit.Rows.Add("2", "0", "12");
+            var helper = new IxsaVanOrderTaxHelper { DitDefFomat = new Dictionary<string, object> { { "price", 4 }, { "total", 2 } } };
+
+            var back = helper.GetBackTaxHelper(new ParamCallBackDetail { qty = "12", assQty = "1" }, line.Rows[0], unit.Rows[0]);
+
+            Assert.Equal(24m, back.MPrice);
+            Assert.Equal(24m, back.Money);
+        }
+
+        [Fact]
+        public void DiscountedComboPartKeepsItsTaxedPriceInStepWithItsTaxedMoney()
+        {
+            var part = new ComboPtypeInfo { Unit = 1, Price = 10m, Qty = 1m, Total = 10m };
+
+            var combo = new IxsaVanComboOrderTaxHelper(part, new IxsaVanOrderTaxHelper { tax = 13m, disCount = 0.9m, qty = 2m });
+
+            Assert.Equal(18m, combo.TaxedMoney);
+            Assert.Equal(9m, combo.TaxedPrice);
+        }
     }
 }

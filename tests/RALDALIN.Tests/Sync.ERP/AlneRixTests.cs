@@ -5,6 +5,7 @@ using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
 using AlneRix = RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.Base;
+using AlneRixH = RALDALIN.Client.Business.Sync.ERP.Version.AlneRix.HBase;
 
 namespace RALDALIN.Tests.Sync.ERP
 {
@@ -39,6 +40,23 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(new[] { "AX9311A:7", "AX9311C:0" }, page.data.Select(s => s.ErpProductNo + ":" + decimal.Parse(s.Qty).ToString("0")).ToArray());
             Assert.Equal(new[] { "S1", "S3" }, page.data.Select(s => s.EcShopSkuID).ToArray());
             Assert.Equal(2, page.rowCount);
+        }
+
+        /// <summary>
+        /// The HBase adapter finds a warehouse by its ID in t_base_storage_info, the table its other
+        /// warehouse lookups read.
+        /// </summary>
+        [Fact]
+        public void HBaseWarehouseByIdIsReadFromTheStorageTable()
+        {
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(Settings.MyHost, Settings.MyUser, Settings.MyPassword, Settings.MyDb, FactoryDBType.MySql), "", FactoryDBType.MySql);
+            db.ExecSQL(@"create table if not exists t_base_storage_info (id varchar(50) primary key, `name` varchar(100), `state` int);
+                delete from t_base_storage_info where id like 'AX9312%';
+                insert into t_base_storage_info values ('AX9312K','Main',1);");
+
+            var warehouse = new AlneRixH.Config().GetKtypeInfoByKTypeID(db, "AX9312K");
+
+            Assert.Equal("Main", warehouse?.KFullName);
         }
     }
 }

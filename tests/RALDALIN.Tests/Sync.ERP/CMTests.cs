@@ -32,5 +32,49 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(taxMoney, line.TaxMoney);
             Assert.Equal(taxed, line.TaxedMoney);
         }
+
+        private static RaldalinConfig DiscountConfig(int orderTaxType, string discountMode)
+        {
+            var ext = new List<RaldalinExtConfig> { new RaldalinExtConfig { KeyWord = EnumIdentification.是否启用商品优惠计算.ToString(), KeyValue = "true" } };
+            if (discountMode != null)
+            {
+                ext.Add(new RaldalinExtConfig { KeyWord = EnumIdentification.商品优惠价计算方式.ToString(), KeyValue = discountMode });
+            }
+            return new RaldalinConfig { OrderTaxType = orderTaxType, ExtInfo = ext };
+        }
+
+        [Fact]
+        public void DiscountedLineWithoutUnitMatchingKeepsItsBigUnitPrices()
+        {
+            var item = new OrderDetailResult { qty = "2", price = "50", total = "100" };
+
+            var line = new CMOrderTaxHelper(item, new PtypeInfo { tax = 13 }, DiscountConfig(1, null), new RaldalinProductRelations());
+
+            Assert.Equal(50m, line.MPrice);
+            Assert.Equal(56.5m, line.MTaxedPrice);
+        }
+
+        [Fact]
+        public void TaxIncludedLinePaidWhollyByCouponsImports()
+        {
+            var item = new OrderDetailResult { qty = "2", price = "50", total = "100", couponFaceValue = "50" };
+
+            var line = new CMOrderTaxHelper(item, new PtypeInfo { tax = 13 }, DiscountConfig(2, "Normal"), new RaldalinProductRelations());
+
+            Assert.Equal(100m, line.Money);
+            Assert.Equal(0m, line.disMoney);
+        }
+
+        [Fact]
+        public void PurchaseLineWithoutDiscountKeepsItsTotals()
+        {
+            var item = new buyItemResult { qty = "2", price = "50", total = "100", tax = "13" };
+
+            var line = new CMBuyPriceHelper(item);
+
+            Assert.Equal(100m, line.DiscountTotal);
+            Assert.Equal(113m, line.Tax_total);
+            Assert.Equal(13m, line.TaxTotal);
+        }
     }
 }

@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Data;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDERP;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.Enum;
 using Xunit;
 
@@ -25,6 +29,21 @@ namespace RALDALIN.Tests.Sync.ERP
         {
             Assert.Equal("XX999", OrderFZDRPHelper.UpOrderCode("XX999"));
             Assert.Equal("", OrderFZDRPHelper.GetErpVchType(EnumUpOrderType.CGDD));
+        }
+
+        [Fact]
+        public void CallbackCancellingAPricedLineKeepsItsNetPrice()
+        {
+            CacheManager.SetCache("DitDefFomat_4204", new Dictionary<string, object> { { "DitPrice", 2 }, { "DitPriceType", "A" } }, 60);
+            var table = new DataTable();
+            foreach (var name in new[] { "Qty", "StdPrice", "StdTotal", "Discount", "Price", "Total" }) { table.Columns.Add(name, typeof(decimal)); }
+            table.Rows.Add(2m, 10m, 20m, 1m, 10m, 20m);
+
+            var fd = FZDRPOrderTaxHelper.GetBackTaxHelper(null, 4204, new ParamCallBackDetail { qty = "0" }, table.Rows[0]);
+
+            Assert.Equal(0m, fd.Qty);
+            Assert.Equal(0m, fd.Total);
+            Assert.Equal(10m, fd.TaxNoPrice);
         }
     }
 }

@@ -31,5 +31,21 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(taxMoney, line.TaxMoney);
             Assert.Equal(disMoney, line.disMoney);
         }
+
+        [Fact]
+        public void RetailPricedLineWithoutUnitMatchKeepsItsBigUnitPrices()
+        {
+            var cfg = new RaldalinConfig
+            {
+                OrderTaxType = 1,
+                ExtInfo = new List<RaldalinExtConfig> { new RaldalinExtConfig { KeyWord = EnumIdentification.IsERPPriceValid.ToString(), KeyValue = "true" } }
+            };
+            var item = new OrderDetailResult { qty = "2", price = "10", total = "20" };
+
+            var line = new GMOrderTaxHelper(item, new PtypeInfo { tax = 13m }, cfg, new RaldalinProductRelations());
+
+            Assert.Equal(10m, line.MPrice);
+            Assert.Equal(11.3m, line.MTaxedPrice);
+        }
     }
 }

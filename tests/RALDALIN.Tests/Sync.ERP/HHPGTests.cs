@@ -8,6 +8,7 @@ using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.MethodResult;
 using RALDALIN.Client.Model.QueryParam;
 using RALDALIN.Tests.Infrastructure.DataBase;
+using RALDALIN.Tests.Sync.Data;
 using Xunit;
 using HHPG = RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150;
 
@@ -22,11 +23,12 @@ namespace RALDALIN.Tests.Sync.ERP
     {
         private const string Schema = "h15_hhpg";
 
+        private static string ConStr => DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL)
+            + "Search Path=" + Schema + ";";
+
         private static IDataBase ErpDb()
         {
-            string conStr = DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL)
-                + "Search Path=" + Schema + ";";
-            IDataBase db = DataFactory.CreateDataBaseByShopId(conStr, "", FactoryDBType.PostgreSQL, 0);
+            IDataBase db = DataFactory.CreateDataBaseByShopId(ConStr, "", FactoryDBType.PostgreSQL, 0);
             db.ExecSQL("drop schema if exists " + Schema + " cascade; create schema " + Schema + ";"
                 + "create table " + Schema + ".sysdata (SubName varchar(50), SubValue varchar(50));"
                 + "create table " + Schema + ".ptype (ptypeid varchar(25), prec int, pfullname varchar(60), PjobManCode int, costMode int, DefaultTax numeric, pgManCode int default 0);"
@@ -74,6 +76,58 @@ namespace RALDALIN.Tests.Sync.ERP
                 Assert.Empty(fields);
                 Assert.Single(server.Requests);
             }
+        }
+
+        /// <summary>
+        /// Choosing several ERP products or customers for a shop stores each of them in the
+        /// shop's selection table.
+        /// </summary>
+        [Fact]
+        public void EveryChosenProductAndCustomerIsStored()
+        {
+            IDataBase db = ErpDb();
+            db.ExecSQL("alter table ptype add pusercode varchar(26);"
+                + "create table RaldalinProductSelect (erpProductId varchar(25), erpProductNo varchar(26), ErpProductName varchar(60), shopId int);"
+                + "create table btype (btypeid varchar(25), busercode varchar(26), bfullname varchar(60));"
+                + "create table RaldalinCustomerSelect (erpCustomerId varchar(25), erpCustomerNo varchar(26), ErpCustomerName varchar(60), shopId int);"
+                + "insert into btype values ('B1', 'C1', 'Ann'), ('B2', 'C2', 'Bob'), ('B3', 'C3', 'Cy');");
+
+            Assert.True(new HHPG.Product2().AddRaldalinSyncProduct(db, 7, "P1,P3"));
+            Assert.True(new HHPG.Customer2().AddRaldalinSyncCustomer(db, 7, "B1,B2"));
+
+            Assert.Equal("P1,P3", db.GetString("select string_agg(erpProductId, ',' order by erpProductId) from RaldalinProductSelect where shopId=7"));
+            Assert.Equal("B1,B2", db.GetString("select string_agg(erpCustomerId, ',' order by erpCustomerId) from RaldalinCustomerSelect where shopId=7"));
+            db.ExecSQL("drop schema " + Schema + " cascade;");
+        }
+
+        /// <summary>
+        /// In the bill-confirm mode the shop's order payments are checked against the ERP: the
+        /// payments returned are downloaded, the ones left behind are excluded. A payment whose
+        /// sales bill is posted but not yet collected is returned; one whose bill is collected, or
+        /// that names no order, stays.
+        /// </summary>
+        [Fact]
+        public void OnlyPaymentsOfUncollectedBillsAreDownloaded()
+        {
+            const int shopId = 9181;
+            IDataBase db = ErpDb();
+            db.ExecSQL("create table dlyndx (Vchcode int, Number varchar(40), draft int, vchtype int);"
+                + "create table BakDly (Vchcode int, usedtype varchar(2), Vchtype int, atypeid varchar(25));"
+                + "create table BakGathering (vchcode int, GatheringVchCode int);"
+                + "create table GatheringDly (vchcode int, GatheringVchCode int);"
+                + "insert into dlyndx values (1, 'EC9181_O1', 2, 11), (2, 'EC9181_O2', 2, 11);"
+                + "insert into BakGathering values (2, 50);");
+            SyncDatabaseTests.WriteShopSettings(shopId, "HHPG", "PostgreSQL", "", ConStr);
+            var open = new PayListItemResult { payNo = "A", bizNo = new List<string> { "O1" } };
+            var collected = new PayListItemResult { payNo = "B", bizNo = new List<string> { "O2" } };
+            var noOrder = new PayListItemResult { payNo = "C" };
+            var pays = new List<PayListItemResult> { open, collected, noOrder };
+
+            var download = new HHPG.ABill().clearOrderExistPayInfo(pays, new RaldalinConfig { shopID = shopId });
+
+            Assert.Equal(new[] { open }, download);
+            Assert.Equal(new[] { collected, noOrder }, pays);
+            db.ExecSQL("drop schema " + Schema + " cascade;");
         }
 
         private class ErpProduct : HHPG.Product

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Version.HH;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
@@ -32,6 +33,79 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal((decimal)disMoney, line.disMoney);
             Assert.Equal((decimal)tax, line.tax);
             Assert.Equal(12m, line.RetailPrice);
+        }
+
+        /// <summary>
+        /// Freight spreading over the lines of a WMS callback, and the taxed unit prices of an
+        /// order line.
+        /// </summary>
+        public class FreightAndTaxedPrice
+        {
+            static List<RaldalinExtConfig> Spread(string how) => new List<RaldalinExtConfig>
+            {
+                new RaldalinExtConfig { KeyWord = EnumIdentification.FreightApportionment.ToString(), KeyValue = how }
+            };
+
+            [Fact]
+            public void AmountSpreadGoesOnlyOverTheLinesThatShareIt()
+            {
+                var lines = new List<ErpBakdly>
+                {
+                    new ErpBakdly { AssQty = 1, discounttotal = 60 },
+                    new ErpBakdly { AssQty = 1, discounttotal = 40, PStutas = 2 },
+                    new ErpBakdly { AssQty = 1, discounttotal = 40 },
+                };
+
+                HHOrderDetailHelper.GetFreightPrice(10, Spread("2"), lines);
+
+                Assert.Equal(new[] { 6m, 0m, 4m }, lines.Select(l => l.FeeTotal));
+            }
+
+            [Fact]
+            public void AmountSpreadOverGiftLinesOnlyLeavesThemAlone()
+            {
+                var lines = new List<ErpBakdly> { new ErpBakdly { AssQty = 1, PStutas = 1 } };
+
+                HHOrderDetailHelper.GetFreightPrice(10, Spread("2"), lines);
+
+                Assert.Equal(0m, lines[0].FeeTotal);
+            }
+
+            [Fact]
+            public void QuantitySpreadCountsRowsOfEveryAccount()
+            {
+                var rows = new DataTable();
+                foreach (var c in new[] { "AssQty", "discounttotal", "Tax_total", "PStutas", "FeeTotal", "InTotal", "InPrice" }) rows.Columns.Add(c, typeof(decimal));
+                rows.Columns.Add("atypeid");
+                rows.Rows.Add(2, 0, 0, 0, 0, 0, 0, "0000100001");
+                rows.Rows.Add(2, 0, 0, 0, 0, 0, 0, "0000100002");
+                rows.Rows.Add(1, 0, 0, 0, 0, 0, 0, "0000100001");
+
+                HHOrderDetailHelper.GetFreightPrice(10, Spread("1"), rows);
+
+                Assert.Equal(new[] { 4m, 4m, 2m }, rows.Rows.Cast<DataRow>().Select(r => (decimal)r["FeeTotal"]));
+            }
+
+            [Theory]
+            [InlineData(1, "0", 11.3, 11.3)]
+            [InlineData(2, "1", 9, 9)]
+            public void TaxedPricesFollowTheDiscountedPrice(int taxType, string coupon, double taxedPrice, double mTaxedPrice)
+            {
+                var units = new DataTable();
+                foreach (var c in new[] { "ptypeid", "IsBase", "RetailPrice", "BarCode" }) units.Columns.Add(c);
+                units.Rows.Add("P1", "1", "12", "690");
+                var cfg = new RaldalinConfig
+                {
+                    OrderTaxType = taxType,
+                    ExtInfo = new List<RaldalinExtConfig> { new RaldalinExtConfig { KeyWord = EnumIdentification.IsSubStandardPriceFromFee.ToString(), KeyValue = "true" } }
+                };
+                var item = new OrderDetailResult { price = "10", qty = "2", total = "20", maxQty = "2", couponFaceValue = coupon };
+
+                var line = new HHOrderTaxHelper("P1", item, 13, cfg, units);
+
+                Assert.Equal((decimal)taxedPrice, line.TaxedPrice);
+                Assert.Equal((decimal)mTaxedPrice, line.MTaxedPrice);
+            }
         }
     }
 }
