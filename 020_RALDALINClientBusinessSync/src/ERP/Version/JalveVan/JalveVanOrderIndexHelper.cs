@@ -156,7 +156,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan
                     inner join  {1}RaldalinProductRelations  T with (nolock) on A.id=T.ErpProductID AND T.shopId={2}
                     WHERE {3} 
                     UNION ALL
-                    select {4} type,cast(A.code as varchar(10)) AS keyId, b.Name as taxRate,'',''
+                    select {4} type,A.code AS keyId, b.Name as taxRate,'',''
                     from AA_Partner a with (nolock)
                         left join (select ID, name, code, position, customuse, DefaultValue
                                     from eap_enumItem
