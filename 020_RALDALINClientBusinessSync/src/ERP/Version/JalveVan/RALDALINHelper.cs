@@ -109,7 +109,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan
             {
                 result.TaxedMoney = amount;
                 result.TaxedPrice = price;
-                result.disMoney = amount / (1 + tax.Value);
+                result.disAmount = result.disMoney = amount / (1 + tax.Value);
                 result.disPrice = price / (1 + tax.Value);
             }
 
@@ -126,7 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan
             var _d = tax.ToDecimalIfNull(-1);
             if (_d != -1)
             {
-                if (_d > 1) _d = _d / 100;//如此传4则是表示4%，1则是表示1%
+                if (_d >= 1) _d = _d / 100;//如此传4则是表示4%，1则是表示1%
                 return _d;
             }
             else
