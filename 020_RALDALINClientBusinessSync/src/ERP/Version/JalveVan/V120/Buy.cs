@@ -343,11 +343,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             }
             catch (RestException ex)
             {
-                // EXSM0004 triggers a fresh login. Other RestException codes are caught here
-                // without further action.
+                // EXSM0004 triggers a fresh login. Other RestException codes are rethrown, so
+                // the SDK is not cached.
                 if (ex.Code == "EXSM0004")
                 {
                     sdk.ReLogin();
+                }
+                else
+                {
+                    throw;
                 }
             }
             _sdk = sdk;
