@@ -111,9 +111,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 // The date is cut to midnight, so a source time of 2023-05-06 14:22:31.0 is stored
                 // as "2023-05-06 00:00:00.000".
                 buy.createTime = buy.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd 00:00:00.000");//Erp兼容，可能存在的.0
-                string trades_num = OrderImportUtil.getBuyNumber(buy.buyID, cfg.shopID);
+                string trades_num = OrderImportUtil.getBuyReturnNumber(buy.returnID, cfg.shopID);
                 // A bill number longer than the configured maximum length is replaced by an empty
-                // string rather than shortened, so the ERP bill then carries no external code.
+                // string rather than shortened, so the ERP bill then carries no bill code.
                 if (trades_num.Length > ShortSkuNameLenth)
                     trades_num = "";
                 AddErpBuyBillResult addorderret = addBuyIndexByApi(db, cfg, erpcfg, buy, trades_num);
@@ -203,7 +203,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                     Code = erpcfg.KtypeInfo?.KUserCode
                 }, //仓库编码
                 VoucherDate = index.billDate,  //日期
-                ExternalCode = ErpOrderNo,  //外部单据编码
+                ExternalCode = returnNumber,  //外部单据编码
                 Code = ErpOrderNo, //原始单据编号
                 Partner = new PurchaseArrivalPartner()
                 {
