@@ -93,6 +93,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             // The union makes one derived table so the paging call can sort and count both halves
             // together by ErpProductID; it is aliased y because the paging layer selects from it.
             db.AddSelect(string.Format("({0})y ", innerSql), "y.ErpProductID");
+            db.PageSize = pageSize;
             DataTable dt = db.GetResultToTable(pageCurrent, out totalCount, out totalPage);
             return new QueryListResult<RaldalinPriceTrace>()
                 {
