@@ -58,7 +58,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             on gs.idinventory=p.id and gs.idwarehouse=s.id
             where qp.EcShopSkuID is not NULL
             and qs.EcShopStorageID is not NULL
-            and gsk.qty!=gs.qty", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, sqlTop, "raldalin_sys_data..", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID);
+            and gsk.shopID={9}
+            and gsk.qty!=isnull(gs.qty,0)", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, sqlTop, "raldalin_sys_data..", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID);
             return db.GetEntityList<UpdateStockParam>(sql);
         }
 
