@@ -126,8 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                 /// 外部单号处理
                 string ErpOrderNo = OrderImportUtil.getErpNumber(order.orderID, cfg.shopID);
                 // A number longer than the configured maximum is dropped. An empty Code then goes
-                // to the API, and the existence check looks only at ExternalCode matches against
-                // "".
+                // to the API, while the existence check still uses the store order id.
                 if (ErpOrderNo.Length > LengthMin)
                 {
                     ErpOrderNo = "";
@@ -187,7 +186,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
         {
             errorMsg = "";
             string billCode = ErpOrderNo;  //订单编号
-            DataTable dt = ExistsBill(db, billCode, "");
+            DataTable dt = ExistsBill(db, index.orderID, "");
             if (dt != null && dt.Rows.Count > 0)
             {
                 return -1;
