@@ -237,8 +237,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                 {
                     continue;
                 }
-                // Parameters are added without clearing, so they accumulate on db across loop
-                // iterations.
+                // Parameters are cleared per config so values from the previous iteration are not
+                // sent again.
+                db.ClearParam();
                 db.AddInParam("dbName", dbName);
                 db.AddInParam("tableName", info.TableIndexName);
                 db.AddInParam("shopId", shopId);
