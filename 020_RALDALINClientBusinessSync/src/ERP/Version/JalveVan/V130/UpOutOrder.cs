@@ -242,6 +242,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                     continue;
                 }
 
+                //清空参数,
+                db.ClearParam();
                 //添加存储过程需要的参数
                 db.AddInParam("dbName", erpDbName);
                 db.AddInParam("tableName", erpTableIndex.TableIndexName);
