@@ -44,7 +44,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                     InvoiceType = JalveVanOrderTaxHelper.getInvoiceType(cfg, "09"),
                     Warehouse = new PurchaseArrivalWarehouse { Code = erpcfg.KtypeInfo?.KUserCode },
                     VoucherDate = index.billDate,
-                    ExternalCode = billCode,
+                    ExternalCode = returnID,
                     Code = billCode,
                     Partner = new PurchaseArrivalPartner { Code = erpcfg.BtypeInfo?.BUserCode },
                     Memo = index.memo,
