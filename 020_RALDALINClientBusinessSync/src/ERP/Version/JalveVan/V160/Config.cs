@@ -217,11 +217,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
             {
                 return null;
             }
-            // The LEFT JOIN from AA_PartnerClass yields a row for every class. The partner columns
-            // are filled only on the row whose class owns the new code, so the first row returned
-            // may carry an empty BtypeID.
+            // The new partner is read back by its code, with its class joined when it has one.
             string sqlGetBtype = @"SELECT a.id AS BtypeID, p.id AS ParID,a.code AS BUserCode,a.name AS BFullName 
-                FROM AA_PartnerClass p LEFT JOIN AA_Partner a ON a.idpartnerclass=p.id and a.code=@storeNo";
+                FROM AA_Partner a LEFT JOIN AA_PartnerClass p ON a.idpartnerclass=p.id WHERE a.code=@storeNo";
             db.AddInParam("storeNo", rtnStore?.storeNo);
             DataRow dr = db.GetDataRow(sqlGetBtype);
             if (rtnStore != null) rtnStore.storeID = dr["BtypeID"].ToString();
@@ -356,7 +354,7 @@ b.code as ErpBtypeNo,b.name as ErpBtypeName,qc.CreateTime";
                 }
                 sql.Append(@" 
                --编号重复
-                select(select top 1 b1.id from btype b1 where b1.code = b.code) as ErpBtypeID,
+                select(select top 1 b1.id from AA_PartnerEntity b1 where b1.code = b.code) as ErpBtypeID,
                 b.code as ErpBtypeNo,
                 (select top 1 b1.name from AA_PartnerEntity b1 where b1.code = b.code) as ErpBtypeName,0 as YsTotal,0 as YfTotal,
                 4 as Reason,0 as EcShopSupplierID,'编号重复' as message
@@ -364,7 +362,7 @@ b.code as ErpBtypeNo,b.name as ErpBtypeName,qc.CreateTime";
                 where b.disabled = 0  and (b.partnerType=226 or b.partnerType=228) GROUP BY b.code HAVING count(1) > 1
 
                 UNION all--名称重复
-                select(select top 1 b1.id from btype b1 where b1.name = b.name) as ErpBtypeID,
+                select(select top 1 b1.id from AA_PartnerEntity b1 where b1.name = b.name) as ErpBtypeID,
                 (select top 1 b1.code from AA_PartnerEntity b1 where b1.name = b.name) as ErpBtypeNo,
                 b.name as ErpBtypeName,0 as YsTotal,0 as YfTotal,
                 4 as Reason,0 as EcShopSupplierID,'名称重复' as message
@@ -423,7 +421,7 @@ b.code as ErpBtypeNo,b.name as ErpBtypeName,qc.CreateTime";
         public override List<RaldalinSupplierRelations> GetSupplierCan(IDataBase db, string ErpSupplierNo, string ErpSupplierName, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
             db.PageSize = pageSize;
-            db.AddSelect("RaldalinSupplierRelations qc LEFT JOIN AA_PartnerEntity b on b.id=qc.ErpBtypeID and qc.shopID=" + shopID, "qc.ErpBtypeID");
+            db.AddSelect("raldalin_sys_data..RaldalinSupplierRelations qc LEFT JOIN AA_PartnerEntity b on b.id=qc.ErpBtypeID and qc.shopID=" + shopID, "qc.ErpBtypeID");
             db.AddFilter("b.id is not null");
             db.AddFilter("( b.partnerType=226 or b.partnerType=228 )");
             db.ColumnNames = @"b.id as ErpBtypeID,b.code as ErpBtypeNo,b.name as ErpBtypeName ";
