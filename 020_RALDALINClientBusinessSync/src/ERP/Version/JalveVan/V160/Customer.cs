@@ -189,11 +189,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
         /// <returns></returns>
         public override BtypeInfo GetErpBtypeByUserCode(IDataBase db, Int32 shopID, String userCode)
         {
-            // This query reads btype and employee instead of AA_Partner, unlike the other lookups
-            // here.
+            // This query reads AA_Partner, like the other lookups here.
             String sql = @"select top 1 cast(b.Id as varchar(50)) as btypeid,0 as btypeid2,b.Code as busercode,b.Name as bfullname,0  soncount,b.idpartnerclass as parid,b.id as Brec,cast(idsaleman  as varchar(50)) etypeid,
                 '' as STypeID,cast(idsaledepartment  as varchar(50)) as DtypeID,'' as KTypeId 
-                      FROM btype b left join employee e on e.typeId=b.etypeid 
+                      FROM AA_Partner b 
                      WHERE b.disabled=0 and b.disabled=0 and b.code=@userCode";
 
             db.AddInParam("userCode", userCode);
@@ -252,7 +251,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
             {
                 // After creation the new customer is read back by code to learn its ERP id.
                 var sql = @"SELECT a.id AS BtypeID, p.id AS ParID,a.code AS BUserCode,a.name AS BFullName 
-                FROM AA_PartnerClass p LEFT JOIN AA_Partner a ON a.idpartnerclass=p.id and a.code=@storeNo";
+                FROM AA_Partner a LEFT JOIN AA_PartnerClass p ON a.idpartnerclass=p.id WHERE a.code=@storeNo";
 
                 // rtnStore is read earlier without a null check, so it must not be null when this
                 // method is called.
@@ -285,11 +284,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                 addMobile = relation.ErpBtypeTel
             };
 
-            // Only number and phone are copied; storeName is left unset, so the created customer
-            // gets no name from this path.
+            // Number, name and phone are copied from the relation.
             StoreModel rtnStore = new StoreModel()
             {
                 storeNo = relation.EcShopStoreNo,
+                storeName = relation.EcShopStoreName,
                 Tel = relation.ErpBtypeTel
             };
 
