@@ -149,13 +149,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                 db.AddInParam("code", pay.bankNo);
                 string strBankNoTypeName = GetBankNoTypeName(pay.payMannerID);
                 AtypeModel bankNoAccInfor = db.GetEntity<AtypeModel>(strBankNo);
-                // When the bank account is missing it is created through the SDK, but
-                // bankNoAccInfor is not re-read, so it is still null when AccountName is built
-                // below.
+                // When the bank account is missing it is created through the SDK and then read
+                // again, so bankNoAccInfor is available when AccountName is built below.
                 if (bankNoAccInfor == null)
                 {
                     //没有该银行账号信息，需要新增
                     GetBankAccount(cfg, pay, db, strBankNoTypeName);
+                    db.AddInParam("code", pay.bankNo);
+                    bankNoAccInfor = db.GetEntity<AtypeModel>(strBankNo);
                 }
                 //获取结算方式
                 string sqlJsfs = "select ss.code From AA_SettleStyle ss join raldalin_sys_data.dbo.RaldalinAtypeRelations r on r.ErpAID = ss.id where r.EcShopAID=@payMannerID";
