@@ -127,6 +127,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                 // The base unit is the one whose baseUnit is "1". If no unit has that flag, bunit
                 // is null.
                 var bunit = sku.units.FirstOrDefault(u => u.baseUnit == "1");
+                if (bunit == null)
+                {
+                    throw new BusinessException("获取商品信息失败,无基本单位信息，商品typeid=" + sku.skuNo, -1);
+                }
                 param.dto.Unit = new InventoryCreateUnit { Code = "", Name = bunit.name };
 
                 // This may replace the single unit set above with a unit group, so it must run
