@@ -108,9 +108,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             var IsSelectAll = types.Length == 0 || types.Contains("0") || types.Contains("");
 
             // This limits rows to customers in the selection, either by exact number or by having
-            // a selected number as a prefix. For example, a selected "01" admits "01.003". This
+            // a selected number followed by "." as a prefix. For example, a selected "01" admits "01.003". This
             // allows whole groups to be chosen by their parent number.
-            string strWriteSql = string.Format(" and  EXISTS(  select ID from {0}RaldalinCustomerSelect where ( erpCustomerId=b.FNumber or erpCustomerId=LEFT(b.FNumber,len(erpCustomerId)) ) and shopId={1})", "raldalin_sys_data..", cfg.shopID);
+            string strWriteSql = string.Format(" and  EXISTS(  select ID from {0}RaldalinCustomerSelect where ( erpCustomerId=b.FNumber or erpCustomerId+'.'=LEFT(b.FNumber,len(erpCustomerId)+1) ) and shopId={1})", "raldalin_sys_data..", cfg.shopID);
 
 
             //查询
