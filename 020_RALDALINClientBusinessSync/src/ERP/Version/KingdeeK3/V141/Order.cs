@@ -119,7 +119,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                             inner join ICStockBillEntry c on b.FInterID=c.FInterID
                             where a.shopId={cfg.shopID} and b.FTranType={FTranType} and a.isCancel=0 and b.FStatus=0 and a.orderID=@a_orderID";
             db.AddInParam("a_orderID", order.orderID);
-            DataRow dr = db.GetDataRow(sql);
+            DataTable dtStock = db.GetDataTable(sql);
+            DataRow dr = dtStock == null || dtStock.Rows.Count == 0 ? null : dtStock.Rows[0];
             // An order with no matching draft bill counts as deleted, so calling this again for
             // the same order is harmless.
             if (dr == null)
@@ -130,9 +131,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             if (draft == 1)
             {
                 int FInterId = dr["FInterId"].ToInt32IfNull(0);
-                // Only the warehouse of the first returned entry row is restored.
-                int FDCStockID = dr["FDCStockID"].ToInt32IfNull(0);
-                UpdateStockQty(db, FInterId, FDCStockID, true);
+                // Every warehouse that appears on the bill's entries is restored.
+                foreach (DataRow stockRow in dtStock.Rows)
+                {
+                    int FDCStockID = stockRow["FDCStockID"].ToInt32IfNull(0);
+                    UpdateStockQty(db, FInterId, FDCStockID, true);
+                }
                 //代表是草稿
                 sql = $@"delete from ICStockBillEntry where FInterId={FInterId};
                         delete from ICStockBill where FInterId={FInterId};";
@@ -840,7 +844,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                         set FQty=a.FQty{0}b.FQty
                         from ICInventory a
                         inner join ICStockBillEntry b on a.FItemID=b.FItemID
-                        where a.FStockID={1} and b.FInterID={2}", isAdd ? "+" : "-", stockID, indexId);
+                        where a.FStockID={1} and b.FDCStockID={1} and b.FInterID={2}", isAdd ? "+" : "-", stockID, indexId);
             db.ExecSQL(sql);
         }
         #endregion
