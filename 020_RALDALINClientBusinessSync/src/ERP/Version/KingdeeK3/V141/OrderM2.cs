@@ -281,8 +281,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                     db.RollbackTransaction();
                     return "";
                 }
-                // Any other id below 1 means no usable FInterID was allocated, so nothing from
-                // this order may stay.
+                // Any other id below 1 means no usable FInterID was allocated or the header was
+                // not written, so nothing from this order may stay.
                 if (mainId < 1)
                 {
                     db.RollbackTransaction();
@@ -429,7 +429,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             db.AddInParam("FAreaPS", FAreaPS);
             db.AddInParam("FSysStatus", 2);
             db.AddInParam("FPlanCategory", 1);
-            db.ExecSQL(sql);
+            if (!db.ExecSQL(sql))
+            {
+                return 0;
+            }
             return mainId;
         }
         /// <summary>
