@@ -99,9 +99,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 {sqlWhere}";
 
             db.AddSelect($"({where})y", "y.ErpProductID");
-            // PriceUpdateTime is the same current time for every row, so this sort does not set a
-            // stable order between pages.
-            db.SortColumnNames = "y.PriceUpdateTime asc";
+            // Sorted on the item key so the order stays the same between pages.
+            db.SortColumnNames = "y.ErpProductID asc";
             db.PageSize = pageSize;
             return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
         }
