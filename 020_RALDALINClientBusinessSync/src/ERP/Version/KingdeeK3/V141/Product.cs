@@ -657,7 +657,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             string sql_select;
             // When RaldalinProductRelationsDetail exists, SKU ids are read from it instead of the
             // relations table.
-            sql_select = @"SELECT 1 FROM sysobjects WHERE id = OBJECT_ID('[RaldalinProductRelationsDetail]') AND OBJECTPROPERTY(id, 'IsUserTable') = 1";
+            sql_select = string.Format(@"SELECT 1 WHERE OBJECT_ID('{0}RaldalinProductRelationsDetail', 'U') IS NOT NULL", raldalinDataPrefix);
             if (db.GetBoolean(sql_select))
             {
                 tableName = raldalinDataPrefix + "RaldalinProductRelationsDetail";
