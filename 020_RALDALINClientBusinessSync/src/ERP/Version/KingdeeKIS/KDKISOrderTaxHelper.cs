@@ -58,7 +58,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS
                 Money = item.total.ToDecimalIfNull(0);
                 Price = item.price.ToDecimalIfNull(0);
             }
-            disPrice = Price;
+            disPrice = isUseTax ? Price : disPrice;
             disMoney = Math.Round(disMoney, 2);
             Money = Math.Round(Money, 2);
             TaxMoney = Math.Round(TaxMoney, 2);
