@@ -264,9 +264,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
                 if (!db.ExecSQL(goodsDetailSql))
                     return "导入订单明细失败【" + details[i].skuName + "】";
               
-              // The stock update runs after each inserted line and covers every line of the bill
-              // so far, so with two lines the first line's quantity is subtracted twice.
-              UpdateStockQty(db, indexId, kType.ToInt32IfNullOrEmpty() ,false);//扣减
+              // The stock update runs after each inserted line and covers only that line.
+              SubtractStockQty(db, kType.ToInt32IfNullOrEmpty(), ptypeid, od.qty);//扣减
             }
 
             return "";
@@ -316,9 +315,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
             if (!db.ExecSQL(GetOrderDetailSql()))
                 return "导入订单明细运费失败";
             
-            // The stock update here again covers every entry of the bill, including the product
-            // lines already subtracted in addOrderDetail.
-            UpdateStockQty(db, indexId,  erpcfg.KTypeId.ToInt32IfNullOrEmpty() ,false);//扣减
+            // The stock update here covers only the fee line.
+            SubtractStockQty(db, erpcfg.KTypeId.ToInt32IfNullOrEmpty(), ptypeId, 1);//扣减
             return "";
         }
 
@@ -349,7 +347,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
                 var FID = oldOrder["FID"].ToInt32IfNull();
                 var FSCStockID= oldOrder["FSCStockID"].ToInt32IfNull();
                 //恢复库存
-                UpdateStockQty(db, FID, FSCStockID ,true);
+                db.ExecSQL($@"update a set FQty=a.FQty+b.FQty
+                        from t_cc_inventory a
+                        inner join (select FItemID,FSCStockID,sum(FQty) as FQty from T_CC_StockBillEntry where FID={FID} group by FItemID,FSCStockID) b
+                        on a.FItemID=b.FItemID and a.FStockID=b.FSCStockID");
 
                 //删除订单
                 delSql = $@"delete from T_CC_StockBillEntry where FID={FID};
@@ -395,6 +396,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
                         inner join T_CC_StockBillEntry b on a.FItemID=b.FItemID
                         where a.FStockID={stockID} and b.FID={indexId}";
             db.ExecSQL(updateSql);
+        }
+
+        private void SubtractStockQty(IDataBase db, int stockID, object itemID, object qty)
+        {
+            db.AddInParam("stk_item", itemID);
+            db.AddInParam("stk_qty", qty);
+            db.ExecSQL($"update t_cc_inventory set FQty=FQty-@stk_qty where FStockID={stockID} and FItemID=@stk_item");
         }
 
         /// <summary>
