@@ -82,7 +82,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
                     db.RollbackTransaction();
                     return "";
                 }
-                // Any other value below 1 means no usable primary key came back from GetICMaxNum.
+                // Any other value below 1 means no usable primary key came back from GetICMaxNum
+                // or the header insert failed.
                 if (indexId < 1)
                 {
                     db.RollbackTransaction();
@@ -329,7 +330,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
             db.AddInParam("FAddress", order.addAddr);
             db.AddInParam("FPhone", order.addMobile);
             db.AddInParam("FSaveDate", order.createTime.ToDateTimeIfNull(DateTime.MinValue).ToString("yyyy-MM-dd"));
-            db.ExecSQL(sql);
+            if (!db.ExecSQL(sql))
+            {
+                return 0;
+            }
 
             // This returns the key from GetICMaxNum, not a value read back from the insert.
             return FID;
