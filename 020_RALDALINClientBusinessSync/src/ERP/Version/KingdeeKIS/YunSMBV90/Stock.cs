@@ -61,7 +61,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
                 s.FNumber as ErpStorageNo,
                 s.FName as ErpStorageName,
                 isnull(gs.Qty,0) as Qty,
-                1 as type 
+                1 as type,
+                ROW_NUMBER() OVER (ORDER BY qp.EcShopSkuID, qs.EcShopStorageID, p.FItemID, s.FItemID) as RowKey 
             FROM {0}RaldalinProductRelations qp
             inner join {1}RaldalinStorageRelations qs on qp.shopId=qs.shopId
             inner JOIN t_ICItem p on qp.ErpProductID=p.FItemID
@@ -76,7 +77,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
             and (gsk.Qty!=isnull(gs.qty,0) or gsk.Qty is null){6}",
             RaldalinDataBaseName, RaldalinDataBaseName, RaldalinDataBaseName, shopID, shopID, shopID, filterString.ToString());
             
-            db.AddSelect("(" + sql + ")y", "y.EcShopSkuID");
+            db.AddSelect("(" + sql + ")y", "y.RowKey");
             db.PageSize = param.pageSize;
             int recordCount, totalPageNumber;
 
@@ -135,13 +136,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
         {
             List<StockInfo> canDataList = new List<StockInfo>();
             db.PageSize = pageSize;
-            // Paging key is p.FItemID. An item held in several warehouses yields several rows with
-            // that same key.
-            db.AddSelect(string.Format(@"(select FItemID,FStockID,SUM(FQty) as Qty from t_cc_inventory group by FItemID,FStockID) gs 
+            // Paging key is gs.RowKey, one value per item and warehouse row.
+            db.AddSelect(string.Format(@"(select FItemID,FStockID,SUM(FQty) as Qty,ROW_NUMBER() OVER (ORDER BY FItemID,FStockID) as RowKey from t_cc_inventory group by FItemID,FStockID) gs 
                 LEFT JOIN t_ICItem p on p.FItemID = gs.FItemID
                 LEFT JOIN t_Stock s on s.FItemID = gs.FStockID
                 LEFT JOIN {0}RaldalinProductRelations qp on qp.ErpProductID = p.FItemID and qp.shopID={1}
-                LEFT JOIN {2}RaldalinStorageRelations qs on qs.ErpStorageID = s.FItemID and qs.shopID={3}", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID), "p.FItemID");
+                LEFT JOIN {2}RaldalinStorageRelations qs on qs.ErpStorageID = s.FItemID and qs.shopID={3}", "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID), "gs.RowKey");
             db.AddFilter("(qp.EcShopSkuID is NULL or qs.EcShopStorageID is NULL)");
             db.ColumnNames = @"p.FItemID as Prec ,p.FNumber as ErpProductNo,p.FName as ErpProductName,s.FItemID as Krec,
             s.FNumber as ErpStorageNo,s.FName as ErpStorageName,gs.Qty as Qty";
