@@ -438,9 +438,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                 {
                     return "导入订单明细失败【" + details[i].skuName + "】";
                 }
-                // The update joins every entry of the bill on item ID, so rows written earlier for
-                // the same item in the same warehouse are subtracted again on each later pass.
-                UpdateStockQty(db, indexId, ktype.ToInt32IfNullOrEmpty(), false);
+                // Only the line just written is subtracted, from the warehouse of that line.
+                UpdateEntryStockQty(db, indexId, i + 1, false);
             }
             return "";
         }
@@ -485,7 +484,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             {
                 return "导入订单明细运费失败";
             }
-            UpdateStockQty(db, indexId, erpcfg.KTypeId.ToInt32IfNullOrEmpty(), false);
+            UpdateEntryStockQty(db, indexId, index.orderItems.Count + 1, false);
             return "";
         }
         /// <summary>
@@ -502,8 +501,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                             inner join ICStockBillEntry c on b.FInterID=c.FInterID
                             where a.shopId={cfg.shopID} and b.FTranType={FTranType} and a.isCancel=0 and b.FStatus=0 and a.orderID=@a_orderID";
             db.AddInParam("a_orderID", order.orderID);
-            // With several warehouses on the bill, only the first row's FDCStockID is used for
-            // restoring inventory.
+            // Inventory is restored to each line's own warehouse; the first row only supplies the
+            // bill key and draft state.
             DataRow row = db.GetDataRow(sql);
             if (row == null)
             {
@@ -516,7 +515,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                 int FDCStockID = row["FDCStockID"].ToInt32IfNull();
                 // Inventory is added back before the entries are deleted, because the update reads
                 // quantities from ICStockBillEntry.
-                UpdateStockQty(db, FInterId, FDCStockID, true);
+                UpdateEntryStockQty(db, FInterId, 0, true);
                 sql = $@"delete from ICStockBillEntry where FInterId={FInterId};
                         delete from ICStockBill where FInterId={FInterId};";
                 db.ExecSQL(sql);
@@ -555,6 +554,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                         from ICInventory a
                         inner join ICStockBillEntry b on a.FItemID=b.FItemID
                         where a.FStockID={stockID} and b.FInterID={indexId}";
+            db.ExecSQL(sql);
+        }
+        private void UpdateEntryStockQty(IDataBase db, int indexId, int entryId, bool isAdd)
+        {
+            // entryId 0 means every line of the bill; each line uses its own FDCStockID.
+            String entryWhere = entryId > 0 ? $" and FEntryID={entryId}" : "";
+            String sql = $@"update ICInventory
+                        set FQty=a.FQty{(isAdd ? "+" : "-")}b.FQty
+                        from ICInventory a
+                        inner join (select FItemID,FDCStockID,sum(FQty) as FQty from ICStockBillEntry
+                                    where FInterID={indexId}{entryWhere} group by FItemID,FDCStockID) b
+                        on a.FItemID=b.FItemID and a.FStockID=b.FDCStockID";
             db.ExecSQL(sql);
         }
         /// <summary>
