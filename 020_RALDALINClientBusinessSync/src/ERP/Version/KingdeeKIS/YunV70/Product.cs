@@ -71,14 +71,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             {
                 topText = "top " + top;
             }
-            // A relation is due for deletion when its ErpProductID has no row left in t_ICItem.
+            // A relation is due for deletion when its ErpProductID has no row left in t_Item or
+            // that row is marked deleted.
             // Rows that already have a delete failure (state 3) are left out, and the shop filter
             // is repeated in the WHERE because the join condition alone does not restrict qp.
             string sql = string.Format(@"select {0} qp.ErpProductID,qp.EcShopProductID,qp.EcShopSkuID,'3' as Reason
             from {1}RaldalinProductRelations qp 
-            LEFT JOIN t_ICItem p on qp.ErpProductID=p.FItemId and qp.shopID={2} 
+            LEFT JOIN t_Item p on qp.ErpProductID=p.FItemId and qp.shopID={2} 
             left join {3}raldalinProductFail qpf on qpf.ErpProductID=qp.ErpproductID and qpf.shopID={4} and qpf.state=3
-            where p.FItemId is NULL and qpf.ErpProductID is null and qp.shopID={5} ",topText, SysDataDBName, shopID,SysDataDBName,shopID,shopID);
+            where (p.FItemId is NULL or p.FDeleted=1) and qpf.ErpProductID is null and qp.shopID={5} ",topText, SysDataDBName, shopID,SysDataDBName,shopID,shopID);
             return db.GetEntityList<RaldalinProductRelations>(sql);
         }
 
