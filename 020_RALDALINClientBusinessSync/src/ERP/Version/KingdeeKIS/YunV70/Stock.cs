@@ -158,7 +158,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             LEFT JOIN t_Stock s on s.FItemID=gs.FStockID
             LEFT JOIN {0}RaldalinProductRelations qp on qp.ErpProductID=p.FItemID and qp.shopID={1}
             LEFT JOIN {2}RaldalinStorageRelations qs on qs.ErpStorageID=s.FItemID and qs.shopID={3}
-            LEFT join {4}RaldalinStock gsk  on gsk.ErpProductID=p.FItemID and gs.FStockID=gsk.ErpStorageID and qs.shopID={5}
+            LEFT join {4}RaldalinStock gsk  on gsk.ErpProductID=p.FItemID and gs.FStockID=gsk.ErpStorageID and gsk.shopID={5}
             where 
             (gsk.Qty!=gs.FQty or gsk.qty is null)
             and qp.ErpProductID=p.FItemID and qs.ErpStorageID=s.FItemID
