@@ -295,8 +295,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom.Base
         /// <returns></returns>
         public string GetPDDetailSql(List<String> ids)
         {
-            // UsedType comes from the document-level diff_qty, not the line's own difference.
-            // Every line of a stocktake with a negative total difference gets 1, and all other
+            // UsedType comes from each line's own difference, mdiff_qty.
+            // A line with a negative difference gets 1, and all other
             // lines get 2.
             var sql = $@"
                     SELECT
@@ -337,7 +337,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom.Base
                     ''  JobNumber,
                     ''  OutFactoryDate,
                     ''  UsefulEndDate,
-                    case when a.diff_qty < 0 then  1 else 2 end   UsedType
+                    case when b.mdiff_qty < 0 then  1 else 2 end   UsedType
                     FROM inventoryitems B
                     INNER JOIN inventories A ON B.inventory_id=a.id
                     INNER JOIN products c on b.product_id=c.id
