@@ -70,7 +70,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KmJxc.Base
             var warehouseCode = query.dicWhere["warehouseCode"].ToStringIfNull("");
             if (!string.IsNullOrEmpty(warehouseCode))
             {
-                where += " and (a.branch_name = @warehouseCode)"; db.AddInParam("warehouseCode", warehouseCode);
+                where += " and (a.branch_no = @warehouseCode)"; db.AddInParam("warehouseCode", warehouseCode);
             }
             db.PageSize = query.pageSize;
             var strSql = $@"                        
