@@ -43,7 +43,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.FKSWGLXT
             string _shopValues = GetQuerySpecialKeyWords(shopId);
             if (_shopValues == "") { return _getProductSkuSql; }
             // The SKU query filters on PP, not on item_class as the product query does.
-            return _getProductSkuSql + " and  a.PP in " + _shopValues;
+            return _getProductSkuSql.Replace("where a.CPBH != '---'", "where a.CPBH != '---' and  a.PP in " + _shopValues);
         }
         protected override string _getProductSql
         {
