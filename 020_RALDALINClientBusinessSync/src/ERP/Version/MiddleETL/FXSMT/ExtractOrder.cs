@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.FXSMT
             get
             {
                 // Each entry is queried as its own bsType; empty means one unfiltered query.
-                return new List<string>() { "销售单", "销售退货单", "采购单" };//一个值的时候返回null或者空set
+                return new List<string>() { "销售单", "销售退货单", "采购单", "采购退货单" };//一个值的时候返回null或者空set
             }
         }
         #endregion
