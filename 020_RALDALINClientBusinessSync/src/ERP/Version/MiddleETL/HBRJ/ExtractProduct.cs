@@ -49,7 +49,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.HBRJ
             {
                 // Each goods gives a base-unit row and, only when the package unit is set and
                 // differs from the base unit, a second package-unit row with the same skuId, so
-                // skuId is not unique. The base-unit row takes its rate from mpackunitqty.
+                // skuId is not unique. The base-unit row has a rate of 1.
                 return @"
 	                    select * from ( 
                         SELECT 
@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.HBRJ
                          a.mycode  skuCode ,
                          a.goodsname  skuName,
                          a.unit  skuUnitName,
-                         mpackunitqty skuUnitRate,
+                         1 skuUnitRate,
                          ''      ecSkuId,
                          ''      ecSkuCode,
                          ''      ecSkuName,
