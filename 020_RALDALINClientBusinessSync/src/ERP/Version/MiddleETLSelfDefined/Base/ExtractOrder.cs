@@ -353,7 +353,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
 		                             from  RaldalinExtractOrderOriginal  A
 		                             INNER JOIN RaldalinExtractOrderItemsOriginal B ON A.ErpOrderId=B.ErpOrderId AND A.ErpOrderNo=B.ErpOrderNo AND A.OrderTypE=B.OrderType      
 		                             WHERE  a.billdate>=DATETIME('{DateTime.Now.Date.AddDays(-95).ToDateTimeStr()}')
-		                             GROUP BY A.ErpOrderId,A.ErpOrderId,A.ErpOrderNo
+		                             GROUP BY A.ErpOrderId,A.ErpOrderNo,A.OrderType
                             ) b where  RALDALINExtractOrder.ErpOrderId=b.ErpOrderId AND RALDALINExtractOrder.ErpOrderNo=b.ErpOrderNo and RALDALINExtractOrder.OrderType=b.OrderType and  (round(RALDALINExtractOrder.DetailQty,6)<>b.DetailQty or  RALDALINExtractOrder.DetailRowCount<>b.DetailRowCount )
                              ) ";
             db.ExecSQL(jbNotUpDataSql);
@@ -370,8 +370,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
         {
             // Waits for a running deleted-order listing to finish before the original tables are
             // cleared.
-            while (IsExcuseGetDel == true) { System.Threading.Thread.Sleep(1000); }
-            IsGetOriginalData = true;
+            while (true) { lock (lockKey) { if (!_isExcuseGetDel) { _isGetOriginalData = true; break; } } System.Threading.Thread.Sleep(1000); }
             try
             {
                 // Cleared before any work starts, so a failure is not retried by this instance.
@@ -633,8 +632,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
         {
             // Waits for a running original-data refresh, because a half-rebuilt original table
             // would make present orders look deleted.
-            while (IsGetOriginalData == true) { System.Threading.Thread.Sleep(1000); }
-            IsExcuseGetDel = true;
+            while (true) { lock (lockKey) { if (!_isGetOriginalData) { _isExcuseGetDel = true; break; } } System.Threading.Thread.Sleep(1000); }
             try
             {
                 var startTimeStr = DateTime.Now.Date.AddDays(-60).ToDateTimeStr();
