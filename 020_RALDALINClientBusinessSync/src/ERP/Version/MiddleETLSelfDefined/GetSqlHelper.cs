@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using Raldalin.DESEncrypt;
 using RALDALIN.Client.Infrastructure;
@@ -10,11 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined
     {
 
         static string sqlbasePath = "c:/qctetl/";
-        /// <summary>
-        /// Cached for the whole process after the first successful load, regardless of which shop
-        /// requested it.
-        /// </summary>
-        private static SqlGennerParam _sqlparam;
+        private static readonly ConcurrentDictionary<int, SqlGennerParam> _sqlparams = new ConcurrentDictionary<int, SqlGennerParam>();
 
         public static SqlGennerParam GetSqlParam(int shopid)
         {
@@ -22,10 +19,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined
             string appsercet = WebConfigHelper.GetappSettings(shopid.ToString(), "appsercet");
             //得到文件路径
             var fileName = string.Format("{0}raldalin.sec", shopid);
-            // Once cached, the stored parameters are returned for every shop id.
-            if (_sqlparam!=null)
+            // Once cached, the stored parameters are returned for that shop id.
+            SqlGennerParam cached;
+            if (_sqlparams.TryGetValue(shopid, out cached) && cached != null)
             {
-                return _sqlparam;
+                return cached;
             }
             string fullpath = Path.Combine(sqlbasePath, fileName);
             // A missing file yields null and nothing is cached, so the next call tries again.
@@ -37,9 +35,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined
             var content=File.ReadAllText(fullpath);
             // The file content is DES-decrypted with the shop's appsercet setting and then parsed
             // as JSON.
-            _sqlparam=DESEncrypt.Decrypt(content,appsercet).ParseFormJson<SqlGennerParam>();
+            var param=DESEncrypt.Decrypt(content,appsercet).ParseFormJson<SqlGennerParam>();
+            if (param != null)
+            {
+                _sqlparams[shopid] = param;
+            }
             
-            return _sqlparam;
+            return param;
         }
     }
 }
