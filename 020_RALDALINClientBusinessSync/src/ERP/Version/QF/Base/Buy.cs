@@ -454,13 +454,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
 
             // Batch id 0 marks the retry as coming from a log entry rather than a scheduled batch.
             string result = addErpBuy(cfg, 0, buyResult.result.buys[0]);
-            // "1" and an empty string, success and duplicate, are passed straight back; only "0"
+            // "0" and an empty string, failure and duplicate, are passed straight back; only "1"
             // reaches the state update.
-            if (result != "0")
+            if (result != "1")
                 return result;
 
-            // The log entry is set to state 1 only after a failed retry, and the method then
-            // returns "0".
+            // The log entry is set to state 1 only after a successful retry, and the method then
+            // returns "0", which the caller reads as success.
             logdal.UpdateState(db, logId, 1, log.OrderId, cfg.shopID.ToString());
 
             return "0";
