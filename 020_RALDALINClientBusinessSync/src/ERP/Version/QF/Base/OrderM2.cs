@@ -680,7 +680,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             {
                 // Deletes the bill lines first and then the header. The draft=1 and bill type
                 // conditions keep approved bills and other bill types out of the delete.
-                sql = @"delete from SaleBill where BillId in (select BillId from BillIndex where billId=@billNumberID and draft=1 and billtype=@billtype);
+                sql = @"delete from SendBill where BillId in (select BillId from BillIndex where billId=@billNumberID and draft=1 and billtype=@billtype);
                         delete from BillIndex where BillId=@billNumberID and draft=1 and billtype=@billtype";
                 db.AddInParam("billNumberID", dt["BillID"].ToString());
                 db.AddInParam("billtype", BillType);
