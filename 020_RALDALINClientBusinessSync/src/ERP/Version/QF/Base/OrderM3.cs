@@ -407,7 +407,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             // When freight is not imported as its own line, freight is taken out of the total;
             // e.g. 100 - dlyFee 8 = 92. When it is imported, the freight line carries it and the
             // total keeps it.
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 TotalMoney -= index.dlyFee.ToDecimalIfNull();// 如果同步运费 则不减运费
             }
