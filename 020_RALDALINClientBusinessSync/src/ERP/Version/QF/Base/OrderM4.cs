@@ -38,13 +38,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             string sql = @"select a.orderID,a.erpOrderNo,a.issync,a.billType,b.draft,b.BillID
                             from RaldalinNewOrder a
                             left join BillIndex b on a.erpOrderNo = b.Billcode
-                            where a.isCancel =0  and b.draft=1 and a.shopId = '" + cfg.shopID.ToString() + "' and a.orderID=@orderID";
+                            where a.isCancel =0  and b.draft=1 and b.billtype in (" + XSBilltype + "," + PSBilltype + ") and a.shopId = '" + cfg.shopID.ToString() + "' and a.orderID=@orderID";
             db.AddInParam("orderID", order.orderID);
-            db.AddInWhere("b.billtype", XSBilltype);
             var srcEntity = db.GetEntity<RaldalinNewOrder>(sql);
             // The stored bill type decides which importer deletes the bill. 704 goes to
             // distribution, and everything else goes to sales.
-            if (srcEntity.BillType == PSBilltype)
+            if (srcEntity != null && srcEntity.BillType == PSBilltype)
             {
                 return SyncFactory.GetOrderM2(cfg.shopID.ToString()).delErpOrder(db, cfg, order);
             }
