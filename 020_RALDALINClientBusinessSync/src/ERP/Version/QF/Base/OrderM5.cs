@@ -46,9 +46,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             db.AddInParam("shopId", cfg.shopID.ToString());
             db.AddInParam("orderID", order.orderID);
             RaldalinNewOrder orderModel = db.GetEntity<RaldalinNewOrder>(sql);
-            // If no row matches the shop and order, GetEntity may return null, and reading
-            // BillType would then throw.
-            if (orderModel.BillType == BillType)
+            // If no row matches the shop and order, GetEntity may return null, and the order is
+            // then handed to the sales order service.
+            if (orderModel != null && orderModel.BillType == BillType)
             {
                 return delErpOrder1(db, cfg, orderModel);
             }
@@ -181,9 +181,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                         _num.failCount++;
                         break;
                 }
-                // Both "1" and "" count as success for callEvent. AddErpOrder as shown only
-                // returns "1" or "0", so in practice "" is only counted when an override returns
-                // it.
+                // Both "1" and "" count as success for callEvent. AddErpOrder returns "" when the
+                // order already exists.
                 bool isSuccess = re == "1" || re == "";
                 callEvent(cfg, orders[i], isSuccess);
             }
@@ -283,7 +282,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
         }
         /// <summary>
         /// A customer with a POS record of PosType "1" is imported as a transfer bill; every other
-        /// customer goes to the sales import. The result is always "1" or "0".
+        /// customer goes to the sales import. The result is "1", "" when the order already exists,
+        /// or "0".
         /// </summary>
         public virtual string AddErpOrder(RaldalinConfig cfg, int jobbatchId, OrderIndexResult order, string ErpOrderNo)
         {
@@ -316,8 +316,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 {
                     re = SyncFactory.GetOrderM3(cfg.shopID.ToString()).ImportOrder(cfg, jobbatchId, orders);
                 }
-                // An existing order makes successCount 0, so it is reported as "0" here.
-                return re != null && re.successCount > 0 ? "1" : "0";
+                // An existing order makes successCount 0 and existCount positive, so it is reported as "" here.
+                return re != null && re.successCount > 0 ? "1" : (re != null && re.existCount > 0 ? "" : "0");
             }
             catch (Exception ex)
             {
