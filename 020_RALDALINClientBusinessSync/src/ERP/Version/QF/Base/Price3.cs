@@ -81,6 +81,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 from 
                 TrackSalePrice a
                 inner join ptype p on a.prec=p.rec
+                inner join btype b on a.brec=b.rec
                 inner join RaldalinCustomerRelations c on a.brec=c.ErpBtypeID and c.shopId={0}
                 inner join RaldalinProductRelations  d on a.prec=d.ErpProductID and d.shopId={1}
                 where 1=1 and a.RaldalinUpdateTime>{2}
