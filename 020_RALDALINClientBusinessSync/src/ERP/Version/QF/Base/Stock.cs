@@ -516,7 +516,7 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qsk.qty as Qty,qsk.creat
             }
             if (ptypeCode == null || ptypeCode.Count == 0)
             {
-                sql.Append(" where b.UserCode in (" + ptypeCode.ToJoinSqlString() + ")");
+                sql.Append(" where 1=0");
             }
             else
             {
