@@ -43,13 +43,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 // Paging happens in memory after the whole statement is loaded, so the stored
                 // procedure is called for every page. For example, pageIndex 2 with pageSize 20
                 // keeps the rows that follow getStart's offset.
-                list = list.Skip(pageHelper.getStart(model.pageIndex, model.pageSize)).Take(model.pageSize).ToList();
+                int rowIndex = pageHelper.getStart(model.pageIndex, model.pageSize);
+                list = list.Skip(rowIndex).Take(model.pageSize).ToList();
                 foreach (var row in list)
                 {
-                    // This matches the paged row back to its source row by BillCode. First() takes
-                    // the first match, so a repeated BillCode reads the first row's values, and a
-                    // row with no match throws instead of returning null.
-                    DataRow dataRow = dt.Select("BillCode='" + EscapeSql(row.BillCode) + "'").First();
+                    // This matches the paged row back to its source row by position, since the
+                    // list keeps the table's row order, so each row reads its own values.
+                    DataRow dataRow = dt.Rows[rowIndex++];
                     if (dataRow != null)
                     {
                         // A blank or unparsable BillDate falls back to today's date.
@@ -69,8 +69,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             result.pageSize = model.pageSize;
             result.pageIndex = model.pageIndex;
             // The total counts all rows before paging, so the caller can work out the page count.
-            // The line reads dt directly, so it runs only when GetDataTable returned a table.
-            result.total = dt.Rows.Count;
+            // When GetDataTable returned no table, the total is 0.
+            result.total = dt != null ? dt.Rows.Count : 0;
             DataTable dtYE = GetWLYE(db, model);
             if (dtYE != null && dtYE.Rows.Count > 0)
             {
