@@ -95,10 +95,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF
 
         public static string GetErpVchType(EnumUpOrderType enumUp)
         {
-                // Single throws when several codes map to the given type, as with codes 17 and 21.
+                // When several codes map to the given type, as with codes 17 and 21, the first one is returned.
                 if (_EnumUpOderType.ContainsValue(enumUp))
                 {
-                    return _EnumUpOderType.Single(x => x.Value == enumUp).Key;
+                    return _EnumUpOderType.First(x => x.Value == enumUp).Key;
                 }
                 else { return ""; }
         }
