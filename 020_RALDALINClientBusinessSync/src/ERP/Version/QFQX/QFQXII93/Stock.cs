@@ -130,7 +130,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII93
                 gbi.GoodsBatchID = item["StockUniqueid"].ToString();
                 gbi.GoodsOrderID = item["ProviderId"].ToString();
                 gbi.Qty = item["qty"].ToDecimalIfNull(0M);
-                gbi.UsefulEndDate = param.usefulEndDate;
+                gbi.UsefulEndDate = item["svp"].ToString();
                 //当库存大于数量时，读满足条件的第一条记录中库存
                 if (param.Qty <= gbi.Qty)
                 {
