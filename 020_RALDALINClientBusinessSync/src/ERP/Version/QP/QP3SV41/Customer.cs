@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                     qr.EcShopStoreID
                 from btype b
                 left join employee e on e.typeId=b.etypeid
-                left join Stock sk on sk.STypeID=e.STypeID and sk.typeId<>'00000'
+                outer apply (select top 1 s2.typeId from Stock s2 where s2.STypeID=e.STypeID and s2.typeId<>'00000' order by s2.rec) sk
                 inner join RaldalinCustomerRelations qr on qr.ErpBtypeID=b.rec
                 where qr.shopID=@shopID and qr.EcShopStoreID in(" + userIdList.ToJoinString(',') + "); ";
 
