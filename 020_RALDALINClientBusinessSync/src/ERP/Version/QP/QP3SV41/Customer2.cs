@@ -177,7 +177,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             if (isALL || ReasonTypes.Contains("3"))
             {
                 if (alSql.Length > 0) { alSql.AppendLine(" union ALL "); }
-                // Deleted: a relation whose btype row is gone or has moved out of "00001". The
+                // Deleted: a relation whose btype row is gone, soft-deleted or has moved out of "00001". The
                 // shop test sits in the join, so it is repeated in WHERE to limit the rows to this
                 // shop.
                 alSql.AppendFormat(@" 
