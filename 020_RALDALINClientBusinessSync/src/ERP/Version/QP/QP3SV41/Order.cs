@@ -1169,7 +1169,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             // to the shop storage, with 0 when no mapping exists.
             string sql = @"select a.ID,returnedOrderID,erpReturnedOrderID,a.issync,
                             isnull((select ecshopStorageID from RaldalinStorageRelations where shopId=@shopID and ErpStorageID=
-                            (select typeid from Stock where typeid=b.ktypeid)),0) as returnStorageID    
+                            (select rec from Stock where typeid=b.ktypeid)),0) as returnStorageID    
                             from  RaldalinNewReturnedOrder a 
                             left join BillIndex b on a.erpReturnedOrderID=b.BillCode
                             where a.issync=0 and b.ifcheck='t' and a.shopId=@shopID";
