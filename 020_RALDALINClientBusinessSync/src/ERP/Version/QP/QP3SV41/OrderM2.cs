@@ -483,6 +483,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
             // The fee line's Id is numbered one after the product lines. For example, an order
             // with 3 items gets Id 4 for the fee.
             db.AddInParam("Id", index.orderItems.Count + 1);
+            db.AddInParam("NUnitID", munitId);
+            db.AddInParam("NQty", 1);
+            db.AddInParam("UnitRate", munitrate);
             // Every column listed in GetOrderDetailSql needs a parameter with the same name added
             // before this call.
             if (!db.ExecSQL(GetOrderDetailSql()))
