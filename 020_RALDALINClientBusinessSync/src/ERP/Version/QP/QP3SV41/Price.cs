@@ -172,7 +172,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                  P.FullName as ErpProductName,c.EcShopStoreID as storeId,d.EcShopSkuID as skuId,d.OwnerID as SkuOwnerId,
                  d.EcShopProductID as ProductID,b.FullName as storeName,ISNULL(un.Id,0) as UnitID,p.Unit1 as ErpUnit
                 from 
-                PriceTrack a
+                PriceTrack_Sale a
                 left join btype b on a.BtypeID=b.typeId
                 left join ptype p on a.PtypeID=p.typeId
                 Left join UniteName un on un.UniteName=p.Unit1
