@@ -180,7 +180,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                    left join RaldalinCustomerRelations c on b.Bid = c.ErpBtypeID and c.shopId ={2}
                    left join RaldalinProductRelations d on p.Pid = d.ErpProductID and d.shopId ={3}
                    left JOIN PType_Units pu ON raldalin.ErpUnitId = pu.UnitsId
-                   left join PriceTrack a on a.BtypeID = b.typeId and a.PtypeID = p.typeId  and raldalin.ErpUnitId = pu.UId {4} 
+                   left join PriceTrack a on a.BtypeID = b.typeId and a.PtypeID = p.typeId  and raldalin.ErpUnitId = pu.UnitsId {4} 
                   where
                   b.typeId is not null and p.typeId is not NULL
                   and d.EcShopSkuID is not null and c.EcShopStoreID is not null
