@@ -27,8 +27,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP
                     atype = atypeService.GetAtypeByEcshopPayName(db, cfg.shopID, payName);
                 }
             }
-            // A found atype with an empty aTypeId is still assigned, so AtypeId can become empty.
-            if (atype != null)
+            // Only a found atype with a non-empty aTypeId is assigned.
+            if (atype != null && !string.IsNullOrEmpty(atype.aTypeId))
             {
                 erpcfg.AtypeId = atype.aTypeId;
             }
