@@ -16,15 +16,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP
 
         }
         /// <summary>
-        /// Calculates a line's quantity, prices, discount and tax. erpPtype is read before its null
-        /// check, so a null erpPtype throws here.
+        /// Calculates a line's quantity, prices, discount and tax. A null erpPtype leaves the unit
+        /// fields at their defaults.
         /// </summary>
         public QPOrderTaxHelper(OrderDetailResult item, PtypeInfo erpPtype, RaldalinConfig cfg)
             {
-                var erpPtypeID = erpPtype.PtypeID;
-                this.baseUnitId = erpPtype.Unit1;
-                this.MUnitID = erpPtype.Unit2;
-                this.unitRate = erpPtype.UnitRate;
+                var erpPtypeID = erpPtype?.PtypeID;
+                this.baseUnitId = erpPtype?.Unit1;
+                this.MUnitID = erpPtype?.Unit2;
+                this.unitRate = erpPtype?.UnitRate ?? 0;
 
 
                 int orderTaxType = cfg.OrderTaxType;
@@ -54,7 +54,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP
                 if (OrderImportUtil.isMatchUnit(cfg)
                     && !string.IsNullOrEmpty(item.maxPrice)
                     && item.maxUnitRate.ToDecimalIfNull() == this.unitRate
-                    && item.maxUnit.ToStringIfNull() == this.baseUnitId.ToStringIfNull())
+                    && item.maxUnit.ToStringIfNull() == this.MUnitID.ToStringIfNull())
                 {
 
                     this.MPrice = item.maxPrice.ToDecimalIfNull();
@@ -163,7 +163,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP
                     return;
                 }
                 decimal taxRate = tax / 100;
-                this.TaxedPrice = this.Price;
+                this.TaxedPrice = this.disPrice;
                 // Example: TaxedMoney 113 at 13 gives disMoney 100 and TaxMoney 13. Price and
                 // Money are overwritten with the net values.
                 this.disMoney = this.TaxedMoney / (1 + taxRate);
