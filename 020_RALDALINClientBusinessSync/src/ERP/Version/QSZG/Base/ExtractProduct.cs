@@ -50,7 +50,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
 
             string sql = string.Format(@"select {0} A.ID_ as Prec,CODE_ as PtypeID,NAME_ as PFullName,0 Soncount,0 IsGroup,CODE_ as PUserCode
                       FROM GOODS A
-                      where not exists(select b.erpproductid from RaldalinExtractProductSelect b where a.usercode = b.erpProductId and b.shopId = {1} {2}) {3} ", PageInfo, 0, 2, 1);
+                      where not exists(select b.erpproductid from RaldalinExtractProductSelect b where a.usercode = b.erpProductId and b.shopId = {1} {2}) {3} ", PageInfo, "{0}", "{2}", "{1}");
 
             sql = string.Format(sql, query.shopId, where, isincludeReverse);
 
@@ -82,7 +82,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             }
             string sql = string.Format(@"select count(1)
                       FROM GOODS A
-                      where not exists(select b.erpproductid from RaldalinExtractProductSelect b where a.usercode = b.erpProductId and b.shopId = {0} {1}) {2} ", 0, 2, 1);
+                      where not exists(select b.erpproductid from RaldalinExtractProductSelect b where a.usercode = b.erpProductId and b.shopId = {0} {1}) {2} ", "{0}", "{2}", "{1}");
 
             sql = string.Format(sql, query.shopId, where, isincludeReverse);
             return sql;
@@ -103,7 +103,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             // A missing or null skus value becomes an empty string, which turns the code filter
             // off.
             string skus = query.dicWhere["skus"].ToStringIfNull("");
-            string whereSql = " AND A.CODE_<>'' ";
+            string whereSql = " A.CODE_<>'' ";
             if (!string.IsNullOrEmpty(skus))
             {
                 // An exact match on one code, not a list or a pattern.
