@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
             // Throws if dicWhere has no warehouseCode key; a null value becomes "".
             string warehouseCode = query.dicWhere["warehouseCode"].ToStringIfNull("");
             // Storehouses with an empty STOREHOUSECLASS_ID are always left out.
-            string whereSql = " AND A.STOREHOUSECLASS_ID<>'' ";
+            string whereSql = " A.STOREHOUSECLASS_ID<>'' ";
             if (!string.IsNullOrEmpty(warehouseCode))
             {
                 whereSql += " and (a.STOREHOUSECLASS_ID = @warehouseCode)";
