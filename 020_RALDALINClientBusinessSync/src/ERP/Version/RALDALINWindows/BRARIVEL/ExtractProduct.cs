@@ -77,7 +77,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL
             {
                 where += " and (c.GOODSNO = @skus)";
                 // Matches one goods number exactly; the value is not split into a list.
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
             var sql = @"
