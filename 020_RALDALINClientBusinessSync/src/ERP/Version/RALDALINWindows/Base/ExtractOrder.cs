@@ -138,7 +138,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
 		                        LEFT JOIN dbo.T_BD_CUSTOMER B (NOLOCK) ON A.FCUSTOMERID=B.fcustid 
 		                        left join T_BD_CUSTOMER_L B2 (NOLOCK) ON B.fcustid=B2.fcustid 
 		                        LEFT JOIN T_SAL_OUTSTOCKFIN FIN (NOLOCK) ON a.FID = FIN.FID 
-		                        WHERE A.FDOCUMENTSTATUS='C'  AND  cast(A.FMODIFYDATE as datetime) >= DATEADD(DAY,-90,GETDATE()) " + InitialWhere + @"
+		                        WHERE A.FDOCUMENTSTATUS='C'  AND  cast(ISNULL(A.FMODIFYDATE,A.FCREATEDATE) as datetime) >= DATEADD(DAY,-90,GETDATE()) " + InitialWhere + @"
                         ) A  ";
         }
 
@@ -216,8 +216,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
 		                    FROM T_SAL_RETURNSTOCK A  (nolock)		
 		                    LEFT JOIN T_BD_CUSTOMER B (NOLOCK) ON A.FRETCUSTID=B.fcustid 
 		                    left join T_BD_CUSTOMER_L B2 (NOLOCK) ON B.fcustid=B2.fcustid 
-		                    LEFT JOIN T_SAL_OUTSTOCKFIN FIN (NOLOCK) ON a.FID = FIN.FID 
-		                        WHERE A.FDOCUMENTSTATUS='C'  AND  cast(A.FMODIFYDATE as datetime) >= DATEADD(DAY,-90,GETDATE()) " + InitialWhere + @" 
+		                    LEFT JOIN T_SAL_RETURNSTOCKFIN FIN (NOLOCK) ON a.FID = FIN.FID 
+		                        WHERE A.FDOCUMENTSTATUS='C'  AND  cast(ISNULL(A.FMODIFYDATE,A.FCREATEDATE) as datetime) >= DATEADD(DAY,-90,GETDATE()) " + InitialWhere + @" 
                         ) A   ";
         }
 
