@@ -73,9 +73,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
             string skus = query.dicWhere["skus"].ToStringIfNull("");
             if (!string.IsNullOrEmpty(skus))
             {
-                // This filter is added to sqlWhere, but sqlWhere is never joined into the query,
-                // so the skus parameter does not narrow the result.
-                sqlWhere += " and (a.skuCode = @skus)";
+                // This filter is added to sqlWhere, which is joined into the query below, so the
+                // skus parameter narrows the result to the matching material code.
+                sqlWhere += " and (a.FNUMBER = @skus)";
                 db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
@@ -91,7 +91,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
                         c.FBARCODE AS barCode
                         from T_BD_MATERIAL a(NOLOCK) inner join t_bd_material_l b(NOLOCK) on a.FMATERIALID = b.FMATERIALID
                         inner join t_bd_materialbase c(NOLOCK) on a.FMATERIALID = c.FMATERIALID
-                        left join t_BD_Unit_L d(NOLOCK) on c.FBASEUNITID = d.FUNITID where a.FNUMBER NOT IN('[抹零金额]', '[折让金额]')";
+                        left join t_BD_Unit_L d(NOLOCK) on c.FBASEUNITID = d.FUNITID where a.FNUMBER NOT IN('[抹零金额]', '[折让金额]') and " + sqlWhere;
             // Paging orders by y.SKUID, which relies on the skuId alias being matched without
             // regard to case.
             db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.SKUID");
