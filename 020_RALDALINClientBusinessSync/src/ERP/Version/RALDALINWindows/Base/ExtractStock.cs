@@ -70,7 +70,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
 			    a.OutFactoryDate,
 			    a.UsefulEndDate
 			    FROM RaldalinExtractStock A
-			    LEFT JOIN RaldalinExtractStockOriginal B ON A.WarehouseId=B.WAREHOUSEID AND A.ErpProductId=B.ErpProductId AND a.JOBNUMBER=a.JobNumber and ifnull(b.OutFactoryDate, '')= a.OutFactoryDate and ifnull(b.UsefulEndDate, '')=a.UsefulEndDate  
+			    LEFT JOIN RaldalinExtractStockOriginal B ON A.WarehouseId=B.WAREHOUSEID AND A.ErpProductId=B.ErpProductId AND ifnull(b.JobNumber, '')=a.JobNumber and ifnull(b.OutFactoryDate, '')= a.OutFactoryDate and ifnull(b.UsefulEndDate, '')=a.UsefulEndDate  
 			    WHERE a.JOBNUMBER<>'-' and B.ErpProductId IS NULL AND  A.shopId={1}  and A.IsSync>=0
            "
            , pageParam.shopId, pageParam.shopId);
@@ -286,12 +286,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.Base
             {
 
                 result = GetOriginalStock(db, param, InitialWhere);
-                // The loop stops at the last page or when pageIndex reaches 20, so at most 19
-                // pages (1,900 rows) are copied. Stock beyond that never enters the snapshot.
+                // The loop stops after the last page, so every page is copied into the snapshot.
                 param.pageIndex = param.pageIndex + 1;
                 // A short pause between pages eases load on the ERP database.
                 Thread.Sleep(10);
-            } while (param.pageIndex <= result.pageCount && param.pageIndex < 20);
+            } while (param.pageIndex <= result.pageCount);
 
         }
 
