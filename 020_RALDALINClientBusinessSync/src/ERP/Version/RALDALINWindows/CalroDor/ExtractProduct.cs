@@ -77,9 +77,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CalroDor
             if (!String.IsNullOrEmpty(skus))
             {
                 whereSql += " and (c.spno = @skus)";
-                // This parameter is added through db itself, while the query and page settings go
-                // through db.MultiDb.DB.
-                db.AddInParam("skus", skus);
+                // This parameter is added through db.MultiDb.DB, the same object that holds the
+                // query and page settings.
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             //结果集
                                       
