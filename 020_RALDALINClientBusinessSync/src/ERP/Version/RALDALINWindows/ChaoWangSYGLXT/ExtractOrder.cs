@@ -145,9 +145,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ChaoWangSYGL
             List<string> ids = tempOrderList.Select(p => p.ErpOrderId).Distinct().ToList();
             string InitialWhere = "";
             List<RaldalinExtConfig> config = pageParam.cfg.ExtInfo.Where(x => x.KeyWord == "OrderWhere").ToList();
-            // Reading config[0] requires an ExtInfo entry with KeyWord "OrderWhere" whenever there
-            // are orders; without one, indexing fails and the run is marked as an error.
-            if (tempOrderList.Count() > 0)
+            // config[0] is read only when there are orders and an ExtInfo entry with KeyWord
+            // "OrderWhere" exists; otherwise no extra filter is applied.
+            if (tempOrderList.Count() > 0 && config.Count > 0)
             {
                 InitialWhere = config[0].KeyValue;
             }
