@@ -58,7 +58,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DALBERIO
                 pageResult = GetOriginalStock(db, pageParam);
                 pageParam.pageIndex += 1;
                 System.Threading.Thread.Sleep(10);
-            } while (pageParam.pageIndex <= pageResult.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= pageResult.pageCount);
 
         }
 
