@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
                 System.Threading.Thread.Sleep(10);
             }
             // 如果总页数大于等于当前请求的页数，则继续请求
-            while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex <= GetMaxPageIndex());
 
         }
 
