@@ -143,6 +143,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
                       .Distinct()
                       .ToList();
 
+            if (ids.Count == 0)
+            {
+                return resulHt;
+            }
+
             // Lines are read for the whole page at once and matched to headers in memory below.
             var dtDetailResult = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(ids));
          
