@@ -60,15 +60,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
                 pageSize = 500
             };
             var result = new PageResult<object>();
-            // Pages are fetched until the last page is read or page 19 is done, so at most 19 ×
-            // 500 = 9500 rows are copied.
+            // Pages are fetched until the last page is read.
             do
             {
                 result = GetOriginalStock(db, pageParam);
                 pageParam.pageIndex++;
                 // A short pause between pages.
                 System.Threading.Thread.Sleep(10);
-            } while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= result.pageCount);
 
         }
 
@@ -116,9 +115,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
                 pageSize = pageParam.pageSize,
                 pageCount = 0
             };
-            // The page is read ordered by y.ErpProductId.
+            // The page is read ordered by y.ErpProductId, then y.WarehouseId.
             db.MultiDb.DB.PageSize = pageParam.pageSize;
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId");
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId,y.WarehouseId");
             int count, pageCount;
             System.Data.DataTable dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out count, out pageCount);
             result.pageCount = pageCount;
