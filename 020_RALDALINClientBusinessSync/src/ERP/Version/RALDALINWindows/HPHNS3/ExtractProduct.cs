@@ -60,9 +60,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HPHNS3
             if (!string.IsNullOrEmpty(skus))
             {
                 strWhere += " and (c.GOODSNO = @skus)";
-                // This parameter is added on db itself, while the query runs through
-                // db.MultiDb.DB.
-                db.AddInParam("skus",skus);
+                // This parameter is added on db.MultiDb.DB, which is where the query runs.
+                db.MultiDb.DB.AddInParam("skus",skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
             var sql = $@"
