@@ -94,7 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT
             //定义最终需要上传的 订单列表
             List<RaldalinUploadExtractOrder> orderList = new List<RaldalinUploadExtractOrder>();
 
-            if (!string.IsNullOrWhiteSpace(customerFilters)) { customerFilters.Split(new char[] { ';' }); }
+            string[] filterNames = string.IsNullOrWhiteSpace(customerFilters) ? new string[0] : customerFilters.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             // Header fields come from the first line of each group; the bill total sums PRODAMOUNT
             // over all its lines, including lines later dropped for zero quantity.
@@ -109,6 +109,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT
                 var userName = item.STORENAME.IsNullOrWhiteSpace() ? item.SUPPLIERNAME : item.STORENAME;
                 userCode = userCode ?? "";
                 userName = userName ?? "";
+                if (filterNames.Contains(userName)) continue;
 
                 // A missing or unreadable date falls back to the current time.
                 var date = item.TXNDATE.ToDateTimeIfNullOrEmpty(DateTime.Now).ToDateTimeStr();
