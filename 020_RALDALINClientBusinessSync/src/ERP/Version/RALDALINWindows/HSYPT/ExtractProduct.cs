@@ -43,8 +43,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT
                 // case-insensitive match. A null PRODNAME or PRODCODE in the file throws here.
                 productinfos = productinfos.Where(n => n.PRODNAME.Contains(query.keyword) || n.PRODCODE.ToLower().Equals(query.keyword.ToLower())).ToList();
             }
-            // The returned result carries no data or counts; the filtered list is not copied into
-            // it.
+            // The filtered list is returned whole as a single page.
+            result.data = GetResultSkuUnit(productinfos);
+            result.rowCount = productinfos.Count;
+            result.pageCount = productinfos.Count > 0 ? 1 : 0;
+            result.pageSize = query.pageSize;
             return result;
         }
 
