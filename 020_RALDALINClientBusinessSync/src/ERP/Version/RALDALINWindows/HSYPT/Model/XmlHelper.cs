@@ -38,9 +38,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT.Model
                 // 检查是否找到了节点
                 if (nodes == null || nodes.Count == 0)
                 {
-                    // A table with no rows throws rather than returning an empty list, so an empty
-                    // table fails the whole read.
-                    throw new ArgumentException($"节点 '{attributeValue}' 未找到");
+                    // A table with no rows yields an empty list.
+                    return result;
                 }
 
                 // Each row is deserialized on its own, which is why the row types use a "row" root
