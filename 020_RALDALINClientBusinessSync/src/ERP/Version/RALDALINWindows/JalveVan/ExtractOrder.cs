@@ -212,9 +212,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
                 db.AddInParam(string.Format("OrderTaxTotal_{0}", i), "0");
                 //warehouse
                 DataRow[] drWh = dtDetail.Select(" ErpOrderId='" + erpOrderId.Replace("'", "''") + "' ");
-                string warehouseId = drWh[0]["WarehouseId"].ToString();
-                string warehouseNo = drWh[0]["WarehouseNo"].ToString();
-                string warehouseName = drWh[0]["WarehouseName"].ToString();
+                string warehouseId = drWh.Length > 0 ? drWh[0]["WarehouseId"].ToString() : dt.Rows[i]["WarehouseId"].ToString();
+                string warehouseNo = drWh.Length > 0 ? drWh[0]["WarehouseNo"].ToString() : dt.Rows[i]["WarehouseNo"].ToString();
+                string warehouseName = drWh.Length > 0 ? drWh[0]["WarehouseName"].ToString() : dt.Rows[i]["WarehouseName"].ToString();
                 db.AddInParam(string.Format("WarehouseId_{0}", i), warehouseId);
                 db.AddInParam(string.Format("WarehouseNo_{0}", i), warehouseNo);
                 db.AddInParam(string.Format("WarehouseName_{0}", i), warehouseName);
