@@ -67,9 +67,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
             if (!string.IsNullOrEmpty(skus))
             {
                 skuWhereSql += " and (a.code = @skus)";
-                // This parameter is added on db, while the other queries in this class add their
-                // parameters on db.MultiDb.DB.
-                db.AddInParam("skus", skus);
+                // This parameter is added on db.MultiDb.DB, like the other queries in this class.
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
 
