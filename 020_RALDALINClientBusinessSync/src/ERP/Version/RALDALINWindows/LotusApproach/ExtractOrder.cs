@@ -221,8 +221,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
              
             var Detailtable = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql()); 
              
-            // Unlike the header query, the code column is unquoted here, and the lookup below
-            // compares it without quotes.
+            // Unlike the header query, the code column is unquoted here; the lookup below
+            // compares it as a quoted string.
             DataTable dtWarehouse = db.MultiDb.DB.GetDataTable(@"SELECT 编号 AS code,库名 AS Name FROM ""仓库"" WHERE ""库名"" IS NOT NULL ORDER BY ""编号""");
              
 
@@ -285,7 +285,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
                 if (WarehouseId != "")
                 {
                             
-                    DataRow[] warehouseRow = dtWarehouse.Select(" code=" + WarehouseId + " ");
+                    DataRow[] warehouseRow = dtWarehouse.Select(" code='" + WarehouseId.Replace("'", "''") + "' ");
                 
                     //如果 通过仓库 编码 查询不到仓库信息 那么报错退出
                     if (warehouseRow == null || warehouseRow.Length == 0)
