@@ -79,7 +79,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
                         a.销售单价 as Price,
                         a.库名编号 as WarehouseId
                         FROM 德芙 a
-                        WHERE a.日期>=#" + dt.ToDateStr() + @"#";
+                        WHERE a.日期>=#" + dt.ToDateStr() + @"#
+                        ORDER BY a.日期";
             return sql;
         }
 
@@ -155,7 +156,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.LotusApproac
             model.WarehouseId = wareHouseId;
             model.WarehouseNo = wareHouseId;
             // Takes the first warehouse row whose 编号 matches the id.
-            model.WarehouseName = wareHouses[0]["库名"].ToString();
+            model.WarehouseName = wareHouses.Length > 0 ? wareHouses[0]["库名"].ToString() : "";
 
             decimal outQty = 0;
             decimal inQty = 0;
