@@ -137,6 +137,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.MidaZo
             //去除主表ID
             List<string> orderIds =
                dataTable.ToEntitiyList<Model.RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId.Trim()).Distinct().ToList();
+            if (orderIds.Count == 0)
+            {
+                return result;
+            }
             var detailData = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(orderIds));
 
             string executeSql = "";
@@ -165,12 +169,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.MidaZo
                 db.AddInParam(string.Format("OrderTotal_{0}", i), "0");
                 db.AddInParam(string.Format("OrderTaxTotal_{0}", i), "0");
                 // Single quotes are doubled inside the DataTable filter. The header takes its
-                // warehouse from the first line of the order, so an order with no lines throws
-                // here and the run ends in error.
+                // warehouse from the first line of the order; an order with no lines gets an
+                // empty warehouse.
                 DataRow[] rows = detailData.Select(" ErpOrderId='" + orderId.Replace("'", "''") + "' ");
-                string WarehouseId = rows[0]["WarehouseId"].ToString();
-                string WarehouseNo = rows[0]["WarehouseNo"].ToString();
-                string WarehouseName = rows[0]["WarehouseName"].ToString();
+                string WarehouseId = rows.Length > 0 ? rows[0]["WarehouseId"].ToString() : "";
+                string WarehouseNo = rows.Length > 0 ? rows[0]["WarehouseNo"].ToString() : "";
+                string WarehouseName = rows.Length > 0 ? rows[0]["WarehouseName"].ToString() : "";
                 db.AddInParam(string.Format("WarehouseId_{0}", i), WarehouseId);
                 db.AddInParam(string.Format("WarehouseNo_{0}", i), WarehouseNo);
                 db.AddInParam(string.Format("WarehouseName_{0}", i), WarehouseName);
