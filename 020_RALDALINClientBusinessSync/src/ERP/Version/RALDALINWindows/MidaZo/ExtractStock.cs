@@ -56,15 +56,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.MidaZo
                 pageSize = 500
             };
             PageResult<Object> pageResult = new PageResult<Object>();
-            // Loop stops when the next page exceeds pageCount or reaches 20, so at most 19 pages
-            // (9,500 rows) are copied; an empty source still runs one query.
+            // Loop stops when the next page exceeds pageCount, so every page is copied; an empty
+            // source still runs one query.
             do
             {
                 pageResult = GetOriginalStock(db, pageParam);
                 pageParam.pageIndex += 1;
                 // Short pause between page reads.
                 System.Threading.Thread.Sleep(10);
-            } while (pageParam.pageIndex <= pageResult.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= pageResult.pageCount);
         }
         /// <summary>
         /// Source columns mapped to staging names; product id and number both come from gdsincode,
