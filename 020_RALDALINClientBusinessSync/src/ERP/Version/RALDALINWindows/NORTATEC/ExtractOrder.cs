@@ -154,6 +154,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
             // ErpOrderId values are taken from the header page, with duplicates removed, so each
             // bill's items are read once.
             List<string> ids = dt.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
+            if (ids.Count == 0) { return pageResult; }
             DataTable dtitems = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(ids));
 
             //很多ERP原始单据头表和明细通过一个语句搜索返回会重复的.所以要把他们判断区分单头
