@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
             if (!string.IsNullOrEmpty(skus))
             {
                 selectWhere += " and (c.goodsId = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
 
