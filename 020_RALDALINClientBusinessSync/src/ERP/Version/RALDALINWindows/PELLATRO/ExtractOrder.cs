@@ -176,11 +176,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLATRO
                 orderType = getBillTypeCode();
                 //取出订单详细信息里面所对应的订单的子类
                 DataRow[] drs = odt.Select($" ErpOrderId='{erpOrderID}' ");
-                // The header's warehouse is taken from the order's first detail row, so every
-                // order on the page must have at least one detail row.
-                var spWarehouseId = drs[0]["WarehouseId"].ToString();
-                var spWarehouseNo = drs[0]["WarehouseNo"].ToString();
-                var spWarehouseName = drs[0]["WarehouseName"].ToString();
+                // The header's warehouse is taken from the order's first detail row, and is
+                // left empty when the order has no detail rows.
+                var spWarehouseId = drs.Length > 0 ? drs[0]["WarehouseId"].ToString() : "";
+                var spWarehouseNo = drs.Length > 0 ? drs[0]["WarehouseNo"].ToString() : "";
+                var spWarehouseName = drs.Length > 0 ? drs[0]["WarehouseName"].ToString() : "";
 
                 orderPost.Add(new object[]
                 {
