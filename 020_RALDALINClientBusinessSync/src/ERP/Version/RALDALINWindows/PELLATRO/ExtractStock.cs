@@ -104,9 +104,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLATRO
                 pageCount = 0
             };
             db.MultiDb.DB.PageSize = pageParam.pageSize;
-            // Pages are ordered by product id; rows sharing a product across warehouses rely on
-            // that order being stable from page to page.
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId");
+            // Pages are ordered by product id, then warehouse id, so rows sharing a product across
+            // warehouses keep a stable order from page to page.
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId,y.WareHouseID");
             DataTable dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out int rowCount, out int pageCount);
             pageResult.pageCount = pageCount;
             string originalSql = "";
