@@ -61,7 +61,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
             if (!string.IsNullOrEmpty(skus))
             {
                 sWhere += " and (a.o01292 = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
 
             }
             db.MultiDb.DB.PageSize = query.pageSize;
