@@ -56,7 +56,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUAMEDEX
             {
                 // The skus filter is an exact match on a single code, not a list.
                 wh += $" and (c.code = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
             string sql = $@"
