@@ -49,15 +49,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUAMEDEX
         {
             pageParam = new ExtractQueryPageParam() { pageIndex = 1, pageSize = 500 };
             PageResult<object> result = new PageResult<object>();
-            // The loop stops after the last page or when pageIndex reaches 20, so at most 19 pages
-            // (9,500 rows) are staged; rows beyond that are not read.
+            // The loop stops after the last page reported by the remote side, so every page is staged.
             do
             {
                 result = GetOriginalStock(db, pageParam);
                 pageParam.pageIndex++;
                 // Short pause between page requests to the remote database.
                 System.Threading.Thread.Sleep(10);
-            } while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= result.pageCount);
         }
         string sql = @"
 
