@@ -40,10 +40,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         {
             var filenames = getFiles(filePath);
 
-            // When no Excel file is found, the previous cache is kept, so another shop's or an
-            // earlier run's data can still be returned.
+            // When no Excel file is found, the cache is cleared, so no earlier data is returned.
             if (filenames == null || filenames.Length == 0)
+            {
+                ds = null;
                 return;
+            }
 
             ds = new Dictionary<string, DataSet>();
             foreach (var fie in filenames)
@@ -67,8 +69,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         {
             List<T> datas = new List<T>();
 
-            // getOBJ reads ds outside the lock, so a concurrent load can swap the cache while it
-            // is being read.
+            // getOBJ takes no lock itself; the getters hold the lock across load and read.
             if (ds == null || ds.Count == 0)
                 return datas;
             foreach (var keysor in ds)
@@ -103,8 +104,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         /// <returns></returns>
         public static List<QUANENOSaleBill> getSaleBill(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<QUANENOSaleBill>("销售列表",0);
+            lock (_lkc)
+            {
+                loadData(shopId);
+                return getOBJ<QUANENOSaleBill>("销售列表",0);
+            }
         }
 
         /// <summary>
@@ -113,8 +117,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         /// <returns></returns>
         public static List<QUANENOVerificationBill> getVerificationBill(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<QUANENOVerificationBill>("销售一览表", 0);
+            lock (_lkc)
+            {
+                loadData(shopId);
+                return getOBJ<QUANENOVerificationBill>("销售一览表", 0);
+            }
         }
 
         /// <summary>
@@ -123,8 +130,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         /// <returns></returns>
         public static List<QUANENOSaleBill> getSaleReturnBill(int shopId)
         {
-            loadData(shopId);
-            var bills = getOBJ<QUANENOSaleBill>("销售退货单",0);
+            List<QUANENOSaleBill> bills;
+            lock (_lkc)
+            {
+                loadData(shopId);
+                bills = getOBJ<QUANENOSaleBill>("销售退货单",0);
+            }
             // Return rows are marked as return sales bills with direction IN, which overrides the
             // default bill type.
             bills?.ForEach(data =>
@@ -142,14 +153,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         /// <returns></returns>
         public static List<QUANENOGoodsStock> getGoodsStocks(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<QUANENOGoodsStock>("库存统计列表", 0);
+            lock (_lkc)
+            {
+                loadData(shopId);
+                return getOBJ<QUANENOGoodsStock>("库存统计列表", 0);
+            }
         }
 
         public static List<QUANENOGoodsFactStock> getGoodsFactStocks(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<QUANENOGoodsFactStock>("实时库存", 0);
+            lock (_lkc)
+            {
+                loadData(shopId);
+                return getOBJ<QUANENOGoodsFactStock>("实时库存", 0);
+            }
         }
 
         /// <summary>
