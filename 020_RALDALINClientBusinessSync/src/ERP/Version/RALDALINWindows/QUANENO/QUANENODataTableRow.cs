@@ -112,7 +112,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
         }
 
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute(Order = 35)]
         public string TXNDATE { set; get; }
 
         [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
