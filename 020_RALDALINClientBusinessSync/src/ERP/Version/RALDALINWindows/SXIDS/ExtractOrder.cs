@@ -196,9 +196,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
                 // string.
                 DataRow[] drs = dtDetail.Select(" ErpOrderId='" + ErpOrderId.Replace("'", "''") + "' ");
                 // The header's warehouse is taken from the first matching detail row.
-                string WarehouseId = drs[0]["WarehouseId"].ToString();
-                string WarehouseNo = drs[0]["WarehouseNo"].ToString();
-                string WarehouseName = drs[0]["WarehouseName"].ToString();
+                string WarehouseId = drs.Length > 0 ? drs[0]["WarehouseId"].ToString() : "";
+                string WarehouseNo = drs.Length > 0 ? drs[0]["WarehouseNo"].ToString() : "";
+                string WarehouseName = drs.Length > 0 ? drs[0]["WarehouseName"].ToString() : "";
                 db.AddInParam(string.Format("WarehouseId_{0}", i), WarehouseId);
                 db.AddInParam(string.Format("WarehouseNo_{0}", i), WarehouseNo);
                 db.AddInParam(string.Format("WarehouseName_{0}", i), WarehouseName);
