@@ -28,7 +28,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
             // The keyword is wrapped in % on both sides for a substring match on the product name.
             if (!string.IsNullOrWhiteSpace(query.keyword))
             {
-                whereSql += string.Format(@" and (a.item_name like @ErpProductName)", query.keyword); 
+                whereSql += string.Format(@" where (a.item_name like @ErpProductName)", query.keyword); 
                 db.MultiDb.DB.AddInParam("ErpProductName", "%" + query.keyword + "%");
             }
             string sql = @"select 
@@ -58,12 +58,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
         public override PageResult<List<ErpSkuUnitInfo>> GetPageUnitSkuList(IDataBase db, QueryPageParam query)
         {
             // Items with an empty item number are always excluded.
-            string where = "c.item_num<>'' ";
+            string where = "where a.item_num<>'' ";
             string skus = query.dicWhere["skus"].ToStringIfNull("");
             // The skus value is compared as one exact item number, not as a list.
             if (!string.IsNullOrEmpty(skus))
             {
-                where += " and (c.item_num = @skus)";
+                where += " and (a.item_num = @skus)";
                 db.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
