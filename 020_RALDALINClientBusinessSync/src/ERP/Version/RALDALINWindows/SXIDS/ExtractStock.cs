@@ -99,9 +99,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
                 pageCount = 0
             };
             db.MultiDb.DB.PageSize = pageParam.pageSize;
-            // The query is wrapped as a derived table and ordered by product id so paging is
-            // stable across calls.
-            db.MultiDb.DB.AddSelect($"({this.sql})y", "y.ErpProductId");
+            // The query is wrapped as a derived table and ordered by product id and warehouse id
+            // so paging is stable across calls.
+            db.MultiDb.DB.AddSelect($"({this.sql})y", "y.ErpProductId,y.WareHouseID");
             int total, pageCount;
             var dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out total, out pageCount);
             result.pageCount = pageCount;
