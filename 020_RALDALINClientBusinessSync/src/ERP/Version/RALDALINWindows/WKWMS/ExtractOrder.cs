@@ -98,8 +98,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.WKWMS
         /// <returns></returns>
         private string GetDetailOriginalSql(List<string> ids)
         {
-            // The ids are joined straight into the IN list. An empty list yields "IN ()", so a
-            // page with no header rows depends on how the database treats that.
+            // The ids are joined straight into the IN list. An empty list would yield "IN ()", so
+            // the caller skips this query when a page has no header rows.
             return @"
                    
                     SELECT 
@@ -147,7 +147,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.WKWMS
             result.pageCount = totalPageCount;
             var ids = dtIndex.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
 
-            var dtDetail = db.MultiDb.DB.GetDataTable(this.GetDetailOriginalSql(ids));
+            var dtDetail = ids.Count == 0 ? new DataTable() : db.MultiDb.DB.GetDataTable(this.GetDetailOriginalSql(ids));
             var dtWarehouse = db.MultiDb.DB.GetDataTable(" select * from warehouse");
             #region 入库上传销售单据主单
             string insertIndexSql = "";
