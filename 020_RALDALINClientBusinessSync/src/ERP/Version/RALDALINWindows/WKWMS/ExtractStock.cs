@@ -111,7 +111,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.WKWMS
                 result = GetOriginalStock(db, dtWareHose, pageParam);
                 pageParam.pageIndex++;
                 Thread.Sleep(10);
-            } while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= result.pageCount);
         }
 
         private PageResult<object> GetOriginalStock(IDataBase db, DataTable dtWareHose, ExtractQueryPageParam pageParam)
