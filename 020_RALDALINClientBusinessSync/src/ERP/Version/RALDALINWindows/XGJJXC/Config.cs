@@ -38,14 +38,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
             if (whereparam.TryGetValue("ErpNo", out erpNo) && !string.IsNullOrWhiteSpace(erpNo))
             {
                 db.MultiDb.DB.AddInParam("ErpNo", (erpNo ?? ""));
-                sqlwhere += " and b.编号 = @ErpNo";
+                sqlwhere += " and b.ErpBtypeNo = @ErpNo";
             }
             if (whereparam.TryGetValue("ErpName", out erpName) && !string.IsNullOrWhiteSpace(erpName))
             {
                 // The name is wrapped in % so it matches anywhere in 单位名称, e.g. "ab" matches
                 // "xabx".
                 db.MultiDb.DB.AddInParam("ErpName", "%" + erpName + "%");
-                sqlwhere += "  and b.单位名称 like @ErpName";
+                sqlwhere += "  and b.ErpBtypeName like @ErpName";
             }
 
             var sql = string.Format(@"
