@@ -181,9 +181,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
                 db.AddInParam($"OrderTaxTotal_{i}", "0");
                 //提取首条记录的仓库
                 var dr = dsItems.Select($@" ErpOrderId='{billId}' ");
-                var warehouseId = dr[0]["WarehouseId"].ToString();
-                var warehouseNo = dr[0]["WarehouseNo"].ToString();
-                var warehouseName = dr[0]["WarehouseName"].ToString();
+                var warehouseId = dr.Length > 0 ? dr[0]["WarehouseId"].ToString() : "";
+                var warehouseNo = dr.Length > 0 ? dr[0]["WarehouseNo"].ToString() : "";
+                var warehouseName = dr.Length > 0 ? dr[0]["WarehouseName"].ToString() : "";
                 db.AddInParam($"WarehouseId_{i}", warehouseId);
                 db.AddInParam($"WarehouseNo_{i}", warehouseNo);
                 db.AddInParam($"WarehouseName_{i}", warehouseName);
