@@ -139,6 +139,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaS
             var dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out rowCount, out pageCount);
             result.pageCount = pageCount;
             var orderLst = dt.ToEntitiyList<RaldalinUploadExtractOrder>();
+            if (dt.Rows.Count == 0)
+            {
+                return result;
+            }
             //获取订单详情list
             var detailList = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(orderLst.Select(p => p.ErpOrderId).Distinct().ToList()));
             //拼订单sql
@@ -173,11 +177,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaS
                 db.AddInParam("OrderTaxTotal_{0}".FormatWith(i), "0");
                 //根据当前订单查出详情的仓库
                 var details = detailList.Select(" ErpOrderId='" + erpOrderId + "' ");
-                var dataRows = dtWH.Select("whid={0}".FormatWith(details[0]["WarehouseId"]));
+                string wCode = "";
+                string whCode = "";
+                string whName = "";
+                if (details.Length > 0)
+                {
+                    var dataRows = dtWH.Select("whid={0}".FormatWith(details[0]["WarehouseId"]));
 
-                string wCode = details[0]["WarehouseId"].ToString();
-                string whCode = dataRows[0]["code"].ToString();
-                string whName = dataRows[0]["name"].ToString();
+                    wCode = details[0]["WarehouseId"].ToString();
+                    whCode = dataRows[0]["code"].ToString();
+                    whName = dataRows[0]["name"].ToString();
+                }
 
 
                 db.AddInParam("WarehouseId_{0}".FormatWith(i),wCode);
