@@ -91,7 +91,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaS
                 pageParam.pageIndex++;
                 System.Threading.Thread.Sleep(10);
 
-            } while (pageParam.pageIndex <= pager.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= pager.pageCount);
 
         }
 
