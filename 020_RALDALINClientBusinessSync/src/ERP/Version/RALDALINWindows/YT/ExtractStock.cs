@@ -135,7 +135,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
 
         public static void loadData(int shopId)
         {
-            // The lock covers only the reload. Readers use ds without taking it.
+            // The lock covers the reload. The getters below hold the same lock while they read ds.
             lock (_lkc)
             {
                 var erpFilePath = WebConfigHelper.GetappSettings(shopId.ToString(), "erpFilePath");
@@ -145,9 +145,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
         private static void loadItemdata(string filePath)
         {
             var files = getFiles(filePath);
-            // With no files, the workbooks from the previous load stay in place.
+            // With no files, the workbooks from the previous load are cleared.
             if (files == null || files.Length == 0)
             {
+                ds = new Dictionary<string, DataSet>();
                 return;
             }
             // Every call reparses every file, so each getter reloads the whole folder.
@@ -167,7 +168,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
 
         /// <summary>
         /// Only the first workbook whose file name contains the name is used, reading the sheet at
-        /// Index. Files are ordered oldest first.
+        /// Index. Files are ordered newest first.
         /// </summary>
         public static List<T> getOBJ<T>(string name, int Index) where T : class, new()
         {
@@ -198,19 +199,26 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
             DirectoryInfo folder = new DirectoryInfo(filePath);
             // The filter matches both .xls and .xlsx. A missing folder makes GetFiles throw.
             return folder.GetFiles().Where(x => x.Extension.ToLower().Contains("xls"))
-                .OrderBy(f => f.LastWriteTime)
+                .OrderByDescending(f => f.LastWriteTime)
                 .ToArray();
         }
 
         public static List<YTSaleBill> getSaleBill(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YTSaleBill>("仓库开单", 0);
+            lock (_lkc)
+            {
+                loadData(shopId);
+                return getOBJ<YTSaleBill>("仓库开单", 0);
+            }
         }
         public static List<YTSaleBill> getSaleReturnBill(int shopId)
         {
-            loadData(shopId);
-            var list = getOBJ<YTSaleBill>("仓库退货", 0);
+            List<YTSaleBill> list;
+            lock (_lkc)
+            {
+                loadData(shopId);
+                list = getOBJ<YTSaleBill>("仓库退货", 0);
+            }
             // Marks each return row as IN, which getUseType turns into 2.
             list?.ForEach(d => { d.Type = "IN"; });
             return list;
@@ -219,8 +227,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YT
 
         public static List<YTGoodsStock> getGoodsStocks(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YTGoodsStock>("库存", 0);
+            lock (_lkc)
+            {
+                loadData(shopId);
+                return getOBJ<YTGoodsStock>("库存", 0);
+            }
         }
     }
 }
