@@ -23,22 +23,21 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
             }
             try
             {
-                // The start, finished or error status only covers clearing the staging tables. If
-                // the delete fails, the error path throws from setInfo, so the inserts below are
-                // not reached.
+                // The start, finished or error status covers clearing the staging tables and
+                // loading. If the delete fails, the inserts below are not reached.
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.start);
                 //清空临时表
                 db.ExecSQL("delete from RaldalinExtractOrderItemsOriginal;delete from RaldalinExtractOrderOriginal;");
+                // Loading runs before the slot is marked finished, so a failure while loading
+                // is recorded as an error.
+                addSaleInfo(db, pageParam);
+                clearBillChange(db);
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
             }
             catch (Exception ex)
             {
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.error, ex.Message);
             }
-            // Loading runs after the slot has already been marked finished, so a failure while
-            // loading does not reopen the slot.
-            addSaleInfo(db, pageParam);
-            clearBillChange(db);
         }
 
         /// <summary>
@@ -100,9 +99,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
                        $"                        VALUES (@ErpOrderId_{i},@ErpOrderNo_{i},@ErpProductId_{i},@ErpProductNo_{i},@ErpProductName_{i},@ErpProductBrandName_{i},@UnitId_{i},@UnitName_{i},@UnitBarCode_{i},@SaleUnitId_{i},@SaleUnitName_{i},@SaleUnitBarCode_{i},@Qty_{i},@SaleQty_{i},@UnitRate_{i},@Price_{i},@Money_{i},@Discount_{i},@DisPrice_{i},@DisMoney_{i},@TaxRate_{i},@Tax_{i},@TaxedPrice_{i},@TaxMoney_{i},@WarehouseId_{i},@WarehouseNo_{i},@WarehouseName_{i},@ProductType_{i},@RedWord_{i},@Standard_{i},@Model_{i},@JobNumber_{i},@OutFactoryDate_{i},@UsefulEndDate_{i},@UsedType_{i},@AddTime_{i});";
                 db.AddInParam($"ErpOrderId_{i}", item.BillCode.Trim());
                 db.AddInParam($"ErpOrderNo_{i}", item.BillCode.Trim());
-                db.AddInParam($"ErpProductId_{i}", saleProduct.Id);
-                db.AddInParam($"ErpProductNo_{i}", saleProduct.Id.Trim());
-                db.AddInParam($"ErpProductName_{i}", saleProduct.ProdName.Trim());
+                db.AddInParam($"ErpProductId_{i}", saleProduct == null ? item.ProdCode.Trim() : saleProduct.Id);
+                db.AddInParam($"ErpProductNo_{i}", saleProduct == null ? item.ProdCode.Trim() : saleProduct.Id.Trim());
+                db.AddInParam($"ErpProductName_{i}", saleProduct == null ? "" : saleProduct.ProdName.Trim());
                 db.AddInParam($"ErpProductBrandName_{i}", "");
                 var unit = item.ProdUnit.Trim();
                 db.AddInParam($"UnitId_{i}", unit);
@@ -131,7 +130,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
                 db.AddInParam($"WarehouseName_{i}", item.StockType.Trim());
                 db.AddInParam($"ProductType_{i}", "1");
                 db.AddInParam($"RedWord_{i}", "F");
-                db.AddInParam($"Standard_{i}", saleProduct.ProdSpec);
+                db.AddInParam($"Standard_{i}", saleProduct == null ? "" : saleProduct.ProdSpec);
                 db.AddInParam($"Model_{i}", "");
                 db.AddInParam($"JobNumber_{i}", "");
                 db.AddInParam($"OutFactoryDate_{i}", "");
