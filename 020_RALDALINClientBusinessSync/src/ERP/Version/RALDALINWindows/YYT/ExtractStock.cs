@@ -89,9 +89,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
             { 
                 YYTGoodsStock row = stocks[i];
                 // Codes are matched after trimming both sides, because cell text from the
-                // spreadsheets may carry surrounding spaces. When no product matches, product is
-                // null and the Id and ProdName reads below throw.
+                // spreadsheets may carry surrounding spaces. When no product matches, the row is
+                // skipped.
                 var product = products.FirstOrDefault(x => x.ProdCode.Trim() == row.ProdCode.Trim());
+                if (product == null) continue;
 
                 sql += string.Format("INSERT INTO RaldalinExtractStockOriginal (WarehouseId,WarehouseNo,WarehouseName,ErpProductId,ErpProductNo,ErpProductName,ErpProductBrandName,qty,Price,UnitId,UnitName,UnitBarCode,JobNumber,OutFactoryDate,UsefulEndDate,EcProductId,EcProductNo,EcProductName,AddTime) VALUES (@WarehouseId_{0},@WarehouseNo_{1},@WarehouseName_{2},@ErpProductId_{3},@ErpProductNo_{4},@ErpProductName_{5},@ErpProductBrandName_{6},@qty_{7},@Price_{8},@UnitId_{9},@UnitName_{10},@UnitBarCode_{11},@JobNumber_{12},@OutFactoryDate_{13},@UsefulEndDate_{14},@EcProductId_{15},@EcProductNo_{16},@EcProductName_{17},@AddTime_{18});", i, i, i, i, i, i, i, i, i, i, i, i, i, i, i, i, i, i, i);
                 // StockType is the only warehouse value in the stock rows, so it fills the id,
