@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ZalneRen
             if (!string.IsNullOrEmpty(skus))
             {
                 where += " and (c.cpbh = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
 
             db.MultiDb.DB.PageSize = query.pageSize;
