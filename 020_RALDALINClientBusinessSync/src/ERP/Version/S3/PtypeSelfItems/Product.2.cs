@@ -220,9 +220,9 @@ p.FullName ErpProductName,p.usercode  ErpProductNo,
             else
             {
                 // A combined type lists its component type ids separated by 'я'. The attributes
-                // are added in the order of ptypeItemTypes, not the order of that list.
+                // are added in the order of that list.
                 var typeids = ptypeItemSize.ReferenceItemTypeID.Split('я');
-                ptypeItemTypes.Where(p => typeids.Contains(p.ItemTypeID)).ToList().ForEach(x =>
+                ptypeItemTypes.Where(p => typeids.Contains(p.ItemTypeID)).OrderBy(p => Array.IndexOf(typeids, p.ItemTypeID)).ToList().ForEach(x =>
                    {
                        skuAttrs.Add(new RaldalinProductskuAttributes()
                        {
@@ -237,7 +237,7 @@ p.FullName ErpProductName,p.usercode  ErpProductNo,
                 // The names and ids of a combined item are split by the same separator and paired
                 // to attributes by position.
                 var valNames = erp_detail.FullName.Split('я');
-                var valIds = erp_detail.ReferenceItemID.Split('я');
+                var valIds = ptypeItemSize.ReferenceItemTypeID.IsNullOrWhiteSpace() ? new[] { erp_detail.ItemID } : erp_detail.ReferenceItemID.Split('я');
                 // For example, FullName "Redя L" and ReferenceItemID "12я34" with two attributes
                 // give attribute 0 the value 12/Red and attribute 1 the value 34/L.
                 for (int i = 0; i < skuAttrs.Count; i++)
