@@ -82,6 +82,7 @@ WHERE (shopID=@shopID and EcShopSkuid=@EcShopSkuId);";
                     // All variant rows share the product-level ERP fields and prices. Only the
                     // shop SKU id and, when written, its number and name come from the item.
                     db.ExecSQL(string.Format(sql, extendss));
+                    db.ClearParam();
                 }
 
                 db.CommitTransaction();
@@ -221,9 +222,9 @@ WHERE (shopID=@shopID and EcShopSkuid=@EcShopSkuId);";
             db.ColumnNames = $@"qp.ID,qp.EcShopProductID,qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification,p.pid as ErpProductID,p.usercode as ErpProductNo,p.fullname + ISNULL(item.FullName, '') as ErpProductName,qp.CreateTime,qp.OwnerID,qp.OwnerNo,qp.OwnerName, 
                     d.{PriceTypeTest[qctconfig.MktPriceType]} as MktPrice,d.{PriceTypeTest[qctconfig.PriceType]} as Price,d.{PriceTypeTest[qctconfig.CostPriceType]} as CostPrice,qp.IsSpec,qp.SpecJson ";
             db.AddInParam("ecShopSkuNo", ecShopSkuNo);
-            // The item code is joined with 'я' replaced by '-', the same form GetSkuInfo builds.
-            // Example: product "P100" with item "RяL" matches "P100R-L".
-            db.AddFilter($"( p.UserCode+isnull(REPLACE(item.UserCode,'я','-'),'') = @ecShopSkuNo)");
+            // The item code is joined after a '-' with 'я' replaced by '-', the same form GetSkuInfo builds.
+            // Example: product "P100" with item "RяL" matches "P100-R-L".
+            db.AddFilter($"( p.UserCode+isnull('-'+REPLACE(item.UserCode,'я','-'),'') = @ecShopSkuNo)");
             return db.GetResultToTable(pageIndex, out recordCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
         }
         /// <summary>
@@ -265,9 +266,16 @@ WHERE (shopID=@shopID and EcShopSkuid=@EcShopSkuId);";
             else
             {
                 // A combined type lists its member type ids separated by 'я'. The attributes
-                // follow the order of ptypeItemTypes, not the order in this list.
+                // follow the order in this list.
                 var typeids = typeInfo.ReferenceItemTypeID.Split('я');
-                ptypeItemTypes.Where(p => typeids.Contains(p.ItemTypeID)).ToList().ForEach(x => { skuAttrs.Add(new RaldalinProductskuAttributes() { attrName = x.fullname, vals = new List<RaldalinProductskuAttributesVal>() }); });
+                foreach (var typeid in typeids)
+                {
+                    var x = ptypeItemTypes.FirstOrDefault(p => p.ItemTypeID == typeid);
+                    if (x != null)
+                    {
+                        skuAttrs.Add(new RaldalinProductskuAttributes() { attrName = x.fullname, vals = new List<RaldalinProductskuAttributesVal>() });
+                    }
+                }
             }
 
             foreach (var row in rows)
