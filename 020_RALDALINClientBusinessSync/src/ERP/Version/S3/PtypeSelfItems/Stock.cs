@@ -202,7 +202,7 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qsk.qty as Qty,qsk.creat
             FROM RaldalinStock gsk with(nolock) 
             LEFT JOIN Bas_ptype p with(nolock) on p.pid=gsk.ErpProductID 
             LEFT JOIN Bas_stock s with(nolock) on s.kid=gsk.ErpStorageID
-            LEFT JOIN RaldalinProductRelations qp with(nolock) on qp.ecshopskuid=p.ecshopskuid and qp.shopID={5}
+            LEFT JOIN RaldalinProductRelations qp with(nolock) on qp.ecshopskuid=gsk.ecshopskuid and qp.shopID={5}
             left join Bas_PType_Item item with(nolock)  on item.ItemID = qp.ErpColorIds
             LEFT JOIN RaldalinStorageRelations qs with(nolock) on qs.ErpStorageID=s.kid and qs.shopID={6}
             LEFT JOIN Main_GoodsStocks_Qty gs with(nolock) on gs.pid=p.pid and gs.kid=s.kid and (qp.ErpColorIds=gs.ItemID or gs.ItemID=0)
@@ -267,7 +267,7 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qsk.qty as Qty,qsk.creat
                 LEFT JOIN RaldalinStorageRelations qs with(nolock) on qs.ErpStorageID = s.kid and qs.shopID=" + shopID.ToString(), "p.pid");
 
             db.AddFilter("(qp.EcShopSkuID is NULL or qs.EcShopStorageID is NULL)");
-            db.Group = "p.pid,p.usercode,p.fullname,s.kid,s.usercode,s.fullname";
+            db.Group = "p.pid,p.usercode,p.fullname,s.kid,s.usercode,s.fullname,item.UserCode,item.ItemID,item.FullName";
             db.ColumnNames = @"p.Pid as Prec ,p.usercode as ErpProductNo,p.fullname as ErpProductName,s.kid as Krec,
 s.usercode as ErpStorageNo,s.fullname as ErpStorageName,sum(gs.Qty) as Qty ,REPLACE(item.UserCode,'я','-') itemUserCode,item.ItemID ItemTypeId, REPLACE(item.FullName,'я','-')  itemFullName";
 
@@ -335,7 +335,7 @@ p.KID stockId,p.kusercode stockNo,p.kfullname stockName,d.EcShopStorageID ecStoc
 isnull(a.Qty,0) as Qty,isnull(a.CostPrice,0) as Price,a.GoodsNumber as JobNumber,a.ProduceDate productionDate,a.ValidDate effectivePeriod
 FROM  (select b.KID,b.UserCode as KUserCode,b.FullName as KFullName,c.* 
 from Bas_stock b,Bas_ptype c 
-where b.soncount=0 and c.soncount=0 and b.deleted=0 {sku_table}) p 
+where b.sonnum=0 and c.sonnum=0 and b.deleted=0 {sku_table}) p 
 left join Main_GoodsStocks_Qty a on a.PID = p.PID and a.KID = p.KID
 LEFT JOIN RaldalinProductRelations e on e.ErpProductID=p.pid and e.shopID={query.shopId} 
 LEFT JOIN RaldalinStorageRelations d on d.ErpStorageID=p.kid and d.shopID={query.shopId} 
