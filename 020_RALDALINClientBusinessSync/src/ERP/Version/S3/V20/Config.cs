@@ -149,7 +149,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
         public override StypeInfo GetStypeInfoBySTypeID(IDataBase db, string stypeid)
         {
             db.AddInParam("stypeid", stypeid);
-            string sql = @"select typeId as Stypeid,UserCode as SUserCode,FullName as SFullName,sonnum as soncount,parid,sid as Srec FROM stype where typeid=@stypeid";
+            string sql = @"select typeId as Stypeid,UserCode as SUserCode,FullName as SFullName,sonnum as soncount,parid,sid as Srec FROM Bas_SType where typeid=@stypeid";
             return db.GetEntity<StypeInfo>(sql);
         }
 
@@ -283,7 +283,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                       FROM Bas_BType b 
                       inner join Bas_BType_Assist ba on b.BID=ba.BID
                       left join Bas_Employee e on e.EID=b.EID 
-                      WHERE  (ba.Tel1=@Mobile OR ba.Tel2=@Mobile OR ba.Tel3=@Mobile) and
+                      WHERE  (ba.Tel1=@Mobile OR ba.Tel2=@Mobile OR ba.Tel3=@Mobile) and b.deleted=0 and
                      NOT EXISTS(select erpbtypeId from RaldalinCustomerRelations where erpbtypeId=b.Bid and shopId=@shopId)";
                     db.AddInParam("Mobile", storeModel.Tel);
                     db.AddInParam("shopId", shopId);
@@ -296,7 +296,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                 {
                     string sql = $@"SELECT TOP 1 b.typeid as btypeid,b.denominatedid as btypeid2,b.usercode as busercode,b.fullname as bfullname,b.soncount,b.parid,b.bid as Brec,b.bid as etypeid,
                       e.SID as STypeID,e.DID as DtypeID 
-                      FROM Bas_BType b left join Bas_Employee e on e.EID=b.EID WHERE b.FullName = @FullName and
+                      FROM Bas_BType b left join Bas_Employee e on e.EID=b.EID WHERE b.FullName = @FullName and b.deleted=0 and
                      NOT EXISTS(select erpbtypeId from RaldalinCustomerRelations where erpbtypeId=b.Bid and shopId=@shopId);";
                     // Name matching uses the order's userName, not the store name, and is an exact
                     // compare on FullName.
@@ -315,7 +315,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                         string sql = $@"SELECT TOP 1 b.typeid as btypeid,b.denominatedid as btypeid2,b.usercode as busercode,b.fullname as bfullname,b.soncount,b.parid,b.bid as Brec,b.bid as etypeid,
                       e.SID as STypeID,e.DID as DtypeID 
                       FROM Bas_BType b left join Bas_Employee e on e.EID=b.EID 
-                     WHERE b.userCode=@userCode and
+                     WHERE b.userCode=@userCode and b.deleted=0 and
                      NOT EXISTS(select erpbtypeId from RaldalinCustomerRelations where erpbtypeId=b.Bid and shopId=@shopId)";
                         db.AddInParam("userCode", storeModel.storeNo);
                         db.AddInParam("shopId", shopId);
@@ -1399,7 +1399,7 @@ b.usercode as ErpBtypeNo,b.fullname as ErpBtypeName,qc.CreateTime";
         public override List<EtypeInfo> GetErpEtypeByEcShopEmployeeIdList(IDataBase db, int shopID, List<string> EmployeeIdList)
         {
             var sql = $@"
-                select raldalin.EcShopSalesManID as EcShopEmployeeID,typeid as etypeid,usercode as eusercode,fullname as efullname,sonnum as soncount,parid,Eid as Erec ,DID as DtypeID,sid stypeId
+                select raldalin.EcShopEmployeeID as EcShopEmployeeID,typeid as etypeid,usercode as eusercode,fullname as efullname,sonnum as soncount,parid,Eid as Erec ,DID as DtypeID,sid stypeId
                 from bas_Employee e
                 inner join RaldalinEmployeeRelations raldalin on raldalin.shopID={shopID} and e.Eid=raldalin.ErpEtypeID
                 where raldalin.EcShopEmployeeID in ({EmployeeIdList.ToJoinSqlString()})";
