@@ -652,9 +652,9 @@ p.SetName as ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime";
             {5} )y", PType_Pricewheresql2, cfg.shopID, cfg.shopID, DBTS, cfg.shopID, PType_Pricewheresql);
 
             db.AddSelect(sql, "y.Id");
-            // Rows are ordered by product and then ascending version, so saving page by page moves
+            // Rows are ordered by ascending version and then by product, so saving page by page moves
             // the watermark forward in order.
-            db.SortColumnNames = "y.ErpProductID asc, y.RaldalinUpdateTime asc";
+            db.SortColumnNames = "y.RaldalinUpdateTime asc, y.ErpProductID asc";
             db.PageSize = pageSize;
             int pageCount;
 
