@@ -602,10 +602,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
 
                         //开始时间加一个月
                         monthBegin = monthBegin.AddMonths(1);
-                        // Shifting monthEnd by a whole month does not track month length.
-                        // 2021-02-28 plus one month is 2021-03-28, so customers created later in
-                        // that month fall outside the range.
-                        monthEnd = monthEnd.AddMonths(1);
+                        // monthEnd is taken again from the new monthBegin, so it stays on the last
+                        // day of each month whatever the month's length.
+                        monthEnd = monthBegin.AddMonths(1).AddDays(-1);
 
                     } while (monthEnd <= yearMonthEndTime.ToDateTimeIfNullOrEmpty().AddMonths(1).AddDays(-1));
 
@@ -1280,7 +1279,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             var avg = final / (section - 1);
             // A step under 10 is scaled up, rounded down to a multiple of 10, then scaled back,
             // which keeps it whole. Example: a maximum of 37 gives 7.4, then 74, then 70, then 7.
-            // A maximum below 5 leaves a step of 0, so every bound is 0.
+            // A step whose top bound would fall below the maximum is raised to cover it.
             if (avg < 10)
             {
                 avg = avg * 10;
@@ -1292,6 +1291,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                 // A step of 10 or more is rounded down to a multiple of 10. Example: a step of
                 // 237.5 becomes 230.
                 interval = (int)(avg - avg % 10);
+            }
+            if (interval * section < final)
+            {
+                interval = (int)Math.Ceiling(final / section);
             }
             List<int> moneySection = new List<int>();
             List<int> billCountSection = new List<int>();
@@ -1352,8 +1355,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             {
                 return new ReportGetBigDatabillQtyResult();
             }
-            // Uses the same step rules as the money histogram. A largest per-bill quantity below 5
-            // yields a step of 0.
+            // Uses the same step rules as the money histogram, including raising a step whose top
+            // bound would fall below the largest per-bill quantity.
             var section = 6;
             int interval;
             var avg = final / (section - 1);
@@ -1366,6 +1369,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             else
             {
                 interval = (int)(avg - avg % 10);
+            }
+            if (interval * section < final)
+            {
+                interval = (int)Math.Ceiling(final / section);
             }
             List<int> QtySection = new List<int>();
             List<int> billCountSection = new List<int>();
@@ -1384,11 +1391,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
 	                        where a.BillType=11 and a.redword=0 and a.draft=0 and a.BillDate between @startTime and @endTime
 	                        group by a.BillNumberId
                         ) tmp
-                        where tmp.Qty between @startQty and @endQty";
+                        where tmp.Qty between @startQty and @endQty and (tmp.Qty > @startQty or @startQty = 0)";
                 db.AddInParam("startTime", param.startTime);
                 db.AddInParam("endTime", param.endTime);
-                // The lower bound is inclusive, so a bill whose quantity equals a shared bound is
-                // counted in two adjacent buckets.
+                // The lower bound is exclusive except for the first bucket, so a bill whose
+                // quantity equals a shared bound is counted only in the lower bucket.
                 db.AddInParam("startQty", i == 0 ? 0 : QtySection[i - 1]);
                 db.AddInParam("endQty", QtySection[i]);
                 var q = db.GetInt32(strSql);
