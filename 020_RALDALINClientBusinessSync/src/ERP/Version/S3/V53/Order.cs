@@ -70,7 +70,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V53
             var billName = db.GetDataTable("select * from Sys_BillName");
 
             //零售单订单是根据零售时间（也就是销售时间）拆分的
-            string sql = "select * from Bill_OrderIndex_UserDefine where 1<> 1 ";
+            string sql = "select '' as BillCode,* from Bill_OrderIndex_UserDefine where 1<> 1 ";
             foreach (var item in erpOrders)
             {
                 // Each entry has the form "BillCode|BillType", e.g. "XS001|11"; a missing type or
