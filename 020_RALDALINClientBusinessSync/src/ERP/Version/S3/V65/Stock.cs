@@ -169,8 +169,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 
             sql = string.Format(@"({0}) y", sql);
             db.PageSize = query.pageSize;
-            // Paging is ordered by skuid alone, which is repeated for every warehouse.
-            db.AddSelect(sql, "y.skuid");
+            // Paging is ordered by skuid, warehouse, shop relations and batch, so each row has a stable position.
+            db.AddSelect(sql, "y.skuid,y.stockId,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             var list = db.GetResultToTable(query.pageIndex, out count, out pagecount).ToEntitiyList<ErpStockInfo>();
             var result = new PageResult<List<ErpStockInfo>>
             {
@@ -231,7 +231,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 							group by p.Pid,p.UserCode,p.FullName,e.EcShopSkuID,e.EcShopSkuNo,e.EcShopSkuName,d.EcShopStorageID,d.EcShopStorageNo,d.EcShopStorageName,
                             isnull(a.GoodsNumber,''),isnull(a.ProduceDate,''),isnull(a.ValidDate,'')", query.shopId, query.shopId, filterSql);
             db.PageSize = query.pageSize;
-            db.AddSelect("(" + sql + ")y", "y.skuid");
+            db.AddSelect("(" + sql + ")y", "y.skuid,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             var dt = db.GetResultToTable(query.pageIndex, out count, out pagecount);
             return new PageResult<List<ErpStockInfo>>
             {
