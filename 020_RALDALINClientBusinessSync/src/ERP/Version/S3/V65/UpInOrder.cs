@@ -227,7 +227,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 {
                     continue;
                 }
-                // Parameters are not cleared before the loop or between order types.
+                // Parameters are cleared on each pass so values from the previous order type do
+                // not carry into the next procedure call.
+                db.ClearParam();
                 db.AddInParam("tableName", tableNameInfo.TableIndexName);
                 db.AddInParam("shopId", shopId);
                 // The start time is cut back to midnight, so the whole first day is included.
@@ -266,8 +268,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                     paramNames.Add("@billCode" + i);
                 }
             }
-            // An empty or null list leaves the IN lists empty.
-            string inText = string.Join(",", paramNames);
+            // An empty or null list uses NULL in the IN lists, so no rows match.
+            string inText = paramNames.Count == 0 ? "NULL" : string.Join(",", paramNames);
 
             // Order index rows are taken as they are. The sale, buy and stock index rows are
             // limited to RedWord = 0.
