@@ -212,6 +212,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 
                 string erpNumbers = erpTableInfo.TableIndexName;
 
+                db.ClearParam();
+
                 db.AddInParam("tableName", erpNumbers);
                 db.AddInParam("shopId", shopId);
                 // The start time is widened to midnight of the given day, so the whole day is
@@ -250,7 +252,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                     paramNames.Add("@billCode" + i);
                 }
             }
-            string inList = string.Join(",", paramNames);
+            string inList = paramNames.Count > 0 ? string.Join(",", paramNames) : "NULL";
             // Order index rows are returned without a RedWord filter. Sale, purchase and stock
             // index rows are returned only when RedWord = 0.
             var StrSql = $@"select BillNumberId,Billcode as Number from Bill_OrderIndex where Billcode in ({inList})
