@@ -79,7 +79,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // Finds the existing custom-field row for this detail line. When there is none,
                 // drCustom stays null and is created below only if a quantity column is
                 // configured.
-                drCustom = customFieldDetailsTable.Select(string.Format("BillNumberId={0} and BillType={1} and Id={2}", intBillNumberId, erpBillType, drdetail["Id"])).FirstOrDefault();
+                drCustom = customFieldDetailsTable.Select(string.Format("BillNumberId={0} and BillType={1} and Id={2}", intBillNumberId, erpBillType, drdetail["ShowOrder"])).FirstOrDefault();
 
 
                 #region 特殊情况：仓库传进的单位在ERP那边是多包装，到出单的时候就该乘多包装的转换系数
