@@ -532,6 +532,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.Message = outResult.Result.Message;
                 return fxIn.BillCode;
             }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
+                throw;
+            }
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;
