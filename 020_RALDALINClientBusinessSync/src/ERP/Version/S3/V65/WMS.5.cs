@@ -302,8 +302,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 {
                     // 判断效期是否变更
                     if (detail.batchNumber != detailRow["GoodsNumber"].ToString()
-                        && detail.manufactureDate != detailRow["ProduceDate"].ToString()
-                        && detail.validityDate != detailRow["ValidDate"].ToString())
+                        || detail.manufactureDate != detailRow["ProduceDate"].ToString()
+                        || detail.validityDate != detailRow["ValidDate"].ToString())
                     {
                         CheckBatch(db, dtIndex, detailRow, detail);
                     }
