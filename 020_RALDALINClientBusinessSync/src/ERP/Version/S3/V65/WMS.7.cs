@@ -171,7 +171,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // A line is kept only when both the code and the name match an ERP product. Lines
                 // that don't match are skipped without error, so the bill can have fewer lines
                 // than the request, or none.
-                var dtrs = dtProduct.Select("UserCode='" + item.skuNo + "' and FullName='" + item.skuName + "' ");
+                var dtrs = dtProduct.Select("UserCode='" + (item.skuNo ?? "").Replace("'", "''") + "' and FullName='" + (item.skuName ?? "").Replace("'", "''") + "' ");
                 if (dtrs.Length == 0)
                 {
                     continue;
@@ -394,6 +394,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             //自制加工
             if (upOderType == EnumUpOrderType.自制领料单 || upOderType == EnumUpOrderType.自制退料单)
             {
+                DataTable dtSelfIndex = db.GetDataTable("select BillType from " + indexTableName + " where BillCode = '" + safeBillCode + "';");
+                if (dtSelfIndex == null || dtSelfIndex.Rows.Count == 0)
+                {
+                    return new DataSet();
+                }
+                billType = dtSelfIndex.Rows[0]["BillType"].ToString();
                 // The material field names decide which side is the warehouse and which is the
                 // workshop. Issue goes out of a warehouse into a workshop (KOutID/WInId), and
                 // return goes the other way (KInID/WOutId).
@@ -469,7 +475,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 billType = dtIndex.Rows[0]["BillType"].ToString();
                 // The transfer's BillType selects between the two move detail tables.
                 dtailTableName = billType == TransferOrderBilltype ? "Bill_MoveBill" : "Bill_MoveBjBill";
-                sql += @"select a.ShowOrder,a.BillNumberId,Remarks,a.PID,CostingMethod,p.UserCode,p.FullName,p.IfUseGoodsNum,a.ID,InputCostPrice,GoodsNumber,ProduceDate,ValidDate,GoodsCostPrice,IsInputCostPrice,
+                sql = @"select a.ShowOrder,a.BillNumberId,Remarks,a.PID,CostingMethod,p.UserCode,p.FullName,p.IfUseGoodsNum,a.ID,InputCostPrice,GoodsNumber,ProduceDate,ValidDate,GoodsCostPrice,IsInputCostPrice,
                                     a.SID,s.FullName SFullName,Qty,Price,Total,CostPrice,CostTotal,IsBaseUnitID,a.UID,MUID,MQty,MUnitRate,MUnitMsg,MPrice,a.FloatUID,FloatUnitRate,FloatUnitMsg,
                                     uf.FullName FloatUnit,FloatQty,InCargoID,incarg.FullName InCargoFullName,OutCargoID,outcarg.FullName OutCargoFullName,a.ItemID,bpi.FullName ItemName,a.Draft,
                                     a.KInID,kin.FullName KInFullName,a.KOutID,kout.FullName KOutFullName,Serial,Remarks1,Remarks2  
@@ -513,7 +519,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             // requires at least one header row.
             if (dsResult != null && dsResult.Tables.Count >= 2)
             {
-                billType = dsResult.Tables[0].Rows[0]["BillType"].ToString();
+                if (dsResult.Tables[0].Rows.Count > 0) billType = dsResult.Tables[0].Rows[0]["BillType"].ToString();
                 dsResult.Tables[0].TableName = indexTableName;
                 dsResult.Tables[1].TableName = dtailTableName;
             }
