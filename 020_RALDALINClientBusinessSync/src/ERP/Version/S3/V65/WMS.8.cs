@@ -62,12 +62,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                                                     left join Bas_PType b on a.PID = b.PID 
                                                     left join Bas_Stock c on a.KID = c.KID 
                                                     left join Bas_CargoType d on a.CargoID = d.CargoID
-                                                    where a.BillNumberID = (select BillNumberID from Bill_OrderIndex where Billcode = '" + EscapeSqlValue(erpBillNo) + @"' and a.Billtype = '" + vchType + "') and a.BillType = " + vchType;
+                                                    where a.BillNumberID = (select BillNumberID from Bill_OrderIndex where Billcode = '" + EscapeSqlValue(erpBillNo) + @"' and Billtype = '" + vchType + "') and a.BillType = " + vchType;
                 ds = db.GetDataSet(sql);
                 // Callers always get a DataSet back. Anything other than exactly the header table
                 // plus the detail table is replaced by an empty DataSet rather than null.
                 if (ds == null || ds.Tables.Count != 2)
                     return new System.Data.DataSet();
+                ds.Tables[0].TableName = "Bill_OrderIndex";
+                ds.Tables[1].TableName = "Bill_OrderBill";
                 return ds;
             }
             else
@@ -149,7 +151,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                                     left join Bas_Workshop bw on a.WID = bw.WID 
                                     left join " + serialTable + @" bbs on bbs.BillNumberID=a.BillNumberId and bbs.BillDetailID = a.ID 
                                     left join Bas_PType_Unit u on a.UID = u.UId  
-                                    left join Bas_PType_Unit um on a.UID = um.UId 
+                                    left join Bas_PType_Unit um on a.MUID = um.UId 
                                     left join Bas_PType_Unit uf on a.FloatUID = uf.UId 
                                     left join Bas_PType_EntryCode pec on a.UID = pec.UId and a.PID = pec.PID 
                                     left join Bas_Procedure bp on a.ProcedureID = bp.ProcedureID 
