@@ -81,6 +81,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                     // must all carry Draft = false. They were copied from the header's draft flag
                     // during conversion.
                     fxs3Index.Draft = false;//将当前单据草稿状态变为通过状态
+                    for (int i = 0; i < fxs3Index.Products.Count; i++)
+                    {
+                        fxs3Index.Products[i].Draft = false;
+                    }
                     for (int i = 0; i < fxs3Index.Details.Count; i++)//同时循环单据明细与单据草稿状态变为通过状态
                     {
                         fxs3Index.Details[i].Draft = false;
@@ -403,6 +407,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                     // The header and all detail rows are set to not-draft together so the bill is
                     // approved as a whole.
                     fxs3Index.Draft = false;//将当前单据草稿状态变为通过状态
+                    for (int i = 0; i < fxs3Index.Products.Count; i++)
+                    {
+                        fxs3Index.Products[i].Draft = false;
+                    }
                     for (int i = 0; i < fxs3Index.Details.Count; i++)//同时循环单据明细与单据草稿状态变为通过状态
                     {
                         fxs3Index.Details[i].Draft = false;
