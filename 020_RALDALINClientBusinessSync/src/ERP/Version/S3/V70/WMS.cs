@@ -242,8 +242,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V70
         }
 
         /// <summary>
-        /// Surplus path: OrderType 1, logged as an in order. Unlike the loss path, an API error is
-        /// logged but not thrown, so erpNumber is returned even when the save failed.
+        /// Surplus path: OrderType 1, logged as an in order. An API error is logged and thrown, so
+        /// erpNumber is returned only when the save succeeded.
         /// </summary>
         public override string AddReportOverflow(IDataBase db, int shopID, ParamAddCallBack param)
         {
@@ -280,6 +280,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V70
                 {
                     raldalinUpInOrder.IsSync = (int)EnumUpOrderStatus.Error;
                     raldalinUpInOrder.Message = r.Errors[0].ErrorMessage;
+                    throw new WMSException(r.Errors[0].ErrorMessage);
                 }
                 else
                 {
