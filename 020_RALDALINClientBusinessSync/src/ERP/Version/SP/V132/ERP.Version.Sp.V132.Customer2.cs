@@ -135,7 +135,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
                 4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from btype b
                 where b.deleted = 0 and b.bsonnum = 0 
-                {rightCustomer}
+                and EXISTS(select b2.brec from btype b2 where b2.deleted = 0 and b2.bsonnum = 0 and b2.bUserCode = b.bUserCode
+                    and EXISTS(select ID from RaldalinCustomerSelect where ( erpCustomerId=b2.btypeId or erpCustomerId=LEFT(b2.ParId,len(erpCustomerId)) ) and shopId={cfg.shopID}))
                 GROUP BY b.bUserCode HAVING count(1) > 1
                 
                 UNION all--名称重复
