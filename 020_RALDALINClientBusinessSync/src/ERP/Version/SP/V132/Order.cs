@@ -63,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
                 return GetPtypeUnit(db, dtMunit, ptypeid, detailItemInfo);
 
             //计量单位为最小单位的时候（default）
-            System.Data.DataRow[] baseDrs = dtMunit.Select(" IsBase='1' ");
+            System.Data.DataRow[] baseDrs = dtMunit == null ? null : dtMunit.Select(" IsBase='1' ");
             decimal RetailPrice = 0;
             if (baseDrs != null && baseDrs.Length != 0)
                 RetailPrice = baseDrs[0]["RetailPrice"].ToString().ToDecimalIfNull(0);
@@ -421,7 +421,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
             // Example: finalFee 100, pmtFee 10, dlyFee 8 gives 102 without dlyFeePrec and 110 with
             // it, where the 8 then comes back as a separate line.
             var fee = index.finalFee.ToDecimalIfNull(0M) + index.pmtFee.ToDecimalIfNull(0M);
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
                 fee = fee - index.dlyFee.ToDecimalIfNull(0);
             db.AddInParam("Total", fee);
             db.AddInParam("YearPeriod", 1);
