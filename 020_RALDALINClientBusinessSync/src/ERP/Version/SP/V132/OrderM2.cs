@@ -470,7 +470,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
             // dlyFeePrec is set. Example: finalFee 100, pmtFee 5, dlyFee 10 gives 95 without a
             // freight product and 105 with one.
             decimal total = index.finalFee.ToDecimalIfNull(0) + index.pmtFee.ToDecimalIfNull(0);
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 total = total - (index.dlyFee.ToDecimalIfNull(0));
             }
