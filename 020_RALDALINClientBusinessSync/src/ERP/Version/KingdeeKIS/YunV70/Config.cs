@@ -495,7 +495,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                             (select count(1) from t_Item where FItemClassID={0} and FParentID = a.FItemID) as Soncount,
                             (select FNumber from t_Item where FItemClassID={1} and FItemID = a.FParentID) as ParID,
                             FItemID as Brec
-                        from t_Item a where FNumber=@btypeid and Fdeleted=0", BtypeItemClassID, BtypeItemClassID);
+                        from t_Item a where FItemClassID={2} and FNumber=@btypeid and Fdeleted=0", BtypeItemClassID, BtypeItemClassID, BtypeItemClassID);
             #endregion
             return db.GetEntity<BtypeInfo>(sql);
         }
@@ -533,7 +533,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                             (select FNumber from t_Item where FItemClassID={1} and FItemID = a.FParentID) as ParID,
                             FItemID as Prec 
                         from t_Item a
-                        where FItemClassID={2} and FItemID=@ptypeid", PtypeItemClassID, PtypeItemClassID, PtypeItemClassID);
+                        where FItemClassID={2} and FNumber=@ptypeid", PtypeItemClassID, PtypeItemClassID, PtypeItemClassID);
             return db.GetEntity<PtypeInfo>(sql);
         }
 
