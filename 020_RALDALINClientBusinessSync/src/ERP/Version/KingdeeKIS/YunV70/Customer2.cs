@@ -193,29 +193,28 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
 
                 // Reason 4 (duplicates): one row for each repeated FNumber and one for each
                 // repeated FName. The id and the other field come from an arbitrary top 1 match.
-                // These checks do not filter on item class.
                 sqlAll.Append(string.Format(@" 
                --编号重复
-                select(select top 1 b1.FItemID from t_Item b1 where b1.FNumber = b.FNumber) as ErpBtypeID,
+                select(select top 1 b1.FItemID from t_Item b1 where b1.FNumber = b.FNumber and b1.FItemClassID={2}) as ErpBtypeID,
                 b.FNumber as ErpBtypeNo,
-                (select top 1 b1.FName from t_Item b1 where b1.FNumber = b.FNumber) as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
+                (select top 1 b1.FName from t_Item b1 where b1.FNumber = b.FNumber and b1.FItemClassID={2}) as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
                 4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from t_Item b
-                where b.FDeleted=0 and b.FDetail=1 
+                where b.FDeleted=0 and b.FDetail=1 and b.FItemClassID={2} 
                 {0}
                 and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={1}) 
                 GROUP BY b.FNumber HAVING count(1) > 1
 
                 UNION all--名称重复
-                select(select top 1 b1.FItemID from t_Item b1 where b1.FName = b.FName) as ErpBtypeID,
-                (select top 1 b1.FNumber from t_Item b1 where b1.FName = b.FName) as ErpBtypeNo,
+                select(select top 1 b1.FItemID from t_Item b1 where b1.FName = b.FName and b1.FItemClassID={2}) as ErpBtypeID,
+                (select top 1 b1.FNumber from t_Item b1 where b1.FName = b.FName and b1.FItemClassID={2}) as ErpBtypeNo,
                 b.FName as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
                 4 as Reason,0 as EcShopStoreID,'名称重复' as message
                  from t_Item b
-                where b.FDeleted=0 and b.FDetail=1 
+                where b.FDeleted=0 and b.FDetail=1 and b.FItemClassID={2} 
                 {0}
                 and not exists (select 1 from raldalin_sys_data..RaldalinCustomerFail qpf where qpf.ErpBtypeID=b.FItemID and qpf.shopID={1})
-                GROUP BY b.FName HAVING count(1) > 1", whereCustomer, shopId));
+                GROUP BY b.FName HAVING count(1) > 1", whereCustomer, shopId, BtypeItemClassID));
             }
             #endregion
             #region 5.客户资料同步失败
