@@ -102,8 +102,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
                 marktPrice = item.mktPrice.ToDecimalIfNull(0);
             }
             disCount = 1;
-            // ExtInfo is not null-checked here, unlike the other constructor.
-            var result = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.SuZhouSR.ToString());
+            // A missing ExtInfo leaves result null, as in the other constructor.
+            var result = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.SuZhouSR.ToString());
             if (result != null && StringExtension.ToBoolean(result.KeyValue, false)
                 && marktPrice > 0)
             {
