@@ -116,9 +116,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             // selects all five reason types. ReasonType must not be null, or Split throws.
             bool getAll = types.Length == 0 || types.Contains("0") || types.Contains(""); // 获取所有类型的记录
             // Limits rows to picked customers. An item also matches when its FNumber starts with a
-            // picked number, so picking a number takes in the codes that begin with it.
+            // picked number followed by ".", so picking a group number takes in its members.
             var whereCustomer = string.Format(" and  EXISTS(  select ID from {0}RaldalinCustomerSelect where ", "raldalin_sys_data..")
-                                + "( erpCustomerId=b.FNumber or erpCustomerId=LEFT(b.FNumber,len(erpCustomerId)) )"
+                                + "( erpCustomerId=b.FNumber or erpCustomerId+'.'=LEFT(b.FNumber,len(erpCustomerId)+1) )"
                                 + string.Format(" and shopId={0})", cfg.shopID);
 
             StringBuilder sqlAll = new StringBuilder();
