@@ -65,10 +65,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                 AND (p.{PriceTypeTest[cfg.PriceType]}!=qbp.Price or p.{PriceTypeTest[cfg.MktPriceType]}!=qbp.MktPrice or p.{PriceTypeTest[cfg.CostPriceType]}!=qbp.CostPrice or qbp.id is null  )
                 {sqlWhere}";
 
-            // The query is paged as derived table y keyed on y.ErpProductID, oldest
-            // PriceUpdateTime first.
+            // The query is paged as derived table y keyed on y.ErpProductID, sorted on the item
+            // key so the order stays the same between pages.
             db.AddSelect($"({where})y", "y.ErpProductID");
-            db.SortColumnNames = "y.PriceUpdateTime asc";
+            db.SortColumnNames = "y.ErpProductID asc";
             db.PageSize = param.pageSize;
             DataTable dt = db.GetResultToTable(param.pageIndex, out int rowCount, out int pageCount);
             result.data = dt.ToEntitiyList<RaldalinProductRelations>();

@@ -75,9 +75,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV90
             // The query is wrapped as derived table y so paging and sorting work on the aliased
             // columns; ErpProductID is the key column.
             db.AddSelect($"({sql})y", "y.ErpProductID");
-            // PriceUpdateTime is getdate() for every row, so this ordering does not rank one row
-            // above another.
-            db.SortColumnNames = "y.PriceUpdateTime asc";
+            // Sorted on the item and unit keys so the order stays the same between pages.
+            db.SortColumnNames = "y.ErpProductID asc,y.UnitID asc";
             db.PageSize = pageSize;
             var priceTable = db.GetResultToTable(pageIndex, out rowCount, out pageCount);
 

@@ -122,7 +122,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
 
             db.AddSelect(string.Format("({0})y", sql), "y.ErpProductID");
             //排序方式
-            db.SortColumnNames = "y.PriceUpdateTime asc";
+            db.SortColumnNames = "y.ErpProductID asc";
             db.PageSize = pageSize;
             return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
         }
