@@ -351,7 +351,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             var tableName = SysDataDBName + "RaldalinProductRelations";
             // When the RaldalinProductRelationsDetail user table exists, SKU IDs are read from it
             // instead of from RaldalinProductRelations.
-            var sql = @"SELECT 1 FROM sysobjects WHERE id = OBJECT_ID('[RaldalinProductRelationsDetail]') AND OBJECTPROPERTY(id, 'IsUserTable') = 1";
+            var sql = $"SELECT 1 WHERE OBJECT_ID('{SysDataDBName}RaldalinProductRelationsDetail', 'U') IS NOT NULL";
             if (db.GetBoolean(sql))
             {
                 tableName = SysDataDBName + "RaldalinProductRelationsDetail";
