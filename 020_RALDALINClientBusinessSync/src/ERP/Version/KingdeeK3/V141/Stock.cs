@@ -141,6 +141,7 @@ s.FNumber as ErpStorageNo,s.FName as ErpStorageName,qs.CreateTime";
                 LEFT JOIN t_Item s on s.FItemID = gs.ktypeid and s.FItemClassID={1}
                 LEFT JOIN {2}RaldalinProductRelations qp on qp.ErpProductID = p.FItemID and qp.shopID={3}
                 LEFT JOIN {4}RaldalinStorageRelations qs on qs.ErpStorageID = s.FItemID and qs.shopID={5}", PtypeItemClassID, KtypeItemClassID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID), "p.FItemID");
+                db.SortColumnNames = "p.FItemID,s.FItemID";
                 // The equality terms make the LEFT JOINs behave as inner joins on t_Item, so rows
                 // of the wrong item class drop out. A row is listed when the product or the
                 // storage lacks a mapping.
@@ -267,6 +268,7 @@ s.FNumber as ErpStorageNo,s.FName as ErpStorageName,qs.CreateTime";
                 GROUP BY qp.EcShopSkuID,p.FNumber,p.FName,qs.EcShopStorageID,s.FNumber,s.FName,qp.OwnerID) y", PtypeItemClassID, KtypeItemClassID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", PtypeItemClassID, KtypeItemClassID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID);
 
                 db.AddSelect(sql1, "y.EcShopSkuID");
+                db.SortColumnNames = "y.EcShopSkuID,y.EcShopStorageID,y.ErpProductNo,y.ErpStorageNo";
                 db.AddWhereByTextBox("y.ErpProductNo", ErpProductNo);
                 db.AddWhereByTextBox("y.ErpProductName", ErpProductName);
                 db.AddWhereByTextBox("y.ErpStorageNo", ErpStorageNo);

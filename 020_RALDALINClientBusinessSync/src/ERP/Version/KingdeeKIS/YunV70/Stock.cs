@@ -180,6 +180,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             // link filters in both branches ensure.
             db.PageSize = param.pageSize;
             db.AddSelect("(" + sql + ")y", "y.EcShopSkuID");
+            db.SortColumnNames = "y.EcShopSkuID,y.EcShopStorageID,y.ErpProductNo,y.ErpStorageNo";
             //进销存搜索
             if (!string.IsNullOrEmpty(param.ErpProductNo))//物料编号
             {
@@ -226,6 +227,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                 LEFT JOIN {2}RaldalinProductRelations qp on qp.ErpProductID = p.FItemID and qp.shopID={3}
                 LEFT JOIN {4}RaldalinStorageRelations qs on qs.ErpStorageID = s.FItemID and qs.shopID={5}",
           PtypeItemClassID, KtypeItemClassID, "raldalin_sys_data..", shopID, "raldalin_sys_data..", shopID), "p.FItemID");
+            db.SortColumnNames = "p.FItemID,s.FItemID";
             // The equality tests turn the left joins into inner joins, dropping rows whose item is
             // not of the product or warehouse class; the rest are kept when either link is
             // missing.
