@@ -91,7 +91,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                             (select count(1) from t_Item where FItemClassID={BtypeItemClassID} and FParentID = a.FItemID) as Soncount,
                             (select FNumber from t_Item where FItemClassID={BtypeItemClassID} and FItemID = a.FParentID) as ParID,
                             FItemID as Brec
-                        from t_Item a where FNumber=@btypeid and Fdeleted=0";
+                        from t_Item a where FItemClassID={BtypeItemClassID} and FNumber=@btypeid and Fdeleted=0";
             return db.GetEntity<BtypeInfo>(sql);
         }
 
