@@ -569,7 +569,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                             (select FNumber from t_Item where FItemClassID={PtypeItemClassID} and FItemID = a.FParentID) as ParID,
                             FItemID as Prec 
                         from t_Item a
-                        where FItemClassID={PtypeItemClassID} and FItemID=@ptypeid";
+                        where FItemClassID={PtypeItemClassID} and FNumber=@ptypeid";
             return db.GetEntity<PtypeInfo>(sql);
         }
 
