@@ -12,7 +12,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS
             var type = cfg.OrderTaxType;
             qty = item.qty.ToDecimalIfNull(0M);
             if (_tax > 0) { tax = _tax; }
-            var configItem = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.OrderTaxInclude.ToString());
+            var configItem = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.OrderTaxInclude.ToString());
             // Tax-inclusive handling applies only when the OrderTaxInclude setting exists and is
             // false.
             var isUseTax = configItem != null && !configItem.KeyValue.ToBoolean(false);

@@ -101,7 +101,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V150
         {
             // The vehicle number column is configurable per shop through the "carNoFeild" key,
             // with FHeadSelfB0163 as the default.
-            string carNoFeild = cfg.ExtInfo.Find(i => i.KeyWord == "carNoFeild")?.KeyValue ?? "FHeadSelfB0163";
+            string carNoFeild = cfg.ExtInfo?.Find(i => i.KeyWord == "carNoFeild")?.KeyValue ?? "FHeadSelfB0163";
             string pField = ",c.FExplanation";
             // The column is only selected when ICStockBill really has it, so the query does not
             // fail on databases without that custom field.
