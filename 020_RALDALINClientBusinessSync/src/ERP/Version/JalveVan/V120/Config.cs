@@ -217,7 +217,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                             from AA_Partner b 
                             inner join AA_PartnerClass c on b.idpartnerclass=c.id
                             LEFT JOIN {0}RaldalinCustomerRelations qc on b.Id=qc.ErpBtypeID and qc.shopID={1}
-                            where b.disabled=0   {2}", "raldalin_sys_data..",query.shopId,productnWhereByDcWhere);
+                            where b.disabled=0 and b.PartnerType <>  N'226'  {2}", "raldalin_sys_data..",query.shopId,productnWhereByDcWhere);
 
             db.AddSelect("("+settSql+")y", "y.ErpBtypeID");
             db.PageSize = query.pageSize;
@@ -745,8 +745,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
         public override void DeleteErpRaldalinSupplierRelations(IDataBase db, int shopId)
         {
             string sql = @"delete raldalin_sys_data..RaldalinSupplierRelations where ID in 
-                                         (select qc.ID from RaldalinSupplierRelations qc left join btype b on b.bid=qc.ErpBtypeID
-                                          where b.bid is null) and shopId="+shopId;
+                                         (select qc.ID from raldalin_sys_data..RaldalinSupplierRelations qc left join AA_Partner b on b.Id=qc.ErpBtypeID
+                                          where b.Id is null) and shopId="+shopId;
 
             db.ExecSQL(sql);
         }
