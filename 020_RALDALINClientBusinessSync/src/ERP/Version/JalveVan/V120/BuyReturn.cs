@@ -333,10 +333,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             catch (RestException exp)
             {
                 // Only error code EXSM0004 triggers a relogin. Any other RestException is
-                // swallowed and the SDK is still cached.
+                // rethrown, so the SDK is not cached.
                 if (exp.Code == "EXSM0004")
                 {
                     sdk.ReLogin();
+                }
+                else
+                {
+                    throw;
                 }
             }
             this._sdk = sdk;

@@ -70,12 +70,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 return true;
             }
 
-            JalveVanSDK sdk = GetYYSDK(db, cfg);
-
             var param = new { dto = new { ExternalCode = dr["ExternalCode"].ToString() } };
 
             try
             {
+                JalveVanSDK sdk = GetYYSDK(db, cfg);
                 // The ERP deletes by external code; any failure, including a missing SDK setting,
                 // returns false instead of throwing.
                 sdk.Call("saleDelivery/Delete", param);
@@ -1604,10 +1603,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             catch(RestException e)
             {
                 // Only error code EXSM0004 triggers a re-login; any other RestException from
-                // GetToken is swallowed and the SDK is still cached and returned.
+                // GetToken is rethrown, so the SDK is not cached.
                 if (e.Code == "EXSM0004")
                 {
                     sdk.ReLogin();
+                }
+                else
+                {
+                    throw;
                 }
             }
             _sdk = sdk;

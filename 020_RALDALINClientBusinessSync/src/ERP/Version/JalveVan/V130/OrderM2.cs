@@ -391,11 +391,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             }
             catch (RestException e)
             {
-                // Only EXSM0004 triggers a re-login. Any other login error is swallowed and the
-                // SDK is still cached.
+                // Only EXSM0004 triggers a re-login. Any other login error is rethrown, so the
+                // SDK is not cached.
                 if (e.Code == "EXSM0004")
                 {
                     ysdk.ReLogin();
+                }
+                else
+                {
+                    throw;
                 }
             }
             _sdk = ysdk;
@@ -462,10 +466,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             {
                 return true;
             }
-            JalveVanSDK ysdk = GetYYSDK(db, cfg);
             var param = new DtoParam<cancel>(new cancel(row["orderID"].ToString()));
             try
             {
+                JalveVanSDK ysdk = GetYYSDK(db, cfg);
                 ysdk.Call("saleOrder/Delete", param);
                 return true;
             }

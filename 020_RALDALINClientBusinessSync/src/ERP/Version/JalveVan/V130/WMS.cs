@@ -1544,10 +1544,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             catch (global::RALDALIN.SDK.JalveVan.RestException ex)
             {
                 // Only error EXSM0004 triggers a re-login. Any other REST error from GetToken is
-                // caught and not rethrown here.
+                // rethrown, so the SDK is not cached.
                 if (ex.Code == "EXSM0004")
                 {
                     yySDK.ReLogin();
+                }
+                else
+                {
+                    throw;
                 }
             }
             _sdk = yySDK;
