@@ -23,14 +23,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
         /// <summary>
         /// Posts one shop order as a sales order. Returns -1 when the bill already exists, 0 on a
         /// mapping or API failure with errorMsg set, and 1 on success. billCode is taken from
-        /// ErpOrderNo, so an empty ErpOrderNo leads to an empty Code and an empty lookup key.
+        /// ErpOrderNo, so an empty ErpOrderNo leads to an empty Code; the lookup uses the store
+        /// order id.
         /// </summary>
         public override int addOrderIndexByAPI(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, OrderIndexResult index, ref string errorMsg, string ErpOrderNo = "")
         {
             errorMsg = "";
             var billCode = ErpOrderNo;
             //获取订单数据
-            var exists_table = ExistsBill(db, billCode, "");
+            var exists_table = ExistsBill(db, index.orderID, "");
             //订单已经添加返回
             if (exists_table != null && exists_table.Rows.Count != 0) return -1;
 
