@@ -180,17 +180,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
         public override List<RaldalinExtractDeleteStockInfo> GetDeleteStockInfo(IDataBase db, QueryPageParam pageParam)
         {
             //如果正在获取原始数据得时候，阻塞(通过对象锁)
-            while (IsGetOriginalData)
+            // The flag is set under the same lock as the check, before the query, so a staging
+            // run starting now waits, rather than clearing RaldalinExtractStockOriginal while this
+            // join reads it.
+            while (true)
             {
+                lock (lockKey) { if (!_isGetOriginalData) { _isExcuseGetDel = true; break; } }//告诉，需要先执行删除得任务，去处理原始数据表
                 // Polls once a second until staging finishes; there is no timeout, so a staging
                 // run that never clears the flag blocks this call indefinitely.
                 Thread.Sleep(1000);
             }
-
-
-            // Set before the query so a staging run starting now waits, rather than clearing
-            // RaldalinExtractStockOriginal while this join reads it.
-            IsExcuseGetDel = true;//告诉，需要先执行删除得任务，去处理原始数据表
             try
             {
                 //这里左关联条件中多了一个UsefulEndDate
@@ -360,14 +359,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETLSelfDefined.Base
             // change page is served.
             int pageIndex = 1;
             //如果正在执行删除任务，则暂停获取任务，只有等删除任务执行完，才能获取接下来的任务
-            while (IsExcuseGetDel)
+            while (true)
             {
+                lock (lockKey) { if (!_isExcuseGetDel) { _isGetOriginalData = true; break; } }//执行获取原始数据任务，如果正在执行删除任务，则等删除任务执行完再执行
                 // Waits out a running delete lookup, which needs the staging table complete.
                 Thread.Sleep(1000);
             }
-
-
-            IsGetOriginalData = true;//执行获取原始数据任务，如果正在执行删除任务，则等删除任务执行完再执行
             try
             {
                 int rowCount, pageCount;
