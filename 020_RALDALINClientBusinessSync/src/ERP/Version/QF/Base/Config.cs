@@ -209,7 +209,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
 
             // 如果没有数据并且配置项为自动下载客户资料
 
-            var raldalinExtConfig = config.ExtInfo.Find(x => x.KeyWord == EnumIdentification.DownAutoCustomerMode.ToString());
+            var raldalinExtConfig = config.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.DownAutoCustomerMode.ToString());
             if (raldalinExtConfig == null || string.IsNullOrEmpty(raldalinExtConfig.KeyValue))
             {
                 return null;
@@ -243,7 +243,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 var sql = $@"SELECT TOP 1  b.typeid AS btypeid,b.usercode AS storeNo,b.fullname AS bfullname,b.soncount,b.parid,b.Rec AS Brec 
                       FROM btype b 
                       left join employee e on e.typeId=b.typeId
-                      WHERE  (b.Tel=@Mobile OR b.Fax=@Mobile OR b.LinkPhone=@Mobile) and
+                      WHERE  (b.Tel=@Mobile OR b.Fax=@Mobile OR b.LinkPhone=@Mobile) and b.deleted=0 and b.sonnum=0 and
                      NOT EXISTS(select ErpBtypeID from RaldalinCustomerRelations where ErpBtypeID=b.Rec and shopId=@shopId)";
                 db.AddInParam("Mobile", storeModel.Tel);
                 db.AddInParam("shopId", shopId);
@@ -286,8 +286,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             // 插入客户信息
             if (btypeInfo == null)
             {
-                // A null result means the insert could not be tied to a shop store, so no relation
-                // is written.
                 storeModel = InsertBType(db, config, order, storeModel);
                 if (storeModel == null)
                 {
@@ -433,10 +431,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             var sqlGetBrec = "SELECT * FROM BType where UserCode=@storeNo";
             db.AddInParam("storeNo", order.userCode);
             var drgetBrec = db.GetDataRow(sqlGetBrec);
-            // storeID is set only when shop store data exists. If it does not, null is returned
-            // and the caller gives up without writing a relation.
-            if (rtnStore != null)
-                rtnStore.storeID = drgetBrec["Rec"].ToString();
+            // When the shop has no store data, a store model is built from the order so the
+            // caller can still write a relation.
+            if (rtnStore == null)
+                rtnStore = new StoreModel { storeNo = order.userCode };
+            rtnStore.storeID = drgetBrec["Rec"].ToString();
 
             return rtnStore;
         }
