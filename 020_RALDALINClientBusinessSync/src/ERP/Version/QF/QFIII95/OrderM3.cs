@@ -50,7 +50,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII95
             // delivery fee of 8, the total becomes 102.
             decimal orderTotalFee = index.finalFee.ToDecimalIfNull() + index.pmtFee.ToDecimalIfNull();         
             // Delivery fee is taken out of the total only when no dlyFeePrec is configured.
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
             {
                 orderTotalFee -= index.dlyFee.ToDecimalIfNull();
             }
