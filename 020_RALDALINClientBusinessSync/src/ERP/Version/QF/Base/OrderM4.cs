@@ -248,9 +248,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 {
                     result = SyncFactory.GetOrderM3(cfg.shopID.ToString()).ImportOrder(cfg, jobbatchId, orders);
                 }
-                // "1" means the single-order import counted at least one success. A null result or
-                // zero successes gives "0".
-                return result != null && result.successCount > 0 ? "1" : "0";
+                // "1" means the single-order import counted at least one success, "" that the order
+                // already exists. A null result or neither count gives "0".
+                return result != null && result.successCount > 0 ? "1" : (result != null && result.existCount > 0 ? "" : "0");
 
             }
             catch (Exception ex)
