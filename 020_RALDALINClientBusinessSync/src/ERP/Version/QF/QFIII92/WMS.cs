@@ -2094,9 +2094,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             DataTable unitTable = iProduct.GetProductUnitByPtypeId(db, productRelations.Select(p => p.ErpProductID).ToList().ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
-                // This return is a normal value, not an exception. The message comes back as if it
-                // were the bill number.
-                return "未找到商品的单位信息";
+                // A product without unit rows fails the call with an error.
+                throw new WMSException(-2, "未找到商品的单位信息");
             }
             #endregion
 
@@ -2200,7 +2199,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             DataTable unitTable = iProduct.GetProductUnitByPtypeId(db, productRelations.Select(p => p.ErpProductID).ToList().ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
-                return "未找到商品的单位信息";
+                throw new WMSException(-2, "未找到商品的单位信息");
             }
 
             DataTable indexTable = null;
@@ -2762,6 +2761,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
 
             Config config = new Config();
             string group = config.GetGroupID(vchType.ToString());
+            // Transfers are read without a type filter, because the header may be type 17 or 21.
+            string indexTypeFilter = vchType == TransferOrderBilltype ? "" : $" and a.BillType={vchType}";
 
             // Result set 0 is the header, with its stock code as KUserCode. Result set 1 is the
             // lines in ord order, with product, unit name, retail price and header BRec/ERec.
@@ -2769,7 +2770,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             // order must not change.
             string Sql = $@"select top 1 s.UserCode as KUserCode,a.* from {billIndex} a 
                                     left join Stock s on s.Rec=a.KRec 
-                                    where a.BillCode=@ERPBillNo ;
+                                    where a.BillCode=@ERPBillNo{indexTypeFilter} ;
 
                                     SELECT p.UserCode as PUserCode,p.FullName as PFullName,p.UsefulLifeDay,p.UsefulLifeMonth,p.ValidityDays,p.ValDateType,
                                      case a.Unit
@@ -2842,6 +2843,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
                     }
                     break;
                 case TransferOrderBilltype:
+                case TransferOrderBilltype2:
                     {
                         //出入库
                         billBuy = "MoveBill";
