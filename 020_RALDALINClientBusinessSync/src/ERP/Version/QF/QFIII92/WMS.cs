@@ -2334,7 +2334,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             DataTable unitTable = iProduct.GetProductUnitByPtypeId(db, productRelations.Select(p => p.ErpProductID).ToList().ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
-                return "未找到商品的单位信息";
+                throw new WMSException(-2, "未找到商品的单位信息");
             }
 
             #endregion
@@ -2437,7 +2437,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             DataTable unitTable = iProduct.GetProductUnitByPtypeId(db, productRelations.Select(p => p.ErpProductID).ToList().ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
-                return "未找到商品的单位信息";
+                throw new WMSException(-2, "未找到商品的单位信息");
             }
 
             #endregion
@@ -2534,7 +2534,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             DataTable unitTable = iProduct.GetProductUnitByPtypeId(db, productRelations.Select(p => p.ErpProductID).ToList().ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
-                return "未找到商品的单位信息";
+                throw new WMSException(-2, "未找到商品的单位信息");
             }
 
             #endregion
@@ -2631,7 +2631,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             DataTable unitTable = iProduct.GetProductUnitByPtypeId(db, productRelations.Select(p => p.ErpProductID).ToList().ToJoinSqlString());
             if (unitTable == null || unitTable.Rows.Count == 0)
             {
-                return "未找到商品的单位信息";
+                throw new WMSException(-2, "未找到商品的单位信息");
             }
 
             #endregion
