@@ -32,10 +32,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF
             item.Money = row["Total"].ToDecimalIfNull(0M);
             // Discount is a percentage here; a missing column means 100, no discount.
             item.disCount = row.Table.Columns.Contains("Discount") ? row["Discount"].ToDecimalIfNull(0M) : 100M;
-            item.disPrice = row.Table.Columns.Contains("DiscountPrice") ? row["DiscountPrice"].ToDecimalIfNull(0M) : row["Price"].ToDecimalIfNull(0M);
+            item.disPrice = row.Table.Columns.Contains("DiscountPrice") ? row["DiscountPrice"].ToDecimalIfNull(0M) : item.Price;
             item.disMoney = row.Table.Columns.Contains("DiscountTotal") ? row["DiscountTotal"].ToDecimalIfNull(0M) : row["Total"].ToDecimalIfNull(0M);
             item.MPrice = row.Table.Columns.Contains("AssPrice") ? row["AssPrice"].ToDecimalIfNull(0M) : row["AssSalePrice"].ToDecimalIfNull(0M);
-            item.MdisPrice = row.Table.Columns.Contains("DiscountPrice") ? row["DiscountPrice"].ToDecimalIfNull(0M) : item.MPrice;
+            item.MdisPrice = row.Table.Columns.Contains("DiscountPrice") ? row["DiscountPrice"].ToDecimalIfNull(0M) * unitRow["UnitRate"].ToDecimalIfNull(0M) : item.MPrice;
             item.tax = row.Table.Columns.Contains("Tax") ? row["Tax"].ToDecimalIfNull(0M) : 0;
             item.TaxedPrice = row.Table.Columns.Contains("TaxPrice") ? row["TaxPrice"].ToDecimalIfNull(0M) : item.disPrice;
             item.MTaxedPrice = row.Table.Columns.Contains("AssTaxPrice") ? row["AssTaxPrice"].ToDecimalIfNull(0M) : item.MdisPrice;
