@@ -168,7 +168,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFSP.V94
                 select b.Rec as btypeid,b.usercode as busercode,b.fullname as bfullname,b.soncount,b.parid,b.Rec as Brec,
                 e.rec as etypeid
                 from btype b
-                left join employee e on e.typeId=b.typeid
+                left join employee e on e.rec=b.erec
                 where  b.deleted=0 and
                 b.Rec in (select top(1) ErpBtypeID from  RaldalinCustomerRelations where EcShopStoreID =@userId and shopID=@shopID ); ";
             db.AddInParam("userId", order.userID);
