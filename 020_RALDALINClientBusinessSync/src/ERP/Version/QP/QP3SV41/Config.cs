@@ -772,7 +772,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
              -- or   isnull((select sum(ARTotal) from BType_ArApTotal a where b.typeid=a.btypeid),0)!=ISNULL(qc.YsTotal,0) or 
              --   isnull((select sum(APTotal) from BType_ArApTotal a where b.typeid=a.btypeid),0)!=ISNULL(qc.YfTotal,0)
                 )
-             --   and g1.usercode is null and g2.FullName is null                ", shopID);
+             --   and g1.usercode is null and g2.FullName is null
+               ", shopID);
             }
             if (all || reasons.Contains("3"))
             {
@@ -1135,12 +1136,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
         /// <returns></returns>
         public override EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId)
         {
-            // The link table is matched against Eid, while other employee link queries here match
-            // rec.
+            // The link table is matched against rec, like the other employee link queries here.
             string sql = @"
-                select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,Eid as Erec,DtypeID,STypeID 
+                select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,rec as Erec,DtypeID,STypeID 
                 from Employee where
-                Eid in (select top(1) ErpEtypeID from  RaldalinEmployeeRelations where EcShopEmployeeID =@EmployeeId and shopID=@shopID ); ";
+                rec in (select top(1) ErpEtypeID from  RaldalinEmployeeRelations where EcShopEmployeeID =@EmployeeId and shopID=@shopID ); ";
             db.AddInParam("EmployeeId", EmployeeId);
             db.AddInParam("shopID", shopID);
             return db.GetEntity<EtypeInfo>(sql);
