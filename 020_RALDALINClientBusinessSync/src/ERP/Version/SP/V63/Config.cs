@@ -884,12 +884,10 @@ b.busercode as ErpBtypeNo,b.bfullname as ErpBtypeName,qc.CreateTime";
 
         public override EtypeInfo GetErpEtypeByEcShopEmployeeId(IDataBase db, int shopID, string EmployeeId)
         {
-            // This query selects its columns under different names from the other employee
-            // queries, and it filters on brec.
             string sql = @"
-                select typeid as etypeid,usercode as eusercode,fullname as efullname,soncount,parid,Eid as Erec ,Department as DtypeID
+                select etypeid,eusercode,efullname,esonnum as Soncount,parid,Erec,Department as DtypeID
                 from Employee where
-                brec in (select top(1) ErpEtypeID from  RaldalinEmployeeRelations where EcShopEmployeeID =@EmployeeId and shopID=@shopID ); ";
+                Erec in (select top(1) ErpEtypeID from  RaldalinEmployeeRelations where EcShopEmployeeID =@EmployeeId and shopID=@shopID ); ";
             db.AddInParam("EmployeeId", EmployeeId);
             db.AddInParam("shopID", shopID);
             return db.GetEntity<EtypeInfo>(sql);
