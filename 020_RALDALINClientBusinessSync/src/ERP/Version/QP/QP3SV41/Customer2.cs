@@ -204,7 +204,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 '' as  ErpBtypeTel,'' as address,'' Remark,'' parName
                  from btype b 
                 where b.deleted = 0 and b.sonnum = 0 and LEFT(b.parid,5)='00001'  
-                " + alSqlUnion + @"
+                and EXISTS(select b2.rec from btype b2 where b2.deleted = 0 and b2.sonnum = 0 and LEFT(b2.parid,5)='00001' and b2.UserCode = b.UserCode
+                    and EXISTS(select ID from RaldalinCustomerSelect where ( erpCustomerId=b2.typeid or erpCustomerId=LEFT(b2.ParId,len(erpCustomerId)) ) and shopId=" + cfg.shopID + @"))
                 GROUP BY b.UserCode HAVING count(1) > 1 ");
             }
 
