@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII95
             // example, finalFee 100, pmtFee 10 and dlyFee 8 give 110 with dlyFeePrec set and 102
             // without it.
             var totalMoney = index.finalFee.ToDecimalIfNull(0) + index.pmtFee.ToDecimalIfNull(0);
-            if (string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
+            if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec))
                 totalMoney -= index.dlyFee.ToDecimalIfNull(0);
             db.AddInParam("TotalMoney", totalMoney); //单据金额
 
