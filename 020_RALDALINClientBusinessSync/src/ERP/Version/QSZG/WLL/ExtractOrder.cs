@@ -103,7 +103,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.WLL
             string sql = @"
                         SELECT
                         a.BILL_ID  ErpOrderId,
-                         CASE WHEN b.SPECIAL_ID IS NOT NULL THEN (SELECT FIRST 1 CODE_ FROM BILL N WHERE N.ID_= b.SPECIAL_ID) else  a.CODE_  end  ErpOrderNo,
+                         CASE WHEN b.SPECIAL_ID IS NOT NULL THEN (SELECT FIRST 1 CODE_ FROM BILL N WHERE N.ID_= b.SPECIAL_ID) else  b.CODE_  end  ErpOrderNo,
                         a.GOODS_ID ErpProductId,
                         C.CODE_ ErpProductNo,
                         C.NAME_ ErpProductName,
