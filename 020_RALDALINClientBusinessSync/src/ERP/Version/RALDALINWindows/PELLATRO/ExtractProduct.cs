@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLATRO
             {
                 // This is an exact match on a single code, not a list of codes.
                 whereSql = whereSql + " and (a.COde = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
             var originalSql = $@"

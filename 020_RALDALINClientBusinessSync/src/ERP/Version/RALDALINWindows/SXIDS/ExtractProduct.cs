@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
             if (!string.IsNullOrEmpty(skus))
             {
                 where += " and (a.item_num = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
             // The unit is the item's piece unit, and its rate is always 1.

@@ -58,7 +58,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
             if (!string.IsNullOrEmpty(skus))
             {
                 whereSql += " and (c.商品编码 = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
 

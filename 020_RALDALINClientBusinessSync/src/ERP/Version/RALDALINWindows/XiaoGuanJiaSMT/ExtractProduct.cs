@@ -61,7 +61,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XiaoGuanJiaS
             if (!string.IsNullOrEmpty(skus))
             {
                 where = where + " and (c.code = @skus)";
-                db.AddInParam("skus",skus);
+                db.MultiDb.DB.AddInParam("skus",skus);
             }
 
 
