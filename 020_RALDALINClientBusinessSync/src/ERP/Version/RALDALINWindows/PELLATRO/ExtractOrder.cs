@@ -154,6 +154,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLATRO
             ///订单数据
             List<string> ids = entityMs.Select(p => p.ErpOrderId).Distinct().ToList();
             //构建动态的sql
+            if (ids.Count == 0) { return poageObj; }
             var odt = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(ids));
             ////订单主表
             string sqlHead =

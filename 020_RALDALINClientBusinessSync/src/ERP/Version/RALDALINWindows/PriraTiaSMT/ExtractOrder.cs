@@ -280,9 +280,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
             int totalcount, pagecount;
             DataTable dataTable = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out totalcount, out pagecount);
             pageResult.pageCount = pagecount;
-            // Ids are de-duplicated so the IN list holds each order only once. On an empty page,
-            // the detail query receives an empty id list.
+            // Ids are de-duplicated so the IN list holds each order only once. An empty page
+            // returns before the detail query, which cannot take an empty id list.
             List<string> ids = dataTable.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
+            if (ids.Count == 0) { return pageResult; }
             DataTable dvrOU001DataTable = db.MultiDb.DB.GetDataTable(this.GetDetailOriginalSql(ids));
             string sql = @"INSERT INTO RaldalinExtractOrderOriginal (ErpOrderId, ErpOrderNo, OrderTypeCode, OrderType, ErpUserId,
                     ErpUserCode, ErpUserName, BillDate, BillCreateTime, BillUpdateTime, RedWord, OrderTradeTotal, OrderTotal,
@@ -396,6 +397,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
             DataTable dataTable = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out totalcount, out pagecount);
             pageResult.pageCount = pagecount;
             List<string> ids = dataTable.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
+            if (ids.Count == 0) { return pageResult; }
             DataTable dvrOU001DataTable = db.MultiDb.DB.GetDataTable(this.GetBackDetailOriginalSql(ids));
             string sql = @"INSERT INTO RaldalinExtractOrderOriginal (ErpOrderId, ErpOrderNo, OrderTypeCode, OrderType, ErpUserId,
                     ErpUserCode, ErpUserName, BillDate, BillCreateTime, BillUpdateTime, RedWord, OrderTradeTotal, OrderTotal,

@@ -132,6 +132,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUAMEDEX
             // Detail lines are fetched only for the bill ids on this page, so the detail query
             // grows with the page size.
             List<string> orderIds = dtOrder.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
+            if (orderIds.Count == 0) { return result; }
             DataTable dtDetail = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(orderIds));
 
             string insertOrderSql = "";

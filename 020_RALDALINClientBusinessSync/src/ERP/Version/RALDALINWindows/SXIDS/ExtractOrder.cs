@@ -163,6 +163,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
             // Detail rows are fetched only for the bill ids on the current page, so each page
             // loads its headers and lines together.
             List<string> ids = dt.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
+            if (ids.Count == 0) { return result; }
             DataTable dtDetail = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(ids));
             string sql = "";
             EnumUpOrderType orderType = EnumUpOrderType.SALE;
