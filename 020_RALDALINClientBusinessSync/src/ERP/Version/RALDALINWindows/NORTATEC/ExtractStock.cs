@@ -48,8 +48,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
 
 
         /// <summary>
-        /// Pages through the stock query 500 rows at a time and stops at whichever comes first: the
-        /// last page, or page 19.
+        /// Pages through the stock query 500 rows at a time and stops after the last page.
         /// </summary>
         public void inserStock(IDataBase db, ExtractQueryPageParam pageParam)
         {
@@ -67,7 +66,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
                 // Adds a short pause between page queries.
                 System.Threading.Thread.Sleep(10);
             }
-            while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            while (pageParam.pageIndex <= result.pageCount);
         }
 
 

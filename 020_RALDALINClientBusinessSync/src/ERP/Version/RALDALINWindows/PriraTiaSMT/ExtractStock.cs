@@ -60,8 +60,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
             };
 
             var lastPage = new PageResult<object>();
-            // The loop stops after the last reported page or before page 20, whichever comes
-            // first. At most 19 pages of 500, or 9,500 rows, are copied per pass.
+            // The loop stops after the last reported page, so every page is copied.
             do
             {
                 lastPage = GetOriginalStock(db, pageParam);
@@ -70,7 +69,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
                 // back.
                 System.Threading.Thread.Sleep(10);
 
-            } while (pageParam.pageIndex <= lastPage.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= lastPage.pageCount);
 
 
         }

@@ -61,7 +61,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SQSMGLXT
                 pageParam.pageIndex++;
                 Thread.Sleep(10);//停顿10毫秒
             }
-            while (pageParam.pageIndex <= list.pageCount && pageParam.pageIndex < 20); 
+            while (pageParam.pageIndex <= list.pageCount); 
         }
 
           

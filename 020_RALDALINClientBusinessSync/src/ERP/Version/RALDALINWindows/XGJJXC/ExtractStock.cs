@@ -54,8 +54,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
             DataTable dtStore = db.MultiDb.DB.GetDataTable("SELECT * FROM 仓库档案");
 
             PageResult<object> result = new PageResult<object>();
-            // The loop stops after page 19, so at most 19 pages of 500 rows (9,500 stock lines)
-            // are pulled per run; any rows past that are not staged.
+            // The loop stops after the last page reported by the query, so every page is staged.
             do
             {
                 result = GetOriginalStock(db, pageParam, dtStore, dtProduct);
@@ -64,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.XGJJXC
                 pageParam.pageIndex++;
                 //暂停10毫秒
                 Thread.Sleep(10);
-            } while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= result.pageCount);
         }
         /// <summary>
         /// Reads one page of summed stock and stages the rows whose warehouse and product codes
