@@ -95,8 +95,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
                 ";
 
         /// <summary>
-        /// Reads one page of stock ordered by ErpProductId and writes it to the staging table in a
-        /// single batched statement. It returns the page count reported by the paging query.
+        /// Reads one page of stock ordered by ErpProductId and WarehouseId and writes it to the
+        /// staging table in a single batched statement. It returns the page count reported by the
+        /// paging query.
         /// </summary>
         private PageResult<object> GetOriginalStock(IDataBase db, ExtractQueryPageParam pageParam)
         {
@@ -109,8 +110,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.NORTATEC
             };
             db.MultiDb.DB.PageSize = pageParam.pageSize;
             // The stock query is wrapped as derived table y so that the paging helper can sort on
-            // y.ErpProductId.
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId");
+            // y.ErpProductId and y.WarehouseId.
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId,y.WarehouseId");
             var dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out int recordCount, out int pageCount);
             result.pageCount = pageCount;
 

@@ -93,9 +93,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PriraTiaSMT
             db.MultiDb.DB.PageSize = pageParam.pageSize;
 
 
-            // The ERP query is wrapped as a derived table "y" and ordered by y.ErpProductId, so
-            // paging follows product id.
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId");
+            // The ERP query is wrapped as a derived table "y" and ordered by y.ErpProductId and
+            // y.WarehouseId, so paging follows product id, then warehouse.
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId,y.WarehouseId");
 
             int count, pageCount;
             var dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out count, out pageCount);

@@ -83,8 +83,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUAMEDEX
                 ";
 
         /// <summary>
-        /// Fetches one page of the stock query, ordered by ErpProductId, and inserts its rows
-        /// locally in one batch; returns the page count reported by the remote side.
+        /// Fetches one page of the stock query, ordered by ErpProductId and WarehouseId, and
+        /// inserts its rows locally in one batch; returns the page count reported by the remote
+        /// side.
         /// </summary>
         private PageResult<object> GetOriginalStock(IDataBase db, ExtractQueryPageParam pageParam)
         {
@@ -100,7 +101,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUAMEDEX
             db.MultiDb.DB.PageSize = pageParam.pageSize;
             // The stock SQL is wrapped as a derived table aliased y, so paging and ordering apply
             // to its projected column names.
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId");
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId,y.WarehouseId");
 
             int recordCount, pageCount;
             var tableSource = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out recordCount, out pageCount);

@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ZalneRen
                 pageCount = 0
             };
             db.MultiDb.DB.PageSize = pageParam.pageSize;
-            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId");
+            db.MultiDb.DB.AddSelect("(" + sql + ")y", "y.ErpProductId,y.WarehouseId");
 
             int rowCount;
             int pageCount;
