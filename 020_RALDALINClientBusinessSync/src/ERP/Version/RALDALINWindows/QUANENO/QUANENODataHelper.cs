@@ -15,7 +15,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
 {
     /// <summary>
     /// This class reads the export files found in each shop's erpFilePath: Excel sheets through a
-    /// shared cache, and the oldest XML file on each call.
+    /// shared cache, and the newest XML file on each call.
     /// </summary>
     public class QUANENODataHelper
     {
@@ -93,8 +93,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
             DirectoryInfo root = new DirectoryInfo(filePath);
 
             // A case-insensitive "xls" substring matches both .xls and .xlsx. Files are ordered
-            // oldest first by last write time.
-            FileInfo[] files = root.GetFiles().Where(x => x.Extension.ToLower().Contains("xls")).OrderBy(f => f.LastWriteTime).ToArray();
+            // newest first by last write time.
+            FileInfo[] files = root.GetFiles().Where(x => x.Extension.ToLower().Contains("xls")).OrderByDescending(f => f.LastWriteTime).ToArray();
             return files;
         }
 
@@ -238,9 +238,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
             lock (_lkc)
             {
                 var root = new DirectoryInfo(WebConfigHelper.GetappSettings(shopId.ToString(), "erpFilePath"));
-                // Only the oldest XML file by last write time is read, and any newer files are
+                // Only the newest XML file by last write time is read, and any older files are
                 // ignored.
-                FileInfo[] files = root.GetFiles().Where(x => x.Extension.ToLower().Contains("xml")).OrderBy(f => f.LastWriteTime).ToArray();
+                FileInfo[] files = root.GetFiles().Where(x => x.Extension.ToLower().Contains("xml")).OrderByDescending(f => f.LastWriteTime).ToArray();
                 if (files.Length == 0)
                 {
                     return new List<QUANENODataTableRow>();
