@@ -148,6 +148,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
         /// 数据过期时间
         /// </summary>
         public static DateTime cacheTime = DateTime.MinValue;
+        /// <summary>
+        /// 缓存数据所属门店
+        /// </summary>
+        public static int cacheShopId;
 
 
         /// <summary>
@@ -158,9 +162,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
         {
             lock (_lkc)
             {
-                // Reuses the cached sheets until cacheTime passes. The check sits inside the lock
-                // so that concurrent callers read the folder only once.
-                if (cacheTime > DateTime.Now && ds != null) return;
+                // Reuses the cached sheets of the same shop until cacheTime passes. The check sits
+                // inside the lock so that concurrent callers read the folder only once.
+                if (cacheTime > DateTime.Now && ds != null && cacheShopId == shopId) return;
+                cacheShopId = shopId;
                 loadItemdata(WebConfigHelper.GetappSettings(shopId.ToString(), "erpFilPath"));
             }
         }
@@ -172,10 +177,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
         private static void loadItemdata(string filePath)
         {
             var files = getFiles(filePath);
-            // When no file was created today, ds and cacheTime are left as they were. A first load
-            // on such a day leaves ds null, and every later call tries again because the cache
-            // stays expired.
-            if (files == null || files.Length == 0) return;
+            // When no file was created today, ds is cleared, so the getters fail as on a first load
+            // instead of reading earlier or another shop's data. Every later call tries again
+            // because the cache stays expired.
+            if (files == null || files.Length == 0)
+            {
+                ds = null;
+                return;
+            }
             // A new list replaces the old one, so sheets from earlier files are dropped and not
             // merged.
             ds = new List<DataSet>();
@@ -198,18 +207,23 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
         /// </summary>
         /// <typeparam name="T">实体类型</typeparam>
         /// <param name="Index">表序号</param>
-        public static List<T> getOBJ<T>(int Index) where T : class, new()
+        public static List<T> getOBJ<T>(int shopId, int Index) where T : class, new()
         {
             // Rows of sheet Index from every loaded workbook are concatenated in file-creation
-            // order. A workbook with fewer sheets throws here.
+            // order. A workbook with fewer sheets throws here. The lock is held across load and
+            // read, so another shop's load cannot swap ds in between.
             List<T> datas = new List<T>();
-            foreach (var item in ds)
+            lock (_lkc)
             {
-                var data = item.Tables[Index];
-                var _datas = data.ToEntitiyList<T>();
-                if (_datas != null)
+                loadData(shopId);
+                foreach (var item in ds)
                 {
-                    datas.AddRange(_datas);
+                    var data = item.Tables[Index];
+                    var _datas = data.ToEntitiyList<T>();
+                    if (_datas != null)
+                    {
+                        datas.AddRange(_datas);
+                    }
                 }
             }
             return datas;
@@ -237,35 +251,29 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.YYT
         /// </summary>
         public static List<YYTSaleBill> getSaleBill(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YYTSaleBill>(0);
+            return getOBJ<YYTSaleBill>(shopId, 0);
         }
         public static List<YYTBuyBill> getBuyBill(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YYTBuyBill>(1);
+            return getOBJ<YYTBuyBill>(shopId, 1);
         }
 
         public static List<YYTProduct> getProduct(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YYTProduct>(4);
+            return getOBJ<YYTProduct>(shopId, 4);
         }
         public static List<YYTStore> getStore(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YYTStore>(5);
+            return getOBJ<YYTStore>(shopId, 5);
         }
         public static List<YYTGoodsStock> getGoodsStocks(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YYTGoodsStock>(3);
+            return getOBJ<YYTGoodsStock>(shopId, 3);
         }
 
         public static List<YYTQTRDBill> getQTRDBill(int shopId)
         {
-            loadData(shopId);
-            return getOBJ<YYTQTRDBill>(2);
+            return getOBJ<YYTQTRDBill>(shopId, 2);
         }
         #endregion
 
