@@ -185,15 +185,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
                 {
                     sqlunion += " union ALL ";
                 }
-                // This is plain concatenation, not string.Format, so repeatUserCodeSql goes in as
-                // is. It must fit before GROUP BY.
                 sqlunion = sqlunion + @" select (select top 1 p1.pid from Bas_PType p1 where p1.UserCode=p.UserCode) as ErpProductID,
                             p.UserCode as ErpProductNo,
                             (select top 1 p1.fullname from Bas_PType p1 where p1.UserCode=p.UserCode) as ErpProductName,
                             4 as Reason,'编号重复' as message,'' modelType,'' remark,'' IsEnableBatch,'' ValidityDay,'' nearValidityDay,'' IsEnableSerial,'' ErpCategoryId,'' ErpCategoryName 
                              from Bas_PType p 
                             where p.deleted=0 and p.sonnum=0 
-                            " + product.repeatUserCodeSql + @"
                             GROUP BY p.UserCode HAVING count(1)>1
                         ";
             }
@@ -408,7 +405,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
                             4 as Reason,'编号重复' as message,'' modelType,'' remark,'' IsEnableBatch,'' ValidityDay,'' nearValidityDay,'' IsEnableSerial,'' ErpCategoryId,'' ErpCategoryName,'' as ProductUpdateTime ,'' ErpColorIds 
                              from Bas_PType p 
                             where p.deleted=0 and p.sonnum=0 
-                            " + product.repeatUserCodeSql + @"
                             GROUP BY p.UserCode HAVING count(1)>1
                         ";
             }
@@ -615,7 +611,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3
                             4 as Reason,'编号重复' as message,'' modelType,'' remark,'' IsEnableBatch,'' ValidityDay,'' nearValidityDay,'' IsEnableSerial,'' ErpCategoryId,'' ErpCategoryName,'' as ProductUpdateTime ,'' ErpColorIds 
                              from Bas_PType p 
                             where p.deleted=0 and p.sonnum=0 
-                            " + product.repeatUserCodeSql + @"
                             GROUP BY p.UserCode HAVING count(1)>1
                         ";
             }

@@ -31,7 +31,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
         {
             get
             {
-                return " and not exists(select pid as num from Bas_PType p1 where p1.deleted=0 and p1.sonnum=0 and p.PID!=p.PID and p.UserCode=p1.userCode) ";
+                return " and not exists(select pid as num from Bas_PType p1 where p1.deleted=0 and p1.sonnum=0 and p.PID!=p1.PID and p.UserCode=p1.userCode) ";
             }
         }
         /// <summary>
@@ -727,7 +727,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                              WHERE a.FullName=p.FullName
                            ) AS syncNum
                         from Bas_PType p
-                        where  soncount=0 and deleted=0  {1}
+                        where  sonnum=0 and deleted=0  {1}
                         group  by  FullName {2} ) c
 
                     ", shopID, sqlWhere, sqlHaveOne);
@@ -995,7 +995,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             dbProdList = skuNoList.Except(entitys).ToList();
             if (dbProdList != null && dbProdList.Count > 0)
             {
-                strsql = @"select typeId as ErpType,
+                strsql = @"select Pid as ErpType,
 	                            Pid as ErpProductID,
 	                            Usercode as ErpProductNo,
                                 Usercode as EcShopSkuNo,

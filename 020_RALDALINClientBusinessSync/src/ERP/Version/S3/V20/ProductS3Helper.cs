@@ -164,16 +164,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
                 {
                     sqlGetProductCanNot += " union ALL ";
                 }
-                // The code is concatenated rather than formatted, so the repeat-code SQL must fit
-                // before GROUP BY. Each duplicated code gives one row with the first matching pid
-                // and name.
+                // Each duplicated code gives one row with the first matching pid and name.
                 sqlGetProductCanNot += @" select (select top 1 p1.pid from Bas_PType p1 where p1.UserCode=p.UserCode) as ErpProductID,
                             p.UserCode as ErpProductNo,
                             (select top 1 p1.fullname from Bas_PType p1 where p1.UserCode=p.UserCode) as ErpProductName,
                             4 as Reason,'编号重复' as message,'' modelType,'' remark
                              from Bas_PType p 
                             where p.deleted=0 and p.sonnum=0 
-                            " + productApi.repeatUserCodeSql + @"
                             GROUP BY p.UserCode HAVING count(1)>1
                         ";
             }
