@@ -349,6 +349,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.Message = fxs3Index.productUpdateMessage + backresult.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
+                throw;
+            }
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;

@@ -468,6 +468,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 
                 return param.ERPBillNo;
             }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = (int)EnumUpOrderStatus.FailSync;
+                throw;
+            }
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;

@@ -573,10 +573,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.Message = fxs3Index.productUpdateMessage + rs.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception ex)
             {
-                // Every failure, including the WMSExceptions thrown above, is rethrown with code
-                // -1, and the order is marked IsSync 3 with the message.
+                // Any other failure is rethrown with code -1, and the order is marked IsSync 3
+                // with the message.
                 raldalinUpOrder.Message = ex.Message;
                 raldalinUpOrder.IsSync = 3;
                 throw new WMSException(-1, "单据回调失败。" + ex.Message);

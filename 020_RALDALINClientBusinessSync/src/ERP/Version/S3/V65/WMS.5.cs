@@ -104,6 +104,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.Message = fxs3Index.productUpdateMessage + result.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;
@@ -563,6 +569,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.CallBackErpNewOrderNo = param.ERPBillNo;
                 raldalinUpOrder.Message = fxs3Index.productUpdateMessage + result.Result.Message;
                 return param.ERPBillNo;
+            }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
             }
             catch (Exception ex)
             {

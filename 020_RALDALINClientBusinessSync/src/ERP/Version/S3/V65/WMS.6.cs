@@ -379,6 +379,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.Message = fxs3Index.productUpdateMessage + sduApi.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (Sync.CustomEx.WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception ex)
             {
                 raldalinUpOrder.Message = ex.Message;

@@ -165,11 +165,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 raldalinUpOrder.Message = wmsIndex.productUpdateMessage + wmsRReturnstatus.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException ex)
+            {
+                raldalinUpOrder.Message = ex.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception ex)
             {
-                // Any failure inside the callback, including the WMSExceptions thrown above, ends
-                // here, so the message gets the failure prefix added again and the error code is
-                // replaced with -1.
+                // Any other failure inside the callback ends here with the error code -1.
                 raldalinUpOrder.Message = ex.Message;
                 raldalinUpOrder.IsSync = 3;
                 throw new WMSException(-1, "单据回调失败。" + ex.Message);

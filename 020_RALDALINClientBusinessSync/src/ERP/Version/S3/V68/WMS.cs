@@ -119,10 +119,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                 raldalinUpOrder.Message = s3Result.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException e)
+            {
+                raldalinUpOrder.Message = e.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception e)
             {
-                // This also catches the WMSExceptions thrown above. Their code is replaced by -1,
-                // and their message, already prefixed, is prefixed a second time.
                 raldalinUpOrder.Message = e.Message;
                 raldalinUpOrder.IsSync = 3;
                 throw new WMSException(-1, "单据回调失败。" + e.Message);
@@ -439,10 +443,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                 raldalinUpOrder.Message = s3Result.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException e)
+            {
+                raldalinUpOrder.Message = e.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception e)
             {
-                // Wraps every failure, including the WMSExceptions above, with code -1 and the
-                // prefix added again.
                 raldalinUpOrder.Message = e.Message;
                 raldalinUpOrder.IsSync = 3;
                 throw new WMSException(-1, "单据回调失败。" + e.Message);
@@ -734,9 +742,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                 raldalinUpOrder.Message = s3Result.Result.Message;
                 return param.ERPBillNo;
             }
+            catch (WMSException e)
+            {
+                raldalinUpOrder.Message = e.Message;
+                raldalinUpOrder.IsSync = 3;
+                throw;
+            }
             catch (Exception e)
             {
-                // Every failure is rewrapped with code -1 and the prefix added again.
                 raldalinUpOrder.Message = e.Message;
                 raldalinUpOrder.IsSync = 3;
                 throw new WMSException(-1, "单据回调失败。" + e.Message);
