@@ -335,9 +335,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 //明细赋值
                 DataRow unitRow = GetUnit(detailitem["PID"].ToString(), productunit, new List<ParamCallBackDetail> { item });//查询商品单位
                 // Batch checking runs only when the product tracks batches and the batch number,
-                // production date and expiry date all differ from the order line. If any one of
-                // them matches, the check is skipped.
-                if (detailitem["IfUseGoodsNum"].ToBoolean() && item.batchNumber != detailitem["GoodsNumber"].ToString() && item.manufactureDate != detailitem["ProduceDate"].ToString() && item.validityDate != detailitem["ValidDate"].ToString())
+                // production date or expiry date differs from the order line.
+                if (detailitem["IfUseGoodsNum"].ToBoolean() && (item.batchNumber != detailitem["GoodsNumber"].ToString() || item.manufactureDate != detailitem["ProduceDate"].ToString() || item.validityDate != detailitem["ValidDate"].ToString()))
                 {
                     CheckBatch(db, dtIndex, detailitem, item);
                 }

@@ -181,8 +181,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                     exList.Add(drDetailChild["Id"].ToString());
                 }
                 //检查批次、效期
-                if (drDetailChild["IfUseGoodsNum"].ToBoolean() && det.batchNumber != drDetailChild["GoodsNumber"].ToString()
-                && det.manufactureDate != drDetailChild["ProduceDate"].ToString() && det.validityDate != drDetailChild["ValidDate"].ToString())
+                if (drDetailChild["IfUseGoodsNum"].ToBoolean() && (det.batchNumber != drDetailChild["GoodsNumber"].ToString()
+                || det.manufactureDate != drDetailChild["ProduceDate"].ToString() || det.validityDate != drDetailChild["ValidDate"].ToString()))
                 {
                     CheckBatch(db, dtIndex, drDetailChild, det);
                 }
