@@ -430,7 +430,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                                     left join Bas_Workshop bw on a.WID = bw.WID 
                                     left join " + serialTableName + @" bbs on bbs.BillNumberID=a.BillNumberId and bbs.BillDetailID = a.ID 
                                     left join Bas_PType_Unit u on a.UID = u.UId  
-                                    left join Bas_PType_Unit um on a.UID = um.UId 
+                                    left join Bas_PType_Unit um on a.MUID = um.UId 
                                     left join Bas_PType_Unit uf on a.FloatUID = uf.UId 
                                     left join Bas_PType_EntryCode pec on a.UID = pec.UId and a.PID = pec.PID 
                                     left join Bas_Procedure bp on a.ProcedureID = bp.ProcedureID 
