@@ -75,10 +75,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50
 										where y.PID=p.PID and y.IsBaseUnit=1) as unit,
                 (select top 1 x.fullname FROM Bas_PType_Unit x 
 										 LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
-										 where y.PID=p.PID and y.IsBaseUnit=0) as bigUnit1,
+										 where y.PID=p.PID and y.IsBaseUnit=0 order by y.[UId]) as bigUnit1,
                 (select top 1 y.UnitRate FROM Bas_PType_Unit x 
 											LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
-											where y.PID=p.PID and y.IsBaseUnit=0) as UnitRate1,
+											where y.PID=p.PID and y.IsBaseUnit=0 order by y.[UId]) as UnitRate1,
 											
                 (select top 1 x.fullname FROM 
 				 Bas_PType_Unit x 
@@ -87,28 +87,28 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V50
                  y.PID=p.PID and y.IsBaseUnit=0 AND
                  y.[UId] not in (select top 1 y.[UId] FROM Bas_PType_Unit x 
 													  LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
-														where y.PID=p.PID and y.IsBaseUnit=0)) as bigUnit2,
+														where y.PID=p.PID and y.IsBaseUnit=0 order by y.[UId]) order by y.[UId]) as bigUnit2,
                 (select top 1 y.UnitRate FROM 
                  Bas_PType_Unit x 
                  LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
                  where y.PID=p.PID and y.IsBaseUnit=0 AND
                  y.[UId] not in (select top 1 y.[UId] FROM Bas_PType_Unit x 
 													   LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId]
-													   where y.PID=p.PID and y.IsBaseUnit=0)) as UnitRate2,
+													   where y.PID=p.PID and y.IsBaseUnit=0 order by y.[UId]) order by y.[UId]) as UnitRate2,
                 (select top 1 x.fullname FROM 
                 Bas_PType_Unit x 
                 LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
                 where y.PID=p.PID and y.IsBaseUnit=0 AND
                  y.[UId] not in (select top 2 y.[UId] FROM Bas_PType_Unit x 
 													  LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
-													  where y.PID=p.PID and y.IsBaseUnit=0)) as bigUnit3,
+													  where y.PID=p.PID and y.IsBaseUnit=0 order by y.[UId]) order by y.[UId]) as bigUnit3,
                 (select top 1 y.UnitRate FROM 
                 Bas_PType_Unit x 
                 LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
                 where y.PID=p.PID and y.IsBaseUnit=0 AND
                  y.[UId] not in (select top 2 y.[UId] FROM Bas_PType_Unit x 
 													LEFT JOIN Bas_PType_Unit_Assist y ON x.[UId]=y.[UId] 
-													where y.PID=p.PID and y.IsBaseUnit=0)) as UnitRate3,           
+													where y.PID=p.PID and y.IsBaseUnit=0 order by y.[UId]) order by y.[UId]) as UnitRate3,           
             d.{1} as MktPrice,d.{2} as Price,
             d.{3} as CostPrice,'2' as Reason,CONVERT(int,isnull(p.IfUseGoodsNum,0)) as IsEnableBatch,p.UsefulLifeDay as ValidityDay,p.ValidDays as nearValidityDay,
             CONVERT(int,isnull(p.IfSerial,0)) as IsEnableSerial,p.Type modelType,
