@@ -342,7 +342,7 @@ LEFT JOIN RaldalinStorageRelations d on d.ErpStorageID=p.kid and d.shopID={query
 where {filter} ";
             sql = $"({sql}) y";
             db.PageSize = query.pageSize;
-            db.AddSelect(sql, "y.skuid");
+            db.AddSelect(sql, "y.skuid,y.stockId,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             var list = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount).ToEntitiyList<ErpStockInfo>();
 
             var result = new PageResult<List<ErpStockInfo>>
