@@ -165,7 +165,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 
             // Every leaf SKU is crossed with every leaf warehouse, so combinations with no stock
             // row still appear, with Qty 0 and Price 0.
-            string sql = string.Format(@"SELECT p.PID skuid,p.UserCode skuCode,p.FullName skuName,e.EcShopSkuID ecSkuId,e.EcShopSkuNo ecSkuCode,e.EcShopSkuName ecSkuName,p.KID stockId,p.kusercode stockNo,p.kfullname stockName,d.EcShopStorageID ecStockId,d.EcShopStorageNo ecstockNo,d.EcShopStorageName ecStockName,isnull(a.Qty,0) as Qty,isnull(a.CostPrice,0) as Price,a.GoodsNumber as JobNumber,a.ProduceDate productionDate,a.ValidDate effectivePeriod FROM  (select b.KID,b.UserCode as KUserCode,b.FullName as KFullName,c.* from Bas_stock b,Bas_ptype c where b.soncount=0 and c.soncount=0 and b.deleted=0 {0}) p left join Main_GoodsStocks a on a.PID = p.PID and a.KID = p.KID LEFT JOIN RaldalinProductRelations e on e.ErpProductID=p.pid and e.shopID={1}  LEFT JOIN RaldalinStorageRelations d on d.ErpStorageID=p.kid and d.shopID={2}  where {3} ", filterSql, query.shopId, query.shopId, whereSql);
+            string sql = string.Format(@"SELECT p.PID skuid,p.UserCode skuCode,p.FullName skuName,e.EcShopSkuID ecSkuId,e.EcShopSkuNo ecSkuCode,e.EcShopSkuName ecSkuName,p.KID stockId,p.kusercode stockNo,p.kfullname stockName,d.EcShopStorageID ecStockId,d.EcShopStorageNo ecstockNo,d.EcShopStorageName ecStockName,isnull(a.Qty,0) as Qty,isnull(a.CostPrice,0) as Price,a.GoodsNumber as JobNumber,a.ProduceDate productionDate,a.ValidDate effectivePeriod FROM  (select b.KID,b.UserCode as KUserCode,b.FullName as KFullName,c.* from Bas_stock b,Bas_ptype c where b.sonnum=0 and c.sonnum=0 and b.deleted=0 {0}) p left join Main_GoodsStocks a on a.PID = p.PID and a.KID = p.KID LEFT JOIN RaldalinProductRelations e on e.ErpProductID=p.pid and e.shopID={1}  LEFT JOIN RaldalinStorageRelations d on d.ErpStorageID=p.kid and d.shopID={2}  where {3} ", filterSql, query.shopId, query.shopId, whereSql);
 
             sql = string.Format(@"({0}) y", sql);
             db.PageSize = query.pageSize;
@@ -227,7 +227,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
 						    inner join RaldalinStorageRelations d on d.ErpStorageID = k.Kid  and d.shopID = {0}  
                             inner join RaldalinProductRelations e on e.ErpProductID = p.Pid  and e.shopID = {1}  
                             {2}
-                             where p.soncount= 0
+                             where p.sonnum= 0
 							group by p.Pid,p.UserCode,p.FullName,e.EcShopSkuID,e.EcShopSkuNo,e.EcShopSkuName,d.EcShopStorageID,d.EcShopStorageNo,d.EcShopStorageName,
                             isnull(a.GoodsNumber,''),isnull(a.ProduceDate,''),isnull(a.ValidDate,'')", query.shopId, query.shopId, filterSql);
             db.PageSize = query.pageSize;
