@@ -285,7 +285,7 @@ WHERE (shopID=@shopID and EcShopSkuid=@EcShopSkuId);";
                 // value for attribute i, so a combined item needs at least as many parts as there
                 // are attributes. Example: type "AяB" with item "RedяL" gives A=Red and B=L.
                 var names = pitem.FullName.Split('я');
-                var ids = pitem.ReferenceItemID.Split('я');
+                var ids = typeInfo.ReferenceItemTypeID.IsNullOrWhiteSpace() ? new[] { pitem.ItemID } : pitem.ReferenceItemID.Split('я');
 
                 for (var i = 0; i < skuAttrs.Count; i++)
                 {
