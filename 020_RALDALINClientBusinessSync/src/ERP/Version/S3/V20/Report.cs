@@ -1305,9 +1305,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             }
             for (int i = 0; i < moneySection.Count; i++)
             {
-                // SQL BETWEEN is inclusive at both ends, so a bill that falls exactly on a shared
-                // bound is counted in both neighbouring buckets.
-                strSql = "select COUNT(0) from Bill_SaleIndex where  BillType=11 and redword=0 and draft=0 and BillDate between @startTime and @endTime and totalmoney between @startMoney and @endMoney;";
+                // The lower bound is exclusive except for the first bucket, so a bill that falls
+                // exactly on a shared bound is counted only in the lower bucket.
+                strSql = "select COUNT(0) from Bill_SaleIndex where  BillType=11 and redword=0 and draft=0 and BillDate between @startTime and @endTime and totalmoney between @startMoney and @endMoney and (totalmoney > @startMoney or @startMoney = 0);";
                 // Parameters are added again on every pass, which assumes the db wrapper clears
                 // its parameter list after each executed command.
                 db.AddInParam("startTime", param.startTime);
