@@ -318,13 +318,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 if (!item.erpdetailId.IsNullOrWhiteSpace())
                 {
                     // The first attempt matches the original sale row by both detail Id and skuNo.
-                    drs = detailTable.Select("Id='" + item.erpdetailId + "' and UserCode='" + item.skuNo + "'");
+                    drs = detailTable.Select("Id='" + item.erpdetailId + "' and UserCode='" + EscapeFilterLiteral(item.skuNo) + "'");
                 }
                 // If there is no detail Id, or the Id and sku pair does not match, any row with
                 // the same skuNo is accepted.
                 if (drs == null || drs.Count() <= 0)
                 {
-                    drs = detailTable.Select("UserCode='" + item.skuNo + "'");
+                    drs = detailTable.Select("UserCode='" + EscapeFilterLiteral(item.skuNo) + "'");
                 }
                 if (drs == null || drs.Count() <= 0)
                     throw new CustomEx.WMSException(-2, "ERP中找不到商品编号:" + item.skuNo);

@@ -119,10 +119,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // Prefer the ERP line with the same detail Id and SKU; if none matches, fall back
                 // to the first line with that SKU, and if that also fails the product is added as
                 // a new line.
-                var row = dtDetail.Select("Id=" + item.erpdetailId + " and UserCode='" + item.skuNo + "'").FirstOrDefault();
+                var row = dtDetail.Select("Id=" + item.erpdetailId + " and UserCode='" + EscapeFilterLiteral(item.skuNo) + "'").FirstOrDefault();
                 if (row == null)
                 {
-                    row = dtDetail.Select("UserCode='" + item.skuNo + "'").FirstOrDefault();
+                    row = dtDetail.Select("UserCode='" + EscapeFilterLiteral(item.skuNo) + "'").FirstOrDefault();
 
                 }
 

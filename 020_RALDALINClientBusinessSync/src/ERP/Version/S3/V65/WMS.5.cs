@@ -268,12 +268,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // A WMS line is matched first by ERP detail Id and SKU code together. If that
                 // finds nothing, the first row with the same SKU code is used, so two ERP lines
                 // for one SKU both resolve to the first of them.
-                DataRow[] dataRows = dtDetail.Select(" Id=" + detail.erpdetailId + " and UserCode='" + detail.skuNo + "'");
+                DataRow[] dataRows = dtDetail.Select(" Id=" + detail.erpdetailId + " and UserCode='" + EscapeFilterLiteral(detail.skuNo) + "'");
                 DataRow detailRow = dataRows.FirstOrDefault();
                 if (detailRow == null)
                 {
 
-                    DataRow[] dataRows2 = dtDetail.Select("UserCode='" + detail.skuNo + "'");
+                    DataRow[] dataRows2 = dtDetail.Select("UserCode='" + EscapeFilterLiteral(detail.skuNo) + "'");
                     detailRow = dataRows2.FirstOrDefault();
                 }
                 DataRow unitRow;

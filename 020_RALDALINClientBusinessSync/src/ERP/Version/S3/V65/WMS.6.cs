@@ -145,10 +145,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             {
                 // First matches on both the ERP detail id and the SKU. If the warehouse sent no
                 // usable detail id, it falls back to the first line with the same SKU.
-                DataRow drDetailChild = dtDetail.Select("Id=" + det.erpdetailId + " and UserCode='" + det.skuNo + "'").FirstOrDefault();
+                DataRow drDetailChild = dtDetail.Select("Id=" + det.erpdetailId + " and UserCode='" + EscapeFilterLiteral(det.skuNo) + "'").FirstOrDefault();
                 if (drDetailChild == null)
                 {
-                    drDetailChild = dtDetail.Select("UserCode='" + det.skuNo + "'").FirstOrDefault();
+                    drDetailChild = dtDetail.Select("UserCode='" + EscapeFilterLiteral(det.skuNo) + "'").FirstOrDefault();
                 }
                 DataRow drUnit, drUnitOfDetail;
                 // A SKU that is not on the original bill is added as a new line. The bill is
@@ -475,10 +475,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
             {
                 // Matches on the detail id plus the SKU, then falls back to the SKU alone. An
                 // unknown SKU is added as a new line and the bill is flagged.
-                DataRow drDetailChild = dtDetail.Select("Id=" + det.erpdetailId + " and UserCode='" + det.skuNo + "'").FirstOrDefault();
+                DataRow drDetailChild = dtDetail.Select("Id=" + det.erpdetailId + " and UserCode='" + EscapeFilterLiteral(det.skuNo) + "'").FirstOrDefault();
                 if (drDetailChild == null)
                 {
-                    drDetailChild = dtDetail.Select("UserCode='" + det.skuNo + "'").FirstOrDefault();
+                    drDetailChild = dtDetail.Select("UserCode='" + EscapeFilterLiteral(det.skuNo) + "'").FirstOrDefault();
                 }
                 DataRow drUnit, drUnitOfDetail;
                 if (drDetailChild == null)

@@ -427,7 +427,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 {
                     // Only the GetOrderInfo detail query exposes PUserCode. For other tables this
                     // fallback finds nothing and the line is skipped.
-                    rows = tabBillDetail.Select("PUserCode='" + detail.skuNo + "'");
+                    rows = tabBillDetail.Select("PUserCode='" + EscapeFilterLiteral(detail.skuNo) + "'");
                 }
                 if (rows != null && rows.Count() != 0)
                 {
