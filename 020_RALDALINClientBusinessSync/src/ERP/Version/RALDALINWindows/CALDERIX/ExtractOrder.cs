@@ -47,9 +47,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
             }
             catch (Exception ex)
             {
-                // Only failures outside BeginQuery reach here. Errors while paging are caught and
-                // recorded inside BeginQuery, and the run then carries on and still marks itself
-                // finished.
+                // Errors while paging are recorded inside BeginQuery and rethrown to here, so the
+                // run is not marked finished and bill changes are kept.
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.error, ex.StackTrace + "\r\n" + ex.Message);
             }
         }
@@ -288,9 +287,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
             }
             catch (Exception ex)
             {
-                // The error is recorded but not rethrown, so DoWhileOrder goes on to the next
-                // query and the cleanup steps after this one.
+                // The error is recorded and rethrown, so DoWhileOrder stops before the cleanup
+                // steps and does not mark the run finished.
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.error, ex.StackTrace + "\r\n 内部：" + ex.Message);
+                throw;
             }
         }
         private PageResult<List<RaldalinExtractOrder>> GetOrderIndexList(IDataBase db, ExtractQueryPageParam pageParam, Func<ExtractQueryPageParam, string> actionList, Func<string, string> actionDetail)
