@@ -76,7 +76,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ChaoWangSYGL
             {
                 // The match is exact on one Code_Drug value, not a list.
                 sqlWhere += " and (c.Code_Drug = @skus)";
-                db.AddInParam("skus", erpSkus);
+                db.MultiDb.DB.AddInParam("skus", erpSkus);
             }
 
             db.MultiDb.DB.PageSize = query.pageSize;

@@ -77,7 +77,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
                 // skus is matched as a single exact code, not a list; an empty value leaves the
                 // filter off and returns every coded product.
                 strWhere += $" and (c.code = @skus)";
-                db.AddInParam("skus", strskus);
+                db.MultiDb.DB.AddInParam("skus", strskus);
             }
 
 

@@ -71,7 +71,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX
             if (!string.IsNullOrEmpty(skus))
             {
                 whereSql += " and (c.code = @skus)";
-                db.AddInParam("skus", skus);
+                db.MultiDb.DB.AddInParam("skus", skus);
             }
             db.MultiDb.DB.PageSize = query.pageSize;
 
