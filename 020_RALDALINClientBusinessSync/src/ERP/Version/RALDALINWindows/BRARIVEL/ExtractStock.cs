@@ -54,15 +54,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL
             // This new object carries no shopId; only the paging values are used below.
             pageParam = new ExtractQueryPageParam { pageIndex = 1, pageSize = 500 };
             PageResult<object> result = new PageResult<object>();
-            // The loop stops after the last page or before page 20, so at most 19 pages, 9,500
-            // rows, are copied.
+            // The loop stops after the last page, so every page is copied.
             do
             {
                 result = GetOriginalStock(db, pageParam);
                 pageParam.pageIndex += 1;
                 // Short pause between pages to ease load on the source database.
                 System.Threading.Thread.Sleep(10);
-            } while (pageParam.pageIndex <= result.pageCount && pageParam.pageIndex < 20);
+            } while (pageParam.pageIndex <= result.pageCount);
         }
 
         /// <summary>

@@ -52,11 +52,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
             {
                 res = GetOriginalStock(db, pageParam);
                 pageParam.pageIndex++;
-                // The loop stops at the last page or once the index reaches 20. At 500 rows per
-                // page that is at most 19 pages, or 9,500 rows.
+                // The loop stops after the last page, so every page is copied.
                 System.Threading.Thread.Sleep(10);
             }
-            while (pageParam.pageIndex <= res.pageCount && pageParam.pageIndex < 20);
+            while (pageParam.pageIndex <= res.pageCount);
 
         }
 
