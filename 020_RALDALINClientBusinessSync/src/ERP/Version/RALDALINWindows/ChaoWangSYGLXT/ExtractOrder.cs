@@ -143,6 +143,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.ChaoWangSYGL
 
             var tempOrderList = dtremote.ToEntitiyList<RaldalinUploadExtractOrder>();
             List<string> ids = tempOrderList.Select(p => p.ErpOrderId).Distinct().ToList();
+            if (ids.Count == 0)
+            {
+                return result;
+            }
             string InitialWhere = "";
             List<RaldalinExtConfig> config = pageParam.cfg.ExtInfo.Where(x => x.KeyWord == "OrderWhere").ToList();
             // config[0] is read only when there are orders and an ExtInfo entry with KeyWord

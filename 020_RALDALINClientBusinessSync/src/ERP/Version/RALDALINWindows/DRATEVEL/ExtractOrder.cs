@@ -144,6 +144,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
             // Order ids are taken from the header page and de-duplicated before building the IN
             // list for the line query.
             List<string> ids = dt.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
+            if (ids.Count == 0)
+            {
+                return result;
+            }
             var dtDetail = db.MultiDb.DB.GetDataTable(this.GetDetailOriginalSql(ids));
 
 

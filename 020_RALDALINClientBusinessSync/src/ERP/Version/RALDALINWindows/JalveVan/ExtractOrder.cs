@@ -177,8 +177,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
             DataTable dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out recordCount, out pageCount);
             dataResult.pageCount = pageCount;
             List<string> ids = dt.ToEntitiyList<RaldalinUploadExtractOrder>().Select(p => p.ErpOrderId).Distinct().ToList();
-            // With an empty page the id list is empty, and the shape of the resulting IN clause
-            // depends on ToJoinSqlString.
+            // An empty page has no ids and no lines to read.
+            if (ids.Count == 0)
+            {
+                return dataResult;
+            }
             DataTable dtDetail = db.MultiDb.DB.GetDataTable(GetDetailOriginalSql(ids));
 
             string sql = "";
