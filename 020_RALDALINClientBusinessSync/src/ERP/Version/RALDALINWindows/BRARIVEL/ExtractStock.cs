@@ -105,9 +105,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.BRARIVEL
                         from   invoicing.vdj_stock_" + viewNamePrefix + @" stock
                 ";
             db.MultiDb.DB.PageSize = pageParam.pageSize;
-            // The query is wrapped as a derived table y and ordered by ErpProductId for paging;
-            // page boundaries stay stable only while that order is.
-            db.MultiDb.DB.AddSelect("(" + selectOstrContidtion + ")y", "y.ErpProductId");
+            // The query is wrapped as a derived table y and ordered by ErpProductId, then
+            // WarehouseId, for paging.
+            db.MultiDb.DB.AddSelect("(" + selectOstrContidtion + ")y", "y.ErpProductId,y.WarehouseId");
             int pageIndex;
             int pageCoung;
             var dtResult = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out pageIndex, out pageCoung);

@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL
 
             db.MultiDb.DB.PageSize = pageParam.pageSize;
 
-            db.MultiDb.DB.AddSelect($"({sql})y", "y.ErpProductId");
+            db.MultiDb.DB.AddSelect($"({sql})y", "y.ErpProductId,y.WarehouseId,y.JobNumber");
             DataTable dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out int rowCount, out int pageCount);
             reslut.pageCount = pageCount;
             List<object[]> pars = new List<object[]>();
