@@ -1452,8 +1452,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             var moneySection = maxMoney / (flag - 1);
             // A step below 10 would round down to 0 and make every bound 0. Scaling by 10 first
             // keeps one decimal digit: maxMoney 23 gives a step of 4.6, then 46, then 40, then 4.
-            // The cast to int still drops that digit, so a step below 1 (maxMoney under 5) still
-            // gives bounds of 0.
+            // A step whose top bound would fall below the maximum is raised to cover it.
             if (moneySection < 10)
             {
                 moneySection = moneySection * 10;
@@ -1464,6 +1463,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             {
                 firstSection = (int)(moneySection - moneySection % 10);
             }
+            if (firstSection * flag < maxMoney)
+            {
+                firstSection = (int)Math.Ceiling(maxMoney / flag);
+            }
             List<int> sections = new List<int>();
             List<int> nums = new List<int>();
             List<ReportGetBigDataBillMoneyResultViewModel> sectionList = new List<ReportGetBigDataBillMoneyResultViewModel>();
@@ -1473,9 +1476,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             }
             for (int i = 0; i < sections.Count; i++)
             {
-                // BETWEEN includes both ends, so a bill whose total equals a bound is counted in
-                // two adjacent buckets. The first bucket starts at 0.
-                string sql2 = @"select COUNT(0) from BillIndex where ifcheck='t' and BillType=11 and redword=0 and draft=0 and BillDate between @startTime and @endTime and totalmoney between @startMoney and @endMoney;";
+                // The lower bound is exclusive except for the first bucket, which starts at 0, so a
+                // bill whose total equals a shared bound is counted only in the lower bucket.
+                string sql2 = @"select COUNT(0) from BillIndex where ifcheck='t' and BillType=11 and redword=0 and draft=0 and BillDate between @startTime and @endTime and totalmoney between @startMoney and @endMoney and (totalmoney > @startMoney or @startMoney = 0);";
                 // Parameters are added again on every pass, so each query is built with its own
                 // complete parameter set.
                 db.AddInParam("startTime", param.startTime);
@@ -1523,8 +1526,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             {
                 return new ReportGetBigDatabillQtyResult();
             }
-            // Uses the same six-bound rounding as the money distribution above. Example: maxQty 57
-            // gives 11.4, which becomes 10, so the bounds are 10 through 60.
+            // Uses the same six-bound rounding as the money distribution above, including raising a
+            // step whose top bound would fall below maxQty. Example: maxQty 57 gives 11.4, which
+            // becomes 10, so the bounds are 10 through 60.
             var flag = 6;
             var firstSection = 0;
             var qtySection = maxQty / (flag - 1);
@@ -1538,6 +1542,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             {
                 firstSection = (int)(qtySection - qtySection % 10);
             }
+            if (firstSection * flag < maxQty)
+            {
+                firstSection = (int)Math.Ceiling(maxQty / flag);
+            }
             List<int> sections = new List<int>();
             List<int> nums = new List<int>();
             for (int i = 1; i <= flag; i++)
@@ -1546,8 +1554,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             }
             for (int i = 0; i < sections.Count; i++)
             {
-                // The bucket query again uses inclusive BETWEEN on both bounds, so a bill whose
-                // total quantity equals a bound is counted in two adjacent buckets.
+                // The lower bound is exclusive except for the first bucket, so a bill whose total
+                // quantity equals a shared bound is counted only in the lower bucket.
                 sql = @"select COUNT(tmp.BillNumberId)
                         from
                         (
@@ -1557,7 +1565,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 	                        where a.ifcheck='t' and a.BillType=11 and a.redword=0 and a.draft=0 and a.BillDate between @startTime and @endTime
 	                        group by a.BillNumberId
                         ) tmp
-                        where tmp.Qty between @startQty and @endQty";
+                        where tmp.Qty between @startQty and @endQty and (tmp.Qty > @startQty or @startQty = 0)";
                 db.AddInParam("startTime", param.startTime);
                 db.AddInParam("endTime", param.endTime);
                 db.AddInParam("startQty", i == 0 ? 0 : sections[i - 1]);
