@@ -190,13 +190,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
         public override BtypeInfo GetErpBtypeByEcShopUserId(IDataBase db, RaldalinConfig config, int shopId,
             OrderIndexResult order)
         {
-            // This query matches the employee by typeId and returns the employee Rec. The other
-            // overload returns the employee typeid taken from b.erec.
+            // This query takes the customer's employee by b.erec and returns the employee Rec. The
+            // other overload returns the employee typeid taken from b.erec.
             var sql = @"
                 select b.Rec as btypeid,b.usercode as busercode,b.fullname as bfullname,b.soncount,b.parid,b.Rec as Brec,
                 e.rec as etypeid
                 from btype b
-                left join employee e on e.typeId=b.typeid
+                left join employee e on e.rec=b.erec
                 where  b.deleted=0 and
                 b.Rec in (select top(1) ErpBtypeID from  RaldalinCustomerRelations where EcShopStoreID =@userId and shopID=@shopID ); ";
             db.AddInParam("userId", order.userID);
