@@ -42,7 +42,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             };
             // A missing EnableMatchWarehouse entry or a false value both return the default
             // shipping warehouse.
-            var config = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.EnableMatchWarehouse.ToString());
+            var config = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.EnableMatchWarehouse.ToString());
             if (null == config || !config.KeyValue.ToBool())
             {
                 return res;

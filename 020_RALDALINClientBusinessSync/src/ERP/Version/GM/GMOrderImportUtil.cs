@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 KUserCode = erpcfg.KtypeInfo?.KUserCode,
             };
 
-            RaldalinExtConfig openStorageRelation = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.OpenStorageRelation.ToString());
+            RaldalinExtConfig openStorageRelation = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.OpenStorageRelation.ToString());
             // A missing setting, or a value that is not true, keeps the default warehouse.
             if (openStorageRelation == null || !openStorageRelation.KeyValue.ToBool()) return kTypeInfo; //是否开启仓库对照关系 {19_1_默认开启(默认仓库对照关系),19_2_不开启(关闭仓库对照关系)}
 

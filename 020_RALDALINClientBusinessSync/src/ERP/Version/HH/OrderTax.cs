@@ -162,7 +162,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH
             disCount = 1M;
 
 
-            var shouldSubStd = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.IsSubStandardPriceFromFee.ToString());
+            var shouldSubStd = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.IsSubStandardPriceFromFee.ToString());
             var couponSum = item.couponFaceValue.ToDecimalIfNull(0) + item.pmtFee.ToDecimalIfNull(0);
             if (shouldSubStd != null && shouldSubStd.KeyValue.ToBoolean(false) && couponSum != 0)
             {

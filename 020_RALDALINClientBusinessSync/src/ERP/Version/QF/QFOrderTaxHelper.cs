@@ -156,7 +156,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF
                 remark += " 活动：" + item.discountDesc;
             }
             this.disCount = 1;
-            var feeTypeCfg = cfg.ExtInfo.Find(e => e.KeyWord == EnumIdentification.不计算折扣.ToString());
+            var feeTypeCfg = cfg.ExtInfo?.Find(e => e.KeyWord == EnumIdentification.不计算折扣.ToString());
             decimal totalFee = item.couponFaceValue.ToDecimalIfNull(0m) + item.pmtFee.ToDecimalIfNull(0m);
             // Only when the option is on and fees exist does the discounted amount subtract fees.
             // Example: total 100, fees 2 per unit, qty 5 gives 90, price 18 against 20, discount

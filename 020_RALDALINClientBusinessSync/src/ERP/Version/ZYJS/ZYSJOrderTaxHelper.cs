@@ -88,7 +88,7 @@ namespace  RALDALIN.Client.Business.Sync.ERP.Version.ZYJS
             disCount = 1;
             // Only with this switch on are coupon and promotion amounts taken off the line;
             // otherwise the discount stays 1 and the prices are the order prices.
-            RaldalinExtConfig raldalinExtCfg = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.IS_USE_ACTUAL_AMOUNT.ToString());
+            RaldalinExtConfig raldalinExtCfg = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.IS_USE_ACTUAL_AMOUNT.ToString());
             if (raldalinExtCfg != null && raldalinExtCfg.KeyValue.ToBoolean())
             {
                 //去掉优惠券和平台优惠价格【针对单品】

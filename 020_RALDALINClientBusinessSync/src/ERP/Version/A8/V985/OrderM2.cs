@@ -290,7 +290,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V985
 
             // The keyword is compared case-insensitively. A missing entry or a value that does not
             // parse leaves the result at 1.
-            RaldalinExtConfig audit = cfg.ExtInfo.Find(i => i.KeyWord.ToLower() == EnumIdentification.SKIP_AUDIT_OREDER.ToString().ToLower());
+            RaldalinExtConfig audit = cfg.ExtInfo?.Find(i => i.KeyWord.ToLower() == EnumIdentification.SKIP_AUDIT_OREDER.ToString().ToLower());
             // defaultSubmitAudit is always 1, so only the extended setting decides whether 0 is
             // returned.
             if (defaultSubmitAudit != 0 && audit != null && audit.KeyValue.ToBoolean(false))

@@ -364,7 +364,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             string sql = string.Empty;
             // A missing setting or an empty value leaves this null, so the employee-to-account
             // mapping is skipped and only the pay-name lookup is used.
-            var extAutoSelectType = cfg.ExtInfo.FirstOrDefault(x =>
+            var extAutoSelectType = cfg.ExtInfo?.FirstOrDefault(x =>
                                             x.KeyWord == EnumIdentification.配置自动选择组织职员方式.ToString())?
                                             .KeyValue?.ToEnum(AutoSelectStypeByEType.根据以下配置匹配);
             //根据销售员匹配账户

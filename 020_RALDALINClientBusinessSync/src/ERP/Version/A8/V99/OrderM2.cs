@@ -272,7 +272,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
         /// miss, AtypeId is left unchanged.
         /// </summary>
         public virtual void SetStypeAtype(IDataBase db, RaldalinConfig cfg, string payName,RaldalinConfigErp erpCfg) {
-            RaldalinExtConfig extConfig = cfg.ExtInfo.FirstOrDefault(x => x.KeyWord == EnumIdentification.AutoSelectStypeByEType.ToString());
+            RaldalinExtConfig extConfig = cfg.ExtInfo?.FirstOrDefault(x => x.KeyWord == EnumIdentification.AutoSelectStypeByEType.ToString());
             // A missing setting gives null, which is not Custom, so the mode check is skipped and
             // the payment-name lookup is used.
             var selectMode = extConfig?.KeyValue?.ToEnum(AutoSelectStypeByEType.Custom);

@@ -1420,7 +1420,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V995
         protected void SetStypeAtype(IDataBase db, RaldalinConfig cfg, string payName, RaldalinConfigErp erpCfg)
         {
             string stypeid = string.Empty;
-            var cfgkvByAtype1 = cfg.ExtInfo.FirstOrDefault(x => x.KeyWord == EnumIdentification.AutoSelectStypeByEType.ToString())?.KeyValue.ToEnum(AutoSelectStypeByEType.NULL);
+            var cfgkvByAtype1 = cfg.ExtInfo?.FirstOrDefault(x => x.KeyWord == EnumIdentification.AutoSelectStypeByEType.ToString())?.KeyValue.ToEnum(AutoSelectStypeByEType.NULL);
             if(cfgkvByAtype1== AutoSelectStypeByEType.关联结算方式)
             {
                 var extcfg = cfg.ExtInfo.FirstOrDefault(c => c.KeyWord == EnumIdentification.StypeAtypeModel.ToString())?.KeyValue?.ParseFormJson<List<StypeAtypeModel>>();

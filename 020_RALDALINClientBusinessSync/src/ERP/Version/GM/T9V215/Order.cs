@@ -71,7 +71,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
                 }
 
                 //匹配CMSQ基本资料中的业务类型
-                RaldalinExtConfig extCfgAtype = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.WEBSITE_YWLX.ToString());
+                RaldalinExtConfig extCfgAtype = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.WEBSITE_YWLX.ToString());
                 if (extCfgAtype != null && !string.IsNullOrEmpty(extCfgAtype.KeyValue))
                 {
                     // The result is discarded. The call only runs when a business-type key is
@@ -298,7 +298,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V215
 			//无法对应，取业务类型配置的结算账户
 			if (payInfo == null)
 			{
-				RaldalinExtConfig extCfgAtype = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.WEBSITE_YWLX.ToString());
+				RaldalinExtConfig extCfgAtype = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.WEBSITE_YWLX.ToString());
 				if (extCfgAtype != null && !string.IsNullOrEmpty(extCfgAtype.KeyValue))
 				{
 					payInfo = atypeimpl.GetAtypeById(db, extCfgAtype.KeyValue);

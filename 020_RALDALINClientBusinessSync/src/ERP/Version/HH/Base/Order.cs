@@ -819,7 +819,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
         public virtual string addOrderFee(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, OrderIndexResult order)
         {
             // Line orders get no discount row at all.
-            RaldalinExtConfig isLineOrder = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.IsLineOrder.ToString());
+            RaldalinExtConfig isLineOrder = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.IsLineOrder.ToString());
             if (isLineOrder != null && isLineOrder.KeyValue.ToBoolean(false))
             {
                 return "";

@@ -977,7 +977,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
         public override string addOrderFee(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, OrderIndexResult order)
         {
 
-            var extInfo = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.V004.ToString());
+            var extInfo = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.V004.ToString());
             // When this shop setting is on, the discount row is skipped entirely.
             if (extInfo != null && extInfo.KeyValue.ToBoolean())
             {

@@ -516,7 +516,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
         public override string addOrderFee(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, OrderIndexResult order)
         {
             // When the OrderDeductionFee extension is true, no discount row is written.
-            var deductFee = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.OrderDeductionFee.ToString());
+            var deductFee = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.OrderDeductionFee.ToString());
             if (deductFee != null && deductFee.KeyValue.ToBoolean())
             {
                 return "";
