@@ -639,7 +639,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             }
 
             db.PageSize = query.pageSize;
-            db.AddSelect("(" + mySql + ")y", "y.skuid");
+            db.AddSelect("(" + mySql + ")y", "y.skuid,y.stockId,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             DataTable PageRowcount = db.GetResultToTable(query.pageIndex, out rowscount, out totalpage);
            return  new PageResult<List<ErpStockInfo>>() {
                  data= PageRowcount.ToEntitiyList<ErpStockInfo>(),
@@ -703,7 +703,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
 
 
             db.PageSize = query.pageSize;
-            db.AddSelect("(" + mySql + ")y", "y.skuid");
+            db.AddSelect("(" + mySql + ")y", "y.skuid,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             DataTable PageRowcount = db.GetResultToTable(query.pageIndex, out rowscount, out totalpage);
             return new PageResult<List<ErpStockInfo>>()
             {

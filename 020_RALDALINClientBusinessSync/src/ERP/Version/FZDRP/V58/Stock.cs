@@ -466,8 +466,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
 							group by p.goodsId,p.GoodsCode,p.GoodsName,e.EcShopSkuID,e.EcShopSkuNo,e.EcShopSkuName,d.EcShopStorageID,d.EcShopStorageNo,d.EcShopStorageName";
 
             db.PageSize = query.pageSize;
-            // The grouped query is paged as a derived table keyed on skuid.
-            db.AddSelect("(" + sql + ")y", "y.skuid");
+            // The grouped query is paged as a derived table keyed on skuid, shop SKU and shop storage.
+            db.AddSelect("(" + sql + ")y", "y.skuid,y.ecSkuId,y.ecStockId");
 
             #region 查询准备
 

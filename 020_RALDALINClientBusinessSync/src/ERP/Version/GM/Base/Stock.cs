@@ -734,9 +734,8 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
             }
 
             db.PageSize = query.pageSize;
-            // Paging is keyed on y.skuid, which repeats across warehouses and batches in this
-            // result.
-            db.AddSelect("(" + sql + ")y", "y.skuid");
+            // Paging is ordered by skuid, warehouse, shop relations and batch, so each row has a stable position.
+            db.AddSelect("(" + sql + ")y", "y.skuid,y.stockId,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate");
             var dt = db.GetResultToTable(query.pageIndex, out pagetotal, out pagecount);
             return new PageResult<List<ErpStockInfo>>()
             {
@@ -798,7 +797,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
 							 group by p.Rec,p.UserCode,p.FullName,e.EcShopSkuID,e.EcShopSkuNo,e.EcShopSkuName,
                             d.EcShopStorageID,d.EcShopStorageNo,d.EcShopStorageName,isnull(a.BlockNo,''),isnull(a.ProDate,'') ", query.shopId, query.shopId, wSql);
             db.PageSize = query.pageSize;
-            db.AddSelect("(" + sql3 + ")y", "y.skuid");
+            db.AddSelect("(" + sql3 + ")y", "y.skuid,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate");
             var dt = db.GetResultToTable(query.pageIndex, out pagetotal, out pagecount);
             return new PageResult<List<ErpStockInfo>>()
             {

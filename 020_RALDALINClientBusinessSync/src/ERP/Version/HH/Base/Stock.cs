@@ -809,7 +809,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
                             d.EcShopStorageName ,isnull(a.JobNumber,''),isnull(a.OutFactoryDate,''),isnull(a.UsefulEndDate,'')", parSqlTableParam, query.shopId, query.shopId, sqlTableParam);
             }
             db.PageSize = query.pageSize;
-            db.AddSelect(string.Format(@"({0})y", erpStockSql), "y.skuid");
+            db.AddSelect(string.Format(@"({0})y", erpStockSql), "y.skuid,y.stockId,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             System.Data.DataTable dtErpStockList = db.GetResultToTable(query.pageIndex, out total, out pageCount);
             rstRes.data = dtErpStockList.ToEntitiyList<ErpStockInfo>();
             rstRes.pageSize = query.pageSize;
@@ -873,7 +873,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
 							group by p.prec,p.pusercode,p.pfullname,e.EcShopSkuID,e.EcShopSkuNo,e.EcShopSkuName,d.EcShopStorageID,d.EcShopStorageNo,d.EcShopStorageName,
                             isnull(a.JobNumber,''),isnull(a.OutFactoryDate,''),isnull(a.UsefulEndDate,'')", query.shopId, query.shopId, parSqlTableParam);
             db.PageSize = query.pageSize;
-            db.AddSelect(string.Format(@"({0})y", erpStockSql), "y.skuid");
+            db.AddSelect(string.Format(@"({0})y", erpStockSql), "y.skuid,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             System.Data.DataTable dtErpStockList = db.GetResultToTable(query.pageIndex, out total, out pageCount);
             var rstRes = new PageResult<List<ErpStockInfo>>();
             rstRes.data = dtErpStockList.ToEntitiyList<ErpStockInfo>();

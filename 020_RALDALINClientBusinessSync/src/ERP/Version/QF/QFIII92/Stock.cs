@@ -82,11 +82,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
                                 where {3}", strWhere2, query.shopId, query.shopId, strWhere);
 
             // The query is wrapped as a derived table aliased y so that paging can order by
-            // y.skuid.
+            // y.skuid, storage, shop relations and batch.
             sqlstr = string.Format("({0}) y", sqlstr);
 
             db.PageSize = query.pageSize;
-            db.AddSelect(sqlstr, "y.skuid");
+            db.AddSelect(sqlstr, "y.skuid,y.stockId,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             var _dt = db.GetResultToTable(query.pageIndex, out RowCount, out PageCount);
             var List = _dt.ToEntitiyList<ErpStockInfo>();
             // pageCount is recomputed from RowCount and the page size, and the count returned by
@@ -145,8 +145,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
 							group by p.Rec,p.usercode,p.fullname,e.EcShopSkuID,e.EcShopSkuNo,e.EcShopSkuName,d.EcShopStorageID,d.EcShopStorageNo,d.EcShopStorageName,
                             isnull(a.JobNumber,''),isnull(a.OutFactoryDate,''),isnull(a.ValidityPeriod,'')", query.shopId, query.shopId, strWhere);
             db.PageSize = query.pageSize;
-            // Paging orders by y.skuid. Several batch rows of one product can share that key.
-            db.AddSelect("(" + sqlstr + ")y", "y.skuid");
+            // Paging orders by y.skuid, shop relations and batch, so each grouped row has its own key.
+            db.AddSelect("(" + sqlstr + ")y", "y.skuid,y.ecSkuId,y.ecStockId,y.JobNumber,y.productionDate,y.effectivePeriod");
             var _dt = db.GetResultToTable(query.pageIndex, out RowCount, out PageCount);
             return new PageResult<List<ErpStockInfo>>()
             {
