@@ -35,6 +35,19 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(12m, line.RetailPrice);
         }
 
+        [Fact]
+        public void OrderLineOfAShopWithoutExtensionOptionsIsPriced()
+        {
+            var units = new DataTable();
+            foreach (var c in new[] { "ptypeid", "IsBase", "RetailPrice", "BarCode" }) units.Columns.Add(c);
+            units.Rows.Add("P1", "1", "12", "690");
+            var item = new OrderDetailResult { price = "10", qty = "2", total = "20", maxQty = "2", pmtFee = "1" };
+
+            var line = new HHOrderTaxHelper("P1", item, 13, new RaldalinConfig { ExtInfo = null }, units);
+
+            Assert.Equal(20m, line.disMoney);
+        }
+
         /// <summary>
         /// Freight spreading over the lines of a WMS callback, and the taxed unit prices of an
         /// order line.

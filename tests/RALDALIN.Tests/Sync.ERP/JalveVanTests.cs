@@ -8,7 +8,7 @@ namespace RALDALIN.Tests.Sync.ERP
 {
     /// <summary>
     /// JalveVan: a line's taxed and net prices by the shop's tax type, and the older T+ login that takes
-    /// over a session still open (EXSM0004) by logging in again.
+    /// over a session still open (EXSM0004) by logging in again and reports any other refusal.
     /// </summary>
     public class JalveVanTests
     {
@@ -39,6 +39,21 @@ namespace RALDALIN.Tests.Sync.ERP
                 Assert.Equal("t2", sdk.Token);
                 Assert.Equal(new[] { "/Authorization", "/Authorization/ReLogin" }, server.Requests.Select(r => r.Path).ToArray());
                 Assert.Contains("\"AccountNumber\":\"001\"", server.Requests[0].Body);
+            }
+        }
+
+        [Fact]
+        public void ARefusedLoginIsReportedAndNotKept()
+        {
+            using (var server = new Loopback().Answer(400, "{\"code\":\"EXSM0001\",\"message\":\"wrong password\"}").Answer(200, "{\"access_token\":\"t2\"}"))
+            {
+                var cfg = new RaldalinConfig { ExtInfo = new List<RaldalinExtConfig>() };
+                foreach (var kv in new[] { new[] { "TPlusAPIUrl", server.Url }, new[] { "TPlusUser", "u1" }, new[] { "TPlusPsw", "p1" }, new[] { "TPlusAccountNumber", "001" } })
+                    cfg.ExtInfo.Add(new RaldalinExtConfig { KeyWord = kv[0], KeyValue = kv[1] });
+                var buy = new JalveVan.V120.Buy();
+
+                Assert.Equal("wrong password", Assert.Throws<RALDALIN.SDK.JalveVan.RestException>(() => buy.GetYYSDK(null, cfg)).Message);
+                Assert.Equal("t2", buy.GetYYSDK(null, cfg).Token);
             }
         }
     }

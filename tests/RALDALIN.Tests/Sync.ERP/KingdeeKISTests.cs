@@ -32,5 +32,19 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal((decimal)taxMoney, line.TaxMoney);
             Assert.Equal((decimal)disCount, line.disCount);
         }
+
+        [Fact]
+        public void OrderLineOfAShopWithoutExtensionOptionsKeepsItsListPrice()
+        {
+            // A shop with no extension options is loaded with ExtInfo null.
+            var cfg = new RaldalinConfig { OrderTaxType = 1, ExtInfo = null };
+            var item = new OrderDetailResult { qty = "2", price = "50", total = "100", payables = "90", couponFaceValue = "10" };
+
+            var line = new KDKISOrderTaxHelper(item, 13, cfg);
+
+            Assert.Equal(100m, line.Money);
+            Assert.Equal(90m, line.disMoney);
+            Assert.Equal(90m, line.disCount);
+        }
     }
 }

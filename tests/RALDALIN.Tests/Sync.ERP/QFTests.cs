@@ -1,4 +1,7 @@
+using System.Data;
+using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.Model.Enum;
 using Xunit;
 using QF = RALDALIN.Client.Business.Sync.ERP.Version.QF;
 
@@ -24,6 +27,35 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Equal(unitId, result.unitId);
             Assert.Equal(expectedRate, result.Rate);
+        }
+
+        [Fact]
+        public void CallbackLineTakesItsDiscountedPricesFromTheBillLine()
+        {
+            var unit = new DataTable();
+            unit.Columns.Add("UnitId");
+            unit.Columns.Add("UnitRate");
+            var unitRow = unit.Rows.Add("2", "12");
+            var callback = new ParamCallBackDetail { assQty = "2" };
+
+            // A sale line has SalePrice but neither Price nor DiscountPrice.
+            var sale = new DataTable();
+            foreach (var c in new[] { "Qty", "AssQty", "SalePrice", "Total", "AssSalePrice", "RetailPrice", "Unit" }) sale.Columns.Add(c);
+            var saleHelper = QF.QFOrderTaxHelper.GetBackTaxHelper(callback, sale.Rows.Add("24", "2", "2.5", "60", "30", "3", "2"), unitRow);
+            Assert.Equal(2.5M, saleHelper.disPrice);
+
+            // DiscountPrice is per base unit; the line's unit of 12 costs twelve times that.
+            var buy = new DataTable();
+            foreach (var c in new[] { "Qty", "AssQty", "Price", "Total", "DiscountPrice", "AssPrice", "RetailPrice", "Unit" }) buy.Columns.Add(c);
+            var buyHelper = QF.QFOrderTaxHelper.GetBackTaxHelper(callback, buy.Rows.Add("24", "2", "2.5", "60", "2.25", "30", "3", "2"), unitRow);
+            Assert.Equal(27M, buyHelper.MdisPrice);
+        }
+
+        [Fact]
+        public void ExchangeChangeTypeMapsToItsFirstBillCode()
+        {
+            // Codes 17 and 21 both map to this type.
+            Assert.Equal("17", QF.QFHelper.GetErpVchType(EnumUpOrderType.出库换货变更单));
         }
     }
 }

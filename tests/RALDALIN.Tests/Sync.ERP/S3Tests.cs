@@ -1,8 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
 using RALDALIN.Client.Business.Sync.ERP.Version.S3;
+using RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.LANMENEX;
 using Xunit;
+using V20 = RALDALIN.Client.Business.Sync.ERP.Version.S3.V20;
 
 namespace RALDALIN.Tests.Sync.ERP
 {
@@ -65,6 +73,77 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Equal(30m, m.Total);
             Assert.Equal(2m, m.nQty);
+        }
+
+        [Fact]
+        public void SkuAttributesFollowTheListedTypeOrderAndASingleTypeTakesTheItemsOwnId()
+        {
+            var types = new List<PtypeItemType>
+            {
+                new PtypeItemType { ItemTypeID = "1", fullname = "颜色" },
+                new PtypeItemType { ItemTypeID = "2", fullname = "尺码" },
+                new PtypeItemType { ItemTypeID = "3", fullname = "尺码颜色", ReferenceItemTypeID = "2я1" },
+                new PtypeItemType { ItemTypeID = "4", fullname = "款式" },
+            };
+            var items = new List<PtypeItem>
+            {
+                new PtypeItem { ItemID = "30", ItemTypeID = "3", FullName = "LяRed", ReferenceItemID = "21я11", UserCode = "Lя01" },
+                new PtypeItem { ItemID = "40", ItemTypeID = "4", FullName = "Slim", UserCode = "S" },
+            };
+            var combined = new List<RaldalinProductRelationsDetail> { new RaldalinProductRelationsDetail { ErpColorIds = "30", ErpSizeIds = "3" } };
+            var single = new List<RaldalinProductRelationsDetail> { new RaldalinProductRelationsDetail { ErpColorIds = "40", ErpSizeIds = "4" } };
+
+            foreach (var attrs in new[] { new Product2().GetSkuAttrs(null, combined, types, items), new Product().GetSkuAttrs(null, combined, types, items) })
+            {
+                Assert.Equal(new[] { "尺码:21/L", "颜色:11/Red" }, attrs.Select(a => a.attrName + ":" + a.vals[0].valId + "/" + a.vals[0].valName));
+            }
+            foreach (var attrs in new[] { new Product2().GetSkuAttrs(null, single, types, items), new Product().GetSkuAttrs(null, single, types, items) })
+            {
+                Assert.Equal("款式:40/Slim", attrs.Single().attrName + ":" + attrs[0].vals[0].valId + "/" + attrs[0].vals[0].valName);
+            }
+        }
+
+        private static IDataBase SaleBills(out string file, params (decimal total, decimal qty)[] bills)
+        {
+            file = Path.Combine(Path.GetTempPath(), "s3-report-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            db.ExecSQL("create table Bill_SaleIndex (BillNumberId int, BillType int, redword int, draft int, BillDate text, TotalMoney numeric);"
+                + "create table Bill_SaleBill (BillNumberId int, Qty numeric);");
+            for (int i = 0; i < bills.Length; i++)
+            {
+                db.ExecSQL($"insert into Bill_SaleIndex values ({i}, 11, 0, 0, '2021-03-05', {bills[i].total}); insert into Bill_SaleBill values ({i}, {bills[i].qty});");
+            }
+            return db;
+        }
+
+        [Theory]
+        [InlineData(new[] { 3 }, new[] { 1, 2, 3, 4, 5, 6 }, new[] { 0, 0, 1, 0, 0, 0 })]
+        [InlineData(new[] { 200, 1000 }, new[] { 200, 400, 600, 800, 1000, 1200 }, new[] { 1, 0, 0, 0, 1, 0 })]
+        public void BillMoneyBucketsCoverTheLargestBillAndCountEachBillOnce(int[] totals, int[] bounds, int[] counts)
+        {
+            var db = SaleBills(out string file, totals.Select(t => ((decimal)t, 1m)).ToArray());
+            var range = new ReportGetBigDataBase { startTime = "2021-03-01", endTime = "2021-03-31" };
+
+            var money = new V20.Report().GetBigDataBillMoneyDistribution(db, null, range);
+
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+            Assert.Equal(bounds, money.moneySection);
+            Assert.Equal(counts, money.billCountSection);
+        }
+
+        [Fact]
+        public void BillQuantityBucketsCoverALargestQuantityUnderFive()
+        {
+            var db = SaleBills(out string file, (10m, 1m), (10m, 4m));
+            var range = new ReportGetBigDataBase { startTime = "2021-03-01", endTime = "2021-03-31" };
+
+            var qty = new V20.Report().GetBigDatabillQtyDistribution(db, null, range);
+
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, qty.QtySection);
+            Assert.Equal(new[] { 1, 0, 0, 1, 0, 0 }, qty.billCountSection);
         }
     }
 }

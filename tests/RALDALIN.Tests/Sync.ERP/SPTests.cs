@@ -35,5 +35,15 @@ namespace RALDALIN.Tests.Sync.ERP
             var attrs = (List<RaldalinProductskuAttributes>)helper.GetMethod("GetSkuAttrs").Invoke(null, new object[] { t.Select() });
             Assert.Equal(2, attrs[0].vals.Count);
         }
+
+        /// <summary>Unit matching off and a product with no unit rows: the line keeps its own quantity in the base unit.</summary>
+        [Fact]
+        public void ProductWithoutUnitRowsTakesTheBaseUnit()
+        {
+            var unit = new SP.V132.Order().GetPtypeUnit(null, new RaldalinConfig(), null, "9", new RALDALIN.Client.Model.APIResult.OrderDetailResult { qty = "3" });
+
+            Assert.Equal("0", unit.unitId);
+            Assert.Equal(3, unit.qty);
+        }
     }
 }
