@@ -57,42 +57,17 @@ namespace RALDALIN.Tests.Sync.ERP
             // The ERP is the shop's second database (SyncToolDB2 of erpDBType2), here a PostgreSQL
             // schema: PELLATRO's queries (TO_DATE) run there too. The pull stages its bills in the
             // shop's SQLite store, which then hands on those never synced.
-            const string schema = "h27_pellatro";
-            string pg = DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL) + "Search Path=" + schema + ";";
-            IDataBase erp = DataFactory.CreateDataBase(pg, "", FactoryDBType.PostgreSQL);
-            string now = DateTime.Now.ToString("yyyyMMddHHmmss");
-            erp.ExecSQL($@"drop schema if exists {schema} cascade; create schema {schema};
-                create table {schema}.SALE_STOCK_M (UKID text, DOC_CODE text, DOC_FLAG int, ORDER_CUST_UKID text, DOC_DATE text, ENTER_DATETIME text, POST_DATETIME text, CORP_UKID text, ACBK_UKID text, POST_FLAG text, ACK_CONFIRM_FLAG text);
-                create table {schema}.SALE_STOCK_D (M_UKID text, GOODS_UKID text, DOC_QTY numeric, DOC_BASE_QTY numeric, UNIT_UKID text, DOC_PRICE numeric, DOC_AMOUNT numeric, STORE_UKID text);
-                create table {schema}.CUSTVENDOR (UKID text, CODE text, NAME text);
-                create table {schema}.STOREHOUSE (UKID text, CODE text, NAME text);
-                create table {schema}.GOODS (UKID text, CODE text, NAME text, UNIT text, BRAND_CT_UKID text);
-                create table {schema}.GOODS_UNIT (UKID text, NAME text, BASEQTY numeric);
-                create table {schema}.BRAND_CT (UKID text, NAME text);
-                insert into {schema}.SALE_STOCK_M values ('1', 'B-1', 1, 'C1', '{now.Substring(0, 8)}', '{now}', '{now}', '5-', '5-02-', 'Y', 'Y'),
-                    ('2', 'B-UNPOSTED', 1, 'C1', '{now.Substring(0, 8)}', '{now}', '{now}', '5-', '5-02-', 'N', 'Y');
-                insert into {schema}.SALE_STOCK_D values ('1', 'P1', 3, 3, 'U1', 10, 30, '7'), ('1', 'P2', 5, 5, 'U1', 2, 10, '7'), ('2', 'P1', 1, 1, 'U1', 10, 10, '7');
-                insert into {schema}.STOREHOUSE values ('7', 'W7', 'store');
-                insert into {schema}.GOODS values ('P1', 'P1', 'tea', 'box', null), ('P2', 'P2', 'cup', 'box', null);");
             const int shopId = 9272;
-            SyncDatabaseTests.ShipScripts();
-            SyncDatabaseTests.WriteShopSettings(shopId, "JiRun", "Sqlite", "", DataFactory.GetConnStr(_file, "", "", "", FactoryDBType.Sqlite));
-            string settings = WebConfigHelper.GetWebConfigPath(shopId.ToString());
-            WebConfigHelper.SetAppSetting(settings, "erpDBType2", "PostgreSQL");
-            WebConfigHelper.SetConnectionString(settings, pg, "SyncToolDB2");
-            // No pull of this time slot is recorded as done yet.
-            File.Delete(ETLSyncTimesHelper.getFilePath(shopId.ToString(), EnumETLSyncTimesType.bill));
-            IDataBase db = DataBaseHelper.GetDB(shopId.ToString());
-            db.ExecSQL(@"create table RaldalinExtractOrderOriginal (ErpOrderId, ErpOrderNo, OrderTypeCode, OrderType, ErpUserId, ErpUserCode, ErpUserName, BillDate, BillCreateTime, BillUpdateTime, RedWord, OrderTradeTotal, OrderTotal, OrderTaxTotal, WarehouseId, WarehouseNo, WarehouseName, AddTime);
-                create table RaldalinExtractOrderItemsOriginal (ErpOrderId, ErpOrderNo, ErpProductId, ErpProductNo, ErpProductName, ErpProductBrandName, UnitId, UnitName, UnitBarCode, SaleUnitId, SaleUnitName, SaleUnitBarCode, Qty, SaleQty, UnitRate, Price, Money, Discount, DisPrice, DisMoney, TaxRate, Tax, TaxedPrice, TaxMoney, WarehouseId, WarehouseNo, WarehouseName, ProductType, RedWord, Standard, Model, JobNumber, OutFactoryDate, UsefulEndDate, UsedType, AddTime);
-                create table RALDALINExtractOrder (ID integer primary key, ErpOrderId text, ErpOrderNo text, OrderType text, BillUpdateTime text, IsSync int, DetailQty, DetailRowCount, BillCreateTime, BillDate, ErpUserCode, ErpUserName);
-                create table RaldalinExtractOrderShareLog (CREATETIME text);
-                create table RaldalinExtractOrderItemShareLog (CREATETIME text);
-                create table QCTEXTRACTSTOCKShareLog (CREATETIME text);");
+            string now = DateTime.Now.ToString("yyyyMMddHHmmss");
+            IDataBase db = PellatroShop(shopId, "h27_pellatro", $@"insert into SALE_STOCK_M values ('1', 'B-1', 1, 'C1', '{now.Substring(0, 8)}', '{now}', '{now}', '5-', '5-02-', 'Y', 'Y'),
+                    ('2', 'B-UNPOSTED', 1, 'C1', '{now.Substring(0, 8)}', '{now}', '{now}', '5-', '5-02-', 'N', 'Y');
+                insert into SALE_STOCK_D values ('1', 'P1', 3, 3, 'U1', 10, 30, '7'), ('1', 'P2', 5, 5, 'U1', 2, 10, '7'), ('2', 'P1', 1, 1, 'U1', 10, 10, '7');
+                insert into STOREHOUSE values ('7', 'W7', 'store');
+                insert into GOODS values ('P1', 'P1', 'tea', 'box', null), ('P2', 'P2', 'cup', 'box', null);");
 
             var page = new PELLATRO.ExtractOrder().GetSalesWarehousingReceiptList(db, new ExtractQueryPageParam { shopId = shopId, pageIndex = 1, pageSize = 50 });
 
-            erp.ExecSQL($"drop schema {schema} cascade");
+            DropSchema("h27_pellatro");
             var bill = Assert.Single(page.data);
             Assert.Equal("B-1", bill.ErpOrderNo);
             Assert.Equal(8m, bill.UploadExtractOrder.OrderItems);
@@ -107,6 +82,15 @@ namespace RALDALIN.Tests.Sync.ERP
         {
             string pg = DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL);
             DataFactory.CreateDataBase(pg, "", FactoryDBType.PostgreSQL).ExecSQL("drop schema if exists invoicing cascade; create schema invoicing; " + views);
+            return SecondDatabaseShop(shopId, pg);
+        }
+
+        /// <summary>
+        /// Makes a shop with the local SQLite stage whose ERP is its second database (SyncToolDB2 of
+        /// erpDBType2) on PostgreSQL, with no pull of this time slot recorded yet.
+        /// </summary>
+        private IDataBase SecondDatabaseShop(int shopId, string pg)
+        {
             SyncDatabaseTests.ShipScripts();
             SyncDatabaseTests.WriteShopSettings(shopId, "JiRun", "Sqlite", "", DataFactory.GetConnStr(_file, "", "", "", FactoryDBType.Sqlite));
             string settings = WebConfigHelper.GetWebConfigPath(shopId.ToString());
@@ -117,9 +101,9 @@ namespace RALDALIN.Tests.Sync.ERP
             return DataBaseHelper.GetDB(shopId.ToString());
         }
 
-        private static void DropInvoicingViews()
+        private static void DropSchema(string schema)
         {
-            DataFactory.CreateDataBase(DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL), "", FactoryDBType.PostgreSQL).ExecSQL("drop schema invoicing cascade");
+            DataFactory.CreateDataBase(DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL), "", FactoryDBType.PostgreSQL).ExecSQL("drop schema " + schema + " cascade");
         }
 
         [Fact]
@@ -133,7 +117,7 @@ namespace RALDALIN.Tests.Sync.ERP
 
             new DRATEVEL.ExtractStock().DoWhileStock(db, new ExtractQueryPageParam { shopId = 9551 });
 
-            DropInvoicingViews();
+            DropSchema("invoicing");
             Assert.Equal(9600, Convert.ToInt32(db.GetDataTable("select count(distinct WarehouseId || ErpProductId) from RaldalinExtractStockOriginal").Rows[0][0]));
         }
 
@@ -152,7 +136,7 @@ namespace RALDALIN.Tests.Sync.ERP
             // With no sale in the window the pull has no bill to read, and the time slot is done.
             new HBN_JALVOBEX.ExtractOrder().DoWhileOrder(db, new ExtractQueryPageParam { shopId = 9552, pageIndex = 1, pageSize = 50 });
 
-            DropInvoicingViews();
+            DropSchema("invoicing");
             Assert.Equal("cup", Assert.Single(skus.data).skuName);
             Assert.False(ETLSyncTimesHelper.getSyncExtractState(9552, EnumETLSyncTimesType.bill));
         }
@@ -208,13 +192,7 @@ namespace RALDALIN.Tests.Sync.ERP
                 create table GOODS_UNIT (UKID text, NAME text, BASEQTY numeric);
                 create table BRAND_CT (UKID text, NAME text, PARENT_UKID text);
                 {rows}");
-            SyncDatabaseTests.ShipScripts();
-            SyncDatabaseTests.WriteShopSettings(shopId, "JiRun", "Sqlite", "", DataFactory.GetConnStr(_file, "", "", "", FactoryDBType.Sqlite));
-            string settings = WebConfigHelper.GetWebConfigPath(shopId.ToString());
-            WebConfigHelper.SetAppSetting(settings, "erpDBType2", "PostgreSQL");
-            WebConfigHelper.SetConnectionString(settings, pg, "SyncToolDB2");
-            File.Delete(ETLSyncTimesHelper.getFilePath(shopId.ToString(), EnumETLSyncTimesType.bill));
-            IDataBase db = DataBaseHelper.GetDB(shopId.ToString());
+            IDataBase db = SecondDatabaseShop(shopId, pg);
             db.ExecSQL(@"drop table if exists RaldalinExtractOrderOriginal; drop table if exists RaldalinExtractOrderItemsOriginal; drop table if exists RALDALINExtractOrder;
                 create table if not exists RaldalinExtractOrderShareLog (CREATETIME text);
                 create table if not exists RaldalinExtractOrderItemShareLog (CREATETIME text);
