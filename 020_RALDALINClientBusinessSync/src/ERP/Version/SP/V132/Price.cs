@@ -214,7 +214,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
                 proWhere += " AND  p.pusercode like '%'+@ErpProductNo+'%' ";
                 db.AddInParam("ErpProductNo", ErpProductNo);
             }
-            // The Xwprice subquery uses the earliest RaldalinUpdateTime within each product/unit
+            // The Xwprice subquery uses the latest RaldalinUpdateTime within each product/unit
             // group as that group's change time.
             string sql = $@"
             (select qpp.ID, qpr.ErpProductNo,p.prec as ErpProductID,qpr.shopID,
@@ -230,7 +230,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
             ) kw on p.ptypeid=kw.Ptypeid and kw.kwrec=qpr.ErpKwId and qpr.shopId={cfg.shopID}
             LEFT JOIN RaldalinProductPrice qpp on qpp.ErpProductId=p.prec and pu.Ordid=qpp.ErpUnitId and qpp.ErpKWId=qpr.ErpKWId and qpp.shopId={cfg.shopID}
             LEFT JOIN(
-              select xpp.ptypeID,xpp.UnitId,CONVERT(bigint,MIN(RaldalinUpdateTime)) as RaldalinUpdateTime {select}
+              select xpp.ptypeID,xpp.UnitId,CONVERT(bigint,MAX(RaldalinUpdateTime)) as RaldalinUpdateTime {select}
               from xw_P_PtypePrice xpp 
               GROUP BY xpp.PTypeId,xpp.UnitId
             )Xwprice on p.ptypeid=Xwprice.ptypeID and Xwprice.UnitId=pu.Ordid
@@ -265,7 +265,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
             {
                 db.AddInParam("keyWord", keyWord);
                 // Filters added through AddFilter are ANDed with the others by the db helper.
-                // Without parentheses, though, this OR string binds with the neighbouring filters.
+                // The helper wraps each filter in parentheses, so this OR string stays whole.
                 db.AddFilter(" p.PRDisName like '%'+@keyWord+'%' or p.PRName like '%'+@keyWord+'%' or qp.EcshopPriceName like '%'+@keyWord+'%'");
             }
             int pageCount = 0;
@@ -333,9 +333,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
             }
             else
             {
-                // The update matches on product, unit and shop rather than on ID, so every
-                // snapshot row for that combination is overwritten.
-                sql = $"update RaldalinProductPrice set shopId=@shopId,ProductRelationsID=@ProductRelationsID,ErpProductId=@ErpProductId,ErpUnitId=@ErpUnitId,ErpUnit=@ErpUnit,RaldalinUpdateTime=@RaldalinUpdateTime,ErpKWId=@ErpKWId {fieldCol} where ErpProductId=@ErpProductId and ErpUnitId=@ErpUnitId and shopId=@shopId;";
+                // The update matches on product, unit, flavour and shop rather than on ID, so
+                // only the snapshot row for that combination is overwritten.
+                sql = $"update RaldalinProductPrice set shopId=@shopId,ProductRelationsID=@ProductRelationsID,ErpProductId=@ErpProductId,ErpUnitId=@ErpUnitId,ErpUnit=@ErpUnit,RaldalinUpdateTime=@RaldalinUpdateTime,ErpKWId=@ErpKWId {fieldCol} where ErpProductId=@ErpProductId and ErpUnitId=@ErpUnitId and ErpKWId=@ErpKWId and shopId=@shopId;";
             }
             return db.ExecSQL(sql);
         }
@@ -410,7 +410,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SP.V132
             }
             var maxTime = new RaldalinPriceTraceDal().GetPriceTraceMaxTime(db, cfg.shopID);
             // The first part returns customer price-follow rows changed since the last traced
-            // time. The second returns rows that have never been traced for this customer, product
+            // time. The second returns older rows that have never been traced for this customer, product
             // and unit.
             string sql = $@"
                select a.Price as Price,b.brec as ErpBtypeId,b.bFullName as ErpBtypeName,p.prec as ErpProductID,P.PFullName+' '+isnull(kw.kwfullname,'') as ErpProductName,
@@ -443,6 +443,7 @@ select a.Price as Price,b.brec as ErpBtypeId,b.bFullName as ErpBtypeName,p.prec 
                 left join KWtype kw with(nolock) on kw.kwrec=d.ErpKWId
                 where  
                  a.PRTypeId='0007'
+                and a.RaldalinUpdateTime<={maxTime}
                 and not exists(select ID  from RaldalinPriceTrace raldalin with(nolock) where  b.brec=raldalin.ErpBtypeId and p.prec=raldalin.ErpProductID and a.unitId=raldalin.ErpUnitId and raldalin.shopId={cfg.shopID}) {where}
                 ";
             int rowCount;
