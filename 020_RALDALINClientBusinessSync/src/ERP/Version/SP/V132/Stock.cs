@@ -268,7 +268,7 @@ s.kusercode as ErpStorageNo,s.kfullname as ErpStorageName,qsk.qty as Qty,qsk.cre
                 LEFT JOIN (select ptypeid,ktypeid,Kwtypeid,SUM(qty) as qty from GoodsStocksKwDetail group by ptypeid,ktypeid,Kwtypeid) gs on gs.ptypeid=p.ptypeid and gs.ktypeid=s.ktypeid and gs.kwtypeId=kwd.KWtypeid
                 where qp.EcShopSkuID is not NULL
 			    and qs.EcShopStorageID is not NULL
-                and gs.kwtypeId is not null
+                and kwd.KWtypeid is not null
                 and gs.PtypeId is NULL
                 and gsk.qty!=0
                 and p.KWManCode=1
