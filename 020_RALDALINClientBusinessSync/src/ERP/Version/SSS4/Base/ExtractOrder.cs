@@ -104,7 +104,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SSS4.Base
 
             List<RaldalinExtractOrder> list = new List<RaldalinExtractOrder>();
 
-            foreach (var queryItem in orderList)
+            foreach (var queryItem in orderList.GroupBy(p => p.ErpOrderId).Select(g => g.First()))
             {
                 // Type codes missing from _dicBillTypeMapper are dropped from the page, but
                 // rowCount below still counts them, so a page can hold fewer items than pageSize.
