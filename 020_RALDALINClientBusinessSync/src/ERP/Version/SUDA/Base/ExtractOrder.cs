@@ -119,8 +119,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             pageParam.pageIndex = 1;
             do
             {
-                // This loop's condition compares against pageParam.pageCount, not data.pageCount
-                // as the other loops do, so its exit depends on the caller's value.
+                // This loop's condition compares against data.pageCount, as the other loops do.
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.PDD);
                 if (data == null || data.data == null || data.data.Count <= 0)
                 {
@@ -130,7 +129,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
                 pageParam.pageIndex = pageParam.pageIndex + 1;
                 System.Threading.Thread.Sleep(10);
             }
-            while (pageParam.pageIndex <= pageParam.pageCount);
+            while (pageParam.pageIndex <= data.pageCount);
 
             //⑦ 销售开单
             pageParam.pageIndex = 1;
