@@ -112,7 +112,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA
             {
                 return EnumHelper.GetMemberDescription<EnumUpOrderType>(_EnumUpOderType[orderCode]);
             }
-            return EnumHelper.GetMemberDescription<EnumUpOrderType>(orderCode);
+            return EnumHelper.GetMemberDescription<SDBusinessType>(orderCode);
         }
     }
 }
