@@ -30,8 +30,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
                 // Reads every page of purchase orders, stopping at an empty page or once the index
                 // passes the page count.
                 data = GetBillList(db, pageParam, "采购单");
-                if (data == null || data.data == null || data.data.Count <= 0) break;
-                resultList.AddRange(data.data);
+                if (data == null) break;
+                if (data.data != null) resultList.AddRange(data.data);
                 pageParam.pageIndex += 1;
                 Thread.Sleep(10);
                 if (pageParam.pageIndex > data.pageCount) break;
@@ -41,8 +41,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
             while (true)
             {
                 data = GetBillList(db, pageParam, "销售单");
-                if (data == null || data.data == null || data.data.Count <= 0) break;
-                resultList.AddRange(data.data);
+                if (data == null) break;
+                if (data.data != null) resultList.AddRange(data.data);
                 pageParam.pageIndex += 1;
                 Thread.Sleep(10);
                 if (pageParam.pageIndex > data.pageCount) break;
@@ -85,6 +85,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
 
             var list = ds.Tables[0].ToEntitiyList<RaldalinUploadExtractOrder>();
             var erpNO = list.Select(p => p.ErpOrderNo).Distinct();
+            // The second table holds the total row count, used to work out the page count.
+            result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull();
+            result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
 
             db.AddInParam("dbName", dbName);
             db.AddInParam("bsType", bsType);
@@ -115,9 +118,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SiXun.Base
                 }
             }
             result.data = resultList;
-            // The second table holds the total row count, used to work out the page count.
-            result.rowCount = ds.Tables[1].Rows[0][0].ToInt32IfNull();
-            result.pageCount = pageHelper.getPageCount(result.rowCount, result.pageSize);
             return result;
         }
     }
