@@ -51,12 +51,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.TIGER.Base
             do
             {
                 tmp = GetBillList(db, pageParam, "采购单");
-                if (tmp == null || tmp.data == null || tmp.data.Count <= 0)
+                if (tmp == null || tmp.data == null)
                 {
                     break;
                 }
                 data.AddRange(tmp.data);
-                // The loop stops on an empty page or once pageIndex is past the pageCount reported
+                // The loop stops on a page with no index rows or once pageIndex is past the pageCount reported
                 // by the latest page.
                 pageParam.pageIndex += 1;
                 Thread.Sleep(10);
@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.TIGER.Base
             do
             {
                 tmp = GetBillList(db, pageParam, "销售单");
-                if (tmp == null || tmp.data == null || tmp.data.Count <= 0)
+                if (tmp == null || tmp.data == null)
                 {
                     break;
                 }
@@ -126,7 +126,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.TIGER.Base
             // of one call per order.
             db.AddInParam("orderNos", orderNos.ToJoinSqlString());
             DataTable result_orderDetail = db.GetDataTableByProc("raldalin_sys_data..RALDALIN_Extract_OrderDetailList");
-            if (result_orderDetail == null || result_orderDetail.Rows.Count == 0)
+            if (result_orderDetail == null)
             {
                 return result;
             }
