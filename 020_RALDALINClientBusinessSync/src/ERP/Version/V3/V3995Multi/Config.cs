@@ -51,17 +51,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi
             return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid, false);
         }
         /// <summary>
-        /// The onlyType argument is not passed on; both branches always call the base with false,
-        /// so partners are listed whatever onlyType says.
+        /// The onlyType argument is passed on to the base in both branches.
         /// </summary>
         public override List<BtypeInfo> GetBtypeInfoListByParID(IDataBase db, string parid,bool onlyType)
         {
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
-                return base.GetBtypeInfoListByParID(db, parid,false);
+                return base.GetBtypeInfoListByParID(db, parid,onlyType);
             }
             
-            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid,false);
+            return base.GetBtypeInfoListByParID(db.MultiDb.DB, parid,onlyType);
         }
 
         #endregion
