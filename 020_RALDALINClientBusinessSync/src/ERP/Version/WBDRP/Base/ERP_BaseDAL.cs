@@ -143,7 +143,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
             db.AddInParam("EcShopSkuID", skuID);
             db.AddInParam("OwnerID", ownerId);
             db.AddInParam("shopID", shopID);
-            var SQL = @"select cpbh from product where cpbh in (select top(1) ErpProductID from raldalin_sys_data..RaldalinProductRelations where EcShopSkuID=@EcShopSkuID and OwnerID=@OwnerID and shopID=@shopID)";
+            var SQL = @"select cpbh from product where id in (select top(1) ErpProductID from raldalin_sys_data..RaldalinProductRelations where EcShopSkuID=@EcShopSkuID and OwnerID=@OwnerID and shopID=@shopID)";
             var str = db.GetString(SQL);
             if (string.IsNullOrEmpty(str))
             {
