@@ -91,10 +91,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.YSRJDiffByStock
             List<RaldalinExtractOrder> list = new List<RaldalinExtractOrder>();
             foreach (var item in temp)
             {
-                // Where always returns a list, so a header with no matching lines still passes the
-                // null check with an empty list.
+                // Where always returns a list, so a header with no matching lines is skipped by
+                // the count check.
                 List<RaldalinUploadExtractOrderItem> temp3 = temp2.Where(p => p.ErpOrderId == item.ErpOrderId).ToList();
-                if (temp3 != null)
+                if (temp3 != null && temp3.Count > 0)
                 {
                     GetErpOrderType(item, temp3);
                     temp3.ForEach(n => n.ErpOrderNo = item.ErpOrderNo);
