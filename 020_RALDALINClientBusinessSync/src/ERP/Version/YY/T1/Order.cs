@@ -665,7 +665,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             // points-exchange marker is appended after this cap.
             string Comment = OrderImportUtil.GetCommentStr(index, cfg, 255);//销售，商城备注可能有400字符，限定255个字符，防止erp表字段超标，
             // The points-exchange marker comes from the buyer memo.
-            if (index.buyerMemo.Contains("积分换购"))
+            if (index.buyerMemo != null && index.buyerMemo.Contains("积分换购"))
             {
                 Comment += "【积分换购】";
             }
