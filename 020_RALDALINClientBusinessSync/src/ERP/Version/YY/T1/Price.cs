@@ -142,6 +142,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             // The union is wrapped as a derived table "y" so the paging helper can sort and page
             // the combined result by ErpProductID.
             db.AddSelect("(" + sql + ")y ", "y.ErpProductID");
+            db.PageSize = pageSize;
             DataTable dt = db.GetResultToTable(pageCurrent, out rowCount, out pageCount);
             var query = new QueryListResult<RaldalinPriceTrace>
             {
@@ -210,7 +211,7 @@ qp. ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime,qp.shopId"
                 {
                     listRaldalinPriceRelations.Add(item);
                 }
-                else
+                else if (RelationsType != "1" && RelationsType != "2")
                 {
                     listRaldalinPriceRelations.Add(model == null ? item : model);
                 }
@@ -338,11 +339,10 @@ qp. ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime,qp.shopId"
             for (var i = 0; i < dbList.Count; i++)
             {
                 var priceRelations = dbList[i];
-                // Price columns are aliased by position, not by code: the first relation reads
-                // PrePrice1, the second PrePrice2, and so on, whatever ErpPriceCode each relation
-                // holds.
-                dbSet += string.Format(",PrePrice{0} as {1}", i + 1, priceRelations.ErpPriceCode);
-                priceCountList.Add(string.Format("PrePrice{0}", i + 1));
+                // Price columns are read by code: each relation reads the stored column named
+                // after its ErpPriceCode, whatever its position in the list.
+                dbSet += string.Format(",{0} as {0}", priceRelations.ErpPriceCode);
+                priceCountList.Add(priceRelations.ErpPriceCode);
             }
 
             db.PageSize = query.pageSize;
@@ -388,12 +388,12 @@ qp. ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime,qp.shopId"
             if (!string.IsNullOrEmpty(ErpProductNo))
             {
                 db.AddInParam("ErpProductNo", ErpProductNo);
-                where += " AND p.usercode like '%'+@ErpProductNo+'%' ";
+                where += " AND p.u_Code like '%'+@ErpProductNo+'%' ";
             }
             if (!string.IsNullOrEmpty(ErpProductName))
             {
                 db.AddInParam("ErpProductName", ErpProductName);
-                where += " AND p.fullname like '%'+@ErpProductName+'%'";
+                where += " AND p.u_Name like '%'+@ErpProductName+'%'";
             }
             // Six preset prices are compared one by one; a row is listed when the ERP value
             // differs from the stored one and the stored value is above -1, or when no stored row
