@@ -47,7 +47,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             LEFT JOIN StorHouse s on s.s_ID=gs.stor_ID
             LEFT JOIN {1}RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={2}
             LEFT JOIN {3}RaldalinStorageRelations qs on qs.ErpStorageID=s.s_ID and qs.shopID={4}
-            LEFT join {5}RaldalinStock gsk  on gsk.ErpProductID=gs.Prod_ID and gs.Stor_ID=gsk.ErpStorageID and qs.shopID={6}
+            LEFT join {5}RaldalinStock gsk  on gsk.ErpProductID=gs.Prod_ID and gs.Stor_ID=gsk.ErpStorageID and gsk.shopID={6}
             where 
             (gsk.Qty!=gs.Prod_Number1 or gsk.qty is null)
             and qp.EcShopSkuID is not NULL
@@ -80,7 +80,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             // shopId filter sits outside the subquery, so the subquery scans every shop's rows.
             string sql = string.Format(@"delete {0}RaldalinStorageRelations where ID in 
                                          (select qs.ID from {1}RaldalinStorageRelations qs left join StorHouse s on s.s_ID=qs.ErpStorageID
-                                          where s.s_Syb=-1 and s.s_ID is null) and shopId={2}", DataBaseName, DataBaseName, shopId);
+                                          where (s.s_Syb=-1 or s.s_ID is null)) and shopId={2}", DataBaseName, DataBaseName, shopId);
             db.ExecSQL(sql);
         }
 
@@ -308,7 +308,7 @@ s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,qs.CreateTime";
             List<StockInfo> entities = new List<StockInfo>();
 
             int pages;
-            // Same two-part union as GetAllSkuStock, with display columns added and without a
+            // Same two-part union as GetAllSkuStock, with display columns added. {2} is the
             // database prefix. {0} is the shop; StorageTime is passed to Format but never used in
             // the text.
             string str = @"(select 
@@ -317,9 +317,9 @@ s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,qs.CreateTime";
             from a_vw_StorProdStorage gs
             LEFT JOIN product p on p.s_ID=gs.Prod_ID 
             LEFT JOIN StorHouse s on s.s_ID=gs.stor_ID
-            LEFT JOIN RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={0}
-            LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.s_ID and qs.shopID={0}
-            LEFT join RaldalinStock gsk  on gsk.ErpProductID=gs.Prod_ID and gs.Stor_ID=gsk.ErpStorageID and qs.shopID={0} and gsk.shopId={0}
+            LEFT JOIN {2}RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={0}
+            LEFT JOIN {2}RaldalinStorageRelations qs on qs.ErpStorageID=s.s_ID and qs.shopID={0}
+            LEFT join {2}RaldalinStock gsk  on gsk.ErpProductID=gs.Prod_ID and gs.Stor_ID=gsk.ErpStorageID and qs.shopID={0} and gsk.shopId={0}
             where 
             (gsk.Qty!=gs.Prod_Number1 or gsk.qty is null)
             and qp.EcShopSkuID is not NULL
@@ -327,11 +327,11 @@ s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,qs.CreateTime";
             UNION ALL
             SELECT qp.EcShopSkuID,p.u_Code as ErpProductNo,p.u_Name as ErpProductName,qp.OwnerID,
             qs.EcShopStorageID,s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,0 as Qty,3 as type
-             FROM RaldalinStock gsk 
+             FROM {2}RaldalinStock gsk 
             LEFT JOIN Product p on p.s_ID=gsk.ErpProductID and gsk.shopID={0}
             LEFT JOIN StorHouse s on s.s_ID=gsk.ErpStorageID and gsk.shopID={0}
-            LEFT JOIN RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={0}
-            LEFT JOIN RaldalinStorageRelations qs on qs.ErpStorageID=s.s_ID and qs.shopID={0}
+            LEFT JOIN {2}RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={0}
+            LEFT JOIN {2}RaldalinStorageRelations qs on qs.ErpStorageID=s.s_ID and qs.shopID={0}
             LEFT JOIN storage gs on gs.Prod_ID=p.s_ID and gs.stor_ID=s.s_ID
             where qp.EcShopSkuID is not NULL
             and qs.EcShopStorageID is not NULL
@@ -342,7 +342,7 @@ s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,qs.CreateTime";
 
             db.PageSize = pageSize;
             // Paging is keyed on EcShopSkuID, which repeats once for each warehouse.
-            db.AddSelect(string.Format(str, shopID, StorageTime), "y.EcShopSkuID");
+            db.AddSelect(string.Format(str, shopID, StorageTime, DataBaseName), "y.EcShopSkuID");
             db.AddWhereByTextBox("y.ErpProductNo", ErpProductNo, QueryOperator.FuzzyQuery);
             db.AddWhereByTextBox("y.ErpProductName", ErpProductName, QueryOperator.FuzzyQuery);
             db.AddWhereByTextBox("y.ErpStorageNo", ErpStorageNo, QueryOperator.FuzzyQuery);
