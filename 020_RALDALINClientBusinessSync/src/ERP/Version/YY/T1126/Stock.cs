@@ -35,7 +35,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1126
             string sql = string.Format(
            @"select {0} 
             qp.EcShopSkuID,qs.EcShopStorageID,qp.OwnerID,gs.prod_Number1 as Qty,1 as type
-            from a_vw_StorProdStorage gs
+            from (SELECT stor_ID,ProdFullID,SUM(av.prod_Number1) AS prod_Number1 FROM a_vw_StorProdStorage av GROUP BY stor_ID,ProdFullID) gs
             LEFT JOIN product p on p.s_FullID=gs.ProdFullID 
             LEFT JOIN StorHouse s on s.s_ID=gs.stor_ID
             LEFT JOIN {1}RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={2}
