@@ -89,7 +89,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
             // numeric iId here, unlike the lookups above, which use cCusCode.
             string sql =
                 @"select  cCusCode as Brec,cast(a.iId as varchar) as BtypeID,'' as ParID,a.cCusCode as BUserCode,a.cCusName as BFullName,0 as Soncount,
-                        cast(a.cCusPPerson  as varchar) as EtypeId,b.cPersonName as EFullName,isnull(a.cCusDepart,b.cDepCode) as DtypeI
+                        cast(a.cCusPPerson  as varchar) as EtypeId,b.cPersonName as EFullName,isnull(a.cCusDepart,b.cDepCode) as DtypeId
                         from Customer  a left join Person b on a.cCusPPerson =b.cPersonCode where a.iId in (
                     select top(1) ErpBtypeID from raldalin_sys_data..RaldalinCustomerRelations where EcShopStoreID=@userid  and shopID=@shopID
                        ) ";
