@@ -98,7 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
 
             db.AddSelect("raldalin_sys_data..RaldalinNewOrder a ", "");
             db.ColumnNames = @"a.orderID,a.erpOrderNo,issync,
-                 isnull((select top 1 cSOCode as erpDraft from " + tableName + "  where cSOCode=a.erpOrderNo),'') as Erpdraft";
+                 isnull((select top 1 " + (tableName == "DispatchList" ? "cDLCode" : "cSOCode") + " as erpDraft from " + tableName + "  where " + (tableName == "DispatchList" ? "(cDLCode=a.erpOrderNo or cDefine10=a.erpOrderNo)" : "cSOCode=a.erpOrderNo") + "),'') as Erpdraft";
             db.AddInWhere("a.isCancel", "1");
             db.AddInWhere("a.shopId", query.shopId.ToString());
             // The keyword is matched as an exact order ID, not as a partial text search.
