@@ -473,12 +473,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
                 db.AddInParam("iTaxUnitPrice", details[i].price);
                 db.AddInParam("iMoney", details[i].total);
                 db.AddInParam("iTax", 0);
-                db.AddInParam("iSum", details[i].price);
+                db.AddInParam("iSum", details[i].total);
                 db.AddInParam("iDisCount", 0);
                 db.AddInParam("iNatUnitPrice", details[i].price);
-                db.AddInParam("iNatMoney", details[i].price);
+                db.AddInParam("iNatMoney", details[i].total);
                 db.AddInParam("iNatTax", 0);
-                db.AddInParam("iNatSum", details[i].price);
+                db.AddInParam("iNatSum", details[i].total);
                 // Discount rates of 100 mean no discount. This matches iDisCount being 0.
                 db.AddInParam("KL", 100);
                 db.AddInParam("KL2", 100);
