@@ -101,9 +101,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
             // columns; ErpProductID is the key column handed to the pager.
             db.AddSelect(string.Format("({0})y", cSql), "y.ErpProductID");
 
-            // PriceUpdateTime is the constant 0 in the query, so this sort gives no real ordering
-            // between rows.
-            db.SortColumnNames = "y.PriceUpdateTime asc";
+            // PriceUpdateTime is the constant 0 in the query, so rows are sorted on the key column
+            // to keep page order stable.
+            db.SortColumnNames = "y.ErpProductID asc";
             db.PageSize = pageSize;
 
             return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
