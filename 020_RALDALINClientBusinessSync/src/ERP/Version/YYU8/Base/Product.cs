@@ -250,7 +250,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
                           from {0}RaldalinProductFail qpf
                           LEFT JOIN {1}RaldalinProductRelations qp on qp.ErpProductID=qpf.ErpProductID and qp.shopID={2}
                           where qpf.ShopID={3} and qpf.state=3
-                ", QueryBaseParam.dbName, QueryBaseParam.dbName, 0, shopID);
+                ", QueryBaseParam.dbName, QueryBaseParam.dbName, shopID, shopID);
             }
 
             // Wrapping the union as derived table y lets paging, the Reason filter and the text
