@@ -36,25 +36,25 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
         {
             // PageSize must be set before GetResultToTable runs the paged query.
             db.PageSize = pageSize;
-            db.AddSelect(@"ST_CurrentStock gs 
-            LEFT JOIN Inventory p on p.id = gs.idinventory
-            LEFT JOIN AA_Warehouse s on s.id = gs.idwarehouse
-            LEFT JOIN raldalin_sys_data..RaldalinProductRelations qp on qp.ErpProductID = p.id and qp.shopID=" + shopID + @"
-            LEFT JOIN raldalin_sys_data..RaldalinStorageRelations qs on qs.ErpStorageID = s.id and qs.shopID=" + shopID, "p.id");
+            db.AddSelect(@"CurrentStock gs 
+            LEFT JOIN Inventory p on p.cInvCode = gs.cInvCode
+            LEFT JOIN Warehouse s on s.cWhCode = gs.cWhCode
+            LEFT JOIN raldalin_sys_data..RaldalinProductRelations qp on qp.ErpProductID = p.I_id and qp.shopID=" + shopID + @"
+            LEFT JOIN raldalin_sys_data..RaldalinStorageRelations qs on qs.ErpStorageNo = s.cWhCode and qs.shopID=" + shopID, "p.I_id");
             // Stock that cannot sync: the item or the warehouse has no mapping for this shop. Rows
             // without a warehouse are dropped.
-            db.AddFilter("(qp.EcShopSkuID is NULL or qs.EcShopStorageID is NULL) and gs.idwarehouse is not null");//未关系表存在单据使用的仓库编号，不存在关系表
-            // Grouping by item and warehouse sums baseQuantity across all stock rows for that
+            db.AddFilter("(qp.EcShopSkuID is NULL or qs.EcShopStorageID is NULL) and gs.cWhCode is not null");//未关系表存在单据使用的仓库编号，不存在关系表
+            // Grouping by item and warehouse sums iQuantity across all stock rows for that
             // pair.
-            db.Group = "p.id,p.code,p.name,s.id,s.code,s.name";
-            db.ColumnNames = @"p.id as prec ,p.code as ErpProductNo,p.name as ErpProductName,s.id as krec,
-            s.code as ErpStorageNo,s.name as ErpStorageName,sum(gs.baseQuantity) as Qty";
-            db.AddWhereByTextBox("p.code", ErpProductNo, QueryOperator.ContainsBegin);
-            db.AddWhereByTextBox("p.name", ErpProductName, QueryOperator.ContainsBegin);
-            db.AddWhereByTextBox("s.code", ErpStorageNo, QueryOperator.ContainsBegin);
-            db.AddWhereByTextBox("s.name", ErpStorageName, QueryOperator.ContainsBegin);
+            db.Group = "p.I_id,p.cInvCode,p.cInvName,s.cWhCode,s.cWhName";
+            db.ColumnNames = @"p.I_id as prec ,p.cInvCode as ErpProductNo,p.cInvName as ErpProductName,s.cWhCode as krec,
+            s.cWhCode as ErpStorageNo,s.cWhName as ErpStorageName,sum(gs.iQuantity) as Qty";
+            db.AddWhereByTextBox("p.cInvCode", ErpProductNo, QueryOperator.ContainsBegin);
+            db.AddWhereByTextBox("p.cInvName", ErpProductName, QueryOperator.ContainsBegin);
+            db.AddWhereByTextBox("s.cWhCode", ErpStorageNo, QueryOperator.ContainsBegin);
+            db.AddWhereByTextBox("s.cWhName", ErpStorageName, QueryOperator.ContainsBegin);
             // Only items marked for sale are listed.
-            db.AddWhere("p.isSale", 1);
+            db.AddWhere("p.bSale", 1);
 
             int totalPage;
             // totalPage is computed but not passed on; callers get only rowCount.
