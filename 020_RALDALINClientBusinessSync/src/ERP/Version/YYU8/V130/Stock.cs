@@ -62,7 +62,7 @@ s.cWhCode as ErpStorageNo,s.cWhName as ErpStorageName,qs.CreateTime";
                 db.PageSize = pageSize;
                 // The outer filter drops relation rows with no matching warehouse; shopID in the
                 // join only limits which warehouses can match.
-                db.AddSelect("raldalin_sys_data..RaldalinStorageRelations qs LEFT JOIN Warehouse s on s.cWhCode=qs.ErpStorageID and qs.shopID=" + shopID.ToString(), "qs.ErpStorageID");
+                db.AddSelect("raldalin_sys_data..RaldalinStorageRelations qs LEFT JOIN Warehouse s on s.cWhId=qs.ErpStorageID and qs.shopID=" + shopID.ToString(), "qs.ErpStorageID");
                 db.AddFilter("s.cWhCode is not null");
                 db.ColumnNames = "s.cWhId as ErpStorageID,s.cWhCode as ErpStorageNo,s.cWhName as ErpStorageName ";
                 db.AddWhereByTextBox("s.cWhCode", ErpStorageNo);
