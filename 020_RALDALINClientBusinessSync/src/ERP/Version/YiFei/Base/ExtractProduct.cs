@@ -71,7 +71,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YiFei.Base
                       where not exists(select b.erpproductid from {3}RaldalinExtractProductSelect b where a.gdscode = b.erpProductId and b.shopId = {0} {2}) {1} ",
                 query.shopId, keyword, strIsIncludeReverse, "raldalin_sys_data..");
             db.PageSize = query.pageSize;
-            db.AddSelect("(" + sqlProduct + ")y", "y.PtypeID");
+            db.AddSelect("(" + sqlProduct + ")y", "y.PtypeID,y.Prec");
 
             DataTable pageTable = db.GetResultToTable(query.pageIndex, out total, out pageCount);
 
