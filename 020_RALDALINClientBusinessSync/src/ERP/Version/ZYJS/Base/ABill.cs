@@ -166,7 +166,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                     return "0";
                 }
                 //写入收款单关联
-                AddJsDetail(db, cfg, erpcfg, pay, indexId);
+                string addJsResult = AddJsDetail(db, cfg, erpcfg, pay, indexId);
+                if (!string.IsNullOrEmpty(addJsResult))
+                {
+                    db.RollbackTransaction();
+                    logDal.addLog(cfg.shopID, jobbatchId, pay, addJsResult, 2);
+                    return "0";
+                }
 
                 var erpOrderNo = BillNumberHelper.GetErpABillNumber(pay.payNo);
                 //写入关联关系
