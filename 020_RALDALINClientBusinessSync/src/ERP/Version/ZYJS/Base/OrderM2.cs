@@ -47,7 +47,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
             {
                 // The state and bill type are checked again inside the delete, so the bill is not
                 // removed if it changed state after the select.
-                strsql = @"delete from OrderBill where bill_id in (select billid from billidx where billid=@billid and (billstates=2 or billstates is null) and billtype=@billtype);
+                strsql = @"delete from OrderBill where bill_id in (select billid from orderidx where billid=@billid and (billstates=2 or billstates is null) and billtype=@billtype);
                         delete from orderidx where billid=@billid and billtype=@billtype";
 
                 db.AddInParam("billid", dr["billid"].ToString());
