@@ -127,14 +127,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
             string priceTrackSql = string.Format(@"
             ----同步删除
                 select -1 as Price,raldalin.ErpBtypeId,raldalin.ErpBtypeName,raldalin.ErpProductID,raldalin.ErpProductName,
-                 raldalin.storeId,raldalin.SkuId,d.OwnerID as SkuOwnerId, d.EcShopProductID as ProductID,b.Name as storeName,a.unit_id as ErpUnitId,pu.name as ErpUnit 
+                 raldalin.storeId,raldalin.SkuId,d.OwnerID as SkuOwnerId, d.EcShopProductID as ProductID,b.Name as storeName,raldalin.ErpUnitId as ErpUnitId,pu.name as ErpUnit 
                    from RaldalinPriceTrace raldalin
                     left join Clients b on b.client_id=raldalin.ErpBtypeId and raldalin.shopId={0}      
                     left join Products p on p.product_id=raldalin.ErpProductID and raldalin.shopId={0}      
                     left join RaldalinCustomerRelations c on b.client_id=c.ErpBtypeID and c.shopId={0}
                     left join RaldalinProductRelations  d on p.product_id=d.ErpProductID and d.shopId={0}
-                    left join salepricehis a on a.c_ID=b.client_id and a.P_ID=p.product_id 
-                    left JOIN Unit pu ON a.unit_id = pu.Unit_Id 
+                    left join salepricehis a on a.c_ID=b.client_id and a.P_ID=p.product_id and a.unit_id=raldalin.ErpUnitId 
+                    left JOIN Unit pu ON raldalin.ErpUnitId = pu.Unit_Id 
                   where   		 
                   b.client_id is not null and p.product_id is not NULL
 		          and d.EcShopSkuID is not null and c.EcShopStoreID is  not null 
