@@ -97,6 +97,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 };
                 var mods = new BTypeWLZModel
                 {
+                    erpBTypeId = btypeInfo.BtypeID,
                     userCode = btypeInfo.BUserCode.ToStringIfNull(),
                     userName = btypeInfo.BFullName.ToStringIfNull(),
                 };
