@@ -144,9 +144,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
             // "000000" is used when config gives none.
             string min_id = getInsertCusParentId(config); //只能增加最小分类，必须这样默认指向
             class_id = string.IsNullOrEmpty(min_id) ? class_id : min_id;//最小分类
-            // The parent lookup uses min_id, not class_id, so with no configured category the
-            // lookup runs with an empty value rather than "000000".
-            db.AddInParam("client_id", min_id);
+            // The parent lookup uses class_id, so with no configured category the lookup runs
+            // with "000000".
+            db.AddInParam("client_id", class_id);
             var parent = db.GetDataRow("select * from Clients where class_id=@client_id");
             // The new customer inherits the parent's csflag; a null value becomes 0.
             int csflag = parent["csflag"].ToInt32IfNull(0);
