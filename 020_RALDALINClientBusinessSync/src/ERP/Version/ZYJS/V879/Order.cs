@@ -207,9 +207,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 db.AddInParam("a_id", 0);
                 db.AddInParam("p_id", prec);
                 db.AddInParam("batchno", "");
-                // Quantity is always the detail qty, even when qty was switched to maxQty for a
-                // non-base unit.
-                db.AddInParam("quantity", details[i].qty.ToDecimal());
+                // Quantity follows the chosen unit, so it is maxQty for a non-base unit.
+                db.AddInParam("quantity", qty);
                 decimal costPrice = details[i].mktPrice.ToDecimalIfNull(0);
                 db.AddInParam("costprice", costPrice);
                 // Cost total is market price times the detail quantity; a null market price or
