@@ -46,7 +46,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 decimal ext1 = Convert.ToDecimal(ptypeUnit.ext1);
                 string ext2 = ptypeUnit.unitId;
 
-                decimal TaxRate = dtPtype.Rows[0]["TaxRate"].ToDecimalIfNull(0);
+                decimal TaxRate = dtPtype.Rows[0]["TaxRate"].ToDecimalIfNull(0) / 100;
 
                 decimal Price = details[i].price.ToDecimal(0);
                 decimal qty = details[i].qty.ToDecimal(0);
@@ -69,9 +69,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 db.AddInParam("p_id", prec);
                  
                 db.AddInParam("batchno", "");
-                // The quantity sent is always the order's base quantity, even when a big unit was
-                // matched above.
-                db.AddInParam("quantity", details[i].qty.ToDecimal());
+                // The quantity sent is in the unit matched above, the same unit as the price.
+                db.AddInParam("quantity", qty);
                 db.AddInParam("costprice", details[i].maxMktPrice);
                 db.AddInParam("costtotal", details[i].mktPrice.ToDecimalIfNull(0) * details[i].qty.ToDecimalIfNull(0));
                 db.AddInParam("price", Price);
@@ -80,8 +79,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 db.AddInParam("discount", 1);
 
 
-                // TaxRate is passed here as read from the product, without dividing by 100, while
-                // the shipping line below divides it by 100.
+                // TaxRate is the product's rate divided by 100, as on the shipping line below.
                 decimal taxmoney = Math.Round(Money * TaxRate, 2);
                 decimal taxprice = Price * TaxRate + Price;
 
