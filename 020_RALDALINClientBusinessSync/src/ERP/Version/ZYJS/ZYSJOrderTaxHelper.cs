@@ -340,7 +340,7 @@ namespace  RALDALIN.Client.Business.Sync.ERP.Version.ZYJS
             decimal taxrate = tax / 100;
 
             //反算的方式：采购金额【含税价】/（1+税点）
-            this.TaxedPrice = this.Price;
+            this.TaxedPrice = this.disPrice;
 
             //反算的方式：采购金额【含税价】/（1+税点）  *数量
 
