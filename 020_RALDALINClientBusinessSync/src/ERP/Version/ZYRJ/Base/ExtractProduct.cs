@@ -33,10 +33,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYRJ.Base
             string selectWhere = string.Format(" and b.IsIncludeReverse ={0}", query.dicWhere["IsIncludeReverse"].ToInt32IfNull(-1));
             if (!string.IsNullOrWhiteSpace(query.keyword))
             {
-                // The same parameter holds the keyword wrapped in %, so the exact-code branch only
-                // matches codes that literally contain those percent signs.
-                productWhere += " and (a.name like @ErpProductName  or a.ProdCde = @ErpProductName )";
+                // The name parameter holds the keyword wrapped in %, while the exact-code branch
+                // compares against the plain keyword.
+                productWhere += " and (a.name like @ErpProductName  or a.ProdCde = @ErpProductCode )";
                 db.AddInParam("ErpProductName", "%" + query.keyword + "%");
+                db.AddInParam("ErpProductCode", query.keyword);
             }
 
             // Products already recorded as selected for this shop are left out. Placeholder {3}
