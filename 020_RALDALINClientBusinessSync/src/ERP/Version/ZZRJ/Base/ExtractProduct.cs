@@ -32,10 +32,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZZRJ.Base
             string whereSql = " AND A.name IS NOT NULL";
             if (!string.IsNullOrWhiteSpace(query.keyword))
             {
-                // One parameter serves both tests, so the exact code match also sees the wrapping
-                // % signs and only matches a code that literally has them.
-                whereSql += string.Format(" and (a.name like @ErpProductName  or a.code = @ErpProductName )", query.keyword);
+                // The name test uses the keyword wrapped in % signs; the code test uses the
+                // keyword as given, so it matches an exact code.
+                whereSql += string.Format(" and (a.name like @ErpProductName  or a.code = @ErpProductCode )", query.keyword);
                 db.AddInParam("ErpProductName", "%" + query.keyword + "%");
+                db.AddInParam("ErpProductCode", query.keyword);
             }
             // When IsIncludeReverse is absent or null, -1 is used, which leaves that selection
             // filter in place with the value -1.
