@@ -101,12 +101,12 @@ namespace RALDALIN.Client.Business.Sync.MyDBHelper
 
             if (!DataBaseHelper.ValidateConn(dbServer, dbUser, dbpsw,erpdbType))
             {
-                writeInfo("数据库连接错误！", true);
+                writeInfo("数据库连接错误！", false);
                 return;
             }
             if(!DataBaseHelper.checkSupportDBServerVersion(erpdbType,dbServer, dbUser, dbpsw))
             {
-                writeInfo("当前的SqlServer数据库版本过低！<br/>请升级SqlServer数据库到SqlServer2008后重新配置.", true);
+                writeInfo("当前的SqlServer数据库版本过低！<br/>请升级SqlServer数据库到SqlServer2008后重新配置.", false);
                 return;
             }
 
