@@ -161,9 +161,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         /// <returns></returns>
         public override bool UpdateState(IDataBase db, int logId, int status, string orderId, string shopId)
         {
-            // This statement writes to RALDALINOrderLog, not QCTABillLog, and sets ErpOrderId from
-            // the order number and shop.
-            var sql = @"update raldalin_sys_data..RALDALINOrderLog set [status]=@status,ErpOrderId=@ErpOrderId where Id=@logId";
+            // This statement writes the status and the ERP number, built from the order number
+            // and shop, to QCTABillLog.
+            var sql = @"update raldalin_sys_data..QCTABillLog set [status]=@status,ErpPayNO=@ErpOrderId where Id=@logId";
             // A shopId that is not numeric becomes 0 before the ERP number is built.
             var erpOrderId = OrderImportUtil.getErpNumber(orderId, shopId.ToInt32IfNull(0));
             db.AddInParam("logId", logId);
