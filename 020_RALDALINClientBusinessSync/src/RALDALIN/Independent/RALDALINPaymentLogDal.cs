@@ -123,7 +123,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         }
         public override RALDALINPaymentLog GetModel(IDataBase db, string orderId, int shopId)
         {
-            string sql = "select * from raldalin_sys_data..RALDALINPaymentLog p where p.orderId=@orderId and shopId=@shopId";
+            string sql = "select * from raldalin_sys_data..RALDALINPaymentLog p where p.payNo=@orderId and shopId=@shopId";
             db.AddInParam("orderId", orderId);
             db.AddInParam("shopId", shopId);
             return db.GetEntity<RALDALINPaymentLog>(sql);
