@@ -158,8 +158,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             db.ColumnNames = @" p.ID,p.orderID,p.userCode,p.erpOrderNo,p.userName,p.itemsQty,p.finalFee,p.dlyFee,p.issync,p.parentID,p.createTime,p.updateTime,p.storageID";
             if (param.ContainsKey("sync"))
             {
-                // Filters on a column named sync, while the column list selects issync.
-                db.AddInWhere("p.sync", param["sync"]);
+                // Filters on the issync column, the one the column list selects.
+                db.AddInWhere("p.issync", param["sync"]);
             }
             db.PageSize = pageSize;
             db.SortColumnNames = @"p.Id desc";
