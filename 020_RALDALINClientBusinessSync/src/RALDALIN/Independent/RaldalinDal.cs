@@ -1674,7 +1674,7 @@ VALUES (@EcShopProductID,@EcShopSkuID,@EcShopSkuNo,@EcShopSkuName,@EcShopSpecifi
         /// </summary>
         public override bool UpdateProductSuccess(IDataBase db, RaldalinProductRelations product, RaldalinConfig qctconfig, string msg)
         {
-            string sql = $@"UPDATE {Common.Param.ServerDataBaseName}[RaldalinProductRelations] SET
+            string sql = $@"UPDATE {Common.Param.ServerDataBaseName}[RaldalinProductRelations] SET {{0}}
             [ErpProductNo]=@ErpProductNo, [ErpProductName]=@ErpProductName,
             [barCode]=@barCode, [unit]=@unit, [bigUnit1]=@bigUnit1, [UnitRate1]=@UnitRate1, [bigUnit2]=@bigUnit2, [UnitRate2]=@UnitRate2, [bigUnit3]=@bigUnit3,
             [UnitRate3]=@UnitRate3, [MktPrice]=@MktPrice, [CostPrice]=@CostPrice, [Price]=@Price, [UpdateTime]=@UpdateTime, [state]=@state, [message]=@message,
@@ -1720,8 +1720,8 @@ VALUES (@EcShopProductID,@EcShopSkuID,@EcShopSkuNo,@EcShopSkuName,@EcShopSpecifi
             db.AddInParam("IsStop", product.IsStop);
             db.AddInParam("ProductUpdateTime", product.ProductUpdateTime);
 
-            // The statement is an interpolated string with no {0} placeholder, so the SKU columns
-            // prepared in sql1 are not included here.
+            // The {0} placeholder is filled with the SKU columns prepared in sql1, or with
+            // nothing.
             return db.ExecSQL(string.Format(sql, sql1));
         }
 
@@ -2366,10 +2366,10 @@ VALUES (@shopID,@ErpPtypeID,@ErpPtypeNo,@ErpPtypeName,@ErpGroupPtypeID,@ErpGroup
             if (orderType > 0)
             {
                 sql += " and OrderType='+@OrderType+'";
-                db.AddInParam("OrderType", orderType);
+                db.AddInParam("OrderType", orderType.ToString());
             }
             sql += @"')";
-            db.AddInParam("userId", userId);
+            db.AddInParam("userId", userId.ToString());
             db.AddInParam("OrderCode", ObjectExtensions.ToJoinSqlString(orderCode));
             DataTable dt = db.GetDataTable(sql);
             if (dt != null && dt.Rows.Count > 0)
