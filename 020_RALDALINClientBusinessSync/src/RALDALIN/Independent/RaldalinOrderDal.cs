@@ -286,13 +286,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         /// <returns></returns>
         public override List<RaldalinNewOrder> GetList(IDataBase db, Dictionary<string, string> param, int pageSize, int pageCurrent, out int rowCount, out int pageCount)
         {
-            // The p.sync filter works only when the caller's map has a "sync" key; otherwise every
+            // The p.issync filter works only when the caller's map has a "sync" key; otherwise every
             // row is paged.
             db.AddSelect($"raldalin_sys_data..RaldalinNewOrder p ", "p.ID");
             db.ColumnNames = " p.ID,p.orderID,p.userCode,p.erpOrderNo,p.userName,p.itemsQty,p.finalFee,p.dlyFee,p.issync,p.parentID,p.createTime,p.updateTime,p.storageID";
             if (param.ContainsKey("sync"))
             {
-                db.AddInWhere("p.sync", param["sync"]);
+                db.AddInWhere("p.issync", param["sync"]);
             }
             db.PageSize = pageSize;
             // Newest first by identity.
@@ -336,16 +336,17 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                 {
                     return false;
                 }
-                // Unlike the other methods, the check and the update match orderId only, across
-                // all shops.
-                string sql = @"SELECT * FROM raldalin_sys_data..RaldalinNewOrder q where q.orderId=@orderId";
+                // The check and the update match orderId within the given shop.
+                string sql = @"SELECT * FROM raldalin_sys_data..RaldalinNewOrder q where q.orderId=@orderId and q.shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 if (db.GetDataRow(sql) == null)
                 {
                     return false;
                 }
-                sql = @"update raldalin_sys_data..RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId";
+                sql = @"update raldalin_sys_data..RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId and shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 db.AddInParam("succese", succese);
                 db.AddInParam("ErpBuyBillNo", ErpBuyBillNo);
                 return db.ExecSQL(sql);
