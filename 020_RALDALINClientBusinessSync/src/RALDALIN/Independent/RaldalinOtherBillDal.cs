@@ -284,9 +284,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         {
             db.AddInParam("ID", id);
             db.AddInParam("SyncMsg", msg);
-            // This writes to RaldalinOtherBillOrigin, not RaldalinOtherBill, so the id must be a row
-            // id in that table.
-            string sql = @"update raldalin_sys_data..RaldalinOtherBillOrigin set [SyncMsg]=@SyncMsg where ID=@ID";
+            // This writes to RaldalinOtherBill, so the id must be a row id in that table.
+            string sql = @"update raldalin_sys_data..RaldalinOtherBill set [SyncMsg]=@SyncMsg where ID=@ID";
             db.ExecSQL(sql);
         }
 
