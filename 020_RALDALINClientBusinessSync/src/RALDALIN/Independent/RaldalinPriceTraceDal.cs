@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                SyncQty=SyncQty+1,Price=@Price,
                UpdateTime=@UpdateTime,
                storeId=@storeId,SkuId=@SkuId,ProductID=@ProductID
-               where  ErpProductID=@ErpProductID and ErpBtypeId=@ErpBtypeId and shopID=@shopID and SkuId=@SkuId; ";
+               where  SkuId=@SkuId and ProductID=@ProductID and storeId=@storeId and shopID=@shopID; ";
             db.AddInParam("ErpProductID", model.ErpProductID);
             db.AddInParam("ErpBtypeId", model.ErpBtypeId);
             db.AddInParam("ErpBtypeName", model.ErpBtypeName);
@@ -135,7 +135,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         public override bool ClearRaldalinPreSalePriceUploadFail(IDataBase db, int shopId)
         {
             //删除上传失败的记录
-            string sql = @"SELECT Id,name FROM raldalin_sys_data..sysCOLUMNs WHERE id =object_id('RaldalinProductPrice') 
+            string sql = @"SELECT Id,name FROM raldalin_sys_data..sysCOLUMNs WHERE id =object_id('raldalin_sys_data..RaldalinProductPrice') 
                         and name not in('id','RaldalinUpdateTime','shopId','ProductRelationsID','ErpProductId');";
             DataTable bussCols = db.GetDataTable(sql);
             string fails = "";
