@@ -53,10 +53,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             {
                 titleList = dictErp.Keys.ToList();
             }
+            else
+            {
+                dictErp = new Dictionary<string, int>();
+                titleList = new List<string>();
+            }
 
             if (dictEC != null)
             {
-                // If the ERP side returned null but the shop side did not, titleList is still null
+                // If the ERP side returned null but the shop side did not, titleList is still empty
                 // here.
                 titleList = titleList.Union(dictEC.Keys).ToList();
             }
