@@ -182,7 +182,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                     db.AddInParam("BillUpdateTime", order.BillUpdateTime == DateTime.MinValue ? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") : order.BillUpdateTime.ToDateTimeStr(DateTime.Now));//对接  判断erp的开始时间  因为下面那个为空会栓掉表
                     db.AddInParam("Message", order.Message);
                 }
-                db.ExecSQL(lststr.ToString());
+                if (!db.ExecSQL(lststr.ToString()))
+                    return false;
                 lststr = new StringBuilder();
                 // Clearing after the order statement lets the line batches reuse suffixes from _0
                 // without clashing with the order's parameters.
@@ -203,7 +204,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                         // Each batch gets a fresh StringBuilder and a cleared parameter set.
                         // Inside AddOrUpdateOrderItem the suffix index starts again at 0.
                         AddOrUpdateOrderItem(db, qctitem, existName == null, lststr);
-                        db.ExecSQL(lststr.ToString());
+                        if (!db.ExecSQL(lststr.ToString()))
+                            return false;
                         db.ClearParam();
                         lststr = new StringBuilder();
                         Page++;
@@ -504,7 +506,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             string ERPBillNo1 = ERPBillNo;
             // A number containing "EC" is also tried by the part after its first underscore. For
             // example, "EC_123" matches both "EC_123" and "123".
-            if (ERPBillNo.Contains("EC")) ERPBillNo1 = ERPBillNo.Split('_')[1];
+            if (ERPBillNo.Contains("EC") && ERPBillNo.Contains("_")) ERPBillNo1 = ERPBillNo.Split('_')[1];
             db.AddInParam("ShopId", shopId);
             db.AddInParam("ERPBillNo", ERPBillNo);
             db.AddInParam("ERPBillNo1", ERPBillNo1);
