@@ -44,9 +44,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
             db.AddInParam("itemsQty", model.itemsQty);
             db.AddInParam("finalFee", model.finalFee);
             db.AddInParam("dlyFee", model.dlyFee);
-            // A new row always starts unsynced, whatever model.issync holds; addRelation's
-            // issync=1 is not stored here.
-            db.AddInParam("issync", 0);
+            // A new row takes its sync flag from model.issync, so addRelation's issync=1 is
+            // stored here.
+            db.AddInParam("issync", model.issync);
             db.AddInParam("parentID", model.parentID);
             db.AddInParam("createTime", DateTime.Now);
             db.AddInParam("updateTime", DateTime.Now);
@@ -169,7 +169,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
             // newest id first.
             if (param.ContainsKey("sync"))
             {
-                db.AddInWhere("p.sync", param["sync"]);
+                db.AddInWhere("p.issync", param["sync"]);
             }
             db.PageSize = pageSize;
             db.SortColumnNames = "p.Id desc";
