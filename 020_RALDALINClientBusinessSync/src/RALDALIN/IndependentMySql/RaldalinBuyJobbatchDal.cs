@@ -52,7 +52,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
         {
             // Batches with no data are skipped, so the last window that actually returned orders
             // is the one used; null when there is none.
-            string sqlSelect = "select top(1) ID,BeginTime,EndTime,DataCount from raldalin_sys_data.RaldalinBuyJobbatch where DataCount>0 and shopID=@shopID order by ID desc;";
+            string sqlSelect = "select ID,BeginTime,EndTime,DataCount from raldalin_sys_data.RaldalinBuyJobbatch where DataCount>0 and shopID=@shopID order by ID desc limit 1;";
             db.AddInParam("shopID", shopID);
             DataTable dataTable = db.GetDataTable(sqlSelect);
             if (dataTable == null || dataTable.Rows.Count == 0)
