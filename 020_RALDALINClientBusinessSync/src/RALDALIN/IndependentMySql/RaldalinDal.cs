@@ -406,12 +406,20 @@ VALUES (@EcShopStoreID,@EcShopStoreNo,@EcShopStoreName,@ErpBtypeID,@ErpBtypeNo,@
         {
             string EcShopStoreID = string.Join(",", shopStores.Select(x => x.EcShopStoreID).ToArray());
             string erpBtypeNo = string.Empty;
-            var erpBtypeNos = shopStores.Where(x => !x.ErpBtypeNo.IsNullOrWhiteSpace()).Select(x => x.ErpBtypeNo);
+            var erpBtypeNos = shopStores.Where(x => !x.ErpBtypeNo.IsNullOrWhiteSpace()).Select(x => x.ErpBtypeNo).ToArray();
             if (erpBtypeNos.Any())
             {
-                erpBtypeNo = @" or ErpBtypeNo in ('+@ErpBtypeNo+') ";
+                erpBtypeNo = " or ErpBtypeNo in (" + string.Join(",", erpBtypeNos.Select((x, i) => "@btype" + i).ToArray()) + ") ";
             }
-            string sql = @"exec('SELECT EcShopStoreID,EcShopStoreNo,EcShopStoreName FROM raldalin_sys_data.RaldalinCustomerRelations WHERE (EcShopStoreID in ('+@EcShopStoreID+') " + erpBtypeNo + " ) AND shopID='+@shopID+'')";
+            string sql = "SELECT EcShopStoreID,EcShopStoreNo,EcShopStoreName FROM raldalin_sys_data.RaldalinCustomerRelations WHERE (EcShopStoreID in (" + string.Join(",", shopStores.Select((x, i) => "@store" + i).ToArray()) + ") " + erpBtypeNo + " ) AND shopID=@shopID";
+            for (int i = 0; i < shopStores.Count; i++)
+            {
+                db.AddInParam("store" + i, shopStores[i].EcShopStoreID);
+            }
+            for (int i = 0; i < erpBtypeNos.Length; i++)
+            {
+                db.AddInParam("btype" + i, erpBtypeNos[i]);
+            }
             db.AddInParam("EcShopStoreID", EcShopStoreID);
             db.AddInParam("erpBtypeNo", erpBtypeNos.ToJoinSqlString());
             db.AddInParam("shopID", shopId);
@@ -1445,7 +1453,7 @@ VALUES (@ErpPriceID,@ErpPriceCode,@ErpPriceOldName,@ErpPriceNewName,@EcshopPrice
         public override bool UpdateProductSuccess(IDataBase db, RaldalinProductRelations product, RaldalinConfig qctconfig, string msg)
         {
 
-            string sql = @"UPDATE raldalin_sys_data.RaldalinProductRelations SET
+            string sql = @"UPDATE raldalin_sys_data.RaldalinProductRelations SET {0}
             ErpProductNo=@ErpProductNo, ErpProductName=@ErpProductName,
             barCode=@barCode, unit=@unit, bigUnit1=@bigUnit1, UnitRate1=@UnitRate1, bigUnit2=@bigUnit2, UnitRate2=@UnitRate2, bigUnit3=@bigUnit3,
             UnitRate3=@UnitRate3, MktPrice=@MktPrice, CostPrice=@CostPrice, Price=@Price, UpdateTime=@UpdateTime, state=@state, message=@message,
@@ -1731,7 +1739,7 @@ WHERE (shopID=@shopID and ErpProductID=@ErpProductID);";
 
         public override long GetMaxSyncProductPriceTime(IDataBase db, int shopId)
         {
-            string sql = "select ISNULL(MAX(PriceUpdateTime),0) as num from " + $"{sys_data}" + $"RaldalinProductBasePrice where shopID={shopId}";
+            string sql = "select IFNULL(MAX(PriceUpdateTime),0) as num from " + $"{sys_data}" + $"RaldalinProductBasePrice where shopID={shopId}";
             DataRow dt = db.GetDataRow(sql);
             if (dt != null)
             {
@@ -1756,7 +1764,7 @@ WHERE (shopID=@shopID and ErpProductID=@ErpProductID);";
         /// <returns></returns>
         public override long GetMaxSyncProductUpdateTime(IDataBase db, int shopId)
         {
-            string sql = $"select ISNULL(MAX(ProductUpdateTime),0) as num from {sys_data}RaldalinProductRelations where shopID={shopId}";
+            string sql = $"select IFNULL(MAX(ProductUpdateTime),0) as num from {sys_data}RaldalinProductRelations where shopID={shopId}";
             DataRow dt = db.GetDataRow(sql);
             if (dt != null)
             {
@@ -2046,7 +2054,7 @@ VALUES (@shopID,@ErpPtypeID,@ErpPtypeNo,@ErpPtypeName,@ErpGroupPtypeID,@ErpGroup
             // every matched row. A sync pass that compares the number or the update time will then
             // treat these products as changed and send them again. With a blank ErpProductID,
             // every product of the shop is marked. With an ID, only that product is marked.
-            string sql = $"update {sys_data}RaldalinProductRelations set ErpProductNo=ErpProductNo+'_',ProductUpdateTime='-1' where shopID='{shopId}'";
+            string sql = $"update {sys_data}RaldalinProductRelations set ErpProductNo=CONCAT(ErpProductNo,'_'),ProductUpdateTime='-1' where shopID='{shopId}'";
             if (!string.IsNullOrWhiteSpace(ErpProductID))
             {
                 db.AddInParam("ErpProductID", ErpProductID);
@@ -2067,7 +2075,7 @@ VALUES (@shopID,@ErpPtypeID,@ErpPtypeNo,@ErpPtypeName,@ErpGroupPtypeID,@ErpGroup
             // Any pass that compares the stored number against the back-office number will then
             // see a difference. There is no per-customer filter, so this always touches the whole
             // shop.
-            string sql = $"update {sys_data}RaldalinCustomerRelations set ErpBtypeNo=ErpBtypeNo+'_' where shopID='{shopId}'";
+            string sql = $"update {sys_data}RaldalinCustomerRelations set ErpBtypeNo=CONCAT(ErpBtypeNo,'_') where shopID='{shopId}'";
             return db.ExecSQL(sql);
         }
         #endregion
