@@ -46,8 +46,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
 						b.*,
 						c.*,
 						D.*,
-					  ISNULL(E.doubtfulStockQty,0) doubtfulStockQty,
-						ISNULL(E1.overflowStockQty,0) overflowStockQty	
+					  IFNULL(E.doubtfulStockQty,0) doubtfulStockQty,
+						IFNULL(E1.overflowStockQty,0) overflowStockQty	
 						FROM (
 						  SELECT
 							SUM(a.erpbillItemCount) erpbillCount,
@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
 							SUM(B.UnShareBrandQty) DoubtfulBillQty,
 							SUM(B.SharedUnBrandQty) overflowBillQty		
 							FROM	TABLE_TEMP AS A
-							LEFT JOIN {0}RaldalinExtractOrder b WITH (nolock) ON A.erpOrderid= b.erpOrderid AND a.erporderno= b.erporderno and b.IsSync>=0		
+							LEFT JOIN {0}RaldalinExtractOrder b ON A.erpOrderid= b.erpOrderid AND a.erporderno= b.erporderno and b.IsSync>=0		
 					) a,TABLE_TEMP1 b,
 						(SELECT SUM(ABS(qty)) logStockQty,count(1) logStockCount from {0}RaldalinExtractStock where IsSync>=0) c,
 						(SELECT SUM(ABS(qty)) uploadStockQty,count(1) uploadStockCount from {0}RaldalinExtractStock where IsSync>=0 AND ShareStatus=1) D,
