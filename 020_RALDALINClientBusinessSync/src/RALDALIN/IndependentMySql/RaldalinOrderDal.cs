@@ -215,7 +215,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
             if (param.ContainsKey("sync"))
             {
                 // The filter is applied only when the map has a "sync" key.
-                db.AddInWhere("p.sync", param["sync"]);
+                db.AddInWhere("p.issync", param["sync"]);
             }
             db.PageSize = pageSize;
             db.SortColumnNames = "p.Id desc";
@@ -257,19 +257,21 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
                 {
                     return false;
                 }
-                // Both the lookup and the update filter on orderId only, so they cover every shop
-                // holding that orderId.
-                string strSql = $"SELECT * FROM {Constant.SysDataDbName}RaldalinNewOrder q where q.orderId=@orderId";
+                // Both the lookup and the update filter on orderId and shopId, so they cover only
+                // the given shop's order.
+                string strSql = $"SELECT * FROM {Constant.SysDataDbName}RaldalinNewOrder q where q.orderId=@orderId and q.shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 var dr = db.GetDataRow(strSql);
                 if (dr == null)
                 {
                     return false;
                 }
-                strSql = $@"update {Constant.SysDataDbName}RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId";
+                strSql = $@"update {Constant.SysDataDbName}RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId and shopID=@shopID";
                 // orderId is added a second time for the update that follows the lookup on the
                 // same db.
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 db.AddInParam("succese", succese);
                 db.AddInParam("ErpBuyBillNo", ErpBuyBillNo);
                 return db.ExecSQL(strSql);
