@@ -74,9 +74,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
         /// <returns></returns>
         public override bool Update(IDataBase db, int shopID, RaldalinPriceTrace model)
         {
-            // The WHERE matches on ErpProductID, ErpBtypeId, shopID and SkuId, while Check matches
-            // on SkuId, ProductID and storeId, so a row Check finds may not be the row this
-            // statement updates.
+            // The WHERE matches on SkuId, ProductID, storeId and shopID, the same keys Check uses,
+            // so the row Check finds is the row this statement updates.
             string sql =
               @"
                update  raldalin_sys_data.RaldalinPriceTrace set
@@ -85,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
                SyncQty=SyncQty+1,Price=@Price,
                UpdateTime=@UpdateTime,
                storeId=@storeId,SkuId=@SkuId,ProductID=@ProductID
-               where  ErpProductID=@ErpProductID and ErpBtypeId=@ErpBtypeId and shopID=@shopID and SkuId=@SkuId; ";
+               where  SkuId=@SkuId and ProductID=@ProductID and storeId=@storeId and shopID=@shopID; ";
 
             db.AddInParam("ErpProductID", model.ErpProductID);
             db.AddInParam("ErpBtypeId", model.ErpBtypeId);
@@ -184,8 +183,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
         {
             // Every price column except the fixed key and time columns is treated as a price slot
             // whose failed upload is marked as -1.
-            string sqlQuery = $@"SELECT Id,name FROM {RaldalinTableName.RaldalinSysDatabase}sysCOLUMNs WHERE id =object_id('RaldalinProductPrice') 
-                        and name not in('id','RaldalinUpdateTime','shopId','ProductRelationsID','ErpProductId');";
+            string sqlQuery = $@"SELECT COLUMN_NAME AS name FROM information_schema.COLUMNS WHERE TABLE_SCHEMA='raldalin_sys_data' AND TABLE_NAME='RaldalinProductPrice' 
+                        and COLUMN_NAME not in('id','RaldalinUpdateTime','shopId','ProductRelationsID','ErpProductId');";
             DataTable dtUploadOrRebuildState = db.GetDataTable(sqlQuery);
             string wherePriceInIds = "";
             foreach (DataRow dr in dtUploadOrRebuildState.Rows)
