@@ -335,7 +335,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.IndependentMySql
         public override List<RALDALINReturnedOrderLog> GetReturnedOrderLogList(IDataBase db, int shopId, List<string> orderIds)
         {
             string strsql = @"select p.Id,p.ReturnedOrderId,p.ErpReturnedOrderId,p.status,p.content,p.desc,p.createTime,p.JobbatchId,p.updateTime,p.syncCount  from  
-                            raldalin_sys_data..RaldalinReturnedOrderLog p  where p.shopId=@shopId ";
+                            raldalin_sys_data.RaldalinReturnedOrderLog p  where p.shopId=@shopId ";
             db.AddInParam("shopId", shopId.ToString());
             if (orderIds != null && orderIds.Any())
             {
