@@ -543,9 +543,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             var filterStatus = EnumProductShareStatus.NotShare;
 
             var isHasStandardList = filterParams.StandardProductKeywords != null && filterParams.StandardProductKeywords.Any();
-            // This line runs before the null guard is applied, so it needs StandardProductKeywords
-            // to be non-null.
-            var hasStandardList = filterParams.StandardProductKeywords.FirstOrDefault(n => filterParams.erpProductName.Trim().ToLower().Contains(n.Trim().ToLower()));
+            // This line runs before the null guard is applied, so a null StandardProductKeywords
+            // yields no match here.
+            var hasStandardList = filterParams.StandardProductKeywords?.FirstOrDefault(n => filterParams.erpProductName.Trim().ToLower().Contains(n.Trim().ToLower()));
 
             if (isHasStandardList && hasStandardList != null)
             {
@@ -846,7 +846,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 (SELECT SUM(ABS(qty)) uploadStockQty,count(1) uploadStockCount from {DBName}RaldalinExtractStock where IsSync>=0 AND ShareStatus=1) D,
                 (SELECT SUM(ABS(qty)) doubtfulStockQty,count(1) doubtfulStockCount from {DBName}RaldalinExtractStock where IsSync>=0 AND WarningType=1) E,		
                 (SELECT SUM(ABS(qty)) overflowStockQty,count(1) overflowStockCount from {DBName}RaldalinExtractStock where IsSync>=0 AND WarningType=2) E1,
-            	(select COUNT(t.batchcount) erpStockJobCount from (select COUNT(0) as batchcount from RaldalinExtractStock where IsSync>=0 group by JobNumber,OutFactoryDate,UsefulEndDate) as t) E2	
+            	(select COUNT(t.batchcount) erpStockJobCount from (select COUNT(0) as batchcount from {DBName}RaldalinExtractStock where IsSync>=0 group by JobNumber,OutFactoryDate,UsefulEndDate) as t) E2	
             		TRUNCATE TABLE #TEMP;		
             		TRUNCATE TABLE #TEMP1;		
             		DROP TABLE #TEMP;		
