@@ -88,12 +88,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                          splitChar, i));
                     }
                     // The trailing " union all" is trimmed before execution. On failure the
-                    // transaction is rolled back and the loop stops, but CommitTransaction below
-                    // still runs.
+                    // transaction is rolled back and false is returned.
                     if (!db.ExecSQL(strSql.TrimEnd(" union all ").ToString()))
                     {
                         db.RollbackTransaction();
-                        break;
+                        return false;
                     }
                     pageIndex++;
                 }
@@ -104,9 +103,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             catch (Exception e)
             {
                 db.RollbackTransaction();
+                return false;
             }
-            // Returns true even when the insert failed or an exception was caught, so callers
-            // cannot detect failure from this value.
+            // Returns true only when every page was inserted and the transaction committed.
             return true;
         }
         /// <summary>
@@ -284,10 +283,10 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 // numbers can have gaps.
                 if (string.IsNullOrEmpty(erpProductNames[i])) continue;
                 db.AddInParam($"p{i}", erpProductNames[i]);
-                // The placeholder text is prefix + "pp{i}", while the parameter is added as
+                // The placeholder text is prefix + "p{i}", matching the parameter added as
                 // "p{i}"; binding depends on GetParameterPrefix returning the prefix that
                 // AddInParam's names expect.
-                paramSqls.Add($"{db.GetParameterPrefix()}pp{i}");
+                paramSqls.Add($"{db.GetParameterPrefix()}p{i}");
             }
             sql = $@"   
                         UPDATE {DBName}RaldalinExtractOrder SET IsSync=-1,Message='{msg}' WHERE 
@@ -320,7 +319,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             {
                 if (string.IsNullOrEmpty(erpProductNames[i])) continue;
                 db.AddInParam($"p{i}", erpProductNames[i]);
-                paramSqls.Add($"{db.GetParameterPrefix()}pp{i}");
+                paramSqls.Add($"{db.GetParameterPrefix()}p{i}");
             }
             // If every name is empty, paramSqls is empty and the statement ends with "IN ()".
             sql = $"{sql} and ErpProductName IN ({string.Join(",", paramSqls)})";
