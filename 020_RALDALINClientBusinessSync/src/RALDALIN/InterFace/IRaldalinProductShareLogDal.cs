@@ -447,9 +447,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                     db.AddInParam("IndexId", handlerOperateObj.BillItem.IndexId);
                     // The subquery has to return at most one ErpOrderId for this IndexId. More
                     // than one row makes SQL Server raise an error, which rolls back the whole
-                    // save. Only ErpOrderId is matched, not ShopId.
+                    // save. Only ErpOrderId and ShopId are matched.
                     string strSql = @"UPDATE " + dbName + @"qctextractorder SET IsSync=-1
-                            WHERE ErpOrderId=(SELECT ErpOrderId FROM " + dbName + @"qctextractordersharelog WHERE IndexId=" + splitChar + @"IndexId)
+                            WHERE ShopId=" + shopId + @" AND ErpOrderId=(SELECT ErpOrderId FROM " + dbName + @"qctextractordersharelog WHERE IndexId=" + splitChar + @"IndexId)
                            ";
 
                     db.ExecSQL(strSql);
