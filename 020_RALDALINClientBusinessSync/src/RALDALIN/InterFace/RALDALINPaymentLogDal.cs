@@ -140,7 +140,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 
         public virtual bool UpdateState(IDataBase db, int logId, int status, string orderId, string shopId)
         {
-            string sql = "update RALDALINOrderLog set [status]=@status,ErpOrderId=@ErpOrderId where Id=@logId";
+            string sql = "update RALDALINPaymentLog set [status]=@status,ErpPayNO=@ErpOrderId where Id=@logId";
             string erpOrderId = OrderImportUtil.getErpNumber(orderId, shopId.ToInt32IfNull(0));
             db.AddInParam("logId", logId);
             db.AddInParam("status", status);
