@@ -200,7 +200,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             {
                 // The filter is applied only when the key is present, and its value is passed on
                 // as given.
-                db.AddInWhere("p.sync", param["sync"]);
+                db.AddInWhere("p.issync", param["sync"]);
             }
               
             db.PageSize = pageSize;
