@@ -245,7 +245,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                         db.AddInParam("CreateTime", DateTime.Now);
                         db.AddInParam("shopId", qctconfig.shopID);
                         db.AddInParam("EcShopProductID", product.EcShopProductID);
-                        db.ExecSQL(sqldetail);
+                        if (!db.ExecSQL(sqldetail))
+                        {
+                            db.RollbackTransaction();
+                            return false;
+                        }
 
                     }
                 }
