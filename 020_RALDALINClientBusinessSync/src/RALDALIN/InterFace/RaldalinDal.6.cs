@@ -146,7 +146,10 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                         db.AddInParam("CreateTime", DateTime.Now);
                         db.AddInParam("shopId", qctconfig.shopID);
                         db.AddInParam("EcShopProductID", item.EcShopProductID);
-                        db.ExecSQL(sql2);
+                        if (!db.ExecSQL(sql2))
+                        {
+                            throw new Exception("新增商品明细失败");
+                        }
                     }
                     // Exists2 is only non-null when the main row already existed before this call.
                     // In that case the insert above was skipped, so its ErpKWIds must be rebuilt
@@ -323,7 +326,11 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                         db.AddInParam("CreateTime", DateTime.Now);
                         db.AddInParam("shopId", qctconfig.shopID);
                         db.AddInParam("EcShopProductID", item.EcShopProductID);
-                        db.ExecSQL(sql2);
+                        if (!db.ExecSQL(sql2))
+                        {
+                            db.RollbackTransaction();
+                            return false;
+                        }
                     }
                 }
                 #endregion
