@@ -180,7 +180,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 SELECT TOP 1 @tmpPId=ErpProductID,@tmpKId=ErpStorageID,@tmpEcPId=EcShopSkuID FROM RaldalinStock WHERE Id = @ID;";
             // Removes duplicates of the row being updated, so only row @ID is left for that key.
             // ID!=@ID keeps the target row itself from being deleted before the update runs.
-            strSql += @"delete from  [RaldalinStock] where [ErpProductID]=@tmpPId and [ErpStorageID]=@tmpKId  and [EcShopSkuID]=@tmpEcPId and ID!=@ID;";
+            strSql += @"delete from  [RaldalinStock] where [ErpProductID]=@tmpPId and [ErpStorageID]=@tmpKId  and [EcShopSkuID]=@tmpEcPId and [ShopID]=(SELECT TOP 1 ShopID FROM RaldalinStock WHERE Id = @ID) and ID!=@ID;";
             strSql += @"update RaldalinStock set Qty=@Qty,UpdateTime=@UpdateTime,RaldalinUpdateTime=@RaldalinUpdateTime,[state]=@state,[msg]=@msg,[ErpCostPrice]=@ErpCostPrice where ID=@ID;";
 
             return db.ExecSQL(strSql);
