@@ -262,8 +262,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             if (!string.IsNullOrEmpty(table))
             {
                 // With a table name the same @@DBTS value is read once per row, and top 1 keeps it
-                // to one row; an empty table returns no row.
-                sqlStr = "SELECT top 1 @@DBTS from  " + table;
+                // to one row; an empty table returns no row, so ISNULL falls back to @@DBTS.
+                sqlStr = "SELECT ISNULL((SELECT top 1 @@DBTS from  " + table + "), @@DBTS)";
             }
             return ConvertToTimeSpanString(db.GetBytes(sqlStr));
         }
