@@ -38,7 +38,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         /// <returns></returns>
         public virtual bool AddRaldalinExtractStock(IDataBase db, List<RaldalinExtractStock> list, int isSync, string message)
         {
-            if (list == null)
+            if (list == null || list.Count == 0)
             {
                 return false;
             }
@@ -113,7 +113,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 {
                     isSucc = db.ExecSQL(sb.ToString());
                 }
-                // With an empty list no SQL runs, isSucc stays false, and the transaction is
+                // If no SQL runs, isSucc stays false, and the transaction is
                 // rolled back and false returned.
                 if (!isSucc)
                 {
