@@ -347,7 +347,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             // covers all rows, newest ID first.
             if (param.ContainsKey("sync"))
             {
-                db.AddInWhere("p.sync", param["sync"]);
+                db.AddInWhere("p.issync", param["sync"]);
             }
             if (param.ContainsKey("parentOrderId"))
             {
