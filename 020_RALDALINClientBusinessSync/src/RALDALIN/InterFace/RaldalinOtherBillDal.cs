@@ -343,9 +343,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         {
             db.AddInParam("ID", id);
             db.AddInParam("SyncMsg", msg);
-            // This statement targets RaldalinOtherBillOrigin by ID, not RaldalinOtherBill like the
-            // other methods in this class.
-            string sql = string.Format(@"update RaldalinOtherBillOrigin set [SyncMsg]=@SyncMsg where ID=@ID");
+            // This statement targets RaldalinOtherBill by ID, like the other methods in this class.
+            string sql = string.Format(@"update RaldalinOtherBill set [SyncMsg]=@SyncMsg where ID=@ID");
             db.ExecSQL(sql);
         }
 
