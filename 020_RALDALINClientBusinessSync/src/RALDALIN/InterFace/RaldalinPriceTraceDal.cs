@@ -21,9 +21,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 // exception rolls it back and returns false instead of throwing, so callers see
                 // only a boolean.
                 db.BeginTransaction();
-                // FZCheck looks for a row matching ErpProductID, ErpBtypeId, shopID and SkuId.
-                // FZUpdate then matches on SkuId, ErpBtypeId and shopID only, so the two keys are
-                // not identical.
+                // FZCheck looks for a row matching ErpProductID, ErpBtypeId, shopID, SkuId and
+                // ErpUnitid. FZUpdate matches on the same key.
                 if (this.FZCheck(db, shopID, model))//存在时即更新
                 {
                     bool i = this.FZUpdate(db, shopID, model);
@@ -72,9 +71,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             try
             {
                 db.BeginTransaction();
-                // Check matches on SkuId, ErpBtypeId, shopID and ErpUnitid. Update's where clause
-                // also requires ErpProductID, so a row found here is updated only if its
-                // ErpProductID equals the model's.
+                // Check matches on ErpProductID, SkuId, ErpBtypeId, shopID and ErpUnitid, the same
+                // key as Update's where clause.
                 if (this.Check(db, shopID, model))//存在时即更新
                 {
                     bool i = this.Update(db, shopID, model);
@@ -169,7 +167,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 CreateTime=@CreateTime,
                storeId=@storeId,
                 ProductID=@ProductID
-               where  SkuId=@SkuId and ErpBtypeId=@ErpBtypeId and shopID=@shopID; ";
+               where  SkuId=@SkuId and ErpBtypeId=@ErpBtypeId and shopID=@shopID and ErpProductID=@ErpProductID and ErpUnitid=@ErpUnitid; ";
             db.AddInParam("ErpProductID", model.ErpProductID);
             db.AddInParam("ErpBtypeId", model.ErpBtypeId);
             db.AddInParam("ErpBtypeName", model.ErpBtypeName);
@@ -182,6 +180,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             db.AddInParam("ShopID", shopID);
             db.AddInParam("UpdateTime", model.UpdateTime);
             db.AddInParam("CreateTime", TimeHelper.MilliTimeStamp());
+            db.AddInParam("ErpUnitid", model.ErpUnitId);
             return db.ExecSQL(updateSql);
         }
         #endregion
@@ -190,7 +189,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         public virtual bool Check(IDataBase db, int shopID, RaldalinPriceTrace model)
         {
             string sql = "select count(0) from RaldalinPriceTrace " +
-                " where SkuId=@SkuId and ErpBtypeId=@ErpBtypeId and shopID=@shopID and ErpUnitid=@ErpUnitid;";
+                " where ErpProductID=@ErpProductID and SkuId=@SkuId and ErpBtypeId=@ErpBtypeId and shopID=@shopID and ErpUnitid=@ErpUnitid;";
 
             db.AddInParam("ErpProductID", model.ErpProductID);
             db.AddInParam("ErpBtypeId", model.ErpBtypeId);
@@ -205,12 +204,13 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         public virtual bool FZCheck(IDataBase db, int shopID, RaldalinPriceTrace model)
         {
             string sql = "select count(0) from RaldalinPriceTrace " +
-                " where  ErpProductID=@ErpProductID and ErpBtypeId=@ErpBtypeId and shopID=@shopID and SkuId=@SkuId;";
+                " where  ErpProductID=@ErpProductID and ErpBtypeId=@ErpBtypeId and shopID=@shopID and SkuId=@SkuId and ErpUnitid=@ErpUnitid;";
 
             db.AddInParam("ErpProductID", model.ErpProductID);
             db.AddInParam("ErpBtypeId", model.ErpBtypeId);
             db.AddInParam("SkuId", model.SkuId);
             db.AddInParam("ShopID", shopID);
+            db.AddInParam("ErpUnitid", model.ErpUnitId);
             return db.GetInt32(sql) > 0;
         }
         #endregion
