@@ -224,9 +224,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             if (string.IsNullOrWhiteSpace(sql))
                 return false;
 
-            // The name is trimmed only for the value insert. AddProductSpec stores it untrimmed,
-            // so a name with spaces around it will not match.
-            db.AddInParam("specName", specName.Trim());
+            // The name is passed as given, matching how AddProductSpec stores it.
+            db.AddInParam("specName", specName);
 
             return db.ExecSQL(sql);
         }
