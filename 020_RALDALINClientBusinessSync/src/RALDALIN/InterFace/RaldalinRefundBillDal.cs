@@ -145,7 +145,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             // The paging helper builds the query from the table, the key column, the column list
             // and the sort order. Only the page number and the outputs are passed at fetch time.
             db.AddSelect("RaldalinRefundBill p ", "p.ID");
-            db.ColumnNames = " p.ID,p.payNO,p.userCode,p.erpPayNo,p.userName,p.bizTypeName,p.[money],p.payCallbackNumber,p.payMent,p.createTime";
+            db.ColumnNames = " p.ID,p.ShopId,p.RefundNo,p.ErpRefundNo,p.UserCode,p.UserName,p.RefundFee,p.RefundOrderStatus,p.[Json],p.CreateTime,p.UpdateTime,p.[Message]";
             db.PageSize = pageSize;
             db.SortColumnNames = "p.Id desc";
             
@@ -207,7 +207,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             return true;
         }
         /// <summary>
-        /// 根据付款通知单号删除
+        /// 根据退货单号删除
         /// </summary>
         /// <returns></returns>
         public virtual bool Delete(IDataBase db, int shopId, string payNO, int status = -1)
@@ -215,7 +215,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             // Status -1 or lower means any status. Otherwise the status is appended as an integer
             // literal, not a parameter.
             string addStatus = status > -1 ? " and status=" + status : "";
-            string sql = "delete from RaldalinRefundBillLog where payNO=@payNO and  shopID=@shopID  " + addStatus + ";"; ;
+            string sql = "delete from RaldalinRefundBillLog where RefundNo=@payNO and  shopID=@shopID  " + addStatus + ";"; ;
             db.AddInParam("payNO", payNO);
             db.AddInParam("shopID", shopId);
             return db.ExecSQL(sql);
