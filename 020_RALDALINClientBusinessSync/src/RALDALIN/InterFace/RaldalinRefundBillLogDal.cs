@@ -179,8 +179,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         /// <returns></returns>
         public virtual bool UpdateState(IDataBase db, int logId, int status, string orderId, string shopId)
         {
-            string sql = "update RALDALINOrderLog set [status]=@status,ErpOrderId=@ErpOrderId where Id=@logId";
-            string erpOrderId = global::RALDALIN.Client.Business.Sync.ERP.Version.OrderImportUtil.getErpNumber(orderId, shopId.ToInt32IfNull(0));
+            string sql = "update RaldalinRefundBillLog set [status]=@status,ErpRefundNo=@ErpOrderId where Id=@logId";
+            string erpOrderId = global::RALDALIN.Client.Business.Sync.ERP.Version.OrderImportUtil.getErpRefundBillNumber(orderId, shopId.ToInt32IfNull(0));
             db.AddInParam("logId", logId);
             db.AddInParam("status", status);
             db.AddInParam("ErpOrderId", erpOrderId);
