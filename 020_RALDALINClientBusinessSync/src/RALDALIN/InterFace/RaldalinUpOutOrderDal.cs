@@ -72,7 +72,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 db.AddInParam("Response", order.Response.IsNullOrWhiteSpace() ? oslOrder.Response : order.Response);
 
 
-                order.OriginalInfo = order.OriginalInfo ?? oslOrder.OriginalInfo ?? "";
+                order.OriginalInfo = order.OriginalInfo.IsNullOrEmpty() ? (oslOrder.OriginalInfo ?? "") : order.OriginalInfo;
                 db.AddInParam("OriginalInfo", order.OriginalInfo);
 
 
@@ -638,9 +638,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         public virtual DataSet GetUpOrderDataSet(IDataBase db, int shopId, string ERPBillNo, int ErpOrderType, int IsSync)
         {
             string ERPBillNo1 = ERPBillNo;
-            // Numbers containing "EC" are also tried by the part after the first underscore; such
-            // a number without an underscore throws IndexOutOfRangeException.
-            if (ERPBillNo.Contains("EC"))
+            // Numbers containing "EC" and an underscore are also tried by the part after the first
+            // underscore.
+            if (ERPBillNo.Contains("EC") && ERPBillNo.Contains("_"))
             {
                 ERPBillNo1 = ERPBillNo.Split('_')[1];
             }
