@@ -72,13 +72,12 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
 
         public override string GetDBTS(IDataBase db, string table = "")
         {
-            // A ledger must be selected here. Even so, the base call gets db itself rather than
-            // the sub-ledger connection.
+            // A ledger must be selected here, and the base call gets the sub-ledger connection.
             if (db.MultiDb == null || db.MultiDb.DB == null)
             {
                 throw new BusinessException("账套信息不能为空");
             }
-            return base.GetDBTS(db, table);
+            return base.GetDBTS(db.MultiDb.DB, table);
         }
 
         #endregion
@@ -870,9 +869,9 @@ where ErpStorageID=@ErpStorageID and shopID=@shopID and DbInfoId=@DbInfoId";
             base.ClearStorageRelations(db.MultiDb.DB, ID);
             //在清除主账套绑定
             db.AddInParam("RelationId", ID);
-            // Matched only by RelationId, with no shop or ledger filter. Index rows from other
-            // ledgers with the same RelationId value are removed too.
-            string sql = "delete RaldalinMultiStorageRelations where RelationId=@RelationId";
+            db.AddInParam("DbInfoId", db.MultiDb.ID);
+            // Matched by RelationId within the current ledger only.
+            string sql = "delete RaldalinMultiStorageRelations where RelationId=@RelationId and DbInfoId=@DbInfoId";
             return db.ExecSQL(sql);
         }
 
