@@ -18,8 +18,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
         /// <returns></returns>
         public override bool UpdateCancel(IDataBase db, RaldalinNewOrder model)
         {
-            // With no ledger list this falls back to the single-ledger cancel, so db must not be
-            // null here even though the doc says it may be.
+            // A null db is replaced by the database for this shop; with no ledger list this falls
+            // back to the single-ledger cancel.
+            db = db == null ? MyDBHelper.DataBaseHelper.GetDB(model.shopID.ToString()) : db;
             if (db.MultiDbList == null || db.MultiDbList.Count == 0)
             {
                 return base.UpdateCancel(db, model);
