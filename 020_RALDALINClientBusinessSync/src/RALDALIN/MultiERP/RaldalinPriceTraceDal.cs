@@ -83,14 +83,10 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
             for (int i = 0; i < db.MultiDbList.Count; i++)
             {
                 IDataBase cdb = db.MultiDbList[i].DB;
-                // Each delete runs on its own thread, so true is returned before the deletes
-                // finish and their errors do not reach the caller.
-                ThreadHelper.StartNew((o) =>
-                {
-                    IDataBase dbTemp = o as IDataBase;
-                    string sql = "delete from RaldalinProductPrice where shopId=" + shopId;
-                    dbTemp.ExecSQL(sql);
-                }, cdb);
+                // Each delete runs in turn, so true is returned only after the deletes
+                // finish and their errors reach the caller.
+                string sql = "delete from RaldalinProductPrice where shopId=" + shopId;
+                cdb.ExecSQL(sql);
             }
             return true;
         }
@@ -108,19 +104,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.MultiERP
             {
                 throw new BusinessException("账套列表不能为空", -1);
             }
-            // An empty ledger list is rejected above, and each delete is started without waiting
-            // for it.
+            // An empty ledger list is rejected above, and each delete completes before the next
+            // one starts.
             for (int i = 0; i < db.MultiDbList.Count; i++)
             {
                 IDataBase cdb = db.MultiDbList[i].DB;
-                ThreadHelper.StartNew((o) =>
-                {
-                    IDataBase dbTemp = o as IDataBase;
-                    string sql = "delete from RaldalinPriceTrace where shopId=" + shopId;
-                    dbTemp.ExecSQL(sql);
-                }, cdb);
+                string sql = "delete from RaldalinPriceTrace where shopId=" + shopId;
+                cdb.ExecSQL(sql);
             }
-            // Returns true as soon as the deletes have been started, not when they have completed.
+            // Returns true once the deletes have completed.
             return true;
         }
 
