@@ -60,7 +60,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
             {
                 sql = @"INSERT INTO  " + dbName + "RaldalinExtractOrder(ShopId,ErpOrderId,ErpOrderNo,ErpUserCode,ErpUserName,OrderType,OrderState,BillCreateTime,BillUpdateTime,UpdateTime,CreateTime,OriginalInfo,EcOrderNo,EcUserCode,EcUserName,IsSync,SyncCount,Message,ReqParam,Response,BillDate,DetailQty,DetailSkuCount,DetailRowCount,DetailTotal,ShareStatus,SharedDetailQty,SharedDetailTotal,SharedSkuCount,SharedDetailRowCount,UnShareBrandQty,UnShareBrandTotal,UnShareBrandSkuCount,UnShareBrandRowCount,SharedUnBrandQty,SharedUnBrandTotal,  SharedUnBrandSkuCount,SharedUnBrandRowCount) VALUES("
                       + string.Format("{0},:ErpOrderId,:ErpOrderNo,:ErpUserCode,:ErpUserName,:OrderType,:OrderState,TO_DATE('", order.ShopId)
-                      + order.BillCreateTime
+                      + order.BillCreateTime.ToDateTimeStr()
                       + ("', 'yyyy-mm-dd hh24:mi:ss'),TO_DATE('")
                       + order.BillUpdateTime.ToDateTimeStr(order.BillCreateTime.ToDateTimeIfNull(default(DateTime)))
                       + (string.Format("', 'yyyy-mm-dd hh24:mi:ss'),{0},{1},:OriginalInfo,:EcOrderNo,:EcUserCode,:EcUserName,{2},1,:Message,:ReqParam,:Response", getTimeFunction, getTimeFunction, order.IsSync))
