@@ -95,10 +95,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
                     if(!taskInsert)
                     {
                         // A failed page rolls back everything done so far, the delete included,
-                        // and ends the loop; the commit that follows then has nothing left to
-                        // commit.
+                        // and reports failure.
                         db.RollbackTransaction();
-                        break;
+                        return false;
 
                     }
 
@@ -110,8 +109,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
              catch (Exception )
             {
                 db.RollbackTransaction();
-                // An exception is rolled back but still reports true, the same as success.
-                return true;
+                // An exception is rolled back and reports failure.
+                return false;
             }
             return true;
         }
@@ -229,7 +228,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
                                                 inner join {DBName}RaldalinExtractOrderItemShareLog b on a.IndexId=b.IndexId 
                                                 WHERE b.erpProductName IN ({string.Join(",", proNameInParams)}) and A.CREATETIME>={startDate}
                                         )  AND 
-                        ShopId={shopId} AND ShareStatus in (0,2) AND BillDate>={startDate}  and IsSync>=0;
+                        ShopId={shopId} AND ShareStatus in (0,2) AND BillDate>={startDate}  and IsSync>=0
                 ";
                 db.ExecSQL(strQuery);
             }
