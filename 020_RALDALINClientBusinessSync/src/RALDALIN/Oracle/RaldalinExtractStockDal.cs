@@ -166,6 +166,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
             catch (Exception)
             {
                 db.RollbackTransaction();
+                return false;
             }
 
             return true;
@@ -238,7 +239,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
                 // repeated names.
                 var i = 0;
                 //更新语句
-                sbSql.Clear();
+                sbSql.Clear().Append("BEGIN ");
                 foreach (var item in tempDelInfos)
                 {
                     var paramName1 = $"{"ErpWarehouseId"}{i}";
@@ -257,22 +258,21 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
                     db.AddInParam(paramName4, item.ErpProductNo);
                     var paramName5 = $"{"JobNumber"}{i}";
                     var paramSign5 = paramPreFix + paramName5;
-                    db.AddInParam(paramName5, item.JobNumber);
+                    db.AddInParam(paramName5, item.JobNumber.IfNullOrEmpty("-"));
                     var paramName6 = $"{"OutFactoryDate"}{i}";
                     var paramSign6 = paramPreFix + paramName6;
-                    db.AddInParam(paramName6, item.OutFactoryDate);
+                    db.AddInParam(paramName6, item.OutFactoryDate.IfNullOrEmpty("-"));
                     var paramName7 = $"{"UsefulEndDate"}{i}";
                     var paramSign7 = paramPreFix + paramName7;
-                    db.AddInParam(paramName7, item.UsefulEndDate);
-                    // Unlike the insert path, null JobNumber and dates are passed as they are, not
-                    // replaced with "-", and an equality test against NULL matches no row in
-                    // Oracle.
-                    sbSql.AppendLine($"{sql} and WarehouseId={paramSign1} and WarehouseNo = {paramSign2} and ErpProductId = {paramSign3} and ErpProductNo = {paramSign4} and JobNumber={paramSign5} and OutFactoryDate={paramSign6} and UsefulEndDate= {paramSign7} ;");
+                    db.AddInParam(paramName7, item.UsefulEndDate.IfNullOrEmpty("-"));
+                    // As on the insert path, null or empty JobNumber and dates are replaced with
+                    // "-", since an equality test against NULL matches no row in Oracle.
+                    sbSql.Append($"{sql} and WarehouseId={paramSign1} and WarehouseNo = {paramSign2} and ErpProductId = {paramSign3} and ErpProductNo = {paramSign4} and JobNumber={paramSign5} and OutFactoryDate={paramSign6} and UsefulEndDate= {paramSign7} ; ");
                     i++;
                 }
 
                 //执行更新语句
-                db.ExecSQL(sbSql.ToString());
+                db.ExecSQL(sbSql.Append("END;").ToString());
                 startIndex++;
             } while (bol);
 
