@@ -131,7 +131,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
 
         public override bool UpdateState(IDataBase db, int logId, int status, string orderId, string shopId)
         {
-            var sql = $@"update RALDALINOrderLog set status=@status,ErpOrderId=@ErpOrderId where Id=@logId";
+            var sql = $@"update QCTABillLog set status=@status,ErpPayNO=@ErpOrderId where Id=@logId";
             // Text in shopId that is not a number becomes shop 0.
             string erpOrderNo = OrderImportUtil.getErpNumber(orderId, shopId.ToInt32IfNull(0));
             db.AddInParam("logId", logId);
