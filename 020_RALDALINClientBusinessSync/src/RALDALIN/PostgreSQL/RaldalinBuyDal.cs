@@ -38,8 +38,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
             db.AddInParam("itemsQty", model.itemsQty);
             db.AddInParam("finalFee", model.finalFee);
             db.AddInParam("dlyFee", model.dlyFee);
-            // New rows always start unsynced here, whatever issync the model carries.
-            db.AddInParam("issync", 0);
+            // New rows take the issync value the model carries.
+            db.AddInParam("issync", model.issync);
             db.AddInParam("parentID", model.parentID);
             db.AddInParam("createTime", DateTime.Now);
             db.AddInParam("updateTime", DateTime.Now);
