@@ -27,7 +27,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
         {
             // When the extension config table is absent, the method returns an empty string
             // instead of querying it, so a missing table reads the same as a missing key.
-            string sql = $@"select 1 from pg_tables where tablename = 'RaldalinExtConfig' limit 1";
+            string sql = $@"select 1 from pg_tables where tablename = 'raldalinextconfig' limit 1";
             if (db.GetInt32(sql) <= 0) return "";
 
             string sqlStrings = @"select keyvalue from RaldalinExtConfig where shopId=@shopId and keyword=@KeyWord";
