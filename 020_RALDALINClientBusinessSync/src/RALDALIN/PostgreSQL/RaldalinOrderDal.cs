@@ -308,16 +308,18 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
                 {
                     return false;
                 }
-                // This lookup and the update match on orderId only, with no shop filter.
-                string str = "SELECT * FROM RaldalinNewOrder q where q.orderId=@orderId";
+                // This lookup and the update match on orderId and shopID.
+                string str = "SELECT * FROM RaldalinNewOrder q where q.orderId=@orderId and q.shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 var dr = db.GetDataRow(str);
                 if (dr == null)
                 {
                     return false;
                 }
-                str = "update RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId";
+                str = "update RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId and shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 // The bool is stored as an int flag through ToIntByBoolean.
                 db.AddInParam("succese", succese.ToIntByBoolean());
                 db.AddInParam("ErpBuyBillNo", erpBuyBillNo);
