@@ -119,10 +119,10 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
                     modelitem.goodsOwnerID = index.orderItems[i].skuOwnerID.ToInt();
                     modelitem.shopID = model.shopID;                    
 
-                    // Returns false here without rolling back or committing, so the open
-                    // transaction is left as it stands.
+                    // Rolls back and returns false when a line can't be saved.
                     if (raldalinOrderItemsFactory.Add(db, modelitem) < 1)
                     {
+                        db.RollbackTransaction();
                         return false;
                     }
                 }
@@ -170,9 +170,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         //重新计算订单状态
         private int GetIndexSyncStatus(RaldalinMultiNewOrder index)
         {
-            // The list is built empty here rather than taken from index.child, so the check below
-            // always returns the stored issync.
-            List<RaldalinMultiNewOrderSplit> childs = new List<RaldalinMultiNewOrderSplit>();
+            // The list is taken from index.child; with no sub-orders the stored issync stands.
+            List<RaldalinMultiNewOrderSplit> childs = index.child?.ToList();
             if (childs == null || childs.Count == 0)
                 return index.issync;
             // All sub-orders written back gives written back. Any written-back or part-failed
