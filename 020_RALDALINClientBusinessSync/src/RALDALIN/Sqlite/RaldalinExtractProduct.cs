@@ -57,7 +57,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
                     // delete has run.
                     if (!db.ExecSQL(insertProduct.TrimEnd(",").ToString()))
                     {
-                        break;
+                        return false;
                     }
                     pageIndex++;
                 }
@@ -66,8 +66,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
             }
             catch (Exception ex)
             {
+                return false;
             }
-            // Returns true even when a batch failed or an exception was caught.
+            // Returns true only when every batch was inserted without an exception.
             return true;
         }
 
