@@ -53,16 +53,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
         /// </summary>
         protected override void removeMutilErrorStock(IDataBase db, List<RaldalinExtractStock> extractStockList, RaldalinExtractStock item)
         {
-            db.AddInParam("ErpProductId", item.ErpProductId);
-            db.AddInParam("WarehouseId", item.WarehouseId);
-            db.AddInParam("JobNumber", item.JobNumber.IfNull(""));
-            db.AddInParam("UsefulEndDate", item.UsefulEndDate.IfNull(""));
-            db.AddInParam("OutFactoryDate", item.OutFactoryDate.IfNull(""));
+            db.AddInParam("ErpProductId", item.ErpProductId.ToStringIfNull("").Trim());
+            db.AddInParam("WarehouseId", item.WarehouseId.ToStringIfNull("").Trim());
+            db.AddInParam("JobNumber", item.JobNumber.IfNull("").Trim());
+            db.AddInParam("UsefulEndDate", item.UsefulEndDate.IfNull("").Trim());
+            db.AddInParam("OutFactoryDate", item.OutFactoryDate.IfNull("").Trim());
             //先删除数据库里面这些有问题的数据
-            db.ExecSQL($" DELETE FROM {dbName}RaldalinExtractStock WHERE ErpProductId=@ErpProductId and WarehouseId=@WarehouseId and JobNumber=@JobNumber and UsefulEndDate=@UsefulEndDate and OutFactoryDate=@OutFactoryDate AND shopId={item.ShopId}");
-            // The SQL delete above compares untrimmed values, but this in-memory removal compares
-            // trimmed ones. A row stored with padding can therefore leave the list without being
-            // deleted.
+            db.ExecSQL($" DELETE FROM {dbName}RaldalinExtractStock WHERE TRIM(IFNULL(ErpProductId,''))=@ErpProductId and TRIM(IFNULL(WarehouseId,''))=@WarehouseId and TRIM(IFNULL(JobNumber,''))=@JobNumber and TRIM(IFNULL(UsefulEndDate,''))=@UsefulEndDate and TRIM(IFNULL(OutFactoryDate,''))=@OutFactoryDate AND shopId={item.ShopId}");
+            // The SQL delete above and this in-memory removal both compare trimmed values, with
+            // null counted as empty.
             extractStockList.RemoveAll(p => p.ErpProductId.ToStringIfNull("").Trim() == item.ErpProductId.ToStringIfNull("").Trim()
                   && p.WarehouseId.ToStringIfNull("").Trim() == item.WarehouseId.ToStringIfNull("").Trim()
                   && p.JobNumber.IfNull("").Trim() == item.JobNumber.IfNull("").Trim()
@@ -173,6 +172,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
             }
             catch (Exception)
             {
+                return false;
             }
             #endregion
 
