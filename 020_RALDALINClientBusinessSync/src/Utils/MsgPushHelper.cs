@@ -279,10 +279,10 @@ namespace RALDALIN.Client.Business.Sync.Utils
             {
                 return;
             }
-            // pInfo is rewritten into its display form here. ErpBillNo below stores that wrapped
-            // text, not the raw key passed to CheckSend above.
-            pInfo = pInfo.IsNullOrEmpty() ? "有商品" : $"商品【{pInfo}】";
-            string ctx = $"{pInfo}信息同步失败！请前往全程通处理";
+            // pText holds the display form of pInfo. ErpBillNo below stores the same raw key
+            // that was passed to CheckSend above.
+            string pText = pInfo.IsNullOrEmpty() ? "有商品" : $"商品【{pInfo}】";
+            string ctx = $"{pText}信息同步失败！请前往全程通处理";
             Send(ctx, pushConfig.PushType, pushConfig.APIUrl);
             notice.ShopId = raldalinConfig.shopID;
             notice.ErpBillNo = pInfo.IsNullOrEmpty() ? "有商品" : pInfo;
@@ -308,8 +308,8 @@ namespace RALDALIN.Client.Business.Sync.Utils
             {
                 return;
             }
-            bInfo = bInfo.IsNullOrEmpty() ? "有客户" : $"客户【{bInfo}】";
-            string ctx = $"{bInfo}信息同步失败！请前往全程通处理";
+            string bText = bInfo.IsNullOrEmpty() ? "有客户" : $"客户【{bInfo}】";
+            string ctx = $"{bText}信息同步失败！请前往全程通处理";
             Send(ctx, pushConfig.PushType, pushConfig.APIUrl);
             notice.ShopId = raldalinConfig.shopID;
             notice.ErpBillNo = bInfo.IsNullOrEmpty() ? "有客户" : bInfo;
@@ -335,8 +335,8 @@ namespace RALDALIN.Client.Business.Sync.Utils
             {
                 return;
             }
-            pinfo = pinfo.IsNullOrEmpty() ? "有商品" : $"商品【{pinfo}】";
-            string ctx = $"{pinfo}库存信息同步失败！请前往全程通处理";
+            string pText = pinfo.IsNullOrEmpty() ? "有商品" : $"商品【{pinfo}】";
+            string ctx = $"{pText}库存信息同步失败！请前往全程通处理";
             Send(ctx, pushConfig.PushType, pushConfig.APIUrl);
             notice.ShopId = raldalinConfig.shopID;
             notice.ErpBillNo = pinfo.IsNullOrEmpty() ? "有商品" : pinfo;
@@ -362,8 +362,8 @@ namespace RALDALIN.Client.Business.Sync.Utils
             {
                 return;
             }
-            pinfo = pinfo.IsNullOrEmpty() ? "有商品" : $"商品【{pinfo}】";
-            string ctx = $"{pinfo}基础价格信息同步失败！请前往全程通处理";
+            string pText = pinfo.IsNullOrEmpty() ? "有商品" : $"商品【{pinfo}】";
+            string ctx = $"{pText}基础价格信息同步失败！请前往全程通处理";
             Send(ctx, pushConfig.PushType, pushConfig.APIUrl);
             notice.ShopId = raldalinConfig.shopID;
             notice.ErpBillNo = pinfo.IsNullOrEmpty() ? "有商品" : pinfo;
@@ -389,8 +389,8 @@ namespace RALDALIN.Client.Business.Sync.Utils
             {
                 return;
             }
-            pinfo = pinfo.IsNullOrEmpty() ? "有商品" : $"商品【{pinfo}】";
-            string ctx = $"{pinfo}预设售价信息同步失败！请前往全程通处理";
+            string pText = pinfo.IsNullOrEmpty() ? "有商品" : $"商品【{pinfo}】";
+            string ctx = $"{pText}预设售价信息同步失败！请前往全程通处理";
             Send(ctx, pushConfig.PushType, pushConfig.APIUrl);
             notice.ShopId = raldalinConfig.shopID;
             notice.ErpBillNo = pinfo.IsNullOrEmpty() ? "有商品" : pinfo;
