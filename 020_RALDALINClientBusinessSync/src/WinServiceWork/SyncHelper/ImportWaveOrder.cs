@@ -119,9 +119,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 newItemInfo.maxUnit = order.maxUnit;
                 newItemInfo.maxUnitRate = order.maxUnitRate;
                 newItemInfo.maxPrice = order.maxPrice;
-                // Remaining quantity in large units, e.g. 6 at rate 12 gives 0.5; a null rate
-                // counts as 1.
-                newItemInfo.maxQty = (integral / order.maxUnitRate.ToDecimalIfNull(1)).ToString();
+                // Remaining quantity in large units, e.g. 6 at rate 12 gives 0.5; a null or
+                // non-positive rate counts as 1.
+                decimal maxRate = order.maxUnitRate.ToDecimalIfNull(1);
+                newItemInfo.maxQty = (integral / (maxRate > 0 ? maxRate : 1)).ToString();
                 newItemInfo.StorageId = order.StorageId;
                 newItemInfo.buyerMemo = order.buyerMemo;
                 newItemInfo.discountDesc = order.discountDesc;
