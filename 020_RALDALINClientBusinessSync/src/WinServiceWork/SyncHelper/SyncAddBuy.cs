@@ -192,7 +192,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
         /// <summary>
         /// Downloads every page of audited purchase orders inside the batch window, 50 per page.
-        /// Returns null only when the first page fails.
+        /// Returns null when any page fails.
         /// </summary>
         protected BuyResult geBuys(RaldalinBuyJobbatch batchModel, RaldalinConfig cfg)
         {
@@ -209,8 +209,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             CoreAPIResult<BuyResult> apiResult = api.BuyGetList(dicArgument);
 
 
-            // Only a failure on the first page aborts the download; failed later pages are skipped
-            // and the rest are still collected.
+            // A failure on any page aborts the download, so no page of the window is lost.
             if (apiResult.code != 0)
             {
                 return null;
@@ -249,6 +248,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                         }
 
 
+                    }
+                    else
+                    {
+                        return null;
                     }
                 }
 
