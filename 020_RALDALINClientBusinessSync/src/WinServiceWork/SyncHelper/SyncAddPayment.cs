@@ -53,8 +53,12 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 						var models = gePayments(batchModel, config);
                         var cnt = models != null ? models.pays.Count : 0;
                         batchModel.DataCount = cnt; // update count
-				        // The batch row is written even when the fetch failed, with DataCount 0,
-				        // so the next window starts after this one's EndTime.
+				        // A failed fetch writes no batch row, so the next run covers this window again.
+				        if (null == models)
+				        {
+				            SyncTag.setSyncPaymentBillState(false, config.shopID);
+				            return ;
+				        }
 				        batchModel = addBatch(config, batchModel);
                         // A failed first page (null) or a batch insert that returned no ID skips
                         // the import, but the flag must still be cleared here because this path
@@ -133,8 +137,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
             // 1 同步第一页
 			dict["page"] = "1";
-			// Pages hold 50 records; only a non-zero code on the first page aborts the whole
-			// fetch.
+			// Pages hold 50 records; a failed request or non-zero code on any page aborts the
+			// whole fetch.
 			dict["pageSize"] = "50";
             CoreAPIResult<PaymentListResult> models = api.PaymentGetList(dict);
             if (models.code != 0)
@@ -157,6 +161,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 			{
 				dict["page"] = i.ToString(); // 切换到第n页
 				models = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).PaymentGetList(dict);
+				if (null == models || models.code != 0)
+				{
+					return null;
+				}
 				if (null != models && models.code == 0 && models.result.pays != null)
 				{
 					result.pays.AddRange(models.result.pays);
