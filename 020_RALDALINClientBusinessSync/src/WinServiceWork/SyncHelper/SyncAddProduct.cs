@@ -117,6 +117,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                         //上传之后重新读取数据
                         productList = GetList(db, raldalinConfig, pagesize);
                         fastSync(db, raldalinConfig, productList, isOpenFastSync);
+                        productList = GetList(db, raldalinConfig, pagesize);
                     }
                     else
                     {
@@ -313,7 +314,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     // Batch results are matched back to each product by outID, so this key must be
                     // built exactly as it was in EcPlusBatchAddProduct, including the "_db_"
                     // suffix when a database id is present.
-                    result.result = results.result.Find(x => x.outID == getOutId(product.ErpProductID, dbid));
+                    result.result = results.result?.Find(x => x.outID == getOutId(product.ErpProductID, dbid));
                     // A product missing from the batch reply is given code 1, so setErpAddProduct
                     // treats it as a failure and raises the failure notice.
                     result.code = result.result == null ? 1 : 0;// 未找到对应结果时，设置状态码1
@@ -794,7 +795,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             if (productList == null || result == null || result.code != 0 || result.result == null || result.result.goods == null || result.result.goods.Count == 0)
             {
                 productList.state = "1";
-                productList.message = result.message;
+                productList.message = result?.message;
                 dal.AddProductFail(db, productList, qctconfig);
                 isSendFailMsg = true;
                 return false;
@@ -925,7 +926,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             if (product == null || result == null || result.code != 0 || result.result == null || result.result.goods == null || result.result.goods.Count == 0)
             {
                 product.state = "1";
-                product.message = result.message;
+                product.message = result?.message;
                 dal.AddProductFail(db, product, qctconfig);
                 isSendFailMsg = true;
                 return false;
