@@ -47,14 +47,20 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 {
                     RaldalinRefundBillJobbatch jobModel = getBatch(cfg);
                     RefundOrderResult refundOrder = getRefundBills(jobModel, cfg, "");
+                    // A failed fetch returns here before any batch row is written, so the same
+                    // window is asked for again on the next run.
+                    if (refundOrder == null)
+                    {
+                        return;
+                    }
                     // The batch is stored with the fetched count before any import. A batch row is
-                    // written even when the fetch gives nothing, and the next window starts after
-                    // its EndTime.
+                    // written even when a successful fetch gives nothing, and the next window starts
+                    // after its EndTime.
                     int dataCount = refundOrder != null ? refundOrder.refundOrderList.Count : 0;
                     jobModel.DataCount = dataCount;
                     jobModel = addBatch(cfg, jobModel);
 
-                    // A failed fetch or a batch id below 1 stops here. The window stays recorded,
+                    // A batch id below 1 stops here. The window stays recorded,
                     // so a later run does not fetch it again.
                     if (refundOrder == null || jobModel.ID < 1)
                     {//0则异常 1 无数据 3 无新增
@@ -153,8 +159,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         public ImportOrderResult syncByNo(RaldalinConfig cfg, string payNo)
         {
             RefundOrderResult apiModel = this.getABills(cfg, payNo);
-            // syncByNo imports under batch id 0. getRefundBills never returns null, so
-            // refundOrderList is always set.
+            // syncByNo imports under batch id 0. getRefundBills returns null only for a timed
+            // batch fetch, so here refundOrderList is always set.
             ImportOrderResult importResult = insertIntoDb(apiModel.refundOrderList, cfg, 0);
             return importResult;
         }
@@ -212,9 +218,14 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 param["page"] = pageGetNum.ToString();
                 var model = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetAllRefundOrder(param);
-                // Records are added only when code is 0, but total and pageCount below are taken
-                // from any reply that has a result. So a failed page is skipped and paging still
-                // goes on.
+                // Records are added only when code is 0. A missing or failed reply during a
+                // timed batch fetch returns null, so that window is not recorded as done. For a
+                // fetch by number, total and pageCount below are taken from any reply that has a
+                // result, so a failed page is skipped and paging still goes on.
+                if ((model == null || model.code != 0) && batchModel != null)
+                {
+                    return null;
+                }
                 if (model != null && model.code == 0 && model.result.refundOrderList != null)
                 {
                     APIModel.refundOrderList.AddRange(model.result.refundOrderList);
