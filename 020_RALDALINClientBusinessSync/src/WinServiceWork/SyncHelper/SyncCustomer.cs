@@ -53,6 +53,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
           
                 SyncTag.setSyncCustomerState(true,cfg.shopID);
+                isSendFailMsg = false;
                 if (cfg.isSyncCustomer> 0)
                 {
                     // With multiple account databases enabled, the whole run goes to
@@ -394,6 +395,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 log.Caption = "Winform服务之SyncCustomer出错信息:" + store.GetJsonByObj();
                 log.Content.AppendNewLine(exx.Message);
                 log.WriteLog();
+                isSendFailMsg = true;
+                AddFail(db, qctconfig, store, exx.Message);
             }
         }
 
