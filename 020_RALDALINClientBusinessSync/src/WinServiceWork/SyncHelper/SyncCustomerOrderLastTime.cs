@@ -138,6 +138,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 log.Caption = "Winform服务之SyncCustomerOrderLastTime出错信息:" + list.GetJsonByObj();
                 log.Content.AppendNewLine(ex.Message);
                 log.WriteLog(LogType.Error);
+                setErpInfo(db, qctconfig, list, null);
             }
         }
 
