@@ -122,6 +122,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                         log.Caption = "Winform服务之SyncPriceTrack出错";
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Fatal);
+                        paraList.Clear();
+                        trace.Clear();
                     }
                 }
             }
