@@ -51,14 +51,14 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 paramsHeartBeat.Add("IsEncrypt", "1");
                 paramsHeartBeat.Add("HeartBeat", EncryptHelper.EncryptAES(extractHeartBeat.GetJsonByObj(), cfg.appSecret, cfg.appKey));
                 var resultHeartBeat = api.ExtractHeartBeatV2(paramsHeartBeat);
-                // A failed heartbeat is only logged; the config step below still runs when a
-                // result object came back.
+                // A failed heartbeat is only logged; the config step below runs only when the
+                // heartbeat succeeded.
                 if (resultHeartBeat == null || resultHeartBeat.code != 0)
                 {
                     WriteLog(cfg, "心跳包同步失败", resultHeartBeat?.message, null);
                 }
                 //返回有下发的结果时更新客户端对应的抽取配置文件后下一次请求才会使用新的抽单配置进行抽单
-                if (resultHeartBeat != null && !(resultHeartBeat.result is bool))
+                if (resultHeartBeat != null && resultHeartBeat.code == 0 && !(resultHeartBeat.result is bool))
                 {
                     // A bool result means nothing new was sent; any other payload is round-tripped
                     // through JSON into shopExtractConfig and overwrites the local file, so the
