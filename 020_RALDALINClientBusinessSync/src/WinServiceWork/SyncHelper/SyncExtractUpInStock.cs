@@ -181,7 +181,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             List<RaldalinUpInOrder> list = new List<RaldalinUpInOrder>();
 
             // Pages are read until an empty page comes back, or the loop's page limits are
-            // reached. The loop continues only while the next page index is at most 20 and below
+            // reached. The loop continues only while the next page index is at most 20 and at most
             // page.pageCount, so one run reads at most 20 pages of up to 500 rows each.
             do
             {
@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 pageParam.pageIndex++;
                 Thread.Sleep(10);
             }
-            while (pageParam.pageIndex <= 20 && pageParam.pageIndex < page.pageCount);
+            while (pageParam.pageIndex <= 20 && pageParam.pageIndex <= page.pageCount);
             if (list == null || list.Count == 0) return;
 
             // A missing or blank setting leaves upAllowWarehouse as an empty string.
