@@ -265,9 +265,9 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 _BeginDate = cfg.ExtractOrderStartTime;
             }
-            // The day count is end minus start in whole days. For example, an end nine days after
-            // the start gives 9, which covers the end day and the eight days before it.
-            daysCount = (fullRedoStatus.endDate.ToDateTimeNullable(DateTime.Now.Date).Value - _BeginDate).TotalDays.ToInt32IfNull(0);
+            // The day count is end minus start in whole days, plus one. For example, an end nine days
+            // after the start gives 10, which covers the end day and the nine days before it.
+            daysCount = (fullRedoStatus.endDate.ToDateTimeNullable(DateTime.Now.Date).Value - _BeginDate).TotalDays.ToInt32IfNull(0) + 1;
             startIdx = 0;
             standardDate = fullRedoStatus.endDate.ToDateTimeNullable(DateTime.Now.Date).Value;
 
@@ -359,7 +359,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 // A short pause between pages slows down the requests made to the ERP database.
                 Thread.Sleep(10);
 
-            } while (queryModel.pageIndex <= pageResult.pageCount);
+            } while (pageResult != null && queryModel.pageIndex <= pageResult.pageCount);
 
         }
 
