@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 {
                     doWork(cfg);
                 }
-                SyncTag.setSyncExtractGetDelOrderState(false, cfg.shopID);
+                SyncTag.setSyncExtractGetDelStockState(false, cfg.shopID);
 
                 writelog("ExtractDeleteStock 执行完成", cfg);
             }
