@@ -113,16 +113,17 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
                 List<RaldalinExtractOrderShareLog> orderSharelog;
                 List<RaldalinExtractOrderItemShareLog> orderShareItemlog;
-                // curWarningProducts is reassigned here, so only the lambda's copy changes; the
-                // warningProducts list that TimeCallBack later passes to SyncWarningProducts is
-                // the one created in doWork and is not filled by this call.
-                FilterExractOrder(cfg, curExtractDataDal, shareConfigSetting, datas, out orderSharelog, out orderShareItemlog, out curWarningProducts);
+                List<RaldalinExtractProductShareWarning> pageWarningProducts;
+                // The page's warnings are added to curWarningProducts, which is the warningProducts
+                // list that TimeCallBack later passes to SyncWarningProducts.
+                FilterExractOrder(cfg, curExtractDataDal, shareConfigSetting, datas, out orderSharelog, out orderShareItemlog, out pageWarningProducts);
+                curWarningProducts.AddRange(pageWarningProducts);
 
                 if (isWriteLog) { SyncUtils.ExtractRedoHelper.WriteRedoStatusFile(cfg.shopID, $"过滤无须分享的商品 - 完成 ； {pageIndex}/{pageCount}"); }
 
                 // This must run after FilterExractOrder, because it reads the share logs and the
                 // warning types that the filter has just produced.
-                SyncTotalCount(datas, orderSharelog, orderShareItemlog, curWarningProducts);
+                SyncTotalCount(datas, orderSharelog, orderShareItemlog, pageWarningProducts);
 
                 if (isWriteLog) { SyncUtils.ExtractRedoHelper.WriteRedoStatusFile(cfg.shopID, $"开始向服务器提交数据 ；{pageIndex}/{pageCount}"); }
 
@@ -342,6 +343,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 }
                 fun(pageList?.data, db, extractDataDal, warningProducts, pageIndex, pageCount);
                 pageIndex++;
+                param.pageIndex = pageIndex;
                 Thread.Sleep(10);//防止连接数过高
             } while (pageIndex <= pageCount && pageIndex <= dal.GetMaxPageIndex());
         }
