@@ -572,7 +572,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 parameters["page"] = page.ToString();
                 resultM = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).OrderGetAll(parameters);
-                if (resultM != null && resultM.code == 0 && resultM.result.orders!=null)
+                if (resultM != null && resultM.code == 0 && resultM.result != null && resultM.result.orders!=null)
                 {
                     result.orders.AddRange(resultM.result.orders);
                 }
