@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
         /// <summary>
         /// Reads the full price track 200 rows per page. It stops on an empty page or when the next
-        /// page index reaches the reported page count.
+        /// page index passes the reported page count.
         /// </summary>
         private void NormalSync(RaldalinConfig cfg)
         {
@@ -84,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 if (list != null && list.list != null && list.list.Count > 0)
                 {
                     pageIndex = pageIndex + 1;
-                    goon = pageIndex < pagecount;
+                    goon = pageIndex <= pagecount;
                     // Only rows that differ from the locally stored records are uploaded, so a
                     // page with no changes sends nothing.
                     var unSyncList = new RaldalinPriceTraceDal().CompareModify(db, cfg.shopID, list.list);
