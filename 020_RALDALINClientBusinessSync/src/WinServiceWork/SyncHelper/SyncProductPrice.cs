@@ -121,7 +121,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 groupTask.Add(dt);
                 para.pageIndex++;
 
-            } while (para.pageIndex < count && para.pageIndex <= maxPageIndex);
+            } while (para.pageIndex <= count && para.pageIndex <= maxPageIndex);
 
             List<Task> tasks = new List<Task>();
             foreach (var item in groupTask)
