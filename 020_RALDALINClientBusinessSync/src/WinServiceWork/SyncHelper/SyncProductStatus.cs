@@ -115,10 +115,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     if (!shelveStr.IsNullOrEmpty())
                     {
                         var shTmpList = EcPlusProductStatus(raldalinServiceAPI, shelveStr, raldalinConfig, 1);
-                        // The whole page, both groups, is updated from each call's single reply,
-                        // so every item gets the result of the later call when both strings are
-                        // non-empty.
-                        foreach (var item in batchCode)
+                        // Only the items of this group are updated from the call's reply.
+                        foreach (var item in batchCode.Where(p => p.IsStop == 1))
                         {
                             setErpDeleteProduct(db, item, shTmpList, raldalinConfig);
                         }
@@ -126,7 +124,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     if (!undercarriageStr.IsNullOrEmpty())
                     {
                         var unTmpList = EcPlusProductStatus(raldalinServiceAPI, undercarriageStr, raldalinConfig, 0);
-                        foreach (var item in batchCode)
+                        foreach (var item in batchCode.Where(p => p.IsStop == 0))
                         {
                             setErpDeleteProduct(db, item, unTmpList, raldalinConfig);
                         }
