@@ -616,8 +616,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                         {
                             // Each item is matched to its returned goods by outer id, which must
                             // be built exactly as when the request was sent; an item with no match
-                            // throws.
-                            item.EcShopSkuID = result.result.goods.Find(x => x.outID == SyncTool.GetProductFZOutID(item)).skuID.ToString();
+                            // keeps its stored SKU id.
+                            item.EcShopSkuID = result.result.goods.Find(x => x.outID == SyncTool.GetProductFZOutID(item))?.skuID.ToString() ?? item.EcShopSkuID;
                         }
                     }
 
@@ -703,9 +703,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 ParamGoods paramgoods = new ParamGoods();
                 paramgoods.outID = SyncTool.GetProductNormalOutID(item);
-                // Unlike the colour/size builders, this has no guard for an empty SKU id; a null
-                // id throws.
-                paramgoods.goodsID = item.EcShopSkuNo.EndsWith(item.EcShopSkuID.ToString()) ? "0" : item.EcShopSkuID.ToString();
+                // As in the colour/size builders, an empty SKU id sends goodsID "0".
+                paramgoods.goodsID = string.IsNullOrWhiteSpace(item.EcShopSkuID) || item.EcShopSkuNo.EndsWith(item.EcShopSkuID.ToString()) ? "0" : item.EcShopSkuID.ToString();
                 paramgoods.goodsNo = item.EcShopSkuNo;
                 paramgoods.goodsName = item.EcShopSkuName;
                 // Only a null item barcode falls back to the product barcode; an empty string is
@@ -809,9 +808,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             Dictionary<string, string> sysDictionary = new Dictionary<string, string>();
             sysDictionary["skuID"] = skuID;
             CoreAPIResult<SkuListResult> result = raldalinApi.GetSkuList(sysDictionary);
-            // The result field is read without a check, so a failed call with no result throws
-            // here.
-            if (result.result.skuList != null)
+            // A failed call with no result skips the reformatting and is returned as is.
+            if (result != null && result.result != null && result.result.skuList != null)
             {
                 foreach (var item in result.result.skuList)
                 {
