@@ -3,6 +3,7 @@ using RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper;
 using RALDALIN.Client.Infrastructure.Extension;
 using RALDALIN.Client.Model;
 using RALDALIN.SDK.HH;
+using System;
 using System.Linq;
 
 namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
@@ -84,6 +85,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     {
                         errorMsg = ex.Message;
                     }
+                    catch (Exception ex)
+                    {
+                        errorMsg = ex.Message;
+                    }
                     finally
                     {
                         dal.ConsumeNoticeBaseInfoList(notice, errorMsg);
@@ -120,6 +125,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         NoticeBillEvent(config, vchtype.ToString(), notice.GetJsonByObj());
                     }
                     catch (BusinessException ex)
+                    {
+                        errorMsg = ex.Message;
+                    }
+                    catch (Exception ex)
                     {
                         errorMsg = ex.Message;
                     }
