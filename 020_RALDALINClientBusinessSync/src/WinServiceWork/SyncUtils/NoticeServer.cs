@@ -154,7 +154,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     string errorMsg = null;
                     try
                     {
-                        NoticeBaseInfoEvent(config, cMode.ToString(), notice.GetJsonByObj());             
+                        if (!NoticeBaseInfoEvent(config, cMode.ToString(), notice.GetJsonByObj()))
+                        {
+                            errorMsg = "基础信息同步失败";
+                        }
                     }
                     catch (BusinessException ex)
                     {
@@ -204,6 +207,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         NoticeBillEvent(config, vchtype.ToString(), notice.GetJsonByObj());
                     }
                     catch (BusinessException ex)
+                    {
+                        errorMsg = ex.Message;
+                    }
+                    catch (Exception ex)
                     {
                         errorMsg = ex.Message;
                     }
