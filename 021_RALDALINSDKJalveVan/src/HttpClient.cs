@@ -93,7 +93,11 @@ namespace RALDALIN.SDK.JalveVan
             catch (WebException webEx)
             {
                 // webEx.Response is null for failures with no HTTP response, such as a timeout or
-                // DNS error, and then the using block throws.
+                // DNS error, and then the original WebException is rethrown.
+                if (webEx.Response == null)
+                {
+                    throw;
+                }
                 using (var response = webEx.Response)
                 {
                     using (Stream data = response.GetResponseStream()) 
