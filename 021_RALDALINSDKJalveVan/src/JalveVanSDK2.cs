@@ -56,15 +56,18 @@ namespace RALDALIN.SDK.JalveVan
         /// <returns></returns>
         public ResultBase<TokenResult> GetPerpetualUserToken(string tempCode)
         {
-            // Method is a shared field, so after this call the instance stays on GET and later
-            // Request calls also go out as GET until something sets it back.
+            // Method is a shared field, so it is set back after this call and later
+            // Request calls keep the method they had before.
+            string previousMethod = http.Method;
             http.Method = "GET";
+            http.Content = "";
             // callbackUrl and tempCode are concatenated without URL encoding, so any '&', '?' or
             // '#' in them would split the query string.
             http.requestUrl = http.appUrl + "/auth/v2/getToken?redirectUri="+ callbackUrl + "&code=" + tempCode + "&grantType=authorization_code";
             // The body is whatever the server returned, including error bodies, which SysncRequest
             // reads from the WebException.
-            string resultStr = http.SysncRequest();
+            string resultStr;
+            try { resultStr = http.SysncRequest(); } finally { http.Method = previousMethod; }
             return resultStr.ParseFormJson<ResultBase<TokenResult>>();
         }
         /// <summary>
@@ -74,10 +77,13 @@ namespace RALDALIN.SDK.JalveVan
         /// <returns></returns>
         public ResultBase<TokenResult> GetRefreshToken(string refreshToken)
         {
+            string previousMethod = http.Method;
             http.Method = "GET";
+            http.Content = "";
             // refreshToken goes into the query unencoded, like the code in GetPerpetualUserToken.
             http.requestUrl = http.appUrl + "/auth/v2/refreshToken?grantType=refresh_token&refreshToken=" + refreshToken;
-            string resultStr = http.SysncRequest();
+            string resultStr;
+            try { resultStr = http.SysncRequest(); } finally { http.Method = previousMethod; }
             return resultStr.ParseFormJson<ResultBase<TokenResult>>();
         }
         /// <summary>
