@@ -35,6 +35,7 @@ namespace RALDALIN.IM
         {
             ThreadPool.QueueUserWorkItem(x =>
             {
+                lock (socket)
                 try
                 {
                     // A message is whatever bytes are available at that moment. There is no
@@ -122,6 +123,7 @@ namespace RALDALIN.IM
                 {
                     // A socket that polls readable but has no bytes available means the peer
                     // closed the connection.
+                    lock (socket)
                     if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
                     {
                         socket.Close();
