@@ -50,8 +50,8 @@ namespace RALDALIN.Socket
 
             //获取服务器IP地址
             IPAddress[] address = Dns.GetHostAddresses(this.serverAddress);
-            // The socket is IPv4, so the first resolved address must be IPv4.
-            ipep = new IPEndPoint(address[0], this.serverPort);//对服务器口
+            // The socket is IPv4, so the first resolved IPv4 address is used.
+            ipep = new IPEndPoint(Array.Find(address, a => a.AddressFamily == AddressFamily.InterNetwork), this.serverPort);//对服务器口
             _socket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
             if (localPort > 0)
@@ -157,7 +157,7 @@ namespace RALDALIN.Socket
         public void sendMsg(Message.Message msg, IPEndPoint ipep)
         {
             byte[] packet = new byte[bufferSize];
-            packet = Encoding.ASCII.GetBytes(Tool.GetJsonByObj(msg));
+            packet = Encoding.UTF8.GetBytes(Tool.GetJsonByObj(msg));
             var e = new SocketAsyncEventArgs
             {
                 RemoteEndPoint = ipep
