@@ -85,12 +85,21 @@ namespace RALDALIN.Socket
         private void BeginReceive(SocketAsyncEventArgs e)
         {
             //开始异步接受数据
-            if (!_socket.ReceiveFromAsync(e))
+            var socket = _socket;
+            if (socket == null)
+                return;
+            try
             {
-                ThreadPool.QueueUserWorkItem(_ =>
+                if (!socket.ReceiveFromAsync(e))
                 {
-                    ReceiveCompleted(this, e);
-                });
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        ReceiveCompleted(this, e);
+                    });
+                }
+            }
+            catch (ObjectDisposedException)
+            {
             }
         }
         private void ReceiveCompleted(object sender, SocketAsyncEventArgs e)
@@ -100,7 +109,7 @@ namespace RALDALIN.Socket
                 if (e.BytesTransferred > 0 && e.SocketError == SocketError.Success)
                 {
 
-                    var dataModel = System.Text.Encoding.ASCII.GetString(e.Buffer, 0, e.BytesTransferred).ParseFormJson<Message.Message>();
+                    var dataModel = System.Text.Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred).ParseFormJson<Message.Message>();
                     //检查消息和来源是否存在
                     if (dataModel != null && !string.IsNullOrEmpty(dataModel.f))
                     {
@@ -149,7 +158,7 @@ namespace RALDALIN.Socket
         public void sendMsg(Message.Message msg, UdpSession target)
         {
             byte[] sendBytes = new byte[1024000];
-            sendBytes = System.Text.Encoding.ASCII.GetBytes(msg.GetJsonByObj());
+            sendBytes = System.Text.Encoding.UTF8.GetBytes(msg.GetJsonByObj());
             var e = new SocketAsyncEventArgs();
             e.RemoteEndPoint = target.RemoteEndPoint;
             e.Completed += OnCompleted;
