@@ -1474,8 +1474,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                     details.goodsorderid = "";
                     details.blockno = item.batchNumber;
                     details.prodate = item.manufactureDate;
-                    details.UsefulEndDate = detailSplitCode + item.validityDate;
-                    details.GoodsBatchID = detailSplitCode;
+                    details.UsefulEndDate = item.validityDate;
+                    details.GoodsBatchID = "";
                 }
 
                 //入库明细信息（明细关联行）
