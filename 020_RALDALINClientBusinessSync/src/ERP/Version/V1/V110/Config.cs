@@ -40,7 +40,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V110
                 // while the bracketed copy doubles "]".
                 sb.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{1}]..V1ZTInfo", dt.Rows[i]["name"].ToString().Replace("'", "''"), dt.Rows[i]["name"].ToString().Replace("]", "]]"));
                 sb.AppendLine("");
-                DataRow dr = db.GetDataRow(sb.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 // Null means the database has no V1ZTInfo table and is skipped.
                 if (dr != null)
                 {

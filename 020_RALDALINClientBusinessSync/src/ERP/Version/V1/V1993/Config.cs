@@ -35,7 +35,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V1.V1993
                 SqlStr.AppendLine("");
                 // GetDataRow returns null when the database has no V1ZTInfo. Only the first ledger
                 // row of each database is taken.
-                DataRow dr = db.GetDataRow(SqlStr.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(SqlStr.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dr != null)
                 {
                     zt = new ZTModel();
