@@ -535,7 +535,7 @@ b.code as ErpBtypeNo,b.name as ErpBtypeName,qc.CreateTime";
                       select 
                         Id as Brec,cast(Id as varchar) as BtypeID,'' as ParID,Code as BUserCode,Name as BFullName,0 as Soncount,
                         cast(idsaleman  as varchar) as EtypeId,cast(idsaledepartment  as varchar) as DtypeId
-                        from cust_supplier where khbh in (
+                        from cust_supplier where id in (
                     select top(1) ErpBtypeID from raldalin_sys_data..RaldalinCustomerRelations where EcShopStoreID=@userid  and shopID=@shopID
                 ) ";
 
