@@ -454,8 +454,9 @@ qp. ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime,qp.shopId"
                 ", PriceType[cfg.PriceType], PriceType[cfg.MktPriceType], PriceType[cfg.CostPriceType], "raldalin_sys_data..", cfg.shopID, "raldalin_sys_data..", cfg.shopID, cfg.shopID,
                  PriceType[cfg.PriceType], PriceType[cfg.MktPriceType], PriceType[cfg.CostPriceType], where);
             db.AddSelect(string.Format("({0})y", sql), "y.ErpProductID");
-            // Every row has PriceUpdateTime 0, so this sort gives no defined order within a page.
-            db.SortColumnNames = "y.PriceUpdateTime asc";
+            // Every row has PriceUpdateTime 0, so rows are sorted on the key column to keep page
+            // order stable.
+            db.SortColumnNames = "y.ErpProductID asc";
             db.PageSize = pageSize;
             return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
         }
