@@ -334,7 +334,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
             string comment = OrderImportUtil.GetCommentStr(index, cfg, 255);
             // Points-exchange orders get a marker appended to the memo so they can be told apart
             // in the ERP.
-            if (index.buyerMemo.Contains("积分换购"))
+            if (index.buyerMemo != null && index.buyerMemo.Contains("积分换购"))
             {
                 comment = comment + "【积分换购】";
             }
