@@ -279,16 +279,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             bool IsSearchAll = (ReasonTypeArray.Length == 0 || ReasonTypeArray.Contains("0") || ReasonTypeArray.Contains(""));
             StringBuilder sbSql = new StringBuilder();
             // New customers have no relation row for this shop and no failure row. Their code and
-            // name must also be unique among leaf units, because duplicates are reported only
-            // under reason 4.
+            // name must also be unique among customer leaf units, because duplicates are reported
+            // only under reason 4.
             if (IsSearchAll || ReasonTypeArray.Contains("1"))
             {
                 sbSql.Append(string.Format(@" select b.S_ID as ErpBtypeID,b.u_Code as ErpBtypeNo,b.u_Name as ErpBtypeName,b.mobileTel as ErpBtypeTel,
                 b.Areceive as YsTotal,b.APayDue as YfTotal,1 as Reason,0 as EcShopStoreID,'新增' as message
                 from Units b LEFT JOIN {0}RaldalinCustomerRelations qc on qc.ErpBtypeID=b.S_ID and qc.shopID={1}
                 left join {2}RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.S_ID and qpf.shopID={3}
-                left join (select u_Code,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 GROUP BY b.u_Code )g1 on g1.u_Code=b.u_Code and g1.num>1
-                left join (select u_Name,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 GROUP BY b.u_Name )g2 on g2.u_Name=b.u_Name and g2.num>1
+                left join (select u_Code,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 and (b.UnitClass = '客户' or b.UnitClass = '两者皆是') GROUP BY b.u_Code )g1 on g1.u_Code=b.u_Code and g1.num>1
+                left join (select u_Name,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 and (b.UnitClass = '客户' or b.UnitClass = '两者皆是') GROUP BY b.u_Name )g2 on g2.u_Name=b.u_Name and g2.num>1
                 where b.s_Syb != -1 and b.s_SonCount=0 and qc.ErpBtypeID is NULL  and qpf.ErpBtypeID is null
                 and g1.u_Code is null and g2.u_Name is null
                 and (b.UnitClass = '客户' or b.UnitClass = '两者皆是')
@@ -307,8 +307,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
                  b.Areceive as YsTotal,b.APayDue as YfTotal,2 as Reason,qc.EcShopStoreID,'修改' as message
                  from Units b LEFT JOIN {0}RaldalinCustomerRelations qc on qc.ErpBtypeID=b.S_ID and qc.shopID={1}
                  left join {2}RaldalinCustomerFail qpf on qpf.ErpBtypeID=b.S_ID and qpf.shopID={3}
-                left join (select u_Code,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 GROUP BY b.u_Code )g1 on g1.u_Code=b.u_Code and g1.num>1
-                left join (select u_Name,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 GROUP BY b.u_Name )g2 on g2.u_Name=b.u_Name and g2.num>1
+                left join (select u_Code,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 and (b.UnitClass = '客户' or b.UnitClass = '两者皆是') GROUP BY b.u_Code )g1 on g1.u_Code=b.u_Code and g1.num>1
+                left join (select u_Name,count(0) as num from Units b where b.s_Syb != -1 and b.s_SonCount=0 and (b.UnitClass = '客户' or b.UnitClass = '两者皆是') GROUP BY b.u_Name )g2 on g2.u_Name=b.u_Name and g2.num>1
                  where b.s_Syb != -1 and b.s_SonCount=0 and qc.ErpBtypeID is not NULL and qpf.ErpBtypeID is null
                  and (b.u_Name!= qc.ErpBtypeName Or b.u_Code!=qc.ErpBtypeNo or isnull(b.Areceive,0)!=isnull(qc.YsTotal,0) or isnull(b.APayDue,0)!=isnull(qc.YfTotal,0) )
                  and g1.u_Code is null and g2.u_Name is null

@@ -96,7 +96,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             //关联客户
             var relCustomer = $" and  EXISTS(  select ID from raldalin_sys_data..RaldalinCustomerSelect where ( erpCustomerId=b.s_FullID or erpCustomerId=LEFT(b.s_ParentID,len(erpCustomerId)) ) and shopId={cfg.shopID})";
             //存在重复编码
-            var repeatedCodes = " and NOT  EXISTS( select u_Code from Units b1 where b1.s_Syb != -1 and b1.s_SonCount=0 and b.u_code=b1.u_code and b.s_id!=b1.s_id )";
+            var repeatedCodes = " and NOT  EXISTS( select u_Code from Units b1 where b1.s_Syb != -1 and b1.s_SonCount=0 and (b1.UnitClass = '客户' or b1.UnitClass = '两者皆是') and b.u_code=b1.u_code and b.s_id!=b1.s_id )";
             System.Text.StringBuilder btypeInfoSql = new System.Text.StringBuilder();
             bool reasonParam = (issex || (stype.Contains("1")));
             if (reasonParam)
