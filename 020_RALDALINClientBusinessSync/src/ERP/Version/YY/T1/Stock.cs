@@ -42,7 +42,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
             // quantity 0 so the shop clears it.
             string sql = string.Format(@"select {0} 
             qp.EcShopSkuID,qs.EcShopStorageID,qp.OwnerID,gs.prod_Number1 as Qty,1 as type
-            from a_vw_StorProdStorage gs
+            from (SELECT stor_ID,Prod_ID,SUM(av.prod_Number1) AS prod_Number1 FROM a_vw_StorProdStorage av GROUP BY stor_ID,Prod_ID) gs
             LEFT JOIN product p on p.s_ID=gs.Prod_ID 
             LEFT JOIN StorHouse s on s.s_ID=gs.stor_ID
             LEFT JOIN {1}RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={2}
@@ -314,7 +314,7 @@ s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,qs.CreateTime";
             string str = @"(select 
             qp.EcShopSkuID,p.u_Code as ErpProductNo,p.u_Name as ErpProductName,qp.OwnerID,
             qs.EcShopStorageID,s.u_Code as ErpStorageNo,s.u_Name as ErpStorageName,gs.prod_Number1 as Qty,1 as type 
-            from a_vw_StorProdStorage gs
+            from (SELECT stor_ID,Prod_ID,SUM(av.prod_Number1) AS prod_Number1 FROM a_vw_StorProdStorage av GROUP BY stor_ID,Prod_ID) gs
             LEFT JOIN product p on p.s_ID=gs.Prod_ID 
             LEFT JOIN StorHouse s on s.s_ID=gs.stor_ID
             LEFT JOIN {2}RaldalinProductRelations qp on qp.ErpProductID=p.s_ID and qp.shopID={0}
