@@ -711,8 +711,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 // taxmoney 1.30 and taxtotal 11.30.
                 var unitInfoArr = ptypePriceInfo.Select("u_id=" + unitId);
                 var UnitInfo = unitInfoArr.FirstOrDefault();
-                zsPrice = UnitInfo["retailprice"].ToDecimalIfNull(0);
-                taxRate = UnitInfo["TaxRate"].ToDecimalIfNull(0) / 100;
+                if (UnitInfo != null)
+                {
+                    zsPrice = UnitInfo["retailprice"].ToDecimalIfNull(0);
+                    taxRate = UnitInfo["TaxRate"].ToDecimalIfNull(0) / 100;
+                }
             }
 
 
@@ -1136,15 +1139,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 db.AddInParam("discount", 1);
                 decimal retailPrice = price;
                 decimal taxRate = 0;
-                // When the product has price rows, the retail price and percentage tax rate come
-                // from the row for the chosen unit; otherwise the return price is used with no
+                // When the product has a price row for the chosen unit, the retail price and
+                // percentage tax rate come from it; otherwise the return price is used with no
                 // tax.
                 if (ptypePriceInfo != null)
                 {
                     var unitInfoArr = ptypePriceInfo.Select("u_id=" + unitId);
                     var UnitInfo = unitInfoArr.FirstOrDefault();
-                    retailPrice = UnitInfo["retailprice"].ToDecimalIfNull(0);
-                    taxRate = UnitInfo["TaxRate"].ToDecimalIfNull(0) / 100;
+                    if (UnitInfo != null)
+                    {
+                        retailPrice = UnitInfo["retailprice"].ToDecimalIfNull(0);
+                        taxRate = UnitInfo["TaxRate"].ToDecimalIfNull(0) / 100;
+                    }
                 }
                 var taxtotal = Math.Round(total * taxRate, 2);
                 var taxprice = price * taxRate + price;
