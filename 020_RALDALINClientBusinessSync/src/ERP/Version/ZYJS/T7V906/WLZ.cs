@@ -94,6 +94,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
                 };
                 var viewM = new BTypeWLZModel()
                 {
+                    erpBTypeId = item.BtypeID,
                     userCode = item.BUserCode.ToStringIfNull(""),
                     userName = item.BFullName.ToStringIfNull("")
                 };
