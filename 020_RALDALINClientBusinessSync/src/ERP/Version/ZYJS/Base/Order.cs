@@ -576,7 +576,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 var retailPrice = Convert.ToDecimal(unitInfo.ext1);//零售价默认取出转换率为1的商品零售价
                 var unitId = unitInfo.unitId;
 
-                decimal taxRate = ptypeInfoArr.Rows[0]["TaxRate"].ToDecimalIfNull();
+                decimal taxRate = ptypeInfoArr.Rows[0]["TaxRate"].ToDecimalIfNull() / 100;
                 decimal price = details[i].price.ToDecimal(0);
                 decimal quantity = details[i].qty.ToDecimal(0);
                 decimal total = details[i].total.ToDecimal(0);

@@ -188,7 +188,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 var retailprice = Convert.ToDecimal(unitAdpterModel.ext1);
                 var unitId = unitAdpterModel.unitId;
                 // Rows[0] is safe here because the empty-table case already returned above.
-                decimal taxRate = ptypeTable.Rows[0]["TaxRate"].ToDecimalIfNull(0);
+                decimal taxRate = ptypeTable.Rows[0]["TaxRate"].ToDecimalIfNull(0) / 100;
                 decimal price = details[i].price.ToDecimal(0);
                 decimal qty = details[i].qty.ToDecimal(0);
                 decimal total = details[i].total.ToDecimal(0);
@@ -217,9 +217,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 db.AddInParam("price", price);
                 db.AddInParam("total", total);
                 db.AddInParam("discount", 1);
-                // Worked example: total 100.00 and a TaxRate column value of 0.13 give taxMoney
-                // 13.00 and taxtotal 113.00. The value from the product row is used as it stands,
-                // with no division by 100.
+                // Worked example: total 100.00 and a TaxRate column value of 13 give taxMoney
+                // 13.00 and taxtotal 113.00; the product's percentage rate is divided by 100.
                 decimal taxMoney = Math.Round(total * taxRate, 2);
                 decimal taxPrice = price * taxRate + price;//价税合计
                 db.AddInParam("discountprice", price);
