@@ -582,8 +582,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 decimal total = details[i].total.ToDecimal(0);
 
                 // When the matched unit is not the base unit, price and quantity switch to the
-                // order's max-unit values; the quantity parameter still uses the item's own qty,
-                // while the retail total uses the converted one.
+                // order's max-unit values; the quantity parameter and the retail total use the
+                // converted quantity.
                 if (unitInfo.Rate != 1)
                 {
                     price = details[i].maxPrice.ToDecimal(0);
@@ -599,7 +599,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 db.AddInParam("a_id", 0);
                 db.AddInParam("p_id", ptypeRec);
                 db.AddInParam("batchno", "");
-                db.AddInParam("quantity", details[i].qty.ToDecimal());
+                db.AddInParam("quantity", Qty);
                 db.AddInParam("costprice", details[i].mktPrice.ToDecimalIfNull());
                 db.AddInParam("costtotal", details[i].mktPrice.ToDecimalIfNull() * details[i].qty.ToDecimalIfNull());
                 db.AddInParam("price", price);
