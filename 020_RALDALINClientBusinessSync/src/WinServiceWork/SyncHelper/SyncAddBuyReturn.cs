@@ -172,7 +172,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 dict["page"] = pageNow.ToString();
                 var models =new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetBuyReturnList(dict);
-                if (models != null && models.code == 0 && models.result.buyReturns != null)
+                if (models != null && models.code == 0 && models.result != null && models.result.buyReturns != null)
                 {
                     result.buyReturns.AddRange(models.result.buyReturns);
                 }

@@ -226,7 +226,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 {
                     return null;
                 }
-                if (model != null && model.code == 0 && model.result.refundOrderList != null)
+                if (model != null && model.code == 0 && model.result != null && model.result.refundOrderList != null)
                 {
                     APIModel.refundOrderList.AddRange(model.result.refundOrderList);
                 }
@@ -588,7 +588,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 param["page"] = pageGetNum.ToString();
                 var model = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetPayList(param);
-                if (model != null && model.code == 0 && model.result.pays != null)
+                if (model != null && model.code == 0 && model.result != null && model.result.pays != null)
                 {
                     APIModel.pays.AddRange(model.result.pays);
                 }

@@ -152,7 +152,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 operators["page"] = pageIndex.ToString();
                 result = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).OrderGetAll(operators);
 
-                if (result != null && result.code == 0 && result.result.orders != null) //调用成功，并且返回订单列表
+                if (result != null && result.code == 0 && result.result != null && result.result.orders != null) //调用成功，并且返回订单列表
                 {
                     orderList.orders.AddRange(result.result.orders);
                 }               

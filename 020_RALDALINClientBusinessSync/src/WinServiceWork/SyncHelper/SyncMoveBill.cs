@@ -179,7 +179,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 var res = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetMoveBill(apiParams);
                 // Rows are kept only when code is 0, but the page count is read from any non-null
                 // result, so a failed page does not stop paging.
-                if (res != null && res.code == 0 && res.result.moveBillList != null)
+                if (res != null && res.code == 0 && res.result != null && res.result.moveBillList != null)
                 {
                     movebillResult.moveBillList.AddRange(res.result.moveBillList);
                 }
