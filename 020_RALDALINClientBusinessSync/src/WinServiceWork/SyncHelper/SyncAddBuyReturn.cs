@@ -166,12 +166,16 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             var pageNow = 1;//当前页数
             var pageCount = 0;//总页数
             // The first page is always requested; later pages follow only while the page count
-            // reported by the last reply is at least the next page number. A failed first reply
-            // leaves pageCount at 0 and ends the loop.
+            // reported by the last reply is at least the next page number. A failed reply in a
+            // timed fetch returns null, so no page of the window is lost.
             do
             {
                 dict["page"] = pageNow.ToString();
                 var models =new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetBuyReturnList(dict);
+                if ((models == null || models.code != 0) && batchModel != null)
+                {
+                    return null;
+                }
                 if (models != null && models.code == 0 && models.result != null && models.result.buyReturns != null)
                 {
                     result.buyReturns.AddRange(models.result.buyReturns);

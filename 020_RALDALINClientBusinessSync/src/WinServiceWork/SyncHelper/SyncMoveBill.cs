@@ -177,8 +177,13 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             {
                 apiParams["page"] = currentPage.ToString();
                 var res = new RaldalinServiceAPI(cfg.appSecret, cfg.AccessToken, cfg.shopID).GetMoveBill(apiParams);
-                // Rows are kept only when code is 0, but the page count is read from any non-null
-                // result, so a failed page does not stop paging.
+                // A failed reply in a timed fetch returns null, so no page of the window is lost.
+                // For a fetch by number, rows are kept only when code is 0, but the page count is
+                // read from any non-null result, so a failed page does not stop paging.
+                if ((res == null || res.code != 0) && batchModel != null)
+                {
+                    return null;
+                }
                 if (res != null && res.code == 0 && res.result != null && res.result.moveBillList != null)
                 {
                     movebillResult.moveBillList.AddRange(res.result.moveBillList);
