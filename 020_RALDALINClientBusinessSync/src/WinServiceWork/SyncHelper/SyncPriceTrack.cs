@@ -462,6 +462,8 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                         log.Caption = $"Winform服务之{this.GetType().Name}出错";
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
+                        slist.Clear();
+                        llist.Clear();
                     }
                 }
             }
