@@ -117,12 +117,12 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                     groupTask.Add(list);
                 }
                 // The page count from the latest query decides when the loop ends. It continues
-                // while the next index is below pageCount, so with pageCount 3, pages 1 and 2 are
+                // while the next index is at most pageCount, so with pageCount 3, pages 1 to 3 are
                 // read.
                 count = data.pageCount;
                 para.pageIndex++;
 
-            } while (para.pageIndex < count && para.pageIndex <= maxPageIndex);
+            } while (para.pageIndex <= count && para.pageIndex <= maxPageIndex);
 
             foreach (var item in groupTask)
             {
