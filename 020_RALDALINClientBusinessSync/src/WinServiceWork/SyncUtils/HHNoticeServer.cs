@@ -79,7 +79,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     try
                     {
                         var noticeJson = notice.GetJsonByObj();
-                        NoticeBaseInfoEvent(config, cMode.ToString(), noticeJson);
+                        if (!NoticeBaseInfoEvent(config, cMode.ToString(), noticeJson))
+                        {
+                            errorMsg = "基础信息同步失败";
+                        }
                     }
                     catch (BusinessException ex)
                     {
@@ -122,7 +125,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     string errorMsg = null;
                     try
                     {
-                        NoticeBillEvent(config, vchtype.ToString(), notice.GetJsonByObj());
+                        if (!NoticeBillEvent(config, vchtype.ToString(), notice.GetJsonByObj()))
+                        {
+                            errorMsg = "单据同步失败";
+                        }
                     }
                     catch (BusinessException ex)
                     {

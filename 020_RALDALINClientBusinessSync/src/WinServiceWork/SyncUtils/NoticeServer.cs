@@ -204,7 +204,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     string errorMsg = null;
                     try
                     {
-                        NoticeBillEvent(config, vchtype.ToString(), notice.GetJsonByObj());
+                        if (!NoticeBillEvent(config, vchtype.ToString(), notice.GetJsonByObj()))
+                        {
+                            errorMsg = "单据同步失败";
+                        }
                     }
                     catch (BusinessException ex)
                     {
