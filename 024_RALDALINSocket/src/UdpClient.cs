@@ -103,7 +103,7 @@ namespace RALDALIN.Socket
           
             if (e.BytesTransferred > 0 && e.SocketError == SocketError.Success)
             {
-                string s = Encoding.ASCII.GetString(e.Buffer, 0, e.BytesTransferred);
+                string s = Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred);
 
                 //使用对应的回调事件，将信息回调到UI中
                 if (OnReceive != null)
