@@ -64,7 +64,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
                       + ("', 'yyyy-mm-dd hh24:mi:ss'),TO_DATE('")
                       + order.BillUpdateTime.ToDateTimeStr(order.BillCreateTime.ToDateTimeIfNull(default(DateTime)))
                       + (string.Format("', 'yyyy-mm-dd hh24:mi:ss'),{0},{1},:OriginalInfo,:EcOrderNo,:EcUserCode,:EcUserName,{2},1,:Message,:ReqParam,:Response", getTimeFunction, getTimeFunction, order.IsSync))
-                      + string.Format(",TO_DATE('{0:yyyy-MM-dd HH:mm:ss}','yyyy-mm-dd hh24:mi:ss'),{1:f4},{2}, {3},{4:f4},{5},{6:f4}", order.BillDate, order.DetailQty, order.DetailSkuCount, order.DetailRowCount, order.DetailTotal, order.ShareStatus, order.SharedDetailQty)
+                      + string.Format(",TO_DATE('{0}','yyyy-mm-dd hh24:mi:ss'),{1:f4},{2}, {3},{4:f4},{5},{6:f4}", order.BillDate.ToDateTimeStr(), order.DetailQty, order.DetailSkuCount, order.DetailRowCount, order.DetailTotal, order.ShareStatus, order.SharedDetailQty)
                       + string.Format(",{0:f4},{1},{2},{3:f4},{4:f4},{5}", order.SharedDetailTotal, order.SharedSkuCount, order.SharedDetailRowCount, order.UnShareBrandQty, order.UnShareBrandTotal, order.UnShareBrandSkuCount)
                       + string.Format(",{0},{1:f4},{2:f4},{3},{4})", order.UnShareBrandRowCount, order.SharedUnBrandQty, order.SharedUnBrandTotal, order.SharedUnBrandSkuCount, order.SharedUnBrandRowCount);
 
