@@ -138,9 +138,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 
 		public virtual bool UpdateState(IDataBase db, int logId, int status, string orderId, string shopId)
 		{
-			// Writes to RALDALINOrderLog, not QCTABillLog, with an ERP number derived from orderId
-			// and shopId.
-			string sql = "update RALDALINOrderLog set [status]=@status,ErpOrderId=@ErpOrderId where Id=@logId";
+			// Writes to QCTABillLog, with an ERP number derived from orderId and shopId.
+			string sql = "update QCTABillLog set [status]=@status,ErpPayNO=@ErpOrderId where Id=@logId";
 			// A shopId that is null falls back to 0 when the ERP number is derived.
 			string erpNumber = OrderImportUtil.getErpNumber(orderId, ObjectExtensions.ToInt32IfNull(shopId, 0));
 			db.AddInParam("logId", logId);
