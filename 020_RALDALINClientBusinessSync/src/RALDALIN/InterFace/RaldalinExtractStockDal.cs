@@ -169,14 +169,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         /// <param name="item"></param>
         protected virtual void removeMutilErrorStock(IDataBase db, List<RaldalinExtractStock> extractStockList, RaldalinExtractStock item)
         {
-            db.AddInParam("ErpProductId", item.ErpProductId);
-            db.AddInParam("WarehouseId", item.WarehouseId);
-            db.AddInParam("JobNumber", item.JobNumber);
-            db.AddInParam("UsefulEndDate", item.UsefulEndDate);
-            db.AddInParam("OutFactoryDate", item.OutFactoryDate);
+            db.AddInParam("ErpProductId", item.ErpProductId.ToStringIfNull().Trim());
+            db.AddInParam("WarehouseId", item.WarehouseId.ToStringIfNull().Trim());
+            db.AddInParam("JobNumber", item.JobNumber.ToStringIfNull().Trim());
+            db.AddInParam("UsefulEndDate", item.UsefulEndDate.ToStringIfNull().Trim());
+            db.AddInParam("OutFactoryDate", item.OutFactoryDate.ToStringIfNull().Trim());
             // Every stored row with this key in the shop is deleted, not just the extras, so the
-            // item is inserted again later as a single new row.
-            db.ExecSQL($" DELETE FROM {dbName}RaldalinExtractStock WHERE ErpProductId=@ErpProductId and WarehouseId=@WarehouseId and JobNumber=@JobNumber and UsefulEndDate=@UsefulEndDate and OutFactoryDate=@OutFactoryDate AND shopId={item.ShopId}");
+            // item is inserted again later as a single new row. Like the in-memory match below,
+            // values are trimmed and null counts as empty.
+            db.ExecSQL($" DELETE FROM {dbName}RaldalinExtractStock WHERE LTRIM(RTRIM(ISNULL(ErpProductId,'')))=@ErpProductId and LTRIM(RTRIM(ISNULL(WarehouseId,'')))=@WarehouseId and LTRIM(RTRIM(ISNULL(JobNumber,'')))=@JobNumber and LTRIM(RTRIM(ISNULL(UsefulEndDate,'')))=@UsefulEndDate and LTRIM(RTRIM(ISNULL(OutFactoryDate,'')))=@OutFactoryDate AND shopId={item.ShopId}");
             // The same rows are removed from the in-memory list so the insert-or-update step no
             // longer matches the deleted rows.
             extractStockList.RemoveAll(p => p.ErpProductId.ToStringIfNull().Trim() == item.ErpProductId.ToStringIfNull().Trim() &&

@@ -48,16 +48,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
         /// </summary>
         protected override void removeMutilErrorStock(IDataBase db, List<RaldalinExtractStock> extractStockList, RaldalinExtractStock item)
         {
-            db.AddInParam("ErpProductId", item.ErpProductId);
-            db.AddInParam("WarehouseId", item.WarehouseId);
+            db.AddInParam("ErpProductId", item.ErpProductId.ToStringIfNull("").Trim());
+            db.AddInParam("WarehouseId", item.WarehouseId.ToStringIfNull("").Trim());
             // "-" mirrors the value written on insert, so rows stored without a job number or date
             // are still matched.
-            db.AddInParam("JobNumber", item.JobNumber.IfNullOrEmpty("-"));
-            db.AddInParam("UsefulEndDate", item.UsefulEndDate.IfNullOrEmpty("-"));
-            db.AddInParam("OutFactoryDate", item.OutFactoryDate.IfNullOrEmpty("-"));
-            // The SQL compares untrimmed values while the in-memory match trims, so a row with
-            // padded ids is removed from the list but may stay in the table.
-            db.ExecSQL(string.Format(" DELETE FROM {0}RaldalinExtractStock WHERE ErpProductId=:ErpProductId and WarehouseId=:WarehouseId and JobNumber=:JobNumber and UsefulEndDate=:UsefulEndDate and OutFactoryDate=:OutFactoryDate AND shopId={1}", dbName, item.ShopId));
+            db.AddInParam("JobNumber", item.JobNumber.IfNullOrEmpty("-").Trim());
+            db.AddInParam("UsefulEndDate", item.UsefulEndDate.IfNullOrEmpty("-").Trim());
+            db.AddInParam("OutFactoryDate", item.OutFactoryDate.IfNullOrEmpty("-").Trim());
+            // The SQL and the in-memory match both compare trimmed values.
+            db.ExecSQL(string.Format(" DELETE FROM {0}RaldalinExtractStock WHERE TRIM(ErpProductId)=:ErpProductId and TRIM(WarehouseId)=:WarehouseId and TRIM(JobNumber)=:JobNumber and TRIM(UsefulEndDate)=:UsefulEndDate and TRIM(OutFactoryDate)=:OutFactoryDate AND shopId={1}", dbName, item.ShopId));
             extractStockList.RemoveAll(p => p.ErpProductId.ToStringIfNull("").Trim() == item.ErpProductId.ToStringIfNull("").Trim() &&
                                                                            p.WarehouseId.ToStringIfNull("").Trim() == item.WarehouseId.ToStringIfNull("").Trim() &&
                                                                            p.JobNumber.IfNullOrEmpty("-").Trim() == item.JobNumber.IfNullOrEmpty("-").Trim() &&
