@@ -32,8 +32,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             
 			db.AddInParam("finalFee", model.finalFee);
 			db.AddInParam("dlyFee", model.dlyFee);
-			// Rows added here always start unsynced, whatever model.issync holds.
-			db.AddInParam("issync", 0);
+			// Rows added here take the sync flag model.issync holds.
+			db.AddInParam("issync", model.issync);
 			db.AddInParam("parentID", model.parentID);
 			db.AddInParam("createTime", DateTime.Now);
 			db.AddInParam("updateTime", DateTime.Now);
@@ -199,8 +199,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             raldalinNewBuy.issync = 1;
             raldalinNewBuy.orderID = index.buyID;
 
-            // The header is stored with issync 1 and empty storageID and parentID; Add still
-            // writes issync 0.
+            // The header is stored with issync 1 and empty storageID and parentID.
             raldalinNewBuy.itemsQty = index.qty.ToInt(0);
             raldalinNewBuy.storageID = "";
             raldalinNewBuy.parentID = "";
