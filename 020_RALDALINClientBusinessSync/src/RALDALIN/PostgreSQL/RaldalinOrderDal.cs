@@ -41,9 +41,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.PostgreSQL
             db.AddInParam("itemsQty", model.itemsQty);
             db.AddInParam("finalFee", model.finalFee);
             db.AddInParam("dlyFee", model.dlyFee);
-            // issync is always stored as 0 here, whatever the model holds, so every new order
-            // starts unsynced.
-            db.AddInParam("issync", 0);
+            db.AddInParam("issync", isSync);
             db.AddInParam("parentID", model.parentID);
             db.AddInParam("createTime", model.createTime);
             db.AddInParam("updateTime", model.updateTime);
