@@ -145,7 +145,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
 
         public override QCTABillLog GetModel(IDataBase db, string orderId, int shopId)
         {
-            var sql = @"select * from raldalin_sys_data..QCTABillLog p where p.orderId=@orderId and shopId=@shopId";
+            var sql = @"select * from raldalin_sys_data..QCTABillLog p where p.payNo=@orderId and shopId=@shopId";
             db.AddInParam("orderId", orderId);
             db.AddInParam("shopId", shopId);
             var model = db.GetEntity<QCTABillLog>(sql);
