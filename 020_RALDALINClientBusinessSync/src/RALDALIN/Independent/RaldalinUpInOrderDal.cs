@@ -166,7 +166,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                 // The order row is written before its items. Parameters are cleared afterwards
                 // because the item batches add their own indexed names, and a leftover header
                 // parameter would be sent with every batch.
-                db.ExecSQL(strSql.ToString());
+                if (!db.ExecSQL(strSql.ToString()))
+                    return false;
                 strSql = new StringBuilder();
                 db.ClearParam();
                 if ((raldalinUpOrderItem != null) && (raldalinUpOrderItem.Count > 0))
@@ -188,7 +189,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                         // A null lookup result means the items are new, so they are inserted.
                         // Otherwise they are updated.
                         AddOrUpdateOrderItem(db, list, item == null, strSql);
-                        db.ExecSQL(strSql.ToString());
+                        if (!db.ExecSQL(strSql.ToString()))
+                            return false;
                         // AddOrUpdateOrderItem restarts its parameter suffix at 0 on each call.
                         // Parameters must therefore be cleared between batches, or the names would
                         // repeat.
