@@ -758,12 +758,20 @@ VALUES (@EcShopSupplierID,@EcShopSupplierNo,@EcShopSupplierName,@ErpBtypeID,@Erp
         public override List<SupplierInfoDto> GetNoOperationSupplier(IDataBase db, List<SupplierInfoDto> shopStores, int shopId)
         {
             string erpBtypeNo = string.Empty;
-            var erpBtypeNos = shopStores.Where(x => !x.ErpBtypeNo.IsNullOrWhiteSpace()).Select(x => x.ErpBtypeNo);
+            var erpBtypeNos = shopStores.Where(x => !x.ErpBtypeNo.IsNullOrWhiteSpace()).Select(x => x.ErpBtypeNo).ToArray();
             if (erpBtypeNos.Any())
             {
-                erpBtypeNo = @" or ErpBtypeNo in ('+@ErpBtypeNo+') ";
+                erpBtypeNo = " or ErpBtypeNo in (" + string.Join(",", erpBtypeNos.Select((x, i) => "@btype" + i).ToArray()) + ") ";
             }
-            string sql = @"exec('SELECT EcShopSupplierID,EcShopSupplierNo,EcShopSupplierName FROM raldalin_sys_data.RaldalinSupplierRelations WHERE (EcShopSupplierID in ('+@EcShopSupplierID+') " + erpBtypeNo + ") AND shopID='+@shopID+'')";
+            string sql = "SELECT EcShopSupplierID,EcShopSupplierNo,EcShopSupplierName FROM raldalin_sys_data.RaldalinSupplierRelations WHERE (EcShopSupplierID in (" + string.Join(",", shopStores.Select((x, i) => "@supplier" + i).ToArray()) + ") " + erpBtypeNo + ") AND shopID=@shopID";
+            for (int i = 0; i < shopStores.Count; i++)
+            {
+                db.AddInParam("supplier" + i, shopStores[i].EcShopSupplierID);
+            }
+            for (int i = 0; i < erpBtypeNos.Length; i++)
+            {
+                db.AddInParam("btype" + i, erpBtypeNos[i]);
+            }
             db.AddInParam("EcShopSupplierID", shopStores.Select(x => x.EcShopSupplierID).ToJoinSqlString());
             db.AddInParam("erpBtypeNo", erpBtypeNos.ToJoinSqlString());
             db.AddInParam("shopID", shopId);
@@ -1780,7 +1788,7 @@ WHERE (shopID=@shopID and ErpProductID=@ErpProductID);";
 
         public override long GetMaxPreSalePriceUpdateTime(IDataBase db, int shopId)
         {
-            string sql = $"select ISNULL(MAX(RaldalinUpdateTime),0) as num from {sys_data}RaldalinProductPrice where shopID={shopId}";
+            string sql = $"select IFNULL(MAX(RaldalinUpdateTime),0) as num from {sys_data}RaldalinProductPrice where shopID={shopId}";
             DataRow dt = db.GetDataRow(sql);
             if (dt != null)
             {
@@ -2206,14 +2214,17 @@ VALUES (@shopID,@ErpPtypeID,@ErpPtypeNo,@ErpPtypeName,@ErpGroupPtypeID,@ErpGroup
         /// <returns></returns>
         public override List<RaldalinUpOrderBillConfig> GetRaldalinUpOrderBillConfig(IDataBase db, int userId, string[] orderCode, int orderType = -1)
         {
-            var sql = $@"exec('SELECT * from {sys_data}RaldalinUpOrderBillConfig WHERE ShopId=(select top 1 ShopId from {sys_data}RaldalinConfig where userID='+@userId+' and ecshopType={19}) and OrderCode in ('+@OrderCode+')";
+            var sql = $@"SELECT * from {sys_data}RaldalinUpOrderBillConfig WHERE ShopId=(select ShopId from {sys_data}RaldalinConfig where userID=@userId and ecshopType={19} limit 1) and OrderCode in (" + string.Join(",", orderCode.Select((x, i) => "@code" + i).ToArray()) + ")";
+            for (int i = 0; i < orderCode.Length; i++)
+            {
+                db.AddInParam("code" + i, orderCode[i]);
+            }
             // Filters are added only for a positive orderType. The default -1 returns every type.
             if (orderType > 0)
             {
-                sql += " and OrderType='+@OrderType+'";
+                sql += " and OrderType=@OrderType";
                 db.AddInParam("OrderType", orderType);
             }
-            sql += "')";
             db.AddInParam("userId", userId);
             db.AddInParam("OrderCode", orderCode.ToJoinSqlString());
 
