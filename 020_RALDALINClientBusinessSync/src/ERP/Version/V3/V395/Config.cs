@@ -42,7 +42,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V395
                 sb.AppendLine("");
                 // Only the first row of each database is used, so one account set is listed per
                 // database.
-                DataRow dr = db.GetDataRow(sb.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
 
                 if (dr != null)
                 {

@@ -37,7 +37,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V398
                 sb.AppendLine("");
                 // The IF EXISTS guard returns no result set for databases without V3ZTinfo, so
                 // GetDataRow gives null and the database is skipped.
-                var dr = m_DB.GetDataRow(sb.ToString());
+                System.Data.DataRow dr;
+                try
+                {
+                    dr = m_DB.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dr != null)
                 {
                     zt = new ZTModel();

@@ -48,7 +48,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3986
                 stringBuilder.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{1}]..V3ZTinfo", dataTable.Rows[i]["name"].ToString().Replace("'", "''"), dataTable.Rows[i]["name"].ToString().Replace("]", "]]"));
                 stringBuilder.AppendLine("");
                 // A database lacking V3ZTinfo returns no row and is skipped.
-                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString());
+                System.Data.DataRow dataRow;
+                try
+                {
+                    dataRow = dataBase.GetDataRow(stringBuilder.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dataRow != null)
                 {
                     zTModel = new global::RALDALIN.Client.Model.ZTModel();

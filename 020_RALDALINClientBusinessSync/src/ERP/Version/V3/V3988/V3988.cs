@@ -49,7 +49,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3988
                 stringBuilder.AppendLine("");
                 // Without V3ZTinfo the IF EXISTS yields no result, so the null row skips that
                 // database.
-                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString());
+                System.Data.DataRow dataRow;
+                try
+                {
+                    dataRow = dataBase.GetDataRow(stringBuilder.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dataRow != null)
                 {
                     zTModel = new global::RALDALIN.Client.Model.ZTModel();

@@ -75,7 +75,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3989
                 stringBuilder.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{1}]..V3ZTinfo", dataTable.Rows[i]["name"].ToString().Replace("'", "''"), dataTable.Rows[i]["name"].ToString().Replace("]", "]]"));
                 stringBuilder.AppendLine("");
                 // Databases without a V3ZTinfo table produce no row, so they never reach the list.
-                System.Data.DataRow dataRow = dataBase.GetDataRow(stringBuilder.ToString());
+                System.Data.DataRow dataRow;
+                try
+                {
+                    dataRow = dataBase.GetDataRow(stringBuilder.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dataRow != null)
                 {
                     zTModel = new global::RALDALIN.Client.Model.ZTModel();

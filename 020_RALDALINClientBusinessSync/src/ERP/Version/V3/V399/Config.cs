@@ -40,7 +40,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V399
                 sb.AppendLine("");
                 // When the table is missing, the query returns no row and the database is skipped.
                 // If V3ZTinfo has several rows, only one of them is taken.
-                var row = masterDb.GetDataRow(sb.ToString());//获取账套当前账套
+                System.Data.DataRow row;
+                try
+                {
+                    row = masterDb.GetDataRow(sb.ToString());//获取账套当前账套
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (row != null)
                 {
                     model = new ZTModel();

@@ -32,7 +32,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3992
                 sb.AppendLine("");
                 // When the table is missing, the batch returns no row, dr is null, and the
                 // database is left out of the list.
-                var dr = db.GetDataRow(sb.ToString());
+                System.Data.DataRow dr;
+                try {
+                    dr = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception) {
+                    continue;
+                }
                 if (dr != null) {
                     ztModel = new ZTModel();
                     ztModel.ZT = dr["ztdb"].ToString();

@@ -37,7 +37,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3993
                 sb.AppendFormat("if exists(select * from  [{0}]..sysobjects where name ='V3ZTinfo' )", dbName.Replace("]", "]]"));
                 sb.AppendFormat(" select ZTCode,ZTName,'{1}' as ztdb from [{0}]..V3ZTinfo", dbName.Replace("]", "]]"), dbName.Replace("'", "''"));
                 sb.AppendLine("");
-                DataRow row = db.GetDataRow(sb.ToString());
+                DataRow row;
+                try
+                {
+                    row = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (row != null)
                 {
                     model = new ZTModel();
