@@ -49,7 +49,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                     @" select ZTCode,ZTName,'{0}' as ztdb from [{0}]..A8ZTinfo",
                     dt.Rows[i]["name"].ToString());
                 sbSql.AppendLine("");
-                DataRow dr = db.GetDataRow(sbSql.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(sbSql.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dr != null)
                 {
                     ztModel = new ZTModel();
