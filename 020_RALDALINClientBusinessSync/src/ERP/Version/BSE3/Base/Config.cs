@@ -44,7 +44,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
                 query.AppendLine();
                 // When the probe table cp is missing, no row comes back and that database is
                 // skipped.
-                var zt = dbMaster.GetDataRow(query.ToString());
+                DataRow zt;
+                try
+                {
+                    zt = dbMaster.GetDataRow(query.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (zt != null)
                 {
                     ztm = new ZTModel();

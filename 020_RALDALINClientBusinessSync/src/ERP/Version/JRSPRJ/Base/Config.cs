@@ -39,7 +39,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JRSPRJ.Base
                 strSql.AppendLine("");
                 // No row comes back when the IF is false, and that is how non-company databases
                 // are skipped.
-                DataRow dr = db.GetDataRow(strSql.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(strSql.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dr != null)
                 {
                     model = new ZTModel();

@@ -52,7 +52,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JinYe.Base
                 sb.AppendLine("");
                 // When the 'if exists' test fails, the batch returns no row, so a null result
                 // means the database is skipped.
-                DataRow drAccounting = dB.GetDataRow(sb.ToString());
+                DataRow drAccounting;
+                try
+                {
+                    drAccounting = dB.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (drAccounting != null)
                 {
                     szt = new ZTModel();

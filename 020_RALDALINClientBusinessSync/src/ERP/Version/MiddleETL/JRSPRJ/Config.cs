@@ -42,7 +42,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.MiddleETL.JRSPRJ
                 // comes back only when the IF EXISTS probe succeeds.
                 sb.Append(" select '' as ZTName,'" + dbName.Replace("'", "''") + "' as ztdb");
                 sb.AppendLine("");
-                DataRow row = db.GetDataRow(sb.ToString());
+                DataRow row;
+                try
+                {
+                    row = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 // A null row means the database has no jrjp_ objects and is skipped.
                 if (row != null)
                 {

@@ -53,7 +53,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 // back is used.
                 sb.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{0}]..QPZTInfo where Actived=1", dt.Rows[i]["name"].ToString());
                 sb.AppendLine();
-                DataRow dr = db.GetDataRow(sb.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dr != null)
                 {
                     model = new ZTModel();

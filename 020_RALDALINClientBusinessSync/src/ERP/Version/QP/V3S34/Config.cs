@@ -55,7 +55,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.V3S34
                 // connect to, not only the display name.
                 sb.AppendFormat(" select ZTCode,ZTName,'{0}' as ztdb from [{0}]..QPZTInfo where Actived=1", table.Rows[i]["name"]);
                 sb.AppendLine("");
-                DataRow row = db.GetDataRow(sb.ToString());
+                DataRow row;
+                try
+                {
+                    row = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (row != null)
                 {
                     zt = new ZTModel();

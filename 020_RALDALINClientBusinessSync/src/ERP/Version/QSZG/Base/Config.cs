@@ -43,7 +43,16 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QSZG.Base
                 builder.AppendLine("");
                 // Only databases that hold a 'cp' object return a row; for the others the batch
                 // returns nothing and the database is skipped.
-                DataRow row = dataBase.GetDataRow(builder.ToString());
+                DataRow row;
+                try
+                {
+                    row = dataBase.GetDataRow(builder.ToString());
+                }
+                catch (System.Exception)
+                {
+                    num++;
+                    continue;
+                }
                 if (row != null)
                 {
                     ZTModel item = new ZTModel

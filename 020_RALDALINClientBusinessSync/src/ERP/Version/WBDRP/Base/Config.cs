@@ -49,7 +49,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
                 sb.Append(" select '' as ZTName,'" + ztdb.Replace("'", "''") + "' as ztdb");
                 sb.AppendLine("");
 
-                DataRow dr = db.GetDataRow(sb.ToString());
+                DataRow dr;
+                try
+                {
+                    dr = db.GetDataRow(sb.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (dr != null)
                 {
                     ztm = new ZTModel();

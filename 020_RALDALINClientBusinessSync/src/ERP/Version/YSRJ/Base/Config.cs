@@ -45,7 +45,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YSRJ.Base
                 strSql.Append(" select '' as ZTName,'" + sName.Replace("'", "''") + "' as ztdb");
                 strSql.AppendLine("");
 
-                DataRow row = db.GetDataRow(strSql.ToString());
+                DataRow row;
+                try
+                {
+                    row = db.GetDataRow(strSql.ToString());
+                }
+                catch (System.Exception)
+                {
+                    continue;
+                }
                 if (row != null)
                 {
                     modle = new ZTModel();
