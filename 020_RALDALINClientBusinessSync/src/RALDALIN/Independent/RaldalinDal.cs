@@ -2182,11 +2182,13 @@ VALUES (@shopID,@ErpPtypeID,@ErpPtypeNo,@ErpPtypeName,@ErpGroupPtypeID,@ErpGroup
                         [ErpProductID]=ISNULL((select top 1 ErpProductID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID),-9999) 
                     and [ErpStorageID]=ISNULL((select top 1 ErpStorageID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID),-9999) 
                     and ([EcShopSkuID]='0' or [EcShopSkuID] is null)
+                    and [ShopID]=(select top 1 ShopID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID)
                     and ID!=@ID;";
             sql += $@"delete from  {Common.Param.ServerDataBaseName}RaldalinStock where 
                     [ErpProductID]=ISNULL((select top 1 ErpProductID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID),-9999) 
                 and [ErpStorageID]=ISNULL((select top 1 ErpStorageID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID),-9999) 
                 and [EcShopSkuID]=ISNULL((select top 1 EcShopSkuID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID),'-9999') 
+                and [ShopID]=(select top 1 ShopID from  {Common.Param.ServerDataBaseName}RaldalinStock where Id=@ID)
                 and ID!=@ID;";
             sql += $"update {Common.Param.ServerDataBaseName}RaldalinStock set Qty=@Qty,UpdateTime=@UpdateTime,ErpCostPrice=@ErpCostPrice where ID=@ID";
 

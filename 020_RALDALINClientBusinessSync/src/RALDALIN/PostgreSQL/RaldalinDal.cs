@@ -1471,13 +1471,15 @@ where ErpStorageID=@ErpStorageID and shopID=@shopID";
                         ErpProductID=COALESCE((select ErpProductID from  RaldalinStock where Id=@ID limit 1),'-9999') 
                     and ErpStorageID=COALESCE((select ErpStorageID from  RaldalinStock where Id=@ID limit 1),-9999) 
                     and (EcShopSkuID='0' or EcShopSkuID is null)
+                    and ShopID=(select ShopID from  RaldalinStock where Id=@ID limit 1)
                     and ID!=@ID;";
-            // This removes any other row with the same product, storage and sku as row @ID. After
+            // This removes any other row with the same shop, product, storage and sku as row @ID. After
             // this, only row @ID is left for that key when the update below runs.
             sql += @"delete from  RaldalinStock where 
                     ErpProductID=COALESCE((select ErpProductID from  RaldalinStock where Id=@ID limit 1),'-9999') 
                 and ErpStorageID=COALESCE((select ErpStorageID from  RaldalinStock where Id=@ID limit 1),-9999) 
                 and EcShopSkuID=COALESCE((select EcShopSkuID from  RaldalinStock where Id=@ID limit 1),'-9999') 
+                and ShopID=(select ShopID from  RaldalinStock where Id=@ID limit 1)
                 and ID!=@ID;";
             // The update runs last, so the deletes above can still read the product, storage and
             // sku of row @ID.
