@@ -130,9 +130,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         }
         public override bool UpdateState(IDataBase db, int logId, int status, string orderId, string shopId)
         {
-            // This writes to RALDALINOrderLog, not RALDALINPaymentLog, and stores the ERP number
-            // derived from the order id and shop.
-            string sqlString = "update raldalin_sys_data..RALDALINOrderLog set [status]=@status,ErpOrderId=@ErpOrderId where Id=@logId";
+            // This writes to RALDALINPaymentLog and stores the ERP number derived from the order id and shop.
+            string sqlString = "update raldalin_sys_data..RALDALINPaymentLog set [status]=@status,ErpPayNO=@ErpOrderId where Id=@logId";
             // A shopId that cannot be converted becomes 0 before the ERP number is built.
             string erpOrderId = OrderImportUtil.getErpNumber(orderId, shopId.ToInt32IfNull(0));
             db.AddInParam("logId", logId);
