@@ -141,9 +141,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
                     db.AddInParam("CallBackErpNewOrderNo", setCallBackOrderNo(entity.CallBackErpNewOrderNo, order.CallBackErpNewOrderNo));
                     db.AddInParam("ReqParam", order.ReqParam.IsNullOrWhiteSpace() ? entity.ReqParam : order.ReqParam);
                     db.AddInParam("Response", order.Response.IsNullOrWhiteSpace() ? entity.Response : order.Response);
-                    // Only null falls back to the stored payload here. An empty string from the
-                    // caller overwrites OriginalInfo, and DataVersion then keeps the stored value.
-                    order.OriginalInfo = order.OriginalInfo ?? entity.OriginalInfo ?? "";
+                    order.OriginalInfo = order.OriginalInfo.IsNullOrEmpty() ? (entity.OriginalInfo ?? "") : order.OriginalInfo;
                     db.AddInParam("OriginalInfo", order.OriginalInfo);
                     db.AddInParam("ThirdOrderNo", order.ThirdOrderNo.IsNullOrWhiteSpace() ? entity.ThirdOrderNo : order.ThirdOrderNo);//20220926 出库订单的ThirdOrderNo没有修改的标志
 

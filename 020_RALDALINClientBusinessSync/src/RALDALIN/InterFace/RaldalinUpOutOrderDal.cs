@@ -224,7 +224,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                     db.AddInParam("Response", order.Response.IsNullOrWhiteSpace() ? oslOrder.Response : order.Response);
 
 
-                    order.OriginalInfo = order.OriginalInfo ?? oslOrder.OriginalInfo ?? "";
+                    order.OriginalInfo = order.OriginalInfo.IsNullOrEmpty() ? (oslOrder.OriginalInfo ?? "") : order.OriginalInfo;
                     db.AddInParam("OriginalInfo", order.OriginalInfo);
 
 
