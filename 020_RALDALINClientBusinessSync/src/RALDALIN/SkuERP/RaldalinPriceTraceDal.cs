@@ -97,7 +97,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.SkuERP
                 CreateTime=@CreateTime,
                storeId=@storeId,
                 ProductID=@ProductID
-               where  SkuId=@SkuId and ErpBtypeId=@ErpBtypeId and shopID=@shopID and ErpUnitId=@ErpUnitId; ";
+               where  SkuId=@SkuId and ErpBtypeId=@ErpBtypeId and shopID=@shopID and ErpUnitId=@ErpUnitId and ErpProductID=@ErpProductID; ";
 
             db.AddInParam("ErpProductID", model.ErpProductID);
             db.AddInParam("ErpBtypeId", model.ErpBtypeId);
