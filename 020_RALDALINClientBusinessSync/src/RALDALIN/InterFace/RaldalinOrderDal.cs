@@ -425,15 +425,17 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 {
                     return false;
                 }
-                // This existence check and the update below match orderId in any shop.
-                var sql = @"SELECT * FROM RaldalinNewOrder q where q.orderId=@orderId";
+                // This existence check and the update below match orderId and shopID.
+                var sql = @"SELECT * FROM RaldalinNewOrder q where q.orderId=@orderId and q.shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 if (db.GetDataRow(sql) == null)
                 {
                     return false;
                 }
-                sql = @"update RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId";
+                sql = @"update RaldalinNewOrder set IsAddBuyBill=@succese,ErpBuyBillNo=@ErpBuyBillNo where orderId=@orderId and shopID=@shopID";
                 db.AddInParam("orderId", orderId);
+                db.AddInParam("shopID", shopId);
                 db.AddInParam("succese", succese);
                 db.AddInParam("ErpBuyBillNo", erpBuyBillNo);
                 return db.ExecSQL(sql);
