@@ -45,8 +45,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             db.AddInParam("itemsQty", model.itemsQty);
             db.AddInParam("finalFee", model.finalFee);
             db.AddInParam("dlyFee", model.dlyFee);
-            // New rows always start unsynced (issync 0), whatever model.issync holds.
-            db.AddInParam("issync", 0);
+            // New rows take the issync value the model carries.
+            db.AddInParam("issync", model.issync);
             db.AddInParam("parentID", model.parentID);
             db.AddInParam("createTime", DateTime.Now);
             db.AddInParam("updateTime", DateTime.Now);
@@ -273,8 +273,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         /// <returns></returns>
         public virtual Boolean addRelation(IDataBase db, int shopId,BuyIndexResult index,String ErpOrderNo="")
         {
-            // Stores the order as already synced (issync 1), but Add always writes issync 0, so
-            // the saved row starts at 0.
+            // Stores the order as already synced (issync 1).
             RaldalinNewBuy buyModel = new RaldalinNewBuy();
             buyModel.createTime = DateTime.Now;
             buyModel.issync = 1;
