@@ -129,8 +129,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 
 		public virtual QCTABillLog GetModel(IDataBase db, string orderId, int shopId)
 		{
-			// Filters on orderId and shopId.
-			string sql = "select * from QCTABillLog p where p.orderId=@orderId and shopId=@shopId";
+			// Filters on payNo (the given orderId) and shopId.
+			string sql = "select * from QCTABillLog p where p.payNo=@orderId and shopId=@shopId";
 			db.AddInParam("orderId", orderId);
 			db.AddInParam("shopId", shopId);
 			return db.GetEntity<QCTABillLog>(sql);

@@ -131,7 +131,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
         public virtual RALDALINPaymentLog GetModel(IDataBase db,string orderId, int shopId)
         {
 
-            string sql = "select * from RALDALINPaymentLog p where p.orderId=@orderId and shopId=@shopId";
+            string sql = "select * from RALDALINPaymentLog p where p.payNo=@orderId and shopId=@shopId";
             db.AddInParam("orderId", orderId);
             db.AddInParam("shopId", shopId);
             return db.GetEntity<RALDALINPaymentLog>(sql);
