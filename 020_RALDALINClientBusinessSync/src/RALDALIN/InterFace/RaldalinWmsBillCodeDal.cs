@@ -42,7 +42,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             db.AddInParam("SyncType", model.SyncType);
             StringBuilder sb = new StringBuilder();
             sb.Append(@"select top 1 *
-                              from {0}RaldalinWmsBillCode where ShopId=@ShopId and SourceShopId=@SourceShopId and EcOrderNo=@EcOrderNo and ErpOrderNo=@ErpOrderNo and WmsBillCode=@WmsBillCode and TMSBillCode=@TMSBillCode and SyncType=@SyncType;");
+                              from {0}RaldalinWmsBillCode where ShopId=@ShopId and SourceShopId=@SourceShopId and EcOrderNo=@EcOrderNo and (ErpOrderNo=@ErpOrderNo or (ErpOrderNo is null and @ErpOrderNo is null)) and WmsBillCode=@WmsBillCode and (TMSBillCode=@TMSBillCode or (TMSBillCode is null and @TMSBillCode is null)) and SyncType=@SyncType;");
             string strSql = string.Format(sb.ToString(), dbName);
             var wmsBill = db.GetEntity<RaldalinWmsBillCode>(strSql);
             // An identical link for this shop, source shop, order, bill codes and sync type
