@@ -241,7 +241,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 }
                 // The header is written before any detail batch. A failure in a later batch leaves
                 // the header already saved.
-                db.ExecSQL(strSql.ToString());
+                if (!db.ExecSQL(strSql.ToString()))
+                    return false;
                 // item == null 新增明细
                 strSql = new StringBuilder();
                 // Detail batches reuse parameter names, so the header parameters must be cleared
@@ -268,7 +269,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                         AddOrUpdateOrderItem(db, models, item == null, strSql);
                         // Each batch runs as its own statement. Parameters and SQL text are reset
                         // afterwards, because the _0.._49 suffixes restart in the next batch.
-                        db.ExecSQL(strSql.ToString());
+                        if (!db.ExecSQL(strSql.ToString()))
+                            return false;
                         db.ClearParam();
                         strSql = new StringBuilder();
                         index++;

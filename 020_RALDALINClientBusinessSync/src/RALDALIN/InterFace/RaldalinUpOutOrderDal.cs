@@ -277,7 +277,8 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 
                 // The header and the lines run as separate statements with no shared transaction
                 // here, so a failure while writing lines leaves the header already saved.
-                db.ExecSQL(strSql.ToString());
+                if (!db.ExecSQL(strSql.ToString()))
+                    return false;
 
                 strSql = new StringBuilder();
                 db.ClearParam();
@@ -300,7 +301,9 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                         // written, so lines inserted in the first page do not turn later pages
                         // into updates.
                         AddOrUpdateOrderItem(db, list, oslOrderItem == null, strSql);
-                        db.ExecSQL(strSql.ToString()); db.ClearParam(); strSql = new StringBuilder();
+                        if (!db.ExecSQL(strSql.ToString()))
+                            return false;
+                        db.ClearParam(); strSql = new StringBuilder();
                         pageIndex++;
                     }
                 }
