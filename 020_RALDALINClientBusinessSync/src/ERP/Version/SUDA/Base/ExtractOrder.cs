@@ -41,10 +41,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
                 // Paging starts from whatever pageIndex the caller passed; each following type
                 // resets it to 1 first.
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.XSKD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
-                    // An empty or null page ends this type's loop, so a failed query stops paging
-                    // early instead of throwing.
+                    // A page without data (a failed or empty query) ends this type's loop, so it
+                    // stops paging early instead of throwing; an empty list goes on to the next page.
                     break;
                 }
                 list.AddRange(data.data);
@@ -60,7 +60,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             do
             {
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.XSTHD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
                     break;
                 }
@@ -75,7 +75,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             do
             {
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.CGSHD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
                     break;
                 }
@@ -90,7 +90,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             do
             {
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.CGTHD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
                     break;
                 }
@@ -105,7 +105,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             do
             {
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.DBD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
                     break;
                 }
@@ -121,7 +121,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             {
                 // This loop's condition compares against data.pageCount, as the other loops do.
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.PDD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
                     break;
                 }
@@ -136,7 +136,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             do
             {
                 data = GetOrderList(db, pageParam, SDOrderIndexHelper.SDBusinessType.XKKD);
-                if (data == null || data.data == null || data.data.Count <= 0)
+                if (data == null || data.data == null)
                 {
                     break;
                 }
@@ -205,9 +205,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
             db.AddInParam("shopId", pageParam.shopId);
             db.AddInParam("orderIds", orderIds.ToJoinSqlString());
             DataTable dtDetailItems = db.GetDataTableByProc("RALDALIN_Extract_OrderDetailList");
-            if (dtDetailItems == null || dtDetailItems.Rows.Count == 0)
+            if (dtDetailItems == null)
             {
-                // If no detail rows come back, the header rows are dropped and the page counts as
+                // If the detail query fails, the header rows are dropped and the page counts as
                 // empty.
                 return result;
             }
