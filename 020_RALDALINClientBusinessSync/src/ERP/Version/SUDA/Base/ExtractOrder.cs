@@ -232,7 +232,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
         {
             List<RaldalinExtractOrder> data = new List<RaldalinExtractOrder>();
             var newbusinesstype = businesstype;
-            foreach (var item in list)
+            foreach (var item in list.GroupBy(p => new { p.ErpOrderId, p.ErpOrderNo }).Select(g => g.First()))
             {
                 // Details are matched on both ErpOrderId and ErpOrderNo, so a row must agree on
                 // both to attach.
