@@ -87,14 +87,13 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         continue;
                     }
                     string result = null;
-                    // Only BusinessException is captured into result. Any other exception still
-                    // runs the finally block, marking the batch consumed with a null result, and
-                    // then propagates, so later groups are skipped.
+                    // Any exception is captured into result, so the batch is recorded as failed
+                    // and later groups still run.
                     try
                     {
                         NoticeBaseInfoEvent(config, infoType.ToString(), ts.GetJsonByObj());
                     }
-                    catch (BusinessException ex)
+                    catch (System.Exception ex)
                     {
                         result = ex.Message;
                     }
@@ -150,7 +149,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         // back.
                         NoticeBillEvent(config, vchtype.ToString(), ts.GetJsonByObj());
                     }
-                    catch (BusinessException ex)
+                    catch (System.Exception ex)
                     {
                         result = ex.Message;
                     }
