@@ -87,11 +87,14 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         continue;
                     }
                     string result = null;
-                    // Any exception is captured into result, so the batch is recorded as failed
-                    // and later groups still run.
+                    // A false result or any exception is captured into result, so the batch is
+                    // recorded as failed and later groups still run.
                     try
                     {
-                        NoticeBaseInfoEvent(config, infoType.ToString(), ts.GetJsonByObj());
+                        if (!NoticeBaseInfoEvent(config, infoType.ToString(), ts.GetJsonByObj()))
+                        {
+                            result = "基础信息同步失败";
+                        }
                     }
                     catch (System.Exception ex)
                     {
@@ -147,7 +150,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     {
                         // The voucher type is passed as its string form; the handler must parse it
                         // back.
-                        NoticeBillEvent(config, vchtype.ToString(), ts.GetJsonByObj());
+                        if (!NoticeBillEvent(config, vchtype.ToString(), ts.GetJsonByObj()))
+                        {
+                            result = "单据同步失败";
+                        }
                     }
                     catch (System.Exception ex)
                     {
