@@ -1439,7 +1439,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                     }
                     else
                     {
-                        details.blockno = detailSplitCode;
+                        details.blockno = "";
                     }
                     if (!goodsBatchQuery.OutFactoryDate.IsNullOrEmpty())
                     {
@@ -1455,7 +1455,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                     }
                     else
                     {
-                        details.UsefulEndDate = detailSplitCode;
+                        details.UsefulEndDate = "";
                     }
                     if (!goodsBatchQuery.GoodsBatchID.IsNullOrEmpty())
                     {
@@ -1463,7 +1463,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SymeVia.H3V166
                     }
                     else
                     {
-                        details.GoodsBatchID = detailSplitCode;
+                        details.GoodsBatchID = "";
                     }
 
                 }
