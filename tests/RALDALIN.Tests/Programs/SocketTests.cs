@@ -91,5 +91,40 @@ namespace RALDALIN.Tests.Programs
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void UdpMessagesKeepChineseTextBothWays()
+        {
+            int port = FreePort(System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+            var server = new RALDALIN.Socket.UdpServer();
+            var joined = new ManualResetEventSlim();
+            var atServer = new ManualResetEventSlim();
+            var atClient = new ManualResetEventSlim();
+            Msg serverGot = null, clientGot = null;
+            server.OnNewConntion += (m, ep) => { if (m.f == "shop-8") joined.Set(); };
+            server.OnReceive += (m, ep) => { serverGot = m; atServer.Set(); };
+            server.Start(port);
+
+            var client = new RALDALIN.Socket.UdpClient("127.0.0.1", port);
+            client.OnReceive += (m, s) => { if (m != null && m.ctx != null) { clientGot = m; atClient.Set(); } };
+            try
+            {
+                client.Start("shop-8");
+                Assert.True(joined.Wait(5000));
+
+                client.sendMsg(new Msg { f = "shop-8", t = "server", tp = "order", ctx = "订单SO-1已付款" });
+                Assert.True(atServer.Wait(5000));
+                Assert.Equal("订单SO-1已付款", serverGot.ctx);
+
+                server.sendMsg(new Msg { f = "server", t = "shop-8", tp = "orderRecived", ctx = "已收到" }, "shop-8");
+                Assert.True(atClient.Wait(5000));
+                Assert.Equal("已收到", clientGot.ctx);
+            }
+            finally
+            {
+                client.Stop();
+                server.Stop();
+            }
+        }
     }
 }

@@ -141,6 +141,25 @@ namespace RALDALIN.Tests.Sync.Data
         }
 
         [Fact]
+        public void Sqlite_unshare_trigger_flags_the_stock_of_the_named_products()
+        {
+            const int shopId = 92006;
+            ShipScripts();
+            var dbFile = Path.Combine(BaseDir, "sync-" + shopId + ".db");
+            if (File.Exists(dbFile)) File.Delete(dbFile);
+            File.WriteAllBytes(dbFile, new byte[0]);
+            WriteShopSettings(shopId, "JiRun", "Sqlite", "", DataFactory.GetConnStr(dbFile, "", "", "", FactoryDBType.Sqlite));
+            InitDatabase(shopId, dbFile, "", "", "");
+
+            IDataBase db = DataBaseHelper.GetDB(shopId.ToString());
+            db.ExecSQL($"insert into RaldalinExtractStock(ShopId,ErpProductId,ErpProductName,ShareStatus,IsSync) values({shopId},'P1','tea',0,0),({shopId},'P2','rice',0,0)");
+            // Choosing a product to share again sends its stock back for re-extraction.
+            FactoryQCTDB.GetRaldalinExtractProduct(shopId.ToString()).TriggerExtractUnShareStock(db, shopId, new System.Collections.Generic.List<string> { "tea" });
+            Assert.Equal(-1, db.GetInt32($"select IsSync from RaldalinExtractStock where ShopId={shopId} and ErpProductId='P1'"));
+            Assert.Equal(0, db.GetInt32($"select IsSync from RaldalinExtractStock where ShopId={shopId} and ErpProductId='P2'"));
+        }
+
+        [Fact]
         public void PostgreSql_shop_writes_and_reads_back_relation_and_jobbatch()
         {
             const int shopId = 92002;
@@ -187,6 +206,49 @@ namespace RALDALIN.Tests.Sync.Data
             Assert.Equal(id, last.ID);
             Assert.Equal(7, last.DataCount);
             Assert.Equal(begin, last.BeginTime);
+        }
+
+        private static IDataBase PostgreSqlShop(int shopId)
+        {
+            ShipScripts();
+            string host = Env("RALDALIN_PG_HOST", "localhost"), user = Env("RALDALIN_PG_USER", "raldalin"),
+                password = Env("RALDALIN_PG_PASSWORD", "raldalin"), dbName = Env("RALDALIN_PG_DB", "raldalin_sync");
+            WriteShopSettings(shopId, "PostgreSQL", "PostgreSQL", dbName, DataFactory.GetPGSQLConnStr(host, user, password, dbName));
+            InitDatabase(shopId, host, user, password, dbName);
+            return DataBaseHelper.GetDB(shopId.ToString());
+        }
+
+        [Fact]
+        public void PostgreSql_shop_reads_back_a_saved_ext_config_value()
+        {
+            const int shopId = 92003;
+            var db = PostgreSqlShop(shopId);
+            var dal = FactoryQCTDB.GetRaldalinDal(shopId);
+            Assert.True(dal.SaveExtConfig(db, new RaldalinExtConfig { ShopId = shopId, KeyWord = "h5key", KeyValue = "on", KeyDesc = "" }));
+            Assert.Equal("on", dal.TryGetRaldalinExtConfigValue(db, shopId, "h5key"));
+        }
+
+        [Fact]
+        public void PostgreSql_buy_bill_link_is_written_to_the_given_shop_only()
+        {
+            const int shopId = 92004;
+            var db = PostgreSqlShop(shopId);
+            db.ExecSQL($"delete from RaldalinNewOrder where orderID='H5-1'; insert into RaldalinNewOrder(orderID, shopID, IsAddBuyBill, ErpBuyBillNo) values ('H5-1', {shopId}, 0, ''), ('H5-1', {shopId + 1}, 0, '');");
+            Assert.True(FactoryQCTDB.GetRaldalinOrderDal(shopId).UpdateImportBuyBillRelationByOrderId(db, shopId, "H5-1", "BB-7", true));
+            Assert.Equal("BB-7", db.GetString($"select ErpBuyBillNo from RaldalinNewOrder where orderID='H5-1' and shopID={shopId}"));
+            Assert.Equal("", db.GetString($"select ErpBuyBillNo from RaldalinNewOrder where orderID='H5-1' and shopID={shopId + 1}"));
+        }
+
+        [Fact]
+        public void PostgreSql_stock_update_removes_duplicates_of_its_own_shop_only()
+        {
+            const int shopId = 92036;
+            var db = PostgreSqlShop(shopId);
+            db.ExecSQL($"delete from RaldalinStock where ErpProductID='R3-P'; insert into RaldalinStock(ErpProductID, ErpStorageID, EcShopSkuID, ShopID, Qty) values ('R3-P', 5, 'S1', {shopId}, 1), ('R3-P', 5, 'S1', {shopId}, 2), ('R3-P', 5, 'S1', {shopId + 1}, 3);");
+            int id = db.GetInt32($"select min(ID) from RaldalinStock where ErpProductID='R3-P' and ShopID={shopId}");
+            Assert.True(FactoryQCTDB.GetRaldalinDal(shopId).UpdateRaldalinStock(db, new RaldalinStock { ID = id }, "9", 0, 0, ""));
+            Assert.Equal(1, db.GetInt32($"select count(*) from RaldalinStock where ErpProductID='R3-P' and ShopID={shopId}"));
+            Assert.Equal(1, db.GetInt32($"select count(*) from RaldalinStock where ErpProductID='R3-P' and ShopID={shopId + 1}"));
         }
     }
 }

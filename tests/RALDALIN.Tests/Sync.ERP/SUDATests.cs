@@ -37,5 +37,38 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(new[] { 2, 1 }, bill.UploadExtractOrder.OrderDetail.ConvertAll(l => l.UsedType));
             Assert.Equal(3m, bill.UploadExtractOrder.OrderItems);
         }
+
+        /// <summary>A delivery bill of the unmapped delivery type keeps that ERP type's own name.</summary>
+        [Fact]
+        public void UnmappedDeliveryBillTakesItsOwnTypeName()
+        {
+            var heads = new List<RaldalinUploadExtractOrder> { new RaldalinUploadExtractOrder { ErpOrderId = "3", ErpOrderNo = "N3", OrderTypeCode = "KCBDD" } };
+            var lines = new List<RaldalinUploadExtractOrderItem> { new RaldalinUploadExtractOrderItem { ErpOrderId = "3", ErpOrderNo = "N3", UsedType = 1, Qty = 1 } };
+            var method = typeof(SUDA.Base.ExtractOrder).GetMethod("GetSalesOrderList", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            var bills = (List<RaldalinExtractOrder>)method.Invoke(new SUDA.Base.ExtractOrder(),
+                new object[] { null, 7, SUDA.SDOrderIndexHelper.SDBusinessType.KCBDD, heads, lines });
+
+            Assert.Equal("81", Assert.Single(bills).UploadExtractOrder.OrderTypeCode);
+            Assert.Equal("配送出库订单", bills[0].UploadExtractOrder.OrderType);
+        }
+
+        /// <summary>An order that the index procedure returns as two header rows becomes one bill.</summary>
+        [Fact]
+        public void OrderOfTwoHeaderRowsBecomesOneBill()
+        {
+            var heads = new List<RaldalinUploadExtractOrder>
+            {
+                new RaldalinUploadExtractOrder { ErpOrderId = "4", ErpOrderNo = "N4", OrderTypeCode = "XSKD" },
+                new RaldalinUploadExtractOrder { ErpOrderId = "4", ErpOrderNo = "N4", OrderTypeCode = "XSKD" },
+            };
+            var lines = new List<RaldalinUploadExtractOrderItem> { new RaldalinUploadExtractOrderItem { ErpOrderId = "4", ErpOrderNo = "N4", UsedType = 1, Qty = 1 } };
+            var method = typeof(SUDA.Base.ExtractOrder).GetMethod("GetSalesOrderList", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            var bills = (List<RaldalinExtractOrder>)method.Invoke(new SUDA.Base.ExtractOrder(),
+                new object[] { null, 7, SUDA.SDOrderIndexHelper.SDBusinessType.XSKD, heads, lines });
+
+            Assert.Single(bills);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using RALDALIN.Client.Business.Sync.CustomEx;
 using RALDALIN.Client.Infrastructure.DataBase;
 using Xunit;
@@ -20,6 +21,18 @@ namespace RALDALIN.Tests.Sync.ERP
             IDataBase master = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
             var ex = Assert.Throws<BusinessException>(() => new V3.V3995Multi.Customer2().AddRaldalinSyncCustomer(master, 1, "1"));
             Assert.Equal("账套信息不能为空", ex.Message);
+        }
+
+        [Fact]
+        public void MultiLedgerPartnerCategoriesLeaveOutUnits()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "h2-v3-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            db.ExecSQL("create table btype (typeid text, usercode text, fullname text, sonnum int, parid text, bid int, deleted int);"
+                + "insert into btype values ('0000100001','C1','Category',2,'00001',1,0);"
+                + "insert into btype values ('0000100002','U1','Unit',0,'00001',2,0);");
+            var list = new V3.V3995Multi.Config().GetBtypeInfoListByParID(db, "00001", true);
+            Assert.Equal(new[] { "0000100001" }, list.Select(b => b.BtypeID));
         }
     }
 }

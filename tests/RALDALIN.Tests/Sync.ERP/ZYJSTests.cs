@@ -9,7 +9,7 @@ namespace RALDALIN.Tests.Sync.ERP
 {
     /// <summary>
     /// ZYJS's order line tax at a product rate of 13%: none leaves the amount, positive adds the tax,
-    /// counter takes the tax out of the taxed amount.
+    /// counter takes the tax out of the taxed amount and, with the actual-amount switch on, keeps the discounted price as the taxed price.
     /// </summary>
     public class ZYJSTests
     {
@@ -34,6 +34,26 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(net, line.disMoney);
             Assert.Equal(tax, line.TaxMoney);
             Assert.Equal(taxed, line.TaxedMoney);
+        }
+
+        [Fact]
+        public void CounterTaxKeepsTheDiscountedPriceAsTaxedPrice()
+        {
+            var ptype = new DataTable();
+            ptype.Columns.Add("ptypeid");
+            ptype.Columns.Add("TaxRate");
+            ptype.Rows.Add("p1", "13");
+            var units = new DataTable();
+            foreach (var c in new[] { "unittype", "unitName", "unit_id", "retailprice", "barCode" }) units.Columns.Add(c);
+            units.Rows.Add("1", "个", "1", "0", "");
+            var actualAmount = new RaldalinExtConfig { KeyWord = EnumIdentification.IS_USE_ACTUAL_AMOUNT.ToString(), KeyValue = "true" };
+            var cfg = new RaldalinConfig { OrderTaxType = 2, ExtInfo = new List<RaldalinExtConfig> { actualAmount } };
+            var item = new OrderDetailResult { qty = "1", price = "113", total = "113", couponFaceValue = "13", productType = "0" };
+
+            var line = new ZYJS.ZYSJOrderTaxHelper(ptype, item, cfg, units);
+
+            Assert.Equal(100m, line.TaxedPrice);
+            Assert.Equal(100m, line.TaxedMoney);
         }
     }
 }
