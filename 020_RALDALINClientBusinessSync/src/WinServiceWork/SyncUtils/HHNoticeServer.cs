@@ -84,10 +84,6 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                             errorMsg = "基础信息同步失败";
                         }
                     }
-                    catch (BusinessException ex)
-                    {
-                        errorMsg = ex.Message;
-                    }
                     catch (Exception ex)
                     {
                         errorMsg = ex.Message;
@@ -129,10 +125,6 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         {
                             errorMsg = "单据同步失败";
                         }
-                    }
-                    catch (BusinessException ex)
-                    {
-                        errorMsg = ex.Message;
                     }
                     catch (Exception ex)
                     {

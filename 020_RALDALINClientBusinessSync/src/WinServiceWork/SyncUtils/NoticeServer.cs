@@ -159,10 +159,6 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                             errorMsg = "基础信息同步失败";
                         }
                     }
-                    catch (BusinessException ex)
-                    {
-                        errorMsg = ex.Message;
-                    }
                     catch (Exception ex)
                     {
                         errorMsg = ex.Message;
@@ -208,10 +204,6 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                         {
                             errorMsg = "单据同步失败";
                         }
-                    }
-                    catch (BusinessException ex)
-                    {
-                        errorMsg = ex.Message;
                     }
                     catch (Exception ex)
                     {
