@@ -11,7 +11,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
     }
 
     /// <summary>
-    /// Keys of the custom quantity-field pairs; WMS.3 reads them back as "InQty" and "OutQty".
+    /// Keys of the custom quantity-field pairs; WMS.CustomFieldsAndMoveBill.cs reads them back as "InQty" and "OutQty".
     /// </summary>
     public enum QyFieldType
     {
