@@ -9,7 +9,7 @@ using RALDALIN.Client.Business.Sync.Utils;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// Uses T9V180.Buy unchanged for this version (base class in WLZ.2.cs).
+    /// Uses T9V180.Buy unchanged for this version (base class in WLZ.AccountStatements.cs).
     /// </summary>
     public partial class Buy
     {

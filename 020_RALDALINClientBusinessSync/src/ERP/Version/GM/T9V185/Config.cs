@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V185
 {
     /// <summary>
-    /// T9V180.Config with this version's "18.5" account lookup (both in WLZ.2.cs).
+    /// T9V180.Config with this version's "18.5" account lookup (both in WLZ.AccountStatements.cs).
     /// </summary>
     public partial class Config
     {
