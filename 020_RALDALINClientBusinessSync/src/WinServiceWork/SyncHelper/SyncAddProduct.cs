@@ -92,7 +92,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
         protected virtual bool doSync(IDataBase db, RaldalinConfig raldalinConfig)
         {
-            var isOpenFastSync = Utils.RaldalinSettingHelpercs.IsOpen(raldalinConfig, EnumIdentification.FastSync);
+            var isOpenFastSync = Utils.RaldalinSettingHelper.IsOpen(raldalinConfig, EnumIdentification.FastSync);
             // Fast sync reads 3000 products per page and a normal run reads 100. GetList can lower
             // this to 20 for the WMS version.
             var pagesize = isOpenFastSync ? 3000 : 100; ;

@@ -109,7 +109,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                 if (RaldalinStoreRelationslist != null && RaldalinStoreRelationslist.Count > 0)
                 {
                     AddCustomer(db, cfg, RaldalinStoreRelationslist);
-                    if (RaldalinSettingHelpercs.IsOpen(cfg, EnumIdentification.IsInsertTime))
+                    if (RaldalinSettingHelper.IsOpen(cfg, EnumIdentification.IsInsertTime))
                     {
                         Thread.Sleep(50);
                         RaldalinStoreRelationslist = GetList(db, cfg, reasonType);                     

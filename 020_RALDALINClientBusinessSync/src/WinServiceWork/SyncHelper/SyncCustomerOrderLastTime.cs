@@ -62,7 +62,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                             PostToInterface(db, config, list);
 
                             //检查是是否开启 使用最新接口
-                            if (RaldalinSettingHelpercs.IsOpen(config, EnumIdentification.syncCustomerOrderLastTimeMoreApi))
+                            if (RaldalinSettingHelper.IsOpen(config, EnumIdentification.syncCustomerOrderLastTimeMoreApi))
                             {
                                 //休息50ms
                                 Thread.Sleep(50);

@@ -51,7 +51,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
                         if (RaldalinStoreRelationslist != null && RaldalinStoreRelationslist.Count > 0)
                         {
                             AddCustomer(db, cfg, RaldalinStoreRelationslist);
-                            if (RaldalinSettingHelpercs.IsOpen(cfg, EnumIdentification.IsInsertTime))
+                            if (RaldalinSettingHelper.IsOpen(cfg, EnumIdentification.IsInsertTime))
                             {
                                 // The 50 ms pause comes before the next page is re-queried.
                                 Thread.Sleep(50);

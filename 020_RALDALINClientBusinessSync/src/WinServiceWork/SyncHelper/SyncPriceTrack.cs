@@ -206,7 +206,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         public void SyncData(RaldalinConfig cfg)
         {
             //快速处理pic,21
-            if (RaldalinSettingHelpercs.IsOpen(cfg, EnumIdentification.RALDALIN_PIC_FAST_UPLOAD))
+            if (RaldalinSettingHelper.IsOpen(cfg, EnumIdentification.RALDALIN_PIC_FAST_UPLOAD))
                 FastSync(cfg);
             else
                 NormalSync(cfg); //==nomarl处理  

@@ -80,7 +80,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
             // 同步基础价格
             // 查商城调价的商品
             IPrice price = SyncFactory.GetPrice(raldalinConfig.shopID.ToString());
-            if (RaldalinSettingHelpercs.IsOpen(raldalinConfig, EnumIdentification.FastSyncProductCatalog))
+            if (RaldalinSettingHelper.IsOpen(raldalinConfig, EnumIdentification.FastSyncProductCatalog))
             {
                 // 快速批量处理
                 FastUpload(db, shopID, raldalinConfig, price);

@@ -87,7 +87,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
         public void SyncData(IDataBase db, RaldalinConfig raldalinConfig, string erpName, string erpNo, int pageIndex, int pageSize)
         {
             //先判断合并是否开启
-            if (RaldalinSettingHelpercs.IsOpen(raldalinConfig, EnumIdentification.FastSyncProductCatalog))
+            if (RaldalinSettingHelper.IsOpen(raldalinConfig, EnumIdentification.FastSyncProductCatalog))
             {
                 this.FastSync(db, raldalinConfig, erpName, erpNo, pageIndex, pageSize);
                 return;

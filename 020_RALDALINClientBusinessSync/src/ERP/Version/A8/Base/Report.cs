@@ -1319,7 +1319,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
         {
             // The projectid parameter is added only when the procedure declares it, so the call
             // works against procedures with or without it.
-            var hasPram = RaldalinSettingHelpercs.HasParamForProc(db, "Web_QueryMoneyEtypeList", "projectid");
+            var hasPram = RaldalinSettingHelper.HasParamForProc(db, "Web_QueryMoneyEtypeList", "projectid");
             db.AddInParam("OperatorID", "00001");
             db.AddInParam("StartDate", startTime);
             db.AddInParam("EndDate", endTime);

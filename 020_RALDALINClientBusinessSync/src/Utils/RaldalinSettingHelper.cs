@@ -7,7 +7,7 @@ namespace RALDALIN.Client.Business.Sync.Utils
     /// <summary>
     /// 店铺扩展设置与ERP存储过程参数的判断
     /// </summary>
-    public static class RaldalinSettingHelpercs
+    public static class RaldalinSettingHelper
     {
         /// <summary>
         /// 店铺扩展设置(ExtInfo)中该项是否开启（"true"或大于0的数字）
