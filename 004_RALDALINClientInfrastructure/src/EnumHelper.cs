@@ -114,7 +114,7 @@ namespace RALDALIN.Client.Infrastructure
            }
            FieldInfo field = type.GetField(name);
            //是否存在这个字段 
-           if (ValidationHelper.IsNullOrEmpty((object)field))
+           if (ValidationHelper.IsNullOrEmpty(field))
            {
                return string.Empty;
            }

@@ -115,7 +115,7 @@ namespace RALDALIN.Client.Infrastructure
                 case ThumbMode.Cut:
                     // Crops the centre of the source to the target ratio, then scales it. 1000x500
                     // into 200x200 is wider, so a 500x500 region at x=250 is used.
-                    if ((double)srcImage.Width / (double)srcImage.Height > (double)targetWidth / (double)targetHeight)
+                    if (srcImage.Width / (double)srcImage.Height > targetWidth / (double)targetHeight)
                     {
                         originalWidth = srcImage.Height * targetWidth / targetHeight;
                         originalHeigth = srcImage.Height;

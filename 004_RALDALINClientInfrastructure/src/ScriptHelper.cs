@@ -286,12 +286,12 @@ namespace RALDALIN.Client.Infrastructure
                 }
                 else
                 {
-                    if ((control as object) is TextBox)
+                    if (control is TextBox)
                     {
                         (control as TextBox).Attributes.Add("onkeydown", "if(event.keyCode==13) event.keyCode=9;");
                     }
                     
-                    if ((control as object) is DropDownList)
+                    if (control is DropDownList)
                     {
                         (control as DropDownList).Attributes.Add("onkeydown", "if(event.keyCode==13) event.keyCode=9;");
                     }

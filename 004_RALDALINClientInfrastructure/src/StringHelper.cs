@@ -203,7 +203,7 @@ namespace RALDALIN.Client.Infrastructure
             string str = _str.ToString();
             if (str.EndsWith(removeString))
             {
-                int startChar = (int)str.LastIndexOf(removeString);
+                int startChar = str.LastIndexOf(removeString);
                 return _str.Remove(startChar, removeString.Length).ToString();
             }
             else

@@ -1317,7 +1317,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <returns>返回提交HTTP请求的结果</returns>
         public static string HttpWebRequest(string url, string parameters, Encoding encoding)
         {
-            return HttpWebRequest(url, parameters, encoding, (CookieContainer)null);
+            return HttpWebRequest(url, parameters, encoding, null);
         }
 
         /// <summary>
@@ -1373,7 +1373,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <returns></returns>
         public static string HttpWebRequest(string url, string parameters,string contentType,Encoding encoding)
         {
-            return HttpWebRequest(url, parameters, encoding , (CookieContainer)null, FormSubmitType.Post,120000, contentType);
+            return HttpWebRequest(url, parameters, encoding , null, FormSubmitType.Post,120000, contentType);
 
         }
 

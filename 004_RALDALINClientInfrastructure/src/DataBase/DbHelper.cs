@@ -3140,7 +3140,7 @@ namespace RALDALIN.Client.Infrastructure.DataBase
                     if (value.GetType() == typeof(SByte))
                         value = (SByte)value == 0 ? false : true;
                     else if (value.GetType() == typeof(Byte))
-                        value = (Byte)value == (Byte)0 ? false : true;
+                        value = (Byte)value == 0 ? false : true;
                     else
                         value = (value.ToString() == "0" ? 0 : 1) == 0 ? false : true;
                 }

@@ -149,7 +149,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
             if (source == decimal.Zero) { return decimal.Zero; }
             decimal keepPrecision = ((decimal)Math.Pow(10, decimalPlaces));
             // Truncation is toward zero, so -32.566 gives -32.56.
-            return (decimal)(Math.Truncate(source * keepPrecision) / keepPrecision);
+            return Math.Truncate(source * keepPrecision) / keepPrecision;
         }
         /// <summary>
         /// 舍弃指定位数之后，舍去的位数进位
@@ -164,7 +164,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
             decimal keepPrecision = ((decimal)Math.Pow(10, decimalPlaces));
             decimal sourcePrecision = source * keepPrecision;
             // Rounding moves away from zero: 32.531 gives 32.54 and -32.531 gives -32.54.
-            return (decimal)((source >= 0 ? Math.Ceiling(sourcePrecision) : Math.Floor(sourcePrecision)) / keepPrecision);
+            return (source >= 0 ? Math.Ceiling(sourcePrecision) : Math.Floor(sourcePrecision)) / keepPrecision;
         }
     }
 }

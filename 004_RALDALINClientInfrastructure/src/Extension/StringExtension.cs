@@ -532,7 +532,7 @@ namespace RALDALIN.Client.Infrastructure.Extension
                 ? null
                 : (int?)(decimal.TryParse(source, out decimal result) && result > int.MinValue - 1m && result < int.MaxValue + 1m ? (int)result : int.MaxValue) == int.MaxValue
                     ? null
-                    : (int?)(decimal.TryParse(source, out result) ? (int)result : int.MaxValue);
+                    : decimal.TryParse(source, out result) ? (int)result : int.MaxValue;
         }
 
         /// <summary>
