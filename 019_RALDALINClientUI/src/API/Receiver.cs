@@ -188,7 +188,7 @@ namespace RALDALIN.Client.UI.API
             }
             catch (Exception ex)
             {
-                ((RALDALIN.Client.Infrastructure.ILog)new RALDALIN.Client.Infrastructure.LogHelper()).WriteTraceLog(ex);
+                new RALDALIN.Client.Infrastructure.LogHelper().WriteTraceLog(ex);
                 return null;
             }
         }

@@ -101,8 +101,8 @@ namespace RALDALIN.Client.UI.UI.Member
         {
             // Ids are parsed as Int32 and then widened, so values above Int32 range do not
             // round-trip.
-            long? raldalinId = (long?)Infrastructure.WebHelper.GetRequestParam("id").ToInt32();
-            long? erpId = (long?)Infrastructure.WebHelper.GetRequestParam("erpVipCardId").ToInt32();
+            long? raldalinId = Infrastructure.WebHelper.GetRequestParam("id").ToInt32();
+            long? erpId = Infrastructure.WebHelper.GetRequestParam("erpVipCardId").ToInt32();
             // Either id alone is enough; only both zero is refused.
             if (raldalinId == 0 && erpId == 0)
             {

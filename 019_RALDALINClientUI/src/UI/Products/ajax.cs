@@ -1961,7 +1961,7 @@ namespace RALDALIN.Client.UI.UI.Products
                         item.Add(new NameValue() { name = name, value = val });
                     }
                 }
-                var otherColumn = (Dictionary<string, object>)erpProductList.OtherColumn;
+                var otherColumn = erpProductList.OtherColumn;
                 if (otherColumn != null && otherColumn.Any())
                     GetOtherColumnInfo(db, productDal, item, selectList, otherColumn);
             }

@@ -42,8 +42,8 @@ namespace RALDALIN.Client.UI.UI.ProductsFz
                 // Uses the FZ Product class directly, not SyncFactory as the SP page does.
                 Product product = new Product();
                 // Color and size are filled even if the product lookup below returns null.
-                this.ColorInfo = ((IProduct)product).GetColorList(database,erpPid).GetJsonByObj();
-                this.SizeInfo = ((IProduct)product).GetSizeList(database, erpPid).GetJsonByObj();
+                this.ColorInfo = product.GetColorList(database,erpPid).GetJsonByObj();
+                this.SizeInfo = product.GetSizeList(database, erpPid).GetJsonByObj();
                 PtypeInfo ptype = SyncFactory.GetConfig(shopid.ToString()).GetPtypeInfoByPrec(database, erpPid);
                 if (ptype != null)
                 {
@@ -52,7 +52,7 @@ namespace RALDALIN.Client.UI.UI.ProductsFz
                     this.ErpSkuNo = ptype.PUserCode;
                     this.ErpPname = ptype.PFullName;
                     this.ProductInfo = ptype.GetJsonByObj();
-                    var relationinfo = ((IProduct)product).GetItems(database, ptype.Prec.ToString(),shopid);
+                    var relationinfo = product.GetItems(database, ptype.Prec.ToString(),shopid);
                     this.RelationInfo = relationinfo.GetJsonByObj();
                 }
             }

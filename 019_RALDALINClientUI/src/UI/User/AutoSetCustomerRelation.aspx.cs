@@ -109,7 +109,7 @@ namespace RALDALIN.Client.UI.UI.User
             }
             catch (Exception ex)
             {
-                ((ILog)new LogHelper()).WriteTraceLog(ex);
+                new LogHelper().WriteTraceLog(ex);
                 return null;
             }
         }

@@ -207,7 +207,7 @@ namespace RALDALIN.Client.UI.UI.User
             }
             catch (Exception msg)
             {
-                ((ILog)new LogHelper()).WriteTraceLog(msg);
+                new LogHelper().WriteTraceLog(msg);
                 // Any failure calling the mall API is logged and turned into null. Every caller
                 // must handle a null result.
                 return null;
