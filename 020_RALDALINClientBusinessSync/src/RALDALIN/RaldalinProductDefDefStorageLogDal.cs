@@ -17,7 +17,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         {
             // The page parameter is cast to QueryBaseParam to read the shop ID, so the argument
             // must actually be that type or a subclass of it.
-            return FactoryQCTDB.GetRaldalinProductDefDefStorageLogDal(((QueryBaseParam)param).shopId).GetUploadLog(db, param);
+            return FactoryQCTDB.GetRaldalinProductDefDefStorageLogDal(param.shopId).GetUploadLog(db, param);
         }
 
         /// <summary>

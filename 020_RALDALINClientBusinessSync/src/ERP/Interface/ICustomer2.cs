@@ -37,7 +37,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             return this.GetCustomerCanNot(
                 db, cfg
                 , query.ReasonType, query.ErpCustomerNo
-                , query.ErpCustomerName, ((QueryPageParam)query).pageIndex, ((QueryPageParam)query).pageSize
+                , query.ErpCustomerName, query.pageIndex, query.pageSize
                 );
         }
 

@@ -130,7 +130,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         {
             // A missing param or shop id 0 yields null, so no redo request is sent without a
             // target shop.
-            if (((object)param == null) || (param.shopId == 0))
+            if ((param == null) || (param.shopId == 0))
             {
                 return null;
             }

@@ -262,7 +262,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 l = new List<RaldalinNewOrder>();
             // Cancelled orders are always added after the repair rows, whatever the download type.
             // Duplicates between the two lists are not removed.
-            List<RaldalinNewOrder> NoneCancelList = new RaldalinOriginalOrderDal().GetUnSyncErpCancelList(db, (int)cfg.shopID);
+            List<RaldalinNewOrder> NoneCancelList = new RaldalinOriginalOrderDal().GetUnSyncErpCancelList(db, cfg.shopID);
 
             if (NoneCancelList != null)
                 l.AddRange(NoneCancelList);

@@ -68,7 +68,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
                 // Lines are handled in table order and each call removes or reduces the ERP rows
                 // it uses. Earlier lines therefore take stock before later lines see it, and
                 // reordering ecdt changes the result.
-                retQty = GetQty(itemId, ecShopqty, sku, owner, (int)itemType, param, out Serial);
+                retQty = GetQty(itemId, ecShopqty, sku, owner, itemType, param, out Serial);
                 // Lines with nothing to ship, or with no matching ERP stock, add no row to the
                 // reply.
                 if (retQty > 0)
@@ -141,7 +141,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
 
                 // This call changes param.ErpDt, so lines later in the loop see only the remaining
                 // stock.
-                retQty = GetQtyM2(itemId, ecShopqty, sku, owner, (int)itemType, param, out Serial);
+                retQty = GetQtyM2(itemId, ecShopqty, sku, owner, itemType, param, out Serial);
                 if (retQty > 0)
                 {
                     DataRow drItem = dtReturn.NewRow();
@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
                 //产品节点ID
                 string erpProductid = dr["ErpProductID"].ToString();
 
-                retQty = GetQtyMulti(itemId, ecShopqty, sku, owner, (int)itemType, param, erpProductid, out Serial);
+                retQty = GetQtyMulti(itemId, ecShopqty, sku, owner, itemType, param, erpProductid, out Serial);
                 if (retQty > 0)
                 {
                     DataRow drItem = dtReturn.NewRow();

@@ -55,7 +55,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
                 Price = marktPrice;//零售价作为商品单价  
                 Money = marktPrice * marktQty; //成交金额=零售价*条码数量
                                                //计算整单折扣率
-                disCount = (decimal)disPrice / marktPrice;
+                disCount = disPrice / marktPrice;
             }
         }
 
@@ -71,7 +71,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
             var type = cfg.OrderTaxType;
             if (ptype != null && ptype.tax > 0)
             {
-                tax = (decimal)ptype.tax;
+                tax = ptype.tax;
             }
             decimal marktPrice = 0;
             var isMaxType = OrderImportUtil.isMatchUnit(cfg);
@@ -173,7 +173,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version
             qty = item.qty.ToDecimalIfNull(0);
             if (ptype != null && ptype.tax > 0)
             {
-                tax = (decimal)ptype.tax;
+                tax = ptype.tax;
             }
 
             if (UseMaxPrice)

@@ -438,7 +438,7 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncHelper
 
             // The threshold comes from the shop settings and is 50 when the setting is not set. A
             // count equal to the threshold also triggers the warning.
-            int warningDelOrderCount = ((string)WebConfigHelper.GetShopAppSettings(cfg.shopID.ToString(), "warningDelOrderCount")).ToInt32IfNull(50);
+            int warningDelOrderCount = WebConfigHelper.GetShopAppSettings(cfg.shopID.ToString(), "warningDelOrderCount").ToInt32IfNull(50);
             if (delOrderCount < warningDelOrderCount)
                 return;
             

@@ -102,7 +102,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
         private List<CMBillColumnInfo> GetBillColumnList(IDataBase db, int vchType)
         {
             db.AddInParam("VchType", vchType);
-            db.AddInParam("nDataArea", (int)0);
+            db.AddInParam("nDataArea", 0);
             // Only DataArea 0 columns count; a formula may only use columns listed here, as
             // GetFormulaColumnValue enforces.
             DataTable dtsource = db.GetDataTableByProc("P_XIWA_LoadBillColumnName"); 

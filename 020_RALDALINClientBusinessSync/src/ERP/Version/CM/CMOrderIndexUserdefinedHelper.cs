@@ -92,7 +92,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             }
             catch (Exception ex)
             {
-                ((ILog)new LogHelper()).WriteTraceLog(ex);
+                new LogHelper().WriteTraceLog(ex);
             }
 
 

@@ -88,7 +88,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM
             {
                 return GetUnitID(ptype, MaxUnitName, rate);
             }
-            return (int)1;
+            return 1;
         }
 
         /// <summary>

@@ -54,8 +54,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
         {
             // fee is the order-level discount, made of the promotion fee plus the coupon face
             // value. Missing values count as 0.
-            this.fee = ((OrderIndexCommonResult)index).pmtFee.ToDecimalIfNull(decimal.Zero) + ((OrderIndexCommonResult)index).couponFaceValue.ToDecimalIfNull(decimal.Zero);
-            this.total = ((OrderIndexCommonResult)index).itemsFee.ToDecimalIfNull(decimal.Zero);
+            this.fee = index.pmtFee.ToDecimalIfNull(decimal.Zero) + index.couponFaceValue.ToDecimalIfNull(decimal.Zero);
+            this.total = index.itemsFee.ToDecimalIfNull(decimal.Zero);
 
             difatype = GetDifatype(cfg.shopID);
             // In the discount-calculation mode with the old-bill rounding type, the discount is
@@ -67,7 +67,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 var info = cfg.ExtInfo.Find(x => x.KeyWord == EnumIdentification.IsCalculationDiscountType.ToString());
                 if (info != null && info.KeyValue.ToEnum(CalculationDiscountType.未知) == CalculationDiscountType.旧单黑五抹零)
                 {
-                    this.total = ((OrderIndexCommonResult)index).itemsFee.ToDecimalIfNull(decimal.Zero);
+                    this.total = index.itemsFee.ToDecimalIfNull(decimal.Zero);
                     // For wave orders the discount is summed per item as (pmtFee +
                     // couponFaceValue) * qty instead of using the order-level fee.
                     if (index.IsWaveOrder)

@@ -84,7 +84,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
             }
             catch (Exception ex)
             {
-                ((ILog)new LogHelper()).WriteTraceLog(ex);
+                new LogHelper().WriteTraceLog(ex);
             }
             // Fixed options are written after the delivery fields, so a fixed option aimed at the
             // same field wins.

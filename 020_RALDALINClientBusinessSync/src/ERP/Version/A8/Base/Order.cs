@@ -1418,7 +1418,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
 
         public override DataTable GetErpOrderCustomFields(IDataBase db, List<string> erpOrders)
         {
-            string str = "where BillCode in (" + ((List<string>)erpOrders).ToJoinSqlString<string>() + ")";
+            string str = "where BillCode in (" + erpOrders.ToJoinSqlString<string>() + ")";
             string sql = @"select * 
                             from Custom_BillIndex a
                             inner join (

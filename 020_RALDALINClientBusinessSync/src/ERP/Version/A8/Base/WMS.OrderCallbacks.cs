@@ -365,8 +365,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             db.AddInParam("BillType", SaleBilltype);
             string Comment = "原单:" + param.ERPBillNo + " 第三方回写生成 " + param.remark;
             Dictionary<string, string> dic = GetSummaryOrComment(param.RaldalinConfig.SummaryOrComment, Comment, r["Comment"].ToString(), r["explain"].ToString());
-            db.AddInParam("Comment", (object)dic["Summary"]);
-            db.AddInParam("Explain", (object)dic["Comment"]);
+            db.AddInParam("Comment", dic["Summary"]);
+            db.AddInParam("Explain", dic["Comment"]);
             db.AddInParam("BtypeId", r["btypeid"]);
             db.AddInParam("EtypeId", r["etypeid"]);
             db.AddInParam("Ktypeid", param.raldalinConfigErp.KTypeId);

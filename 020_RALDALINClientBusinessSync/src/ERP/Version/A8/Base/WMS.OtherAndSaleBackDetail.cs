@@ -98,7 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 iRow["NUnitId"] = billParam["nUnitid"];
                 // The secondary-unit quantity is the base quantity divided by that unit's rate, or
                 // 0 when the rate is missing or not positive. Example: 24 / 12 = 2.
-                iRow["NQty"] = (billParam["nUnitrate"].ToDecimalIfNull(0) > 0 ? detail.qty.ToDecimalIfNull(0) / billParam["nUnitrate"].ToDecimalIfNull(0) : (decimal)0);
+                iRow["NQty"] = (billParam["nUnitrate"].ToDecimalIfNull(0) > 0 ? detail.qty.ToDecimalIfNull(0) / billParam["nUnitrate"].ToDecimalIfNull(0) : 0);
 
                 iRow["UnitRate"] = billParam["nUnitrate"];
                 iRow["NUnitMsg"] = "";
@@ -215,7 +215,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                     DataRow iRow = dt.NewRow();
                     // Header values are copied from the first row of the ERP bill. This relies on
                     // the bill having at least one detail line; an empty billDt has no row 0.
-                    iRow["BillNumberId"] = billIndex > 0 ? (object)billIndex : billDt.Rows[0]["BillNumberId"];
+                    iRow["BillNumberId"] = billIndex > 0 ? billIndex : billDt.Rows[0]["BillNumberId"];
                     iRow["STypeId"] = billDt.Rows[0]["STypeId"];
                     iRow["MakeDate"] = billDt.Rows[0]["BillDate"];
                     iRow["OldBillNumberID"] = "0";
@@ -248,7 +248,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
                 // When billIndex is positive the lines are written under that bill instead, and
                 // OldID/OldBillNumberID point back at the source SaleBill row. Otherwise the
                 // original references are carried over unchanged.
-                rowI["BillNumberId"] = billIndex > 0 ? (object)billIndex : row["BillNumberId"];
+                rowI["BillNumberId"] = billIndex > 0 ? billIndex : row["BillNumberId"];
                 rowI["PtypeId"] = row["PtypeId"];
                 rowI["Qty"] = taxHelper.qty;
                 rowI["SalePrice"] = taxHelper.Price;
@@ -417,7 +417,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.Base
             rowNew["NUnitId"] = billParam["nUnitid"];
             // This uses the same rule as for other-outbound lines: base quantity over the
             // secondary unit rate, and 0 when the rate is not positive.
-            rowNew["NQty"] = (billParam["nUnitrate"].ToDecimalIfNull(0) > 0 ? detail.qty.ToDecimalIfNull(0) / billParam["nUnitrate"].ToDecimalIfNull(0) : (decimal)0);
+            rowNew["NQty"] = (billParam["nUnitrate"].ToDecimalIfNull(0) > 0 ? detail.qty.ToDecimalIfNull(0) / billParam["nUnitrate"].ToDecimalIfNull(0) : 0);
             rowNew["UnitRate"] = billParam["nUnitrate"];
             rowNew["NUnitMsg"] = "";
             rowNew["MUnitId"] = billParam["unitid"];

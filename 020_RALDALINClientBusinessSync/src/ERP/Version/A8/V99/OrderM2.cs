@@ -65,24 +65,24 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                 // The cargo ID is looked up from the warehouse, so this must run after
                 // GetOrderErpCfg has settled KTypeId.
                 erpCfgModel.CargoID = GetCurrentCargoID(db, erpCfgModel.KTypeId);
-                ((OrderIndexCommonResult)order).createTime = ((OrderIndexCommonResult)order).createTime.ToDateTimeIfNull(default(DateTime)).ToString("yyyy-MM-dd 00:00:00.000");
+                order.createTime = order.createTime.ToDateTimeIfNull(default(DateTime)).ToString("yyyy-MM-dd 00:00:00.000");
                 // A missing customer or an unparsable VipCardID both give -1.
                 erpCfgModel.VipCardID = customer?.VipCardID.ToInt32IfNull(-1) ?? -1;
                 //排除仓库
-                if (OrderImportUtil.CheckExceptWarehouse(cfg, erpCfgModel, ((OrderIndexCommonResult)order).StorageId))
+                if (OrderImportUtil.CheckExceptWarehouse(cfg, erpCfgModel, order.StorageId))
                 {
                     // Orders in excluded warehouses still get a relation row and a sync tag, so
                     // they are marked handled and not fetched again. This happens outside any
                     // transaction.
                     raldalinOrderDal1.addRelation(db, cfg, order);
-                    raldalinOrderDal1.UpdateSyncTag(db, ((OrderIndexCommonResult)order).orderID, cfg.shopID);
+                    raldalinOrderDal1.UpdateSyncTag(db, order.orderID, cfg.shopID);
                     raldalinOrderDal.addLog(cfg.shopID, jobbatchId, order, "订单处于例外仓库中，已排除", 1, "", db);
                     return "1";
                 }
 
                 // The settlement account is chosen before the transaction and stored on
                 // erpCfgModel. The header and payment steps read it from there.
-                SetStypeAtype(db, cfg, ((OrderIndexCommonResult)order).payName, erpCfgModel);
+                SetStypeAtype(db, cfg, order.payName, erpCfgModel);
 
                 db.BeginTransaction();
                 // The returned BillNumberId links every later row. A result of -1 gets a silent
@@ -105,7 +105,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                     raldalinOrderDal.addLog(cfg.shopID, jobbatchId, order, "导入订单优惠金额失败", 2, "0", db);
                     return "0";
                 }
-                string erroMsg = AddOrderDetail( db, cfg, erpCfgModel, orderindexID, order.orderItems, ((OrderIndexCommonResult)order).createTime.ToDateTimeIfNull(default(DateTime)));//订单从表
+                string erroMsg = AddOrderDetail( db, cfg, erpCfgModel, orderindexID, order.orderItems, order.createTime.ToDateTimeIfNull(default(DateTime)));//订单从表
                 if (!string.IsNullOrEmpty(erroMsg))
                 {
                     db.RollbackTransaction();
@@ -113,7 +113,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                     return "0";
                 }
 
-                erroMsg = AddOrderDetailDlyFee(db, cfg, erpCfgModel, orderindexID, order, ((OrderIndexCommonResult)order).createTime.ToDateTimeIfNull(default(DateTime)));
+                erroMsg = AddOrderDetailDlyFee(db, cfg, erpCfgModel, orderindexID, order, order.createTime.ToDateTimeIfNull(default(DateTime)));
                 if (!string.IsNullOrEmpty(erroMsg))
                 {
                     db.RollbackTransaction();
@@ -189,7 +189,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                 // leaves its parameter set, so it is cleared before the procedure call. Any error
                 // is swallowed, so the order import still succeeds.
                 var strSqlInfo = $@"select count(0) from CarriageUnit c where c.usercode=@usercode";
-                db.AddInParam("usercode", ((OrderIndexCommonResult)order).dlyCorpCode);
+                db.AddInParam("usercode", order.dlyCorpCode);
                 var dataInfo = db.GetDataRow(strSqlInfo);
                 if (dataInfo != null && dataInfo[0].ToInt32IfNull(0) > 0)
                 {
@@ -198,8 +198,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                 db.ClearParam();
                 string execProcName = "QP_DealCarriageUnit";
                 db.AddInParam("id", "");
-                db.AddInParam("usercode", ((OrderIndexCommonResult)order).dlyCorpCode);
-                db.AddInParam("fullname", ((OrderIndexCommonResult)order).dlyCorpName);
+                db.AddInParam("usercode", order.dlyCorpCode);
+                db.AddInParam("fullname", order.dlyCorpName);
                 db.AddInParam("optype", "a");
                 db.ExecProc(execProcName);
             }
@@ -219,13 +219,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
 
             // This may replace the AtypeId that SetStypeAtype chose, using the shop's payment
             // name.
-            A8ABillHelper.InitAtypeIdByEcName(db, cfg, erpcfg, ((OrderIndexCommonResult)order).payName);
+            A8ABillHelper.InitAtypeIdByEcName(db, cfg, erpcfg, order.payName);
 
             db.AddInParam("BillNumberId", indexId);
             // Both customer totals get finalFee. These parameters stay set until the ClearParam
             // below.
-            db.AddInParam("CustomerTotal", ((OrderIndexCommonResult)order).finalFee);
-            db.AddInParam("NCustomerTotal", ((OrderIndexCommonResult)order).finalFee);
+            db.AddInParam("CustomerTotal", order.finalFee);
+            db.AddInParam("NCustomerTotal", order.finalFee);
             db.AddInParam("ATypeID", erpcfg.AtypeId);
 
             var orderSql = $@"update  OrderIndex set 
@@ -241,8 +241,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
             db.ClearParam();
             // A null finalFee is passed as 0. An empty account ID falls back to 1 and an empty
             // Billtype to 300.
-            db.AddInParam("Total", ((object)((OrderIndexCommonResult)order).finalFee).ToDecimalIfNull(decimal.Zero));
-            db.AddInParam("NTotalMoney", ((object)((OrderIndexCommonResult)order).finalFee).ToDecimalIfNull(decimal.Zero));
+            db.AddInParam("Total", order.finalFee.ToDecimalIfNull(decimal.Zero));
+            db.AddInParam("NTotalMoney", order.finalFee.ToDecimalIfNull(decimal.Zero));
             db.AddInParam("BillNumberID", indexId);
             db.AddInParam("atypeid", erpcfg.AtypeId.ToInt32IfNullOrEmpty(1));
             db.AddInParam("comment", "");
@@ -319,7 +319,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V99
                 var erpNum = erpOrderNo;
                 if (string.IsNullOrEmpty(erpOrderNo))
                 {
-                    erpNum = OrderImportUtil.getErpNumber(((OrderIndexCommonResult)order).orderID, cfg.shopID);
+                    erpNum = OrderImportUtil.getErpNumber(order.orderID, cfg.shopID);
                 }
                 var sql = @"INSERT INTO IM_Message_NoSocket ([Title],[Content],[TypeID],[BillCode],[BillType],[SenderID],[SenderName],[ReceiverID],[ReceiverName],[MessageType],[CreateDate],[IsRead],[SenderIP],[ReceiverIP],[BillNumberId])
                               VALUES (@Title,@Content,@TypeID,@BillCode,@BillType,@SenderID,@SenderName,@ReceiverID,@ReceiverName,@MessageType,@CreateDate,@IsRead,@SenderIP,@ReceiverIP,@BillNumberId) ";

@@ -65,7 +65,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 // The cast makes Contains compare objects, so a boxed ptypeid is compared with the
                 // stored strings by Equals. For a non-string column it never matches and
                 // duplicates may be added.
-                if (!((IEnumerable<object>)ptypeids).Contains(dr["ptypeid"]))
+                if (!ptypeids.Contains(dr["ptypeid"]))
                 {
                     ptypeids.Add(dr["ptypeid"].ToString());
                 }
@@ -415,7 +415,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
             List<string> ptypeids = new List<string>();
             foreach (DataRow dr in dtDetail.Rows)
             {
-                if (!((IEnumerable<object>)ptypeids).Contains(dr["ptypeid"]))
+                if (!ptypeids.Contains(dr["ptypeid"]))
                 {
                     ptypeids.Add(dr["ptypeid"].ToString());
                 }

@@ -481,7 +481,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 // Counted serials are checked against the counted quantity only for serial-enabled
                 // products; the book serials use a count of 1 or 0.
                 db.AddInParam("Serial_" + showOrder, GetSerial((productRelation.IsEnableSerial.ToBoolean(false) ? item.qty.ToDecimalIfNull() : 0), item.serialNo));
-                db.AddInParam("StockCheckSerial_" + showOrder, GetSerial((decimal)(productRelation.IsEnableSerial.ToBoolean(false) ? 1 : 0), item.bookSerialNo));
+                db.AddInParam("StockCheckSerial_" + showOrder, GetSerial(productRelation.IsEnableSerial.ToBoolean(false) ? 1 : 0, item.bookSerialNo));
 
                 db.AddInParam("NUnitMsg_" + showOrder, "");
                 sql = $@"INSERT INTO StockCheck(StockCheckID,Serial,StockCheckSerial,PTypeID,Qty,GoodsNumber,ProduceDate,ValidDate,GoodsCostPrice,StockQty,CargoID,ItemID,IsCombined,nqty,stocknqty,ShowOrder,UnitID,NUnitID,UnitRate,NUnitMsg,MUnitID,MQty,MUnitRate,MUnitMsg,MPrice)

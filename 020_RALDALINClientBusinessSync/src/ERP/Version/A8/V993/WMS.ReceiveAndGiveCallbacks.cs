@@ -134,7 +134,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 // one query.
                 foreach (DataRow dr in dtDetail.Rows)
                 {
-                    if (!((IEnumerable<object>)lstPtypeIds).Contains(dr["ptypeid"]))
+                    if (!lstPtypeIds.Contains(dr["ptypeid"]))
                     {
                         lstPtypeIds.Add(dr["ptypeid"].ToString());
                     }
@@ -396,7 +396,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 List<string> lstPtypeIds = new List<string>();
                 foreach (DataRow dr in dtDetail.Rows)
                 {
-                    if (!((IEnumerable<object>)lstPtypeIds).Contains(dr["ptypeid"]))
+                    if (!lstPtypeIds.Contains(dr["ptypeid"]))
                     {
                         lstPtypeIds.Add(dr["ptypeid"].ToString());
                     }

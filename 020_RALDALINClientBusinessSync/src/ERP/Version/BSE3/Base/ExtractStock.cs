@@ -77,8 +77,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.BSE3.Base
             StringBuilder strSqlBuilder = new StringBuilder();
  
             // Distinct ids keep the IN lists and their parameters short.
-            string[] erpProductIds = list.Select((Func<RaldalinExtractStock, string>)(p => p.ErpProductId)).Distinct<string>().ToArray();
-            string[] warehouseIds = list.Select((Func<RaldalinExtractStock, string>)(p => p.WarehouseId)).Distinct<string>().ToArray();
+            string[] erpProductIds = list.Select(p => p.ErpProductId).Distinct<string>().ToArray();
+            string[] warehouseIds = list.Select(p => p.WarehouseId).Distinct<string>().ToArray();
 
             db.BeginTransaction();
             try

@@ -975,12 +975,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             result.BusinessBoard.ReturneMoney = _employeeYJ?.Total?.gathertotal ?? 0;
             // Gross profit over sale income, rounded to 4 places; zero income gives 0 instead of
             // dividing by zero. For example, 400 / 1000 = 0.4000.
-            result.BusinessBoard.GrossProfitRate = result.BusinessBoard.SaleIncome == 0 ? 0 : ((decimal)result.BusinessBoard.GrossProfit / result.BusinessBoard.SaleIncome).ToKeepDecimalPlaces(4);
+            result.BusinessBoard.GrossProfitRate = result.BusinessBoard.SaleIncome == 0 ? 0 : (result.BusinessBoard.GrossProfit / result.BusinessBoard.SaleIncome).ToKeepDecimalPlaces(4);
             var totalAssets = balanceList?.Find(i => i.atypeId == "00001")?.total ?? 0;
             var totalLiabilities = balanceList?.Find(i => i.atypeId == "00002")?.total ?? 0;
             // Liabilities over assets, rounded to 4 places, and 0 when assets are 0. For example,
             // 250 / 1000 = 0.2500.
-            result.BusinessBoard.AssetLiabilityRatio = totalAssets == 0 ? 0 : ((decimal)totalLiabilities / totalAssets).ToKeepDecimalPlaces(4);
+            result.BusinessBoard.AssetLiabilityRatio = totalAssets == 0 ? 0 : (totalLiabilities / totalAssets).ToKeepDecimalPlaces(4);
 
             var buyOrders = ds.Tables[4].ToEntitiyList<OrderInfo>();
             var purchaseGoods = ds.Tables[5].ToEntitiyList<OrderInfo>();

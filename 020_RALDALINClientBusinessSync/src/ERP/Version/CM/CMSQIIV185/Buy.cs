@@ -118,42 +118,42 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV185
             string period = getPeriod();
             //插入默认人员,备注
             string _summary = "供应商信息：" + index.ownerName + "  备注：" + index.memo;
-            ((IQuery)db).AddInParam("Date", index.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd"));
-            ((IQuery)db).AddInParam("Number", _orderNo);
-            ((IQuery)db).AddInParam("VchType", buyBillType);
-            ((IQuery)db).AddInParam("Summary", _summary);
+            db.AddInParam("Date", index.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd"));
+            db.AddInParam("Number", _orderNo);
+            db.AddInParam("VchType", buyBillType);
+            db.AddInParam("Summary", _summary);
 
-            ((IQuery)db).AddInParam("btypeid", erpcfg.BTypeId);
-            ((IQuery)db).AddInParam("etypeid", erpcfg.ETypeId);
-            ((IQuery)db).AddInParam("ktypeid", erpcfg.KTypeId);
-            ((IQuery)db).AddInParam("ktypeid2", "");
-            ((IQuery)db).AddInParam("Period", period);
-            ((IQuery)db).AddInParam("inputno", erpcfg.EtypeInfo?.EFullName);
-            ((IQuery)db).AddInParam("draft", 1);
-            ((IQuery)db).AddInParam("redword", "F");
-            ((IQuery)db).AddInParam("RedOld", "F");	//全新单据将redold默认为F
+            db.AddInParam("btypeid", erpcfg.BTypeId);
+            db.AddInParam("etypeid", erpcfg.ETypeId);
+            db.AddInParam("ktypeid", erpcfg.KTypeId);
+            db.AddInParam("ktypeid2", "");
+            db.AddInParam("Period", period);
+            db.AddInParam("inputno", erpcfg.EtypeInfo?.EFullName);
+            db.AddInParam("draft", 1);
+            db.AddInParam("redword", "F");
+            db.AddInParam("RedOld", "F");	//全新单据将redold默认为F
 
             decimal cutOffMoney = index.cutOffMoney.ToDecimalIfNull(0);
             // Total adds the cut-off amount back onto the final fee, e.g. finalFee 95 with
             // cutOffMoney 5 gives Total 100, while BillTotal keeps 95. Missing values count as 0.
             decimal total = index.finalFee.ToDecimalIfNull(0) + cutOffMoney;
 
-            ((IQuery)db).AddInParam("Total", total);
-            ((IQuery)db).AddInParam("ifcheck", "");   //审核人
-            ((IQuery)db).AddInParam("DifAtype", "0"); //进货性质 
-            ((IQuery)db).AddInParam("GatheringDate", "");
-            ((IQuery)db).AddInParam("Projectid", "");
-            ((IQuery)db).AddInParam("ETypeID2", "");
-            ((IQuery)db).AddInParam("SourceVchcode", 0);
-            ((IQuery)db).AddInParam("SourceVchtype", 0);
-            ((IQuery)db).AddInParam("BillTotal", index.finalFee);
-            ((IQuery)db).AddInParam("UserDefined01", "");
-            ((IQuery)db).AddInParam("UserDefined02", "");
-            ((IQuery)db).AddInParam("UserDefined03", _orderNo);
-            ((IQuery)db).AddInParam("AuditLeveal", 0);
-            ((IQuery)db).AddInParam("BTypeID2", "");
-            ((IQuery)db).AddInParam("Acc", 1);
-            ((IQuery)db).AddInParam("settlebtypeid",erpcfg.BTypeId);
+            db.AddInParam("Total", total);
+            db.AddInParam("ifcheck", "");   //审核人
+            db.AddInParam("DifAtype", "0"); //进货性质 
+            db.AddInParam("GatheringDate", "");
+            db.AddInParam("Projectid", "");
+            db.AddInParam("ETypeID2", "");
+            db.AddInParam("SourceVchcode", 0);
+            db.AddInParam("SourceVchtype", 0);
+            db.AddInParam("BillTotal", index.finalFee);
+            db.AddInParam("UserDefined01", "");
+            db.AddInParam("UserDefined02", "");
+            db.AddInParam("UserDefined03", _orderNo);
+            db.AddInParam("AuditLeveal", 0);
+            db.AddInParam("BTypeID2", "");
+            db.AddInParam("Acc", 1);
+            db.AddInParam("settlebtypeid",erpcfg.BTypeId);
          
             object str2 = db.ExecSQLReturnObj(sSql);
             // A null or non-numeric identity becomes "0", which differs from the "-1" returned for

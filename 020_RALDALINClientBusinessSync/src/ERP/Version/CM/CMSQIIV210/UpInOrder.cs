@@ -334,7 +334,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
         {
             List<UploadInStock> erpBillIndexs = new List<UploadInStock>();
             //盘点单列表
-            List<RaldalinUpInOrder> inventoryOrders = raldalinUpInOrders.Where(p => ((EnumUpOrderType)p.ErpOrderType.ToEnum(EnumUpOrderType.Sale)) == EnumUpOrderType.BillInventoryError).ToList();
+            List<RaldalinUpInOrder> inventoryOrders = raldalinUpInOrders.Where(p => p.ErpOrderType.ToEnum(EnumUpOrderType.Sale) == EnumUpOrderType.BillInventoryError).ToList();
 
             if (inventoryOrders != null && inventoryOrders.Count > 0)
             {
@@ -349,7 +349,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
             }
 
             //收料通知列表
-            inventoryOrders = raldalinUpInOrders.Where(p => ((EnumUpOrderType)p.ErpOrderType.ToEnum(EnumUpOrderType.Sale)) == EnumUpOrderType.PurchaseInWarehouseNotic).ToList();
+            inventoryOrders = raldalinUpInOrders.Where(p => p.ErpOrderType.ToEnum(EnumUpOrderType.Sale) == EnumUpOrderType.PurchaseInWarehouseNotic).ToList();
 
             if (inventoryOrders != null && inventoryOrders.Count > 0)
             {
@@ -364,8 +364,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
             }
 
             //其他入库单
-            inventoryOrders = raldalinUpInOrders.Where(p => ((EnumUpOrderType)p.ErpOrderType.ToEnum(EnumUpOrderType.Sale)) != EnumUpOrderType.BillInventoryError &&
-            ((EnumUpOrderType)p.ErpOrderType.ToEnum(EnumUpOrderType.Sale)) != EnumUpOrderType.PurchaseInWarehouseNotic
+            inventoryOrders = raldalinUpInOrders.Where(p => p.ErpOrderType.ToEnum(EnumUpOrderType.Sale) != EnumUpOrderType.BillInventoryError &&
+            p.ErpOrderType.ToEnum(EnumUpOrderType.Sale) != EnumUpOrderType.PurchaseInWarehouseNotic
             ).ToList();
 
             if (inventoryOrders != null && inventoryOrders.Count > 0)

@@ -282,7 +282,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
             var flist = new List<UploadOutStock>();
             //1.避免获取数据太多
             //2.零售出库，零售出库红冲分开
-            var raldalinUpOutOrderListRetail = raldalinUpOutOrders.Where(p => ((EnumUpOrderType)p.ErpOrderType.ToEnum(EnumUpOrderType.DBCK)) == EnumUpOrderType.RetailOutDelivery)?.ToList();
+            var raldalinUpOutOrderListRetail = raldalinUpOutOrders.Where(p => p.ErpOrderType.ToEnum(EnumUpOrderType.DBCK) == EnumUpOrderType.RetailOutDelivery)?.ToList();
             if (raldalinUpOutOrderListRetail != null && raldalinUpOutOrderListRetail.Count > 0)
             {
                 db.AddInParam("shopId", shopId);
@@ -294,7 +294,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV210
                     flist.AddRange(o1.ToEntitiyList<UploadOutStock>());
                 }
             }
-            var raldalinUpOutOrderListRetailRed = raldalinUpOutOrders.Where(p => ((EnumUpOrderType)p.ErpOrderType.ToEnum(EnumUpOrderType.DBCK)) == EnumUpOrderType.RetailOutDeliveryRed)?.ToList();
+            var raldalinUpOutOrderListRetailRed = raldalinUpOutOrders.Where(p => p.ErpOrderType.ToEnum(EnumUpOrderType.DBCK) == EnumUpOrderType.RetailOutDeliveryRed)?.ToList();
             if (raldalinUpOutOrderListRetailRed != null && raldalinUpOutOrderListRetailRed.Count > 0)
             {
                 db.AddInParam("shopId", shopId);

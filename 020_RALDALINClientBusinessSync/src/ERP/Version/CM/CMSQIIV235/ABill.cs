@@ -158,11 +158,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.CMSQIIV235
                         return "1";
                     }
 
-                    ((List<object>)jsonParam.detail).Add(detail2); //收款
-                    
+                    jsonParam.detail.Add(detail2); //收款
+
                     //因ecshop的已收款类型订单会同时生成：现金 + 预存款。
                     //当现金和预存款重进时会造成重复，因此强制预存款为0
-                    ((List<object>)jsonParam.detail)[1] = new ParamSaleReceiptAddDetail3
+                    jsonParam.detail[1] = new ParamSaleReceiptAddDetail3
                     {
                         total = 0,
                         usedtype = 2,

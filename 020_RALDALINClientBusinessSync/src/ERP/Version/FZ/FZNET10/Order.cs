@@ -1243,7 +1243,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             if (list != null && list.Count > 0)
             {
                 // Items for the whole page are fetched in one query and then split by OrderId.
-                var ids = list.Select((Func<OrderPageResult, string>)((s) => s.OrderId)).ToList<string>();
+                var ids = list.Select((s) => s.OrderId).ToList<string>();
                 var itemsList = GetSaleDeliveryOrderItems(db, ids);
                 foreach (var item in list)
                 {
@@ -1432,7 +1432,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
             var list = db.GetResultToList<OrderPageResult>(param.PageIndex, out count, out pageCount);
             if (list != null && list.Count > 0)
             {
-                var ids = list.Select((Func<OrderPageResult, string>)((s) => s.OrderId)).ToList<string>();
+                var ids = list.Select((s) => s.OrderId).ToList<string>();
                 // Return items are read from SaleBillData through the same helper as delivery
                 // items.
                 var itemsList = GetSaleDeliveryOrderItems(db, ids);

@@ -315,7 +315,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.S_II_topPlus90
                     var result = GetUpOutOrder(db, param, config.UpOrderBillConfig, new List<UploadOutStock>() { item }, item.Detail, new List<string>() { item.ErpOrderType });
                     if (result == null || result.Count == 0) throw new WMSException(-3, "获取[" + item.ErpOrderNo + "]单据数据错误");
                     var md5Str = SignHelper.GetMD5(result[0].OriginalInfo); //由原始数据计算数据验证码
-                    if (md5Str != ((RaldalinUpOutOrder)orginal).DataVersion)
+                    if (md5Str != orginal.DataVersion)
                     {
                         isUpdate.orderChanged = EnumErpOrderStatus.已经改变.ToString();
                         isUpdate.dataVersion = md5Str;

@@ -615,7 +615,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             dr["VchCode"] = vchcode;
             dr["Draft"] = "1";
             dr["Redold"] = "F";
-            dr["Date"] = (object)index.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd");
+            dr["Date"] = index.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd");
             dr["Number"] = BillCode;
             dr["BtypeId"] = erpcfg.BTypeId;
             // Sets STypeId on the shared config object itself, so later users of erpcfg see

@@ -338,7 +338,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 var qUpItem = raldalinUpInOrders.Where(p => p.ErpOrderNo == item.ErpOrderNo).FirstOrDefault();
                 // Every ERP document must match an uploaded order by number, otherwise qUpItem is
                 // null here.
-                UploadInStock upInfo = ((string)qUpItem.OriginalInfo).ParseFormJson<UploadInStock>();
+                UploadInStock upInfo = qUpItem.OriginalInfo.ParseFormJson<UploadInStock>();
 
                 // A result entry for this number is expected to be created already by
                 // GetBllIndexIsUpdates. Otherwise the assignments below fail.
@@ -355,7 +355,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                         throw new WMSException(-3, "获取[" + item.ErpOrderNo + "]单据数据错误");
                     }
 
-                    string md5Val = SignHelper.GetMD5((string)newItems[0].OriginalInfo);
+                    string md5Val = SignHelper.GetMD5(newItems[0].OriginalInfo);
                     //与服务器上的不一样，标记为已变更
                     if (md5Val != qUpItem.DataVersion)
                     {

@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             db.PageSize = pageSize;
             // The count and page count come back from the paging query, so callers do not need to
             // work them out.
-            var list = ((DataTable)db.GetResultToTable(pageIndex, out count, out page_count)).ToEntitiyList<AtypeModel>();
+            var list = db.GetResultToTable(pageIndex, out count, out page_count).ToEntitiyList<AtypeModel>();
             return new QueryListResult<AtypeModel>
             {
                 list = list,

@@ -76,10 +76,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 pageindex = pageCurrent,
                 pagesize = pageSize
             };
-            ((IQuery)db).AddInParam("shopId", cfg.shopID);
-            ((IQuery)db).AddInParam("keyword", keyword);
-            ((IQuery)db).AddInParam("pageIndex", pageCurrent);
-            ((IQuery)db).AddInParam("pageSize", pageSize);
+            db.AddInParam("shopId", cfg.shopID);
+            db.AddInParam("keyword", keyword);
+            db.AddInParam("pageIndex", pageCurrent);
+            db.AddInParam("pageSize", pageSize);
             DataSet ds = null;
             //价格追踪时根据配置的价格同步方式选择表
             var sourceMode = cfg.ExtInfo?.Find(x => x.KeyWord == EnumIdentification.PriceTrackAuthoSource.ToString())?.KeyValue;
@@ -132,10 +132,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 pageindex = pageCurrent,
                 pagesize = pageSize
             };
-            ((IQuery)db).AddInParam("shopId", cfg.shopID);
-            ((IQuery)db).AddInParam("keyword", keyword);
-            ((IQuery)db).AddInParam("pageIndex", pageCurrent);
-            ((IQuery)db).AddInParam("pageSize", pageSize);
+            db.AddInParam("shopId", cfg.shopID);
+            db.AddInParam("keyword", keyword);
+            db.AddInParam("pageIndex", pageCurrent);
+            db.AddInParam("pageSize", pageSize);
             DataSet ds = db.GetDataSetByProc("Raldalin_GetDeletePriceTrackPageList");
             if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
             {
@@ -156,7 +156,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
         public override List<RaldalinPriceRelations> GetRaldalinPriceRelations(IDataBase db, string keyWord, string RelationsType, int shopID, int pageCurrent, int pageSize, out int rowCount)
         {
             List<RaldalinPriceRelations> list = new List<RaldalinPriceRelations>();
-            ((IQuery)db).PageSize = pageSize;
+            db.PageSize = pageSize;
             int PageCount;
 
             int cfgPriceMaxnum = 10;//取最大显示配置数量
@@ -170,30 +170,30 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
 
             #region  获取所有价格信息
 
-            ((IQuery)db).AddSelect($"(select top {cfgPriceMaxnum}  * from T_JXC_PtypePriceColumn where {Environment.NewLine}                DataField like 'TradePrice%'{Environment.NewLine}                order by ColumnOrder asc) p {Environment.NewLine}                LEFT JOIN RaldalinPriceRelations qp on p.DataField=qp.ErpPriceCode and qp.shopID="
+            db.AddSelect($"(select top {cfgPriceMaxnum}  * from T_JXC_PtypePriceColumn where {Environment.NewLine}                DataField like 'TradePrice%'{Environment.NewLine}                order by ColumnOrder asc) p {Environment.NewLine}                LEFT JOIN RaldalinPriceRelations qp on p.DataField=qp.ErpPriceCode and qp.shopID="
                                  + shopID.ToString(), "p.ColumnOrder");
 
             // RelationsType "1" lists mapped columns only and "2" lists unmapped ones. Any other
             // value lists both.
             if (RelationsType == "1")
             {
-                ((IQuery)db).AddFilter("qp.ID is not null");
+                db.AddFilter("qp.ID is not null");
             }
             else if (RelationsType == "2")
             {
-                ((IQuery)db).AddFilter("qp.ID is null");
+                db.AddFilter("qp.ID is null");
             }
 
-            ((IQuery)db).ColumnNames =
+            db.ColumnNames =
                     @"qp.ID,0 as ErpPriceID,p.DataField as ErpPriceCode,p.FieldName as ErpPriceOldName,
             CASE when p.ShowName='' OR p.ShowName IS NULL THEN  p.FieldName ELSE p.ShowName end as ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateTime";
             if (!string.IsNullOrEmpty(keyWord))
             {
-                ((IQuery)db).AddInParam("keyWord", keyWord);
-                ((IQuery)db).AddFilter("p.FieldName like '%'+@keyWord+'%' or p.ShowName like '%'+@keyWord+'%' or qp.EcshopPriceName like '%'+@keyWord+'%'");
+                db.AddInParam("keyWord", keyWord);
+                db.AddFilter("p.FieldName like '%'+@keyWord+'%' or p.ShowName like '%'+@keyWord+'%' or qp.EcshopPriceName like '%'+@keyWord+'%'");
             }
             #endregion
-            return ((IQuery)db).GetResultToTable(pageCurrent, out rowCount, out PageCount).ToEntitiyList<RaldalinPriceRelations>();
+            return db.GetResultToTable(pageCurrent, out rowCount, out PageCount).ToEntitiyList<RaldalinPriceRelations>();
         }
 
         #endregion
@@ -231,15 +231,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             }
 
 
-            ((IQuery)db).AddInParam("ID", dr["ID"]);
+            db.AddInParam("ID", dr["ID"]);
 
-            ((IQuery)db).AddInParam("ProductRelationsID", dr["ProductRelationsID"]);
-            ((IQuery)db).AddInParam("ErpProductId", dr["ErpProductID"]);
-            ((IQuery)db).AddInParam("EcshopSkuId", dr["EcshopSkuId"]);
-            ((IQuery)db).AddInParam("ErpUnitId", dr["ErpUnitId"]);
-            ((IQuery)db).AddInParam("ErpUnit", dr["ErpUnit"]);
-            ((IQuery)db).AddInParam("shopId", dr["shopId"]); 
-            ((IQuery)db).AddInParam("RaldalinUpdateTime", "0");
+            db.AddInParam("ProductRelationsID", dr["ProductRelationsID"]);
+            db.AddInParam("ErpProductId", dr["ErpProductID"]);
+            db.AddInParam("EcshopSkuId", dr["EcshopSkuId"]);
+            db.AddInParam("ErpUnitId", dr["ErpUnitId"]);
+            db.AddInParam("ErpUnit", dr["ErpUnit"]);
+            db.AddInParam("shopId", dr["shopId"]);
+            db.AddInParam("RaldalinUpdateTime", "0");
             for (int i = 0, count = list.Count; i < count; i++)
             {
                 // Only the first cfgPriceMaxnum relations are written. With 12 relations and a
@@ -255,7 +255,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                     // The DataRow must carry a column named exactly as the relation's
                     // ErpPriceCode, for example TradePrice3. Otherwise the indexer throws.
                     var qv = dr[priceCol];
-                    ((IQuery)db).AddInParam(preSalePriceCol, qv);
+                    db.AddInParam(preSalePriceCol, qv);
 
                     if (isInsert)
                     {
@@ -310,12 +310,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             string where = "";
             if (!string.IsNullOrEmpty(ErpProductNo))
             {
-                ((IQuery)db).AddInParam("ErpProductNo", ErpProductNo);
+                db.AddInParam("ErpProductNo", ErpProductNo);
                 where += " AND p.usercode like '%'+@ErpProductNo+'%' ";
             }
             if (!string.IsNullOrEmpty(ErpProductName))
             {
-                ((IQuery)db).AddInParam("ErpProductName", ErpProductName);
+                db.AddInParam("ErpProductName", ErpProductName);
                 where += " AND p.fullname like '%'+@ErpProductName+'%'";
             }
             string sql = $@"
@@ -348,11 +348,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                     or qpp.ID is null)
                  and qpr.shopId={cfg.shopID}
                 " + where;
-            ((IQuery)db).AddSelect($@"({sql}) y", "y.Id");
-            ((IQuery)db).SortColumnNames = "y.ErpProductID asc";
-            ((IQuery)db).PageSize = pageSize;
+            db.AddSelect($@"({sql}) y", "y.Id");
+            db.SortColumnNames = "y.ErpProductID asc";
+            db.PageSize = pageSize;
             int pageCount;
-            return ((IQuery)db).GetResultToTable(pageCurrent, out rowCount, out pageCount);
+            return db.GetResultToTable(pageCurrent, out rowCount, out pageCount);
         }
 
         /// <summary>
@@ -392,27 +392,27 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
             }
 
 
-            ((IQuery)db).PageSize = query.pageSize;
-            ((IQuery)db).AddSelect(
+            db.PageSize = query.pageSize;
+            db.AddSelect(
                 $"RaldalinProductPrice qpp LEFT JOIN RaldalinProductRelations qpr on qpp.ErpProductId=qpr.ErpProductId and qpp.ProductRelationsID=qpr.ID and qpr.shopID={shopID} and qpp.shopId={shopID}",
                 "qpp.ID");
 
-            ((IQuery)db).AddFilter($" qpp.ErpProductId=qpr.ErpProductId and qpp.EcshopSkuId=qpr.EcshopSkuId and qpr.shopID={shopID} and qpp.shopId={shopID}");
+            db.AddFilter($" qpp.ErpProductId=qpr.ErpProductId and qpp.EcshopSkuId=qpr.EcshopSkuId and qpr.shopID={shopID} and qpp.shopId={shopID}");
 
             if (query.PriceType != 0)
             {
-                ((IQuery)db).AddFilter(string.Join(" OR ", columns.Select(i => $"{i}={query.PriceType}")));
+                db.AddFilter(string.Join(" OR ", columns.Select(i => $"{i}={query.PriceType}")));
             }
-            ((IQuery)db).ColumnNames =
+            db.ColumnNames =
                 "qpr.ErpProductID,qpr.ErpProductNo,qpr.ErpProductName,qpp.erpunit,qpp.erpunitId,qpr.EcShopSkuNo,qpr.EcShopSkuName" +
                 column;
-            ((IQuery)db).AddWhereByTextBox("qpr.ErpProductNo", query.ErpProductNo,
+            db.AddWhereByTextBox("qpr.ErpProductNo", query.ErpProductNo,
                 QueryOperator.Like);
-            ((IQuery)db).AddWhereByTextBox("qpr.ErpProductName", query.ErpProductName,
+            db.AddWhereByTextBox("qpr.ErpProductName", query.ErpProductName,
                 QueryOperator.Like);
             int pageCount;
             int rowCount;
-            var dt = ((IQuery)db).GetResultToTable(query.pageIndex, out rowCount, out pageCount);
+            var dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             query.rowCount = rowCount;
             query.pageCount = pageCount;
             return dt;
@@ -478,10 +478,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 or {costPriceWhere})
             {where}
             ";
-            ((IQuery)db).AddSelect($@"({sql})y", "y.ErpProductID");
-            ((IQuery)db).SortColumnNames = "y.PriceUpdateTime asc";
-            ((IQuery)db).PageSize = pageSize;
-            return ((IQuery)db).GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
+            db.AddSelect($@"({sql})y", "y.ErpProductID");
+            db.SortColumnNames = "y.PriceUpdateTime asc";
+            db.PageSize = pageSize;
+            return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
         }
 
 
@@ -509,9 +509,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 where p.deleted=0 and p.sonnum=0 and qp.ErpProductID=p.rec and qp.shopID={cfg.shopID}
                 {where}
                 ";
-            ((IQuery)db).AddSelect($@"({sql})y", "y.ErpProductID");
-            ((IQuery)db).PageSize = pageSize;
-            return ((IQuery)db).GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
+            db.AddSelect($@"({sql})y", "y.ErpProductID");
+            db.PageSize = pageSize;
+            return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();
         }
 
 
@@ -534,17 +534,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 // define.
                 if (dicWhere.ContainsKey("ErpProductNo"))
                 {
-                    ((IQuery)db).AddInParam("ErpProductNo", dicWhere["ErpProductNo"]);
+                    db.AddInParam("ErpProductNo", dicWhere["ErpProductNo"]);
                     where += " AND p.usercode like '%'+@ErpProductNo+'%' ";
                 }
                 if (dicWhere.ContainsKey("ErpProductName"))
                 {
-                    ((IQuery)db).AddInParam("ErpProductName", dicWhere["ErpProductName"]);
+                    db.AddInParam("ErpProductName", dicWhere["ErpProductName"]);
                     where += " AND p.fullname like '%'+@ErpProductName+'%'";
                 }
                 if (dicWhere.ContainsKey("State"))
                 {
-                    ((IQuery)db).AddInParam("State", dicWhere["State"]);
+                    db.AddInParam("State", dicWhere["State"]);
                     where += " AND qbp.state = @State ";
                 }
             }

@@ -143,8 +143,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.T9V235
                     }
 
                     //转换明细
-                    (para.detail as List<object>).Add(detailPar);
-                    (para.detail as List<object>)[1] = new ParamSaleReceiptAddDetail3()
+                    para.detail.Add(detailPar);
+                    para.detail[1] = new ParamSaleReceiptAddDetail3()
                     {
                         total = 0,
                         usedtype = 2

@@ -296,7 +296,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                     return "0";
                 }
 
-                string err = addOrderDetail(db, cfg, erpCfg, indexId, order.orderItems, ((OrderIndexCommonResult)order).createTime.ToDateTimeIfNull());
+                string err = addOrderDetail(db, cfg, erpCfg, indexId, order.orderItems, order.createTime.ToDateTimeIfNull());
                 if (!string.IsNullOrEmpty(err))
                 {
                     db.RollbackTransaction();
@@ -314,7 +314,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
                 // The freight line is written after the discount row and before the
                 // foreign-currency copy, so the copy below includes it: it shares the product
                 // account.
-                err = this.addOrderDetailDlyFee(db, cfg, erpCfg, indexId, order, ((OrderIndexCommonResult)order).createTime.ToDateTimeIfNull());
+                err = this.addOrderDetailDlyFee(db, cfg, erpCfg, indexId, order, order.createTime.ToDateTimeIfNull());
                 if (!string.IsNullOrEmpty(err))
                 {
                     db.RollbackTransaction();
@@ -883,14 +883,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             {
                 return null;
             }
-            HHABillHelper.InitAtypeIdByEcName(db, cfg, erpcfg, ((OrderIndexCommonResult)order).payName);
+            HHABillHelper.InitAtypeIdByEcName(db, cfg, erpcfg, order.payName);
             db.AddInParam("vchcode", indexId);
             db.AddInParam("atypeid", erpcfg.AtypeId);
             db.AddInParam("btypeid", erpcfg.BTypeId);
             db.AddInParam("etypeid", erpcfg.ETypeId);
             db.AddInParam("ktypeid", erpcfg.KTypeId);
-            db.AddInParam("total", ((OrderIndexCommonResult)order).finalFee);
-            db.AddInParam("date", ((OrderIndexCommonResult)order).createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd"));
+            db.AddInParam("total", order.finalFee);
+            db.AddInParam("date", order.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd"));
             db.AddInParam("usedtype", 2);
             db.AddInParam("vchtype", VchType);
             db.AddInParam("dUnitRate", 1);

@@ -1059,7 +1059,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.Base
             // Debt over asset, kept to 4 places, and 0 when asset is 0. Example: debt 300 and
             // asset 1200 give 0.25. Only level-1 rows are requested, so the two ids are looked up
             // among top-level accounts.
-            result.BusinessBoard.AssetLiabilityRatio = asset == 0 ? 0m : ((decimal)(debt / asset).ToKeepDecimalPlaces(4)).ToDecimalIfNull(0m);
+            result.BusinessBoard.AssetLiabilityRatio = asset == 0 ? 0m : (debt / asset).ToKeepDecimalPlaces(4).ToDecimalIfNull(0m);
 
             var orderList = ds.Tables[1].ToEntitiyList<OrderInfo>();
             var jSaleOrderList = ds.Tables[2].ToEntitiyList<OrderInfo>();

@@ -206,20 +206,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 
         public virtual int AddReportInfo(IDataBase db, ParamAddCallBack param, string erpNumber, int vchType)
         {
-            db.AddInParam("Date", ((ParamCallBack)param).billDate.ToDateTimeStr(DateTime.Now).ToString("yyyy-MM-dd"));
+            db.AddInParam("Date", param.billDate.ToDateTimeStr(DateTime.Now).ToString("yyyy-MM-dd"));
             db.AddInParam("Number", erpNumber);
             db.AddInParam("VchType", vchType);
             // The summary or comment starts with the WMS bill number, so the new header can be
             // traced back to the warehouse task.
-            string orderNo = "第三方添加 单号:" + ((ParamCallBack)param).WMSBillNo + " ";
-            Dictionary<string, string> data = GetSummaryOrComment(((ParamCallBack)param).RaldalinConfig.SummaryOrComment, orderNo + ((ParamCallBack)param).remark, "", "");
-            db.AddInParam("summary", ((Dictionary<string, string>)data)["Summary"]);
-            db.AddInParam("Comment", ((Dictionary<string, string>)data)["Comment"]);
+            string orderNo = "第三方添加 单号:" + param.WMSBillNo + " ";
+            Dictionary<string, string> data = GetSummaryOrComment(param.RaldalinConfig.SummaryOrComment, orderNo + param.remark, "", "");
+            db.AddInParam("summary", data["Summary"]);
+            db.AddInParam("Comment", data["Comment"]);
             db.AddInParam("btypeid", "");
             db.AddInParam("gatherbtypeid", "");
             db.AddInParam("zctypeid", "");
-            db.AddInParam("etypeid", ((ParamCallBack)param).raldalinConfigErp.ETypeId.IsNullOrEmpty() ? "" : ((ParamCallBack)param).raldalinConfigErp.ETypeId);
-            db.AddInParam("ktypeid", ((ParamCallBack)param).raldalinConfigErp.KTypeId);
+            db.AddInParam("etypeid", param.raldalinConfigErp.ETypeId.IsNullOrEmpty() ? "" : param.raldalinConfigErp.ETypeId);
+            db.AddInParam("ktypeid", param.raldalinConfigErp.KTypeId);
             db.AddInParam("ktypeid2", "");
 
             // Voucher type 9 gets a different account id from every other type.
@@ -230,7 +230,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             db.AddInParam("Period", 0);
             string accept = "";
             db.AddInParam("accounte", accept);
-            db.AddInParam("inputno", ((ParamCallBack)param).raldalinConfigErp.ETypeId.IsNullOrEmpty() ? "" : ((ParamCallBack)param).raldalinConfigErp.ETypeId);
+            db.AddInParam("inputno", param.raldalinConfigErp.ETypeId.IsNullOrEmpty() ? "" : param.raldalinConfigErp.ETypeId);
             db.AddInParam("inputno1", "");
             db.AddInParam("szPostNo", "00000");
             // The header is created with draft 1, unposted, so later callbacks pass the draft
@@ -240,7 +240,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             db.AddInParam("nAttach", 0);
             db.AddInParam("nBillType", 0);
             db.AddInParam("szGatheringDate", DateTime.Now.ToString("yyyy-MM-dd"));
-            db.AddInParam("szProjectid", ((ParamCallBack)param).raldalinConfigErp.DTypeId);
+            db.AddInParam("szProjectid", param.raldalinConfigErp.DTypeId);
             db.AddInParam("PRTypeid", "");
             db.AddInParam("VchtypeState", 2);
             db.AddInParam("VIPCardID", "0");

@@ -251,7 +251,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
 	                        WHERE 1=1 
 	                        and  [Date] BETWEEN '{szBeginDate}' AND '{szEndDate}'
                         ";
-            db.AddInParam("vipcardid", (long)cardID);
+            db.AddInParam("vipcardid", cardID);
             db.AddSelect("(" + sql + ")y", "y.vchcode");
             db.SortColumnNames = "y.vchcode desc";
             db.PageSize = query.pageSize;

@@ -32,7 +32,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             string Number = ErpOrderNo;
             if (string.IsNullOrEmpty(ErpOrderNo))
             {
-                Number = OrderImportUtil.getErpNumber(((OrderIndexCommonResult)index).orderID, cfg.shopID);
+                Number = OrderImportUtil.getErpNumber(index.orderID, cfg.shopID);
             }
             DataTable dt = this.ExistsBill(db, Number, "8");
             if (dt != null && dt.Rows.Count != 0)
@@ -63,7 +63,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             // The insert and the identity select run as one batch, so @@IDENTITY gives the vchcode
             // of the header just inserted.
             sql += "select @@IDENTITY;";
-            db.AddInParam("Date", ((OrderIndexCommonResult)index).createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd"));
+            db.AddInParam("Date", index.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd"));
             db.AddInParam("Number", Number);
             db.AddInParam("VchType", "8");
             string Summary;
@@ -71,7 +71,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             Summary = "366ec:";
             Summary = OrderImportUtil.GetCommentStr(index, cfg, 255);
             db.AddInParam("Summary", Summary);
-            db.AddInParam("Comment", OrderImportUtil.SubOrderCommentLength(((OrderIndexCommonResult)index).buyerMemo, 255));
+            db.AddInParam("Comment", OrderImportUtil.SubOrderCommentLength(index.buyerMemo, 255));
             db.AddInParam("btypeid", erpcfg.BTypeId);
             db.AddInParam("etypeid", erpcfg.ETypeId);
             db.AddInParam("ktypeid", erpcfg.KTypeId);
@@ -85,7 +85,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             db.AddInParam("DefDiscount", 0);
             db.AddInParam("redword", "F");
             // When the shop gives no delivery time, today's date is used as the gathering date.
-            db.AddInParam("szGatheringDate", ((OrderIndexCommonResult)index).DeliveryTime.ToDateTimeIfNullOrEmpty(DateTime.Now).ToString("yyyy-MM-dd"));
+            db.AddInParam("szGatheringDate", index.DeliveryTime.ToDateTimeIfNullOrEmpty(DateTime.Now).ToString("yyyy-MM-dd"));
 
             HHOrderIndexHelper hlp = new HHOrderIndexHelper(cfg, erpcfg, index);
 
@@ -98,11 +98,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             db.AddInParam("fcrate", 1);
             db.AddInParam("fctotal", total);
             db.AddInParam("fctypeid", "00001");
-            string province = ((OrderIndexCommonResult)index).addProvince ?? "";
-            string city = ((OrderIndexCommonResult)index).addCity ?? "";
-            string district = ((OrderIndexCommonResult)index).addDistrict ?? "";
-            string street = ((OrderIndexCommonResult)index).addStreet ?? "";
-            string addr = ((OrderIndexCommonResult)index).addAddr ?? "";
+            string province = index.addProvince ?? "";
+            string city = index.addCity ?? "";
+            string district = index.addDistrict ?? "";
+            string street = index.addStreet ?? "";
+            string addr = index.addAddr ?? "";
             db.AddInParam("province", province);
             db.AddInParam("city", city);
             db.AddInParam("region", OrderImportUtil.SubOrderCommentLength(district, 50));
@@ -110,8 +110,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
             // The region value alone is cut to 50.
             string address = province + "  " + city + "  " + district + "  " + street + "  " + addr;
             db.AddInParam("address", OrderImportUtil.SubOrderCommentLength(address, 255));
-            db.AddInParam("btypeholder", ((OrderIndexCommonResult)index).addName ?? "");
-            db.AddInParam("btypetel", ((OrderIndexCommonResult)index).addMobile ?? "");
+            db.AddInParam("btypeholder", index.addName ?? "");
+            db.AddInParam("btypetel", index.addMobile ?? "");
             if (isOpenAudit)
             {
                 db.AddInParam("AuditState", 1);
@@ -495,7 +495,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V133
         /// </summary>
         public override string addOrderDetailDlyFee(IDataBase db, RaldalinConfig cfg, RaldalinConfigErp erpcfg, int indexId, string period, OrderIndexResult index, DateTime BillDate)
         {
-            decimal dlyFee = ((OrderIndexCommonResult)index).dlyFee.ToDecimalIfNull();
+            decimal dlyFee = index.dlyFee.ToDecimalIfNull();
 
             if (cfg.extCfg == null || string.IsNullOrEmpty(cfg.extCfg.dlyFeePrec) || dlyFee <= 0.0M)
             {

@@ -16,7 +16,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V152
         {
             string ecOrderType = HHOrderIndexHelper.UpOrderCode(erpBillType);
             upOderType = ecOrderType.ToEnum<EnumUpOrderType>();
-            return (EnumUpInOrOut)Interface.IWMS.GetOrderType(upOderType,true).ToEnum<EnumUpInOrOut>();
+            return Interface.IWMS.GetOrderType(upOderType, true).ToEnum<EnumUpInOrOut>();
         }
     }
 }

@@ -178,7 +178,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
                 cfg.currentDB = childDB;
                 // Each split's own bill is rebuilt from the JSON stored at import time, so
                 // deletion uses the split lines rather than the whole store document.
-                OrderIndexResult tmpOrder = ((RaldalinNewOrder)item).OriginalInfo.ParseFormJson<OrderIndexResult>();
+                OrderIndexResult tmpOrder = item.OriginalInfo.ParseFormJson<OrderIndexResult>();
                 bool res = base.delErpOrder(childDB, cfg, tmpOrder);
                 if (!res)
                 {

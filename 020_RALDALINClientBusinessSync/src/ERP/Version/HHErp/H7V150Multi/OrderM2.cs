@@ -134,7 +134,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHErp.H7V150Multi
                 // cfg.currentDB is changed in place and ends on the last ledger.
                 IDataBase childDB = db.GetMultiDb(item.dbInfoId).DB;
                 cfg.currentDB = childDB;
-                OrderIndexResult tmpOrder = ((RaldalinNewOrder)item).OriginalInfo.ParseFormJson<OrderIndexResult>();
+                OrderIndexResult tmpOrder = item.OriginalInfo.ParseFormJson<OrderIndexResult>();
                 bool res = base.delErpOrder(childDB, cfg, tmpOrder);
                 if (!res)
                 {

@@ -78,7 +78,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                 where p.deleted=0 and p.psonnum=0 and qp.ErpProductID::int=p.prec and qp.shopID={2}
                 {3}
                 ", cfg.shopID, cfg.shopID, cfg.shopID, strlike);
-            (db as IDataBase).AddSelect("(" + strSql + ") y", "y.ErpProductID");
+            db.AddSelect("(" + strSql + ") y", "y.ErpProductID");
             db.PageSize = pageSize;
             // Paging is done by the db helper over the wrapped subquery, ordered by ErpProductID.
             return db.GetResultToTable(pageIndex, out rowCount, out pageCount).ToEntitiyList<RaldalinProductRelations>();

@@ -59,7 +59,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
 
             // Falls back to customer code "00" when no partner is configured, so the mapping
             // lookup still runs.
-            var allErpIds = JalveVanOrderIndexHelper.GetErpPidAndTaxRate(db, cfg.shopID.ToString(), erpcfg.BtypeInfo?.BUserCode ?? "00", (BuyIndexResult)index);
+            var allErpIds = JalveVanOrderIndexHelper.GetErpPidAndTaxRate(db, cfg.shopID.ToString(), erpcfg.BtypeInfo?.BUserCode ?? "00", index);
             var ptypeRows = JalveVanOrderIndexHelper.getPtype(db, allErpIds.Where(n => n.type == 1).Select(n => n.keyId).ToList(), cfg);
 
             foreach (var item in index.buyItems)

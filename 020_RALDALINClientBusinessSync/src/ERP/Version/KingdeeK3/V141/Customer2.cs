@@ -73,7 +73,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             db.PageSize = pageSize;
             // The subquery is paged by the database helper and ordered on BtypeID.
             db.AddSelect("(" + sql + ")y", "y.BtypeID");
-            var queryTable = db.GetResultToTable((int)pageIndex, out TotalCnt, out PageTotalCnt);
+            var queryTable = db.GetResultToTable(pageIndex, out TotalCnt, out PageTotalCnt);
 
             return new QueryListResult<BtypeInfo>()
             {

@@ -92,9 +92,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
                         {5} ", BtypeItemClassID, BtypeItemClassID, BtypeItemClassID, "raldalin_sys_data..", shopId, where);
 
             int TotalCount = 0, pageCount = 0;
-            ((IQuery)db).PageSize = pageSize;
-            ((IQuery)db).AddSelect("(" + sql + ")y", "y.BtypeID");
-            DataTable dtable = ((IQuery)db).GetResultToTable(pageIndex, out TotalCount, out pageCount);
+            db.PageSize = pageSize;
+            db.AddSelect("(" + sql + ")y", "y.BtypeID");
+            DataTable dtable = db.GetResultToTable(pageIndex, out TotalCount, out pageCount);
             return new QueryListResult<BtypeInfo>()
             {
                 list = dtable.ToEntitiyList<BtypeInfo>(),
@@ -240,14 +240,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunV70
             List<RaldalinCustomerRelations> list = new List<RaldalinCustomerRelations>();
 
             int TotalCount = 0, pageCount = 0;
-            ((IQuery)db).PageSize = pageSize;
-            ((IQuery)db).AddSelect(string.Format("({0}) y", sqlAll.ToString()), "y.ErpBtypeID");
+            db.PageSize = pageSize;
+            db.AddSelect(string.Format("({0}) y", sqlAll.ToString()), "y.ErpBtypeID");
             if (!string.IsNullOrEmpty(ErpCustomerNo))
-                ((IQuery)db).AddWhereByTextBox("y.ErpBtypeNo", ErpCustomerNo, QueryOperator.Like);
+                db.AddWhereByTextBox("y.ErpBtypeNo", ErpCustomerNo, QueryOperator.Like);
             if (!string.IsNullOrEmpty(ErpCustomerName))
-                ((IQuery)db).AddWhereByTextBox("y.ErpBtypeName", ErpCustomerName, QueryOperator.Like);
-            ((IQuery)db).SortColumnNames = "y.Reason asc";
-            DataTable dtable = ((IQuery)db).GetResultToTable(pageCurrent, out TotalCount, out pageCount);
+                db.AddWhereByTextBox("y.ErpBtypeName", ErpCustomerName, QueryOperator.Like);
+            db.SortColumnNames = "y.Reason asc";
+            DataTable dtable = db.GetResultToTable(pageCurrent, out TotalCount, out pageCount);
             list = dtable.ToEntitiyList<RaldalinCustomerRelations>();
 
             querylist.list = list;

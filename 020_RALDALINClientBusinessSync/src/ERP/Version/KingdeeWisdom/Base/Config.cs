@@ -192,12 +192,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom.Base
                             b.is_del Deleted									 
                             FROM companies b 
                             where 1=1 " + strWhere;
-            ((IQuery)db).AddSelect($"({selectSql})y", "y.ErpBtypeID");
-            ((IQuery)db).PageSize = query.pageSize;
+            db.AddSelect($"({selectSql})y", "y.ErpBtypeID");
+            db.PageSize = query.pageSize;
             int pageCount, rowCount;
             // The page index comes from query.pageIndex. The total row count and the page count
             // are returned through out parameters.
-            DataTable dt = ((IQuery)db).GetResultToTable(query.pageIndex, out rowCount, out pageCount);
+            DataTable dt = db.GetResultToTable(query.pageIndex, out rowCount, out pageCount);
             // Row and page counts are written back into the caller's query object, so the caller
             // can read them after the call.
             query.rowCount = rowCount;
@@ -224,13 +224,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeWisdom.Base
             // Blank values are skipped. Others become a contains match, so "ab" becomes "%ab%".
             if (dicWhere.TryGetValue("ErpNo", out ErpNo) && !string.IsNullOrWhiteSpace(ErpNo))
             {
-                ((IQuery)db).AddInParam("ErpNo", "%" + ErpNo + "%");
+                db.AddInParam("ErpNo", "%" + ErpNo + "%");
                 // The company's pinyin column is treated as the ERP customer number.
                 sb.Append(" and b.pinyin like @ErpNo");
             }
             if (dicWhere.TryGetValue("ErpName", out ErpName) && !string.IsNullOrWhiteSpace(ErpName))
             {
-                ((IQuery)db).AddInParam("ErpName", "%" + ErpName + "%");
+                db.AddInParam("ErpName", "%" + ErpName + "%");
                 // Name search is separate from the number search. When both are given they combine
                 // with AND.
                 sb.Append(" and b.name like @ErpName");

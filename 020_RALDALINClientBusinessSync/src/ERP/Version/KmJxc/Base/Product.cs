@@ -58,7 +58,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KmJxc.Base
             // matched against code, name, shop SKU number and shop SKU name.
             if (dicWhere.TryGetValue("EcShopSkuNo", out EcShopSkuNo) && !string.IsNullOrWhiteSpace(EcShopSkuNo))
             {
-                ((IQuery)db).AddInParam("EcShopSkuNo", "%" + EcShopSkuNo + "%");
+                db.AddInParam("EcShopSkuNo", "%" + EcShopSkuNo + "%");
                 // Uses the aliases p (ERP product), qp (relation) and c (category). The enclosing
                 // query must define them.
                 sb.Append(" and (p.cpbh like @EcShopSkuNo or p.cpmc like @EcShopSkuNo or qp.EcShopSkuNo like @EcShopSkuNo or qp.EcShopSkuName like @EcShopSkuNo)");
@@ -79,7 +79,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KmJxc.Base
             }
             if (dicWhere.TryGetValue("ParID", out ParID) && !string.IsNullOrWhiteSpace(ParID))
             {
-                ((IQuery)db).AddInParam("ParID", ParID);
+                db.AddInParam("ParID", ParID);
                 // Matches every product whose category code starts with the chosen category's
                 // code, so subcategories are included. With a parent code of "01", both "0101" and
                 // "0102" match.

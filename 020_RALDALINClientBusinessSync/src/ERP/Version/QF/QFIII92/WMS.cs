@@ -1563,14 +1563,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             db.AddInParam("BillStatus", 0);
             db.AddInParam("PrintTime", 0);
             db.AddInParam("nSysFlag", 0);
-            db.AddInParam("NextBillId", (object)null);
+            db.AddInParam("NextBillId", null);
             db.AddInParam("OfficeId", 0);
             db.AddInParam("OutStockLaw", 0);
             db.AddInParam("SendWay", param.raldalinConfigErp.BtypeInfo.SendWay);
-            db.AddInParam("RedBillid", (object)null);
+            db.AddInParam("RedBillid", null);
             db.AddInParam("BillDetailCount", param.detail.Count);
-            db.AddInParam("InvoiceID", (object)null);
-            db.AddInParam("HandOverTime", (object)null);
+            db.AddInParam("InvoiceID", null);
+            db.AddInParam("HandOverTime", null);
             db.AddInParam("invoice", "");
             db.AddInParam("JsFlag", "");
             db.AddInParam("BillID", 0);
@@ -3009,14 +3009,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             db.AddInParam("BillStatus", 0);
             db.AddInParam("PrintTime", 0);
             db.AddInParam("nSysFlag", 0);
-            db.AddInParam("NextBillId", (object)null);
+            db.AddInParam("NextBillId", null);
             db.AddInParam("OfficeId", 0);
             db.AddInParam("OutStockLaw", 0);
             db.AddInParam("SendWay", (bt == null ? "" : bt.SendWay));
-            db.AddInParam("RedBillid", (object)null);
+            db.AddInParam("RedBillid", null);
             db.AddInParam("BillDetailCount", param.detail.Count);
-            db.AddInParam("InvoiceID", (object)null);
-            db.AddInParam("HandOverTime", (object)null);
+            db.AddInParam("InvoiceID", null);
+            db.AddInParam("HandOverTime", null);
             db.AddInParam("invoice", "");
             db.AddInParam("JsFlag", "");
             db.AddInParam("BillID", 0);
@@ -3203,7 +3203,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
                 db.AddInParam("StockUniqueId", sc);
                 // Gift lines always carry PriceType 1. Other lines keep the PriceType of the
                 // source order line.
-                db.AddInParam("PriceType", GoodsIsGift(backDetail.goodsStatus) ? (object)1 : row["PriceType"]);
+                db.AddInParam("PriceType", GoodsIsGift(backDetail.goodsStatus) ? 1 : row["PriceType"]);
                 db.AddInParam("InvoceTotal", 0);
                 db.AddInParam("backreason", "");
                 db.AddInParam("CheckResult", "合格");//验收结果
@@ -3374,7 +3374,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
                 string sc = goodsBatch.GoodsBatchID.IsNullOrEmpty() ? Guid.NewGuid().ToString() : goodsBatch.GoodsBatchID;
                 db.AddInParam("StockUniqueId", sc);
 
-                db.AddInParam("PriceType", GoodsIsGift(backDetail.goodsStatus) ? (object)1 : row["PriceType"]);
+                db.AddInParam("PriceType", GoodsIsGift(backDetail.goodsStatus) ? 1 : row["PriceType"]);
                 db.AddInParam("InvoceTotal", 0);
                 db.AddInParam("backreason", "");
 

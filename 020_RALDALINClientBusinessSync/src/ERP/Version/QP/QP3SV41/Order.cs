@@ -211,7 +211,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 // Drops the time of day so the bill date is always midnight. For example,
                 // "2023-05-04 17:32" becomes "2023-05-04 00:00:00.000". The detail insert parses
                 // this string back into a DateTime, so the format must stay parseable.
-                order.createTime = ((DateTime)order.createTime.ToDateTimeIfNull()).ToString("yyyy-MM-dd 00:00:00.000");//时间处理
+                order.createTime = order.createTime.ToDateTimeIfNull().ToString("yyyy-MM-dd 00:00:00.000");//时间处理
 
 
                 // The header, the detail lines and the relation record share one transaction, so a
@@ -234,7 +234,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                         _importOrderNo = "0";
                         break;
                     default:
-                        string detailresult = addOrderDetail(db, cfg, erpCfg, result, order.orderItems, ((DateTime)order.createTime.ToDateTimeIfNull()));
+                        string detailresult = addOrderDetail(db, cfg, erpCfg, result, order.orderItems, order.createTime.ToDateTimeIfNull());
                         if (!string.IsNullOrEmpty(detailresult))
                         {
                             db.RollbackTransaction();
@@ -962,7 +962,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
           
                 // A missing or unparseable time falls back to the current time. The value is
                 // reduced to a date string, which is later parsed again for the detail lines.
-                returnedOrder.createTime =((DateTime) returnedOrder.createTime.ToDateTimeIfNull(DateTime.Now)).ToString("yyyy-MM-dd"); ;//时间处理
+                returnedOrder.createTime = returnedOrder.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd"); ;//时间处理
 
                 int result = addReturnedOrderIndex(db, raldalinConfig, cfg, returnedOrder);
 
@@ -979,7 +979,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                         new RaldalinReturnedOrderDal().AddReturnedLog(raldalinConfig.shopID, JobbatchId, returnedOrder, "退货单导入失败,主表操作错误", (int)Enums.OrederImportLogState.mainError);
                         return "0";
                     default:
-                        string detailresult = addReturnedOrderDetail(db, raldalinConfig, cfg, result, returnedOrder.returnedItems, ((DateTime)returnedOrder.createTime.ToDateTimeIfNull()));
+                        string detailresult = addReturnedOrderDetail(db, raldalinConfig, cfg, result, returnedOrder.returnedItems, returnedOrder.createTime.ToDateTimeIfNull());
                         if (!string.IsNullOrEmpty(detailresult))
                         {
                             db.RollbackTransaction();

@@ -318,7 +318,7 @@ p.NewPriceName as ErpPriceNewName,qp.EcshopPriceID,qp.EcshopPriceName,qp.CreateT
 
             // The query string only uses {0} for the shop id and {1} for the extra price columns.
             // Any literal brace added to the SQL would break string.Format.
-            dtPrice = db.GetDataTable(string.Format(sql, shopID, sqlParams)) as DataTable;
+            dtPrice = db.GetDataTable(string.Format(sql, shopID, sqlParams));
             return dtPrice;
         }
         #endregion

@@ -54,7 +54,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QP.QP3SV41
                 dicWhere = dicQuery,
             };
             List<RaldalinProductRelations> list = this.GetRaldalinProductRelations(db, query);
-            rowCount = (int)query.rowCount;
+            rowCount = query.rowCount;
             return list;
         }
         /// <summary>

@@ -119,10 +119,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DALBERIO
                 }
             }
 
-            ((IQuery)db).AddSelect("(" + strWhere + ")y", "y.ErpOrderId");
-            ((IQuery)db).PageSize = pageParam.pageSize;
+            db.AddSelect("(" + strWhere + ")y", "y.ErpOrderId");
+            db.PageSize = pageParam.pageSize;
             // Paging is keyed on ErpOrderId through the wrapped subquery.
-            DataTable dt = ((IQuery)db).GetResultToTable(pageParam.pageIndex, out rowCount, out pageCount);
+            DataTable dt = db.GetResultToTable(pageParam.pageIndex, out rowCount, out pageCount);
             // An empty page returns zero counts, which ends the paging loop.
             if (dt == null || dt.Rows.Count <= 0)
                 return pageResult;

@@ -409,11 +409,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems
             }
             else
             {
-                db.AddInParam("PreSalePrice21", (object)0);
-                db.AddInParam("PreSalePrice22", (object)0);
-                db.AddInParam("PreSalePrice23", (object)0);
-                db.AddInParam("PreSalePrice24", (object)0);
-                db.AddInParam("PreSalePrice25", (object)0);
+                db.AddInParam("PreSalePrice21", 0);
+                db.AddInParam("PreSalePrice22", 0);
+                db.AddInParam("PreSalePrice23", 0);
+                db.AddInParam("PreSalePrice24", 0);
+                db.AddInParam("PreSalePrice25", 0);
             }
             // The 26–30 group is switched on the presence of column PreSalePrice30, not
             // PreSalePrice26; a row holding PreSalePrice26 but not PreSalePrice30 gets all five
@@ -428,11 +428,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.PtypeSelfItems
             }
             else
             {
-                db.AddInParam("PreSalePrice26", (object)0);
-                db.AddInParam("PreSalePrice27", (object)0);
-                db.AddInParam("PreSalePrice28", (object)0);
-                db.AddInParam("PreSalePrice29", (object)0);
-                db.AddInParam("PreSalePrice30", (object)0);
+                db.AddInParam("PreSalePrice26", 0);
+                db.AddInParam("PreSalePrice27", 0);
+                db.AddInParam("PreSalePrice28", 0);
+                db.AddInParam("PreSalePrice29", 0);
+                db.AddInParam("PreSalePrice30", 0);
             }
             db.AddInParam("RaldalinUpdateTime", dr["RaldalinUpdateTime"]);
             db.AddInParam("ErpUnitId", dr["ErpUnitId"]);

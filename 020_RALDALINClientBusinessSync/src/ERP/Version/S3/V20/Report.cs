@@ -220,7 +220,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V20
             {
                 param.distributionDetailDisPlayType = 1;
             }
-            db.AddInParam("displayType", (int)param.distributionDetailDisPlayType);
+            db.AddInParam("displayType", param.distributionDetailDisPlayType);
             var ds = db.GetDataSetByProc("Raldalin_Report_GetEmpSalesPerformance");
 
             // Table 0 and tables 1–6 are indexed directly. Fewer than seven result sets throws

@@ -392,7 +392,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                 // bill.
                 if (eid.IsJobNumber == 1)
                 {
-                    CheckBatch(db, param.raldalinConfigErp, orderDetail, ((object)eid.ERPType).ToInt32IfNull(0), ((object)"6").ToInt32IfNull(0));
+                    CheckBatch(db, param.raldalinConfigErp, orderDetail, eid.ERPType.ToInt32IfNull(0), "6".ToInt32IfNull(0));
                 }
 
 

@@ -537,7 +537,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V65
                     {
                         throw new WMSException(-1, "ERP单据明细不存在!");
                     }
-                    index = AddSaleBackBill(db, shopId, erpNumber, queryBillNumber, (ParamCallBack)param);
+                    index = AddSaleBackBill(db, shopId, erpNumber, queryBillNumber, param);
                 }
                 else
                 {

@@ -133,7 +133,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi
                     // The shared cfg has currentDB overwritten on every part, so after the loop it
                     // points at the last ledger used.
                     cfg.currentDB = myDb;
-                OrderIndexResult orderInfo =((string)splitmodel.OriginalInfo).ParseFormJson<OrderIndexResult>();
+                OrderIndexResult orderInfo = splitmodel.OriginalInfo.ParseFormJson<OrderIndexResult>();
                if(! base.delErpOrder(myDb, cfg, orderInfo))
                {
                    result = false;

@@ -105,7 +105,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi
                 // cfg is changed in place, so the caller's config is left pointing at the last
                 // part's ledger.
                 cfg.currentDB = myDb;
-                OrderIndexResult orderInfo = ((string)splitmodel.OriginalInfo).ParseFormJson<OrderIndexResult>();
+                OrderIndexResult orderInfo = splitmodel.OriginalInfo.ParseFormJson<OrderIndexResult>();
                 if (!base.delErpOrder(myDb, cfg, orderInfo))
                 {
                     result = false;

@@ -205,11 +205,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
             db.ColumnNames = "cast(b.iId as varchar) as ErpBtypeID,b.cCusCode as ErpBtypeNo,b.cCusName as ErpBtypeName ";
             if (!string.IsNullOrEmpty(ErpCustomerNo))
             {
-                db.AddWhereByTextBox("b.cCusCode", (string)ErpCustomerNo);
+                db.AddWhereByTextBox("b.cCusCode", ErpCustomerNo);
             }
             if (!string.IsNullOrEmpty(ErpCustomerName))
             {
-                db.AddWhereByTextBox("b.cCusName", (string)ErpCustomerName);
+                db.AddWhereByTextBox("b.cCusName", ErpCustomerName);
             }
             int columCount;
             return db.GetResultToTable(pageCurrent, out rowCount, out columCount).ToEntitiyList<RaldalinCustomerRelations>();
@@ -678,11 +678,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
 
             if (!string.IsNullOrEmpty(ErpNo))
             {
-                db.AddWhereByTextBox("b.cPsn_Num", (string)ErpNo);
+                db.AddWhereByTextBox("b.cPsn_Num", ErpNo);
             }
             if (!string.IsNullOrEmpty(ErpName))
             {
-                db.AddWhereByTextBox("b.cPsn_Name", (string)ErpName);
+                db.AddWhereByTextBox("b.cPsn_Name", ErpName);
             }
             int columCount;
             return db.GetResultToTable(pageCurrent, out rowCount, out columCount).ToEntitiyList<RaldalinEmployeeSalesManRelations>();

@@ -967,7 +967,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                 erpCfg.BTypeId = btypeId;
 
                 //单据的日期保存为  年月日  时间去掉
-                returnedOrder.createTime =((DateTime) returnedOrder.createTime.ToDateTimeIfNull(DateTime.Now)).ToString("yyyy-MM-dd");
+                returnedOrder.createTime = returnedOrder.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd");
 
                 int BillID = AddReturnedOrderIndex(db, raldalinConfig, erpCfg, returnedOrder);
                 if (BillID == -1)

@@ -41,7 +41,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.V879
                 erpOrderNo = BillNumberHelper.GetErpNumber(index.orderID);
             }
             //检查订单是否已导入  已导入则返回-1 不导入
-            DataTable dt = (DataTable)ExistsBill(db, erpOrderNo, Billtype);
+            DataTable dt = ExistsBill(db, erpOrderNo, Billtype);
             if (dt != null && dt.Rows.Count > 0)
             {
                 return -1;
