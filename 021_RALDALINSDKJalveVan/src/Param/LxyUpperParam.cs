@@ -40,7 +40,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 部门
         /// </summary>
-        public toDo Department { get; set; }
+        public CodeDTO Department { get; set; }
 
     }
 
@@ -48,7 +48,7 @@ namespace RALDALIN.SDK.JalveVan.Param
     /// Code-only reference, used for department, clerk, warehouses, settle style and delivery mode
     /// alike.
     /// </summary>
-    public class toDo
+    public class CodeDTO
     {
         /// <summary>
         /// Code of the referenced record.
@@ -60,7 +60,7 @@ namespace RALDALIN.SDK.JalveVan.Param
     /// Name-only reference, used where a record is looked up by name, such as the bank account in
     /// ArrivalMultiSettle.
     /// </summary>
-    public class toDo2
+    public class NameDTO
     {
         /// <summary>
         /// Name of the referenced record.
@@ -71,7 +71,7 @@ namespace RALDALIN.SDK.JalveVan.Param
     /// <summary>
     /// Code-only reference used for inventory, partner, customer and invoice type.
     /// </summary>
-    public class vchtype
+    public class CodeReferenceDTO
     {
         /// <summary>
         /// Code of the referenced record.
@@ -126,7 +126,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// Item on the line, referenced by code.
         /// </summary>
-        public vchtype Inventory { get; set; }
+        public CodeReferenceDTO Inventory { get; set; }
         /// <summary>
         /// Main unit, referenced by name.
         /// </summary>
@@ -176,7 +176,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 发票类型 数据类型String 长度64
         /// </summary>
-        public vchtype InvoiceType { get; set; }
+        public CodeReferenceDTO InvoiceType { get; set; }
         /// <summary>
         /// 业务类型 数据类型String 长度64
         /// </summary>
@@ -192,11 +192,11 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 采购员
         /// </summary>
-        public toDo Clerk { get; set; }
+        public CodeDTO Clerk { get; set; }
         /// <summary>
         /// 供应商
         /// </summary>
-        public vchtype Partner { get; set; }
+        public CodeReferenceDTO Partner { get; set; }
         /// <summary>
         /// 收货地址
         /// </summary>
@@ -216,7 +216,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 运往地
         /// </summary>
-        public toDo DeliveryMode { get; set; }
+        public CodeDTO DeliveryMode { get; set; }
         /// <summary>
         /// 价税合计
         /// </summary>
@@ -248,11 +248,11 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// Settle style, by code.
         /// </summary>
-        public toDo SettleStyle { get; set; }
+        public CodeDTO SettleStyle { get; set; }
         /// <summary>
         /// Bank account, by name.
         /// </summary>
-        public toDo2 BankAccount { get; set; }
+        public NameDTO BankAccount { get; set; }
         /// <summary>
         /// Non-nullable, so a row left unset is sent with an amount of 0.
         /// </summary>
@@ -320,15 +320,15 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 业务类型 数据类型String 长度64
         /// </summary>
-        public toDo BusiType { get; set; }
+        public CodeDTO BusiType { get; set; }
         /// <summary>
         /// 仓库 数据类型String 长度64
         /// </summary>
-        public toDo OutWarehouse { get; set; }
+        public CodeDTO OutWarehouse { get; set; }
         /// <summary>
         /// 调入仓库
         /// </summary>
-        public toDo InWarehouse { get; set; }
+        public CodeDTO InWarehouse { get; set; }
         /// <summary>
         /// 调拨单明细列表
         /// </summary>
@@ -364,7 +364,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// Item on the line, by code.
         /// </summary>
-        public vchtype Inventory { get; set; }
+        public CodeReferenceDTO Inventory { get; set; }
         /// <summary>
         /// Unit, by name.
         /// </summary>
@@ -423,7 +423,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 来往单位 外部交易单位编码
         /// </summary>
-        public vchtype Customer { get; set; }
+        public CodeReferenceDTO Customer { get; set; }
         /// <summary>
         /// 送货地址
         /// </summary>
@@ -471,11 +471,11 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 销售员
         /// </summary>
-        public toDo Clerk { get; set; }
+        public CodeDTO Clerk { get; set; }
         /// <summary>
         /// 部门
         /// </summary>
-        public toDo Department { get; set; }
+        public CodeDTO Department { get; set; }
 
     }
 
@@ -487,7 +487,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 发票类型
         /// </summary>
-        public vchtype InvoiceType { get; set; }
+        public CodeReferenceDTO InvoiceType { get; set; }
         /// <summary>
         /// 业务类型
         /// </summary>
@@ -504,11 +504,11 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 销售员
         /// </summary>
-        public toDo Clerk { get; set; }
+        public CodeDTO Clerk { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>
-        public vchtype Customer { get; set; }
+        public CodeReferenceDTO Customer { get; set; }
         /// <summary>
         /// 仓库地址
         /// </summary>
@@ -544,7 +544,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 送货人
         /// </summary>
-        public toDo SendPerson { get; set; }
+        public CodeDTO SendPerson { get; set; }
         /// <summary>
         /// 预收抵扣本次收款额
         /// </summary>

@@ -18,7 +18,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 票据类型
         /// </summary>
-        public vchtype InvoiceType { get; set; }
+        public CodeReferenceDTO InvoiceType { get; set; }
         /// <summary>
         /// 外部单据号
         /// </summary>
@@ -46,11 +46,11 @@ namespace RALDALIN.SDK.JalveVan.Param
         /// <summary>
         /// 业务员
         /// </summary>
-        public toDo Clerk { get; set; }
+        public CodeDTO Clerk { get; set; }
         /// <summary>
         /// 部门
         /// </summary>
-        public toDo Department { get; set; }
+        public CodeDTO Department { get; set; }
         /// <summary>
         /// Settlement lines for multiple payment methods; each one references its bank account by
         /// Name and carries an amount in the original currency.
@@ -58,7 +58,7 @@ namespace RALDALIN.SDK.JalveVan.Param
         public List<PurchaseArrivalArrivalmultisettledetail> ArrivalMultiSettleDetails { get; set; }
     }
     /// <summary>
-    /// No property in this file uses this type; InvoiceType uses vchtype.
+    /// No property in this file uses this type; InvoiceType uses CodeReferenceDTO.
     /// </summary>
     public class PurchaseArrivalInvoicetype
     {

@@ -34,10 +34,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan
         /// <summary>
         /// An invoice type is returned only for tax type none; every other type gets null.
         /// </summary>
-        public static vchtype getInvoiceType(RaldalinConfig cfg, string defaultCode = "02")
+        public static CodeReferenceDTO getInvoiceType(RaldalinConfig cfg, string defaultCode = "02")
         {
             if (cfg.OrderTaxType != (int)OrderTaxType.none) return null;
-            return new vchtype { Code = defaultCode };
+            return new CodeReferenceDTO { Code = defaultCode };
         }
 
         public static JalveVanOrderTaxHelper GetBackTaxHelper(ParamCallBackDetail param, DataRow row, DataRow unitRow)

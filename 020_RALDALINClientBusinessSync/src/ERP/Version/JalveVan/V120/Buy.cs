@@ -221,7 +221,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 dto = new global::RALDALIN.SDK.JalveVan.Param.PurchaseArrivalCreateParam
                 {
                     BusinessType = new global::RALDALIN.SDK.JalveVan.Param.PurchaseArrivalBusinesstype { Code = "01" }, 
-                    InvoiceType = new global::RALDALIN.SDK.JalveVan.Param.vchtype { Code = "09" },
+                    InvoiceType = new global::RALDALIN.SDK.JalveVan.Param.CodeReferenceDTO { Code = "09" },
                     Warehouse = new global::RALDALIN.SDK.JalveVan.Param.PurchaseArrivalWarehouse { Code = erpcfg.KtypeInfo?.KUserCode },
                     VoucherDate = index.billDate,
                     ExternalCode = raldalinOrderid,
@@ -229,14 +229,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                     Partner = new global::RALDALIN.SDK.JalveVan.Param.PurchaseArrivalPartner { Code = erpcfg.BtypeInfo?.BUserCode },
                     Memo = index.memo,
                     VoucherDetails = new List<global::RALDALIN.SDK.JalveVan.Param.PurchaseArrivalVoucherdetail>(),
-                    Clerk = new global::RALDALIN.SDK.JalveVan.Param.toDo { Code = erpcfg.EtypeInfo?.EUserCode ??"" }
+                    Clerk = new global::RALDALIN.SDK.JalveVan.Param.CodeDTO { Code = erpcfg.EtypeInfo?.EUserCode ??"" }
                 }
             };
             // Department is only set when a code exists. Clerk is always sent, using an empty code
             // when none is set.
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))//判断部门code是否为null
             {
-                param.dto.Department = new global::RALDALIN.SDK.JalveVan.Param.toDo { Code = erpcfg.DtypeInfo?.DUserCode };
+                param.dto.Department = new global::RALDALIN.SDK.JalveVan.Param.CodeDTO { Code = erpcfg.DtypeInfo?.DUserCode };
             }
 
 

@@ -194,7 +194,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 {
                     Code = "02"
                 },  //业务类型编码
-                InvoiceType = new vchtype()
+                InvoiceType = new CodeReferenceDTO()
                 {
                     Code = "09"
                 }, //单据类型编码
@@ -211,14 +211,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 }, //往来单位编码
                 Memo = index.memo,  //摘要
                 VoucherDetails = new List<PurchaseArrivalVoucherdetail>(),
-                Clerk = new toDo
+                Clerk = new CodeDTO
                 {
                     Code = erpcfg.EtypeInfo?.EUserCode ?? ""
                 }
             });
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                purchase.dto.Department = new toDo
+                purchase.dto.Department = new CodeDTO
                 {
                     Code = erpcfg.DtypeInfo?.DUserCode
                 };

@@ -1192,14 +1192,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                     Memo = returnedOrder.description,
                     LinkMan = "",
 
-                    Customer = new vchtype()
+                    Customer = new CodeReferenceDTO()
                     {
                         Code = erpcfg.BTypeId
                     },
                     OrigAllowances = 0,//总优惠可为整单优惠换算
                     SaleDeliveryDetails = new List<SaleDeliveryDetailsParam>(),
                     
-                    Clerk = new toDo()
+                    Clerk = new CodeDTO()
                     {
                         Code = erpcfg.EtypeInfo?.EUserCode
                     },
@@ -1215,7 +1215,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             };
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                param.dto.Department = new toDo()
+                param.dto.Department = new CodeDTO()
                 {
                     Code = erpcfg.DtypeInfo?.DUserCode
                 };
@@ -1243,7 +1243,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                 JalveVanOrderIndexHelper.getPtypeUnit(ptype, item.returnedMaxUnit, cfg, item.returnedUnitRate.ToDecimalIfNull(1), out string pUnitType, out string pUnitName, out bool isMaxUnit);
                 var dal = new SaleDeliveryDetailsParam()
                 {
-                    Inventory = new vchtype()
+                    Inventory = new CodeReferenceDTO()
                     {
                         Code = pUnitType
                     },
@@ -1390,7 +1390,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                     Memo = OrderImportUtil.GetCommentStr(index, cfg, 255),
                     LinkMan = index.addName,
 
-                    Customer = new vchtype()
+                    Customer = new CodeReferenceDTO()
                     {
                         Code = erpcfg.BTypeId
                     },
@@ -1402,7 +1402,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
                         Code = erpcfg.KtypeInfo.KUserCode
                     },
 
-                    Clerk = new toDo()
+                    Clerk = new CodeDTO()
                     {
                         Code = erpcfg.EtypeInfo?.EUserCode
                     },
@@ -1412,7 +1412,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
             };
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                param.dto.Department = new toDo()
+                param.dto.Department = new CodeDTO()
                 {
                     Code = erpcfg.DtypeInfo?.DUserCode
                 };
@@ -1456,7 +1456,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 
                 var dal = new SaleDeliveryDetailsParam()
                 {
-                    Inventory = new vchtype()
+                    Inventory = new CodeReferenceDTO()
                     {
                         Code = pUnitType
                     },
@@ -1554,7 +1554,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V120
 
             var dal = new SaleDeliveryDetailsParam()
             {
-                Inventory = new vchtype()
+                Inventory = new CodeReferenceDTO()
                 {
                     Code = ptype["Code"].ToString()
                 },

@@ -206,13 +206,13 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                     ContactPhone = index.addMobile,
                     Memo = OrderImportUtil.GetCommentStr(index, cfg, 255),
                     LinkMan = index.addName,
-                    Customer = new vchtype
+                    Customer = new CodeReferenceDTO
                     {
                         Code = erpcfg.BTypeId
                     },
                     OrigAllowances = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0),
                     SaleOrderDetails = new List<SaleOrderDetailsParam>(),
-                    Clerk = new toDo
+                    Clerk = new CodeDTO
                     {
                         Code = erpcfg?.EtypeInfo?.EUserCode ?? ""
                     },
@@ -224,7 +224,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             };
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                param.dto.Department = new toDo
+                param.dto.Department = new CodeDTO
                 {
                     Code = erpcfg.DtypeInfo?.DUserCode
                 };
@@ -259,7 +259,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
 
                 SaleOrderDetailsParam detailParam = new SaleOrderDetailsParam
                 {
-                    Inventory = new vchtype
+                    Inventory = new CodeReferenceDTO
                     {
                         Code = PcodeCode
                     },
@@ -343,7 +343,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
 
             return new SaleOrderDetailsParam
             {
-                Inventory = new vchtype
+                Inventory = new CodeReferenceDTO
                 {
                     Code = prodRow["Code"].ToString()
                 },

@@ -380,7 +380,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.Code = row["Code"].ToString();
             if (!row["InvoiceTypeCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.InvoiceType = new vchtype
+                baseParam.dto.InvoiceType = new CodeReferenceDTO
                 {
                     Code = row["InvoiceTypeCode"].ToString()
                 };
@@ -391,7 +391,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.LinkMan = row["LinkMan"].ToString();
             if (!row["SendPersonCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.SendPerson = new toDo
+                baseParam.dto.SendPerson = new CodeDTO
                 {
                     Code = row["SendPersonCode"].ToString()
                 };
@@ -406,12 +406,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             }
             if (!row["SalesManCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.Clerk = new toDo
+                baseParam.dto.Clerk = new CodeDTO
                 {
                     Code = row["SalesManCode"].ToString()
                 };
             }
-            baseParam.dto.Customer = new vchtype { Code = row["CustomerCode"].ToString() };
+            baseParam.dto.Customer = new CodeReferenceDTO { Code = row["CustomerCode"].ToString() };
             baseParam.dto.OrigAllowances = row["Allowances"].ToDecimalIfNull();
             // The header warehouse is the one resolved in AddErpSale. Detail lines compare against
             // its code to decide whether they need their own lookup.
@@ -430,7 +430,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             }
             if (!row["DepartmentCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.Department = new toDo
+                baseParam.dto.Department = new CodeDTO
                 {
                     Code = row["DepartmentCode"].ToString()
                 };
@@ -450,8 +450,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                         baseParam.dto.SaleDeliverySettlements.Add(new ArrivalMultiSettle
                         {
                             Code = rowSettle["Code"].ToString(),
-                            SettleStyle = new toDo { Code = rowSettle["SettleStyleCode"].ToString() },
-                            BankAccount = new toDo2 { Name = rowSettle["BankAccountName"].ToString() },
+                            SettleStyle = new CodeDTO { Code = rowSettle["SettleStyleCode"].ToString() },
+                            BankAccount = new NameDTO { Name = rowSettle["BankAccountName"].ToString() },
                             origAmount = rowSettle["origAmount"].ToDecimalIfNull()
                         });
                     }
@@ -549,7 +549,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                     rowWMSDetail = rowDetails[0];
                 }
                 var saleOrderDetail = new SaleDeliveryDetailsParam();
-                saleOrderDetail.Inventory = new vchtype { Code = rowWMSDetail["pusercode"].ToString() };
+                saleOrderDetail.Inventory = new CodeReferenceDTO { Code = rowWMSDetail["pusercode"].ToString() };
                 var taxHelper = JalveVanOrderTaxHelper.GetBackTaxHelper(detail,rowWMSDetail,unitRow);
             
                 saleOrderDetail.Unit = new UnitParam { Name = taxHelper.unitName };
@@ -770,14 +770,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.PaymentCashAmount = row["PaymentCashAmount"].ToDecimalIfNull();
             if (!row["InvoiceTypeCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.InvoiceType = new vchtype
+                baseParam.dto.InvoiceType = new CodeReferenceDTO
                 {
                     Code = row["InvoiceTypeCode"].ToString()
                 };
             }
             if (!row["DeliveryModeCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.DeliveryMode = new toDo
+                baseParam.dto.DeliveryMode = new CodeDTO
                 {
                     Code = row["DeliveryModeCode"].ToString()
                 };
@@ -785,12 +785,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             baseParam.dto.Memo = OrderImportUtil.SubOrderCommentLength(strBackRemark + param.remark.IsNullOrEmpty().ToString(), 255);
             if (!row["SalesManCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.Clerk = new toDo
+                baseParam.dto.Clerk = new CodeDTO
                 {
                     Code = row["SalesManCode"].ToString()
                 };
             }
-            baseParam.dto.Partner = new vchtype { Code = row["PartnerCode"].ToString() };
+            baseParam.dto.Partner = new CodeReferenceDTO { Code = row["PartnerCode"].ToString() };
             var ktypeInfo = param.raldalinConfigErp.KtypeInfo;
             baseParam.dto.Warehouse = new WarehouseDTO { ID = ktypeInfo.Krec, Code = ktypeInfo.KUserCode };
             if (!row["PayTypeCode"].ToString().IsNullOrEmpty())
@@ -811,8 +811,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                         baseParam.dto.ArrivalMultiSettleDetails.Add(new ArrivalMultiSettle
                         {
                             Code = rowSettle["Code"].ToString(),
-                            SettleStyle = new toDo { Code = rowSettle["SettleStyleCode"].ToString() },
-                            BankAccount = new toDo2 { Name = rowSettle["BankAccountName"].ToString() },
+                            SettleStyle = new CodeDTO { Code = rowSettle["SettleStyleCode"].ToString() },
+                            BankAccount = new NameDTO { Name = rowSettle["BankAccountName"].ToString() },
                             origAmount = rowSettle["origAmount"].ToDecimalIfNull(),
                             documentCode = rowSettle["documentCode"].ToString()
                         });
@@ -821,7 +821,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
             }
             if (!row["DepartmentCode"].ToString().IsNullOrEmpty())
             {
-                baseParam.dto.Department = new toDo
+                baseParam.dto.Department = new CodeDTO
                 {
                     Code = row["DepartmentCode"].ToString()
                 };
@@ -900,7 +900,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                     rowWMSDetail = rowDetails[0];
                 }
                 var saleOrderDetail = new PurchaseDetailsParam();
-                saleOrderDetail.Inventory = new vchtype { Code = rowWMSDetail["pusercode"].ToString() };
+                saleOrderDetail.Inventory = new CodeReferenceDTO { Code = rowWMSDetail["pusercode"].ToString() };
                 var taxHelper = JalveVanOrderTaxHelper.GetBackTaxHelper(detail, rowWMSDetail, unitRow);
                 saleOrderDetail.Unit = new UnitParam { Name = taxHelper.unitName };
                 saleOrderDetail.UnitExchangeRate = taxHelper.unitRate;
@@ -1062,20 +1062,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                 }
             }
             baseParam.dto = new TransVoucherCreateParam();
-            baseParam.dto.BusiType = new toDo { Code = row["BusitTypeCode"].ToString() };
+            baseParam.dto.BusiType = new CodeDTO { Code = row["BusitTypeCode"].ToString() };
             baseParam.dto.VoucherDate = row["voucherdate"].ToString();
             baseParam.dto.ExternalCode = row["ExternalCode"].ToString().IsNullOrEmpty() ? GetBillNumber(db, shopId, param.WMSBillNo) : row["ExternalCode"].ToString();
             baseParam.dto.Code = row["Code"].ToString();
             baseParam.dto.Memo = row["Memo"].ToString() + (param.remark.IsNullOrEmpty() ? "" : " 回写:" + param.remark);
             var ktypeInfo = param.raldalinConfigErp.KtypeInfo;
-            baseParam.dto.OutWarehouse = new toDo { Code = ktypeInfo.KUserCode };
+            baseParam.dto.OutWarehouse = new CodeDTO { Code = ktypeInfo.KUserCode };
             var config = new ParamConfig();
             config.shopId = shopId;
             config.storageNo = param.storageNo;
             config.erpBillKtypeId = billIndex.Rows[0]["idinwarehouse"].ToString();
             param.raldalinConfigErp = this.GetErpConfig(db, config, param.RaldalinConfig);
             ktypeInfo = param.raldalinConfigErp.KtypeInfo;
-            baseParam.dto.InWarehouse = new toDo { Code = ktypeInfo.KUserCode };
+            baseParam.dto.InWarehouse = new CodeDTO { Code = ktypeInfo.KUserCode };
             baseParam.dto.DynamicPropertyKeys = keyList; baseParam.dto.DynamicPropertyValues = valueList;
 
         }
@@ -1136,7 +1136,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V130
                     rowWMSDetail = rowDetails[0];
                 }
                 var transferDetail = new TransDetailsDetailsParam();
-                transferDetail.Inventory = new vchtype { Code = rowWMSDetail["pusercode"].ToString() };
+                transferDetail.Inventory = new CodeReferenceDTO { Code = rowWMSDetail["pusercode"].ToString() };
                 var taxHelper= JalveVanOrderTaxHelper.GetBackTaxHelper(detail, rowWMSDetail, unitRow);
                 transferDetail.Unit = new UnitParam { Name = taxHelper.unitName };
                 transferDetail.Unit2 = new UnitParam { Name = rowWMSDetail["BaseUnitName"].ToString() };

@@ -68,12 +68,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                     Partner = new PurchaseArrivalPartner() { Code = erpcfg.BtypeInfo?.BUserCode },
                     Memo = index.memo,
                     VoucherDetails = new List<PurchaseArrivalVoucherdetail>(),
-                    Clerk = new toDo() { Code = erpcfg.EtypeInfo?.EUserCode ?? "" }
+                    Clerk = new CodeDTO() { Code = erpcfg.EtypeInfo?.EUserCode ?? "" }
                 }
             };
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                addobj.dto.Department = new toDo() { Code = erpcfg.DtypeInfo?.DUserCode };
+                addobj.dto.Department = new CodeDTO() { Code = erpcfg.DtypeInfo?.DUserCode };
             }
 
             // Loaded once for all lines; type 1 entries map a shop SKU and owner to an ERP product

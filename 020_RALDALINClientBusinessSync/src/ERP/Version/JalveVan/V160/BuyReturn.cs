@@ -49,12 +49,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                     Partner = new PurchaseArrivalPartner { Code = erpcfg.BtypeInfo?.BUserCode },
                     Memo = index.memo,
                     VoucherDetails = new List<PurchaseArrivalVoucherdetail>(),
-                    Clerk = new toDo { Code = erpcfg.EtypeInfo?.EUserCode ?? "" }
+                    Clerk = new CodeDTO { Code = erpcfg.EtypeInfo?.EUserCode ?? "" }
                 }
             };
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                prOrder.dto.Department = new toDo { Code = erpcfg.DtypeInfo?.DUserCode };
+                prOrder.dto.Department = new CodeDTO { Code = erpcfg.DtypeInfo?.DUserCode };
             }
 
             // Falls back to customer code "00" when no partner is configured, so the mapping

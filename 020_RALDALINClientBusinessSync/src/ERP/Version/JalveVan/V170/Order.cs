@@ -50,7 +50,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 ContactPhone = index.addMobile,
                 Memo =  OrderImportUtil.GetCommentStr(index,cfg,255),
                 LinkMan = index.addName,
-                Customer = new vchtype() { Code =erpcfg.BTypeId},
+                Customer = new CodeReferenceDTO() { Code =erpcfg.BTypeId},
                 OrigAllowances = index.pmtFee.ToDecimal(0) + index.couponFaceValue.ToDecimal(0),
                 SaleDeliveryDetails = new List<SaleDeliveryDetailsParam>(),
                 Warehouse = new WarehouseDTO() { Code = erpcfg.KtypeInfo.KUserCode },
@@ -61,7 +61,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 DynamicPropertyValues = new List<string>(){
                     detailMemo
                 },
-                Clerk =new toDo(){
+                Clerk =new CodeDTO(){
                     Code=erpcfg.EtypeInfo?.EUserCode
                 },
                 IsPriceTrace=true
@@ -72,7 +72,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
             // out of the request otherwise.
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                param.dto.Department = new toDo()
+                param.dto.Department = new CodeDTO()
                 {
                     Code = erpcfg.DtypeInfo?.DUserCode
                 };
@@ -108,7 +108,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 JalveVanOrderIndexHelper.getPtypeUnit(product, item.maxUnit, cfg, item.maxUnitRate.ToDecimalIfNull(0), out string ptypeID, out string managementType, out bool isSunit);
                 var detail = new SaleDeliveryDetailsParam
                 {
-                    Inventory = new vchtype() { Code = ptypeID },
+                    Inventory = new CodeReferenceDTO() { Code = ptypeID },
                     Unit = new UnitParam() { Name = managementType },
                     Quantity = isSunit ? item.qty.ToDecimalIfNull(0) : item.maxQty.ToDecimalIfNull(0),
                     OrigTaxAmount =item.total.ToDecimalIfNull(0),
@@ -213,7 +213,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 ContactPhone = "",
                 Memo = returnedOrder.description,
                 LinkMan = "",
-                Customer = new vchtype() { Code = erpcfg.BTypeId },
+                Customer = new CodeReferenceDTO() { Code = erpcfg.BTypeId },
                 OrigAllowances = 0,
                 SaleDeliveryDetails = new List<SaleDeliveryDetailsParam>(),
                 Warehouse = new WarehouseDTO { ID = cfg.Krec, Code = erpcfg.KTypeId },
@@ -221,7 +221,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 DynamicPropertyKeys = new List<string>(){
                     "pubuserdefnvc2"
                 },
-                Clerk = new toDo()
+                Clerk = new CodeDTO()
                 {
                     Code = erpcfg.EtypeInfo?.EUserCode
                 },
@@ -233,7 +233,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
             param.dto = dto;
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                param.dto.Department = new toDo()
+                param.dto.Department = new CodeDTO()
                 {
                     Code = erpcfg.DtypeInfo?.DUserCode
                 };
@@ -255,7 +255,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 JalveVanOrderIndexHelper.getPtypeUnit(product, item.returnedMaxUnit, cfg, item.returnedUnitRate.ToDecimalIfNull(0), out string ptypeID, out string managementType, out bool isSunit);
                 var detail = new SaleDeliveryDetailsParam
                 {
-                    Inventory = new vchtype() { Code = ptypeID },
+                    Inventory = new CodeReferenceDTO() { Code = ptypeID },
                     Unit = new UnitParam() { Name = managementType },
                     Quantity = - (isSunit ? item.returnedQty.ToDecimalIfNull(0) : item.returnedMaxQty.ToDecimalIfNull(0)),
                     OrigTaxAmount =- item.returnedTotal.ToDecimalIfNull(0),

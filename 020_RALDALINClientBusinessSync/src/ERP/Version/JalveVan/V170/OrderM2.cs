@@ -56,7 +56,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 ContactPhone = index.addMobile,
                 Memo = OrderImportUtil.GetCommentStr(index, cfg, 255),
                 LinkMan = index.addName,
-                Customer = new vchtype()
+                Customer = new CodeReferenceDTO()
                 {
                     Code = erpcfg.BTypeId
                 },
@@ -66,12 +66,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
                 ReciveType = new ReciveTypeDTO { Code = "05" },
                 DynamicPropertyKeys = new List<string> { "pubuserdefnvc2" },
                 DynamicPropertyValues = new List<string> { OrderType },
-                Clerk = new toDo { Code = erpcfg.EtypeInfo?.EUserCode ?? "" }
+                Clerk = new CodeDTO { Code = erpcfg.EtypeInfo?.EUserCode ?? "" }
             };
 
             if (!string.IsNullOrEmpty(erpcfg.DtypeInfo?.DUserCode))
             {
-                toAdd.dto.Department = new toDo { Code = erpcfg.DtypeInfo?.DUserCode };
+                toAdd.dto.Department = new CodeDTO { Code = erpcfg.DtypeInfo?.DUserCode };
             }
 
             // Mappings and product rows are loaded once before the loop, so each item is matched
@@ -107,7 +107,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V170
 
                 var addProduct = new SaleOrderDetailsParam()
                 {
-                    Inventory = new vchtype() { Code = pubuserdefnvc2 },
+                    Inventory = new CodeReferenceDTO() { Code = pubuserdefnvc2 },
                     Unit = new UnitParam() { Name = PtypeUnit },
                     Quantity = isMinUnit ? item.qty.ToDecimalIfNull() : item.maxQty.ToDecimalIfNull(),
                     OrigTaxAmount = item.total.ToDecimalIfNull(),//订单明细项未税金额
