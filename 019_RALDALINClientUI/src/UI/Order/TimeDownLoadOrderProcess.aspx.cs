@@ -37,10 +37,10 @@ namespace RALDALIN.Client.UI.UI.Order
             Response.Clear();
             Response.Write(gethtml());
             Response.Flush();
-            toDo();
+            downOrdersByTime();
         }
 
-        private void toDo()
+        private void downOrdersByTime()
         {
             Response.Clear();
             var cfg = this.GetRaldalinConfig();
