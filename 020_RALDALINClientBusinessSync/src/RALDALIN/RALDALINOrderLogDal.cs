@@ -81,7 +81,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN
         /// </summary>
         public void addLog(int shopId, int JobbatchId, OrderIndexResult index, string desc)
         {
-            addLog(shopId, JobbatchId, index, desc, 2, null);
+            addLog(shopId, JobbatchId, index, desc, OrderLogStatus.Failed, null);
         }
 
         /// <summary>

@@ -413,7 +413,7 @@ namespace RALDALIN.Client.Business.Sync.Utils
             }
             string noticeType = "UploadInBillFail";
             // The limit of 10 is written inline rather than taken from BillPushCount.
-            RaldalinUserNoticeInfo notice = CheckSend(noticeType, billCode, 10, -3);
+            RaldalinUserNoticeInfo notice = CheckSend(noticeType, billCode, BillPushCount, -3);
             if (notice == null)
             {
                 return;
@@ -436,7 +436,7 @@ namespace RALDALIN.Client.Business.Sync.Utils
                 return;
             }
             string noticeType = "UploadOutBillFail";
-            RaldalinUserNoticeInfo notice = CheckSend(noticeType, billCode, 10, -3);
+            RaldalinUserNoticeInfo notice = CheckSend(noticeType, billCode, BillPushCount, -3);
             if (notice == null)
             {
                 return;
@@ -460,7 +460,7 @@ namespace RALDALIN.Client.Business.Sync.Utils
             string noticeType = "CallBackBillFail";
             // The WMS bill code is part of the lookup key, so the same ERP bill paired with
             // different third-party bills is throttled separately.
-            RaldalinUserNoticeInfo notice = CheckSend(noticeType, erpBillCode, 10, -3, wmsBillCode);
+            RaldalinUserNoticeInfo notice = CheckSend(noticeType, erpBillCode, BillPushCount, -3, wmsBillCode);
             if (notice == null)
             {
                 return;
