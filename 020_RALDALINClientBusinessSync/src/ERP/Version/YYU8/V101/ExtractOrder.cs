@@ -80,7 +80,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.V101
             result.rowCount = orderList.Count();
             result.pageCount = 1;
             // The caller's page index is left at 251 on return.
-            pageParam.pageIndex = pageParam.pageIndex = 251;
+            pageParam.pageIndex = 251;
             return result;
         }
 
