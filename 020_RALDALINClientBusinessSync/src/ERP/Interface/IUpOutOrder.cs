@@ -1333,8 +1333,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                     ErpOrderId = item.erpOrderId == null ? "" : item.erpOrderId
                 };
 
-                // Only the warehouse and purchase OMS codes are mapped here. Any other code is
-                // passed through unchanged.
+                // The warehouse, purchase and reservoir OMS codes are mapped here as in
+                // GetIsUpdateBill. Any other code is passed through unchanged.
                 if (item.orderTypeCode == EnumUpOrderType.OMSTuiCang.ToString())
                 {
                     raldalinUpOutOrder.ErpOrderType = EnumUpOrderType.ErpSale.ToString();
@@ -1342,6 +1342,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 else if (item.orderTypeCode == EnumUpOrderType.OMSTuiCaiGou.ToString())
                 {
                     raldalinUpOutOrder.ErpOrderType = EnumUpOrderType.ErpBuy.ToString();
+                }
+                else if (item.orderTypeCode == EnumUpOrderType.OMSTuiReservoir.ToString())
+                {
+                    raldalinUpOutOrder.ErpOrderType = EnumUpOrderType.ErpReservoir.ToString();
                 }
                 else
                 {
