@@ -69,20 +69,20 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
         {
             var result = new Dictionary<string, string>();
 
-            // Only the selected field gets the marker. If it is empty or does not yet contain the
-            // marker, it is replaced by the marker alone rather than appended to, so the original
-            // text is lost. The other field passes through unchanged.
+            // Only the selected field gets the marker. If it is empty, it becomes the marker; if
+            // it does not yet contain the marker, the marker is put in front of the original
+            // text. The other field passes through unchanged.
             if (summaryOrComment == 2)
             {
                 comment = comment.IsNullOrEmpty()
                     ? remark
-                    : (comment.Contains(remark) ? comment : remark);
+                    : (comment.Contains(remark) ? comment : remark + comment);
             }
             else
             {
                 summary = summary.IsNullOrEmpty()
                     ? remark
-                    : (summary.Contains(remark) ? summary : remark);
+                    : (summary.Contains(remark) ? summary : remark + summary);
             }
 
             // Both values are limited to 255 characters. For example, a 300-character comment
