@@ -145,5 +145,14 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, qty.QtySection);
             Assert.Equal(new[] { 1, 0, 0, 1, 0, 0 }, qty.billCountSection);
         }
+
+        [Fact]
+        public void TheWmsMarkerIsAddedToABillsOwnCommentAndSummary()
+        {
+            var wms = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V65.WMS();
+
+            Assert.Equal("WMS:call the buyer", wms.GetSummaryOrComment(2, "WMS:", "", "call the buyer")["Comment"]);
+            Assert.Equal("WMS:spring order", wms.GetSummaryOrComment(1, "WMS:", "spring order", "")["Summary"]);
+        }
     }
 }
