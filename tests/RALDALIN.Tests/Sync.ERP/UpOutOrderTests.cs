@@ -10,8 +10,8 @@ using Xunit;
 namespace RALDALIN.Tests.Sync.ERP
 {
     /// <summary>
-    /// Pushing outbound bills again looks their headers up in the ERP by the ERP bill type, to
-    /// which the OMS type codes are mapped first.
+    /// Pushing outbound and inbound bills again looks their headers up in the ERP by the ERP bill
+    /// type, to which the OMS type codes are mapped first.
     /// </summary>
     public class UpOutOrderTests
     {
@@ -34,6 +34,27 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Throws<WMSException>(() => orders.PushAgain(null, 1, new List<ParamUpIsUpdate> { bill }, new RaldalinConfig()));
             Assert.Equal(EnumUpOrderType.ErpReservoir.ToString(), orders.LookedUpType);
+        }
+
+        private class InOrders : IUpInOrder
+        {
+            public string LookedUpType;
+
+            public override List<UploadInStock> GetErpBillIndex(IDataBase db, int shopId, List<RaldalinUpInOrder> raldalinUpInOrders)
+            {
+                LookedUpType = raldalinUpInOrders[0].ErpOrderType;
+                return new List<UploadInStock>();
+            }
+        }
+
+        [Fact]
+        public void ARejectedProductionBillIsPushedAgainAsItsErpType()
+        {
+            var orders = new InOrders();
+            var bill = new ParamUpIsUpdate { erpOrderId = "7", orderTypeCode = EnumUpOrderType.Lllegal_Prodution_Rejected.ToString() };
+
+            Assert.Throws<WMSException>(() => orders.PushAgain(null, 1, new List<ParamUpIsUpdate> { bill }, new RaldalinConfig()));
+            Assert.Equal(EnumUpOrderType.Lllegal_Prodution_CK.ToString(), orders.LookedUpType);
         }
     }
 }

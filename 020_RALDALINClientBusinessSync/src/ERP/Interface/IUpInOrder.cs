@@ -919,8 +919,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 // no nulls.
                 thereOrder.ErpOrderNo = item.erpBillNo ?? "";
                 thereOrder.ErpOrderId = item.erpOrderId ?? "";
-                // The same type remapping as in GetIsUpdateBill, except that the third remap is
-                // not applied here.
+                // The same type remapping as in GetIsUpdateBill.
                 if (item.orderTypeCode == EnumUpOrderType.OrherOut.ToString())
                 {
                     thereOrder.ErpOrderType = EnumUpOrderType.BorrowStockOut.ToString();
@@ -928,6 +927,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
                 else if (item.orderTypeCode == EnumUpOrderType.MarchineryOut.ToString())
                 {
                     thereOrder.ErpOrderType = EnumUpOrderType.SalesRejection.ToString();
+                }
+                else if (item.orderTypeCode == EnumUpOrderType.Lllegal_Prodution_Rejected.ToString())
+                {
+                    thereOrder.ErpOrderType = EnumUpOrderType.Lllegal_Prodution_CK.ToString();
                 }
                 else
                 {
