@@ -50,7 +50,7 @@ namespace RALDALIN.SDK.BelvaLix
         }
         public IBasePageApiResult<GoodsResult> PushGoods(GoodsRequest request,string shopId)
         {
-            return this.SumbitToServerNoToken<BasePageApiResult<GoodsResult>>(data);
+            return StringExt.Base64ToStr(HttpPostData(_parameter.Url, timeOut, _parameter.GetDic(request, InterfaceType.商品信息增量.ToString()))).ParseFormJson<BasePageApiResult<GoodsResult>>();
         }
         /// <summary>
         /// 推送订单
