@@ -24,11 +24,11 @@ namespace RALDALIN.SDK.HH
         /// <summary>
         /// 分销ERP加密key
         /// </summary>
-        const string ixsavan_aeskey = @"IXSAVAN_AESKEY_16B";
+        const string ixsavan_aeskey = @"IXSAVAN_AESKEY16";
         /// <summary>
         /// 分销ERP加密iv
         /// </summary>
-        const string ixsavan_aesiv = @"IXSAVAN_AES_IV_16B";
+        const string ixsavan_aesiv = @"IXSAVAN_AES_IV16";
 
         #region AES解密方法
 
