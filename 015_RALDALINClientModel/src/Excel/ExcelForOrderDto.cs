@@ -621,13 +621,13 @@ namespace RALDALIN.Client.Model.Excel
         /// <summary>
         /// 配送信息(收货人地址街道)
         /// </summary>
-        [ImportExcel(17)]
+        [ImportExcel(18)]
         public string addStreet { set; get; }
 
         /// <summary>
         /// 配送信息(收货人地址区)
         /// </summary>
-        [ImportExcel(18)]
+        [ImportExcel(17)]
         public string addDistrict { set; get; }
 
 
