@@ -58,6 +58,23 @@ namespace RALDALIN.Tests.Model
         }
 
         [Fact]
+        public void OrderWorkbook_ChildOrderSheetReadsDistrictBeforeStreet_LikeTheOrderSheet()
+        {
+            var book = new HSSFWorkbook();
+            for (int s = 0; s < 4; s++)
+                book.CreateSheet("s" + s).CreateRow(0).CreateCell(0).SetCellValue("header");
+            var row = book.GetSheetAt(2).CreateRow(1);
+            for (int c = 0; c <= 48; c++)
+                row.CreateCell(c).SetCellValue(c == 17 ? "西湖区" : c == 18 ? "文新街道" : "");
+            var stream = new MemoryStream();
+            book.Write(stream);
+
+            var child = Assert.Single(ExcelHelper.Instance.GetExcelData<ExcelForOrderDto, ExcelForOrderitem, ExcelForOrderchildren, ExcelForChildorderchildren>(new MemoryStream(stream.ToArray())).Item3);
+            Assert.Equal("西湖区", child.addDistrict);
+            Assert.Equal("文新街道", child.addStreet);
+        }
+
+        [Fact]
         public void OrderWorkbook_FourthSheetFillsChildOrderItems()
         {
             var book = new HSSFWorkbook();

@@ -73,6 +73,23 @@ namespace RALDALIN.Tests.SDK.BelvaLix
         }
 
         [Fact]
+        public void PushGoods_PostsTheRequestAsAGoodsQuery_AndDecodesThePage()
+        {
+            using (var server = new LoopbackServer(h => LoopbackServer.Answer(200, Base64("{\"DataCount\":1,\"Details\":[{\"GoodsCode\":\"G1\"}]}"))))
+            {
+                var api = new BaseApi(Parameters(server.BaseUrl + "/eas/api", "01"));
+
+                var result = api.PushGoods(new GoodsRequest { GoodsCode = "G1", PageIndex = 1, PageSize = 50 }, "1");
+
+                var hit = server.Hits.Single();
+                Assert.Equal("/eas/api", hit.Path);
+                Assert.Equal("商品信息增量", (string)Payload(hit)["接口类型"]);
+                Assert.Equal("G1", (string)Payload(hit)["接口数据"]["GoodsCode"]);
+                Assert.Equal("G1", result.Details.Single().GoodsCode);
+            }
+        }
+
+        [Fact]
         public void GetGoodsStock_PostsOncePerCompanyUnit_AndKeepsOnlySuccessfulReplies()
         {
             using (var server = new LoopbackServer(h =>

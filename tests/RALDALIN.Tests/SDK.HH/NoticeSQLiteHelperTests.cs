@@ -136,5 +136,15 @@ namespace RALDALIN.Tests.SDK.HH
             Assert.Equal("{\"push\":\"单据\"}", HHDecryptHelper.DecryptByAES(cipher, key, iv));
             Assert.Equal("not-base64!", HHDecryptHelper.DecryptByAES("not-base64!", key, iv));
         }
+
+        [Fact]
+        public void IxsaVanDecryptByAES_ReadsAPushEncryptedWithTheDistributionErpKey()
+        {
+            using (var aes = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7, Key = Encoding.UTF8.GetBytes("IXSAVAN_AESKEY16"), IV = Encoding.UTF8.GetBytes("IXSAVAN_AES_IV16") })
+            {
+                var plain = Encoding.UTF8.GetBytes("{\"mode\":\"1\"}");
+                Assert.Equal("{\"mode\":\"1\"}", HHDecryptHelper.IxsaVanDecryptByAES(Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length))));
+            }
+        }
     }
 }
