@@ -41,7 +41,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V992
             };
             // When no type id is passed in, it falls back to the configured value stored under
             // this key, or to an empty string if that entry is absent.
-            var defaultStypeId = raldalinConfig.ExtInfo.Find(x => x.KeyWord == EnumIdentification.ButtonCancel.ToString())?.KeyValue ?? "";
+            var defaultStypeId = raldalinConfig.ExtInfo.Find(x => x.KeyWord == EnumIdentification.往来单位仓库Id.ToString())?.KeyValue ?? "";
             string stypeId = string.IsNullOrWhiteSpace(query.stypeId) ? defaultStypeId : query.stypeId;
             var userIds = query.userIds.ToStringList(',');
             db.AddInParam("ShopId", raldalinConfig.shopID);
