@@ -192,12 +192,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                 }
 
                 #region taxHelper
-                // unitRow is assigned only after this call, so on the first batch the tax helper
-                // receives null and on later batches the unit row of the previous batch. Swapping
-                // these two lines would change the unit figures written below.
-                var taxHelper = new IxsaVanOrderTaxHelper(db, shopId).GetBackTaxHelper(detail, rowDetail, unitRow);
                 //多单位处理
                 unitRow = GetUnit(raldalinProduct.ERPType, unitTable, new List<ParamCallBackDetail>() { detail });
+                var taxHelper = new IxsaVanOrderTaxHelper(db, shopId).GetBackTaxHelper(detail, rowDetail, unitRow);
                 #endregion
 
                 DataRow newRow = returnDetialTable.NewRow();
