@@ -408,11 +408,9 @@ where b.BillType = " + billTypeId + " and b.BillCode = '" + billCode + "'");
                             rowNew["CurMSalePrice"] = backHelper.CurMSalePrice;
                             rowNew["CurMDiscountPrice"] = backHelper.CurMDiscountPrice;
                             rowNew["CurMTaxPrice"] = backHelper.CurMTaxPrice;
-                            // The totals only add up masters whose quantity was reduced here.
-                            // Masters that shipped complete sets add nothing.
-                            qtyTotal += backHelper.qty;
-                            moneyTotal += backHelper.TaxedMoney;
                         }
+                        qtyTotal += rowNew["Qty"].ToDecimalIfNull(0);
+                        moneyTotal += rowNew["TaxTotal"].ToDecimalIfNull(0);
                     }
                 }
               

@@ -502,8 +502,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                                 isCheckBatch = false;
                             }
                         }
-                        // Only bundle rows whose count changed get repriced and added to the
-                        // totals. Unchanged rows add nothing to qtyTotal or moneyTotal here.
+                        // Only bundle rows whose count changed get repriced.
                         if (r["Qty"].ToInt32IfNull() != qty)
                         {
                             IxsaVanOrderTaxHelper backHelper = new IxsaVanOrderTaxHelper(db, shopID);
@@ -554,10 +553,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                             r["CurMSalePrice"] = backHelper.CurMSalePrice;
                             r["CurMDiscountPrice"] = backHelper.CurMDiscountPrice;
                             r["CurMTaxPrice"] = backHelper.CurMTaxPrice;
-
-                            qtyTotal += backHelper.qty;
-                            moneyTotal += backHelper.TaxedMoney;
                         }
+                        qtyTotal += r["Qty"].ToDecimalIfNull();
+                        moneyTotal += r["TaxTotal"].ToDecimalIfNull();
                     }
                 }
 
