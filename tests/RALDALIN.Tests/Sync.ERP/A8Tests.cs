@@ -3,11 +3,15 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using RALDALIN.Client.Business.Sync.CustomEx;
+using RALDALIN.Client.Business.Sync.ERP.Interface;
 using RALDALIN.Client.Business.Sync.ERP.Version;
+using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.LANMENEX;
 using RALDALIN.Client.Model.QueryResult;
+using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
 using A8 = RALDALIN.Client.Business.Sync.ERP.Version.A8;
 
@@ -177,6 +181,63 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Equal(18m, combo.TaxedMoney);
             Assert.Equal(9m, combo.TaxedPrice);
+        }
+
+        /// <summary>
+        /// A stock transfer line reported as 2 boxes of 12 becomes a row in boxes.
+        /// </summary>
+        [Fact]
+        public void TransferLineInBoxesBecomesARowInBoxes()
+        {
+            CacheManager.SetCache("DitDefFomat_993", new Dictionary<string, object> { { "price", 4 }, { "total", 2 } }, 60);
+            var source = new DataTable();
+            foreach (var name in "qty UnitID UnitRate MUnitID MUnitRate MQty NQty NUnitID Price comment IfSerial".Split(' ')) { source.Columns.Add(name); }
+            source.Rows.Add("12", "1", "1", "1", "1", "12", "0", "0", "2", "", "0");
+            var rows = new DataTable();
+            foreach (var name in ("BillNumberId BillType PtypeId Qty Price Total Comment GoodsNumber ProduceDate ValidDate GoodsBTypeID GoodsCostPrice GoodsCostTotal HandZeroCost KTypeID KTypeID2 STypeID "
+                + "UnitId NUnitId IsUnit2 NQty UnitRate NUnitMsg MUnitId MQty MPrice MUnitRate MUnitMsg ItemId IsCombined ShowOrder InCargoID OutCargoID FromBillNumberID FromBillID InputCostPrice Serial").Split(' '))
+            {
+                rows.Columns.Add(name);
+                if (!source.Columns.Contains(name)) { source.Columns.Add(name); }
+            }
+            var units = Units();
+            units.Columns.Add("UnitsId");
+            units.Columns.Add("IsDefaultUnit");
+            for (int i = 0; i < 3; i++) { units.Rows[i]["UnitsId"] = (i + 1).ToString(); units.Rows[i]["IsDefaultUnit"] = i == 0 ? "1" : "0"; }
+            var detail = new ParamCallBackDetail { skuName = "S1", qty = "24", unit = "个", assQty = "2", assUnit = "箱", unitRate = "12" };
+            var batches = new List<GoodsBatchQuery> { new GoodsBatchQuery { JobNumber = "", qty = 24 } };
+
+            new A8.V993.WMS().SetTBType_STypeMoveBill(null, 993, new AddDataParam(), detail, source.Rows[0], rows, new RaldalinProductRelations { ERPType = "P1" }, units, batches);
+
+            Assert.Equal("2", rows.Rows[0]["MUnitId"]);
+            Assert.Equal("2", rows.Rows[0]["MQty"]);
+            Assert.Equal("24", rows.Rows[0]["Qty"]);
+        }
+
+        private class MariaDb : MySqlHelper
+        {
+            public MariaDb() : base(DataFactory.GetConnStr(Settings.MyHost, Settings.MyUser, Settings.MyPassword, Settings.MyDb, FactoryDBType.MySql)) { }
+
+            // The user ids go to SQL Server as a table parameter, which MariaDB has no type for.
+            public override void AddInParam(string paramName, SqlDbType type, string dbTypeName, object value) { }
+        }
+
+        /// <summary>
+        /// A receivable/payable page asked for without a store type goes to the procedure with the
+        /// store type set for the shop's partner accounts.
+        /// </summary>
+        [Fact]
+        public void PartnerAccountPageWithoutStoreTypeUsesTheConfiguredOne()
+        {
+            var db = new MariaDb();
+            db.ExecSQL(@"drop procedure if exists RALDALIN_BType_GetWLZ;
+                create procedure RALDALIN_BType_GetWLZ(ShopId int, StartDate varchar(20), EndDate varchar(20), STypeId varchar(25), sortType varchar(10), isHideZero int, pageIndex int, pageSize int)
+                begin select STypeId as erpBTypeId; select 1; select 0 as arTotal, 0 as apTotal, 0 as yrTotal, 0 as ypTotal, 0 as balanceTotal; end");
+            var cfg = new RaldalinConfig { shopID = 1, ExtInfo = new List<RaldalinExtConfig> { new RaldalinExtConfig { KeyWord = "往来单位仓库Id", KeyValue = "S02" } } };
+
+            var page = new A8.V993.WLZ().GetWLZPageList(db, cfg, new BTypeWLZQueryParam { userIds = "" });
+
+            Assert.Equal("S02", page.list[0].erpBTypeId);
         }
     }
 }
