@@ -148,7 +148,8 @@ namespace RALDALIN.Client.UI.API
                     user = new CoreAPI().GetUserByAccessToken(accessTokenstr)?.result;
                     if (user == null || user.ID < 1)
                         throw new ApiException(3);
-                    // Only users with an ID of at least 1 are cached, under the raw token string.
+                    // Only users with an ID of at least 1 are cached, under the raw token string, for
+                    // ten minutes, so a revoked token or a lock is seen again after that.
                     Set<RaldalinUserResult>(accessTokenstr, user);
                 }
 
@@ -209,13 +210,12 @@ namespace RALDALIN.Client.UI.API
         /// <returns></returns>
         public T Get<T>(string key)
         {
-            // Application state is shared by all requests, so reads and writes go through one
-            // static lock.
+            // The cache is shared by all requests, so reads and writes go through one static lock.
             lock (_lockobj)
             {
                 //先取应用程序缓存
-                if (HttpContext.Current.Application[key] != null)
-                    return (T)HttpContext.Current.Application[key];
+                if (HttpContext.Current.Cache[key] != null)
+                    return (T)HttpContext.Current.Cache[key];
                 return default(T);
             }
         }
@@ -228,8 +228,8 @@ namespace RALDALIN.Client.UI.API
         {
             lock (_lockobj)
             {
-                //应用程序缓存保存
-                HttpContext.Current.Application[key] = value;
+                //应用程序缓存保存，10分钟后过期
+                HttpContext.Current.Cache.Insert(key, value, null, DateTime.Now.AddSeconds(600), System.Web.Caching.Cache.NoSlidingExpiration);
                 return true;
             }
         }
