@@ -216,7 +216,10 @@ namespace RALDALIN.Client.UI
                             string.Format("{0}={1}", "timeSpan".ToLower(), timeSpan),
                             string.Format("{0}={1}", "shopId".ToLower(), shopId)
                         };
-            if (SDK.SignHelper.GetMD5(SDK.SignHelper.getSignStr(values, "YOUR_SSO_SIGN_KEY")) != sign)
+            // A signed link is refused once its timeSpan is more than half a minute old, as the
+            // customer link is.
+            if (SDK.SignHelper.GetMD5(SDK.SignHelper.getSignStr(values, "YOUR_SSO_SIGN_KEY")) != sign
+                || Convert.ToInt32((DateTime.Now - TimeHelper.StampToDateTime(timeSpan)).TotalMinutes) > 0)
             {             
                  WebHelper.ResponseWrite("非法操作", true); 
                  WebHelper.ResponseEnd();
