@@ -111,11 +111,11 @@ namespace RALDALIN.Client.UI.API
                 case "现金费用单":
                     // The origin record is written before the ERP import, so it is stored whether
                     // or not the import succeeds.
-                    bo.AddUtilityBillOrigin(db, raldalinConfig.shopID, obj);
+                    bo.AddCashUtilityBillOrigin(db, raldalinConfig.shopID, obj);
                     result = erpProvider.ImportCashUtilityBill(raldalinConfig, obj);
                     break;
                 default:
-                    bo.AddCashUtilityBillOrigin(db, raldalinConfig.shopID, obj);
+                    bo.AddUtilityBillOrigin(db, raldalinConfig.shopID, obj);
                     result = erpProvider.ImportUtilityBill(raldalinConfig, obj);
                     break;
             }
