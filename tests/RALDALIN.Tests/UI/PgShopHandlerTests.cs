@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Client.UI.API;
 using RALDALIN.Tests.Infrastructure.DataBase;
 using RALDALIN.Tests.Sync.Data;
 using Xunit;
@@ -48,6 +52,29 @@ namespace RALDALIN.Tests.UI
             shop.Db.ExecSQL($"insert into RaldalinRefundBillJobbatch(BeginTime, EndTime, DataCount, ShopId) values('2024-05-01 08:00', '2024-05-01 09:00', 3, {PgShop.Id}), ('2024-05-01 08:00', '2024-05-01 09:00', 4, {PgShop.Id + 1})");
             var json = UiSite.Run(new P.RefundBill.ajax(), "/UI/RefundBill/ajax.ashx", "mth=joblist", PgShop.Id);
             Assert.Contains("\"currentNum\":1,", json);
+        }
+
+        /// <summary>
+        /// The open API's utility bill (LANMENEX.ABill.UtilityBill) keeps the bill as it came under its
+        /// own type: a cash expense bill as cashutility, any other as utility.
+        /// </summary>
+        [Theory]
+        [InlineData("现金费用单", "cashutility")]
+        [InlineData("费用单", "utility")]
+        public void Utility_bill_keeps_its_origin_under_its_own_type(string typeName, string billType)
+        {
+            var owner = new RaldalinUserResult { ID = 96, appId = "0123456789abcdef", appsercet = "fedcba9876543210fedcba9876543210",
+                RaldalinUserEcshop = new List<RaldalinUserEcshopResult> { new RaldalinUserEcshopResult { ID = PgShop.Id } } };
+            var query = $"method=LANMENEX.ABill.UtilityBill&accessToken=token-93501&ecshop={PgShop.Id}&data=" + HttpUtility.UrlEncode($"{{\"utilityNo\":\"U-{billType}\",\"typeName\":\"{typeName}\"}}");
+            var sign = SignHelper.Sign(query.Split('&').Select(p => p.Split('=')).Select(p => p[0].ToLower() + "=" + HttpUtility.UrlDecode(p[1])).ToArray(), owner.appsercet);
+            WebConfigHelper.SetShopAppSetting(PgShop.Id, "Version", "HHPG.V150");   // a version with ABill, whose import says it lacks utility bills
+            try
+            {
+                UiSite.Run(new global::RALDALIN.Client.UI.API.API(), "/API/API.ashx", query + "&Sign=" + sign, null,
+                    prepare: () => new APIBase().Set("token-93501", owner));
+            }
+            finally { WebConfigHelper.SetShopAppSetting(PgShop.Id, "Version", "PostgreSQL.Base"); }
+            Assert.Equal(billType, shop.Db.GetString($"select BillType from RaldalinOtherBillOrigin where ShopId={PgShop.Id} and BillNo='U-{billType}'"));
         }
 
         /// <summary>

@@ -214,6 +214,17 @@ namespace RALDALIN.Tests.UI
             Assert.Equal(200, site.Get("UI/shop/BasicSettingSP.aspx", cookies).Item1);
         }
 
+        /// <summary>sso.aspx takes a signed sign-on link while it is fresh and refuses it once it is old.</summary>
+        [Fact]
+        public void An_old_sign_on_link_is_refused()
+        {
+            Func<long, string> open = stamp => site.Get($"sso.aspx?clientId=c-1&timeSpan={stamp}&shopId=2001&sign="
+                + RALDALIN.SDK.SignHelper.GetMD5(RALDALIN.SDK.SignHelper.getSignStr(new[] { "clientid=c-1", "timespan=" + stamp, "shopid=2001" }, "YOUR_SSO_SIGN_KEY")), null).Item3;
+            var now = DateTimeOffset.Now.ToUnixTimeSeconds();
+            Assert.NotEqual("非法操作", open(now));
+            Assert.Equal("非法操作", open(now - 3600));
+        }
+
         /// <summary>Choosing a shop again keeps the new session's token in the site's local login cache (App_Data/raldalin.db).</summary>
         [Fact]
         public void Choosing_a_shop_again_updates_the_local_login_cache()
