@@ -644,9 +644,10 @@ namespace RALDALIN.Client.Infrastructure
                 {
                     SaveDeletedImage(db);//将原图记录到待删除图片表 
 
-                    // Size, extension and dimensions are read again from the new file, because the
-                    // loaded values belong to the old one.
+                    // Size, extension, dimensions and server are read again from the new file, because
+                    // the loaded values belong to the old one.
                     var newImage = new ImageInfo(_filePath, _imageName);
+                    _imageServer = newImage.ImageServer;
                     _extension = newImage.Extension;
                     _fileSize = newImage.FileSize;
                     _fileSizeString = newImage.FileSizeString;
@@ -1466,10 +1467,7 @@ namespace RALDALIN.Client.Infrastructure
         {
             db.AddInParam("ImageID", DbType.Int32, image.ImageID);
             db.AddInParam("ImageName", DbType.String, image.ImageName);
-            // ImageServer is always written as null here, whatever image.ImageServer holds, so
-            // every added or updated row again matches the "ImageServer is null" filter of
-            // MoveImages and becomes due for moving.
-            db.AddInParam("ImageServer", DbType.String, null);
+            db.AddInParam("ImageServer", DbType.String, image.ImageServer);
             db.AddInParam("FilePath", DbType.String, image.FilePath);
             db.AddInParam("Extension", DbType.String, image.Extension);
             // FileSize is a long but goes in as Int32, so its range is bound by what the data
