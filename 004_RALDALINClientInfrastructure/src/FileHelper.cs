@@ -885,9 +885,9 @@ namespace RALDALIN.Client.Infrastructure
 
 
         /// <summary>
-        /// Adds Allow FullControl entries for Everyone and Users to the file's existing ACL,
-        /// keeping the entries already there. The caller needs the right to change the file's
-        /// permissions.
+        /// Adds Allow Modify (read, write and delete, not permission or owner changes) entries for
+        /// Everyone and Users to the file's existing ACL, keeping the entries already there. The
+        /// caller needs the right to change the file's permissions.
         /// </summary>
         public static void AddSecurityControll2File(string filePath)
         {
@@ -895,11 +895,11 @@ namespace RALDALIN.Client.Infrastructure
             FileInfo fileInfo = new FileInfo(filePath);
             //获得该文件的访问权限
             System.Security.AccessControl.FileSecurity fileSecurity = fileInfo.GetAccessControl();
-            //添加ereryone用户组的访问权限规则 完全控制权限
-            fileSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow));
+            //添加ereryone用户组的访问权限规则 修改权限
+            fileSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.Modify, AccessControlType.Allow));
 
-            //添加Users用户组的访问权限规则 完全控制权限
-            fileSecurity.AddAccessRule(new FileSystemAccessRule("Users", FileSystemRights.FullControl, AccessControlType.Allow));
+            //添加Users用户组的访问权限规则 修改权限
+            fileSecurity.AddAccessRule(new FileSystemAccessRule("Users", FileSystemRights.Modify, AccessControlType.Allow));
             //设置访问权限
             fileInfo.SetAccessControl(fileSecurity);
         }
