@@ -637,7 +637,7 @@ namespace RALDALIN.Client.Infrastructure
         /// <returns></returns>
         public static string GetConnectionString(string key)
         {
-            return WebConfigHelper.GetConnectionString();
+            return WebConfigHelper.GetConnectionStringByKey(key);
         }
 
         /// <summary>
