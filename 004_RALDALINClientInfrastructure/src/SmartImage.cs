@@ -146,14 +146,14 @@ namespace RALDALIN.Client.Infrastructure
                 if (ValidationHelper.IsNullOrEmpty(this.ImageServer))//当服务器标识为空时，解析虚拟路径url
                 {
                     // With no server set the path is made app-relative by a leading "~" before it
-                    // is resolved; this goes through the FilePath setter, so it also changes the
-                    // stored path and can mark a saved image as updated.
-                    if (!FilePath.StartsWith("~"))
+                    // is resolved; the stored path stays as it is.
+                    imageUrl = FilePath;
+                    if (!imageUrl.StartsWith("~"))
                     {
-                        FilePath = "~" + FilePath;
+                        imageUrl = "~" + imageUrl;
                     }
 
-                    imageUrl = WebHelper.ResolveURL(FilePath);
+                    imageUrl = WebHelper.ResolveURL(imageUrl);
                 }
                 else//当服务器标识不为空时，解析图片域名url
                 {
