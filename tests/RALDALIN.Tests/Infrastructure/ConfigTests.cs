@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using RALDALIN.Client.Infrastructure;
 using Xunit;
@@ -23,6 +24,25 @@ namespace RALDALIN.Tests.Infrastructure
             Assert.True(BaseInfo.EnabledCache);
             Assert.False(BaseInfo.EnableSqlTraceLog);
             Assert.Equal(0, BaseInfo.MaxLoginFailCount);
+        }
+
+        [Fact]
+        public void GetConnectionString_ReadsTheNamedConnection()
+        {
+            string path = WebConfigHelper.GetWebConfig().FilePath;
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <connectionStrings>\n"
+                + "    <add name=\"SyncToolDB\" connectionString=\"Data Source=sync.db\" />\n"
+                + "    <add name=\"CacheDB\" connectionString=\"Data Source=cache.db\" />\n"
+                + "  </connectionStrings>\n</configuration>\n");
+            try
+            {
+                Assert.Equal("Data Source=cache.db", BaseInfo.GetConnectionString("CacheDB"));
+                Assert.Equal("Data Source=sync.db", BaseInfo.ConnectionString);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
