@@ -915,11 +915,11 @@ namespace RALDALIN.Client.Infrastructure
             // With no inheritance flags the rules apply to the folder itself only.
             InheritanceFlags iFlags = InheritanceFlags.None;
 
-            //添加ereryone用户组的访问权限规则 完全控制权限
-            FileSystemAccessRule rule = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, iFlags, PropagationFlags.None, AccessControlType.Allow);
+            //添加ereryone用户组的访问权限规则 修改权限
+            FileSystemAccessRule rule = new FileSystemAccessRule("Everyone", FileSystemRights.Modify, iFlags, PropagationFlags.None, AccessControlType.Allow);
 
-            //添加Users用户组的访问权限规则 完全控制权限
-            FileSystemAccessRule rule2 = new FileSystemAccessRule("Users", FileSystemRights.FullControl, iFlags, PropagationFlags.None, AccessControlType.Allow);
+            //添加Users用户组的访问权限规则 修改权限
+            FileSystemAccessRule rule2 = new FileSystemAccessRule("Users", FileSystemRights.Modify, iFlags, PropagationFlags.None, AccessControlType.Allow);
             bool rval;
             // Add merges with a matching existing rule instead of duplicating it.
             dirSecurity.ModifyAccessRule(AccessControlModification.Add, rule, out rval);
