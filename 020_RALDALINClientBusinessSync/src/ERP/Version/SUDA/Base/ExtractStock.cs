@@ -118,11 +118,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SUDA.Base
                 db.AddInParam("warehouseCode", Code);
             }
             db.PageSize = query.pageSize;
-            // The left join keeps warehouses with no shop storage mapping, and empty strings
-            // replace the null mapped fields.
+            db.AddInParam("shopId", query.shopId);
+            // The left join keeps warehouses with no storage mapping for this shop, and empty
+            // strings replace the null mapped fields.
             string sql = @"                        
                         SELECT a.storeid warehouseId ,a.storeid warehouseCode,a.name warehouseName,isnull(b.EcShopStorageId,'') ecWarehouseId,isnull(b.EcShopStorageNo,'') ecWarehouseCode,isnull(b.EcShopStorageName,'') ecWarehouseName 
-                        from store a left join RaldalinStorageRelations b on a.storeid = b.ErpStorageId 
+                        from store a left join RaldalinStorageRelations b on a.storeid = b.ErpStorageId and b.shopID=@shopId 
                         WHERE " + where;
             // Wraps the query as a derived table so paging can order by warehouseId.
             db.AddSelect("(" + sql + ")y", "y.warehouseId");
