@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Reflection;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.QueryParam;
+using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
 using SUDA = RALDALIN.Client.Business.Sync.ERP.Version.SUDA;
 
@@ -69,6 +72,33 @@ namespace RALDALIN.Tests.Sync.ERP
                 new object[] { null, 7, SUDA.SDOrderIndexHelper.SDBusinessType.XSKD, heads, lines });
 
             Assert.Single(bills);
+        }
+
+        /// <summary>
+        /// A warehouse that two shops have mapped is listed once, with the asking shop's own
+        /// store (the ERP's tables in a PostgreSQL schema that supplies SQL Server's isnull).
+        /// </summary>
+        [Fact]
+        public void WarehousePageShowsOnlyTheShopsOwnMapping()
+        {
+            string pg = DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL) + "Search Path=h52f_suda;";
+            IDataBase db = DataFactory.CreateDataBase(pg, "", FactoryDBType.PostgreSQL);
+            db.ExecSQL(@"drop schema if exists h52f_suda cascade; create schema h52f_suda; set search_path to h52f_suda;
+                create function isnull(text, text) returns text language sql as 'select coalesce($1, $2)';
+                create table store (storeid text, name text);
+                create table RaldalinStorageRelations (shopID int, ErpStorageId text, EcShopStorageId text, EcShopStorageNo text, EcShopStorageName text);
+                insert into store values ('W1', 'Main');
+                insert into RaldalinStorageRelations values (1, 'W1', 'E1', 'E1', 'Shop 1 store'), (2, 'W1', 'E2', 'E2', 'Shop 2 store');");
+            try
+            {
+                var query = new QueryPageParam { shopId = 2, pageIndex = 1, pageSize = 10, dicWhere = new Dictionary<string, string> { { "warehouseCode", "" } } };
+
+                var page = new SUDA.Base.ExtractStock().GetWarehousePageList(db, query);
+
+                Assert.Equal("E2", Assert.Single(page.data).ecWarehouseId);
+                Assert.Equal(1, page.rowCount);
+            }
+            finally { db.ExecSQL("drop schema h52f_suda cascade"); }
         }
     }
 }
