@@ -73,9 +73,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.D9.V62
             db.AddInParam("BTypeID", (object)model.btypeId ?? string.Empty);
             db.AddInParam("StartDate", (object)model.startTime ?? string.Empty);
             db.AddInParam("EndDate", (object)model.endTime ?? string.Empty);
-            // The detail call is also fixed to page 1 of 20. The requested pageIndex and pageSize
-            // are only echoed back in the result.
-            var sql = @"exec UP_MF_ARAPDetail @PageNo=1,@PageSize=20,@BTypeID=@BTypeID,@IsShowRed=0,
+            // The detail call reads the requested page; a pageIndex below 1 reads the first page.
+            db.AddInParam("PageNo", model.pageIndex < 1 ? 1 : model.pageIndex);
+            db.AddInParam("PageSize", model.pageSize);
+            var sql = @"exec UP_MF_ARAPDetail @PageNo=@PageNo,@PageSize=@PageSize,@BTypeID=@BTypeID,@IsShowRed=0,
                                                   @StartDate=@StartDate,@EndDate=@EndDate,@IsHistory=0";
             var dataTable = db.GetDataTable(sql);
             var listWLZ = new List<QCTWLZSaleAccountModel>();
