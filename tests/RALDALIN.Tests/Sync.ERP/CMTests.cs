@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using RALDALIN.Client.Business.Sync.ERP.Version.CM;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
 using Xunit;
@@ -75,6 +78,35 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(100m, line.DiscountTotal);
             Assert.Equal(113m, line.Tax_total);
             Assert.Equal(13m, line.TaxTotal);
+        }
+
+        private class Wms : RALDALIN.Client.Business.Sync.ERP.Version.CM.Base.WMS
+        {
+            public string SaleLines(IDataBase db, string number) => GetXmlbakSaleOrder(GetSaleOrderInfo(db, number).Tables[1]);
+        }
+
+        /// <summary>A sales order callback builds the sales bill's lines from the order's detail rows.</summary>
+        [Fact]
+        public void SalesOrderLinesBecomeSalesBillLines()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cm-sale-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            db.ExecSQL("create table DlyNdxOrder (Vchcode int, Number text, KTypeID text, btypeid text, etypeid text, ProjectID text);"
+                + "create table Stock (typeId text, UserCode text, FullName text); create table Btype (typeId text, UserCode text, FullName text);"
+                + "create table Employee (typeId text, UserCode text, FullName text); create table Department (typeid text, UserCode text, FullName text);"
+                + "create table ptype (typeId text, UserCode text, FullName text, unit1 text, unit2 text, UnitRate1 text, unit3 text, Unitrate2 text, bBlockNo text);"
+                + "create table T_Jxc_PtypeUnit (nUnit int, PtypeId text, UnitName text, UnitRate text);"
+                + "create table BakDlyOrder (RowNo, Vchcode, Vchtype, Date, Period, BTypeID, ETypeID, KTypeID, PTypeID, ProjectID, MTypeID, BlockNo, ProDate, ProduceDate, SourceVchcode, SourceVchtype, "
+                + "SourceDlyorder, Unit, Qty, Price, Total, Discount, DiscountPrice, DiscountTotal, Tax, TaxPrice, TaxTotal, Tax_Total, Comment, UsedType, QtyOther, Dlyorder, FreeDomDateDif, BomType, BtypeOtherCode, detailsign);"
+                + "insert into DlyNdxOrder values (1, 'XS-1', 'K1', 'B1', 'E1', '');  insert into ptype (typeId, UserCode) values ('P1', 'SKU1');"
+                + "insert into BakDlyOrder (Vchcode, PTypeID, KTypeID, Unit, Qty, Price, Total, BomType) values (1, 'P1', 'K1', 1, 2, 5, 10, 0);");
+
+            string lines = new Wms().SaleLines(db, "XS-1");
+
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+            Assert.Contains("PTypeID=\"P1\"", lines);
+            Assert.Contains("BomType=\"0\"", lines);
         }
     }
 }
