@@ -97,7 +97,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
                             ISNULL(b.EcShopStorageName, '') AS ecWarehouseName
                             FROM dbo.t_Stock a WITH (NOLOCK)
                             LEFT JOIN raldalin_sys_data..RaldalinStorageRelations b WITH (NOLOCK)
-                            ON a.FItemID = b.EcShopStorageID
+                            ON a.FItemID = b.ErpStorageID
                     WHERE {where}  
                     ";
             db.AddSelect("(" + sql + ")y", "y.warehouseId");
