@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
                                 '' Address
                             from dbo.t_Item b
                             LEFT JOIN raldalin_sys_data.dbo.RaldalinCustomerRelations qc on b.FItemID=qc.ErpBtypeID and qc.shopID={query.shopId}
-                            where b.FItemID <>0 {sqlWhere}"; ;
+                            where b.FItemClassID={Config.BtypeItemClassID} and b.FItemID <>0 {sqlWhere}"; ;
             db.AddSelect("(" + sql + ")y", "y.ErpBtypeID");
 
             db.PageSize = query.pageSize;
