@@ -39,7 +39,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             db.AddSelect(strSql.ToString(), "y.atypeid");
             int totalcount;
             int pagecount;
-            // pageSize is only echoed back, not passed to the paging query.
+            db.PageSize = pageSize;
             var entityList = db.GetResultToTable(pageIndex, out totalcount, out pagecount).ToEntitiyList<AtypeModel>();
             return new QueryListResult<AtypeModel>()
             {
