@@ -246,7 +246,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 }
                 else
                 {
-                    result = SyncFactory.GetOrderM3(cfg.shopID.ToString()).ImportOrder(cfg, jobbatchId, orders);
+                    return ((OrderM3)SyncFactory.GetOrderM3(cfg.shopID.ToString())).AddErpOrder(cfg, jobbatchId, order, ErpOrderNo);
                 }
                 // "1" means the single-order import counted at least one success, "" that the order
                 // already exists. A null result or neither count gives "0".
