@@ -292,18 +292,18 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
             }
 
             // The IDs are joined straight into the SQL text, so every entry has to be a valid SQL
-            // value. C3 and c4 both map to Xw_Vsf4, so the result has that alias twice.
+            // value.
             var sql = "select IDFlag,BillID,"
                     + "C0 as Xw_Vsf1,"
                  + "C1 as Xw_Vsf2,"
                  + "C2 Xw_Vsf3,"
                  + "C3 Xw_Vsf4,"
-                +  "c4 Xw_Vsf4,"
-                 + "c5 Xw_Vsf5,"
-                 + "c6 Xw_Vsf6,"
-                 + "c7 Xw_Vsf7,"
-                 + "c8 Xw_Vsf8,"
-                 + "c9 Xw_Vsf9"
+                +  "c4 Xw_Vsf5,"
+                 + "c5 Xw_Vsf6,"
+                 + "c6 Xw_Vsf7,"
+                 + "c7 Xw_Vsf8,"
+                 + "c8 Xw_Vsf9,"
+                 + "c9 Xw_Vsf10"
                     + " from BillCustomFields where BillID in (" + erpVchcode.ToJoinSqlString() + ") and IDFlag in (" + erpVchType.ToJoinSqlString() + ")";
             return db.GetDataTable(sql);
         }
