@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model.APIParam;
 using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
@@ -56,6 +60,29 @@ namespace RALDALIN.Tests.Sync.ERP
         {
             // Codes 17 and 21 both map to this type.
             Assert.Equal("17", QF.QFHelper.GetErpVchType(EnumUpOrderType.出库换货变更单));
+        }
+
+        [Fact]
+        public void BillCustomFieldsComeEachUnderItsOwnName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "qf-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            try
+            {
+                db.ExecSQL("create table BillCustomFields (IDFlag int, BillID int, C0 text, C1 text, C2 text, C3 text, c4 text, c5 text, c6 text, c7 text, c8 text, c9 text);"
+                    + "insert into BillCustomFields values (11, 5, 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j');");
+
+                var row = new QF.QFIII92.Order().GetErpOrderCustomFields(db, new List<string> { "5" }, new List<string> { "11" }).Rows[0];
+
+                Assert.Equal("d", row["Xw_Vsf4"]);
+                Assert.Equal("e", row["Xw_Vsf5"]);
+                Assert.Equal("j", row["Xw_Vsf10"]);
+            }
+            finally
+            {
+                System.Data.SQLite.SQLiteConnection.ClearAllPools();
+                File.Delete(file);
+            }
         }
     }
 }
