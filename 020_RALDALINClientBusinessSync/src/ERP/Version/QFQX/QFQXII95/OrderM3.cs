@@ -190,18 +190,17 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QFQX.QFQXII95
                 decimal total = details[i].total.ToDecimalIfNull(0);  // 合计售价
 
                 // loss is fixed at "0", so only this branch runs. TaxPrice equals the item price
-                // and TaxTotal equals the item total, unchanged. decimal.Parse throws when price
-                // or total is null or not a number, unlike the ToDecimalIfNull reads above.
+                // and TaxTotal equals the item total, unchanged, both as read above.
                 if (ValidationHelper.IsNullOrEmpty(loss) || decimal.Parse(loss) == 0)
                 {
-                    strTaxprice = decimal.Parse(details[i].price);
-                    strNottaxprice = decimal.Parse(details[i].total);
+                    strTaxprice = price;
+                    strNottaxprice = total;
                 }
                 else
                 {
                     // 若国家规定了固定税额 需要计算不含税价
-                    strTaxprice = decimal.Parse(details[i].price) / (1 + decimal.Parse(loss) / 100);  // 含税单价
-                    strNottaxprice = decimal.Parse(details[i].total) / (1 + decimal.Parse(loss) / 100); // 未含税金额
+                    strTaxprice = price / (1 + decimal.Parse(loss) / 100);  // 含税单价
+                    strNottaxprice = total / (1 + decimal.Parse(loss) / 100); // 未含税金额
                 }
                 // The batch lookup key is Prec, the same id written as PRec, and not PtypeID.
                 param = new QueryGoodsBatchParam
