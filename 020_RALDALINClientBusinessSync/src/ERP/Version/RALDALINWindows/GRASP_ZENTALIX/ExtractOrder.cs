@@ -47,15 +47,12 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.GRASP_ZENTAL
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.start);
                 //清理订单数据
                 db.ExecSQL("delete from RaldalinExtractOrderItemsOriginal;delete from RaldalinExtractOrderOriginal;");
-                // The status is set to finished right after the staging tables are cleared, before
-                // any rows are read or written. A failure in addSaleInfo still overwrites it with
-                // error through the catch.
-                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
 
                 addSaleInfo(db, pageParam);
                 // Runs only after the insert succeeds. An exception in reading or inserting skips
                 // it and lands in the catch.
                 clearBillChange(db);
+                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
             }
             catch (Exception ex)
             {
