@@ -79,9 +79,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
                     a.name  skuName,
                     b.name skuUnitName,
                     b.changeRate skuUnitRate,
-                    isnull(d.EcShopSkuID,'') ecSkuId ,
-                    isnull(d.EcShopSkuNo,'') ecSkuCode ,
-                    isnull(d.EcShopSkuName,'') ecSkuName 
+                    '' ecSkuId ,
+                    '' ecSkuCode ,
+                    '' ecSkuName 
                     from AA_Inventory a LEFT JOIN AA_Unit b ON a.idunit = b.id 
                           WHERE " + skuWhereSql + "  \r\n                    ";
 
