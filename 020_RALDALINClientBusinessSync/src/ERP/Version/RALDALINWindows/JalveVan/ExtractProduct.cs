@@ -23,8 +23,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan
         /// <returns></returns>
         public override PageResult<List<PtypeInfo>> GetPtypeList(IDataBase db, QueryPageParam query)
         {
-            // Rows whose 商品编码 column is empty are excluded.
-            string whereSql = " A.商品编码<>'' ";
+            // Rows whose code column is empty are excluded.
+            string whereSql = " A.code<>'' ";
             if (!string.IsNullOrWhiteSpace(query.keyword))
             {
                 // The Format argument is not used by the string. The keyword reaches SQL only
