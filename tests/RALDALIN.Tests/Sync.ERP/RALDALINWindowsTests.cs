@@ -12,6 +12,7 @@ using Xunit;
 using PELLATRO = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLATRO;
 using DRATEVEL = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL;
 using HBN_JALVOBEX = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX;
+using JalveVan = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan;
 
 namespace RALDALIN.Tests.Sync.ERP
 {
@@ -174,6 +175,22 @@ namespace RALDALIN.Tests.Sync.ERP
             var page = new PELLATRO.ExtractProduct().GetPageUnitSkuList(db, query);
 
             Assert.Equal("P2", Assert.Single(page.data).skuCode);
+        }
+
+        [Fact]
+        public void JalveVanSkuListFindsTheProductOfTheGivenCode()
+        {
+            string pg = DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL) + "Search Path=h52e_jalvevan;";
+            DataFactory.CreateDataBase(pg, "", FactoryDBType.PostgreSQL).ExecSQL(@"drop schema if exists h52e_jalvevan cascade; create schema h52e_jalvevan; set search_path to h52e_jalvevan;
+                create table AA_Inventory (id int, code text, name text, idunit int); create table AA_Unit (id int, name text, changeRate numeric);
+                insert into AA_Inventory values (1, 'C1', 'tea', 1), (2, 'C2', 'cup', 1); insert into AA_Unit values (1, 'box', 1);");
+            var query = new QueryPageParam { shopId = 9531, pageIndex = 1, pageSize = 50 };
+            query.dicWhere["skus"] = "C2";
+
+            var page = new JalveVan.ExtractProduct().GetPageUnitSkuList(SecondDatabaseShop(9531, pg), query);
+
+            DropSchema("h52e_jalvevan");
+            Assert.Equal("cup", Assert.Single(page.data).skuName);
         }
 
         /// <summary>
