@@ -31,13 +31,11 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HSYPT
                 ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.start);
                 //清空本地单据原始数据表
                 db.ExecSQL("delete from RaldalinExtractOrderItemsOriginal;delete from RaldalinExtractOrderOriginal;");
-                // Finished is recorded right after the tables are cleared, before any bill is
-                // inserted; a later failure then records error over it.
-                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
 
 
                 addSaleInfo(db, pageParam);
                 clearBillChange(db);
+                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
 
             }
             catch (Exception ex)
