@@ -2787,7 +2787,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.QFIII92
 	                                where b.BillCode=@ERPBillNo 
 	                                order by a.ord asc;
 
-                                   select top 1 a.IDFlag,a.BillID,a.C0 as Xw_Vsf1,a.C1 as Xw_Vsf2,a.C2 Xw_Vsf3,a.C3 Xw_Vsf4,a.c4 Xw_Vsf4 from BillCustomFields a inner join {billIndex} b on a.BillID=b.BillID and a.IDFLag={group} where b.billtype={vchType} and b.BillCode=@ERPBillNo;";
+                                   select top 1 a.IDFlag,a.BillID,a.C0 as Xw_Vsf1,a.C1 as Xw_Vsf2,a.C2 Xw_Vsf3,a.C3 Xw_Vsf4,a.c4 Xw_Vsf5 from BillCustomFields a inner join {billIndex} b on a.BillID=b.BillID and a.IDFLag={group} where b.billtype={vchType} and b.BillCode=@ERPBillNo;";
             // The sysdata query is appended as the fourth result set. Callers only run
             // CheckOverValid when Tables.Count > 3, so types without this flag skip the expiry
             // checks.
