@@ -86,6 +86,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
             }
 
             db.PageSize = query.pageSize;//设置每页大小
+            db.AddInParam("shopId", query.shopId);
 
             string strSql = @"
                             SELECT 
@@ -97,7 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                             ISNULL(b.EcShopStorageName, '') AS ecWarehouseName
                             FROM dbo.t_Stock a WITH (NOLOCK)
                             LEFT JOIN raldalin_sys_data..RaldalinStorageRelations b WITH (NOLOCK)
-                            ON a.FItemID = b.EcShopStorageID
+                            ON a.FItemID = b.ErpStorageID and b.shopID=@shopId
                     WHERE " + where + @"  
                     ";
 
