@@ -87,6 +87,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
                 db.AddInParam("warehouseCode", warehouseCode);
             }
             db.PageSize = query.pageSize;
+            db.AddInParam("shopId", query.shopId);
             var sql = $@"
                             SELECT 
                             a.FItemID warehouseId,
@@ -97,7 +98,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeKIS.YunSMBV80
                             ISNULL(b.EcShopStorageName, '') AS ecWarehouseName
                             FROM dbo.t_Stock a WITH (NOLOCK)
                             LEFT JOIN raldalin_sys_data..RaldalinStorageRelations b WITH (NOLOCK)
-                            ON a.FItemID = b.ErpStorageID
+                            ON a.FItemID = b.ErpStorageID and b.shopID=@shopId
                     WHERE {where}  
                     ";
             db.AddSelect("(" + sql + ")y", "y.warehouseId");

@@ -248,9 +248,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.SOLMEVIO.Base
                 db.AddInParam("warehouseCode", warehouseCode);
             }
             db.PageSize = query.pageSize;
+            db.AddInParam("shopId", query.shopId);
             string strSql = $@" 
                         SELECT a.WH_ID warehouseId ,a.WH_CODE warehouseCode,a.WH_NAME warehouseName,ifnull(b.EcShopStorageId,'') ecWarehouseId,ifnull(b.EcShopStorageNo,'') ecWarehouseCode,ifnull(b.EcShopStorageName,'') ecWarehouseName 
-                        from ware_house a left join raldalin_sys_data.RaldalinStorageRelations b on a.WH_ID = b.ErpStorageId                         
+                        from ware_house a left join raldalin_sys_data.RaldalinStorageRelations b on a.WH_ID = b.ErpStorageId and b.shopID=@shopId                         
                         WHERE " + strwhere;
             db.AddSelect("(" + strSql + ")y", "y.warehouseId");
             int count = 0, pageCount = 0;
