@@ -31,13 +31,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.QUANENO
                 // every run, so they only ever hold the current extract.
                 db.ExecSQL(@"delete from RaldalinExtractOrderItemsOriginal;delete from RaldalinExtractOrderOriginal;");
 
-                // 设置抽取订单完成
-                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
-
-                // The status is already set to finished before this line, so a failure here
-                // overwrites that status with error in the catch.
                 addSaleInfo(db, pageParam);
                 clearBillChange(db);
+                // 设置抽取订单完成
+                ETLSyncTimesHelper.setInfo(pageParam.shopId, EnumETLSyncTimesType.bill, EnumETLSyncTimesStatus.finshed);
             }
             catch (Exception ex)
             {
