@@ -607,7 +607,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             {
                 return null;
             }
-            DataTable dt = new DataTable();
+            DataTable dt = ERP.Version.FZ.OrderFZHelper.Instance.GetTvpBill();
             DataRow dr = dt.NewRow();
             string _sql = this.IndexSql;
             dr["BillType"] = "0";
@@ -718,8 +718,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
             List<DataTable> dttable = new List<DataTable>();
             // The accounting period is read once and stamped on every detail row.
             string Period = this.GetPeriod(db);
-            DataTable dt = new DataTable();
-            DataTable dt2 = new DataTable();
+            DataTable dt = ERP.Version.FZ.OrderFZHelper.Instance.GetTvpBillDataTable(db);
+            DataTable dt2 = ERP.Version.FZ.OrderFZHelper.Instance.GetTvpBillDataDetailTable();
 
             for (int i = 0, l = details.Count; i < l; i++)
             {
@@ -836,7 +836,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 // A zero-price item is flagged with Ptypestate 1 and all others with 0.
                 int Ptypestate = (details[i].returnedPrice.ToDecimal() == 0) ? 1 : 0;
                 detailrow["Ptypestate"] = Ptypestate;
-                detailrow["iniprice"] = 0;
+                if (dt.Columns.Contains("iniprice"))
+                    detailrow["iniprice"] = 0;
                 // The size/colour row is added before the main row, but both use index i, so the
                 // pairing holds.
                 this.GetaddReturnedOrderDetail2(db, dt2, i, indexId, details[i], sizeid, colorid, details[i].returnedTotal, details[i].returnedPrice);
