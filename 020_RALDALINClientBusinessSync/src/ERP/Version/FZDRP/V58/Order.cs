@@ -544,9 +544,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58
                 
                 // The procedure takes all six table parameters. The ones this import does not use
                 // are passed as empty tables.
-                var dtTvpMoney = new DataTable();
-                var dtTvpCarriageBill = new DataTable();
-                var dtTvpPtypeUniqueCode = new DataTable();
+                var dtTvpMoney = ERP.Version.FZ.OrderFZHelper.Instance.GetTvpMoneyBillATable();
+                var dtTvpCarriageBill = ERP.Version.FZ.OrderFZHelper.Instance.GetTvpCarriageBillTable();
+                var dtTvpPtypeUniqueCode = this.GetTvpPtypeUniqueCode();
                 db.AddInParam("tvpBill", SqlDbType.Structured, "tvpBill", indextable);
                 db.AddInParam("tvpBillData", SqlDbType.Structured, "tvpBillData", dttable[0]);
                 db.AddInParam("tvpBillDataDetail", SqlDbType.Structured, "tvpBillDataDetail", dttable[1]);
