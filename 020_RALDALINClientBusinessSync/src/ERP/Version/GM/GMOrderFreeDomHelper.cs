@@ -352,15 +352,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM
                 case "retailprice":
                     db.AddInParam("rec", PtypeInfo.ErpProductID);
                     result = db.GetString("select preprice4 from ptype where Rec=@rec");
-                    // The retail price is stored per base unit. For unit 2 or unit 3 it is scaled
-                    // by UnitRate1 in both cases, for example 10 * 12 = "120".
+                    // The retail price is stored per base unit. For unit 2 it is scaled by
+                    // UnitRate1 and for unit 3 by UnitRate2, for example 10 * 12 = "120".
                     if (TaxInfo.unitId == 2)
                     {
                         result = (result.ToDecimalIfNull(decimal.Zero) * PtypeInfo.UnitRate1).ToString("0.##");
                     }
                     else if (TaxInfo.unitId == 3)
                     {
-                        result = (result.ToDecimalIfNull(decimal.Zero) * PtypeInfo.UnitRate1).ToString("0.##");
+                        result = (result.ToDecimalIfNull(decimal.Zero) * PtypeInfo.UnitRate2).ToString("0.##");
                     }
                     break;
                 // These known columns have no source here and substitute an empty string into the
