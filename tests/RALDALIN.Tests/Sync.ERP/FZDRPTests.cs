@@ -1,8 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using RALDALIN.Client.Business.Sync.ERP.Version.FZDERP;
 using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIParam;
+using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Model.Enum;
 using Xunit;
 
@@ -44,6 +49,22 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal(0m, fd.Qty);
             Assert.Equal(0m, fd.Total);
             Assert.Equal(10m, fd.TaxNoPrice);
+        }
+
+        [Fact]
+        public void ReturnBillHeaderIsBuiltOnTheBillLayout()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "fzdrp-return-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            db.ExecSQL("create table DlyNdx (number text, VchType text);");
+            var returned = new returnedOrderListResult { returnedOrderID = "R1", returnedFee = "30", returnedItems = new List<returnedItemsResult> { new returnedItemsResult { returnedQty = "2" } } };
+
+            var index = new RALDALIN.Client.Business.Sync.ERP.Version.FZDRP.V58.Order().GetAddReturnedOrderIndex(db, 1, new RaldalinConfig { shopID = 1 }, new RaldalinConfigErp { BTypeId = "B1" }, returned);
+
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+            Assert.Equal(2m, index.Rows[0]["Qty"]);
+            Assert.Equal(30m, index.Rows[0]["Total"]);
         }
     }
 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using RALDALIN.Client.Business.Sync.ERP.Version.GM;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
 
 namespace RALDALIN.Tests.Sync.ERP
@@ -46,6 +48,31 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Equal(10m, line.MPrice);
             Assert.Equal(11.3m, line.MTaxedPrice);
+        }
+
+        /// <summary>
+        /// A free field whose formula is the retail price shows it for the line's unit: unit 3 is
+        /// the product's second big unit, so the base price is scaled by UnitRate2.
+        /// </summary>
+        [Fact]
+        public void FreeFieldRetailPriceOfAThirdUnitLineUsesTheSecondBigUnitsRate()
+        {
+            const string schema = "b31_gm_freedom";
+            IDataBase db = DataFactory.CreateDataBaseByShopId(DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL)
+                + "Search Path=" + schema + ";", "", FactoryDBType.PostgreSQL, 0);
+            db.ExecSQL("drop schema if exists " + schema + " cascade; create schema " + schema + ";"
+                + "create function " + schema + ".P_IXVERIX_LoadBillColumnName(\"VchType\" int, \"nDataArea\" int) returns table (ColumnName varchar, Visible int) as $$ select 'RetailPrice'::varchar, 1 $$ language sql;"
+                + "create table " + schema + ".BillFormula (VchType int, DataArea int, ColumnName varchar(20), Formula varchar(50), Calc int);"
+                + "create table " + schema + ".BillFormulaDetail (VchType int, DataArea int, ColumnName varchar(20), FormulaColumnName varchar(20));"
+                + "create table " + schema + ".ptype (Rec varchar(20), preprice4 numeric);"
+                + "insert into " + schema + ".BillFormula values (11, 0, 'FreeDom01', 'RetailPrice', 1);"
+                + "insert into " + schema + ".BillFormulaDetail values (11, 0, 'FreeDom01', 'RetailPrice');"
+                + "insert into " + schema + ".ptype values ('P1', 10);");
+            var product = new RaldalinProductRelations { ErpProductID = "P1", UnitRate1 = 12m, UnitRate2 = 48m };
+
+            var free = new GMOrderFreeDomHelper(db, new RaldalinConfig(), new RaldalinConfigErp(), 11, product, new GMOrderTaxHelper { unitId = 3 }, new OrderDetailResult());
+
+            Assert.Equal("480", free.FreeDom01);
         }
     }
 }
