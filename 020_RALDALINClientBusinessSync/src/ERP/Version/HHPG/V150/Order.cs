@@ -641,7 +641,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             int returnvalue = 0;
             // po_returnvalue and p_dcosttotal are in/out parameters, so their order in the call
             // text must match the procedure signature.
-            db.AddInOutParam("po_returnvalue", DbType.Int32, 22, returnvalue);
+            db.AddInParam("po_returnvalue", returnvalue);
 
             db.AddInParam("p_szptypeid", ptypeId);
             db.AddInParam("p_szktypeid", ktypeId);
@@ -654,10 +654,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
             db.AddInParam("p_szgoodsbatchid", string.Empty);
 
             decimal result = 0;
-            db.AddInOutParam("p_dcosttotal", DbType.Decimal, 22, result);
+            db.AddInParam("p_dcosttotal", result);
 
 
-            db.ExecSQL(@"call z_getonepcosttotal(
+            DataRow dr = db.GetDataRow(@"call z_getonepcosttotal(
                         @po_returnvalue,
                         @p_szptypeid,
                         @p_szktypeid,
@@ -670,8 +670,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HHPG.V150
                         @p_szgoodsbatchid,
                         @p_dcosttotal
                         );");
-            // returnvalue and result are local values passed into AddInOutParam; they are read
-            // here without reading the output parameters back from db.
+            // The call hands the in/out parameters back as one row.
+            returnvalue = dr["po_returnvalue"].ToInt32IfNull();
+            result = dr["p_dcosttotal"].ToDecimalIfNull();
             if (returnvalue < 0)
             {
                 return 0M;
