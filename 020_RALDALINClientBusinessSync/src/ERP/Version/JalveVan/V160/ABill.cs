@@ -85,16 +85,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.JalveVan.V160
                 var erpcfg = SyncFactory.GetConfig(cfg.shopID.ToString()).GetErpType(db, cfg);
                 var businessPrefix = pay.payNo;
 
-                // The duplicate check is only reached when erpcfg is null. With a config present,
-                // duplicates are left to the API and the relation table.
+                // A payment already in the ERP counts as existing, with or without a config.
+                var exists = ExistsBill(db, businessPrefix);
+                if (exists != null && exists.Rows.Count != 0)
+                {
+                    db.RollbackTransaction();
+                    return "2";
+                }
                 if (erpcfg == null)
                 {
-                    var exists = ExistsBill(db, businessPrefix);
-                    if (exists != null && exists.Rows.Count != 0)
-                    {
-                        db.RollbackTransaction();
-                        return "2";
-                    }
                     db.RollbackTransaction();
                     quctabill.addLog(cfg.shopID, JobbatchId, pay, @"基础信息未配置或基本信息已分层级,请前往“系统设置”中进行设置", 2, "0", null);
                     return "0";
