@@ -130,6 +130,26 @@ namespace RALDALIN.Tests.Sync.ERP
             db.ExecSQL("drop schema " + Schema + " cascade;");
         }
 
+        private class ErpOrder : HHPG.Order
+        {
+            public decimal Cost(IDataBase db, string ptypeId, decimal qty) => GetPtypeCostPrice(db, ptypeId, qty, "K1", 0);
+        }
+
+        /// <summary>
+        /// A line's cost is what the ERP's procedure z_getonepcosttotal hands back in its in/out
+        /// parameters.
+        /// </summary>
+        [Fact]
+        public void ALinesCostComesFromTheErpProcedure()
+        {
+            IDataBase db = ErpDb();
+            db.ExecSQL("create procedure z_getonepcosttotal(inout po_returnvalue int, p_szptypeid text, p_szktypeid text, p_nucode int, p_dqty numeric, p_jobnumber text,"
+                + " p_prodate text, p_costmode int, p_goodsorderid int, p_szgoodsbatchid text, inout p_dcosttotal numeric) as $$ begin po_returnvalue := 0; p_dcosttotal := p_dqty * 12; end $$ language plpgsql;");
+
+            Assert.Equal(36m, new ErpOrder().Cost(db, "P1", 3));
+            db.ExecSQL("drop schema " + Schema + " cascade;");
+        }
+
         private class ErpProduct : HHPG.Product
         {
             public ImportProductResult Add(IDataBase db, RaldalinConfig cfg, Sku sku) => AddProductToERP(db, cfg, sku);

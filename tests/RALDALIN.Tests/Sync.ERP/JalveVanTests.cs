@@ -1,6 +1,13 @@
 using System.Collections.Generic;
+using System.Data;
+using System.IO;
 using System.Linq;
+using RALDALIN.Client.Infrastructure;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Tests.Infrastructure.DataBase;
+using RALDALIN.Tests.Sync.Data;
 using Xunit;
 using JalveVan = RALDALIN.Client.Business.Sync.ERP.Version.JalveVan;
 
@@ -8,7 +15,8 @@ namespace RALDALIN.Tests.Sync.ERP
 {
     /// <summary>
     /// JalveVan: a line's taxed and net prices by the shop's tax type, and the older T+ login that takes
-    /// over a session still open (EXSM0004) by logging in again and reports any other refusal.
+    /// over a session still open (EXSM0004) by logging in again and reports any other refusal, and a
+    /// payment already in the ERP that is not imported again.
     /// </summary>
     public class JalveVanTests
     {
@@ -55,6 +63,42 @@ namespace RALDALIN.Tests.Sync.ERP
                 Assert.Equal("wrong password", Assert.Throws<RALDALIN.SDK.JalveVan.RestException>(() => buy.GetYYSDK(null, cfg)).Message);
                 Assert.Equal("t2", buy.GetYYSDK(null, cfg).Token);
             }
+        }
+
+        private class PaidBefore : JalveVan.V160.ABill
+        {
+            public override DataTable ExistsBill(IDataBase db, string billCode)
+            {
+                var bills = new DataTable();
+                bills.Columns.Add("id");
+                bills.Rows.Add("1");
+                return bills;
+            }
+        }
+
+        /// <summary>
+        /// A payment the ERP already holds counts as existing and goes no further, also when the
+        /// shop's ERP settings are complete.
+        /// </summary>
+        [Fact]
+        public void APaymentAlreadyInTheErpIsNotImportedAgain()
+        {
+            const int shopId = 91836;
+            const string schema = "h36_jalvevan";
+            string conStr = DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL) + "Search Path=" + schema + ";";
+            IDataBase db = DataFactory.CreateDataBaseByShopId(conStr, "", FactoryDBType.PostgreSQL, 0);
+            db.ExecSQL("drop schema if exists " + schema + " cascade; create schema " + schema + ";"
+                + "create table " + schema + ".RaldalinExtConfig (ShopId int, KeyWord varchar(50), KeyValue varchar(50));"
+                + "create table " + schema + ".AA_Partner (Id int, Code varchar(20), Name varchar(50), disabled int, PartnerType varchar(5));"
+                + "insert into " + schema + ".RaldalinExtConfig values (" + shopId + ", 'AccessToken', 't1');"
+                + "insert into " + schema + ".AA_Partner values (5, 'C5', 'Ann', 0, '228');");
+            SyncDatabaseTests.WriteShopSettings(shopId, "JalveVan", "PostgreSQL", "", conStr);
+            string path = WebConfigHelper.GetWebConfigPath(shopId.ToString());
+            File.WriteAllText(path, File.ReadAllText(path).Replace("JalveVan.Base", "JalveVan.V160"));
+
+            var cfg = new RaldalinConfig { shopID = shopId, Brec = "5", ExtInfo = new List<RaldalinExtConfig>() };
+            Assert.Equal("2", new PaidBefore().addErpPay(cfg, 0, new PayListItemResult { payNo = "PAY1" }));
+            db.ExecSQL("drop schema " + schema + " cascade;");
         }
     }
 }
