@@ -314,7 +314,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 }
                 else
                 {
-                    re = SyncFactory.GetOrderM3(cfg.shopID.ToString()).ImportOrder(cfg, jobbatchId, orders);
+                    return ((OrderM3)SyncFactory.GetOrderM3(cfg.shopID.ToString())).AddErpOrder(cfg, jobbatchId, order, ErpOrderNo);
                 }
                 // An existing order makes successCount 0 and existCount positive, so it is reported as "" here.
                 return re != null && re.successCount > 0 ? "1" : (re != null && re.existCount > 0 ? "" : "0");
