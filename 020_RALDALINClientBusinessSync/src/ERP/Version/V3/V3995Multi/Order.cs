@@ -54,9 +54,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi
                    cfg1.currentDB = dbInfo;
                     switch (base.AddErpOrder(cfg1, JobbatchId, bill.bill, ErpOrderNo))
                     {
-                        // Both "0" and "1" from the base call count as a successful part and fetch
+                        // Both "" and "1" from the base call count as a successful part and fetch
                         // the ERP number just created.
-                        case "0":
+                        case "":
                         case "1":
                             cusMsgResult++;
                             state = EnumMultiBillSysncState.账套同步完成;

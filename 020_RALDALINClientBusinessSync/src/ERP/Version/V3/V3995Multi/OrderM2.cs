@@ -48,9 +48,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.V3.V3995Multi
                    cfg1.currentDB = dbInfo;
                     switch (base.AddErpOrder(cfg1, JobbatchId, bill.bill))
                     {
-                        // Both "0" and "1" count as success, and the part's ERP number is then
+                        // Both "" and "1" count as success, and the part's ERP number is then
                         // fetched by mall order id and shop.
-                        case "0":
+                        case "":
                         case "1":
                             cusMsgResult++;
                             state = EnumMultiBillSysncState.账套同步完成;
