@@ -327,7 +327,7 @@ b.khbh as ErpBtypeNo,b.dwmc as ErpBtypeName,qc.CreateTime";
                  select(select top 1 b1.khbh from kh b1 where b1.khbh = b.khbh) as ErpBtypeID,
                 b.khbh as ErpBtypeNo,
                 (select top 1 b1.dwmc from kh b1 where b1.khbh = b.khbh) as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'名称重复' as message
+                4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from kh b
                 where khlx=0 and sfyx=1 and PartnerType <>  N'226' GROUP BY b.khbh HAVING count(1) > 1 
 
@@ -335,7 +335,7 @@ b.khbh as ErpBtypeNo,b.dwmc as ErpBtypeName,qc.CreateTime";
                 select(select top 1 b1.khbh from kh b1 where b1.dwmc = b.dwmc) as ErpBtypeID,
                 (select top 1 b1.khbh from kh b1 where b1.dwmc = b.dwmc) as ErpBtypeNo,
                 b.dwmc as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'编号重复' as message
+                4 as Reason,0 as EcShopStoreID,'名称重复' as message
                  from kh b
                 where khlx=0 and sfyx=1  and PartnerType <>  N'226' GROUP BY b.dwmc HAVING count(1) > 1 ");
             }

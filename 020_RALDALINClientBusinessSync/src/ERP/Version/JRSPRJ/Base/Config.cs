@@ -377,7 +377,7 @@ b.cCusCode as ErpBtypeNo,b.cCusName as ErpBtypeName,qc.CreateTime";
                  select(select top 1 b1.cCusCode from jrjp_cust b1 where b1.cCusCode = b.cCusCode) as ErpBtypeID,
                 b.cCusCode as ErpBtypeNo,
                 (select top 1 b1.cCusName from jrjp_cust b1 where b1.cCusCode = b.cCusCode) as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'名称重复' as message
+                4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from jrjp_cust b
                 where 1=1 and PartnerType <>  N'226' GROUP BY b.cCusCode HAVING count(1) > 1 
 
@@ -385,7 +385,7 @@ b.cCusCode as ErpBtypeNo,b.cCusName as ErpBtypeName,qc.CreateTime";
                 select(select top 1 b1.cCusCode from jrjp_cust b1 where b1.cCusName = b.cCusName) as ErpBtypeID,
                 (select top 1 b1.cCusCode from jrjp_cust b1 where b1.cCusName = b.cCusName) as ErpBtypeNo,
                 b.cCusName as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'编号重复' as message
+                4 as Reason,0 as EcShopStoreID,'名称重复' as message
                  from jrjp_cust b
                 where 1=1  and PartnerType <>  N'226' GROUP BY b.cCusName HAVING count(1) > 1 ");
             }

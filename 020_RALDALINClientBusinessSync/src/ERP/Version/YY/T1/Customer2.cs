@@ -168,7 +168,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YY.T1
                 select(select top 1 b1.S_ID from Units b1 where b1.u_Code = b.u_Code) as ErpBtypeID,
                 b.u_Code as ErpBtypeNo,
                 (select top 1 b1.u_name from Units b1 where b1.u_Code = b.u_Code) as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'名称重复' as message
+                4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from Units b
                 where b.s_Syb != -1 and b.s_SonCount = 0  and(b.UnitClass = '客户' or b.UnitClass = '两者皆是') GROUP BY b.u_Code HAVING count(1) > 1 ");
             }

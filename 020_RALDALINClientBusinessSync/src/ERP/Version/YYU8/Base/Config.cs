@@ -282,14 +282,14 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
                  select(select top 1 b1.iId from Customer b1 where b1.cCusCode = b.cCusCode) as ErpBtypeID,
                 b.cCusCode as ErpBtypeNo,
                 (select top 1 b1.cCusName from Customer b1 where b1.cCusCode = b.cCusCode) as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'名称重复' as message
+                4 as Reason,0 as EcShopStoreID,'编号重复' as message
                  from Customer b
                  GROUP BY b.cCusCode HAVING count(1) > 1 
                 UNION all
                 select(select top 1 b1.iId from Customer b1 where b1.cCusName = b.cCusName) as ErpBtypeID,
                 (select top 1 b1.cCusCode from Customer b1 where b1.cCusName = b.cCusName) as ErpBtypeNo,
                 b.cCusName as ErpBtypeName,'' as ErpBtypeTel,0 as YsTotal ,0 as YfTotal,
-                4 as Reason,0 as EcShopStoreID,'编号重复' as message
+                4 as Reason,0 as EcShopStoreID,'名称重复' as message
                  from Customer b
                   GROUP BY b.cCusName HAVING count(1) > 1 ");
             }
