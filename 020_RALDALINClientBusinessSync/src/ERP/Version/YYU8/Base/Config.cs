@@ -153,11 +153,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.YYU8.Base
             }
             if (dicWhere.TryGetValue("ParID", out ParID) && !string.IsNullOrWhiteSpace(ParID))
             {
-                db.AddInParam("ParID", ParID);
-                // The aliases b and c must exist in the query that consumes this fragment. The
-                // ParID filter matches partner classes by inId prefix. GetRaldalinCustomerRelations
-                // has no alias c, so this condition can only be used where c is joined.
-                sbWhere.Append(" and left(c.inId,(select len(inId) from AA_PartnerClass where id=@ParID))=(select inId from AA_PartnerClass where id=@ParID)");
+                db.AddInParam("ParID", ParID + "%");
+                // Prefix match on the customer's class code, as the product filter matches
+                // cInvCCode, so a parent class also selects the classes below it.
+                sbWhere.Append(" and b.cCCCode like @ParID");
             }
 
             return sbWhere.ToString();
