@@ -52,7 +52,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CALDERIX.Base
 	                INNER JOIN CO_BRAND D ON C.BRAND_ID=D.BRAND_ID
 	                LEFT JOIN (
 			                SELECT A.* FROM (
-			                SELECT TC_TI/MIN_UOM_QUANTITY TaxPrice,ITEM_ID, ROW_NUMBER() OVER (PARTITION  BY ITEM_ID ORDER BY CREATED_BY DESC) RN
+			                SELECT TC_TI/MIN_UOM_QUANTITY TaxPrice,ITEM_ID, ROW_NUMBER() OVER (PARTITION  BY ITEM_ID ORDER BY CREATION_DATE DESC) RN
 			                FROM IV_IN_INVENTORY_LINES  A  
 			                ) A WHERE RN=1
 	                )  E ON E.ITEM_ID = A.ITEM_ID
