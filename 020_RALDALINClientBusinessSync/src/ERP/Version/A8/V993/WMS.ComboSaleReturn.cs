@@ -484,7 +484,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.A8.V993
                         decimal qty = r["Qty"].ToDecimalIfNull();
                         foreach (DataRow ndrItem in ndr)
                         {
-                            combinGoods = ndGoods.Select(string.Format("Ptypeid='{0}'", ndrItem["Ptypeid"])).FirstOrDefault();
+                            combinGoods = ndGoods.Select(string.Format("CombinationProductPtypeId='{0}' and Ptypeid='{1}'", r["Ptypeid"], ndrItem["Ptypeid"])).FirstOrDefault();
                             if (combinGoods == null || combinGoods["CombinationProductID"].ToString().IsNullOrEmpty())
                             {
                                 throw new WMSException(-2, string.Format("商品[{0}]的组合品模版信息错误", r["PFullName"]));
