@@ -338,7 +338,7 @@ where b.BillType = " + billTypeId + " and b.BillCode = '" + billCode + "'");
                         //所有要货子商品求出可要货数
                         foreach (DataRow dr in drs)
                         {
-                            drParent = dtCombinationProductDetail.Select($"Ptypeid='{dr["Ptypeid"]}'").FirstOrDefault();
+                            drParent = dtCombinationProductDetail.Select($"CombinationProductPtypeId='{rowNew["Ptypeid"]}' and Ptypeid='{dr["Ptypeid"]}'").FirstOrDefault();
                             if (drParent == null || drParent["CombinationProductID"].ToString().IsNullOrEmpty())
                             {
                                 throw new WMSException(-2, $"商品[{rowNew["PFullName"]}]的组合品模版信息错误");
