@@ -247,20 +247,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             }
             catch (WMSException ex)
             {
-                // For ecshopType 17 the outcome goes into the upload-status record. For every
-                // other type the shop-order link is written instead, and it is written even on
-                // failure with the bill number still empty, because the exception came before any
-                // number was assigned.
-                if (param.RaldalinConfig.ecshopType == 17)
-                {
-                    SetExUpOrder(db, param, up, erpBillNo, ex, EnumUpInOrOut.Out); //处理异常上传订单表数据
-                }
-                else
-                {
-                    // erpBillNo is always empty here, since the assignment inside the try never
-                    // completed.
-                    AddRaldalinNewOrder(db, shopId, param, erpBillNo);
-                }
+                // A failure goes into the upload-status record for every shop type; the shop-order
+                // link is written only once a bill exists.
+                SetExUpOrder(db, param, up, erpBillNo, ex, EnumUpInOrOut.Out); //处理异常上传订单表数据
                 throw new WMSException(ex.ErrorCode, ex.Message, ex.ErpBillCode);
             }
             catch (Exception ex)
@@ -295,12 +284,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             }
             catch (WMSException ex)
             {
-                if (param.RaldalinConfig.ecshopType == 17) {
-                    SetExUpOrder(db, param, up, erpBillNo, ex, EnumUpInOrOut.Out); //处理异常上传订单表数据
-                }
-                else {
-                    AddRaldalinNewOrder(db, shopId, param, erpBillNo);
-                }
+                SetExUpOrder(db, param, up, erpBillNo, ex, EnumUpInOrOut.Out); //处理异常上传订单表数据
                 throw new WMSException(ex.ErrorCode, ex.Message, ex.ErpBillCode);
             }
             catch (Exception ex)
@@ -354,8 +338,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Interface
             raldalinOrderLog.OrderId = tRaldalinOrder.orderID;
             raldalinOrderLog.ErpOrderId = erpBillNo;
             raldalinOrderLog.content = tRaldalinOrder.GetJsonByObj();
-            // The log entry always records status 1 with a success description, even when this
-            // method is called from a failure path where the bill number is empty.
+            // It is called only after the bill was created, so the log records status 1 with a
+            // success description.
             raldalinOrderLog.status = 1;
             raldalinOrderLog.desc = "商城预定单发货成功";
             raldalinOrderLog.shopID = shopId;
