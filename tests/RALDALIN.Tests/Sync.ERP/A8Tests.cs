@@ -214,6 +214,30 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal("24", rows.Rows[0]["Qty"]);
         }
 
+        private class FailingSale : A8.V993.WMS
+        {
+            public int Sync;
+            public override string IsExitByWMSNumber(IDataBase db, string wmsBillNo, int shopId, int orderType) => "";
+            public override string GetBillNumber(IDataBase db, int shopID, string billNo) => "E1";
+            public override void UpdateUpOrder(IDataBase db, RaldalinUpOrderBase raldalinUpOrder, int orderType) => Sync = raldalinUpOrder.IsSync;
+            public override string AddSaleBill(IDataBase db, int shopId, ParamAddCallBack param, RaldalinUpOrderBase raldalinUpOrder) => throw new WMSException(-2, "x");
+        }
+
+        /// <summary>
+        /// A sale bill that fails on a shop of any type is recorded as failed, not linked as shipped.
+        /// </summary>
+        [Fact]
+        public void FailedSaleBillIsRecordedAsFailed()
+        {
+            var wms = new FailingSale();
+            var param = new ParamAddCallBack { WMSBillNo = "W1", storageNo = "K1", empNo = "E", userNo = "U", detail = new List<ParamCallBackDetail>() };
+
+            var ex = Assert.Throws<WMSException>(() => wms.AddSale(null, 1, param));
+
+            Assert.Equal(-2, ex.ErrorCode);
+            Assert.Equal(9, wms.Sync);
+        }
+
         private class MariaDb : MySqlHelper
         {
             public MariaDb() : base(DataFactory.GetConnStr(Settings.MyHost, Settings.MyUser, Settings.MyPassword, Settings.MyDb, FactoryDBType.MySql)) { }
