@@ -107,7 +107,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
             // A status of -1 or below means any status is deleted; 0 or above restricts the delete
             // to that status.
             var w = status > -1 ? " and status=@status" : "";
-            string sql = "delete from raldalin_sys_data..RaldalinABillLog where payNO=@payNO and  shopID=@shopID  " + w + ";";
+            string sql = "delete from raldalin_sys_data..QCTABillLog where payNO=@payNO and  shopID=@shopID  " + w + ";";
             db.AddInParam("payNO", payNO);
             db.AddInParam("shopID", shopId);
             if (status > -1)
@@ -119,7 +119,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Independent
         public override bool DeleteError(IDataBase db, int shopId, string payNO)
         {
             // Removes only failed entries in states 2 and 3, keeping successful ones.
-            string sql = "delete from raldalin_sys_data..RaldalinABillLog where payNO=@payNO and  shopID=@shopID and status in (2,3);";
+            string sql = "delete from raldalin_sys_data..QCTABillLog where payNO=@payNO and  shopID=@shopID and status in (2,3);";
             db.AddInParam("payNO", payNO);
             db.AddInParam("shopID", shopId);
             return db.ExecSQL(sql);

@@ -182,7 +182,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 			// A negative status deletes every log row for the bill; otherwise only rows with that
 			// status.
 			string statusFilter = (status > -1) ? (" and status=" + status.ToString()) : "";
-			string sql = "delete from RaldalinABillLog where payNO=@payNO and  shopID=@shopID  " + statusFilter + ";";
+			string sql = "delete from QCTABillLog where payNO=@payNO and  shopID=@shopID  " + statusFilter + ";";
 			db.AddInParam("payNO", payNO);
 			db.AddInParam("shopID", shopId);
 			return db.ExecSQL(sql);
@@ -191,7 +191,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 		public virtual bool DeleteError(IDataBase db, int shopId, string payNO)
 		{
 			// Status 2 and 3 are the failure states; the success rows stay.
-			string sql = "delete from RaldalinABillLog where payNO=@payNO and  shopID=@shopID and status in (2,3);";
+			string sql = "delete from QCTABillLog where payNO=@payNO and  shopID=@shopID and status in (2,3);";
 			db.AddInParam("payNO", payNO);
 			db.AddInParam("shopID", shopId);
 			return db.ExecSQL(sql);
