@@ -250,5 +250,15 @@ namespace RALDALIN.Tests.Sync.Data
             Assert.Equal(1, db.GetInt32($"select count(*) from RaldalinStock where ErpProductID='R3-P' and ShopID={shopId}"));
             Assert.Equal(1, db.GetInt32($"select count(*) from RaldalinStock where ErpProductID='R3-P' and ShopID={shopId + 1}"));
         }
+
+        [Fact]
+        public void PostgreSql_new_payment_bill_clears_its_failed_bill_logs()
+        {
+            const int shopId = 92054;
+            var db = PostgreSqlShop(shopId);
+            db.ExecSQL($"delete from RaldalinNewABill where shopID={shopId}; delete from QCTABillLog where shopID={shopId}; insert into QCTABillLog(shopID, payNo, status) values ({shopId}, 'AB-1', 2);");
+            Assert.True(new RaldalinABillDal().addRelation(db, shopId, new global::RALDALIN.Client.Model.APIResult.PayListItemResult { payNo = "AB-1" }, "EAB-1"));
+            Assert.Equal(0, db.GetInt32($"select count(*) from QCTABillLog where shopID={shopId}"));
+        }
     }
 }
