@@ -38,11 +38,11 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
             }
             //是否有拆单的内容
             List<OrderIndexResult> tempList = new List<OrderIndexResult>();
-            // An exception part-way through is logged and swallowed, and only the orders processed
-            // so far are returned, so later orders are silently dropped from this batch.
-            try
+            // An order whose splitting throws is logged and left out; the orders after it are
+            // still split and returned.
+            foreach (var item in orders)
             {
-                foreach (var item in orders)
+                try
                 {
                     // An order with no children passes through as is; an order with children is
                     // replaced by its children, and the parent itself is never added.
@@ -57,10 +57,10 @@ namespace RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils
                     List<OrderIndexResult> childOrders = GetOrderByChild(item.orderChildrens, item);
                     tempList.AddRange(childOrders);
                 }
-            }
-            catch (Exception ex)
-            {
-                writelog(ex, cfg);
+                catch (Exception ex)
+                {
+                    writelog(ex, cfg);
+                }
             }
             return tempList;
         }
