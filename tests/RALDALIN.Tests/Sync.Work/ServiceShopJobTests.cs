@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -6,8 +7,11 @@ using System.Reflection;
 using System.Threading;
 using RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows;
 using RALDALIN.Client.Business.Sync.MyDBHelper;
+using RALDALIN.Client.Business.Sync.WinServiceWork.SyncUtils;
 using RALDALIN.Client.Infrastructure;
 using RALDALIN.Client.Infrastructure.DataBase;
+using RALDALIN.Client.Model;
+using RALDALIN.Client.Model.APIResult;
 using RALDALIN.Client.Receiver;
 using RALDALIN.Client.Service;
 using RALDALIN.PlatformServer;
@@ -124,6 +128,17 @@ namespace RALDALIN.Tests.Sync.Work
                 File.Delete(queue);
             }
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void OrderDownload_AnOrderThatFailsToSplitLeavesTheOrdersAfterItInTheBatch()
+        {
+            // Splitting is on; order A has a child but no item list of its own, so its split throws.
+            var cfg = new RaldalinConfig { shopID = 93104, ExtInfo = new List<RaldalinExtConfig> { new RaldalinExtConfig { KeyWord = EnumIdentification.isOpenSplitOrder.ToString(), KeyValue = "true" } } };
+            var child = new OrderChildrensResult { childOrderID = "A-1", childOrderChildrens = new List<ChildOrderItemsResult> { new ChildOrderItemsResult { orderItemID = "1" } } };
+            var orders = new List<OrderIndexResult> { new OrderIndexResult { orderID = "A", orderChildrens = new List<OrderChildrensResult> { child } }, new OrderIndexResult { orderID = "B" } };
+
+            Assert.Equal(new[] { "B" }, SplitOrderHelper.GetChildOrderList(orders, cfg).Select(o => o.orderID));
         }
 
         [Fact]
