@@ -265,10 +265,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V130
             db.AddInOutParam("SzKWtypeid", DbType.String, 100, "");
             db.AddInOutParam("SzSLtypeid", DbType.String, 100, "");
             db.AddInOutParam("RetMsg", DbType.String, 100, "");
-            // A failed procedure call is reported as an error so the order is rolled back.
-            if (!db.ExecProc("Z_createOrderDly"))
+            // A failed procedure call, or a message the procedure leaves in RetMsg, is reported as
+            // an error so the order is rolled back.
+            db.AddReturnParam();
+            bool done = db.ExecProc("Z_createOrderDly");
+            string retMsg = db.GetOutParamValue<string>("RetMsg");
+            db.ClearParam();
+            if (!done)
                 return "导入订单收款金额出错";
-            return "";
+            return retMsg ?? "";
         }
 
 

@@ -499,11 +499,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.HH.V131
             db.AddInOutParam("SzSLtypeid", DbType.String, 100, "");
             db.AddInOutParam("RetMsg", DbType.String, 100, "");
             // Finishes the draft from the header identity in newvchcode. The in/out parameters are
-            // sized to 100 characters, and RetMsg is not read back, so a message from the
-            // procedure never reaches the caller.
-            if (!db.ExecProc("Z_createOrderDly"))
+            // sized to 100 characters; the return parameter keeps them after the call, so a
+            // message the procedure leaves in RetMsg is returned as the failure.
+            db.AddReturnParam();
+            bool done = db.ExecProc("Z_createOrderDly");
+            string retMsg = db.GetOutParamValue<string>("RetMsg");
+            db.ClearParam();
+            if (!done)
                 return "导入订单收款金额出错";
-            return "";
+            return retMsg ?? "";
         }
     }
 }
