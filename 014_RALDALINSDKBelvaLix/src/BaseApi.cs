@@ -83,7 +83,7 @@ namespace RALDALIN.SDK.BelvaLix
         }
         public OrderStatusResult FindOrderStatus(OrderStatesRequest request,string shopId)
         {
-            return StringExt.Base64ToStr(HttpPostData(_parameter.Url, timeOut, _parameter.GetDic(request, InterfaceType.网上销售订单.ToString()))).ParseFormJson<OrderStatusResult>();
+            return StringExt.Base64ToStr(HttpPostData(_parameter.Url, timeOut, _parameter.GetDic(request, InterfaceType.网上销售订单状态.ToString()))).ParseFormJson<OrderStatusResult>();
         }
         /// <summary>
         /// The ERP is queried once per company unit, and the replies are merged into one result.
