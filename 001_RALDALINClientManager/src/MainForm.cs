@@ -102,9 +102,9 @@ namespace RALDALIN.Client.Manager
         }
 
         /// <summary>
-        /// Order matters: the installed web server is checked first, and a busy port returns before
-        /// any other service is installed or started. The web server is installed last, so a fresh
-        /// install is not started by this same click.
+        /// Order matters: the installed web server is checked first, and when it is stopped and its
+        /// port is busy the click returns before any other service is installed or started. The web
+        /// server is installed last, so a fresh install is not started by this same click.
         /// </summary>
         private void btnStart_Click(object sender, EventArgs e)
         {
@@ -116,7 +116,9 @@ namespace RALDALIN.Client.Manager
                 if (WinServiceHelper.getServiceState(RaldalinWebServer) != WinServiceHelper.SvcState.NoInstall)
                 {
                    
-                    if (PortInUse())
+                    // Only a stopped web server is started here, so the port is checked only then; a
+                    // running one holds its own port.
+                    if (WinServiceHelper.getServiceState(RaldalinWebServer) == System.ServiceProcess.ServiceControllerStatus.Stopped && PortInUse())
                     {
                         // This early return skips the re-enable at the end, so the button is
                         // re-enabled here.
