@@ -48,11 +48,11 @@ namespace RALDALIN.SDK
         /// <summary>
         /// 获取访问令牌老的方式
         /// </summary>
-        public static string GetAccessTokenSign(string appId, string secret)
+        public static string GetAccessTokenSign(string appId, string secret, string timestamp)
         {
             return SignHelper.Sign(new string[]{
                    string.Format("appid={0}",appId),
-                   string.Format("timestamp={0}",appId)
+                   string.Format("timestamp={0}",timestamp)
             }, secret);
         }
     }
