@@ -38,13 +38,13 @@ namespace RALDALIN.Client.Infrastructure
             return token;
         }
 
-        public static string GetAccessTokenSign(string appId, string secret)
+        public static string GetAccessTokenSign(string appId, string secret, string timestamp)
         {
             return Sign(
                 new[]
                 {
                     string.Format("appid={0}", appId),
-                    string.Format("timestamp={0}", appId)
+                    string.Format("timestamp={0}", timestamp)
                 }, secret);
         }
     }
