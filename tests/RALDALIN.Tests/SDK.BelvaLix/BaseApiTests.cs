@@ -136,6 +136,18 @@ namespace RALDALIN.Tests.SDK.BelvaLix
         }
 
         [Fact]
+        public void FindOrderStatus_IsAskedForAsAnOrderStatusQuery()
+        {
+            using (var server = new LoopbackServer(h => LoopbackServer.Answer(200, Base64("{\"success\":true,\"code\":0,\"state\":\"已审核\"}"))))
+            {
+                var result = new BaseApi(Parameters(server.BaseUrl, "01")).FindOrderStatus(new OrderStatesRequest { CorporateInstitutions = "01", OnlineSalesOrderNumber = "T1" }, "1");
+
+                Assert.Equal("网上销售订单状态", (string)Payload(server.Hits.Single())["接口类型"]);
+                Assert.Equal("已审核", result.State);
+            }
+        }
+
+        [Fact]
         public void PushOrder_ReturnsNullWhenTheServerFails()
         {
             using (var server = new LoopbackServer(h => LoopbackServer.Answer(500, "internal error")))

@@ -70,6 +70,14 @@ namespace RALDALIN.Tests.SDK
         }
 
         [Fact]
+        public void An_access_token_sign_covers_the_timestamp_that_is_sent()
+        {
+            var expected = Md5("appid=a1timestamp=1700000000000secret=s1");
+            Assert.Equal(expected, RALDALIN.SDK.SignHelper.GetAccessTokenSign("a1", "s1", "1700000000000"));
+            Assert.Equal(expected, RALDALIN.Client.Infrastructure.SignHelper.GetAccessTokenSign("a1", "s1", "1700000000000"));
+        }
+
+        [Fact]
         public void A_failed_answer_gives_no_result_and_a_call_without_token_is_refused()
         {
             using (var server = new Loopback().Answer(500, "oops"))
