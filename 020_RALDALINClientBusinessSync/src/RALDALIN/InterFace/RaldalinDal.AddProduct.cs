@@ -43,7 +43,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             db.AddInParam("EcShopSkuID", EcShopSkuID);
             db.AddInParam("OwnerID", OwnerID);
             db.AddInParam("shopId", shopId);
-            string sql = "select top(1) ErpProductID from RaldalinProductRelationsDetail where EcShopSkuID=@EcShopSkuID and OwnerID=@OwnerID and shopId=@shopId";
+            string sql = "select top(1) ErpKWId from RaldalinProductRelationsDetail where EcShopSkuID=@EcShopSkuID and OwnerID=@OwnerID and shopId=@shopId";
             return db.GetString(sql);
         }
 
