@@ -114,12 +114,15 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
                 // are written into the text.
                 valuesSql.Add(string.Format(@"
 (@EcShopStoreID{0},@EcShopStoreNo{1},@EcShopStoreName{2},@ErpBtypeID{3},@ErpBtypeNo{4},@ErpBtypeName{5},'{6}',{7},0,0,0)", i, i, i, i, i, i, currentTime, shopId));
+                // Every 300 tuples, and the last ones, go out as one multi-row insert: 1800
+                // parameters stay under SQL Server's 2100 per statement. The result of ExecSQL is
+                // ignored; a failed insert throws.
+                if (valuesSql.Count == 300 || i == raldalinCustomers.Count - 1)
+                {
+                    db.ExecSQL(sql.ToString() + string.Join(",", valuesSql));
+                    valuesSql.Clear();
+                }
             }
-            // All tuples go into a single multi-row insert, so the row count and parameter count
-            // grow together with the list size.
-            sql.AppendLine(string.Join(",", valuesSql));
-            // The result of ExecSQL is ignored and the method always returns true.
-            db.ExecSQL(sql.ToString());
             return true;
         }
 
