@@ -26,7 +26,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
         protected override void BatchInserWarningData(IDataBase db, List<RaldalinExtractProductShareWarning> needInsertList)
         {
             // All pages share one transaction, so any failing page rolls back the pages already
-            // inserted; the exception is swallowed and the caller is not told.
+            // inserted; the exception then goes on to the caller.
             db.BeginTransaction();
             int page = 1;
             const int pageSize = 10;
@@ -74,6 +74,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Oracle
             catch
             {
                 db.RollbackTransaction();
+                throw;
             }
         }
 
