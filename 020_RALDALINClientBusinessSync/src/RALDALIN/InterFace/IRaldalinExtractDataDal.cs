@@ -99,7 +99,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
 
         /// <summary>
         /// It inserts in pages of 10 rows inside one transaction. Any failure rolls back every page
-        /// and is swallowed, so callers get no error.
+        /// and is passed on to the caller.
         /// </summary>
         protected virtual void BatchInserWarningData(IDataBase db, List<RaldalinExtractProductShareWarning> needInsertList)
         {
@@ -144,6 +144,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.InterFace
             catch
             {
                 db.RollbackTransaction();
+                throw;
             }
         }
 

@@ -72,6 +72,7 @@ namespace RALDALIN.Client.Business.Sync.RALDALIN.Sqlite
             }
             catch (Exception ex)
             {
+                throw;
             }
 
         }
