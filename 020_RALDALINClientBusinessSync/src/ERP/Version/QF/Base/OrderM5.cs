@@ -203,8 +203,6 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
             string erpOrderNo = OrderImportUtil.getErpNumber(order.orderID + "_" + re, cfg.shopID);
             #endregion 获取ERP单据号
 
-            // The overload that takes erpOrderNo does not pass the number on to the transfer bill
-            // path, which builds its own number from the order id in addOrderIndex.
             string reCode = AddErpOrder(cfg, 0, order, erpOrderNo);
             var _num = new ImportOrderResult();
             switch (reCode)
@@ -310,7 +308,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                 // through to a sales order.
                 if (erpCfg != null && !string.IsNullOrEmpty(erpCfg.BtypeID3) && erpCfg.BtypeType == "1")
                 {
-                    re = ImportOrder1(cfg, jobbatchId, orders);
+                    re = ImportOrder1(cfg, jobbatchId, orders, ErpOrderNo);
                 }
                 else
                 {
@@ -350,7 +348,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
         /// Same counting as ImportOrder, except that callEvent sees only "1" as success, so an
         /// existing bill reports as a failure.
         /// </summary>
-        public virtual ImportOrderResult ImportOrder1(RaldalinConfig cfg, int JobbatchId, List<OrderIndexResult> orders)
+        public virtual ImportOrderResult ImportOrder1(RaldalinConfig cfg, int JobbatchId, List<OrderIndexResult> orders, string ErpOrderNo = "")
         {
             var _num = new ImportOrderResult() { successCount = 0, failCount = 0 };
             if (orders == null || orders.Count == 0)
@@ -360,7 +358,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
 
             foreach (var item in orders)
             {
-                string rereCode = AddErpOrder1(cfg, JobbatchId, item);
+                string rereCode = AddErpOrder1(cfg, JobbatchId, item, ErpOrderNo);
                 switch (rereCode)
                 {
                     case "1"://导入成功
@@ -384,7 +382,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
         /// transaction. Any failed step rolls back and logs, and every exit path ends the
         /// transaction.
         /// </summary>
-        public virtual string AddErpOrder1(RaldalinConfig cfg, int jobbatchId, OrderIndexResult order)
+        public virtual string AddErpOrder1(RaldalinConfig cfg, int jobbatchId, OrderIndexResult order, string ErpOrderNo = "")
         {
             var logDal = new RALDALINOrderLogDal();
             var _db = MyDBHelper.DataBaseHelper.GetDB(cfg.shopID.ToString());
@@ -424,7 +422,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
 
                 // The bill date is cut to the day only; a missing date becomes today.
                 order.createTime = order.createTime.ToDateTimeIfNull(DateTime.Now).ToString("yyyy-MM-dd");
-                int re = addOrderIndex(_db, cfg, erpCfg, order);
+                int re = addOrderIndex(_db, cfg, erpCfg, order, ErpOrderNo);
                 // -1 comes from addOrderIndex when the bill code already exists, and this becomes
                 // the "" (already exists) result.
                 if (re == -1)
@@ -446,7 +444,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.QF.Base
                     logDal.addLog(cfg.shopID, jobbatchId, order, orderDetailStr, 2, "0");
                     return "0";
                 }
-                var relationResult = qctdal.addRelation(_db, cfg, order, "", BillType, "门店要货计划单");
+                var relationResult = qctdal.addRelation(_db, cfg, order, ErpOrderNo, BillType, "门店要货计划单");
                 if (!relationResult)
                 {
                     _db.RollbackTransaction();
