@@ -504,7 +504,7 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qsk.qty as Qty,qsk.creat
             var sql = new StringBuilder();
             sql.Append(@"select 
              b.UserCode as skuCode,b.FullName as skuName,a.Qty as batchQty,JobNumber,OutFactoryDate as Med_ProductionDate,ValidityPeriod AS Med_EffectivePeriod,a.Price,
-             ISNULL((select sum(qty) from GoodsStocks where prec=b.rec),0) as qty,a.CheckReportNo
+             ISNULL((select sum(qty) from GoodsStocks where prec=b.rec" + (String.IsNullOrWhiteSpace(stockCode) ? "" : " and KRec=a.KRec") + @"),0) as qty,a.CheckReportNo
              from 
             (select ROW_NUMBER() over(partition by PRec order by OutFactoryDate asc) RowNum,[GoodsStocks].* from [GoodsStocks]) a
              inner join ptype b on a.PRec=b.Rec ");
