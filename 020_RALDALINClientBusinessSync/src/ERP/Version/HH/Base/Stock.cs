@@ -888,7 +888,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
         {
             // For each product only the batch with the earliest production date is kept (RowNum
             // 1), with batch price total divided by quantity; qty beside it is the product's total
-            // over all mapped warehouses, not limited by stockCode.
+            // over all mapped warehouses, or over the stockCode warehouse when one is given.
             string strSql = @"select 
              a.skuCode,
              a.skuName,
@@ -914,7 +914,7 @@ qp.EcShopSkuID,qp.EcShopSkuNo,qp.EcShopSkuName,qp.EcShopSpecification";
               select gs.PtypeId,sum(qty) as qty from GoodsStocks gs
                inner join ptype p on  gs.PtypeId=p.PtypeId
                inner join @RaldalinTableParam_stockNo p1 on p1.ecId=p.pUserCode
-               inner JOIN stock s  on gs.KtypeId=s.KtypeId 
+               inner JOIN stock s  on gs.KtypeId=s.KtypeId {0}
                inner join RaldalinStorageRelations s1 on s.krec=s1.erpStorageId
                group by gs.PtypeId
               ) b on a.PtypeId=b.ptypeId
