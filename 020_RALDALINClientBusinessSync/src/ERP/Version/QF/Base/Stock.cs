@@ -506,7 +506,7 @@ s.usercode as ErpStorageNo,s.fullname as ErpStorageName,qsk.qty as Qty,qsk.creat
              b.UserCode as skuCode,b.FullName as skuName,a.Qty as batchQty,JobNumber,OutFactoryDate as Med_ProductionDate,ValidityPeriod AS Med_EffectivePeriod,a.Price,
              ISNULL((select sum(qty) from GoodsStocks where prec=b.rec" + (String.IsNullOrWhiteSpace(stockCode) ? "" : " and KRec=a.KRec") + @"),0) as qty,a.CheckReportNo
              from 
-            (select ROW_NUMBER() over(partition by PRec order by OutFactoryDate asc) RowNum,[GoodsStocks].* from [GoodsStocks]) a
+            (select ROW_NUMBER() over(partition by PRec" + (String.IsNullOrWhiteSpace(stockCode) ? "" : ",KRec") + @" order by OutFactoryDate asc) RowNum,[GoodsStocks].* from [GoodsStocks]) a
              inner join ptype b on a.PRec=b.Rec ");
             if (!String.IsNullOrWhiteSpace(stockCode))
             {
