@@ -338,6 +338,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                     detailCfg.UID = dr["BaseUId"].ToInt32IfNull(0);
                     detailCfg.Unit = dr["BaseUnit"].ToString();
                     detailCfg.Qty = (qOrderDetail.qty).ToDecimalIfNull();
+                    detailCfg.CostTotal = detailCfg.CostPrice * detailCfg.Qty;
 
                     detailCfg.MUID = dr["UId"].ToInt32IfNull(0);
                     detailCfg.MUnit = dr["FullName"].ToString();
@@ -646,6 +647,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.S3.V68
                     detailCfg.UID = dr["BaseUId"].ToInt32IfNull(0);
                     detailCfg.Unit = dr["BaseUnit"].ToString();
                     detailCfg.Qty = (qOrderDetail.qty).ToDecimalIfNull();
+                    detailCfg.CostTotal = detailCfg.CostPrice * detailCfg.Qty;
 
                     detailCfg.MUID = dr["UId"].ToInt32IfNull(0);
                     detailCfg.MUnit = dr["FullName"].ToString();
