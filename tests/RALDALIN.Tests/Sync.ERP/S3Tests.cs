@@ -154,5 +154,37 @@ namespace RALDALIN.Tests.Sync.ERP
             Assert.Equal("WMS:call the buyer", wms.GetSummaryOrComment(2, "WMS:", "", "call the buyer")["Comment"]);
             Assert.Equal("WMS:spring order", wms.GetSummaryOrComment(1, "WMS:", "spring order", "")["Summary"]);
         }
+
+        private static DataTable Columns(string names)
+        {
+            var t = new DataTable();
+            foreach (var c in names.Split(',')) t.Columns.Add(c);
+            return t;
+        }
+
+        [Fact]
+        public void AMaterialIssueLineConfirmedAtAnotherQuantityIsCostedAtThatQuantity()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "s3-lld-" + Guid.NewGuid().ToString("N") + ".db");
+            IDataBase db = DataFactory.CreateDataBase(DataFactory.GetConnStr(file, "", "", "", FactoryDBType.Sqlite), "", FactoryDBType.Sqlite);
+            db.ExecSQL("create table Bas_PType (PID text, UserCode text, BaseUnitId int); create table Bas_PType_Unit (UId int, FullName text);"
+                + "create table Bas_PType_Unit_Assist (PID text, UId int, IsBaseUnit int, UnitRate numeric);"
+                + "insert into Bas_PType values ('P1', 'A', 1); insert into Bas_PType_Unit values (1, 'pc'); insert into Bas_PType_Unit_Assist values ('P1', 1, 1, 1);");
+            var head = Columns("BillCode,BillDate,BillNumberId,BillType,Comment,DFullName,DID,Draft,EFullName,EID,Explain,IfGetLastMatr,KFullName,KOutID,Maker,MakerName,Reviser,ReviserName,SFullName,SID,TotalMoney,TotalQty,WFullName,WInId,OtherInOutType");
+            head.Rows.Add();
+            var detail = Columns("AddFloatQty,AddQty,BillNumberId,BillType,CargoFullname,CargoId,CostingMethod,CostPrice,CostTotal,FloatQty,FloatUID,FloatUnit,FloatUnitMsg,FloatUnitRate,FullName,ID,IfSerial,IfUseGoodsNum,InputCostPrice,IsBaseUnitID,IsInputCostPrice,IsService,ItemID,ItemName,ItemTypeid,KFullName,KID,MaterialSource,MFullName,MQty,MUID,MUnit,MunitCode,MUnitMsg,MUnitRate,MUserCode,PID,ProcedureFullname,ProcedureID,ProcedureUsercode,Qty,RelativeProductRowID,Remarks,Remarks1,Remarks2,SelfMadeType,Serial,SerialLength,SID,TaskBillID,TaskBillNumberID,TaskBillType,TaskFloatQty,TaskQty,UID,Unit,UserCode,WFullName,WID");
+            var line = detail.Rows.Add();
+            line["ID"] = "7"; line["PID"] = "P1"; line["Unit"] = "pc"; line["Qty"] = "10"; line["CostPrice"] = "2.5"; line["CostTotal"] = "25";
+            var ds = new DataSet();
+            ds.Tables.Add(head); ds.Tables.Add(detail); ds.Tables.Add(new DataTable());
+            var param = new ParamCallBack { RaldalinConfig = new RaldalinConfig { ExtInfo = new List<RaldalinExtConfig>() } };
+            param.detail = new List<ParamCallBackDetail> { new ParamCallBackDetail { erpdetailId = "7", qty = "4", assQty = "4", assUnit = "pc" } };
+
+            var bill = new RALDALIN.Client.Business.Sync.ERP.Version.S3.V68.WMS().AddMadeMaterialBill(db, 1, ds, param);
+
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+            Assert.Equal(10m, bill.Details.Single().CostTotal);
+        }
     }
 }
