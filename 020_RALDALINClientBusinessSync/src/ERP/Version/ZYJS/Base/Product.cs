@@ -195,8 +195,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                             and g1.serial_number is null and g2.name is null and p.child_count=0 ";
            }
 
-           // Deleted means the relation's product no longer exists or is not deleted=0. Because of
-           // the LEFT JOIN, p.child_count is NULL whenever p.product_id is NULL.
+           // Deleted means the relation's product no longer exists, is not deleted=0 or is not a
+           // leaf. Both tests sit in the LEFT JOIN, as p.child_count is NULL whenever
+           // p.product_id is NULL.
            if (reasonType.IndexOf('3') > -1)
            {
                if (!string.IsNullOrEmpty(commandText))
@@ -208,10 +209,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.Base
                    @"
                     select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,3 as Reason,'删除' as message
                       from RaldalinProductRelations qp 
-                        LEFT JOIN Products p on  p.deleted=0 and qp.ErpProductID = p.product_id and qp.shopID ={0}
+                        LEFT JOIN Products p on  p.deleted=0 and p.child_count=0 and qp.ErpProductID = p.product_id and qp.shopID ={0}
                       left join raldalinProductFail qpf on qpf.ErpProductID = qp.ErpproductID and qpf.shopID ={0}
                       and qpf.state = 3
-                      where p.product_id is NULL and p.child_count=0 and qpf.ErpProductID is null and qp.shopID ={0} ";
+                      where p.product_id is NULL and qpf.ErpProductID is null and qp.shopID ={0} ";
            }
 
            // One row per serial_number used by more than one live child product. ID and name come

@@ -139,15 +139,15 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.ZYJS.T7V906
                 {
                     sql += " union ALL ";
                 }
-                // Reason 3: relations whose product is gone or deleted, unless already failed on
-                // delete.
+                // Reason 3: relations whose product is gone, deleted or no longer a leaf, unless
+                // already failed on delete.
                 sql += @"
                     select qp.ErpProductID,qp.ErpProductNo,qp.ErpProductName,3 as Reason,'删除' as message
                       from RaldalinProductRelations qp 
-                        LEFT JOIN Products p on p.deleted=0 and qp.ErpProductID = p.product_id and qp.shopID ={0}
+                        LEFT JOIN Products p on p.deleted=0 and p.child_count=0 and qp.ErpProductID = p.product_id and qp.shopID ={0}
                       left join raldalinProductFail qpf on qpf.ErpProductID = qp.ErpproductID and qpf.shopID ={0}
                       and qpf.state = 3
-                      where p.product_id is NULL and p.child_count=0 and qpf.ErpProductID is null and qp.shopID ={0} ";
+                      where p.product_id is NULL and qpf.ErpProductID is null and qp.shopID ={0} ";
             }
             if (reasonType.IndexOf('4') > -1)
             {
