@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
+using RALDALIN.Client.Infrastructure.DataBase;
 using RALDALIN.Client.Model;
 using RALDALIN.Client.Model.APIResult;
+using RALDALIN.Tests.Infrastructure.DataBase;
 using Xunit;
 using ZYJS = RALDALIN.Client.Business.Sync.ERP.Version.ZYJS;
 
@@ -54,6 +56,26 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Equal(100m, line.TaxedPrice);
             Assert.Equal(100m, line.TaxedMoney);
+        }
+
+        /// <summary>A relation whose product has been deleted is listed under reason 3.</summary>
+        [Fact]
+        public void RelationOfADeletedProductIsListedAsDeleted()
+        {
+            const string schema = "b82_zyjs_deleted";
+            IDataBase db = DataFactory.CreateDataBaseByShopId(DataFactory.GetConnStr(Settings.PgHost, Settings.PgUser, Settings.PgPassword, Settings.PgDb, FactoryDBType.PostgreSQL)
+                + "Search Path=" + schema + ";", "", FactoryDBType.PostgreSQL, 0);
+            db.ExecSQL("drop schema if exists " + schema + " cascade; create schema " + schema + ";"
+                + "create table " + schema + ".Products (product_id int, deleted int, child_count int);"
+                + "create table " + schema + ".RaldalinProductRelations (ErpProductID int, ErpProductNo varchar(20), ErpProductName varchar(20), shopID int);"
+                + "create table " + schema + ".RaldalinProductFail (ErpProductID int, shopID int, state int, message varchar(20));"
+                + "insert into " + schema + ".Products values (1, 0, 0), (2, 1, 0);"
+                + "insert into " + schema + ".RaldalinProductRelations values (1, 'A1', 'kept', 7), (2, 'A2', 'deleted', 7);");
+
+            int rowCount;
+            var list = new ZYJS.T7V906.Product().GetProductCanNot(db, new RaldalinConfig(), "", "", "3", 7, 1, 20, out rowCount);
+
+            Assert.Equal("A2", Assert.Single(list).ErpProductNo);
         }
     }
 }
