@@ -1236,7 +1236,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base
                 record = doc.CreateElement("Record");
                 if (rows[i]["UsedType"].ToString() == "1")
                 {
-                    record.SetAttribute("RowNo", count2.ToString());
+                    record.SetAttribute("RowNo", count1.ToString());
                     count1++;
                 }
                 else
