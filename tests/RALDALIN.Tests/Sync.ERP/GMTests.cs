@@ -74,5 +74,28 @@ namespace RALDALIN.Tests.Sync.ERP
 
             Assert.Equal("480", free.FreeDom01);
         }
+
+        private class Wms : RALDALIN.Client.Business.Sync.ERP.Version.GM.Base.WMS
+        {
+            public string ProduceLines(System.Data.DataTable lines) => GetXmlbakProduceOrder(lines);
+        }
+
+        /// <summary>A production task's lines are numbered within their usage type, each type from 1.</summary>
+        [Fact]
+        public void ProduceTaskLinesAreNumberedWithinTheirUsageType()
+        {
+            var lines = new System.Data.DataTable();
+            foreach (var c in new[] { "UsedType", "Date", "Period", "BTypeID", "ETypeID", "KTypeID", "PTypeID", "MTypeID", "BlockNo", "ProduceDate", "Vchcode", "Vchtype",
+                "Dlyorder", "Unit", "Qty", "Price", "Discount", "DiscountPrice", "DiscountTotal", "Tax", "TaxPrice", "TaxTotal", "Tax_Total", "Comment", "FreeDomDateDif", "ToQty" })
+                lines.Columns.Add(c);
+            foreach (var usedType in new[] { "0", "1", "1" }) lines.Rows.Add(usedType);
+
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(new Wms().ProduceLines(lines));
+
+            var rowNos = new List<string>();
+            foreach (System.Xml.XmlElement record in doc.DocumentElement.ChildNodes) rowNos.Add(record.GetAttribute("RowNo"));
+            Assert.Equal(new[] { "1", "1", "2" }, rowNos);
+        }
     }
 }
