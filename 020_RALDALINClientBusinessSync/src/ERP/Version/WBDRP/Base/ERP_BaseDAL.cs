@@ -290,6 +290,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
                 '1' as Reason
                 from product p LEFT JOIN raldalin_sys_data..RaldalinProductRelations qp on qp.ErpProductID=p.id and qp.shopID={shopID}
                 left join raldalin_sys_data..RaldalinProductFail qpf on qpf.ErpProductID=p.id and qpf.shopID={shopID} and qpf.state=1
+                left join AA_InventoryPrice pp on pp.idinventory=p.id and pp.idunit=p.idunit
                 where p.enabled=1 and qp.ErpProductID is NULL  and qpf.ErpProductID is null
                 and p.code not in (select code from product p where p.enabled=1 GROUP BY p.code HAVING count(1)>1)
                 ";
@@ -331,6 +332,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.WBDRP.Base
             from product p 
             LEFT JOIN raldalin_sys_data..RaldalinProductRelations qp on qp.ErpProductID=p.id and qp.shopID={shopID}
             left join raldalin_sys_data..RaldalinProductFail qpf on qpf.ErpProductID=p.id and qpf.shopID={shopID} and qpf.state=2
+            left join AA_InventoryPrice pp on pp.idinventory=p.id and pp.idunit=p.idunit
             where p.enabled=1 and qp.ErpProductID is not NULL  and qpf.ErpProductID is null
             and (p.code!=qp.ErpProductNo or p.name!=qp.ErpProductName 
             or {PriceTypeTest[raldalinConfig.PriceType]}!=qp.Price or {PriceTypeTest[raldalinConfig.CostPriceType]}!=qp.CostPrice
