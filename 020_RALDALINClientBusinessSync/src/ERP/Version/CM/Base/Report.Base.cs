@@ -612,6 +612,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.CM.Base
             var btypeIds = GetErpBtypeIdList(db, cfg, null, null, param.ecCusIds, "", true);
 
             db.AddInParam("erpEtypeId", "");
+            db.AddInParam("erpBtypeIds", btypeIds);
             db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
