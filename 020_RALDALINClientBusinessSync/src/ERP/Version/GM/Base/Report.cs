@@ -557,10 +557,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.GM.Base {
         }
 
         public override ReportGetBtypeAnalysisByEmpResult GetBtypeAnalysisByEmp(IDataBase db, RaldalinConfig cfg, ReportGetBtypeAnalysisByEmpParam param) {
-            // Called with true so that, going by the call, the customer id list is registered on
-            // db for the procedure that follows.
-            GetErpBtypeIdList(db, cfg, null, null, param.ecCusIds, "", true);
+            // The shop customer ids are resolved to an ERP id list for the procedure.
+            var erpBtypeIds = GetErpBtypeIdList(db, cfg, null, null, param.ecCusIds, "", true);
             db.AddInParam("erpEtypeId", "");
+            db.AddInParam("erpBtypeIds", erpBtypeIds);
             db.AddInParam("shopId", cfg.shopID);
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
