@@ -207,7 +207,7 @@ namespace RALDALIN.Client.WebServer
             }
             catch (Exception ex)
             {
-                File.WriteAllText(path, DateTime.Now.ToString() + ":" + ex.Message + "\r\n" + ex.StackTrace);
+                WriteLog(ex.Message + "\r\n" + ex.StackTrace);
             }
 
             try
