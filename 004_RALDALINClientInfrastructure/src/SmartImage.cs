@@ -1554,7 +1554,8 @@ namespace RALDALIN.Client.Infrastructure
                 return;
             }
 
-            var image = new ImageInfo(filePath, imageName);
+            // The note, sort id and server are the caller's, not the file's, so they are kept.
+            var image = new ImageInfo(filePath, imageName) { Note = _note, SortID = _sortID, ImageServer = _imageServer };
             this.Load(image);
         }
 
