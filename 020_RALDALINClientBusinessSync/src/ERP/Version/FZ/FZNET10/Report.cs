@@ -329,9 +329,10 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.FZ.FZNET10
         /// <returns></returns>
         public override ReportGetBtypeAnalysisByEmpResult GetBtypeAnalysisByEmp(IDataBase db, RaldalinConfig cfg, ReportGetBtypeAnalysisByEmpParam param)
         {
-            GetErpBtypeIdList(db, cfg, null, null, param.ecCusIds, "", true);
+            var erpBtypeIds = GetErpBtypeIdList(db, cfg, null, null, param.ecCusIds, "", true);
 
             db.AddInParam("erpEtypeId", ""); //ERP员工ID  ""时看全部员工
+            db.AddInParam("erpBtypeIds", erpBtypeIds);
             db.AddInParam("shopId", cfg.shopID);  //ec店铺ID
             db.AddInParam("startTime", param.startTime);
             db.AddInParam("endTime", param.endTime);
