@@ -173,7 +173,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
             string warehouseCode = query.dicWhere["warehouseCode"].ToStringIfNull("");
             if (!string.IsNullOrEmpty(warehouseCode))
             {
-                strWhere += " and (A.INVENTORY_NUM = @warehouseCode)";
+                strWhere += " and (A.INVENTORY_NUM = :warehouseCode)";
                 db.MultiDb.DB.AddInParam("warehouseCode", warehouseCode);
             }
 
