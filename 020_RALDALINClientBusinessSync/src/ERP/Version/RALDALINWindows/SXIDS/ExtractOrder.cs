@@ -271,9 +271,9 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS
                     db.AddInParam(string.Format("JobNumber_{0}", i), "");
                     db.AddInParam(string.Format("OutFactoryDate_{0}", i), "");
                     db.AddInParam(string.Format("UsefulEndDate_{0}", i), "");
-                    // Only SALE is counted as outgoing (1). Every other type, including transfer
-                    // out and other outbound bills, is stored as 2.
-                    int usedType = type == EnumUpOrderType.SALE ? 1 : 2;
+                    // Sale, transfer out and other outbound bills are counted as outgoing (1).
+                    // Every other type is stored as 2.
+                    int usedType = type == EnumUpOrderType.SALE || type == EnumUpOrderType.TransferOut || type == EnumUpOrderType.BillOut ? 1 : 2;
                     db.AddInParam(string.Format("UsedType_{0}", i), usedType);//使用类型：1=出，2=进
                     db.AddInParam(string.Format("AddTime_{0}", i), DateTime.Now.ToDateTimeStr(new DateTime()));
                     // Unlike the header loop, this skips i = 0. It flushes at i = 20, 40 and so
