@@ -331,7 +331,7 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.KingdeeK3.V141
                     from t_Item a  where FItemClassID={EtypeItemClassID} and FDeleted=0 
                     and ( 
                            FParentID=(select top 1 FItemID from t_Item where FItemClassID={EtypeItemClassID} and FNumber=@parid)
-                           or FParentID=@parid
+                           or Convert(varchar,FParentID)=@parid
                         )";
             }
             else
