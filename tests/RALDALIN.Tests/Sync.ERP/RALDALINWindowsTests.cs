@@ -13,6 +13,7 @@ using PELLATRO = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.PELLA
 using DRATEVEL = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.DRATEVEL;
 using HBN_JALVOBEX = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.HBN_JALVOBEX;
 using JalveVan = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.JalveVan;
+using SXIDS = RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.SXIDS;
 
 namespace RALDALIN.Tests.Sync.ERP
 {
@@ -191,6 +192,26 @@ namespace RALDALIN.Tests.Sync.ERP
 
             DropSchema("h52e_jalvevan");
             Assert.Equal("cup", Assert.Single(page.data).skuName);
+        }
+
+        [Fact]
+        public void SxidsStagesTransferOutLinesAsOutgoing()
+        {
+            // Usage type 1 marks outgoing lines and 2 incoming ones; a transfer out leaves the store.
+            IDataBase db = PellatroShop(9781, "h78_sxids", @"drop schema if exists idsinf cascade; create schema idsinf;
+                create table idsinf.Vm_Trans_Jxc (TRANS_DATE date, TRANS_TYPE text, BILL_HEADER_ID text, BILL_HEADER_NUM text, XTJ_UPDATE_TIME text, CUSTOMER_ID text, QUANTITY numeric, PIECE_PRICE_TI numeric, TA_TI numeric, ITEM_ID text, WAREHOUSE_ID text);
+                create table idsinf.Vm_Ar_Customer_Mst (CUSTOMER_ID text, CUSTOMER_NUM text, CUSTOMER_NAME text);
+                create table idsinf.Mv_Mtl_Item_Mst (ITEM_ID text, ITEM_NAME text, ITEM_NUM text, PIECE_BAR_CODE text, PIECE_UOM text);
+                create table idsinf.Mv_Sa_Warehouse_Mst (WAREHOUSE_ID text, WAREHOUSE_NUM text, WAREHOUSE_NAME text);
+                insert into idsinf.Vm_Trans_Jxc values (current_date, 'MOVE_OUT', '1', 'B-1', '2026-01-05 10:00:00', null, 3, 10, 30, 'P1', '7');
+                insert into idsinf.Mv_Mtl_Item_Mst values ('P1', 'tea', 'P1', '', 'box');
+                insert into idsinf.Mv_Sa_Warehouse_Mst values ('7', 'P0013', 'store');");
+
+            new SXIDS.ExtractOrder().GetOriginalSaleOrder(db, new ExtractQueryPageParam { shopId = 9781, pageIndex = 1, pageSize = 50 });
+
+            DropSchema("idsinf");
+            DropSchema("h78_sxids");
+            Assert.Equal(1, Convert.ToInt32(db.GetDataTable("select UsedType from RaldalinExtractOrderItemsOriginal").Rows[0][0]));
         }
 
         /// <summary>
