@@ -117,8 +117,8 @@ namespace RALDALIN.Client.Business.Sync.ERP.Version.RALDALINWindows.CALDERIX
             PageResult<List<Object>> result = new PageResult<List<Object>>() { pageSize = pageParam.pageSize, pageCount = 0 };
             db.MultiDb.DB.PageSize = pageParam.pageSize;
             int totalCount, pageCount;
-            // Paging is ordered and keyed by ErpProductId.
-            db.MultiDb.DB.AddSelect("(" + GetExtractStockCanSql(pageParam) + ")y", "y.ErpProductId");
+            // Paging is ordered and keyed by ErpProductId, then WarehouseId.
+            db.MultiDb.DB.AddSelect("(" + GetExtractStockCanSql(pageParam) + ")y", "y.ErpProductId,y.WarehouseId");
             var dt = db.MultiDb.DB.GetResultToTable(pageParam.pageIndex, out totalCount, out pageCount);
             result.pageCount = pageCount;
             string InsertSql = "";
